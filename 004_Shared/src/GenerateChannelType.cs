@@ -1,0 +1,9 @@
+namespace Shared
+{
+    public enum GenerateChannelType
+    {
+        Mute,
+        Codec,
+        TestSign
+    };
+}

@@ -1,0 +1,14 @@
+namespace Shared
+{
+    /// <summary>
+    /// Values for the wizard state
+    /// <para/> Note: the values must be defined with a 0-base continuos numbers for accessing to the corresponding array.
+    /// </summary>
+    public enum LedSelIRState
+    {
+        hidden, 
+        visible,
+        disabled,
+        mix,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Shared
+{
+    /// <summary>
+    /// Verbosity level.
+    /// </summary>
+    public enum LogVerbose
+    {
+        High,
+        Low,
+    }
+}

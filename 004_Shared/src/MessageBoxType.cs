@@ -1,0 +1,10 @@
+namespace Shared
+{
+    public enum MessageBoxType
+    {
+        Warning,
+        Error,
+        Information,
+        Question
+    }
+}

@@ -1,0 +1,15 @@
+using veltaVik.Windows;
+using CommonDefLibrary;
+using CommonMsg;
+using NUCoreCommunication;
+using Shared;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Forms;
+using Telerik.Windows;
+using Telerik.Windows.Controls;
+using static System.Windows.Forms.VisualStyles.VisualStyleElement.ListView;
+
+namespace veltaVik {
+}

@@ -1,0 +1,9 @@
+using veltaVik.Windows;
+using CommonDefLibrary;
+using CommonMsg;
+using NUCoreCommunication;
+using Shared;
+using System.Windows;
+using Telerik.Windows;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;

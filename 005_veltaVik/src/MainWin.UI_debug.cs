@@ -1,0 +1,7 @@
+using SciChart.Charting.Visuals.Annotations;
+using SciChart.Drawing.Common;
+using Shared;
+using System.IO.Compression;
+using System.Windows;
+using System.Windows.Controls;
+using Telerik.Windows.Controls;

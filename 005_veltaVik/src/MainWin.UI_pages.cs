@@ -1,0 +1,11 @@
+using Microsoft.Win32;
+using SciChart.Charting.Common.Helpers;
+using SciChart.Charting.Visuals;
+using SciChart.Charting.Visuals.Axes;
+using SciChart.Data.Model;
+using SciChart.Drawing.Common;
+using Shared;
+using System.Windows;
+using Telerik.Windows;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;

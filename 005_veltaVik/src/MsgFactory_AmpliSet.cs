@@ -1,0 +1,9 @@
+using CommonDefLibrary;
+using Shared;
+
+namespace veltaVik
+{
+    public partial class MsgFactory
+    {
+    }
+}
