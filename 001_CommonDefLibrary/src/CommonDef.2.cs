@@ -273,15 +273,6 @@ namespace CommonDefLibrary
         HighLevel = 1
     };
 
-    public enum VoltMaxScaleMan : int
-    {
-        _20V = 0,
-        _40V = 1,
-        _100V = 2,
-        _200V = 3,
-        _400V = 4
-    }
-
     public enum WindowingEnumMan
     {
         Rectangle = 0,

@@ -91,3 +91,15 @@ namespace CommonDefLibrary
         }
     }
 }
+
+namespace CommonDefLibrary
+{
+    // The manufacturer id whose file formats changed at the earlier revisions in GetSWRevChange.
+    internal static class Module1
+    {
+        internal static int abs()
+        {
+            return MANID.SOLNEREX;
+        }
+    }
+}

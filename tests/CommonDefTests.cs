@@ -1,0 +1,28 @@
+using CommonDefLibrary;
+using Xunit;
+
+namespace veltaVik.Tests
+{
+    public class CommonDefTests
+    {
+        [Fact]
+        public void FileFormatRevisionDependsOnKindAndManufacturer()
+        {
+            Assert.Equal(1549, SWCompVersion.GetSWRevChange(CompVersion.FILEDEVICE, MANID.SOLNEREX));
+            Assert.Equal(1607, SWCompVersion.GetSWRevChange(CompVersion.FILEDEVICE, MANID.NORBERIA));
+            Assert.Equal(1442, SWCompVersion.GetSWRevChange(CompVersion.FILESPEAKER, MANID.NORBERIA));
+            Assert.Equal(0, SWCompVersion.GetSWRevChange((CompVersion)99, MANID.SOLNEREX));
+        }
+
+        [Fact]
+        public void ManufacturerFamilyAndPasswords()
+        {
+            Assert.Equal(MANID.SOLNEREX, MANID.AUTOINIT & 0xFF00);
+            Assert.Equal(MANID.isPERCEPTSW, MANID.WIZARDPERCEPT & 0xFF);
+            string pswd = MANID.GetManufacturerPswd(MANID.SOLNEREX);
+            Assert.False(string.IsNullOrEmpty(pswd));
+            Assert.Equal(pswd, MANID.GetManufacturerPswd(MANID.SOLNEREX));
+            Assert.NotEqual(pswd, MANID.GetManufacturerPswd(MANID.NORBERIA));
+        }
+    }
+}
