@@ -3,7 +3,7 @@ using CommonDefLibrary;
 
 namespace veltaVik
 {
-    public class MsgFactory
+    public partial class MsgFactory
     {
         public static int CreateCompleteMessagePacket(byte rcv_address, byte snd_address, byte[] snd_data, int snd_size, int iPkg, 
                                                       bool bFirst, ProtocolTypeMan proto, ref byte[] msg)

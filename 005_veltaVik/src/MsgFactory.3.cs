@@ -7,7 +7,7 @@ using Shared;
 
 namespace veltaVik
 {
-    public class MsgFactory
+    public partial class MsgFactory
     {
         public static ErrorLog Create_SendFIRCustom(UInt32 rev, int dir, int ch, FIRChannelParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {

@@ -7,7 +7,7 @@ namespace veltaVik
     /// <summary>
     /// 명령의 인터페이스
     /// </summary>
-    public class MsgFactory
+    public partial class MsgFactory
     {
         /// <summary>
         /// 마스터 볼륨 패킷을 만든다

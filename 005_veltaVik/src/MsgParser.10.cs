@@ -1,12 +1,7 @@
 using System;
 using System.Linq;
 using CommonDefLibrary;
-using CommonDevLibrary;
-using CTRL_dev;
-using DSPConstants;
 using Shared;
-using Telerik.Windows.Data;
-using CommonMsg;
 
 namespace veltaVik
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using DSP_Component;
 
 namespace veltaVik
 {
@@ -285,7 +284,7 @@ namespace veltaVik
             fdata = BitConverter.ToSingle(ret_data, pos_plus + 6);
             param.group_delay.delay_time = fdata;
             param.bEnableEQ = (((ret_data[pos_plus + 1] >> 2) & 1) == 1) ? true : false;
-            int npos = ret_data[9]; 
+            int npos = (pos_plus == 0) ? 0 : ret_data[9]; 
             for (int i = 0; i < 5; i++)
             {
                 int i2 = npos + i;      
@@ -383,6 +382,7 @@ namespace veltaVik
             }
                 return ret;
         }
+        public const int MAX_MSGPARSER_LOGENTRY = 12;
         public static ErrorLog Parse_GetLogEntry(byte[] ret_data, int len, Shared.DevLogEntryInfo[] param)
         {
             ErrorLog ret = ErrorLog.OK;

@@ -2,7 +2,7 @@ using Shared;
 
 namespace veltaVik
 {
-    public class MsgParser
+    public partial class MsgParser
     {
         public static void InitLockBlocksFromMemory(LockBlocks blocks, byte[] data, int offset)
         {

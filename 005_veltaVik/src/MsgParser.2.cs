@@ -4,7 +4,6 @@ using CommonDefLibrary;
 using static CommonDefLibrary.CommonDef;
 using System.Net.Sockets;
 using System.Windows.Media.Media3D;
-using System.Net.Http.Headers;
 using Shared;
 
 namespace veltaVik
@@ -326,7 +325,7 @@ namespace veltaVik
 			info.available_LCD = ((ret_data[17] >> 6) & 1) == 1 ? true : false;
 
 			rev = BitConverter.ToUInt16(ret_data, 21);
-			info.dspclock = (UInt32)rev;
+			info.dspclock = (int)rev;
 
 			if (info.version.Revision < GetFWRevChange(RevChange.CODECLOCK))
 			{

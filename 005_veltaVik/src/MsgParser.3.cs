@@ -1,16 +1,11 @@
 using System;
 using System.Windows;
 using CommonDefLibrary;
-using DSPLib;
-using DesignerHelper;
 
  
 using System.Net.Sockets;
  
 
-using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Data;
 
 using Shared;
 

@@ -24,7 +24,7 @@ namespace veltaVik
             info.label = info.label.Trim('\0');
 
             info.bEmpty = ((ret_data[(int)DevGWIdx.PRESET_FLAG1] &
-                (1 << (int)DevBitIdx.PRESET_FLAG1_EMPTY)) == 1);
+                (1 << (int)DevBitIdx.PRESET_FLAG1_EMPTY)) != 0);
             info.id = BitConverter.ToUInt32(ret_data, (int)DevGWIdx.PRESET_HASHID0);
 
             // Wizard input, output配線情報 Preset管理に移動(RestrictionCheck時に必要になる)

@@ -1,9 +1,6 @@
 using System;
 using Shared;
 using CommonDefLibrary;
-using SciChart.Charting.Model.DataSeries;
-using Telerik.Windows.Controls;
-using CustomControlLibrary;
 
 namespace veltaVik
 {

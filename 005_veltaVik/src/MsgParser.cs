@@ -77,7 +77,7 @@ namespace veltaVik
                     info.multifw = ((ret_data[CommonDef.SIZEOFHEADER + 16] >> 6) & 0x03);
                     rev = BitConverter.ToUInt16(ret_data, CommonDef.SIZEOFHEADER + 17);
                     info.man_id = rev;
-                    if (info.fw_rev >= RevChange.NAMEonDISCOVERY)
+                    if (info.fw_rev >= CommonDef.GetFWRevChange(RevChange.NAMEonDISCOVERY))
                     {
                         info.bBusy_byMe = (((ret_data[CommonDef.SIZEOFHEADER + 13] >> 1) & 0x01) == 1);
                         char[] name = new char[CommonDef.DSPNAME_MAXLEN + 1];// 0x0042-0x004D DSP Name[§3.2.52.0](12)[default : capital "SOLNEREX"(100); used by capital letters, underbars/hyphens and numbers.]
