@@ -1,4 +1,3 @@
-using CommonDef;
 using System;
 using System.Collections.Generic;
 

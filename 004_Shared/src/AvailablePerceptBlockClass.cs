@@ -1,7 +1,7 @@
 using System;
 using CommonDefLibrary;
 using System.IO;
-using LogManager;
+using static Shared.LogManager;
 
 namespace Shared
 {

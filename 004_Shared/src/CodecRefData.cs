@@ -8,7 +8,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using LogManager;
+using static Shared.LogManager;
 
 namespace Shared
 {

@@ -1,8 +1,6 @@
-using DspTransaction;
 using System;
 using System.IO;
 using System.Linq;
-using static CommonLib.GenSettingsLib;
 
 namespace Shared
 {

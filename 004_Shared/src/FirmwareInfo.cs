@@ -1,7 +1,7 @@
 using CommonDefLibrary;
 using System;
 using System.Linq;
-using LogManager;
+using static Shared.LogManager;
 
 
 namespace Shared

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32.SafeHandles;
-using LogManager;
 
 namespace Shared
 {

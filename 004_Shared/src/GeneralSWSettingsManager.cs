@@ -1132,16 +1132,16 @@ namespace Shared
             switch (readmsg)
             {
                 case "HP":
-                    xo.shape = Shared.CommonDefLibrary.FilterShape.HP;
+                    xo.shape = CommonDefLibrary.FilterShape.HP;
                     break;
                 case "LP":
-                    xo.shape = Shared.CommonDefLibrary.FilterShape.LP;
+                    xo.shape = CommonDefLibrary.FilterShape.LP;
                     break;
                 case "BP":
-                    xo.shape = Shared.CommonDefLibrary.FilterShape.BP;
+                    xo.shape = CommonDefLibrary.FilterShape.BP;
                     break;
                 case "AP":
-                    xo.shape = Shared.CommonDefLibrary.FilterShape.AP;
+                    xo.shape = CommonDefLibrary.FilterShape.AP;
                     break;
                 default:
                     {
@@ -1190,16 +1190,16 @@ namespace Shared
 
                 switch (xo.shape)
                 {
-                    case Shared.CommonDefLibrary.FilterShape.HP:
+                    case CommonDefLibrary.FilterShape.HP:
                         paramAtr.Value = "HP";
                         break;
-                    case Shared.CommonDefLibrary.FilterShape.LP:
+                    case CommonDefLibrary.FilterShape.LP:
                         paramAtr.Value = "LP";
                         break;
-                    case Shared.CommonDefLibrary.FilterShape.BP:
+                    case CommonDefLibrary.FilterShape.BP:
                         paramAtr.Value = "BP";
                         break;
-                    case Shared.CommonDefLibrary.FilterShape.AP:
+                    case CommonDefLibrary.FilterShape.AP:
                         paramAtr.Value = "AP";
                         break;
                 }

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using CommonAudio;
 using CommonDefLibrary;
 
 namespace Shared

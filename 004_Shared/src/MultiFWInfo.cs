@@ -1,6 +1,6 @@
 using CommonDefLibrary;
 using System;
-using LogManager;
+using static Shared.LogManager;
 
 namespace Shared
 {

@@ -1,5 +1,5 @@
 using CommonDefLibrary;
-using LogManager;
+using static Shared.LogManager;
 
 namespace Shared
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using CommonDefLibrary;
 using DSPComponent;
-using Common;
 
 namespace Shared
 {
