@@ -152,7 +152,7 @@ namespace veltaVik
             byte[] arrMsgFin = null;
             int totalbyte_msg = 0;
             int npkgs = 0;
-            CommonMsgManager.MsgFactoryWrap.Create_EnableAsyncComm(Protocol, FWRevision, devinfo.async, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
+            MsgFactory.Create_EnableAsyncComm(Protocol, FWRevision, devinfo.async, out arrMsgFin, out totalbyte_msg, out npkgs);
             nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(false, false, false));
             
             return err;
@@ -234,7 +234,7 @@ namespace veltaVik
                 err = CommonDefLibrary.ErrorLog.NO_ERR;
                 return err;
             }
-            err = (CommonDefLibrary.ErrorLog)CommonMsgManager.MsgParserWrap.Parse_SendNewIP(bMulticast, devinfo.boardInfo.SN, msg, len, newip, ref bDHCP);
+            err = (CommonDefLibrary.ErrorLog)MsgParser.Parse_SendNewIP(bMulticast, devinfo.boardInfo.SN, msg, len, newip, ref bDHCP);
 
             ulong newSN = BitConverter.ToUInt64(msg, (bMulticast == true) ? 6 : 1);
             if (newSN != devinfo.boardInfo.SN)
@@ -392,7 +392,7 @@ namespace veltaVik
             // create the message 
             byte[] arrMsgFin = null;
             int lenMsg = 0, npkg = 0;
-            CommonMsgManager.MsgFactoryWrap.Create_SetStartStreaming(Protocol, ref arrMsgFin, ref lenMsg, ref npkg);
+            MsgFactory.Create_SetStartStreaming(Protocol, ref arrMsgFin, ref lenMsg, ref npkg);
             nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, lenMsg, npkg, IDaddr, async);
 
             return err;
@@ -419,7 +419,7 @@ namespace veltaVik
             // create the message 
             byte[] arrMsgFin = null;
             int lenMsg = 0, npkg = 0;
-            CommonMsgManager.MsgFactoryWrap.Create_SetStopStreaming(Protocol, ref arrMsgFin, ref lenMsg, ref npkg);
+            MsgFactory.Create_SetStopStreaming(Protocol, out arrMsgFin, out lenMsg, out npkg);
             nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, lenMsg, npkg, IDaddr, async);
             return err;
         }
@@ -629,7 +629,7 @@ namespace veltaVik
                         byte[] arrMsgFin = null;
                         int totalbyte_msg = 0;
                         int npkgs = 0;
-                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)myVal, true, tab == ApplicationTab.GAIN ? 0 : 1, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
+                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)myVal, true, tab == ApplicationTab.GAIN ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
                         nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }
@@ -706,7 +706,7 @@ namespace veltaVik
                         byte[] arrMsgFin = null;
                         int totalbyte_msg = 0;
                         int npkgs = 0;
-                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)val, false, tab == ApplicationTab.DELAY ? 0 : 1, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
+                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)val, false, tab == ApplicationTab.DELAY ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
                         nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }

@@ -1,5 +1,4 @@
 using CommonDefLibrary;
-using CommonMsgManager;
 using Shared;
 using veltaVik.DataBlocks;
 using System;
@@ -52,8 +51,8 @@ namespace veltaVik
 
             byte[] log = new byte[8];
             Utility.CreateSWLogData_forDSP(logid, err, wParam, log);
-            byte[] dst; int dstoffset, dstsize;
-            MsgFactory.Create_SendSWLog(Protocol, logid, log, out dst, out dstoffset, out dstsize);
+            byte[] dst = null; int dstoffset = 0, dstsize = 0;
+            MsgFactory.Create_SendSWLog(Protocol, logid, log, ref dst, ref dstoffset, ref dstsize);
             nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
             return ret;
         }
@@ -402,7 +401,7 @@ namespace veltaVik
 
 
             byte[] dst; int dstoffset, dstsize;
-            MsgFactoryWrap.Create_EnableAsyncComm(Protocol, FWRevision,
+            MsgFactory.Create_EnableAsyncComm(Protocol, FWRevision,
                 devinfo.@async,
                 out dst, out dstoffset, out dstsize);
             
@@ -542,9 +541,9 @@ namespace veltaVik
             int dsp = ch / CommonDef.NUMCHDSP_MAX;
             int i = ch % CommonDef.NUMCHDSP_MAX;
 
-            byte[] dst; int dstoffset, dstsize;
+            byte[] dst = null; int dstoffset = 0, dstsize = 0;
             MsgFactory.Create_SendGroupList(Protocol, i, obj,
-                out dst, out dstoffset, out dstsize);
+                ref dst, ref dstoffset, ref dstsize);
             nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                 dsp, dsplv, pause);
             devinfo.rcxn_flag.bGroupChanged = false;

@@ -611,7 +611,7 @@ namespace veltaVik
                 if (bMute != module_output[lv][ch].bMute)
                 {
                     module_output[lv][ch].bMute = bMute;
-                    DevMsg_SendCurrentOutModuleSettings(lv);
+                    DevMsg_SendCurrentOutModuleSettings(lv, false);
                 }
             }
 

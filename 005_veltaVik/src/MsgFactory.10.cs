@@ -259,7 +259,7 @@ namespace veltaVik
 
 		static public ErrorLog Create_SendPerceptBlockParams(ProtocolTypeMan protocol, uint rev,
 			int ch, int dir, bool bAdvBlock, PerceptChannelParams param, bool bypass,
-			ref byte[] send_data, ref int len_send, ref int len_rcvd)
+			out byte[] send_data, out int len_send, out int len_rcvd)
 		{
 			len_send = LenSend.IOMOD_SET_PERCEPTBLK;
 			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?

@@ -112,7 +112,7 @@ namespace veltaVik
             return ErrorLog.NO_ERROR;
         }
 
-        public static ErrorLog Create_EnableAsyncComm(ProtocolTypeMan protocol, uint rev, AsyncFlagMan flag, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_EnableAsyncComm(ProtocolTypeMan protocol, uint rev, AsyncFlagMan flag, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.MISC_SET_ASYNCMSG;
             len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -176,7 +176,7 @@ namespace veltaVik
             return ErrorLog.NO_ERROR;
         }
 
-        public static ErrorLog Create_SetStopStreaming(ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SetStopStreaming(ProtocolTypeMan protocol, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_STOPSTREAMING;
             len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;

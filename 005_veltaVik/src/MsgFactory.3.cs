@@ -9,7 +9,7 @@ namespace veltaVik
 {
     public partial class MsgFactory
     {
-        public static ErrorLog Create_SendFIRCustom(UInt32 rev, int dir, int ch, FIRChannelParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendFIRCustom(UInt32 rev, int dir, int ch, FIRChannelParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             int nCoef = (int)Math.Ceiling((double)param.custom.len / (int)param.custom.decf) - 1;
 
@@ -47,7 +47,7 @@ namespace veltaVik
             return ErrorLog.LOG_NOERR;
         }
 
-        public static ErrorLog Create_SendFIRCustom_HL(UInt32 rev, int idMsg, bool bPerceptBlock, int dir, int iCh, int iPg, int iPkg, bool bLast, FIRChannelParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendFIRCustom_HL(UInt32 rev, int idMsg, bool bPerceptBlock, int dir, int iCh, int iPg, int iPkg, bool bLast, FIRChannelParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             int nCoef = (int)Math.Ceiling((double)param.custom.len / (int)param.custom.decf) - 1;
             int nCoef_tot = nCoef + 1;
@@ -94,7 +94,7 @@ namespace veltaVik
 
             return ErrorLog.LOG_NOERR;
         }
-        public static ErrorLog Create_SendAudioSettings(ProtocolTypeMan protocol, uint rev, bool bUnderTest, AudioDataSettings info, bool bFIRAlign, bool bLIMAlign, bool bHWLIMAlign, SourceGeneralSettings source_settings, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendAudioSettings(ProtocolTypeMan protocol, uint rev, bool bUnderTest, AudioDataSettings info, bool bFIRAlign, bool bLIMAlign, bool bHWLIMAlign, SourceGeneralSettings source_settings, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             // TDM & SourceSwitch
             len_send = LenSend.DEVINFO_SET_AUDIODATA;
@@ -148,7 +148,7 @@ namespace veltaVik
             return ErrorLog.LOG_NOERR;
         }
 
-        public static ErrorLog Create_SendSingleLimiter(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int ch, LimiterChannelParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+        public static ErrorLog Create_SendSingleLimiter(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int ch, LimiterChannelParams param, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             // Limiter v1.0.0
             msg_ver = PayloadVerMan.V1_0;
@@ -330,7 +330,7 @@ namespace veltaVik
             return ErrorLog.LOG_NOERR;
         }
 
-        public static ErrorLog Create_SendInModuleEnableAndConfig(ProtocolTypeMan protocol, uint rev, int idMsg, int ch, MixerMap mixer, GenericModuleParam param, bool[] bypass, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+        public static ErrorLog Create_SendInModuleEnableAndConfig(ProtocolTypeMan protocol, uint rev, int idMsg, int ch, MixerMap mixer, GenericModuleParam param, bool[] bypass, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             // Generic Module Params v1.0.0
             msg_ver = PayloadVerMan.V1_0;

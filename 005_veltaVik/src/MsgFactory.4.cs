@@ -21,7 +21,7 @@ namespace veltaVik
       Shared.GenericModuleParam param,
       bool[] bypass,
       List<int> link_list, List<bool> hidden_list,
-      ref byte[] send_data, ref int len_send, ref int len_rcvd)
+      out byte[] send_data, out int len_send, out int len_rcvd)
     {
       len_send = 101;
       if (protocol == ProtocolTypeMan.HLPF) { len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL; }
@@ -172,7 +172,7 @@ namespace veltaVik
       int first_line,
       bool bXover,
       Shared.MixerMap map,
-      ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+      out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
     {
       msg_ver = PayloadVerMan.HLIDPREHDR;
       len_send = LenSend.INMOD_SET_MIXERXOMAP;
@@ -239,7 +239,7 @@ namespace veltaVik
       ProtocolTypeMan protocol, uint rev,
       int iPg,
       Shared.MixerMap[] map, Shared.GenericModuleParam[] param,
-      ref byte[] send_data, ref int len_send, ref int len_rcvd)
+      out byte[] send_data, out int len_send, out int len_rcvd)
     {
       len_send = LenSend.INMOD_SET_CONFIG;
       if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;

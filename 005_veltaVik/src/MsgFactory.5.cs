@@ -8,8 +8,8 @@ namespace veltaVik
 {
     public partial class MsgFactory
     {
-        public static ErrorLog Create_SendGroupParamsEnable(ProtocolTypeMan protocol, uint rev, int idMsg, bool bUDPMsg, int idx, uint color, GroupPresetParams param, ref byte[] send_data,
-            ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+        public static ErrorLog Create_SendGroupParamsEnable(ProtocolTypeMan protocol, uint rev, int idMsg, bool bUDPMsg, int idx, uint color, GroupPresetParams param, out byte[] send_data,
+            out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             msg_ver = PayloadVerMan.STANDARD;
             len_send = LenSend.GROUP_SET_ENABLE;
@@ -60,8 +60,8 @@ namespace veltaVik
             return ErrorLog.ERRR_OK;
         }
 
-        public static ErrorLog Create_SendFreezeDisplay(ProtocolTypeMan protocol, bool bFreeze, ref byte[] send_data,
-            ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendFreezeDisplay(ProtocolTypeMan protocol, bool bFreeze, out byte[] send_data,
+            out int len_send, out int len_rcvd)
         {
             len_send = LenSend.DISPLAY_SEND_FREEZE;
             len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -94,7 +94,7 @@ namespace veltaVik
         }
 
         public static ErrorLog Create_SendInputPinSettings(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int ch, int iCh, PinInInfo pinin,
-            ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+            out byte[] send_data, out int len_send, out int len_rcvd, ref PayloadVerMan msg_ver)
         {
             msg_ver = PayloadVerMan.STANDARD;
             len_send = LenSend.PININ_SET_DATA;
@@ -147,8 +147,8 @@ namespace veltaVik
             return ErrorLog.ERRR_OK;
         }
 
-        public static ErrorLog Create_SendPinLabel(ProtocolTypeMan protocol, int direction, int lv, int ch, char[] name, ref byte[] send_data,
-            ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendPinLabel(ProtocolTypeMan protocol, int direction, int lv, int ch, char[] name, out byte[] send_data,
+            out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PININ_SET_LABEL;
             len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -286,7 +286,7 @@ namespace veltaVik
         }
 
         public static ErrorLog Create_SendInputCodecData(ProtocolTypeMan protocol, uint rev, int lv, int ch, CodecInInfo info, bool bGainUMVolt, bool bPhGainUMVolt,
-            ref byte[] send_data, ref int len_send, ref int len_rcvd)
+            out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PININ_SET_CODECDATA;
             len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -322,8 +322,8 @@ namespace veltaVik
             return ErrorLog.ERRR_OK;
         }
 
-        public static ErrorLog Create_SendOutModuleSettings(ProtocolTypeMan protocol, uint rev, XoverMap[] map, bool[] mute, int iPg, ref byte[] send_data,
-            ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendOutModuleSettings(ProtocolTypeMan protocol, uint rev, XoverMap[] map, bool[] mute, int iPg, out byte[] send_data,
+            out int len_send, out int len_rcvd)
         {
             len_send = LenSend.OUTMOD_SET_CONFIG;
             len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;

@@ -103,7 +103,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendDeviceMasterGain(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, float gain, bool bMute, ref Byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendDeviceMasterGain(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, float gain, bool bMute, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
 
             len_send = LenSend.DEVICE_SET_BOARDGAIN;
@@ -133,7 +133,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendLCDPassword(CommonDefLibrary.ProtocolTypeMan protocol, int pswd, ref Byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendLCDPassword(CommonDefLibrary.ProtocolTypeMan protocol, int pswd, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.SECURITY_SEND_LCDPASSWORD;
             len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
@@ -145,7 +145,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendBluetothParams(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, Shared.BluetoothInfo param, bool? bVisible, ref Byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendBluetothParams(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, Shared.BluetoothInfo param, bool? bVisible, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.SECURITY_SEND_BLUETOOTH;
             len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
@@ -181,7 +181,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendCurrentLiveMemInfo(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int lv, Shared.LiveInfo info, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendCurrentLiveMemInfo(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int lv, Shared.LiveInfo info, out byte[] send_data, out int len_send, out int len_rcvd)
         {
 
             len_send = LenSend.LIVEMEM_SET_DATA;
@@ -201,7 +201,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendSourceSettings(uint rev, CommonDefLibrary.ProtocolTypeMan protocol, int idMsg, int ID, Shared.SourceParams param, bool bRemove, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
+        public static CommonDefLibrary.ErrorLog Create_SendSourceSettings(uint rev, CommonDefLibrary.ProtocolTypeMan protocol, int idMsg, int ID, Shared.SourceParams param, bool bRemove, out byte[] send_data, out int len_send, out int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
         {
             msg_ver = CommonDefLibrary.PayloadVerMan.VER_HL;
 
@@ -279,7 +279,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendSourceParam(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, uint zone_id, Shared.ZonePresetParams param, int iPg, ref Byte[] send_data, ref int len_send, ref int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
+        public static CommonDefLibrary.ErrorLog Create_SendSourceParam(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, uint zone_id, Shared.ZonePresetParams param, int iPg, out Byte[] send_data, out int len_send, out int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
         {
             msg_ver = CommonDefLibrary.PayloadVerMan.VER_HL; // used for differentiate frame send to DSP for SOURCESELECTIONS_SET; latest version will use HL frame version
 
@@ -350,7 +350,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendOutModuleEnable(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, int iCh, int out_ch, bool[] bypass, bool bSolo, Shared.GenericModuleParam param, int xo_ch, int xo_band, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, ref Byte[] send_data, ref int len_send, ref int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_rev)
+        public static CommonDefLibrary.ErrorLog Create_SendOutModuleEnable(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, int iCh, int out_ch, bool[] bypass, bool bSolo, Shared.GenericModuleParam param, int xo_ch, int xo_band, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, out Byte[] send_data, out int len_send, out int len_rcvd, out CommonDefLibrary.PayloadVerMan msg_rev)
         {
             len_send = LenSend.OUTMOD_SET_ENABLE;
             len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);

@@ -208,7 +208,7 @@ namespace veltaVik
             return CommonDefLibrary.ErrorLog.ELOG_OK;
         }
 
-        public static CommonDefLibrary.ErrorLog Create_SendClearLiveMem(CommonDefLibrary.ProtocolTypeMan protocol, int lv, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendClearLiveMem(CommonDefLibrary.ProtocolTypeMan protocol, int lv, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.LIVEMEM_SEND_CLEAR;
             len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -592,7 +592,7 @@ namespace veltaVik
         #endregion
 
         #region ZONES
-        public static CommonDefLibrary.ErrorLog Create_SendRemoveAllZones(CommonDefLibrary.ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static CommonDefLibrary.ErrorLog Create_SendRemoveAllZones(CommonDefLibrary.ProtocolTypeMan protocol, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.ZONE_SEND_REMOVEALL;
             len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;

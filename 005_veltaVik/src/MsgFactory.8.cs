@@ -15,7 +15,7 @@ namespace veltaVik
         //----------------------------------------------------------------------
         //ゾーンの設定・取得
         //----------------------------------------------------------------------
-        public static ErrorLog Create_SendZoneParam(uint rev, uint ID, bool bNew, bool bRemove, int lv, ZoneParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendZoneParam(uint rev, uint ID, bool bNew, bool bRemove, int lv, ZoneParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.ZONE_SET_PARAMS;
             len_rcvd = LenRcvd.ZONE_SET_PARAMS;
@@ -164,7 +164,7 @@ namespace veltaVik
             return ErrorLog.NoError;
         }
         //----------------------------------------------------------------------
-        public static ErrorLog Create_SendZoneEQ(int idMsg, uint ID, ZoneParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendZoneEQ(int idMsg, uint ID, ZoneParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.ZONE_SET_EQ;
             len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;

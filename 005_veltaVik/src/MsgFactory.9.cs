@@ -235,7 +235,7 @@ namespace veltaVik
             return ErrorLog.Success;
         }
 
-        public static ErrorLog Create_SendEnableCustomDeviceConf(ProtocolTypeMan protocol, bool bEnable, out byte[] send_data, out int len_send, out int len_rcvd)
+        public static ErrorLog Create_SendEnableCustomDeviceConf(ProtocolTypeMan protocol, bool bEnable, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.DEVICE_SET_CUSTOMDEFCONF;
             len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
@@ -261,7 +261,7 @@ namespace veltaVik
             send_data[10] += (byte)((bOnlyUnmemData ? 0x01 : 0x00) << 1);
             return ErrorLog.Success;
         }
-        public static ErrorLog Create_GetCurrSelHWPreset(out byte[] send_data, out int len_send, out int len_rcvd)
+        public static ErrorLog Create_GetCurrSelHWPreset(ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.PRESETHW_GET_CURRSEL;
             len_rcvd = LenRcvd.PRESETHW_ACK_CURRSEL;
@@ -270,7 +270,7 @@ namespace veltaVik
             send_data[1] = DevOpcode.PRESETHW_GET_CURRSEL;
             return ErrorLog.Success;
         }
-        public static ErrorLog Create_GetBlockInfoHWPreset(uint rev, out byte[] send_data, out int len_send, out int len_rcvd)
+        public static ErrorLog Create_GetBlockInfoHWPreset(uint rev, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.PRESETHW_GET_BLOCKINFO;
             len_rcvd = LenRcvd.PRESETHW_ACK_BLOCKINFO;

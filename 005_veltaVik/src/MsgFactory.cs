@@ -700,7 +700,7 @@ namespace veltaVik
         /// TESTED
         public static ErrorLog Create_SendGainDelay( ProtocolTypeMan protocol, 
             bool[] vch, Int32 lench, double val, bool bGain, int direction,
-            ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
+            out byte[] send_data, out Int32 len_send, out Int32 len_rcvd )
         {
             len_send = LenSend.IOMOD_SET_GAINDELAY;
             len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;

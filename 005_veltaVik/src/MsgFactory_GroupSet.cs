@@ -59,7 +59,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static ErrorLog Create_SendGroupLabel(ProtocolTypeMan protocol, int idx_group, string label, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendGroupLabel(ProtocolTypeMan protocol, int idx_group, string label, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_LABEL;
             len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
@@ -79,7 +79,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static ErrorLog Create_SendGroupEQ(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, int iBand, PEQFilterParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendGroupEQ(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, int iBand, PEQFilterParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_PEQ;
             len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
@@ -120,7 +120,7 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static ErrorLog Create_SendGroupGainDelay(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, double val, bool bGain, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_SendGroupGainDelay(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, double val, bool bGain, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_GAINDELAY;
             len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);

@@ -83,14 +83,16 @@ namespace veltaVik
             return ErrorLog.NOERROR;
         }
 
-        public static ErrorLog Create_GetEQParams(uint rev, int idMsg, ApplicationTab tab, bool bAPpercept, int lv, int iCh, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
+        public static ErrorLog Create_GetEQParams(uint rev, int idMsg, ApplicationTab tab, bool bAPpercept, int lv, int iCh, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             len_send = LenSend.IOMOD_GET_EQ;
             len_rcvd = LenRcvd.IOMOD_ACK_EQ;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.PERCEPTBLOCKwFIR))
             {
                 len_send = 9;
                 len_rcvd = 493;
+                msg_ver = PayloadVerMan.Standard;
             }
 
             send_data = new byte[len_send];

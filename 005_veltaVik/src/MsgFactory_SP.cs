@@ -378,7 +378,7 @@ namespace veltaVik {
 
         public static ErrorLog Create_SendGenerateParams(ProtocolTypeMan protocol, uint rev, int idMsg, int dir, int iCh, int ch,
                                                          Shared.GenerateParams param, double gain_overlay, bool bHoldType, int SampleRate,
-                                                            ref byte[] send_data, ref int len_send, ref int len_rcvd) {
+                                                            out byte[] send_data, out int len_send, out int len_rcvd) {
 
             byte generate_msg;
             GenerateType generate_type = GenerateType.ET_NONE;
@@ -483,7 +483,7 @@ namespace veltaVik {
         }
 
         public static ErrorLog Create_SendPresetInfo(ProtocolTypeMan protocol, int pr, PresetInfo info,
-                                                        ref byte[] send_data, ref int len_send, ref int len_rcvd) {
+                                                        out byte[] send_data, out int len_send, out int len_rcvd) {
             len_send = LenSend.PRESET_SET_DATA;
             len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 

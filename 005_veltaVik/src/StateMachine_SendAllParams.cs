@@ -424,7 +424,7 @@ namespace veltaVik
 
                         byte[] tmp_payload = null; int tmp_payload_size = 0; int payload_length = 0; PayloadVerMan tmp_payload_version = 0;
                         MsgFactory.Create_SendAudioSettings(device.Protocol, device.FWRevision, false, device.devinfo.audio_settings, device.genparams.bFIRAlign, device.genparams.bLimAlign, device.genparams.bLimHWAlign, device.genparams.source,
-                                                            ref tmp_payload, ref tmp_payload_size, ref payload_length);
+                                                            out tmp_payload, out tmp_payload_size, out payload_length);
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           -1, nucore.CurrLiveMem, DevicePauseStreaming.NO, 5000);
@@ -691,7 +691,7 @@ namespace veltaVik
                     if (param6.bPhaseInv) linearGain_6 *= -1.0;
 
                     byte[] tmp_payload_6 = null; int tmp_payload_size_6 = 0; int payload_length_6 = 0;
-                    MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction, ref tmp_payload_6, ref tmp_payload_size_6, ref payload_length_6);
+                    MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction, out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -788,7 +788,7 @@ namespace veltaVik
 
                         byte[] tmp_payload_6 = null; int tmp_payload_size_6 = 0; int payload_length_6 = 0;
                         MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction,
-                                                        ref tmp_payload_6, ref tmp_payload_size_6, ref payload_length_6);
+                                                        out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           -1, -1, DevicePauseStreaming.NO, 5000);
@@ -827,7 +827,7 @@ namespace veltaVik
                         idx_lv = device.NumLiveMem;
 
                         byte[] tmp_payload = null; int tmp_payload_size = 0; int payload_length = 0;
-                        CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload, ref tmp_payload_size, ref payload_length);
+                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload, ref tmp_payload_size, ref payload_length);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           -1, -1, DevicePauseStreaming.NO, 5000);
@@ -849,7 +849,7 @@ namespace veltaVik
                     if (param != null)
                     {
                         byte[] tmp_payload = null; int tmp_payload_size = 0; int payload_length = 0;
-                        MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_7, CommonDef.NUMCHDSP_MAX, param, ref tmp_payload, ref tmp_payload_size, ref payload_length);
+                        MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_7, CommonDef.NUMCHDSP_MAX, param, out tmp_payload, out tmp_payload_size, out payload_length);
 
                         if (tmp_modCh_7 != 0) tmp_dsp_7 = -1;
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
@@ -889,7 +889,7 @@ namespace veltaVik
                     MsgFactory.Create_SendSaveHWPreset(device.Protocol, device.FWRevision, hwpreset_curr_sel,
                                                        outID_9, null,
                                                        null, null, null, null, null, null,
-                                                       ref tmp_payload_9, ref tmp_payload_size_9, ref payload_length_9);
+                                                       out tmp_payload_9, out tmp_payload_size_9, out payload_length_9);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -930,7 +930,7 @@ namespace veltaVik
 
                     device.new_params.bFIR_onDevice = true;
                     byte[] tmp_payload_cm2 = null; int tmp_payload_size_cm2 = 0; int payload_length_cm2 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm2, ref tmp_payload_size_cm2, ref payload_length_cm2);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm2, ref tmp_payload_size_cm2, ref payload_length_cm2);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm2, tmp_payload_size_cm2, payload_length_cm2, device.IDaddr,
                                         new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                         -1, -1, DevicePauseStreaming.NO, 5000);
@@ -966,7 +966,7 @@ namespace veltaVik
                     idx_lv = device.NumLiveMem;
 
                     byte[] tmp_payload_11 = null; int tmp_payload_size_11 = 0; int payload_length_11 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -976,7 +976,7 @@ namespace veltaVik
                 case SendAllParamsState.HWPresetGainIn_InitLoop:
                 {
                     byte[] tmp_payload_cm = null; int tmp_payload_size_cm = 0; int payload_length_cm = 0;
-                    MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, ref tmp_payload_cm, ref tmp_payload_size_cm, ref payload_length_cm);
+                    MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, out tmp_payload_cm, out tmp_payload_size_cm, out payload_length_cm);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm, tmp_payload_size_cm, payload_length_cm, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1067,7 +1067,7 @@ namespace veltaVik
 
                         byte[] tmp_payload_10 = null; int tmp_payload_size_10 = 0; int payload_length_10 = 0;
                         MsgFactory.Create_SendGainDelay(device.Protocol, tmp_chID_10, bUseCh.Length, linearGain_10, true, 0,
-                                                        ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
+                                                        out tmp_payload_10, out tmp_payload_size_10, out payload_length_10);
                         
                         bSkipSetGainIn = false;
                         if (tmp_modCh_10 != 0) tmp_dsp_10 = -1;
@@ -1091,7 +1091,7 @@ namespace veltaVik
                     MsgFactory.Create_SendSaveHWPreset(device.Protocol, device.FWRevision,
                                                        hwpreset_curr_sel, null,
                                                        null, null, null, outID_14, null, null, null,
-                                                       ref tmp_payload_14, ref tmp_payload_size_14, ref payload_length_14);
+                                                       out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1136,7 +1136,7 @@ namespace veltaVik
                     }
 
                     byte[] tmp_payload_cm3 = null; int tmp_payload_size_cm3 = 0; int payload_length_cm3 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm3, ref tmp_payload_size_cm3, ref payload_length_cm3);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm3, ref tmp_payload_size_cm3, ref payload_length_cm3);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm3, tmp_payload_size_cm3, payload_length_cm3, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1228,7 +1228,7 @@ namespace veltaVik
 
                     idx_lv = device.NumLiveMem;
                     byte[] tmp_payload_10 = null; int tmp_payload_size_10 = 0; int payload_length_10 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1254,7 +1254,7 @@ namespace veltaVik
                     MsgFactory.Create_SendSaveHWPreset(device.Protocol, device.FWRevision,
                                                        hwpreset_curr_sel, null,
                                                        null, null, null, null, outID_14, null, null,
-                                                       ref tmp_payload_14, ref tmp_payload_size_14, ref payload_length_14);
+                                                       out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1282,7 +1282,7 @@ namespace veltaVik
                     hwpreset_curr_sel = new int[8];
                     byte[] tmp_payload_12 = null; int tmp_payload_size_12 = 0; int payload_length_12 = 0;
                     idx_lv = nucore.CurrLiveAudio;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, idx_lv, idx_lv, ref tmp_payload_12, ref tmp_payload_size_12, ref payload_length_12);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, idx_lv, idx_lv, ref tmp_payload_12, ref tmp_payload_size_12, ref payload_length_12);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_12, tmp_payload_size_12, payload_length_12, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1317,7 +1317,7 @@ namespace veltaVik
                     idx_lv = device.NumLiveMem;
 
                     byte[] tmp_payload_13 = null; int tmp_payload_size_13 = 0; int payload_length_13 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_13, ref tmp_payload_size_13, ref payload_length_13);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_13, ref tmp_payload_size_13, ref payload_length_13);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_13, tmp_payload_size_13, payload_length_13, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1335,7 +1335,7 @@ namespace veltaVik
                     if (param_14 != null)
                     {
                         byte[] tmp_payload_14 = null; int tmp_payload_size_14 = 0; int payload_length_14 = 0; 
-                        MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_14, CommonDef.NUMCHDSP_MAX, param_14, ref tmp_payload_14, ref tmp_payload_size_14, ref payload_length_14);
+                        MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_14, CommonDef.NUMCHDSP_MAX, param_14, out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
 
                         if (tmp_modCh_14 != 0) tmp_dsp_14 = -1;
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
@@ -1373,7 +1373,7 @@ namespace veltaVik
                     MsgFactory.Create_SendSaveHWPreset(device.Protocol, device.FWRevision,
                                                        hwpreset_curr_sel, outID_16,
                                                        null, null, null, null, null, null, null,
-                                                       ref tmp_payload_16, ref tmp_payload_size_16, ref payload_length_16);
+                                                       out tmp_payload_16, out tmp_payload_size_16, out payload_length_16);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_16, tmp_payload_size_16, payload_length_16, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);
@@ -1412,7 +1412,7 @@ namespace veltaVik
                     }
 
                     byte[] tmp_payload_cm4 = null; int tmp_payload_size_cm4 = 0; int payload_length_cm4 = 0;
-                    CommonMsgManager.MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm4, ref tmp_payload_size_cm4, ref payload_length_cm4);
+                    MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm4, ref tmp_payload_size_cm4, ref payload_length_cm4);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm4, tmp_payload_size_cm4, payload_length_cm4, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.NO, 5000);

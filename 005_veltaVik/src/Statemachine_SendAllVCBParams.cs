@@ -161,7 +161,7 @@ namespace veltaVik
 					int paylen = 0;
 					PayloadVerMan ver = PayloadVerMan.STD_NO_VER;
 
-					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, ref msg, ref arraylen, ref paylen, ref ver);
+					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, out msg, out arraylen, out paylen, out ver);
 					nucore.EnqueueMsg(device, opcode, ver, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
@@ -181,7 +181,7 @@ namespace veltaVik
 														device.GetLimiterAlignment(),
 														device.GetHWLimiterAlignment(),
 														device.GetSourcesGeneralSettings(),
-														ref buff_msg, ref buff_len, ref pay_len);
+														out buff_msg, out buff_len, out pay_len);
 					nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, buff_msg, buff_len, pay_len,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CommonDefLibrary;
 using Shared;
-using CommonMsgManager;
 using veltaVik.DataBlocks;
 using NUCoreCommunication;
 
@@ -676,7 +675,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
-                        MsgFactory.Create_GetOutModuleExternalChange(device.FWRevision, device.count_msg, idx_ch, ref data, ref data_len, ref _len, ref verPayload);
+                        MsgFactory.Create_GetOutModuleExternalChange(device.FWRevision, device.count_msg, idx_ch, out data, out data_len, out _len, out verPayload);
                         nucore.EnqueueMsg(device, opcode, verPayload, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), idx_lv);
                     }
                     break;
@@ -784,7 +783,7 @@ namespace veltaVik.DataManager.StateMachine
                         if (rcvd != null && len != 0)
                         {
                             bool bTmp = false;
-                            MsgParser.Parse_GetAsteriskPotSel(device.FWRevision, rcvd, len, device.extHWctr.curr_asterisk_pos, ref device.extHWctr.volume_onCB, ref bTmp);
+                            MsgParser.Parse_GetAsteriskPotSel(device.FWRevision, rcvd, len, device.extHWctr.curr_asterisk_pos, ref device.extHWctr.volume_onCB, ref bTmp, null);
                         }
 
                         // jump if condition do-met
@@ -837,7 +836,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
-                            MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.INEQ, false, idx_lv, idx_ch, ref data, ref data_len, ref _len, ref verPayload);
+                            MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.INEQ, false, idx_lv, idx_ch, out data, out data_len, out _len, out verPayload);
                             nucore.EnqueueMsg(
                                 device, opcode, verPayload, data, data_len, _len, device.IDaddr,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
@@ -1392,7 +1391,7 @@ namespace veltaVik.DataManager.StateMachine
                             // 2. 'curr_mem' was mistyped as 'curr_preset_id'
                             byte[] data = null;
                             int data_len = 0, _len = 0;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref data, ref data_len, ref _len);  // #small_packet
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref data, ref data_len, ref _len);  // #small_packet
                             nucore.EnqueueMsg(
                                 device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, 
                                 new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1404,7 +1403,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, bSetAll: true, bSaveCurr: false, ref data, ref data_len, ref _len);  // #small_packet
+                        MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, out data, out data_len, out _len);  // #small_packet
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                     }
                     break;
@@ -1542,7 +1541,7 @@ namespace veltaVik.DataManager.StateMachine
                         // Restore current value
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref data, ref data_len, ref _len);    // #small_packet
+                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref data, ref data_len, ref _len);    // #small_packet
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg));
                     }
                     break;

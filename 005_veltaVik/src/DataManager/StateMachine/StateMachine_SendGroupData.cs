@@ -249,7 +249,7 @@ namespace veltaVik.DataManager.StateMachine
 	                    byte[] arr = null;
 	                    int len2 = 0;
 	                    int cnt2 = 0;
-                        MsgFactory.Create_SendGroupLabel(this.device.Protocol, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].label, ref arr, ref len2, ref cnt2);
+                        MsgFactory.Create_SendGroupLabel(this.device.Protocol, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].label, out arr, out len2, out cnt2);
 
                         this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
@@ -263,7 +263,7 @@ namespace veltaVik.DataManager.StateMachine
 	                    int cnt2 = 0;
                         PayloadVerMan payload_ver = PayloadVerMan.None;
 
-	                    MsgFactory.Create_SendGroupParamsEnable(device.Protocol, device.FWRevision, device.count_msg, false, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].color, curr_params, ref arr, ref len2, ref cnt2, ref payload_ver);
+	                    MsgFactory.Create_SendGroupParamsEnable(device.Protocol, device.FWRevision, device.count_msg, false, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].color, curr_params, out arr, out len2, out cnt2, out payload_ver);
                         nucore.EnqueueMsg(device, opcode, payload_ver, arr, len2, cnt2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false));
                     }
                     break;
@@ -272,7 +272,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] arr = null;
                         int len2 = 0;
                         int cnt2 = 0;
-                        MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, curr_params.group_delay.delay_time, false, ref arr, ref len2, ref cnt2);
+                        MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, curr_params.group_delay.delay_time, false, out arr, out len2, out cnt2);
 
                         this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
@@ -290,7 +290,7 @@ namespace veltaVik.DataManager.StateMachine
                         if (this.curr_params.group_gain.bPhaseInv)
                             gain = gain * (-1.0);
 
-                        MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, gain, true, ref arr, ref len2, ref cnt2);
+                        MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, gain, true, out arr, out len2, out cnt2);
 
                         this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
@@ -300,7 +300,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] arr = null;
                         int len2 = 0;
                         int cnt2 = 0;
-                        MsgFactory.Create_SendGroupEQ(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, idx_iBand, curr_params.group_peq[idx_iBand], ref arr, ref len2, ref cnt2);
+                        MsgFactory.Create_SendGroupEQ(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, idx_iBand, curr_params.group_peq[idx_iBand], out arr, out len2, out cnt2);
                         this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
                     break;

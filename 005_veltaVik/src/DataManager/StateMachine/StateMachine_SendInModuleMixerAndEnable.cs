@@ -74,7 +74,7 @@ namespace veltaVik.DataManager.StateMachine
                     if (bStopStreaming) {
                         byte[] ret;
                         int len, size;
-                        MsgFactoryWrap.Create_SetStopStreaming(device.Protocol, out ret, out len, out size);
+                        MsgFactory.Create_SetStopStreaming(device.Protocol, out ret, out len, out size);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.No, 5000u);
                         return;
                     }

@@ -68,7 +68,7 @@ namespace veltaVik.DataManager.StateMachine {
                     device.extHWctr.curr_pos[5] = 12;
                     byte[] payload3 = null;
                     int pay3_offset, pay3_count;
-                    MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, device.extHWctr.curr_pos, false, true, ref payload3, out pay3_offset, out pay3_count);
+                    MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, device.extHWctr.curr_pos, false, true, out payload3, out pay3_offset, out pay3_count);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload3, pay3_offset, pay3_count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NOTHING, 5000);
                     break;
 
@@ -85,7 +85,7 @@ namespace veltaVik.DataManager.StateMachine {
                     param_eq = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.OUTPUT_EQ) as EQChannelParams;
                     EQChannelParams saveData = null;
                     bool edited = false;
-                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.LOG_MAP), rcvd, len, ref param_eq, out saveData, out edited);
+                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.LOG_MAP), rcvd, len, ref param_eq, ref saveData, ref edited);
                     if(param_eq.peq5[0].gain != 0) {
                         param_eq.peq5[0].gain = 0;
                         bool[] isChSelected = new bool[device.NumModIn];

@@ -1106,9 +1106,9 @@ namespace veltaVik.DataManager.StateMachine
                 MsgFactory.Create_SendCurrSelHWPreset(device.Protocol,
                     hwpreset_curr_sel,
                     true, false,
-                    ref udp_packet,
-                    ref ini_byte_indx,
-                    ref num_byte_tx);
+                    out udp_packet,
+                    out ini_byte_indx,
+                    out num_byte_tx);
 
                 nucore.EnqueueMsg(device, opcode, PayloadVerMan.OP_NULL, udp_packet, ini_byte_indx,
                         num_byte_tx, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),

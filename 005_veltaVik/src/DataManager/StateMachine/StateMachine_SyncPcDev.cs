@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using CommonDefLibrary;
-using CommonMsgManager;
 using Shared;
 using veltaVik.DataBlocks;
 
@@ -410,10 +409,10 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
 
                             int dsplv = (init_data.dsplv == CommonDef.CURR_LIVE) ? idx_lv : init_data.dsplv;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
                                                     init_data.swlv,
                                                     dsplv,
-                                                    out msg, out length, out payload);
+                                                    ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -491,9 +490,9 @@ namespace veltaVik.DataManager.StateMachine
                                 byte[] msg = null;
                                 int length = 0, payload = 0;
                                 int dsplv = (init_data.dsplv == CommonDef.CURR_LIVE) ? idx_lv : init_data.dsplv;
-                                MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
+                                MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
                                                                     nucore.CurrLiveAudio, dsplv,
-                                                                    out msg, out length, out payload);
+                                                                    ref msg, ref length, ref payload);
 
                                 nucore.EnqueueMsg(device, opcode, 0,
                                                   msg, length, payload,
@@ -944,7 +943,7 @@ namespace veltaVik.DataManager.StateMachine
                         PayloadVerMan status = PayloadVerMan.VER_0_0_0;
                         MsgFactory.Create_SendOutputPinSettings(device.Protocol, device.FWRevision, device.count_msg,
                                                                 swlv, dsp_addr, ch, device.pin_output[swlv][ch], device.pin_amplifier[ch],
-                                                                out msg, out length, out payload, ref status);
+                                                                ref msg, ref length, ref payload, ref status);
                        
                         if (dsp_addr != 0)
                             ref_addr = -1;
@@ -988,7 +987,7 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
                             MsgFactory.Create_SendOutputCodecData(device.Protocol, device.FWRevision,
                                                                   swlv, dsp_addr, device.pin_output[swlv][ch].codec,
-                                                                  out msg, out length, out payload);
+                                                                  ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -1010,7 +1009,7 @@ namespace veltaVik.DataManager.StateMachine
                         int length = 0, payload = 0;
                         PayloadVerMan status = PayloadVerMan.VER_0_0_0;
                         MsgFactory.Create_SendOutputHWLimiter(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.pin_output[swlv][ch].ampl.limiter,
-                                                              out msg, out length, out payload, ref status);
+                                                              ref msg, ref length, ref payload, ref status);
 
                         nucore.EnqueueMsg(device, opcode, status,
                                           msg, length, payload,
@@ -1075,7 +1074,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg,
                                                                false, false, ch, dsp_addr, device.pin_amplifier[ch],
                                                                amp_mode,
-                                                               out msg, out length, out payload, ref status);
+                                                               ref msg, ref length, ref payload, ref status);
 
                         nucore.EnqueueMsg(device, opcode, status,
                                           msg, length, payload,
@@ -1131,7 +1130,7 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
                             MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr,
                                                               device.devinfo.Name.ToCharArray(),
-                                                              out msg, out length, out payload);
+                                                              ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -1159,7 +1158,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SetVirtualCB_ExtraData(device.count_msg, device.extHWctr.bUserSetNeutral, device.extHWctr.subsat_balance, out msg, out length, out payload);
+                            MsgFactory.Create_SetVirtualCB_ExtraData(device.count_msg, device.extHWctr.bUserSetNeutral, device.extHWctr.subsat_balance, ref msg, ref length, ref payload);
                             nucore.EnqueueMsg(device, opcode, 0,
                                             msg, length, payload,
                                             device.IDaddr,
@@ -1178,7 +1177,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SetVirtualCB_Flag(device.count_msg, device.extHWctr.bSys_wXLR, out msg, out length, out payload);
+                            MsgFactory.Create_SetVirtualCB_Flag(device.count_msg, device.extHWctr.bSys_wXLR, ref msg, ref length, ref payload);
                             nucore.EnqueueMsg(device, opcode, 0,
                                             msg, length, payload,
                                             device.IDaddr,
@@ -1197,7 +1196,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SetVirtualCB_Volume(device.count_msg, device.extHWctr.volume_device, device.extHWctr.volume_group, out msg, out length, out payload);
+                            MsgFactory.Create_SetVirtualCB_Volume(device.count_msg, device.extHWctr.volume_device, device.extHWctr.volume_group, ref msg, ref length, ref payload);
                             nucore.EnqueueMsg(device, opcode, 0,
                                             msg, length, payload,
                                             device.IDaddr,
@@ -1227,7 +1226,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] msg = null;
                             int length = 0, payload = 0;
                             ushort configID = Utility.ConfigID_Date2Value(device.configID_date);
-                            MsgFactory.Create_SetConfigDataID(device.count_msg, configID, out msg, out length, out payload);
+                            MsgFactory.Create_SetConfigDataID(device.count_msg, configID, ref msg, ref length, ref payload);
                             nucore.EnqueueMsg(device, opcode, 0,
                                             msg, length, payload,
                                             device.IDaddr,
@@ -1323,7 +1322,7 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
                             PayloadVerMan status = PayloadVerMan.VER_0_0_0;
                             MsgFactory.Create_SendGPIOParams(device.Protocol, device.FWRevision, device.count_msg, idx_ch, idx_i, device.gpio.pin[idx_ch],
-                                                            out msg, out length, out payload, ref status);
+                                                            out msg, out length, out payload, out status);
 
                             nucore.EnqueueMsg(device, opcode, status,
                                               msg, length, payload,
@@ -1479,9 +1478,9 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] msg = null;
                             int length = 0, payload = 0;
                             int dsplv = (init_data.dsplv == CommonDef.CURR_LIVE) ? idx_lv : init_data.dsplv;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
                                                                     nucore.CurrLiveAudio, dsplv,
-                                                                    out msg, out length, out payload);
+                                                                    ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -1669,7 +1668,7 @@ namespace veltaVik.DataManager.StateMachine
                                                               is_mod_byp, solo, device.module_output[swlv][ch],
                                                               maskban, maskchmode,
                                                               linkblocks, hiddenblocks, hiddenblocks_inInstance, shownblocks_inOverview,
-                                                              out msg, out length, out payload, ref status);
+                                                              out msg, out length, out payload, out status);
 
                         if (dsp_addr != 0 && init_data.mode != SyncDevPCMode.SYNCDEV_PC_OUTMODULE)
                             ch_ref = -1;
@@ -1696,7 +1695,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SendSpeakerBlockParams(device.Protocol, device.FWRevision, tmpsel, tmpsel.Length, para, bshortmsg, out msg, out length, out payload );
+                            MsgFactory.Create_SendSpeakerBlockParams(device.Protocol, device.FWRevision, tmpsel, tmpsel.Length, para, bshortmsg, ref msg, ref length, ref payload );
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -1747,7 +1746,7 @@ namespace veltaVik.DataManager.StateMachine
                             if (par != null)
                                 temppar.Copy(par.bands[maskxo_mode], device.GetSampleRate(FSSRGet.FSSR_HWNBLK));
 
-                            MsgFactory.Create_SendXOVERFilter(device.Protocol, ch_pz, temppar, out msg, out length, out payload);
+                            MsgFactory.Create_SendXOVERFilter(device.Protocol, ch_pz, temppar, ref msg, ref length, ref payload);
                             if (pg == last_pg)
                                 pg = -1;
                             else
@@ -2614,9 +2613,9 @@ namespace veltaVik.DataManager.StateMachine
                         {   //live_dsp no need to set currlivemem again
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision,
                                                                     nucore.CurrLiveAudio, nucore.CurrLiveMem,
-                                                                    out msg, out length, out payload);
+                                                                    ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -2646,8 +2645,8 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv,
-                                                        out msg, out length, out payload);
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv,
+                                                        ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -3186,7 +3185,7 @@ namespace veltaVik.DataManager.StateMachine
                                     byte[] msg = null;
                                     int length = 0, payload = 0;
                                     MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_out_ch, xpar.bands[idx_iBand],
-                                                                      out msg, out length, out payload);
+                                                                      ref msg, ref length, ref payload);
 
                                     if (idx_out_ch != 0)
                                         ch_ref = -1;
@@ -3268,8 +3267,8 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactoryWrap.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem,
-                                                        out msg, out length, out payload);
+                            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem,
+                                                        ref msg, ref length, ref payload);
 
                             nucore.EnqueueMsg(device, opcode, 0,
                                               msg, length, payload,
@@ -3309,7 +3308,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        MsgFactory.Create_SetAsteriskCBPos(device.count_msg, device.extHWctr.bAsteriskOn, out msg, out length, out payload);
+                        MsgFactory.Create_SetAsteriskCBPos(device.count_msg, device.extHWctr.bAsteriskOn, ref msg, ref length, ref payload);
                         nucore.EnqueueMsg(device, opcode, 0,
                                             msg, length, payload,
                                             device.IDaddr,
@@ -3393,7 +3392,7 @@ namespace veltaVik.DataManager.StateMachine
                             if (para2.curr_eq == EQType.CUSTOM_N || para2.curr_eq == EQType.CUSTOM_M)
                             {
                                 MsgFactory.Create_SendEQCustom(device.Protocol, device.FWRevision, device.count_msg, tab, tmpsel, ch_ref, para2.customeq,
-                                                               out msg, out length, out payload, out status);
+                                                               ref msg, ref length, ref payload, ref status);
                             }
                             else
                             {

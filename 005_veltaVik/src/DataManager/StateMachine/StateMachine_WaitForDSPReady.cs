@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using Shared;
 using CommonDefLibrary;
 using CommonMsg;
-using MsgFactory;
 
 namespace veltaVik.DataManager.StateMachine
 {
