@@ -7,7 +7,7 @@ using Shared;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Design;
 
-namespace veltaVik.UCCollection
+namespace Shared
 {
     public class CollapsibleLogEntry : LogEntry
     {
@@ -15,14 +15,14 @@ namespace veltaVik.UCCollection
     }
 
     /// <summary>
-    /// EventsView.xaml에 대한 상호 작용 논리
+    /// SWEventsView.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class EventsView : UserControl
+    public partial class SWEventsView : UserControl
     {
         private int index;
         public ObservableCollection<LogEntry> LogEntries { get; set; }
 
-        public EventsView()
+        public SWEventsView()
         {
             InitializeComponent();
 
