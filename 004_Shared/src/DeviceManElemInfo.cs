@@ -156,47 +156,47 @@ namespace Shared
         {
             FWVerString = info.version.Major.ToString() + "." + info.version.Minor.ToString() + "." + info.version.Build.ToString() + "." + info.version.Revision.ToString();
             fwtype = string.Empty;
-            // A type with no case here leaves fwtype empty. NOS_SOLNEREX uses the same label as
+            // A type with no case here leaves fwtype empty. NOSwFIRIN uses the same label as
             // NOS.
-            switch ((SYSTEM_TYPE)info.type)
+            switch ((CommonDefLibrary.FWType)info.type)
             {
-                case SYSTEM_TYPE.Invalid: // FW進入NOPROCの場合FWInfoを取れないのでInvalid
+                case CommonDefLibrary.FWType.NoProc: // FW進入NOPROCの場合FWInfoを取れないのでInvalid
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_NOPROC);
                     break;
-                case SYSTEM_TYPE.Rescue:
+                case CommonDefLibrary.FWType.Bootloader:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_RESCUE);
                     break;
-                case SYSTEM_TYPE.NOS:
+                case CommonDefLibrary.FWType.NOS:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_NOS);
                     break;
-                case SYSTEM_TYPE.NMA:
+                case CommonDefLibrary.FWType.NMA:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_NMA);
                     break;
-                case SYSTEM_TYPE.ANC:
+                case CommonDefLibrary.FWType.ANC:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_ANC);
                     break;
-                case SYSTEM_TYPE.BTAUDIO:
+                case CommonDefLibrary.FWType.BTAudio:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_BTAUDIO);
                     break;
-                case SYSTEM_TYPE.AUDIO3D:
+                case CommonDefLibrary.FWType.Audio3D:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_AUDIO3D);
                     break;
-                case SYSTEM_TYPE.ARCH:
+                case CommonDefLibrary.FWType.Arch:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_ARCH);
                     break;
-                case SYSTEM_TYPE.SOLNEREX_SPK:
+                case CommonDefLibrary.FWType.SOLNEREX_Spk:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_SOLNEREX_SPK);
                     break;
-                case SYSTEM_TYPE.SOLNEREX_SUB:
+                case CommonDefLibrary.FWType.SOLNEREX_Sub:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_SOLNEREX_SUB);
                     break;
-                case SYSTEM_TYPE.NOS_SOLNEREX:
+                case CommonDefLibrary.FWType.NOSwFIRIN:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_NOS);
                     break;
-                case SYSTEM_TYPE.SOLNEREX_SPK_ADV:
+                case CommonDefLibrary.FWType.SOLNEREX_Spk_Adv:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_SOLNEREX_SPK_ADV);
                     break;
-                case SYSTEM_TYPE.SOLNEREX_SUB_ADV:
+                case CommonDefLibrary.FWType.SOLNEREX_Sub_Adv:
                     fwtype = LanguageManager.Instance.GetLabel(LabelID.FWTYPE_SOLNEREX_SUB_ADV);
                     break;
             }

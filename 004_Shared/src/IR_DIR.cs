@@ -1,0 +1,8 @@
+namespace Shared
+{
+    // direction: 0=rx 1=tx (GainChannelParams)
+    public enum IR_DIR
+    {
+        RX = 0
+    }
+}

@@ -1,0 +1,10 @@
+namespace Shared
+{
+    public enum OpManagerState
+    {
+        Ready,
+        RUN,
+        COMPLETED,
+        INTERRUPTED
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model
+{
+    public enum TxRx
+    {
+        SEND
+    }
+}
