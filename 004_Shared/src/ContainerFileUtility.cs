@@ -150,6 +150,7 @@ namespace Shared
             {
                 byte[] file_data = new byte[all_section_len];
                 int heap_offset = 4;
+                Array.Copy(BitConverter.GetBytes(counter), 0, file_data, 0, 4);
 
                 for (int i = 0; i < counter; i++)
                 {
