@@ -243,7 +243,7 @@ namespace Shared
 				}
 				color = "#8C8C8C";
 			}
-			else if (gender == DeviceGender.VirtualDev) {
+			else if (gender == DeviceGender.Virtual) {
 				icon = DeviceStateIcon.Virtual;
 				color = "#EE7730";
 			}

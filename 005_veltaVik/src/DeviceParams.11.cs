@@ -67,9 +67,9 @@ namespace veltaVik
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.S2S_ERR;
 
             // Don't manage msg for DM064/DM128
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
 
@@ -95,9 +95,9 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_InitSync(LiveMemParams[] livemem, int curr_live)
         {
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return CommonDefLibrary.ErrorLog.NO_ERR;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return CommonDefLibrary.ErrorLog.NO_ERR;
 
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
@@ -133,9 +133,9 @@ namespace veltaVik
         {
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
            
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
             if (nucore.admin.DisableAsync)
@@ -375,9 +375,9 @@ namespace veltaVik
         {
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
 
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
             // Verify if user can use this funciton
@@ -402,9 +402,9 @@ namespace veltaVik
         {
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
 
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
             // Verify if user can use this funciton
@@ -436,9 +436,9 @@ namespace veltaVik
             if (devinfo == null)
                 return err;
 
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
             uint eventN = bPostEvent ? 0x8041u : 0x8034u;
@@ -460,9 +460,9 @@ namespace veltaVik
         
         public CommonDefLibrary.ErrorLog DevMsg_GetFIRFIlterCustom_Req(CommonDefLibrary.ApplicationTab tab, int lv, int ch, int iPkg, uint sm_opcode)
         {
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return CommonDefLibrary.ErrorLog.NO_ERR;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return CommonDefLibrary.ErrorLog.NO_ERR;
 
             int lvMod = 0, chMod = ch;
@@ -494,7 +494,7 @@ namespace veltaVik
         {
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
 
-            int sample_rate = GetSampleRate((FSSRGet)((int)FSSRGet.CUSTOM));
+            int sample_rate = GetSampleRate((FSSRGet)((int)FSSRGet.RealVal));
             
             FIRChannelParams firstagefir = null;
             FIRChannelParams firsecondagefir = null;
@@ -570,9 +570,9 @@ namespace veltaVik
                 copyLiveOff = CopyLiveOnHWPreset(tab, lv, vch);
       
             
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
 
@@ -652,9 +652,9 @@ namespace veltaVik
             if (nucore.MainWin.IsHWPresetAutoSave)
                 copyLiveOff = CopyLiveOnHWPreset(tab, lv, vch);
      
-            if (devinfo.Gender == Shared.DeviceGender.DM064)
+            if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
-            if (devinfo.Gender == Shared.DeviceGender.DM128)
+            if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
                 return err;
 
 

@@ -16,10 +16,10 @@ namespace veltaVik
 		public ErrorLog DevMsg_SendAudioSettings(bool bRestartStreaming, uint sm_opcode = 0)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             int lv = nucore.CurrLiveMem;
@@ -29,8 +29,8 @@ namespace veltaVik
                 false, devinfo.audio_settings, genparams.bFIRAlign, genparams.bLimAlign, genparams.bLimHWAlign, genparams.source,
                 out dst, out dstoffset, out dstsize);
             nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
-                -1, lv, bRestartStreaming ? DevicePauseStreaming.PAUSE_NOSTREAMING : DevicePauseStreaming.NONE);
-            nucore.logman.Log(32800u, SN, 0, 0, 0, 0, GetSampleRate(FSSRGet.LIVE), GetFrameSize(FSSRGet.LIVE));
+                -1, lv, bRestartStreaming ? DevicePauseStreaming.Pause : DevicePauseStreaming.Nope);
+            nucore.logman.Log(32800u, SN, 0, 0, 0, 0, GetSampleRate(FSSRGet.RealVal), GetFrameSize(FSSRGet.RealVal));
 
             SetUnfinalized(false);
 
@@ -40,10 +40,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendSWLog(int logid, int err, int wParam)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (FWRevision < CommonDef.GetFWRevChange(RevChange.SWLOGonDEVICE))
@@ -60,10 +60,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendPerceptPhEQ(int lv, bool[] vch, int iBand, ApplicationTab tab, bool forLFE, PerceptChannelParams param)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.WIZARDATMOS_phase2))
@@ -116,10 +116,10 @@ namespace veltaVik
             if (nucore.MainWin.IsHWPresetAutoSave)
                 copyOnHW = CopyLiveOnHWPreset(tab, lv, vch);
 
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (IsReal && tab == ApplicationTab.EQUALIZER_INPUT2 && FWRevision < CommonDef.GetFWRevChange(RevChange.EQIN2))
@@ -183,10 +183,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendInModuleMixerAndEnable_deprecated(int lv, int ch, MixerChannelParams param, bool[] bypass, uint sm_opcode = 0)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (ch >= NumModIn)
@@ -231,10 +231,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendInModuleMixerVal(int lv, int ch, MixerMap map)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (ch >= NumModIn)
@@ -259,10 +259,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendCurrentInModuleSettings(int lv, int ch, uint sm_opcode = 0)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (mixer == null)
@@ -336,10 +336,10 @@ namespace veltaVik
         }
         private ErrorLog DevMsg_SendCurrentOutModuleSettings(int lv, bool bPauseStreaming, uint sm_opcode = 0)
         {
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ErrorLog.NOERR;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NOERR;
 
             ErrorLog ret = ErrorLog.NOERR;
@@ -370,7 +370,7 @@ namespace veltaVik
                 if (ret == ErrorLog.NOERR)
                 {
                     nucore.EnqueueMsg(this, (dsp == num_split - 1) ? sm_opcode : 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
-                        dsp, lv, bPauseStreaming ? DevicePauseStreaming.PAUSE : DevicePauseStreaming.NONE);
+                        dsp, lv, bPauseStreaming ? DevicePauseStreaming.Pause : DevicePauseStreaming.Nope);
                     SetUnfinalized(false);
                 }
             }
@@ -382,10 +382,10 @@ namespace veltaVik
         public ErrorLog DevMsg_EnableAsyncComm(bool bEnableAsync, uint sm_opcode = 0)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             if (devinfo.fwInfo.version.Revision < CommonDef.GetFWRevChange(RevChange.ASYNCMSG))
@@ -413,10 +413,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupLabel(int idx_group, string label)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             AsyncModeMan asm = new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false);
@@ -434,10 +434,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupEQ(int lv, int idx_group, int iBand, PEQFilterParams param)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             AsyncModeMan asm = new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false);
@@ -456,10 +456,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupGain(int lv, int idx_group, GainChannelParams param)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             AsyncModeMan asm = new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false);
@@ -481,10 +481,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupDelay(int lv, int idx_group, double val)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             AsyncModeMan asm = new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false);
@@ -503,10 +503,10 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupParamsEnable(int lv, int idx_group, GroupPresetParams param)
         {
             ErrorLog ret = ErrorLog.NOERR;
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ret;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
             AsyncModeMan asm = new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false);
@@ -526,17 +526,17 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendGroupSettings(int swlv, int dsplv, int ch, List<GroupParams> group_paramslist, uint sm_opcode = 0, int sm_retstate = 0)
         {
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ErrorLog.NOERR;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NOERR;
 
             ErrorLog ret = ErrorLog.NOERR;
             object[] obj = new object[CommonDef.NUMDEVGROUP_MAX];
             CreateGroupList(swlv, ch, obj, (group_paramslist == null) ? nucore.GroupsList : group_paramslist);
 
-            DevicePauseStreaming pause = (FWType == FWType.FWDEMO_BD8_6CH) ? DevicePauseStreaming.PAUSE : DevicePauseStreaming.NONE;
+            DevicePauseStreaming pause = (FWType == FWType.FWDEMO_BD8_6CH) ? DevicePauseStreaming.Pause : DevicePauseStreaming.Nope;
 
             int dsp = ch / CommonDef.NUMCHDSP_MAX;
             int i = ch % CommonDef.NUMCHDSP_MAX;
@@ -554,10 +554,10 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendFreezeDisplay(bool bFreeze, uint sm_opcode = 0)
         {
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ErrorLog.NOERR;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NOERR;
 
             ErrorLog ret = ErrorLog.NOERR;
@@ -582,10 +582,10 @@ namespace veltaVik
                 b.LoadHWPreset(nucore.CurrLiveMem, -1, param.curr_pos);
             }
             
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ErrorLog.NOERR;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NOERR;
             byte[] dst;
             int dstoffset;
@@ -604,10 +604,10 @@ namespace veltaVik
             if (ID != null)
                 devinfo.preset_info[pr].id = (uint)ID;
             
-            if (Gender == DeviceGender.NONE)
+            if (Gender == DeviceGender.Virtual)
                 return ErrorLog.NOERR;
 
-            if (Gender == DeviceGender.SIMULATORLARGE)
+            if (Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NOERR;
 
             byte[] dst; int dstoffset, dstsize;

@@ -28,10 +28,10 @@ namespace veltaVik
             nucore.MainWin.UpdateDataTable(this, ApplicationTab.None, -1, false);
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             ErrorLog ret = ErrorLog.OK;
             byte[] msgArray = null;
@@ -49,10 +49,10 @@ namespace veltaVik
             devinfo.man_prodID = model;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
       
             return StateMachine_SetManufacturerModel_Init(devinfo.man_prodID, 0, 0, null);
             
@@ -64,10 +64,10 @@ namespace veltaVik
             extHWctr.subsat_balance = balance;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             ErrorLog ret = ErrorLog.OK;
             byte[] msgArray = null;
@@ -84,10 +84,10 @@ namespace veltaVik
         {
             extHWctr.bSys_wXLR = bSys_wXLR;
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             ErrorLog ret = ErrorLog.OK;
             byte[] msgArray = null;
@@ -106,10 +106,10 @@ namespace veltaVik
             extHWctr.volume_group = vol_group;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             ErrorLog ret = ErrorLog.OK;
             byte[] msgArray = null;
@@ -127,10 +127,10 @@ namespace veltaVik
             if (xo_ch < 0) return ErrorLog.INVALID_CHANNEL;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE)
+            if (devinfo.Gender == DeviceGender.Virtual)
                 return ErrorLog.OK;
 
             ErrorLog ret = ErrorLog.HIGH_LEDEL_SECTION;
@@ -196,10 +196,10 @@ namespace veltaVik
             nucore.MainWin.UpdateGUI_onDeviceMasterGainChange();
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.SIMULATOR) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.OFFLINE)
+            if (devinfo.Gender == DeviceGender.Virtual)
                 return ErrorLog.OK;
 
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.DEVICEGAIN))
@@ -405,7 +405,7 @@ namespace veltaVik
 
         public FIRChannelParams GetNoDelayFIR(bool bOn, float val0)
         {
-            int fs = GetSampleRate(FSSRGet.CURRENT);
+            int fs = GetSampleRate(FSSRGet.RealVal);
             FIRChannelParams fir = new FIRChannelParams(0, fs);
 
             if (bOn)

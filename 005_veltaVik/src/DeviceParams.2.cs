@@ -118,10 +118,10 @@ namespace veltaVik
                     xover.GetOutMap(lv, 1).band_outch[1] = 3;
 
                     // xover filters of 4 channels
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
 
                     pin_output[lv][0].outmod = 0;
                     pin_output[lv][1].outmod = 1;
@@ -150,10 +150,10 @@ namespace veltaVik
                     xover.GetOutMap(lv, 0).band_outch[3] = 3;
 
                     // xover filters of 4 channels
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[2]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
-                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[3]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[1]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[2]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
+                    ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[3]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
 
                     pin_output[lv][0].outmod = 0;
                     pin_output[lv][1].outmod = 1;
@@ -199,13 +199,13 @@ namespace veltaVik
                 // xover filters of 3 channels
                 ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).freq2 = Defines.HEDDBASS_DEFAULT_CUTOFF;
                 ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).shape = FilterShape.LOWPASS;
-                ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
+                ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
                 ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).freq1 = Defines.HEDDBASS_DEFAULT_CUTOFF;
                 ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).shape = FilterShape.HIGHPASS;
-                ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
+                ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
                 ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).freq1 = Defines.HEDDBASS_DEFAULT_CUTOFF;
                 ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).shape = FilterShape.HIGHPASS;
-                ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.CURRLIVE_BLACKUP_DESIGN));
+                ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
 
                 pin_output[lv][0].outmod = 0;
                 pin_output[lv][1].outmod = 1;
@@ -239,7 +239,7 @@ namespace veltaVik
             string sn = System.String.Empty;
             Utility.CreateSNString(SN, ref sn, false);
             devinfo.Name = sn;
-            devinfo.Gender = DeviceGender.NOT_CONNECTED;
+            devinfo.Gender = DeviceGender.Inconsistent;
             devinfo.Inconsistent = InconsistentState.INCONSISTENT_MAX;
             if (sm_opcode == (uint)SM_Opcode.SM_DISCOVERY)
             {

@@ -37,7 +37,7 @@ namespace veltaVik
                 }
                 info += "\n\nModel: " + devinfo.boardInfo.model_name;
                 info += "\nIN-OUT: " + NumPinIn.ToString() + "-" + NumPinOut.ToString();
-                if (this.Gender == DeviceGender.PASSIVE || this.Gender == DeviceGender.ANALOGIO)
+                if (this.Gender == DeviceGender.Virtual || this.Gender == DeviceGender.AdminDevice)
                 {
                     if (nucore.admin.IsLoaded)
                     {
@@ -101,7 +101,7 @@ namespace veltaVik
                 }
                 else if (devinfo.comm_info.Mode == Shared.CommunicationMode.COM)
                 {
-                    if (this.Gender == DeviceGender.ANALOGIO)
+                    if (this.Gender == DeviceGender.AdminDevice)
                     {
                         info += "\n" + nucore.lang.GetLabel(LabelID.COM_COMM_INFO_I_WITH_ERROR_CHECK);
                     }
@@ -111,7 +111,7 @@ namespace veltaVik
                     }
                 }
 
-                if (this.Gender == DeviceGender.USBAUDIO)
+                if (this.Gender == DeviceGender.Real)
                 {
                     string tp = string.Empty;
                     double tmp = 0;
@@ -213,7 +213,7 @@ namespace veltaVik
             {
                 if (nucore.admin.IsLoaded && nucore.admin.MaxFreqwSR)
                 {
-                    return this.GetSampleRate(FSSRGet.FORDSP) / 2d;
+                    return this.GetSampleRate(FSSRGet.RealVal) / 2d;
                 }
                 else
                 {
@@ -227,7 +227,7 @@ namespace veltaVik
             {
                 if (nucore.admin.IsLoaded && nucore.admin.MaxFreqwSR)
                 {
-                    return this.GetSampleRate(FSSRGet.FORDSP) / 2d;
+                    return this.GetSampleRate(FSSRGet.RealVal) / 2d;
                 }
                 else
                 {
@@ -496,9 +496,9 @@ namespace veltaVik
             {
                 return 0;
             }
-            if (type == FSSRGet.FORDSP)
+            if (type == FSSRGet.RealVal)
             {
-                if (devinfo != null && devinfo.audio_settings.bSRDante && this.Gender == DeviceGender.USBAUDIO)
+                if (devinfo != null && devinfo.audio_settings.bSRDante && this.Gender == DeviceGender.Real)
                 {
                     return devinfo.state.dante_sample_rate;
                 }
@@ -511,7 +511,7 @@ namespace veltaVik
         }
         public int GetFrameSize(FSSRGet type)
         {
-            if (type == FSSRGet.FORDSP)
+            if (type == FSSRGet.RealVal)
             {
                 return Shared.Utility.FSenum2FSval(this.devinfo.audio_settings.FrameSize);
             }

@@ -312,7 +312,7 @@ namespace veltaVik
                 //init
                 for (int k = 0; k < numbands; k++)
                 {
-                    xo_params[k] = new XOVERChannelParams(this.GetSampleRate(FSSRGet.ACTUAL_OR_CURRENT), this.NumModIn, this.NumModOut, null, null, false);
+                    xo_params[k] = new XOVERChannelParams(this.GetSampleRate(FSSRGet.RealVal), this.NumModIn, this.NumModOut, null, null, false);
 
                     if (k < xoinMap[iMem].Length)
                         xo_params[k].in_map.Copy(xoinMap[iMem][k], false);
@@ -332,7 +332,7 @@ namespace veltaVik
                         GetXoOutChBand(iMem, i, ref xoch, ref xoband);
                     if (xoch >= 0 && xoch < numbands && xoband >= 0 && xoband < xo_params[xoch].bands.Length)
                     {
-                        xo_params[xoch].bands[xoband].Copy(xodsp[iMem][i], GetSampleRate(FSSRGet.ACTUAL_OR_CURRENT));
+                        xo_params[xoch].bands[xoband].Copy(xodsp[iMem][i], GetSampleRate(FSSRGet.RealVal));
 
                         xo_params[xoch].out_map.Copy(this.xover.GetOutMap(iMem, xoch));
 

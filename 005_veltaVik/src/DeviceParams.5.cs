@@ -276,7 +276,7 @@ namespace veltaVik
         {
             get
             {
-                if (devinfo == null) return DeviceGender.FAKE_DEVICE;
+                if (devinfo == null) return DeviceGender.Fake;
                 return devinfo.Gender;
             }
         }
@@ -294,7 +294,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.REAL_DEVICE && Gender != DeviceGender.DEMO_DEVICE)
+                if (Gender != DeviceGender.Real && Gender != DeviceGender.DemoDev)
                     return false;
                 return true;
             }
@@ -312,7 +312,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.VIRTUAL_DEVICE)
+                if (Gender != DeviceGender.Virtual)
                     return false;
                 return true;
             }
@@ -322,7 +322,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.FAKE_DEVICE)
+                if (Gender != DeviceGender.Fake)
                     return false;
                 return true;
             }
@@ -332,7 +332,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.ADMIN_DEVICE)
+                if (Gender != DeviceGender.AdminDevice)
                     return false;
                 return true;
             }
@@ -342,7 +342,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.DEMO_DEVICE)
+                if (Gender != DeviceGender.DemoDev)
                     return false;
                 return true;
             }
@@ -352,8 +352,8 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.REAL_DEVICE &&
-                    !(Gender == DeviceGender.INCOMPATIBLE_DEVICE && Inconsistent == InconsistentState.FAST_DEV)
+                if (Gender != DeviceGender.Real &&
+                    !(Gender == DeviceGender.Inconsistent && Inconsistent == InconsistentState.FAST_DEV)
                     )
                     return false;
                 return true;
@@ -364,7 +364,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.FAST_DEV)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.FAST_DEV)
                     return false;
                 return true;
             }
@@ -394,7 +394,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE)
+                if (Gender != DeviceGender.Inconsistent)
                     return false;
                 return true;
             }
@@ -404,8 +404,8 @@ namespace veltaVik
         {
             get
             {
-                return Gender == DeviceGender.VIRTUAL_DEVICE ||
-                        Gender == DeviceGender.ADMIN_DEVICE ||
+                return Gender == DeviceGender.Virtual ||
+                        Gender == DeviceGender.AdminDevice ||
                         devinfo.IsSync;
             }
         }
@@ -419,7 +419,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.CHECK_VALIDITY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.CHECK_VALIDITY)
                     if (FWType != FWType.FWTYPE_NULL)
                         return false;
                 return true;
@@ -430,7 +430,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || (Inconsistent != InconsistentState.UPDATE_BOOT && Inconsistent != InconsistentState.UPDATE_FW))
+                if (Gender != DeviceGender.Inconsistent || (Inconsistent != InconsistentState.UPDATE_BOOT && Inconsistent != InconsistentState.UPDATE_FW))
                     return false;
                 return true;
             }
@@ -440,7 +440,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.STANDBY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.STANDBY)
                     return false;
                 return true;
             }
@@ -450,7 +450,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.BLACKLIST_WARNING)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.BLACKLIST_WARNING)
                     return false;
                 return true;
             }
@@ -460,7 +460,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.CONNECT_LOST)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.CONNECT_LOST)
                     return false;
                 return true;
             }
@@ -511,7 +511,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.INCOMPATIBLE_DEVICE || Inconsistent != InconsistentState.DEVICE_BUSY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.DEVICE_BUSY)
                     return false;
                 return true;
             }
@@ -760,7 +760,7 @@ namespace veltaVik
                         EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eEQ) as EQChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.DSP), GetEQType(lv, ch, ApplicationTab.eEQ));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eEQ));
                             b = true;
                         }
                     }
@@ -770,7 +770,7 @@ namespace veltaVik
                         EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eNotch) as EQChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.DSP), GetEQType(lv, ch, ApplicationTab.eNotch));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eNotch));
                             b = true;
                         }
                     }
@@ -782,7 +782,7 @@ namespace veltaVik
                         FIRChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eFIR) as FIRChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.DSP), GetFIRLimit(ApplicationTab.eFIR));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetFIRLimit(ApplicationTab.eFIR));
                             b = true;
                         }
                     }
@@ -794,7 +794,7 @@ namespace veltaVik
                         XOVERChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eXover) as XOVERChannelParams;
                         if (p2 != null && xcp != null)
                         {
-                            p2.Copy(xcp, false, false, -1, GetSampleRate(FSSRGet.DSP));
+                            p2.Copy(xcp, false, false, -1, GetSampleRate(FSSRGet.RealVal));
                             b = true;
                         }
                     }

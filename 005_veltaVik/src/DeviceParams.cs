@@ -189,7 +189,7 @@ namespace veltaVik
 
                 // Module bypass defaults apply only when the gender is known. A device of Unknown
                 // gender gets its pins reset but keeps the bypass state its blocks already have.
-                if (devinfo.Gender != DeviceGender.Unknown)
+                if (devinfo.Gender != DeviceGender.Fake)
                 {
                     // Input chain default: delay, both EQs and FIR are bypassed, while gain and
                     // mixer pass signal. Any block that is null is skipped.
@@ -373,7 +373,7 @@ namespace veltaVik
                 devinfo.audio_settings.standby.tostandby_time = 1800.0;
                 // The sample rate is read once before the loop and reused for every memory's EQ
                 // design.
-                double fs_value = GetSampleRate(FSSRGet.FS);
+                double fs_value = GetSampleRate(FSSRGet.RealVal);
 
                 for (int i2 = 0; i2 < NumLiveMem; i2++)
                 {
@@ -548,7 +548,7 @@ namespace veltaVik
             devinfo.Gender = _gender;
             // IsSync is true only for NoComm and StandbyPairNoComm. bWaitFirstSync is always its
             // opposite, so every gender that communicates starts out waiting for its first sync.
-            devinfo.IsSync = (devinfo.Gender == DeviceGender.NoComm || devinfo.Gender == DeviceGender.StandbyPairNoComm) ? true : false;
+            devinfo.IsSync = (devinfo.Gender == DeviceGender.Virtual || devinfo.Gender == DeviceGender.AdminDevice) ? true : false;
             devinfo.bWaitFirstSync = (devinfo.IsSync == false) ? true : false;
             devinfo.Inconsistent = InconsistentState.FALSE;
             devinfo.bBoardInfoDone = IsNotPhysicalDev;
@@ -582,8 +582,8 @@ namespace veltaVik
             // A four-byte address buffer is allocated, all zero. The communication mode is set
             // only for Speaker and StandbySpeaker.
             devinfo.comm_info.Address = new byte[4];
-            if (_gender == DeviceGender.Speaker ||
-                _gender == DeviceGender.StandbySpeaker)
+            if (_gender == DeviceGender.Real ||
+                _gender == DeviceGender.DemoDev)
             {
                 devinfo.comm_info.Mode = CommunicationMode.USBisMaster;
             }
@@ -685,9 +685,9 @@ namespace veltaVik
 
             // Only these two genders are announced; the flag passed tells nucore whether the
             // device is the standby one.
-            if (_gender == DeviceGender.Speaker || _gender == DeviceGender.StandbySpeaker)
+            if (_gender == DeviceGender.Real || _gender == DeviceGender.DemoDev)
             {
-                nucore.NotifyDeviceParamsCreate(GetHashCode(), _gender == DeviceGender.StandbySpeaker);
+                nucore.NotifyDeviceParamsCreate(GetHashCode(), _gender == DeviceGender.DemoDev);
             }
         }
 

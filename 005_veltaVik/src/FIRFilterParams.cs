@@ -277,7 +277,7 @@ namespace veltaVik
                     return;
                 }
 
-                live[lv] = new FIRPresetParams(NumMod, device.GetSampleRate(FSSRGet.OUTPUT));
+                live[lv] = new FIRPresetParams(NumMod, device.GetSampleRate(FSSRGet.RealVal));
                 if (bSendDSP == true)
                 {
                     for (int ch = 0; ch < NumMod; ++ch)
@@ -299,7 +299,7 @@ namespace veltaVik
 
                 if (ch >= 0)
                 {
-                    live[lv].channel[ch] = new FIRChannelParams(ch, device.GetSampleRate(FSSRGet.OUTPUT));
+                    live[lv].channel[ch] = new FIRChannelParams(ch, device.GetSampleRate(FSSRGet.RealVal));
                     if (bSendDSP == true && ch < NumMod)
                     {
                         bool[] bSendCHArrays = new bool[NumMod];
@@ -318,7 +318,7 @@ namespace veltaVik
                             continue;
                         }
 
-                        live[lv].channel[chsellist[i]] = new FIRChannelParams(chsellist[i], device.GetSampleRate(FSSRGet.OUTPUT));
+                        live[lv].channel[chsellist[i]] = new FIRChannelParams(chsellist[i], device.GetSampleRate(FSSRGet.RealVal));
                         if (bSendDSP == true && chsellist[i] < NumMod)
                         {
                             bool[] bSendCHArrays = new bool[NumMod];
@@ -357,7 +357,7 @@ namespace veltaVik
                     return;
                 }
 
-                int SR = device.GetSampleRate(FSSRGet.OUTPUT);
+                int SR = device.GetSampleRate(FSSRGet.RealVal);
 
                 ((FIRChannelParams)p).SetLimits();
 
@@ -536,7 +536,7 @@ namespace veltaVik
 
                 for (int i = sChannel; i < eChannel; ++i)
                 {
-                    FIRChannelParams tmp = new FIRChannelParams(i, device.GetSampleRate(FSSRGet.OUTPUT));
+                    FIRChannelParams tmp = new FIRChannelParams(i, device.GetSampleRate(FSSRGet.RealVal));
                     if (i < NumChMax)
                     {
                         if (LoadFromFile(rev, fp, tmp) == false)
@@ -587,7 +587,7 @@ namespace veltaVik
 
             public override void InitHWPreset(byte[] prmask)
             {
-                hwpreset = new FIRHWPresetParams(NumMod, prmask, device.extHWctr, device.GetSampleRate(FSSRGet.OUTPUT));
+                hwpreset = new FIRHWPresetParams(NumMod, prmask, device.extHWctr, device.GetSampleRate(FSSRGet.RealVal));
                 SetDefaultHWPreset();
             }
             public override void UpdateHWPreset(byte[] prmask)
@@ -625,7 +625,7 @@ namespace veltaVik
 
                     Array.Copy(bUsed_chk, hwpreset.preset_used[ch], bUsed_chk.Length);
 
-                    int SR = device.GetSampleRate(FSSRGet.OUTPUT);
+                    int SR = device.GetSampleRate(FSSRGet.RealVal);
 
                     if (hwpreset.channel[ch] != null && num_pos_all != null)
                     {
@@ -761,7 +761,7 @@ namespace veltaVik
                 {
                     if (hwpr < hwpreset.channel[ch].Length)
                     {
-                        hwpreset.channel[ch][hwpr] = new FIRChannelParams(ch, device.GetSampleRate(FSSRGet.OUTPUT));
+                        hwpreset.channel[ch][hwpr] = new FIRChannelParams(ch, device.GetSampleRate(FSSRGet.RealVal));
                     }
                 }
                 else
@@ -777,7 +777,7 @@ namespace veltaVik
 
                         if (hwpr < hwpreset.channel[chsellist[i]].Length)
                         {
-                            hwpreset.channel[chsellist[i]][hwpr] = new FIRChannelParams(chsellist[i], device.GetSampleRate(FSSRGet.OUTPUT));
+                            hwpreset.channel[chsellist[i]][hwpr] = new FIRChannelParams(chsellist[i], device.GetSampleRate(FSSRGet.RealVal));
                             bSendCHArrays[chsellist[i]] = true;
                         }
                     }
@@ -842,7 +842,7 @@ namespace veltaVik
 
                 ((FIRChannelParams)p).SetLimits();
 
-                int SR = device.GetSampleRate(FSSRGet.OUTPUT);
+                int SR = device.GetSampleRate(FSSRGet.RealVal);
 
                 hwpreset.channel[ch][hwpr].Copy((FIRChannelParams)p, SR, limit_val);
 
@@ -858,7 +858,7 @@ namespace veltaVik
                     eChannel = NumMod;
                 }
 
-                int SR = device.GetSampleRate(FSSRGet.OUTPUT);
+                int SR = device.GetSampleRate(FSSRGet.RealVal);
 
                 for (int i = sChannel; i < eChannel; ++i)
                 {
@@ -921,7 +921,7 @@ namespace veltaVik
                     int len = fp.ReadInt32();
                     for (int i = 0; i < len; ++i)
                     {
-                        FIRChannelParams tmp = new FIRChannelParams(c, device.GetSampleRate(FSSRGet.OUTPUT));
+                        FIRChannelParams tmp = new FIRChannelParams(c, device.GetSampleRate(FSSRGet.RealVal));
                         LoadFromFile(rev, fp, tmp);
 
                         if (hwpreset != null)

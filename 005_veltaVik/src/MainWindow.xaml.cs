@@ -1730,7 +1730,7 @@ namespace veltaVik
                 // on the core's own device info, not only on the row.
                 if (dev.IsFWOutdate == true)
                 {
-                    elem.devinfo.Gender = DeviceGender.CONT;
+                    elem.devinfo.Gender = DeviceGender.Inconsistent;
                     elem.devinfo.Inconsistent = InconsistentState.CONTINCONSISTENT_CRITIC_NEEDUPDATE;
                 }
 

@@ -625,7 +625,7 @@ namespace veltaVik
             device_onuploading_list = new List<DeviceParams>();
 
             // A placeholder device, so curr_device is never null before a real device is chosen.
-            firstnull_params = new DeviceParams(this, DeviceGender.NONE, 0);
+            firstnull_params = new DeviceParams(this, DeviceGender.Virtual, 0);
             curr_device = firstnull_params;
 
             connect_and_then = ConnectAndThenEnum.Nothing;
@@ -897,7 +897,7 @@ namespace veltaVik
         /// An lv of -1 targets the current live memory. The reply buffer is allocated at len_rcvd
         /// bytes.
         /// </summary>
-        public ErrorLog EnqueueMsg(DeviceParams dev, uint sm_ref, PayloadVerMan payload_ver, byte[] msg, int len_send, int len_rcvd, int addr, AsyncModeMan async, int pg = -1, int lv = -1, DevicePauseStreaming pauseStreaming = DevicePauseStreaming.NONE, uint timeout = 5000)
+        public ErrorLog EnqueueMsg(DeviceParams dev, uint sm_ref, PayloadVerMan payload_ver, byte[] msg, int len_send, int len_rcvd, int addr, AsyncModeMan async, int pg = -1, int lv = -1, DevicePauseStreaming pauseStreaming = DevicePauseStreaming.Nope, uint timeout = 5000)
         {
 			if (OfflineSystem)
             {

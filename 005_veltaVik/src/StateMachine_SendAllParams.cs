@@ -111,8 +111,8 @@ namespace veltaVik
 
         public ErrorLog Init(bool _bFromUpdaFW, Window hWnd, StateMachineReturnState _state)
         {
-            if (device.Gender == DeviceGender.UNKNOWN) return ErrorLog.NO_ERROR;
-            if (device.Gender == DeviceGender.TEST)    return ErrorLog.NO_ERROR;
+            if (device.Gender == DeviceGender.Virtual) return ErrorLog.NO_ERROR;
+            if (device.Gender == DeviceGender.AdminDevice)    return ErrorLog.NO_ERROR;
 
             Init(hWnd, _state, 254000);
 
@@ -171,7 +171,7 @@ namespace veltaVik
 
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, req_payload, req_size, req_paylen, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                      tmp_dsp, -1, DevicePauseStreaming.NO, 5000);
+                                      tmp_dsp, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -259,7 +259,7 @@ namespace veltaVik
                                                           ref request_payload, ref request_payload_size, ref payload_length_of_request, ref request_payload_version);
                     nucore.EnqueueMsg(device, opcode, request_payload_version, request_payload, request_payload_size, payload_length_of_request, device.IDaddr, 
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), 
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -388,7 +388,7 @@ namespace veltaVik
                         MsgFactory.Create_SendPinMute(device.Protocol, device.FWRevision, device.count_msg, 0, 1, bMute, ref tmp_payload, ref tmp_payload_size, ref payload_length, ref tmp_payload_version);
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          -1, nucore.CurrLiveMem, DevicePauseStreaming.NO, 5000);
+                                          -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                         GoToNextStep();
@@ -427,7 +427,7 @@ namespace veltaVik
                                                             out tmp_payload, out tmp_payload_size, out payload_length);
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          -1, nucore.CurrLiveMem, DevicePauseStreaming.NO, 5000);
+                                          -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                         GoToNextStep();
@@ -449,7 +449,7 @@ namespace veltaVik
                     MsgFactory.Create_SendLimiterBypass(device.Protocol, device.FWRevision, device.count_msg, 0, bLimiterSWBypass, true, ref tmp_payload_1, ref tmp_payload_size_1, ref payload_length_1, ref tmp_payload_version_1);
                     nucore.EnqueueMsg(device, opcode, tmp_payload_version_1, tmp_payload_1, tmp_payload_size_1, payload_length_1, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -481,7 +481,7 @@ namespace veltaVik
                         bSkipThis = false;
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version_2, tmp_payload_2, tmp_payload_size_2, payload_length_2, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_2, -1, DevicePauseStreaming.NO, 5000);
+                                          tmp_dsp_2, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     
                     if (bSkipThis)
@@ -503,7 +503,7 @@ namespace veltaVik
                     if (tmp_modCh_3 != 0) tmp_dsp_3 = -1;
                     nucore.EnqueueMsg(device, opcode, req_payload_version_1, req_payload_1, req_size_1, req_paylen_1, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                      tmp_dsp_3, -1, DevicePauseStreaming.NO, 5000);
+                                      tmp_dsp_3, -1, DevicePauseStreaming.Nope, 5000);
 
                     break;
                 }
@@ -529,7 +529,7 @@ namespace veltaVik
 
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version_4, tmp_payload_4, tmp_payload_size_4, payload_length_4, device.IDaddr, 
                                           new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), 
-                                          tmp_dsp_4, -1, DevicePauseStreaming.NO, 30000);
+                                          tmp_dsp_4, -1, DevicePauseStreaming.Nope, 30000);
 
                         break;
                     }
@@ -552,7 +552,7 @@ namespace veltaVik
                                                               ref tmp_payload_5, ref tmp_payload_size_5, ref payload_length_5, ref tmp_payload_version_5);
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version_5, tmp_payload_5, tmp_payload_size_5, payload_length_5, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_5, -1, DevicePauseStreaming.NO, 5000);
+                                          tmp_dsp_5, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
                     GoToNextStep();
@@ -615,7 +615,7 @@ namespace veltaVik
                                                                   ref tmp_payload, ref tmp_payload_size, ref payload_length);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                              -1, -1, DevicePauseStreaming.NO, 5000);
+                                              -1, -1, DevicePauseStreaming.Nope, 5000);
                         }
                     }
                     
@@ -650,7 +650,7 @@ namespace veltaVik
                                                                   ref request_payload_2, ref request_payload_size_2, ref payload_length_req_2, ref request_payload_version_2);
                         nucore.EnqueueMsg(device, opcode, request_payload_version_2, request_payload_2, request_payload_size_2, payload_length_req_2, device.IDaddr,
                                           new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                          -1, -1, DevicePauseStreaming.NO, 5000);
+                                          -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                     {
@@ -662,7 +662,7 @@ namespace veltaVik
                 case SendAllParamsState.OutCodec_SetOutModuleGain:
                 {
                     int tmp_lv_6 = idx_lv; int tmp_ch_6 = idx_ch;
-                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.CURRENT));
+                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
                     XOVERBandParams xBnd = new XOVERBandParams();  bool bInvert = false;
                     if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         MsgParser.Parse_GetOutModuleDataFromDSP_deprecated(device.FWRevision, device.FWType,
@@ -694,7 +694,7 @@ namespace veltaVik
                     MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction, out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -739,7 +739,7 @@ namespace veltaVik
                                                                   ref request_payload_2, ref request_payload_size_2, ref payload_length_req_2, ref request_payload_version_2);
                         nucore.EnqueueMsg(device, opcode, request_payload_version_2, request_payload_2, request_payload_size_2, payload_length_req_2, device.IDaddr,
                                           new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                          -1, -1, DevicePauseStreaming.NO, 5000);
+                                          -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                     {
@@ -754,7 +754,7 @@ namespace veltaVik
 
                     double gainTarget     = 7.0;
 
-                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.CURRENT));
+                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
                     XOVERBandParams xBnd = new XOVERBandParams();  bool bInvert = false;
                     if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         MsgParser.Parse_GetOutModuleDataFromDSP_deprecated(device.FWRevision, device.FWType,
@@ -791,7 +791,7 @@ namespace veltaVik
                                                         out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          -1, -1, DevicePauseStreaming.NO, 5000);
+                                          -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                         GoToNextStep();
@@ -830,7 +830,7 @@ namespace veltaVik
                         MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload, ref tmp_payload_size, ref payload_length);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          -1, -1, DevicePauseStreaming.NO, 5000);
+                                          -1, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
 
@@ -854,7 +854,7 @@ namespace veltaVik
                         if (tmp_modCh_7 != 0) tmp_dsp_7 = -1;
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_7, -1, DevicePauseStreaming.NO, 5000);
+                                          tmp_dsp_7, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
 
@@ -892,7 +892,7 @@ namespace veltaVik
                                                        out tmp_payload_9, out tmp_payload_size_9, out payload_length_9);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -933,7 +933,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm2, ref tmp_payload_size_cm2, ref payload_length_cm2);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm2, tmp_payload_size_cm2, payload_length_cm2, device.IDaddr,
                                         new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                        -1, -1, DevicePauseStreaming.NO, 5000);
+                                        -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -957,7 +957,7 @@ namespace veltaVik
                     MsgFactory.Create_SendGainInBypass(device.Protocol, device.FWRevision, idx_ch, false, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -969,7 +969,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -979,7 +979,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, out tmp_payload_cm, out tmp_payload_size_cm, out payload_length_cm);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm, tmp_payload_size_cm, payload_length_cm, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -995,7 +995,7 @@ namespace veltaVik
                                                                  ref tmp_payload_9, ref tmp_payload_size_9, ref payload_length_9, ref tmp_payload_version_9);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
                                           new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_9, -1, DevicePauseStreaming.NO, 5000);
+                                          tmp_dsp_9, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
 
@@ -1009,7 +1009,7 @@ namespace veltaVik
                     {
                         int tmp_lv_10 = idx_lv; int tmp_ch_10 = idx_ch;
 
-                        ParseInMod_TmpData tmp_10 = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.CURRENT), device.NumPinIn, device.NumModIn);
+                        ParseInMod_TmpData tmp_10 = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         {
                             int num_module = device.GetNumModuleFromTab(ApplicationTab.MIXER);
@@ -1073,7 +1073,7 @@ namespace veltaVik
                         if (tmp_modCh_10 != 0) tmp_dsp_10 = -1;
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_10, -1, DevicePauseStreaming.NO, 5000);                   
+                                          tmp_dsp_10, -1, DevicePauseStreaming.Nope, 5000);                   
                     }
 
                     if (bSkipSetGainIn)
@@ -1094,7 +1094,7 @@ namespace veltaVik
                                                        out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1139,7 +1139,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm3, ref tmp_payload_size_cm3, ref payload_length_cm3);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm3, tmp_payload_size_cm3, payload_length_cm3, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
 
 
                     break;
@@ -1170,7 +1170,7 @@ namespace veltaVik
                                                               ref request_payload_2, ref request_payload_size_2, ref payload_length_req_2, ref request_payload_version_2);
                     nucore.EnqueueMsg(device, opcode, request_payload_version_2, request_payload_2, request_payload_size_2, payload_length_req_2, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                                      tmp_dsp_6, -1, DevicePauseStreaming.NO, 5000);
+                                      tmp_dsp_6, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1178,7 +1178,7 @@ namespace veltaVik
                 {
                     int tmp_lv_6 = idx_lv; int tmp_ch_6 = idx_ch;
 
-                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.CURRENT));
+                    ParseOutMod_TmpData tmp_6 = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
                          tmpXOBandParams = new XOVERBandParams();  bool bInvert = false;
                     if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         MsgParser.Parse_GetOutModuleDataFromDSP_deprecated(device.FWRevision, device.FWType,
@@ -1210,7 +1210,7 @@ namespace veltaVik
                                                       ref tmp_payload_6, ref tmp_payload_size_6, ref payload_length_6);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      tmp_dsp, -1, DevicePauseStreaming.NO, 5000);
+                                      tmp_dsp, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1231,7 +1231,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1243,7 +1243,7 @@ namespace veltaVik
                                                       ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      tmp_dsp_11, -1, DevicePauseStreaming.NO, 5000);
+                                      tmp_dsp_11, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1257,7 +1257,7 @@ namespace veltaVik
                                                        out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1285,7 +1285,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, idx_lv, idx_lv, ref tmp_payload_12, ref tmp_payload_size_12, ref payload_length_12);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_12, tmp_payload_size_12, payload_length_12, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1320,7 +1320,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_13, ref tmp_payload_size_13, ref payload_length_13);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_13, tmp_payload_size_13, payload_length_13, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1340,7 +1340,7 @@ namespace veltaVik
                         if (tmp_modCh_14 != 0) tmp_dsp_14 = -1;
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                          tmp_dsp_14, -1, DevicePauseStreaming.NO, 5000);
+                                          tmp_dsp_14, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
 
@@ -1376,7 +1376,7 @@ namespace veltaVik
                                                        out tmp_payload_16, out tmp_payload_size_16, out payload_length_16);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_16, tmp_payload_size_16, payload_length_16, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
                 }
 
@@ -1415,7 +1415,7 @@ namespace veltaVik
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm4, ref tmp_payload_size_cm4, ref payload_length_cm4);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm4, tmp_payload_size_cm4, payload_length_cm4, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                      -1, -1, DevicePauseStreaming.NO, 5000);
+                                      -1, -1, DevicePauseStreaming.Nope, 5000);
 
 
                     break;
@@ -1435,7 +1435,7 @@ namespace veltaVik
                                                           ref tmp_payload_14, ref tmp_payload_size_14, ref payload_length_14);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-                                            -1, -1, DevicePauseStreaming.NO, 5000);
+                                            -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                         GoToNextStep();

@@ -47,9 +47,9 @@ namespace veltaVik
 
         public ErrorLog Init(FinalizeOpEnum _op, StateMachineReturnState _state)
         {
-            if (device.Gender == DeviceGender.UNKNOWN)
+            if (device.Gender == DeviceGender.Virtual)
                 return ErrorLog.NO_ERROR;
-            if (device.Gender == DeviceGender.VCBS_2F)
+            if (device.Gender == DeviceGender.AdminDevice)
                 return ErrorLog.NO_ERROR;
 
             Init(null, _state, 128000);
@@ -82,7 +82,7 @@ namespace veltaVik
 
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.NOT_USED, buf, buflen, buf_capacity, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1,
-                                      -1, DevicePauseStreaming.Pause_and_Restart, 5000);
+                                      -1, DevicePauseStreaming.Pause, 5000);
                     break;
 
                 case SendCurrPot_forAsterisk.VCB_Volume:
@@ -96,7 +96,7 @@ namespace veltaVik
 
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.NOT_USED, buf2, buflen2, buf_capacity2, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1,
-                                          -1, DevicePauseStreaming.Pause_and_Restart, 5000);
+                                          -1, DevicePauseStreaming.Pause, 5000);
                         break;
                     }
                     else

@@ -21,12 +21,12 @@ namespace veltaVik
 		}
 		public ErrorLog Init(bool _bFinalizeAtEnd, bool _bExtra, Window hWnd, veltaVik.DataManager.StateMachine.StateMachineReturnState _state)
 		{
-			if (device.Gender == DeviceGender.DEVICE_GENDER_NONE)
+			if (device.Gender == DeviceGender.Virtual)
 			{
 				return ErrorLog.ERROR_NONE;
 			}
 
-			if (device.Gender == DeviceGender.DEVICE_GENDER_NOT_SUPPORTED)
+			if (device.Gender == DeviceGender.AdminDevice)
 			{
 				return ErrorLog.ERROR_NONE;
 			}
@@ -70,7 +70,7 @@ namespace veltaVik
 
 					nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
 									  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-									  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+									  -1, -1, DevicePauseStreaming.Nope, 5000u);
 					return;
 
 				}
@@ -85,7 +85,7 @@ namespace veltaVik
 															ref msg, ref arraylen, ref paylen);
 						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
 					}
 					GoToNextStep();
@@ -101,7 +101,7 @@ namespace veltaVik
 						MsgFactory.Create_SetVirtualCB_Flag(device.count_msg, device.extHWctr.bSys_wXLR, ref msg, ref arraylen, ref paylen);
 						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
 					}
 					GoToNextStep();
@@ -118,7 +118,7 @@ namespace veltaVik
 															ref msg, ref arraylen, ref paylen);
 						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
 					}
 					GoToNextStep();
@@ -134,7 +134,7 @@ namespace veltaVik
 						MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(), ref msg, ref arraylen, ref paylen);
 						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
 					}
 
@@ -164,7 +164,7 @@ namespace veltaVik
 					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, out msg, out arraylen, out paylen, out ver);
 					nucore.EnqueueMsg(device, opcode, ver, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 					return;
 
 				}
@@ -184,7 +184,7 @@ namespace veltaVik
 														out buff_msg, out buff_len, out pay_len);
 					nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, buff_msg, buff_len, pay_len,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
-										  -1, -1, DevicePauseStreaming.DONT_PAUSE, 5000u);
+										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 					return;
 				}
 			case SendAllVCBParams.SendGroupData:

@@ -301,7 +301,7 @@ namespace veltaVik.ChildUI
            
             // Created once and reused for every run of the wizard, so a file loaded in one run
             // stays in it until the next load.
-            vdevice = new DeviceParams(app.nucore, DeviceGender.REAL_SLAVE, 0);
+            vdevice = new DeviceParams(app.nucore, DeviceGender.Virtual, 0);
         }
 
         /// <summary>

@@ -539,7 +539,7 @@ namespace veltaVik.DataBlocks
             Shared.DelayChannelParams param = p as Shared.DelayChannelParams;
             param.SetLimits(my_tab);
 
-            device.GetSampleRate(FSSRGet.DSP);
+            device.GetSampleRate(FSSRGet.RealVal);
 
             hwpreset.channel[ch][hwpr].Copy(param);
         }

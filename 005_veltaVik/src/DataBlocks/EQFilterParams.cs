@@ -550,7 +550,7 @@ namespace veltaVik.DataBlocks
                 return;
 
             CommonDefLibrary.EQType eqtype = GetDefaultEQType(device.FWType);
-            this.live[lv] = new EQPresetParams(NumMod, device.GetSampleRate(Shared.FSSRGet.CORE), eqtype);
+            this.live[lv] = new EQPresetParams(NumMod, device.GetSampleRate(Shared.FSSRGet.RealVal), eqtype);
             if (bSendDSP)
             {
                 for (int i = 0; i < NumMod; i++)
@@ -631,7 +631,7 @@ namespace veltaVik.DataBlocks
             bool[] chmask = new bool[NumMod];
             if (ch >= 0)
             {
-                this.live[lv].channel[ch] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                this.live[lv].channel[ch] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
                 if (bSendDSP)
                 {
                     if (ch >= NumMod)
@@ -653,7 +653,7 @@ namespace veltaVik.DataBlocks
                 {
                     if (com != -1)
                     {
-                        this.live[lv].channel[com] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                        this.live[lv].channel[com] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
                         chmask[com] = true;
                     }
                 }
@@ -692,7 +692,7 @@ namespace veltaVik.DataBlocks
 
             ((Shared.EQChannelParams)p).SetLimits();
             this.live[lv].channel[ch].curr_eq = (CommonDefLibrary.EQType)wParam;
-            int sampleRate = device.GetSampleRate(Shared.FSSRGet.CORE);
+            int sampleRate = device.GetSampleRate(Shared.FSSRGet.RealVal);
             CommonDefLibrary.EQType eqtype = (CommonDefLibrary.EQType)(-1);
             if (paramscp == 0)
             {
@@ -1257,7 +1257,7 @@ namespace veltaVik.DataBlocks
             }
             for (int i = start; i < end; i++)
             {
-                Shared.EQChannelParams tmp = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                Shared.EQChannelParams tmp = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
 
                 LoadFromFile(rev, manid, fp, tmp, ref eqtype);
                 if (rev < CommonDefLibrary.RevChange.LINKWITZTRANSFORM)
@@ -1307,7 +1307,7 @@ namespace veltaVik.DataBlocks
                 this.live[lv].channel[i].curr_eq = type;
                 this.live[lv].channel[i].nSez = nSEZ;
 
-                Shared.Utility.DesignEqBank(type, this.live[lv].channel[i], device.GetSampleRate(Shared.FSSRGet.CORE));
+                Shared.Utility.DesignEqBank(type, this.live[lv].channel[i], device.GetSampleRate(Shared.FSSRGet.RealVal));
             }
         }
         public override void OnSampleRateChange(int NewVal)
@@ -1326,7 +1326,7 @@ namespace veltaVik.DataBlocks
         public override void InitHWPreset(byte[] prmask)
         {
             CommonDefLibrary.EQType eqtype = GetDefaultEQType(device.FWType);
-            this.hwpreset = new EQHWPresetParams(NumMod, prmask, device.extHWctr, device.GetSampleRate(Shared.FSSRGet.CORE), eqtype);
+            this.hwpreset = new EQHWPresetParams(NumMod, prmask, device.extHWctr, device.GetSampleRate(Shared.FSSRGet.RealVal), eqtype);
             SetDefaultHWPreset();
         }
         public override void UpdateHWPreset(byte[] prmask)
@@ -1361,7 +1361,7 @@ namespace veltaVik.DataBlocks
                 Array.Copy(preset_used, hwpreset.preset_used[i], preset_used.Length);
 
                 CommonDefLibrary.EQType eqtype = GetDefaultEQType(device.FWType);
-                int sampleRate = device.GetSampleRate(Shared.FSSRGet.CORE);
+                int sampleRate = device.GetSampleRate(Shared.FSSRGet.RealVal);
                 if (hwpr.HasValue && this.hwpreset.channel[i] != null)
                 {
                     if (hwpr.Value != this.hwpreset.channel[i].Length)
@@ -1462,7 +1462,7 @@ namespace veltaVik.DataBlocks
             {
                 if (hwpr < this.hwpreset.channel[ch].Length)
                 {
-                    this.hwpreset.channel[ch][hwpr] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                    this.hwpreset.channel[ch][hwpr] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
                 }
             }
             else
@@ -1474,7 +1474,7 @@ namespace veltaVik.DataBlocks
                     {
                         if (hwpr < this.hwpreset.channel[com].Length)
                         {
-                            this.hwpreset.channel[com][hwpr] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                            this.hwpreset.channel[com][hwpr] = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
                             chmask[com] = true;
                         }
                     }
@@ -1509,7 +1509,7 @@ namespace veltaVik.DataBlocks
 
             ((Shared.EQChannelParams)p).SetLimits();
             this.hwpreset.channel[ch][hwpr].curr_eq = (CommonDefLibrary.EQType)wParam;
-            int sampleRate = device.GetSampleRate(Shared.FSSRGet.CORE);
+            int sampleRate = device.GetSampleRate(Shared.FSSRGet.RealVal);
             CommonDefLibrary.EQType eqtype = (CommonDefLibrary.EQType)(-1);
             if (paramscp == 0)
             {
@@ -1538,7 +1538,7 @@ namespace veltaVik.DataBlocks
                     float f_lowshelf_gain = live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].gain;
                     float f_highshelf_freq = live[lv].channel[i].peq5[0].freq;
                     float f_lowshelf_freq = live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].freq;
-                    this.live[lv].channel[i].Copy(tmpPresetData, device.GetSampleRate(Shared.FSSRGet.CORE), GetEQType(lv, i));
+                    this.live[lv].channel[i].Copy(tmpPresetData, device.GetSampleRate(Shared.FSSRGet.RealVal), GetEQType(lv, i));
 
                     if (device.IsSOLNEREXSpeaker && my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
                     {
@@ -1548,7 +1548,7 @@ namespace veltaVik.DataBlocks
                         live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].gain = f_lowshelf_gain;
                         live[lv].channel[i].peq5[0].freq = f_highshelf_freq;
                         live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].freq = f_lowshelf_freq;
-                        Shared.Utility.DesignEqBank(GetEQType(lv, i), live[lv].channel[i], device.GetSampleRate(Shared.FSSRGet.CORE));
+                        Shared.Utility.DesignEqBank(GetEQType(lv, i), live[lv].channel[i], device.GetSampleRate(Shared.FSSRGet.RealVal));
                     }
                 }
             }
@@ -1601,7 +1601,7 @@ namespace veltaVik.DataBlocks
                 int num = fp.ReadInt32();
                 for (int j = 0; j < num; j++)
                 {
-                    Shared.EQChannelParams tmp = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.CORE), GetDefaultEQType(device.FWType));
+                    Shared.EQChannelParams tmp = new Shared.EQChannelParams(device.GetSampleRate(Shared.FSSRGet.RealVal), GetDefaultEQType(device.FWType));
                     LoadFromFile(rev, manid, fp, tmp, ref eqtype);
                     if (this.hwpreset != null && this.hwpreset.channel[i] != null)
                     {

@@ -355,7 +355,7 @@ namespace veltaVik.DataBlocks
         {
             if (lv >= NumLive) return;
 
-            live[lv] = new XOVERPresetParams(NumMod, device.NumModIn, device.NumModOut, device.GetSampleRate(FSSRGet.Working));
+            live[lv] = new XOVERPresetParams(NumMod, device.NumModIn, device.NumModOut, device.GetSampleRate(FSSRGet.RealVal));
 
             if (bSendDSP)
             {
@@ -371,7 +371,7 @@ namespace veltaVik.DataBlocks
             if (lv >= NumLive) return;
             if (ch >= NumMod) return;
 
-            live[lv].channel[ch] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.Working), device.NumModIn, device.NumModOut, live[lv].channel[ch].in_map, live[lv].channel[ch].out_map, true);
+            live[lv].channel[ch] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.RealVal), device.NumModIn, device.NumModOut, live[lv].channel[ch].in_map, live[lv].channel[ch].out_map, true);
             if (bSendDSP)
             {
                 int max = live[lv].channel[ch].out_map.band_outch.Length;
@@ -388,7 +388,7 @@ namespace veltaVik.DataBlocks
             if (p == null) return;
             bool bLink = (bool)lParam;
             live[dstlv].channel[dstch].Copy((XOVERChannelParams)p,
-                bLink, bLink, -1, device.GetSampleRate(FSSRGet.Working));
+                bLink, bLink, -1, device.GetSampleRate(FSSRGet.RealVal));
             if (bSendDSP && device.IsActiveIfLight(my_tab, dstch))
             {
                 int max = live[dstlv].channel[dstch].out_map.band_outch.Length;
@@ -409,7 +409,7 @@ namespace veltaVik.DataBlocks
             bool bLink = true;
             ((XOVERChannelParams)p).SetLimits();
             live[lv].channel[ch].Copy((XOVERChannelParams)p,
-              bLink, true, wParam, device.GetSampleRate(FSSRGet.Working));
+              bLink, true, wParam, device.GetSampleRate(FSSRGet.RealVal));
 
             for (int i = 0; i < live[lv].channel[ch].out_map.band_outch.Length - 1; i++)
             {
@@ -580,7 +580,7 @@ namespace veltaVik.DataBlocks
 
             for (int i = start; i < end; i++)
             {
-                XOVERChannelParams xcp = new XOVERChannelParams(device.GetSampleRate(FSSRGet.Working), device.NumModIn, device.NumModOut, null, null, true);
+                XOVERChannelParams xcp = new XOVERChannelParams(device.GetSampleRate(FSSRGet.RealVal), device.NumModIn, device.NumModOut, null, null, true);
                 if (i < NumChMax)
                 {
                     if (rev >= RevChange.MIXOVER)
@@ -681,7 +681,7 @@ namespace veltaVik.DataBlocks
                         DSPComponent.DSPWrapper.DesignXOVERFilter_Wrapper(live[lv].channel[ch].bands[j].shape,
                             live[lv].channel[ch].bands[j].freq1, live[lv].channel[ch].bands[j].prot1, (int)live[lv].channel[ch].bands[j].slope1,
                             live[lv].channel[ch].bands[j].freq2, live[lv].channel[ch].bands[j].prot2, (int)live[lv].channel[ch].bands[j].slope2, live[lv].channel[ch].bands[j].phase_inv,
-                            ref live[lv].channel[ch].bands[j].nSez, live[lv].channel[ch].bands[j].taps,device.GetSampleRate(FSSRGet.Working));
+                            ref live[lv].channel[ch].bands[j].nSez, live[lv].channel[ch].bands[j].taps,device.GetSampleRate(FSSRGet.RealVal));
                     }
                 }
             }
@@ -692,7 +692,7 @@ namespace veltaVik.DataBlocks
 
         public override void InitHWPreset(byte[] prmask)
         {
-            hwpreset = new XOVERHWPresetParams(NumMod, device.NumModIn, device.NumModOut, prmask, device.extHWctr, device.GetSampleRate(FSSRGet.Working));
+            hwpreset = new XOVERHWPresetParams(NumMod, device.NumModIn, device.NumModOut, prmask, device.extHWctr, device.GetSampleRate(FSSRGet.RealVal));
             SetDefaultHWPreset();
         }
 
@@ -716,7 +716,7 @@ namespace veltaVik.DataBlocks
                 }
                 Array.Copy(pu, hwpreset.preset_used[ch], pu.Length);
 
-                int SR = device.GetSampleRate(FSSRGet.Working);
+                int SR = device.GetSampleRate(FSSRGet.RealVal);
                 if (hwpreset.channel[ch] != null
                     && numpr != hwpreset.channel[ch].Length
                     && numpr != null)
@@ -802,7 +802,7 @@ namespace veltaVik.DataBlocks
             if (ch >= 0)
             {
                 if (hwpr < hwpreset.channel[ch].Length)
-                    hwpreset.channel[ch][hwpr] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.Working), device.NumModIn, device.NumModOut, null, null, true);
+                    hwpreset.channel[ch][hwpr] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.RealVal), device.NumModIn, device.NumModOut, null, null, true);
             }
             else
             {
@@ -811,7 +811,7 @@ namespace veltaVik.DataBlocks
                     if (nucore.ChannelSelList[i] == -1) continue;
                     if (hwpreset.channel[nucore.ChannelSelList[i]] == null) continue;
                     if (hwpr < hwpreset.channel[nucore.ChannelSelList[i]].Length)
-                        hwpreset.channel[nucore.ChannelSelList[i]][hwpr] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.Working), device.NumModIn, device.NumModOut, null, null, true);
+                        hwpreset.channel[nucore.ChannelSelList[i]][hwpr] = new XOVERChannelParams(device.GetSampleRate(FSSRGet.RealVal), device.NumModIn, device.NumModOut, null, null, true);
                 }
             }
         }
@@ -836,7 +836,7 @@ namespace veltaVik.DataBlocks
             ((XOVERChannelParams)p).SetLimits();
             hwpreset.channel[ch][hwpr].Copy(
                 (XOVERChannelParams)p, false, false,
-                wParam, device.GetSampleRate(FSSRGet.Working));
+                wParam, device.GetSampleRate(FSSRGet.RealVal));
             for (int i = 0; i < hwpreset.channel[ch][hwpr].out_map.band_outch.Length - 1; i++)
             {
                 if (hwpreset.channel[ch][hwpr].out_map.band_outch[i] >= 0
@@ -862,13 +862,13 @@ namespace veltaVik.DataBlocks
                 double [] freq2 = new double[num];
                 for (int i = 0; i < num; i++) freq2[i] = live[lv].channel[v].bands[i].freq2;
                 live[lv].channel[v].Copy(xcp,
-                  false, false, -1, device.GetSampleRate(FSSRGet.Working));
+                  false, false, -1, device.GetSampleRate(FSSRGet.RealVal));
                 if (device.IsSOLNEREXBass)
                 {
                     for(int i = 0; i < num; i++)
                     {
                         live[lv].channel[v].bands[i].freq2 = freq2[i];
-                        live[lv].channel[v].bands[i].DesignFilter(device.GetSampleRate(FSSRGet.Working));
+                        live[lv].channel[v].bands[i].DesignFilter(device.GetSampleRate(FSSRGet.RealVal));
                     }
                 }
 
@@ -931,7 +931,7 @@ namespace veltaVik.DataBlocks
                 int nump = fp.ReadInt32();
                 for (int j = 0; j < nump; j++)
                 {
-                    XOVERChannelParams xcp = new XOVERChannelParams(device.GetSampleRate(FSSRGet.Working), device.NumModIn, device.NumModOut, null, null, true);
+                    XOVERChannelParams xcp = new XOVERChannelParams(device.GetSampleRate(FSSRGet.RealVal), device.NumModIn, device.NumModOut, null, null, true);
                     int max = 32;
                     if (rev >= RevChange.NUMCHSW_MAX_OPT) max = fp.ReadInt32();
                     int band_num = Math.Min(max, xcp.bands.Length);

@@ -1263,7 +1263,7 @@ namespace veltaVik.UCCollection
             set
             {
                 bSuppressNotifications = true;
-                int sample_rate = ((App)Application.Current).nucore.CurrentDevice.GetSampleRate(FSSRGet.Real);
+                int sample_rate = ((App)Application.Current).nucore.CurrentDevice.GetSampleRate(FSSRGet.RealVal);
                 TXT_latency_msec.Value = Utility.ConvertDelay(UMType.Sample, value, UMType.mSec, sample_rate);
                 bSuppressNotifications = false;
             }
@@ -2615,7 +2615,7 @@ namespace veltaVik.UCCollection
                 else
                     param.peq5[peq_idx].enable = false;
 
-                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.Real));
+                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
             }
         }
         /// <summary>
@@ -2708,7 +2708,7 @@ namespace veltaVik.UCCollection
             {
                 param.peq5[peq_idx].freq = (float)val;
 
-                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.Real));
+                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
             }
         }
 
@@ -2976,7 +2976,7 @@ namespace veltaVik.UCCollection
             double low_limit_freq = minval;
 
             //solnerex limit
-            double up_limit_freq = Math.Min(param_xover.bands[iBand].freq2, dev.GetSampleRate(FSSRGet.Real) / 2.0);
+            double up_limit_freq = Math.Min(param_xover.bands[iBand].freq2, dev.GetSampleRate(FSSRGet.RealVal) / 2.0);
 
             if (dev.FWType == FWType.SOLNEREX_Bass || dev.FWType == FWType.SOLNEREX_Bass_iOS)
             {
@@ -2995,7 +2995,7 @@ namespace veltaVik.UCCollection
 
                 if (param_xover.bands[iBand].shape == FilterShape.LP)
                 {
-                    up_limit_freq = Math.Min(dev.GetSampleRate(FSSRGet.Real) / 2.0, maxval);
+                    up_limit_freq = Math.Min(dev.GetSampleRate(FSSRGet.RealVal) / 2.0, maxval);
                 }
 
                 if (NewVal > up_limit_freq)
@@ -3054,7 +3054,7 @@ namespace veltaVik.UCCollection
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq1;
-                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.Real));
+                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
                         }
                     }
                 }
@@ -3079,7 +3079,7 @@ namespace veltaVik.UCCollection
             XOVERChannelParams param_xover = dev.GetCurrentParams(mem, ch, tab) as XOVERChannelParams;
 
             double low_limit_freq = Math.Max(minval, param_xover.bands[iBand].freq1);
-            double up_limit_freq = Math.Min(dev.GetSampleRate(FSSRGet.Real) / 2.0, maxval);
+            double up_limit_freq = Math.Min(dev.GetSampleRate(FSSRGet.RealVal) / 2.0, maxval);
 
             // An unchanged value returns here too, which ends chains started by SetXoverFreq1Val.
             if (NewVal != param_xover.bands[iBand].freq2)
@@ -3146,7 +3146,7 @@ namespace veltaVik.UCCollection
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq2;
-                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.Real));
+                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
                         }
                     }
                 }
@@ -3180,7 +3180,7 @@ namespace veltaVik.UCCollection
                         param_xover.bands[iBand].phase_inv,
                         ref param_xover.bands[iBand].nSez,
                         param_xover.bands[iBand].taps,
-                        dev.GetSampleRate(FSSRGet.Real));
+                        dev.GetSampleRate(FSSRGet.RealVal));
 
                     if (bSendDSP)
                         SendXoverToDSP(dev, lv, ch, iBand);
@@ -3221,7 +3221,7 @@ namespace veltaVik.UCCollection
 
             ApplicationTab tab = ApplicationTab.Delay;
 
-            int focusedSampleRate = dev.GetSampleRate(FSSRGet.Real);            
+            int focusedSampleRate = dev.GetSampleRate(FSSRGet.RealVal);            
 
             NewVal = Utility.ConvertDelay(um, NewVal, UMType.Sample, focusedSampleRate);
 
@@ -3288,7 +3288,7 @@ namespace veltaVik.UCCollection
 
             param.pheq[iBand].angle = NewVal;
 
-            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.Real));
+            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
 
             return NewVal;
         }

@@ -50,7 +50,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             MsgFactory.Create_GetCurrSelHWPreset(ref arr, ref fullLen, ref nCntMsg2);
 
-                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.None, 5000);
+                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                             break;
                         }
 

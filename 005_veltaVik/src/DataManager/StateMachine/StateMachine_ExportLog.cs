@@ -53,10 +53,10 @@ namespace veltaVik.DataManager.StateMachine
       {
          ErrorLog err = ErrorLog.NOERR;
 
-         if (device.Gender == DeviceGender.NONE)
+         if (device.Gender == DeviceGender.Virtual)
             return err;
 
-         if (device.Gender == DeviceGender.RESTORE)
+         if (device.Gender == DeviceGender.AdminDevice)
             return err;
 
          if (device.IsReal && device.FWRevision < CommonDef.GetFWRevChange(RevChange.EXPORTDSPLOG))
@@ -133,8 +133,8 @@ namespace veltaVik.DataManager.StateMachine
                tw.WriteLine("MAC: " + strTmp);
                if (device.SN >= 0)
                {
-                  tw.Write("SampleRate: " + device.GetSampleRate(FSSRGet.Storable).ToString());
-                  tw.WriteLine(" FrameSize: " + device.GetFrameSize(FSSRGet.Storable));
+                  tw.Write("SampleRate: " + device.GetSampleRate(FSSRGet.RealVal).ToString());
+                  tw.WriteLine(" FrameSize: " + device.GetFrameSize(FSSRGet.RealVal));
                }
                strTmp = string.Empty;
                double dTmp = 0;
@@ -204,8 +204,8 @@ namespace veltaVik.DataManager.StateMachine
                   bw.Write(device.devinfo.comm_info.bUseDHCP ? 1 : 0);
                   bw.Write(device.devinfo.comm_info.macaddress);
 
-                  bw.Write(device.GetSampleRate(FSSRGet.Storable));
-                  bw.Write(device.GetFrameSize(FSSRGet.Storable));
+                  bw.Write(device.GetSampleRate(FSSRGet.RealVal));
+                  bw.Write(device.GetFrameSize(FSSRGet.RealVal));
                   bw.Write(device.devinfo.state.curr_temp);
                   bw.Write(device.devinfo.state.cpu_load / 10.0);
                   bOk = true;
@@ -260,7 +260,7 @@ namespace veltaVik.DataManager.StateMachine
                      int cmdlen = 0;
                      int bytes2snd = 0;
                      MsgFactory.Create_GetStatistics(device.FWRevision, idx_session, ref cmd, ref cmdlen, ref bytes2snd);
-                     nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NONE, MAX_WAIT_RETURN);
+                     nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                   }
                   else
                      GoToNextStep();
@@ -306,7 +306,7 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_GetLogEntry(idx_entry, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NONE, MAX_WAIT_RETURN);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                }
                break;
 

@@ -114,7 +114,7 @@ namespace veltaVik.DataManager.StateMachine
                         // check SN 
                         if (e == ErrorLog.NoError)
                         {
-                            DeviceParams dev = new DeviceParams(nucore, DeviceGender.none, 0);
+                            DeviceParams dev = new DeviceParams(nucore, DeviceGender.Virtual, 0);
                             e = nucore.LoadDeviceFromFile(
                                             filename_conf0,
                                             null,
@@ -220,7 +220,7 @@ namespace veltaVik.DataManager.StateMachine
                             new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1,
                             -1,
-                            DevicePauseStreaming.none,
+                            DevicePauseStreaming.Nope,
                             10000);
                     }
                     break;

@@ -82,7 +82,7 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_SendFanctoryResetQuest(device.Protocol, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NONE, MAX_WAIT_RETURN);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                }
                else
                   GoToNextStep();
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                   else
                      MsgFactory.Create_SendMemDataFanctoryReset(device.Protocol, memID == 1, ref cmd, ref cmdlen, ref bytes2snd);
 
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NONE, 60000);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 60000);
                }
                break;
 

@@ -29,10 +29,10 @@ namespace veltaVik.DataManager.StateMachine
       {
          ErrorLog err = ErrorLog.NOERR;
 
-         if (device.Gender == DeviceGender.NONE)
+         if (device.Gender == DeviceGender.Virtual)
             return err;
 
-         if (device.Gender == DeviceGender.RESTORE)
+         if (device.Gender == DeviceGender.AdminDevice)
             return err;
 
          Init(hWnd, _state, 36000);
@@ -64,7 +64,7 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_SendFinalize(device.Protocol, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NONE, 30000);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 30000);
                }
                break;
             case FinalizeState.EndSuccess:

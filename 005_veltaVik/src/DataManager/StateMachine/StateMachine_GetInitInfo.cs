@@ -531,7 +531,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.unlocked, 10000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                         }
                         else
                         {
@@ -556,7 +556,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.unlocked, 10000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                         }
                         else
                         {
@@ -587,7 +587,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetEthernetInfo(ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.unlocked, 10000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                     }
                     break;
                 case GetInitInfoState.ReturnEthernetInfo:
@@ -684,7 +684,7 @@ namespace veltaVik.DataManager.StateMachine
                         // jump if condition do-not-met
                         if(rcvd != null && len > 0)
                         {
-                            var tmp = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.HW));
+                            var tmp = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
                             MsgParser.Parse_GetOutModuleExternalChange(device.FWRevision, rcvd, len, ref tmp);
 
                             device.new_params.bLimiterSWBypass = tmp.limiter.bBypass;
@@ -861,7 +861,7 @@ namespace veltaVik.DataManager.StateMachine
                                 var par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.INEQ) as EQChannelParams;
                                 EQChannelParams crossloc = null;
                                 bool bBypass = false;
-                                MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.HW), rcvd, len, ref par, ref crossloc, ref bBypass);
+                                MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref crossloc, ref bBypass);
 
                                 //  Update Bypass of EQ GUI
                                 param.SetBypass(idx_lv, idx_ch, bBypass);
@@ -893,7 +893,7 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.ReturnInModule:
                     {
                         // Fill data for Input Module Type
-                        var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.HW), device.NumPinIn, device.NumModIn);
+                        var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG) || device.FWType == FWType.AMPLI || device.FWType == FWType.VCB)
                         {
                             int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.XOVER);
@@ -981,7 +981,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
 
                         // Fill data for Input Module Type
-                        var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.HW), device.NumPinIn, device.NumModIn);
+                        var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
                         int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.XOVER);
                         MixerMap[] tmpchsw = new MixerMap[numchsw_groups];
                         for (int i = 0; i < numchsw_groups; i++)
@@ -1037,7 +1037,7 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.ReturnOutModule:
                     {
                         // Fill data for Output Module Type
-                        var tmp = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.HW));
+                        var tmp = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
                         var xover_band = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.XOVER) as XOVERChannelParams).bands[0];
                         bool bUseExtXO = false;
 
@@ -1428,9 +1428,9 @@ namespace veltaVik.DataManager.StateMachine
                         idx_pkg = 0;
                         if (rcvd != null && len != 0)
                         {
-                            FIRChannelParams par = new FIRChannelParams(idx_ch, device.GetSampleRate(FSSRGet.HW)), crossloc = null;
+                            FIRChannelParams par = new FIRChannelParams(idx_ch, device.GetSampleRate(FSSRGet.RealVal)), crossloc = null;
                             bool bHasSample = false;
-                            MsgParser.Parse_GetFIRFilter(device.FWRevision, idx_ch, device.GetSampleRate(FSSRGet.HW), rcvd, len, ref par, ref crossloc, ref bHasSample);
+                            MsgParser.Parse_GetFIRFilter(device.FWRevision, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref crossloc, ref bHasSample);
                             if (par != null && par.bUseCustom == true)
                                 bReqCustom = false;
                             else
@@ -1595,7 +1595,7 @@ namespace veltaVik.DataManager.StateMachine
                         string str = string.Empty;
                         Utility.CreateSNString(device.SN, ref str);
                         device.devinfo.Name = str;
-                        device.devinfo.Gender = DeviceGender.Mismatch;
+                        device.devinfo.Gender = DeviceGender.Inconsistent;
                         device.devinfo.Inconsistent = InconsistentState.unsupported;
                     }
                     break;
@@ -1604,7 +1604,7 @@ namespace veltaVik.DataManager.StateMachine
                         string str = string.Empty;
                         Utility.CreateSNString(device.SN, ref str);
                         device.devinfo.Name = str;
-                        device.devinfo.Gender = DeviceGender.Mismatch;
+                        device.devinfo.Gender = DeviceGender.Inconsistent;
                         device.devinfo.Inconsistent = InconsistentState.questionable;
                     }
                     break;

@@ -65,7 +65,7 @@ namespace veltaVik.DataManager.StateMachine
                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1,
                             -1,
-                            DevicePauseStreaming.none,
+                            DevicePauseStreaming.Nope,
                             5000);
 
 

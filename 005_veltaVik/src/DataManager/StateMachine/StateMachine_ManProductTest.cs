@@ -78,9 +78,9 @@ namespace veltaVik.DataManager.StateMachine
         public ErrorLog Init(ManTestType _type,object _info,WaitingParamsInterface _waitbar, Window hWnd, StateMachineReturnState _state)
         {
             ErrorLog ret = ErrorLog.NONE;
-            if (device.Gender == DeviceGender.BOARD)
+            if (device.Gender == DeviceGender.Virtual)
                 return ret;
-            if (device.Gender == DeviceGender.BOOTLOADER)
+            if (device.Gender == DeviceGender.AdminDevice)
                 return ret;
 
             Init(hWnd, _state, 60000);
@@ -154,7 +154,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_StartLEDwGPIOTest(LED_WAITBLINK_TIME, ref payload, ref len_payload, ref idx_payload);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_A,
                                 payload, len_payload, idx_payload,
-                                device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.NONE, 30000);
+                                device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                     }
                     else
                     {
@@ -197,7 +197,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_StartAutoPowerOn(true, false, ref payload, ref len_payload, ref idx_payload);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_A,
                                 payload, len_payload, idx_payload,
-                                device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.NONE, 
+                                device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 
                                 5000);
                     }
                     else

@@ -81,7 +81,7 @@ namespace veltaVik.DataManager.StateMachine
                     curr_dev = nucore.devices_list[idx_dev];
                     if (curr_dev != null)
                     {
-                        if (curr_dev.Gender == DeviceGender.CU && curr_dev.Inconsistent == InconsistentState.ALREADY_USED)
+                        if (curr_dev.Gender == DeviceGender.Inconsistent && curr_dev.Inconsistent == InconsistentState.ALREADY_USED)
                         {
                             if (newID == -1)
                             {
@@ -132,7 +132,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.VER_A,
                         payload, len_payload, idx_payload,
                          CommonDef.DEV_BROADCAST_ADDRESS,
-                         new AsyncModeMan(false, curr_dev.devinfo.async.bMultiPkg, false),-1,-1,DevicePauseStreaming.NONE, 10000);
+                         new AsyncModeMan(false, curr_dev.devinfo.async.bMultiPkg, false),-1,-1,DevicePauseStreaming.Nope, 10000);
                     }
                     else
                         GoToNextStep();
@@ -157,7 +157,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.VER_A,
                            payload, len_payload, idx_payload,
                             curr_dev.IDaddr,
-                            new AsyncModeMan(curr_dev.devinfo.async.bAllMsg, curr_dev.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.NONE, 5000);
+                            new AsyncModeMan(curr_dev.devinfo.async.bAllMsg, curr_dev.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                         GoToNextStep();
@@ -169,7 +169,7 @@ namespace veltaVik.DataManager.StateMachine
                     if (curr_dev != null)
                     {
                         curr_dev.devinfo.comm_info.ID = newID;
-                        curr_dev.devinfo.Gender = DeviceGender.UNIQUE;
+                        curr_dev.devinfo.Gender = DeviceGender.Real;
                         curr_dev.devinfo.Inconsistent = InconsistentState.OK;
                     }
                     GoToNextStep();

@@ -66,7 +66,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.waitbar.StartWaitBar();
             }
 
-            if (device.Gender == DeviceGender.NUVirtual || device.Gender == DeviceGender.Third_Party)
+            if (device.Gender == DeviceGender.Virtual || device.Gender == DeviceGender.AdminDevice)
             {
                 End(CommonDefLibrary.ErrorLog.eNONE);
                 return err;
@@ -104,11 +104,11 @@ namespace veltaVik.DataManager.StateMachine
                             int idx_lay = (int)(idx_ch / CommonDef.NUMCHDSP_MAX);
                             int idx_ch_lay = (int)(idx_ch % CommonDef.NUMCHDSP_MAX);
 
-                            DevicePauseStreaming stream_op = DevicePauseStreaming.Yes;
+                            DevicePauseStreaming stream_op = DevicePauseStreaming.Pause;
 
                             if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.RESTARTSTREAMING_DSPOPT))
                             {
-                                stream_op = DevicePauseStreaming.No;
+                                stream_op = DevicePauseStreaming.Nope;
                             }
 
                             byte[] ret = null;
@@ -156,7 +156,7 @@ namespace veltaVik.DataManager.StateMachine
                             int len, size;
 
                             MsgFactory.Create_SendFIRCustom_HL(device.FWRevision, device.count_msg, (tab == ApplicationTab.DYNAMICEQ || tab == ApplicationTab.SAFETY), device.GetDirectionFromTab(tab, false), idx_ch_lay, idx_lay, idx_pkg, (idx_pkg == nPkg-1), param, out ret, out len, out size);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.v1, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, idx_lv, DevicePauseStreaming.No, 5000u);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.v1, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, idx_lv, DevicePauseStreaming.Nope, 5000u);
                             old_iPg = idx_lay;
                         }
                         else
@@ -200,7 +200,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len, size;
 
                         MsgFactory.Create_SendFIRFilter(device.Protocol ,device.FWRevision, device.GetDirectionFromTab(tab, false), ch, CommonDef.NUMCHDSP_MAX, param, out ret, out len, out size);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, DevicePauseStreaming.No, 5000u);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, DevicePauseStreaming.Nope, 5000u);
                         old_iPg = idx_lay;
                     }
                     else

@@ -143,7 +143,7 @@ namespace veltaVik.DataManager.StateMachine
                                                        ref msglen,
                                                        ref name_cnt);
 
-                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.None);
+                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
                     break;
                 case SendGroupsData.InitLoop_InModule:
                     idx_ch = init_data.idx_mod;
@@ -157,9 +157,9 @@ namespace veltaVik.DataManager.StateMachine
 
                         device.CreateGroupList(idx_lv, idx_ch, p_arr, init_data.GroupsList);
 
-                        DevicePauseStreaming pause = DevicePauseStreaming.None;
+                        DevicePauseStreaming pause = DevicePauseStreaming.Nope;
                         if (device.FWType == FWType._ESC_TYPE)
-                            pause = DevicePauseStreaming.Module;
+                            pause = DevicePauseStreaming.Pause;
 
                         int idx_ch2 = idx_ch / CommonDef.NUMCHDSP_MAX;
                         int idm = idx_ch % CommonDef.NUMCHDSP_MAX;
@@ -379,7 +379,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             else
             {
-                this.device.devinfo.Gender = DeviceGender.NotVerified;
+                this.device.devinfo.Gender = DeviceGender.Inconsistent;
                 this.device.devinfo.Inconsistent = InconsistentState.Check; // -- 2015/03/05
             }
 

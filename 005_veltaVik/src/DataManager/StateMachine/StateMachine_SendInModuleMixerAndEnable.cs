@@ -75,7 +75,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] ret;
                         int len, size;
                         MsgFactory.Create_SetStopStreaming(device.Protocol, out ret, out len, out size);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.No, 5000u);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
                         return;
                     }
                     else {
@@ -121,7 +121,7 @@ namespace veltaVik.DataManager.StateMachine
                             out len, 
                             out size, 
                             out ver);
-                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.No, 5000u);
+                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
                         return;
                     }
                     else
@@ -152,7 +152,7 @@ namespace veltaVik.DataManager.StateMachine
                         PayloadVerMan ver;
 
                         MsgFactory.Create_SendInModuleMixerXoMap(device.Protocol, device.FWRevision, device.count_msg, idx_ch, idx_i, false, device.GetMixerMap(idx_lv, idx_ch), out ret, out len, out size, out ver);
-                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.No, 5000u);
+                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                     {
@@ -212,7 +212,7 @@ namespace veltaVik.DataManager.StateMachine
                         PayloadVerMan ver;
 
                         MsgFactory.Create_SendInModuleMixerXoMap(device.Protocol, device.FWRevision, device.count_msg, idx_ch, idx_i, true, xomap, out ret, out len, out size, out ver);
-                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.No, 5000u);
+                        nucore.EnqueueMsg(device, opcode, ver, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     break;
 

@@ -36,7 +36,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public ErrorLog Init(AmpliConfigInfo[] ampli_idx_matrix, bool _bOnlyParam, System.Windows.Window hWnd, StateMachineReturnState _state)
         {
-            if (device.Gender == DeviceGender.GenderAmplifier)
+            if (device.Gender == DeviceGender.Virtual)
                 return ErrorLog.NoError;
 
             Init(hWnd, _state, 174000u);

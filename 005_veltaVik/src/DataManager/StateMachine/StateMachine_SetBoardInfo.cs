@@ -100,7 +100,7 @@ namespace veltaVik.DataManager.StateMachine
                         ref msg_payload, ref len_payload, ref num_vec);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload, len_payload, num_vec,
                         device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                        -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                        -1, -1, DevicePauseStreaming.Nope, 5000u);
                     break;
                 case SetBoardInfoState.ReqAdvPage0:
                     idx_pg = 1;
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload1, ref len_payload1, ref num_vec1);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
                                 device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                                -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -123,7 +123,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload0, ref len_payload0, ref num_vec0);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload0, len_payload0, num_vec0,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();
@@ -142,7 +142,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload1, ref len_payload1, ref num_vec1);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                             -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -155,7 +155,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload1, ref len_payload1, ref num_vec1);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();
@@ -167,7 +167,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload2, ref len_payload2, ref num_vec2);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload2, len_payload2, num_vec2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -180,7 +180,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload2, ref len_payload2, ref num_vec2);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload2, len_payload2, num_vec2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();
@@ -194,7 +194,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload3, ref len_payload3, ref num_vec3);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload3, len_payload3, num_vec3,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -208,7 +208,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload4, ref len_payload4, ref num_vec4);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload4, len_payload4, num_vec4,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();
@@ -232,7 +232,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload5, ref len_payload5, ref num_vec5);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_HeadLine, msg_payload5, len_payload5, num_vec5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                         }
                         else
                         {
@@ -240,7 +240,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload5, ref len_payload5, ref num_vec5);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload5, len_payload5, num_vec5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg,
-                            -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, DevicePauseStreaming.Nope, 5000u);
                         }
                     }
                     else
@@ -277,7 +277,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload6, ref len_payload6, ref num_vec6);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload6, len_payload6, num_vec6,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();
@@ -290,7 +290,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         End(ErrorLog.kError_NoError);
@@ -326,14 +326,14 @@ namespace veltaVik.DataManager.StateMachine
                               ref msg_payload7, ref len_payload7, ref num_vec7);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_HeadLine, msg_payload7, len_payload7, num_vec7,
                              device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                             -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                         }
                         else
                         {
                             MsgFactory.Create_GetDeviceIOInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), idx_pg,
-                            -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, DevicePauseStreaming.Nope, 10000u);
                         }
                     }
                     else
@@ -369,7 +369,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                               device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                              -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -388,7 +388,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -407,7 +407,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -429,7 +429,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -455,7 +455,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetLicenceArray(ref msg_payload7, ref len_payload7, ref num_vec7);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                            -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();

@@ -22,7 +22,7 @@ namespace veltaVik.DataManager.StateMachine
             if (new_val != null && new_val.HasValue)
                 device.devinfo.boardInfo.HWFix_Revision = (int)new_val.Value;
 
-            if (device.Gender == DeviceGender.kDeviceGender_Virtual)
+            if (device.Gender == DeviceGender.Virtual)
                 return ErrorLog.kError_NoError;
             
             Init(hWnd, _state, 182000u);
@@ -87,7 +87,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload, ref len_payload, ref num_vec);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload, len_payload, num_vec,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                             -1, -1, DevicePauseStreaming.kPauseStream_No, 10000u);
+                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
                         GoToNextStep();
@@ -100,7 +100,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref msg_payload1, ref len_payload1, ref num_vec1);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            -1, -1, DevicePauseStreaming.kPauseStream_No, 5000u);
+                            -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
                     else
                         GoToNextStep();

@@ -36,7 +36,7 @@ namespace veltaVik.DataManager.StateMachine
             this.device.SetSOLNEREXModel(false);
 
             // 현재 Gender가 Invalid 라면 아직 어떤 정보도 받지 못한 상태이기 때문에 현재 장비가 Hardware 장비인지 모릅니다.
-            if (device.Gender == DeviceGender.Invalid)
+            if (device.Gender == DeviceGender.Fake)
                 return ErrorLog.HWDevSpec;
 
             // Custom product layout and test mode do not supports this mode.
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetCurrSelHWPreset(ref arr, ref fullLen, ref nCntMsg2);
 
-                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.None, 10000);
+                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
 
                         break;
                     }
@@ -120,7 +120,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetBlockInfoHWPreset(this.device.FWRevision, ref arr, ref fullLen, ref nCntMsg2);
 
-	                    this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.None, 10000);
+	                    this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
 	                    break;
                     }
                 case SetManufacturerModel.ReturnHWPresetBlockInfo:
@@ -145,7 +145,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetAsteriskPotSel(device.FWRevision, device.count_msg, false, ref arr, ref fullLen, ref nCntMsg2);
 
-                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.None, 10000);
+                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
                         break;
                     }
                     

@@ -61,7 +61,7 @@ namespace veltaVik.DataManager.StateMachine {
                     int offset = 0, count = 0;
                     PayloadVerMan ver = PayloadVerMan.NONE;
                     MsgFactory.Create_SendPinMute(device.Protocol, device.FWRevision, device.count_msg, 0, 1, isMuted, ref payload, ref offset, ref count, ref ver);
-                    nucore.EnqueueMsg(device, opcode, ver, payload, offset, count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.NOTHING, 5000);
+                    nucore.EnqueueMsg(device, opcode, ver, payload, offset, count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     break;
 
                 case SpeakerQCTest.SendBackPanelVolume:
@@ -69,7 +69,7 @@ namespace veltaVik.DataManager.StateMachine {
                     byte[] payload3 = null;
                     int pay3_offset, pay3_count;
                     MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, device.extHWctr.curr_pos, false, true, out payload3, out pay3_offset, out pay3_count);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload3, pay3_offset, pay3_count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.NOTHING, 5000);
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload3, pay3_offset, pay3_count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
 
                 case SpeakerQCTest.GetBackPanelSh:
@@ -85,7 +85,7 @@ namespace veltaVik.DataManager.StateMachine {
                     param_eq = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.OUTPUT_EQ) as EQChannelParams;
                     EQChannelParams saveData = null;
                     bool edited = false;
-                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.LOG_MAP), rcvd, len, ref param_eq, ref saveData, ref edited);
+                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref param_eq, ref saveData, ref edited);
                     if(param_eq.peq5[0].gain != 0) {
                         param_eq.peq5[0].gain = 0;
                         bool[] isChSelected = new bool[device.NumModIn];
@@ -135,9 +135,9 @@ namespace veltaVik.DataManager.StateMachine {
                     }
                     byte[] payload4;
                     int payloadOffset4, payloadCount4;
-                    MsgFactory.Create_SendGenerateParams(device.Protocol, device.FWRevision, device.count_msg, 0, ch_id, idx_ch, gp, 0, false, device.GetSampleRate(FSSRGet.LOG_MAP), out payload4, out payloadOffset4, out payloadCount4);
+                    MsgFactory.Create_SendGenerateParams(device.Protocol, device.FWRevision, device.count_msg, 0, ch_id, idx_ch, gp, 0, false, device.GetSampleRate(FSSRGet.RealVal), out payload4, out payloadOffset4, out payloadCount4);
                     idx_pg = (idx_ch == 0) ? mod_id : -1;
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload4, payloadOffset4, payloadCount4, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg, -1, DevicePauseStreaming.NOTHING, 5000);
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload4, payloadOffset4, payloadCount4, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg, -1, DevicePauseStreaming.Nope, 5000);
                     break;
 
                 case SpeakerQCTest.SendGenerate_EndLoop:
@@ -177,7 +177,7 @@ namespace veltaVik.DataManager.StateMachine {
                         int offset2 = 0, count2 = 0;
                         PayloadVerMan ver2 = PayloadVerMan.NONE;
                         MsgFactory.Create_SendPinMute(device.Protocol, device.FWRevision, device.count_msg, 0, 1, isMuted_, ref payload2, ref offset2, ref count2, ref ver2);
-                        nucore.EnqueueMsg(device, opcode, ver2, payload2, offset2, count2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.NOTHING, 5000);
+                        nucore.EnqueueMsg(device, opcode, ver2, payload2, offset2, count2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     } else {
                         GoToNextStep();
                     }

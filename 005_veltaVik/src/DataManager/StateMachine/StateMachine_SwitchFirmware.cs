@@ -406,9 +406,9 @@ namespace veltaVik.DataManager.StateMachine
 				{
 					device.DevMsg_SetOffline(opcode);
 
-					if (device.Gender == DeviceGender.CURRENT_NEW && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
+					if (device.Gender == DeviceGender.Inconsistent && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
 					{
-						 device.devinfo.Gender = DeviceGender.CURRENT; device.devinfo.Inconsistent = InconsistentState.NONE;
+						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.NONE;
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 
@@ -422,9 +422,9 @@ namespace veltaVik.DataManager.StateMachine
 					device.DisableKeepAlive(false, opcode);
 					device.DevMsg_SetOffline(opcode);
 
-					if (device.Gender == DeviceGender.CURRENT_NEW && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
+					if (device.Gender == DeviceGender.Inconsistent && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
 					{
-						 device.devinfo.Gender = DeviceGender.CURRENT; device.devinfo.Inconsistent = InconsistentState.NONE;
+						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.NONE;
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 

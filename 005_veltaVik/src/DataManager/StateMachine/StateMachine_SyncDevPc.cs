@@ -936,10 +936,10 @@ namespace veltaVik.DataManager.StateMachine
                     device.devinfo.bWaitFirstSync = false;
                     nucore.MainWin.UpdateCurrLiveMemUI();
 
-                    if (device.Gender == DeviceGender.DeviceGender_Incompatible)
+                    if (device.Gender == DeviceGender.Inconsistent)
                     {
                         // but compatible ;)
-                        device.devinfo.Gender = DeviceGender.DeviceGender_Yes;
+                        device.devinfo.Gender = DeviceGender.Real;
                         device.devinfo.Inconsistent = InconsistentState.InconsistentState_OK;
                     }
                 }
@@ -961,13 +961,13 @@ namespace veltaVik.DataManager.StateMachine
                 if (err == ErrorLog.AppErr_OldHWPresetVer)
                 {
                     // Then is incompatible
-                    device.devinfo.Gender = DeviceGender.DeviceGender_Incompatible;
+                    device.devinfo.Gender = DeviceGender.Inconsistent;
                     device.devinfo.Inconsistent = InconsistentState.InconsistentState_IncompatibleHWPresetVer;
                 }
                 else if (err != ErrorLog.AppErr_SyncAbort)
                 {
                     // Then is incompatible
-                    device.devinfo.Gender = DeviceGender.DeviceGender_Incompatible;
+                    device.devinfo.Gender = DeviceGender.Inconsistent;
 
                     // Show this device wasn't accepted because is incompatible
                     device.devinfo.Inconsistent = InconsistentState.InconsistentState_Incompatible;
@@ -1112,7 +1112,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 nucore.EnqueueMsg(device, opcode, PayloadVerMan.OP_NULL, udp_packet, ini_byte_indx,
                         num_byte_tx, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
-                        -1, -1, DevicePauseStreaming.DevicePauseStreaming_Exclude, 5000u);
+                        -1, -1, DevicePauseStreaming.Nope, 5000u);
             }
 
             return bUsed;

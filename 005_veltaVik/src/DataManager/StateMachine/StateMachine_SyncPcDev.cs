@@ -283,7 +283,7 @@ namespace veltaVik.DataManager.StateMachine
 
             bRestartKeepAlive = device.DisableKeepAlive(true, opcode);
 
-            tmpfir_param = new FIRChannelParams(0, device.GetSampleRate(FSSRGet.FSSR_HWNBLK));
+            tmpfir_param = new FIRChannelParams(0, device.GetSampleRate(FSSRGet.RealVal));
 
             timer_mock = new DispatcherTimer();
             timer_mock.Interval = new TimeSpan(0, 0, 1);
@@ -377,7 +377,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             if (nucore.CurrLiveMem >= device.NumLiveMem)
                             {   //Is it an old compression?
-                                device.devinfo.Gender = DeviceGender.DEVGENDER_EVALUATION;
+                                device.devinfo.Gender = DeviceGender.Inconsistent;
                                 device.devinfo.Inconsistent = InconsistentState.INCONSISTENT_NUM_LIVE;
                                 GoToNextStep();
                                 break;
@@ -394,7 +394,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -418,7 +418,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -444,7 +444,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -499,7 +499,7 @@ namespace veltaVik.DataManager.StateMachine
                                                   device.IDaddr,
                                                   new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                                   -1, -1,
-                                                  DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                  DevicePauseStreaming.Nope, DropDebugTime);
                             }
                         }
 
@@ -529,7 +529,7 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                               ch_ref, -1,
-                                              DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -577,7 +577,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -600,7 +600,7 @@ namespace veltaVik.DataManager.StateMachine
                                                   msg, length, payload,
                                                   device.IDaddr,
                                                   new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                  -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                  -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                                 bSent = true;
                             }
 
@@ -634,7 +634,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -679,7 +679,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -697,7 +697,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -729,7 +729,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -775,7 +775,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          idx_pg, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          idx_pg, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -856,7 +856,7 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                               ch_ref, -1,
-                                              DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -908,7 +908,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          idx_pg, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          idx_pg, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -951,7 +951,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -971,7 +971,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -993,7 +993,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1015,7 +1015,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -1080,7 +1080,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -1114,7 +1114,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1136,7 +1136,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1163,7 +1163,7 @@ namespace veltaVik.DataManager.StateMachine
                                             msg, length, payload,
                                             device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                            -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                            -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1182,7 +1182,7 @@ namespace veltaVik.DataManager.StateMachine
                                             msg, length, payload,
                                             device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                            -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                            -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1201,7 +1201,7 @@ namespace veltaVik.DataManager.StateMachine
                                             msg, length, payload,
                                             device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                            -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                            -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1231,7 +1231,7 @@ namespace veltaVik.DataManager.StateMachine
                                             msg, length, payload,
                                             device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                            -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                            -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1251,7 +1251,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1271,7 +1271,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1290,7 +1290,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1328,7 +1328,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -1442,7 +1442,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -1466,7 +1466,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -1486,7 +1486,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -1512,7 +1512,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -1599,7 +1599,7 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                               ch_ref, -1,
-                                              DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -1676,7 +1676,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -1702,7 +1702,7 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                               ch_ref, -1,
-                                              DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -1744,7 +1744,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             XOVERChannelParams par = (XOVERChannelParams)device.GetCurrentParams(swlv, maskxo_band, ApplicationTab.CH_XOVER);
                             if (par != null)
-                                temppar.Copy(par.bands[maskxo_mode], device.GetSampleRate(FSSRGet.FSSR_HWNBLK));
+                                temppar.Copy(par.bands[maskxo_mode], device.GetSampleRate(FSSRGet.RealVal));
 
                             MsgFactory.Create_SendXOVERFilter(device.Protocol, ch_pz, temppar, ref msg, ref length, ref payload);
                             if (pg == last_pg)
@@ -1756,7 +1756,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              pg, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              pg, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -2228,7 +2228,7 @@ namespace veltaVik.DataManager.StateMachine
                                     if (perceptCh.ch_ref == ch)
                                     {
                                         bool is_ph_eq_bypassed = device.GetBypass(ApplicationTab.CH_PERCEPT_IN, swlv, v);
-                                        int sampleRate = device.GetSampleRate(FSSRGet.FSSR_HWNBLK);
+                                        int sampleRate = device.GetSampleRate(FSSRGet.RealVal);
                                         PerceptChannelParams tmpparam = new PerceptChannelParams(numBand);
                                         tmpparam.std_params.Copy(perceptCh);
 
@@ -2244,7 +2244,7 @@ namespace veltaVik.DataManager.StateMachine
                                                           msg, length, payload,
                                                           device.IDaddr,
                                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                          ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                          ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                                     }
                                 }
 
@@ -2291,7 +2291,7 @@ namespace veltaVik.DataManager.StateMachine
                                                   msg, length, payload,
                                                   device.IDaddr,
                                                   new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                  ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                  ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                             }
                         }
 
@@ -2393,7 +2393,7 @@ namespace veltaVik.DataManager.StateMachine
                                                         msg, length, payload,
                                                         device.IDaddr,
                                                         new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                        ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                        ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                                 }
                                 else
                                 {
@@ -2435,7 +2435,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ref_addr, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ref_addr, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -2621,7 +2621,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -2652,7 +2652,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         break;
                     }
@@ -2680,7 +2680,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -2731,7 +2731,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -2778,7 +2778,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
 
                         }
                         else
@@ -2800,7 +2800,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -2847,7 +2847,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
 
                         }
                         else
@@ -2869,7 +2869,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -2912,7 +2912,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -2938,7 +2938,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -2981,7 +2981,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -3002,7 +3002,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3049,7 +3049,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -3070,7 +3070,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3117,7 +3117,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                             GoToNextStep();
@@ -3138,7 +3138,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3193,7 +3193,7 @@ namespace veltaVik.DataManager.StateMachine
                                                       msg, length, payload,
                                                       device.IDaddr,
                                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                      ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                      ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                                 }
                                 else
                                     GoToNextStep();
@@ -3236,7 +3236,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3274,7 +3274,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         break;
                     }
@@ -3294,7 +3294,7 @@ namespace veltaVik.DataManager.StateMachine
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                          -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                          -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3313,7 +3313,7 @@ namespace veltaVik.DataManager.StateMachine
                                             msg, length, payload,
                                             device.IDaddr,
                                               new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
-                                            -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                            -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         break;
                     }
 
@@ -3350,7 +3350,7 @@ namespace veltaVik.DataManager.StateMachine
                                                   msg, length, payload,
                                                   device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                                  -1, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                                  -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         End(ErrorLog.NO_ERROR);
                         break;
@@ -3407,7 +3407,7 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                               ch_ref, -1,
-                                              DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              DevicePauseStreaming.Nope, DropDebugTime);
 
                         }
                         else
@@ -3442,7 +3442,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -3479,7 +3479,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -3528,7 +3528,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -3579,7 +3579,7 @@ namespace veltaVik.DataManager.StateMachine
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                                              ch_ref, -1, DevicePauseStreaming.NO_PAUSE, DropDebugTime);
+                                              ch_ref, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
                         else
                         {
@@ -3699,9 +3699,9 @@ namespace veltaVik.DataManager.StateMachine
             {   //for speedup, no needed connection data is updated
                 device.devinfo.IsSync = true;
                 device.devinfo.bWaitFirstSync = false;
-                if (device.Gender == DeviceGender.DEVGENDER_EVALUATION)
+                if (device.Gender == DeviceGender.Inconsistent)
                 {   //fix bad compression if it exists
-                    device.devinfo.Gender = DeviceGender.DEVGENDER_FULL;
+                    device.devinfo.Gender = DeviceGender.Real;
                     device.devinfo.Inconsistent = InconsistentState.INCONSISTENT_NONE;
                 }
             }

@@ -546,7 +546,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 if (flag.bOnlyExtractAdminDev) { goto done; }
 
-                custom_data.device = new DeviceParams(nucore, DeviceGender.NONE, 0);
+                custom_data.device = new DeviceParams(nucore, DeviceGender.Virtual, 0);
                 if (nucore.LoadDeviceFromFile(admindev_fname, null, custom_data.device, null, null, 0, true) != ErrorLog.OK) { bCustFW = false; }
                 try { if (File.Exists(admindev_fname)) { File.Delete(admindev_fname); } }
                 catch (Exception excp) { nucore.logman.OutDebugString(excp.Message, false); }
@@ -616,7 +616,7 @@ namespace veltaVik.DataManager.StateMachine
                         int pktlen = 0;
                         int pktlen_notesc = 0;
                         MsgFactory.Create_SendSWLog(device.Protocol, (Int32)GlobalMsgID.FWLOGDEV_LOGFILE, params2, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                     {
@@ -687,7 +687,7 @@ namespace veltaVik.DataManager.StateMachine
                         ulong[] licencearray = new ulong[12];
                         Array.Copy(device.devinfo.lic_array, 1, licencearray, 0, 12);
                         MsgFactory.Create_SendLicenceArray(device.Protocol, device.SN, licencearray, 12, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else { GoToNextStep(null, 0); }
                     break;
@@ -844,7 +844,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] pktorigin = null;
                         int pktlen = 0; int pktlen_notesc = 0;
                         MsgFactory.Create_SendEnableCustomDeviceConf(device.Protocol, true, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 30000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                         break;
                     }
 
@@ -862,7 +862,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] pktorigin = null;
                         int pktlen = 0; int pktlen_notesc = 0;
                         MsgFactory.Create_SendEnableCustomDeviceConf(device.Protocol, false, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 30000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                     }
                     break;
 
@@ -907,7 +907,7 @@ namespace veltaVik.DataManager.StateMachine
                         //mute
                         int num_out = 1; bool remute = true;
                         MsgFactory.Create_SendAllPinMute(device.Protocol, device.FWRevision, device.count_msg, idx_pg / 8, num_out, remute, ref pktorigin, ref pktlen, ref pktlen_notesc, ref subver);
-                        nucore.EnqueueMsg(device, opcode, subver, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 5000);
+                        nucore.EnqueueMsg(device, opcode, subver, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else { state = (int)UpdateFirmwareState.AfterMemReset_ImportDev; Process(); }
                     break;
@@ -1022,7 +1022,7 @@ namespace veltaVik.DataManager.StateMachine
                         //reset flag by modify the name
                         device.devinfo.Name = device.devinfo.Name.Trim(new char[] { '*' });
                         MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(), ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.DEFAULT, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     break;
 
@@ -1098,7 +1098,7 @@ namespace veltaVik.DataManager.StateMachine
             if (step == 0)
             {
                 device.devinfo.fwInfo.type = FWType.PREBOOTLOADER;
-                device.devinfo.Gender = DeviceGender.SET;
+                device.devinfo.Gender = DeviceGender.Inconsistent;
                 device.devinfo.Inconsistent = InconsistentState.RESCUE;
 
                 demodev_timer.Interval = new System.TimeSpan(0, 0, 2);
@@ -1111,7 +1111,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             else if (step == 3)
             {
-                device.devinfo.Gender = DeviceGender.GET;
+                device.devinfo.Gender = DeviceGender.DemoDev;
                 device.devinfo.Inconsistent = InconsistentState.COMPLETE;
                 device.devinfo.fwInfo.type = init_data.fwtype;
                 device.devinfo.fwInfo.version.Major = init_data.fwver.Major;
@@ -1126,7 +1126,7 @@ namespace veltaVik.DataManager.StateMachine
             {
                 init_data.flag.bReconnect = false;
                 init_data.flag.bRemoveDevice = false;
-                device.devinfo.Gender = DeviceGender.GET;
+                device.devinfo.Gender = DeviceGender.DemoDev;
                 device.devinfo.Inconsistent = InconsistentState.COMPLETE;
                 End(ErrorLog.OK);
             }

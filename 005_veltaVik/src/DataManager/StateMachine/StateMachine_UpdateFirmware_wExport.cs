@@ -191,7 +191,7 @@ namespace veltaVik.DataManager.StateMachine
                             int msg_src = 0;
                             MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
                                                               ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Never, 5000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         }
                         else
                         {
@@ -226,7 +226,7 @@ namespace veltaVik.DataManager.StateMachine
                         this.device.devinfo.Name = this.device.devinfo.Name.Trim(new char[] { '*' });
                         MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
                                                           ref msg, ref msg_len, ref msg_src);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Never, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
                 case UpdateFirmware_wExport.EndSuccess:

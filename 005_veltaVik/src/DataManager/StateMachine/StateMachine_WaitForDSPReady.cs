@@ -89,7 +89,7 @@ namespace veltaVik.DataManager.StateMachine
                             int msg_len = 0;
                             int msg_src = 0;
                             MsgFactory.Create_GetDevicePowerStatus(ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, msg, msg_len, msg_src, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Never, 30000);
+                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, msg, msg_len, msg_src, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                         }
                         break;
                     }
@@ -122,7 +122,7 @@ namespace veltaVik.DataManager.StateMachine
                                 if (!device.IsInStandBy)
                                 {
                                     device.DevMsg_SetOffline(opcode);// special case
-                                    device.devinfo.Gender = DeviceGender.Simulated;
+                                    device.devinfo.Gender = DeviceGender.Inconsistent;
                                     device.devinfo.Inconsistent = InconsistentState.POWERSUPPLY_SHUTDOWN;
                                 }
                             }
