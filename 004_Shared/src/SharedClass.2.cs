@@ -21,7 +21,20 @@ namespace Shared
         FastDiscovery,
         Protection,
         TCPBusy,
-        SNduplicate     //Senarai SN sama dlm LiveNet.
+        SNduplicate,    //Senarai SN sama dlm LiveNet.
+        UPDATE_BOOT,
+        WRONG_BOOT,
+        WRONG_FW,
+        WRONG_HW,
+        PENDING_PASSWORD,
+        SWITCH_FW_TIMEOUT_SM,
+        InconsistentState_Incompatible,
+        InconsistentState_IncompatibleHWPresetVer,
+        MODEL_MISMATCH,
+        questionable,
+        Check,
+        InconsistentBecauseOfFirmware,
+        INCOMPATIBLE_FWVERSION_FILEPLAYCAPTURE
     };
 
     public enum KeepAliveOpcode

@@ -219,7 +219,7 @@ namespace veltaVik
             return ret;
         }
 
-        public SOLNEREXModel HEDDdevModel { get { if (solnerex_model == SOLNEREXModel.UNKNOWN) return SetSOLNEREXModel(); return solnerex_model; } }
+        public SOLNEREXModel HEDDdevModel { get { if (solnerex_model == SOLNEREXModel.Unknown) return SetSOLNEREXModel(); return solnerex_model; } }
         public bool CheckSOLNEREXAmpli()
         {
             if (devinfo.boardInfo.pin_amplifier == null) return false;
@@ -235,7 +235,7 @@ namespace veltaVik
                     devinfo.boardInfo.pin_amplifier[2].IDtype != (int)AmplifierIdType.HWTYPE_NONE ||
                     devinfo.boardInfo.pin_amplifier[3].IDtype != (int)AmplifierIdType.HWTYPE_NONE) goto NONE_SOLNEREX;
             }
-            else if ((mymodel == SOLNEREXModel.HS55A) || (mymodel == SOLNEREXModel.HS30A))
+            else if ((mymodel == SOLNEREXModel.HS55A) || (mymodel == SOLNEREXModel.Type30))
             {
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype != (int)AmplifierIdType.HWTYPE_SOLNEREX55A ||
                                             devinfo.boardInfo.pin_amplifier[0].idx != 0 ||
@@ -248,7 +248,7 @@ namespace veltaVik
                     devinfo.boardInfo.pin_amplifier[2].ch != 0 ||
                     devinfo.boardInfo.pin_amplifier[3].IDtype != (int)AmplifierIdType.HWTYPE_NONE) goto NONE_SOLNEREX;
             }
-            else if ((mymodel == SOLNEREXModel.HS07A) || (mymodel == SOLNEREXModel.HS05A))
+            else if ((mymodel == SOLNEREXModel.Type07) || (mymodel == SOLNEREXModel.Type05))
             {
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype != (int)AmplifierIdType.HWTYPE_SOLNEREX07A ||
                                             devinfo.boardInfo.pin_amplifier[0].idx != 0 ||
@@ -268,7 +268,7 @@ namespace veltaVik
                     devinfo.boardInfo.pin_amplifier[2].IDtype != (int)AmplifierIdType.HWTYPE_NONE ||
                     devinfo.boardInfo.pin_amplifier[3].IDtype != (int)AmplifierIdType.HWTYPE_NONE) goto NONE_SOLNEREX;
             }
-            else if (mymodel == SOLNEREXModel.HB40A)
+            else if (mymodel == SOLNEREXModel.Type40)
             {
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype != (int)AmplifierIdType.HWTYPE_SOLNEREX30A ||
                                             devinfo.boardInfo.pin_amplifier[0].idx != 0 ||
@@ -277,7 +277,7 @@ namespace veltaVik
                     devinfo.boardInfo.pin_amplifier[2].IDtype != (int)AmplifierIdType.HWTYPE_NONE ||
                     devinfo.boardInfo.pin_amplifier[3].IDtype != (int)AmplifierIdType.HWTYPE_NONE) goto NONE_SOLNEREX;
             }
-            else if (mymodel == SOLNEREXModel.HB12A)
+            else if (mymodel == SOLNEREXModel.Bass12)
             {
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype != (int)AmplifierIdType.HWTYPE_SOLNEREX30A ||
                                             devinfo.boardInfo.pin_amplifier[0].idx != 0 ||
@@ -298,7 +298,7 @@ namespace veltaVik
         }
         public SOLNEREXModel SetSOLNEREXModel(bool bUseOnlyName = false)
         {
-            solnerex_model = SOLNEREXModel.UNKNOWN;
+            solnerex_model = SOLNEREXModel.Unknown;
 
             if (devinfo == null) return solnerex_model;
             if (devinfo.boardInfo.pin_amplifier == null) return solnerex_model;
@@ -317,24 +317,24 @@ namespace veltaVik
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX07A)
                 {
                     if (devinfo.Name.Contains("07"))
-                        solnerex_model = SOLNEREXModel.HS07A;
+                        solnerex_model = SOLNEREXModel.Type07;
                     else
-                        solnerex_model = SOLNEREXModel.HS05A;
+                        solnerex_model = SOLNEREXModel.Type05;
                 }
 
                 else if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX55A)
                 {
                     if (devinfo.Name.Contains("30"))
-                        solnerex_model = SOLNEREXModel.HS30A;
+                        solnerex_model = SOLNEREXModel.Type30;
                     else
                         solnerex_model = SOLNEREXModel.HS55A;
                 }
                 else if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX30A)
                 {
                     if (devinfo.boardInfo.pin_amplifier[1].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX55W)
-                        solnerex_model = SOLNEREXModel.HB12A;
+                        solnerex_model = SOLNEREXModel.Bass12;
                     else
-                        solnerex_model = SOLNEREXModel.HB40A;
+                        solnerex_model = SOLNEREXModel.Type40;
                 }
             }
             else if ((devinfo.boardInfo.manufacturer_id & 0xff00) == MANID.SOLNEREX && (devinfo.fwInfo.type == FWType.UNKNOWN))   // simluation && offline case
@@ -342,19 +342,19 @@ namespace veltaVik
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX30A)
                 {
                     if (devinfo.boardInfo.pin_amplifier[1].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX55W)
-                        solnerex_model = SOLNEREXModel.HB12A;
+                        solnerex_model = SOLNEREXModel.Bass12;
                     else
                     if (devinfo.Name.Contains("40"))
-                        solnerex_model = SOLNEREXModel.HB40A;
+                        solnerex_model = SOLNEREXModel.Type40;
                     else
                         solnerex_model = SOLNEREXModel.HB30A;
                 }
                 else if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX07A)
                 {
                     if (devinfo.Name.Contains("07"))
-                        solnerex_model = SOLNEREXModel.HS07A;
+                        solnerex_model = SOLNEREXModel.Type07;
                     else
-                        solnerex_model = SOLNEREXModel.HS05A;
+                        solnerex_model = SOLNEREXModel.Type05;
                 }
 
                 else if ((devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX55A) &&
@@ -363,7 +363,7 @@ namespace veltaVik
                 else if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX55A)
                 {
                     if (devinfo.Name.Contains("30"))
-                        solnerex_model = SOLNEREXModel.HS30A;
+                        solnerex_model = SOLNEREXModel.Type30;
                     else
                         solnerex_model = SOLNEREXModel.HS55A;
                 }

@@ -240,7 +240,7 @@ namespace veltaVik
             Utility.CreateSNString(SN, ref sn, false);
             devinfo.Name = sn;
             devinfo.Gender = DeviceGender.Inconsistent;
-            devinfo.Inconsistent = InconsistentState.INCONSISTENT_MAX;
+            devinfo.Inconsistent = InconsistentState.TCPFailed;
             if (sm_opcode == (uint)SM_Opcode.SM_DISCOVERY)
             {
                 nucore.DiscoveryParams_SNList.Remove(SN);

@@ -260,7 +260,7 @@ namespace veltaVik
         {
             get
             {
-                return HEDDdevModel == SOLNEREXModel.T40 || HEDDdevModel == SOLNEREXModel.T40_DOUBLESAT;
+                return HEDDdevModel == SOLNEREXModel.Type40 || HEDDdevModel == SOLNEREXModel.DoubleSat;
             }
         }
         public bool IsSOLNEREXDoubleSat

@@ -285,7 +285,7 @@ namespace veltaVik
         {
             get
             {
-                if (devinfo == null) return InconsistentState.NO_INCONSISTENT_PLATFORM;
+                if (devinfo == null) return InconsistentState.IsCompatible;
                 return devinfo.Inconsistent;
             }
         }
@@ -353,7 +353,7 @@ namespace veltaVik
             get
             {
                 if (Gender != DeviceGender.Real &&
-                    !(Gender == DeviceGender.Inconsistent && Inconsistent == InconsistentState.FAST_DEV)
+                    !(Gender == DeviceGender.Inconsistent && Inconsistent == InconsistentState.FastDiscovery)
                     )
                     return false;
                 return true;
@@ -364,7 +364,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.FAST_DEV)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.FastDiscovery)
                     return false;
                 return true;
             }
@@ -419,7 +419,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.CHECK_VALIDITY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.RescueMode)
                     if (FWType != FWType.FWTYPE_NULL)
                         return false;
                 return true;
@@ -430,7 +430,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || (Inconsistent != InconsistentState.UPDATE_BOOT && Inconsistent != InconsistentState.UPDATE_FW))
+                if (Gender != DeviceGender.Inconsistent || (Inconsistent != InconsistentState.UPDATE_BOOT && Inconsistent != InconsistentState.FWVerOutDate))
                     return false;
                 return true;
             }
@@ -440,7 +440,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.STANDBY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.StandBy)
                     return false;
                 return true;
             }
@@ -450,7 +450,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.BLACKLIST_WARNING)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.Protection)
                     return false;
                 return true;
             }
@@ -460,7 +460,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.CONNECT_LOST)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.ConnectionLost)
                     return false;
                 return true;
             }
@@ -481,7 +481,7 @@ namespace veltaVik
             get
             {
                 return IsReal_or_Virtual || IsInRescueMode || IsInStandBy ||
-                    (IsIncompatible && (Inconsistent == InconsistentState.UPDATE_BOOT || Inconsistent == InconsistentState.UPDATE_FW ||
+                    (IsIncompatible && (Inconsistent == InconsistentState.UPDATE_BOOT || Inconsistent == InconsistentState.FWVerOutDate ||
                             Inconsistent == InconsistentState.WRONG_BOOT || Inconsistent == InconsistentState.WRONG_FW || // 29/01/2019 - Possiamo selezionare anche dispositivi non connessi se wrong
                             Inconsistent == InconsistentState.WRONG_HW));
             }
@@ -511,7 +511,7 @@ namespace veltaVik
         {
             get
             {
-                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.DEVICE_BUSY)
+                if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.TCPBusy)
                     return false;
                 return true;
             }
@@ -639,8 +639,8 @@ namespace veltaVik
 
         public bool ResolveInconsistentDev()
         {
-            if (Inconsistent == InconsistentState.UPDATE_BOOT || Inconsistent == InconsistentState.UPDATE_FW ||
-                Inconsistent == InconsistentState.WRONG_FW || Inconsistent == InconsistentState.CHECK_VALIDITY)
+            if (Inconsistent == InconsistentState.UPDATE_BOOT || Inconsistent == InconsistentState.FWVerOutDate ||
+                Inconsistent == InconsistentState.WRONG_FW || Inconsistent == InconsistentState.RescueMode)
             {
                 if (nucore.admin.IsLoaded)
                     nucore.MainWin.ShowAdminSettings(this);
@@ -649,18 +649,18 @@ namespace veltaVik
                 
                 return true;
             }
-            else if (Inconsistent == InconsistentState.CHECK_FW_REV) //FIRMWARE CHECKREV
+            else if (Inconsistent == InconsistentState.ID) //FIRMWARE CHECKREV
             {
                 //automatic resolve firmware-conflict
                 nucore.sm_ResolvesConflicts.Init(null, new DataManager.StateMachine.StateMachineReturnState(0, 0, null));
                 return true;
             }
-            else if (Inconsistent == InconsistentState.CHECK_HW_REV) //HARDWARE CHECKREV
+            else if (Inconsistent == InconsistentState.IPduplicate) //HARDWARE CHECKREV
             {
                 nucore.MainWin.ShowDeviceGeneralSettings(this, true);
                 return true;
             }
-            else if (Inconsistent == InconsistentState.CONNECT_LOST)
+            else if (Inconsistent == InconsistentState.ConnectionLost)
             {
                 StateMachine_ReconnectDevice_Init(true, false, 0, 0, null);
                 return true;
@@ -670,7 +670,7 @@ namespace veltaVik
                 nucore.MainWin.ShowDeviceGeneralSettings(this, true);
                 return true;
             }
-            else if (Inconsistent == InconsistentState.FAST_DEV || Inconsistent == InconsistentState.DEVICE_BUSY)
+            else if (Inconsistent == InconsistentState.FastDiscovery || Inconsistent == InconsistentState.TCPBusy)
             {
                 StateMachine_FastDiscovery_Init(0, 0, null);
                 return true;

@@ -139,7 +139,7 @@ namespace veltaVik
                     ampli_idx_matrix[i] = new AmpliConfigInfo(-1);
                 }
 
-                if ((model == SOLNEREXModel.DOUBLE_SAT) || (model == SOLNEREXModel.DOUBLE_SUBSAT))
+                if ((model == SOLNEREXModel.DoubleSat) || (model == SOLNEREXModel.DOUBLE_SUBSAT))
                 {
                     ampli_idx_matrix[0].model = (int)AmpliSelect.HEDDSUB2;
                     ampli_idx_matrix[0].idx = 0;
@@ -528,14 +528,14 @@ namespace veltaVik
             {
                 if ((solnerex_model == SOLNEREXModel.TOP_TOP) || (solnerex_model == SOLNEREXModel.BOTTOM_BOTTOM))
                     neutralVol = 3;
-                else if ((solnerex_model == SOLNEREXModel.DOUBLE_SAT) || (solnerex_model == SOLNEREXModel.DOUBLE_SUBSAT))
+                else if ((solnerex_model == SOLNEREXModel.DoubleSat) || (solnerex_model == SOLNEREXModel.DOUBLE_SUBSAT))
                     neutralVol = -3;
             }
             else if (sub == SOLNEREXModel.DEFAULT)
             {
                 if ((solnerex_model == SOLNEREXModel.TOP_TOP) || (solnerex_model == SOLNEREXModel.BOTTOM_BOTTOM))
                     neutralVol = 6;
-                else if ((solnerex_model == SOLNEREXModel.DOUBLE_SAT) || (solnerex_model == SOLNEREXModel.DOUBLE_SUBSAT))
+                else if ((solnerex_model == SOLNEREXModel.DoubleSat) || (solnerex_model == SOLNEREXModel.DOUBLE_SUBSAT))
                     neutralVol = 0;
             }
             return neutralVol;

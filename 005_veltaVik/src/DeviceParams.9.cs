@@ -404,7 +404,7 @@ namespace veltaVik
 
             if (bRcvOK)
             {
-                InconsistentState inconsistentState = InconsistentState.Online;
+                InconsistentState inconsistentState = InconsistentState.IsCompatible;
                 if (msg.rcvmsg.err == (int)ErrorLog.DEVICERECV_FRAGMENTATION ||
                     msg.rcvmsg.err == (int)ErrorLog.DEVICE_SERVER_FULL ||
                     msg.rcvmsg.err == (int)ErrorLog.DEVICERECV_CRC_ERROR ||

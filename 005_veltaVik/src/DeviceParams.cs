@@ -324,7 +324,7 @@ namespace veltaVik
                 extHWctr.curr_asterisk_pos[8] = 1; //445W
 
                 //---- No filters ----
-                if (HEDDdevModel == SOLNEREXModel.T40)
+                if (HEDDdevModel == SOLNEREXModel.Type40)
                 {
                     extHWctr.used_mask.eqin[0] = 8;
                     extHWctr.used_mask.eqout1[0] = 0;
@@ -550,7 +550,7 @@ namespace veltaVik
             // opposite, so every gender that communicates starts out waiting for its first sync.
             devinfo.IsSync = (devinfo.Gender == DeviceGender.Virtual || devinfo.Gender == DeviceGender.AdminDevice) ? true : false;
             devinfo.bWaitFirstSync = (devinfo.IsSync == false) ? true : false;
-            devinfo.Inconsistent = InconsistentState.FALSE;
+            devinfo.Inconsistent = InconsistentState.IsCompatible;
             devinfo.bBoardInfoDone = IsNotPhysicalDev;
             virtual_from_realSN = 0;
             // Placeholder capacities; InitAllocVect is called only after all of these counts are

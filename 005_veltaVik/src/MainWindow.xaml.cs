@@ -1731,7 +1731,7 @@ namespace veltaVik
                 if (dev.IsFWOutdate == true)
                 {
                     elem.devinfo.Gender = DeviceGender.Inconsistent;
-                    elem.devinfo.Inconsistent = InconsistentState.CONTINCONSISTENT_CRITIC_NEEDUPDATE;
+                    elem.devinfo.Inconsistent = InconsistentState.FWVerOutDate;
                 }
 
                 // SPEAKERMUTE MANAGER

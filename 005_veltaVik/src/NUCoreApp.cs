@@ -181,7 +181,7 @@ namespace veltaVik
         /// </summary>
         public SOLNEREXModel dbID2SOLNEREXType(int dbID)
         {
-            var type = SOLNEREXModel.NONE;
+            var type = SOLNEREXModel.Unknown;
             switch (dbID)
             {
                 case (int)SOLNEREXTalrotorType.MTM: // MTM

@@ -180,7 +180,7 @@ namespace veltaVik.ChildUI
         {
             get
             {
-                SOLNEREXModel model = SOLNEREXModel.UNKNOWN;
+                SOLNEREXModel model = SOLNEREXModel.Unknown;
                 var cbi = CMB_model.SelectedItem as RadComboBoxItem;
                 if (cbi != null) model = (SOLNEREXModel)cbi.Tag;
                 return model;
@@ -295,7 +295,7 @@ namespace veltaVik.ChildUI
 
             var x6 = new RadComboBoxItem();
             x6.Content = "TEST";
-            x6.Tag = SOLNEREXModel.UNKNOWN;
+            x6.Tag = SOLNEREXModel.Unknown;
             CMB_model.Items.Add(x6);
 
            

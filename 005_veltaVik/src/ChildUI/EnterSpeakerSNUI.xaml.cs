@@ -91,7 +91,7 @@ namespace veltaVik.ChildUI
 
             RadComboBoxItem TestItem = new RadComboBoxItem();
             TestItem.Content = "TEST";
-            TestItem.Tag = SOLNEREXModel.UNDEF;
+            TestItem.Tag = SOLNEREXModel.Unknown;
 
             CMB_model.Items.Add(TestItem);
 
@@ -102,7 +102,7 @@ namespace veltaVik.ChildUI
     {
         get
         {
-            SOLNEREXModel dev = SOLNEREXModel.UNDEF;
+            SOLNEREXModel dev = SOLNEREXModel.Unknown;
             RadComboBoxItem curItem = CMB_model.SelectedItem as RadComboBoxItem;
             if (curItem != null)
             {
@@ -144,7 +144,7 @@ namespace veltaVik.ChildUI
         if (bSuppressNotification)
             return;
 
-        if (Model == SOLNEREXModel.UNDEF)
+        if (Model == SOLNEREXModel.Unknown)
         {
             EDT_speakersn.Mask = "TSTd3";
             EDT_speakersn.Value = "000";
@@ -354,7 +354,7 @@ namespace veltaVik.ChildUI
                 {
                     strFamilyID = "40S-";
                 }
-                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.UNDEF)
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.Unknown)
                 {
                     strFamilyID = "HD-TST";
                 }

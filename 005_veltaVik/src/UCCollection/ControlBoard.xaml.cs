@@ -623,7 +623,7 @@ namespace veltaVik.UCCollection
                     // clickable lineariser text.
                     LBL_settings_header.Text = app.nucore.lang.GetLabel(LabelID.ID_U1_SUB_SETTINGS);
 
-                    UpdateCmbBassRangeString((DeviceList[0].device.HEDDdevModel == SOLNEREXModel.T40) ? ModelLFRange.t40sub : ModelLFRange.spekaer);
+                    UpdateCmbBassRangeString((DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? ModelLFRange.t40sub : ModelLFRange.spekaer);
 
                     PNL_shelving.Visibility = Visibility.Visible;
                     PNL_desktopEQ.Visibility = Visibility.Visible;
@@ -632,10 +632,10 @@ namespace veltaVik.UCCollection
                     PNL_ADmode.Visibility = Visibility.Visible;
                     PNL_inswitch.Visibility = Visibility.Visible;
                     PNL_bassrange.Visibility = Visibility.Visible;
-                    PNL_cop.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.T40) ? Visibility.Collapsed : Visibility.Visible;
+                    PNL_cop.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? Visibility.Collapsed : Visibility.Visible;
                     PNL_cutoff_group.Visibility = Visibility.Hidden;
-                    CMB_lineariser_T40.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.T40) ? Visibility.Visible : Visibility.Collapsed;
-                    TXT_lineariser.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.T40) ? Visibility.Collapsed : Visibility.Visible;
+                    CMB_lineariser_T40.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? Visibility.Visible : Visibility.Collapsed;
+                    TXT_lineariser.Visibility = (DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? Visibility.Collapsed : Visibility.Visible;
                     PNL_SatOffsetBalance_group.Visibility = Visibility.Hidden;
                     PNL_subsat_group.Visibility = Visibility.Hidden;
                     PNL_CoP_T40Sub.Visibility = Visibility.Hidden;
@@ -1329,7 +1329,7 @@ namespace veltaVik.UCCollection
             }
 
             // Group T40 box: only T40_Sub devices receive the low shelf.
-            SetShelvGainVal(m.Value.Value, bLow: true, target_model: SOLNEREXModel.T40_Sub);
+            SetShelvGainVal(m.Value.Value, bLow: true, target_model: SOLNEREXModel.Type40Sub);
         }
 
         private void TXT_gainhigh_ValueChanged(object sender, Telerik.Windows.Controls.RadRangeBaseValueChangedEventArgs e)
@@ -1368,7 +1368,7 @@ namespace veltaVik.UCCollection
             }
 
             // Only devices whose model is T40 receive the high shelf from this box.
-            SetShelvGainVal(ShelvGainHighVal, bLow: false, target_model: SOLNEREXModel.T40);
+            SetShelvGainVal(ShelvGainHighVal, bLow: false, target_model: SOLNEREXModel.Type40);
         }
 
         private void TXT_DAgain_ValueChanged(object sender, Telerik.Windows.Controls.RadRangeBaseValueChangedEventArgs e)
@@ -1833,7 +1833,7 @@ namespace veltaVik.UCCollection
         /// </summary>
         public void InitData()
         {
-            sub_model = SOLNEREXModel.NULL;
+            sub_model = SOLNEREXModel.Unknown;
             sys_type = SysTypeEnum.other;
             
             T40SubList = new ObservableCollection<T40SubElem>();
@@ -1881,7 +1881,7 @@ namespace veltaVik.UCCollection
         {
             App app = ((App)Application.Current);
 
-            sub_model = SOLNEREXModel.NULL;
+            sub_model = SOLNEREXModel.Unknown;
 
             foreach (DeviceElemInfo dev in DeviceList)
             {
@@ -1976,7 +1976,7 @@ namespace veltaVik.UCCollection
                     // 3 gives -2 dB.
                     ShelvGainLowVal = dev.extHWctr.curr_asterisk_pos[3] - 5;
 
-                    if (dev.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                    if (dev.HEDDdevModel == SOLNEREXModel.Type40Sub)
                     {
                         // T40_Sub devices keep their CoP choice in slot 8 and the tuning index in
                         // slot 4, clamped the same way as the cutoff.
@@ -2139,7 +2139,7 @@ namespace veltaVik.UCCollection
                     else
                     {
                         SetDeviceShelvGainVal(info.device, 0, true);
-                        if (info.device.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                        if (info.device.HEDDdevModel == SOLNEREXModel.Type40Sub)
                             SetDeviceShelvFreqVal(info.device, T40BassTuningFreq);
                         else
                             SetDeviceShelvGainVal(info.device, 0, false);
@@ -2257,7 +2257,7 @@ namespace veltaVik.UCCollection
             {
                 if (dev.IsSOLNEREXBass)
                     dev.extHWctr.curr_asterisk_pos[4] = (int)(CutOffPos + 1);
-                else if (dev.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                else if (dev.HEDDdevModel == SOLNEREXModel.Type40Sub)
                     dev.extHWctr.curr_asterisk_pos[4] = (int)(T40BassTuningFreq + 1);
                 else
                     dev.extHWctr.curr_asterisk_pos[4] = ((int)ShelvGainHighVal + 5);
@@ -2266,7 +2266,7 @@ namespace veltaVik.UCCollection
             // Slot 5 is ExtQuantity on T40_Sub devices and bass range elsewhere.
             if (id == SOLNEREXAsteriskCtrlID.BassRange || id == SOLNEREXAsteriskCtrlID.Undef)
             {
-                if (dev.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                if (dev.HEDDdevModel == SOLNEREXModel.Type40Sub)
                     dev.extHWctr.curr_asterisk_pos[5] = ExtQuantityVal + 1;
                 else
                     dev.extHWctr.curr_asterisk_pos[5] = BassRangeVal + 1;
@@ -2288,7 +2288,7 @@ namespace veltaVik.UCCollection
             {
                 if (dev.IsSOLNEREXBass)
                     dev.extHWctr.curr_asterisk_pos[8] = (int)(PhasePosVal + 1);
-                else if (dev.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                else if (dev.HEDDdevModel == SOLNEREXModel.Type40Sub)
                     dev.extHWctr.curr_asterisk_pos[8] = (int)(CoPT40SubVal + 1);
                 else
                     dev.extHWctr.curr_asterisk_pos[8] = DesktopEQVal + 1;
@@ -2342,7 +2342,7 @@ namespace veltaVik.UCCollection
             DesktopEQVal = NewVal;
             foreach (DeviceElemInfo dev in DeviceList)
             {
-                if (!dev.device.IsSOLNEREXBass && dev.device.HEDDdevModel != SOLNEREXModel.T40_Sub)
+                if (!dev.device.IsSOLNEREXBass && dev.device.HEDDdevModel != SOLNEREXModel.Type40Sub)
                 {
                     UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ);
                 }
@@ -2359,7 +2359,7 @@ namespace veltaVik.UCCollection
 
             foreach (DeviceElemInfo dev in DeviceList)
             {
-                if (dev.device.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                if (dev.device.HEDDdevModel == SOLNEREXModel.Type40Sub)
                 {
                     UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ);
                 }
@@ -2541,7 +2541,7 @@ namespace veltaVik.UCCollection
         /// value selects only that model. Each device gets the EQ change first and then its
         /// shelving slot.
         /// </summary>
-        private void SetShelvGainVal(double NewVal, bool bLow, SOLNEREXModel target_model = SOLNEREXModel.NULL)
+        private void SetShelvGainVal(double NewVal, bool bLow, SOLNEREXModel target_model = SOLNEREXModel.Unknown)
         {
             
             foreach (DeviceElemInfo dev in DeviceList)
@@ -2673,7 +2673,7 @@ namespace veltaVik.UCCollection
 
             foreach (DeviceElemInfo dev in DeviceList)
             {
-                if (dev.device.HEDDdevModel == SOLNEREXModel.T40_Sub)
+                if (dev.device.HEDDdevModel == SOLNEREXModel.Type40Sub)
                 {
                     SetDeviceShelvFreqVal(dev.device, NewPos);
                     UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvingHigh);

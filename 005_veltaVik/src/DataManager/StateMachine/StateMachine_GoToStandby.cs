@@ -91,7 +91,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.DevMsg_Disconnect(true, false);
                 device.DevMsg_SetOffline(target_opcode);
                 device.devinfo.Gender = DeviceGender.Fake;
-                device.devinfo.Inconsistent = InconsistentState.autopoweron;
+                device.devinfo.Inconsistent = InconsistentState.StandBy;
                 nucore.MainWin.UpdateUI_OnDeviceStandby(device);
 
                //  reposition momentarily CURRENT device to next available device on the list

@@ -269,7 +269,7 @@ namespace veltaVik.DataManager.StateMachine
                 case ManProductTest.Update_SendAmpliConf:
                     SOLNEREXModel devModel = device.HEDDdevModel;
                     bool to_change_ampli = false;
-                    if (file_info.model != SOLNEREXModel.LAST_MODEL &&
+                    if (file_info.model != SOLNEREXModel.Unknown &&
                         file_info.model != devModel)
                         to_change_ampli = true;
                     else if (!device.CheckSOLNEREXAmpli())
@@ -298,7 +298,7 @@ namespace veltaVik.DataManager.StateMachine
                     updfw_flag.CheckHWFix = UpdateFW_CheckHWFixEnum.ALWAYS;
                     updfw_flag.bExit_ifChangeFWType = !nucore.admin.IsManAdminON;
                     updfw_flag.hWaitBar = waitbar;
-                    if (file_info.model== SOLNEREXModel.LAST_MODEL)
+                    if (file_info.model== SOLNEREXModel.Unknown)
                     {
                         updfw_flag.bOnlyUpgrade=UpdateFW_UpgradeRuleEnum.NONE;
                         updfw_flag.model_ref = device.HEDDdevModel;

@@ -81,7 +81,7 @@ namespace veltaVik.DataManager.StateMachine
                     curr_dev = nucore.devices_list[idx_dev];
                     if (curr_dev != null)
                     {
-                        if (curr_dev.Gender == DeviceGender.Inconsistent && curr_dev.Inconsistent == InconsistentState.ALREADY_USED)
+                        if (curr_dev.Gender == DeviceGender.Inconsistent && curr_dev.Inconsistent == InconsistentState.ID)
                         {
                             if (newID == -1)
                             {
@@ -170,7 +170,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         curr_dev.devinfo.comm_info.ID = newID;
                         curr_dev.devinfo.Gender = DeviceGender.Real;
-                        curr_dev.devinfo.Inconsistent = InconsistentState.OK;
+                        curr_dev.devinfo.Inconsistent = InconsistentState.IsCompatible;
                     }
                     GoToNextStep();
                     break;

@@ -47,12 +47,12 @@ namespace veltaVik.DataManager.StateMachine {
                         isMuted[1] = ref_ch != 1;
                         isMuted[2] = ref_ch != 2;
                         isMuted[3] = true;
-                    } else if(device.HEDDdevModel == SOLNEREXModel.SOLNEREX_Type40) {
+                    } else if(device.HEDDdevModel == SOLNEREXModel.Type40) {
                         isMuted[0] = ref_ch != 0;
                         isMuted[1] = true;
                         isMuted[2] = true;
                         isMuted[3] = true;
-                    } else if(device.HEDDdevModel == SOLNEREXModel.SOLNEREX_Type20 || device.HEDDdevModel == SOLNEREXModel.SOLNEREX_MK7_6C || device.HEDDdevModel == SOLNEREXModel.SOLNEREX_Type40) {
+                    } else if(device.HEDDdevModel == SOLNEREXModel.Type20 || device.HEDDdevModel == SOLNEREXModel.SOLNEREX_MK7_6C || device.HEDDdevModel == SOLNEREXModel.Type40) {
                         isMuted[0] = ref_ch != 0;
                         isMuted[1] = true;
                         isMuted[2] = true;
@@ -163,12 +163,12 @@ namespace veltaVik.DataManager.StateMachine {
                             isMuted_[1] = false;
                             isMuted_[2] = false;
                             isMuted_[3] = true;
-                        } else if(device.HEDDdevModel == SOLNEREXModel.SOLNEREX_Type40) {
+                        } else if(device.HEDDdevModel == SOLNEREXModel.Type40) {
                             isMuted_[0] = false;
                             isMuted_[1] = true;
                             isMuted_[2] = true;
                             isMuted_[3] = true;
-                        } else if(device.HEDDdevModel == SOLNEREXModel.SOLNEREX_Type20 || device.HEDDdevModel == SOLNEREXModel.SOLNEREX_MK7_6C) {
+                        } else if(device.HEDDdevModel == SOLNEREXModel.Type20 || device.HEDDdevModel == SOLNEREXModel.SOLNEREX_MK7_6C) {
                             isMuted_[0] = false;
                             isMuted_[1] = false;
                             isMuted_[2] = false;

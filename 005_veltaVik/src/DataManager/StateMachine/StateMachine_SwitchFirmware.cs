@@ -408,7 +408,7 @@ namespace veltaVik.DataManager.StateMachine
 
 					if (device.Gender == DeviceGender.Inconsistent && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
 					{
-						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.NONE;
+						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.IsCompatible;
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 
@@ -424,7 +424,7 @@ namespace veltaVik.DataManager.StateMachine
 
 					if (device.Gender == DeviceGender.Inconsistent && device.Inconsistent == InconsistentState.SWITCH_FW_TIMEOUT_SM || device.IsInStandBy)
 					{
-						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.NONE;
+						 device.devinfo.Gender = DeviceGender.Real; device.devinfo.Inconsistent = InconsistentState.IsCompatible;
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 

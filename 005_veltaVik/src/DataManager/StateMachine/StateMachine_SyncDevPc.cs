@@ -882,7 +882,7 @@ namespace veltaVik.DataManager.StateMachine
             nStepWaitBar += StepStandard;
 
             if (device.IsReal ||
-                device.IsIncompatible && (device.Inconsistent == InconsistentState.InconsistentState_OldFW ||
+                device.IsIncompatible && (device.Inconsistent == InconsistentState.FWVerOutDate ||
                                           device.Inconsistent == InconsistentState.InconsistentState_Incompatible))
             {
                 device.waitbar.StartWaitBar();
@@ -940,7 +940,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         // but compatible ;)
                         device.devinfo.Gender = DeviceGender.Real;
-                        device.devinfo.Inconsistent = InconsistentState.InconsistentState_OK;
+                        device.devinfo.Inconsistent = InconsistentState.IsCompatible;
                     }
                 }
 

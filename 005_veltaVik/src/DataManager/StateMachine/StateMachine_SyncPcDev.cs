@@ -378,7 +378,7 @@ namespace veltaVik.DataManager.StateMachine
                             if (nucore.CurrLiveMem >= device.NumLiveMem)
                             {   //Is it an old compression?
                                 device.devinfo.Gender = DeviceGender.Inconsistent;
-                                device.devinfo.Inconsistent = InconsistentState.INCONSISTENT_NUM_LIVE;
+                                device.devinfo.Inconsistent = InconsistentState.LiveMem;
                                 GoToNextStep();
                                 break;
                             }
@@ -3702,7 +3702,7 @@ namespace veltaVik.DataManager.StateMachine
                 if (device.Gender == DeviceGender.Inconsistent)
                 {   //fix bad compression if it exists
                     device.devinfo.Gender = DeviceGender.Real;
-                    device.devinfo.Inconsistent = InconsistentState.INCONSISTENT_NONE;
+                    device.devinfo.Inconsistent = InconsistentState.IsCompatible;
                 }
             }
             device.DevMsg_SendSWLog((uint)SyncLog.END_SYNC, (int)err, (int)((retstate.opcode == 0) ? opcode : retstate.opcode));

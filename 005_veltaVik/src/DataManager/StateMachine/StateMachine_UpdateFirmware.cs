@@ -1099,7 +1099,7 @@ namespace veltaVik.DataManager.StateMachine
             {
                 device.devinfo.fwInfo.type = FWType.PREBOOTLOADER;
                 device.devinfo.Gender = DeviceGender.Inconsistent;
-                device.devinfo.Inconsistent = InconsistentState.RESCUE;
+                device.devinfo.Inconsistent = InconsistentState.RescueMode;
 
                 demodev_timer.Interval = new System.TimeSpan(0, 0, 2);
                 demodev_timer.Start();
@@ -1112,7 +1112,7 @@ namespace veltaVik.DataManager.StateMachine
             else if (step == 3)
             {
                 device.devinfo.Gender = DeviceGender.DemoDev;
-                device.devinfo.Inconsistent = InconsistentState.COMPLETE;
+                device.devinfo.Inconsistent = InconsistentState.IsCompatible;
                 device.devinfo.fwInfo.type = init_data.fwtype;
                 device.devinfo.fwInfo.version.Major = init_data.fwver.Major;
                 device.devinfo.fwInfo.version.Minor = init_data.fwver.Minor;
@@ -1127,7 +1127,7 @@ namespace veltaVik.DataManager.StateMachine
                 init_data.flag.bReconnect = false;
                 init_data.flag.bRemoveDevice = false;
                 device.devinfo.Gender = DeviceGender.DemoDev;
-                device.devinfo.Inconsistent = InconsistentState.COMPLETE;
+                device.devinfo.Inconsistent = InconsistentState.IsCompatible;
                 End(ErrorLog.OK);
             }
         }

@@ -123,7 +123,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     device.DevMsg_SetOffline(opcode);// special case
                                     device.devinfo.Gender = DeviceGender.Inconsistent;
-                                    device.devinfo.Inconsistent = InconsistentState.POWERSUPPLY_SHUTDOWN;
+                                    device.devinfo.Inconsistent = InconsistentState.Protection;
                                 }
                             }
                         }
