@@ -495,6 +495,7 @@ namespace Shared
         _4 = 4,
         _8 = 8,
         _16 = 16,
+        _3 = 3,
     }
 
     public enum FIRFilterLen
@@ -528,7 +529,8 @@ namespace Shared
 
     public enum FWSwitch
     {
-        gotoTarget = 0, gotoBootloader, Restart, gotoFirstFW, gotoSecondFW, SetBoot, RestartCurrent, SetOSUpdateMode = 100
+        gotoTarget = 0, gotoBootloader, Restart, gotoFirstFW, gotoSecondFW, SetBoot, RestartCurrent, SetOSUpdateMode = 100,
+        FW_RECOVERY, FW_TESTING, FW_STAFF, FW_WIZARD
     }
 
     public enum FilterShapeCtrlState { Empty, HP = 1, LP, BP, AP, NumState }

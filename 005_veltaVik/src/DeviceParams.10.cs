@@ -31,7 +31,7 @@ namespace veltaVik
 
             if ((board_ver != 255) && (board_ver != 254) && (board_ver != devinfo.boardInfo.CoreVer))
             {
-                return ErrorUpdateFW.FW_COREVERSION;
+                return ErrorUpdateFW.PCBCORE;
             }
 
             offset++;
@@ -51,14 +51,14 @@ namespace veltaVik
                     }
                 }
                 if (!flag)
-                    return ErrorUpdateFW.FW_COREVERSION;
+                    return ErrorUpdateFW.PCBCORE;
             }
 
             board_ver = data[offset];
 
             if ((board_ver != 255) && (board_ver != 254) && (board_ver != devinfo.boardInfo.BoardVer))
             {
-                return ErrorUpdateFW.FW_BOARDVERSION;
+                return ErrorUpdateFW.PCBBOARD;
             }
 
             offset++;
@@ -78,7 +78,7 @@ namespace veltaVik
                     }
                 }
                 if (!flag)
-                    return ErrorUpdateFW.FW_BOARDVERSION;
+                    return ErrorUpdateFW.PCBBOARD;
             }
 
             if (swrev >= RevChange.BOARD_FAMILY)
@@ -87,7 +87,7 @@ namespace veltaVik
 
                 if ((board_ver != 255) && (board_ver != devinfo.boardInfo.BoardFamily))
                 {
-                    return ErrorUpdateFW.FW_BOARDFAMILY;
+                    return ErrorUpdateFW.BOARDFAMILY;
                 }
 
                 offset++;
@@ -97,7 +97,7 @@ namespace veltaVik
 
             if ((board_ver != 255) && (board_ver != devinfo.boardInfo.DSPModel))
             {
-                return ErrorUpdateFW.FW_DSPMODEL;
+                return ErrorUpdateFW.DSPMODEL;
             }
 
             offset++;
@@ -106,7 +106,7 @@ namespace veltaVik
 
             if ((board_ver != 255) && (board_ver != devinfo.boardInfo.MCUModel))
             {
-                return ErrorUpdateFW.FW_MCUMODEL;
+                return ErrorUpdateFW.MCUMODEL;
             }
 
             offset++;
@@ -115,7 +115,7 @@ namespace veltaVik
 
             if ((board_ver != 255) && (board_ver != devinfo.boardInfo.FlashModel))
             {
-                return ErrorUpdateFW.FW_FLASHMODEL;
+                return ErrorUpdateFW.FLASH;
             }
 
             offset++;
@@ -125,7 +125,7 @@ namespace veltaVik
 
             if ((board_ver != 255) && (board_ver != devinfo.boardInfo.clock))
             {
-                return ErrorUpdateFW.FW_BOARDCLOCK;
+                return ErrorUpdateFW.CLOCK;
             }
 
             offset++;
@@ -136,7 +136,7 @@ namespace veltaVik
 
                 if ((board_ver != 255) && (board_ver != devinfo.boardInfo.BTModel))
                 {
-                    return ErrorUpdateFW.FW_BTMODEL_ERR;
+                    return ErrorUpdateFW.BTMODEL;
                 }
 
                 offset++;
@@ -146,7 +146,7 @@ namespace veltaVik
 
             if ((manufacturer_id != 0xFFFF) && (manufacturer_id != devinfo.boardInfo.manufacturer_id))
             {
-                return ErrorUpdateFW.FW_MANUFACTURER;
+                return ErrorUpdateFW.MANID;
             }
 
             offset += 2;
@@ -155,7 +155,7 @@ namespace veltaVik
             hw_in = (tmp != 0xFF) ? tmp : -1;
             if ((tmp != 0xFF) && (tmp != devinfo.boardInfo.num_HW_in))
             {
-                return ErrorUpdateFW.FW_HW_IN;
+                return ErrorUpdateFW.NUMIN;
             }
 
             offset++;
@@ -164,7 +164,7 @@ namespace veltaVik
             hw_out = (tmp != 0xFF) ? tmp : -1;
             if ((tmp != 0xFF) && (tmp != devinfo.boardInfo.num_HW_out))
             {
-                return ErrorUpdateFW.FW_HW_OUT;
+                return ErrorUpdateFW.NUMOUT;
             }
 
             offset++;
@@ -175,7 +175,7 @@ namespace veltaVik
 
                 if (fixrev != 0x00 && fixrev != 0xFFFFFFFF && fixrev != devinfo.boardInfo.HWFix_Revision)
                 {
-                    return ErrorUpdateFW.FW_FixHWRev;
+                    return ErrorUpdateFW.FIXHWREVISION;
                 }
 
                 offset += 4;
@@ -187,7 +187,7 @@ namespace veltaVik
                 aux_ad = (tmp != 0xFF) ? tmp : -1;
                 if ((tmp != 0xFF) && (tmp != devinfo.boardInfo.num_aux_ad))
                 {
-                    return ErrorUpdateFW.FW_HWAUX_AD;
+                    return ErrorUpdateFW.NUMAUXAD;
                 }
 
                 offset++;
@@ -196,7 +196,7 @@ namespace veltaVik
                 aux_in = (tmp != 0xFF) ? tmp : -1;
                 if ((tmp != 0xFF) && (tmp != devinfo.boardInfo.num_aux_in))
                 {
-                    return ErrorUpdateFW.FW_HWAUX_IN;
+                    return ErrorUpdateFW.NUMAUXIN;
                 }
 
                 offset++;
@@ -205,7 +205,7 @@ namespace veltaVik
                 aux_out = (tmp != 0xFF) ? tmp : -1;
                 if ((tmp != 0xFF) && (tmp != devinfo.boardInfo.num_aux_out))
                 {
-                    return ErrorUpdateFW.FW_HWAUX_OUT;
+                    return ErrorUpdateFW.NUMAUXOUT;
                 }
 
                 offset++;
@@ -217,7 +217,7 @@ namespace veltaVik
 
                 if (sn != 0 && sn != ulong.MaxValue && sn != devinfo.boardInfo.SN)
                 {
-                    return ErrorUpdateFW.FW_SN;
+                    return ErrorUpdateFW.SN;
                 }
 
                 offset += 8;
@@ -229,7 +229,7 @@ namespace veltaVik
 
                 if (sn != 0 && sn != ulong.MaxValue && sn != devinfo.boardInfo.daughterSN)
                 {
-                    return ErrorUpdateFW.FW_DAUGHTER_SN;
+                    return ErrorUpdateFW.BOARDSN;
                 }
 
                 offset += 8;
@@ -242,26 +242,26 @@ namespace veltaVik
 
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bRS232)))
             {
-                return ErrorUpdateFW.FW_COM_RS232;
+                return ErrorUpdateFW.RS232;
             }
 
             tmpcom = (byte)((community >> 2) & 0x03);
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bRS485)))
             {
-                return ErrorUpdateFW.FW_COM_RS485;
+                return ErrorUpdateFW.RS485;
             }
 
             tmpcom = (byte)((community >> 4) & 0x03);
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bUSB)))
             {
-                return ErrorUpdateFW.FW_COM_USB;
+                return ErrorUpdateFW.RSUSB;
             }
 
             tmpcom = (byte)((community >> 6) & 0x03);
 
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bEthernet)))
             {
-                return ErrorUpdateFW.FW_COM_ETHERNET;
+                return ErrorUpdateFW.ETHERNET;
             }
 
             if (swrev >= RevChange.BLUETOOTH_CHECKHEADER)
@@ -270,7 +270,7 @@ namespace veltaVik
 
                 if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bBluetooth)))
                 {
-                    return ErrorUpdateFW.FW_COM_BLUETOOTH;
+                    return ErrorUpdateFW.BLUETOOTH;
                 }
             }
 
@@ -284,7 +284,7 @@ namespace veltaVik
                 ushort tmp1 = BitConverter.ToUInt16(data, offset);
                 if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_adc != null && i < devinfo.boardInfo.pin_adc.Length)) && (tmp1 != devinfo.boardInfo.pin_adc[i].IDtype))
                 {
-                    return ErrorUpdateFW.FW_PINADC_IDTYPE;
+                    return ErrorUpdateFW.ADCTYPE;
                 }
 
                 offset += 2;
@@ -295,7 +295,7 @@ namespace veltaVik
                 byte tmp1 = data[offset];
                 if ((tmp1 != 0xFF) && ((devinfo.boardInfo.pin_adc != null && i < devinfo.boardInfo.pin_adc.Length)) && (tmp1 != devinfo.boardInfo.pin_adc[i].idx))
                 {
-                    return ErrorUpdateFW.FW_PINADC_IDX;
+                    return ErrorUpdateFW.ADCIDX;
                 }
 
                 offset++;
@@ -306,7 +306,7 @@ namespace veltaVik
                 byte tmp1 = data[offset];
                 if ((tmp1 != 0xFF) && ((devinfo.boardInfo.pin_adc != null && i < devinfo.boardInfo.pin_adc.Length)) && (tmp1 != devinfo.boardInfo.pin_adc[i].ch))
                 {
-                    return ErrorUpdateFW.FW_PINADC_CHANNEL;
+                    return ErrorUpdateFW.ADCCH;
                 }
 
                 offset++;
@@ -323,7 +323,7 @@ namespace veltaVik
                     ushort tmp1 = BitConverter.ToUInt16(data, offset);
                     if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_premic != null && i < devinfo.boardInfo.pin_premic.Length)) && (tmp1 != devinfo.boardInfo.pin_premic[i].IDtype))
                     {
-                        return ErrorUpdateFW.FW_PREMIC_IDTYPE;
+                        return ErrorUpdateFW.PREMICTYPE;
                     }
 
                     offset += 2;
@@ -336,7 +336,7 @@ namespace veltaVik
                         byte tmp1 = data[offset];
                         if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_premic[i].idx))
                         {
-                            return ErrorUpdateFW.FW_PREMIC_IDX;
+                            return ErrorUpdateFW.PREMICIDX;
                         }
                     }
 
@@ -350,7 +350,7 @@ namespace veltaVik
                         byte tmp1 = data[offset];
                         if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_premic[i].ch))
                         {
-                            return ErrorUpdateFW.FW_PREMIC_CHANNEL;
+                            return ErrorUpdateFW.PREMICCH;
                         }
                     }
                     offset++;
@@ -365,7 +365,7 @@ namespace veltaVik
                 ushort tmp1 = BitConverter.ToUInt16(data, offset);
                 if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_dac != null && i < devinfo.boardInfo.pin_dac.Length)) && (tmp1 != devinfo.boardInfo.pin_dac[i].IDtype))
                 {
-                    return ErrorUpdateFW.FW_PINDAC_IDTYPE;
+                    return ErrorUpdateFW.DACTYPE;
                 }
 
                 offset += 2;
@@ -378,7 +378,7 @@ namespace veltaVik
                     byte tmp1 = data[offset];
                     if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_dac[i].idx))
                     {
-                        return ErrorUpdateFW.FW_PINDAC_IDX;
+                        return ErrorUpdateFW.DACIDX;
                     }
                 }
                 offset++;
@@ -391,7 +391,7 @@ namespace veltaVik
                     byte tmp1 = data[offset];
                     if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_dac[i].ch))
                     {
-                        return ErrorUpdateFW.FW_PINDAC_CHANNEL;
+                        return ErrorUpdateFW.DACCH;
                     }
                 }
                 offset++;
@@ -406,7 +406,7 @@ namespace veltaVik
                 ushort tmp1 = BitConverter.ToUInt16(data, offset);
                 if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_amplifier != null && i < devinfo.boardInfo.pin_amplifier.Length)) && (tmp1 != devinfo.boardInfo.pin_amplifier[i].IDtype))
                 {
-                    return ErrorUpdateFW.FW_PINAMPLI_IDTYPE;
+                    return ErrorUpdateFW.AMPLITYPE;
                 }
 
                 offset += 2;
@@ -419,7 +419,7 @@ namespace veltaVik
                     byte tmp1 = data[offset];
                     if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_amplifier[i].idx))
                     {
-                        return ErrorUpdateFW.FW_PINAMPLI_IDX;
+                        return ErrorUpdateFW.AMPLIIDX;
                     }
                 }
                 offset++;
@@ -432,7 +432,7 @@ namespace veltaVik
                     byte tmp1 = data[offset];
                     if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_amplifier[i].ch))
                     {
-                        return ErrorUpdateFW.FW_PINAMPLI_CHANNEL;
+                        return ErrorUpdateFW.AMPLICH;
                     }
                 }
                 offset++;
@@ -448,7 +448,7 @@ namespace veltaVik
                     ushort tmp1 = BitConverter.ToUInt16(data, offset);
                     if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_aux_ad != null && i < devinfo.boardInfo.pin_aux_ad.Length)) && (tmp1 != devinfo.boardInfo.pin_aux_ad[i].IDtype))
                     {
-                        return ErrorUpdateFW.FW_PINAUX_TYPE;
+                        return ErrorUpdateFW.AUXADTYPE;
                     }
 
                     offset += 2;
@@ -461,7 +461,7 @@ namespace veltaVik
                         byte tmp1 = data[offset];
                         if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_aux_ad[i].ch))
                         {
-                            return ErrorUpdateFW.FW_PINAUX_CH;
+                            return ErrorUpdateFW.AUXADCH;
                         }
                     }
                     offset++;
@@ -476,7 +476,7 @@ namespace veltaVik
                     ushort tmp1 = BitConverter.ToUInt16(data, offset);
                     if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_aux_in != null && i < devinfo.boardInfo.pin_aux_in.Length)) && (tmp1 != devinfo.boardInfo.pin_aux_in[i].IDtype))
                     {
-                        return ErrorUpdateFW.FW_PINAIN_TYPE;
+                        return ErrorUpdateFW.AUXINTYPE;
                     }
 
                     offset += 2;
@@ -489,7 +489,7 @@ namespace veltaVik
                         byte tmp1 = data[offset];
                         if ((tmp1 != 0xFF) && (tmp1 != devinfo.boardInfo.pin_aux_in[i].ch))
                         {
-                            return ErrorUpdateFW.FW_PINAIN_CH;
+                            return ErrorUpdateFW.AUXINCH;
                         }
                     }
                     offset++;
@@ -503,7 +503,7 @@ namespace veltaVik
                     ushort tmp1 = BitConverter.ToUInt16(data, offset);
                     if ((tmp1 != 0xFFFF) && ((devinfo.boardInfo.pin_aux_out != null && i < devinfo.boardInfo.pin_aux_out.Length)) && (tmp1 != devinfo.boardInfo.pin_aux_out[i].IDtype))
                     {
-                        return ErrorUpdateFW.FW_PINAOUT_TYPE;
+                        return ErrorUpdateFW.AUXOUTTYPE;
                     }
 
                     offset += 2;
@@ -516,7 +516,7 @@ namespace veltaVik
                         uint tmp1 = BitConverter.ToUInt32(data, offset);
                         if ((tmp1 != 0xFFFFFFFF) && (tmp1 != devinfo.boardInfo.pin_aux_out[i].ch))
                         {
-                            return ErrorUpdateFW.FW_PINAOUT_CH;
+                            return ErrorUpdateFW.AUXOUTCH;
                         }
                     }
                     offset += 4;
@@ -529,13 +529,13 @@ namespace veltaVik
                 {
                     if ((0xFF != data[offset])
                         && data[offset] != (byte)devinfo.boardInfo.pin_gpio[i])
-                        return ErrorUpdateFW.FW_GPIOCONFIG;
+                        return ErrorUpdateFW.GPIOTYPE;
                     
                     offset++;
                 }
             }
 
-            return ErrorUpdateFW.NO_ERROR;
+            return ErrorUpdateFW.SUCCESS;
         }
 
         #region Set config

@@ -419,7 +419,7 @@ namespace veltaVik
                     filter_name = "nodelay G=" + val0.ToString("N2");
 
                 fir.bUseCustom = true;
-                fir.custom.original_decf = FIRFilterDec.DEC1;
+                fir.custom.original_decf = FIRFilterDec._1;
                 fir.system.method = FIRFilterDesign.STANDARD;
                 fir.custom.file_name = filter_name;
                 fir.custom.filter_name = filter_name;

@@ -530,7 +530,7 @@ namespace veltaVik
 
             send_data[0] = DevOpcode.MISC_SET_FWMODE;
 
-            if (fwmode == Shared.FWSwitch.FW_DEFAULT)
+            if (fwmode == Shared.FWSwitch.SetBoot)
             {
                 send_data[1] = (Byte)(((idxfw_default & 0x03) << 3) + 0x07); // boot on given slot
             }
@@ -541,7 +541,7 @@ namespace veltaVik
             else
             {
                 int mode = 0;
-                if (fwmode == Shared.FWSwitch.FW_SOFTWARE)
+                if (fwmode == Shared.FWSwitch.gotoTarget)
                     mode = 0x01;
                 if (fwmode == Shared.FWSwitch.FW_STAFF)
                     mode = 0x04;
@@ -549,7 +549,7 @@ namespace veltaVik
                     mode = 0x05;
                 if (fwmode == Shared.FWSwitch.FW_TESTING)
                     mode = 0x02;
-                if (fwmode == Shared.FWSwitch.FW_BOOTLOADER) // new mode !!!
+                if (fwmode == Shared.FWSwitch.gotoBootloader) // new mode !!!
                     mode = 0x06;
                 send_data[1] = (Byte)(mode & 0x07);		// mode: [bit 0 ..2] 0x00 (unknown), 0x01 (software), 0x02 (testing), 0x04 (staff), 0x05 (wizard)
 

@@ -49,27 +49,27 @@ namespace veltaVik
                 int dec_tmp = ret_data[13] & 7;
                 if (dec_tmp == 0)
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x1;
+                    dec_info = FIRFilterDec._1;
                 }
                 else if (dec_tmp == 1)
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x2;
+                    dec_info = FIRFilterDec._2;
                 }
                 else if (dec_tmp == 2)
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x4;
+                    dec_info = FIRFilterDec._4;
                 }
                 else if (dec_tmp == 3)
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x8;
+                    dec_info = FIRFilterDec._8;
                 }
                 else if (dec_tmp == 4)
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x16;
+                    dec_info = FIRFilterDec._16;
                 }
                 else
                 {
-                    dec_info = FIRFilterDec.FIRDEC_x1;
+                    dec_info = FIRFilterDec._1;
                     has_invalid = true;
                     OutDebugInvalidData(DevOpcode.IOMOD_ACK_FIRCUSTOM);
                 }
@@ -146,7 +146,7 @@ namespace veltaVik
                     {
                         param_in.bUseCustom = isC1;
                         param_in.custom.decf = dec_info;
-                        param_in.custom.original_decf = FIRFilterDec.FIRDEC_x1;
+                        param_in.custom.original_decf = FIRFilterDec._1;
                         param_in.custom.file_name = (isSetCustomPercept) ? "Percept Filter" : default_path;
                         if (isSetCustomPercept)
                         {
@@ -179,7 +179,7 @@ namespace veltaVik
                     {
                         param_out.bUseCustom = isC1;
                         param_out.custom.decf = dec_info;
-                        param_out.custom.original_decf = FIRFilterDec.FIRDEC_x1;
+                        param_out.custom.original_decf = FIRFilterDec._1;
                         param_out.custom.file_name = (isSetCustomPercept) ? "Percept Filter" : default_path;
                         if (isSetCustomPercept)
                         {
@@ -256,17 +256,17 @@ namespace veltaVik
                     isC1 = null;
                 }
 
-                FIRFilterDec dec_info = FIRFilterDec.FIRDEC_x1;
+                FIRFilterDec dec_info = FIRFilterDec._1;
                 tmp = (ret_data[4] >> 3) & 7;
                 switch (tmp)
                 {
-                    case 0: dec_info = FIRFilterDec.FIRDEC_x1; break;
-                    case 1: dec_info = FIRFilterDec.FIRDEC_x2; break;
-                    case 2: dec_info = FIRFilterDec.FIRDEC_x4; break;
-                    case 3: dec_info = FIRFilterDec.FIRDEC_x8; break;
-                    case 4: dec_info = FIRFilterDec.FIRDEC_x16; break;
+                    case 0: dec_info = FIRFilterDec._1; break;
+                    case 1: dec_info = FIRFilterDec._2; break;
+                    case 2: dec_info = FIRFilterDec._4; break;
+                    case 3: dec_info = FIRFilterDec._8; break;
+                    case 4: dec_info = FIRFilterDec._16; break;
                     default:
-                        dec_info = FIRFilterDec.FIRDEC_x1;
+                        dec_info = FIRFilterDec._1;
                         has_invalid = true;
                         OutDebugInvalidData(DevOpcode.IOMOD_GET_FIRFILTER);
                         break;
@@ -427,8 +427,8 @@ namespace veltaVik
 
                 if ((param_in != null) && (io == 0))
                 {
-                    param_in.custom.original_decf = FIRFilterDec.FIRDEC_x1;
-                    param_in.custom.decf = FIRFilterDec.FIRDEC_x1;
+                    param_in.custom.original_decf = FIRFilterDec._1;
+                    param_in.custom.decf = FIRFilterDec._1;
                     param_in.bUseCustom = isC1;
                     if (s[0] != 0 && s[1] != 0)
                     {
@@ -466,8 +466,8 @@ namespace veltaVik
 
                 if ((param_out != null) && (io == 1))
                 {
-                    param_out.custom.original_decf = FIRFilterDec.FIRDEC_x1;
-                    param_out.custom.decf = FIRFilterDec.FIRDEC_x1;
+                    param_out.custom.original_decf = FIRFilterDec._1;
+                    param_out.custom.decf = FIRFilterDec._1;
                     param_out.bUseCustom = isC1;
                     if (s[0] != 0 && s[1] != 0)
                     {

@@ -462,20 +462,20 @@ namespace veltaVik
                 if ((fw_type != FWType.DPZ_FAM3) && (rev < CommonDef.GetFWRevChange(RevChange.HWPRESET)))
                 {
                     tmp_data.fir.bUse = true;
-                    tmp_data.fir.param.custom.original_decf = FIRFilterDec.Min;
-                    tmp_data.fir.param.custom.decf = FIRFilterDec.Min;
+                    tmp_data.fir.param.custom.original_decf = FIRFilterDec._1;
+                    tmp_data.fir.param.custom.decf = FIRFilterDec._1;
 
                     int temp_int;
                     temp_int = (ret_data[803] >> 3) & 0x07;
                     switch (temp_int)
                     {
-                        case 0x00: tmp_data.fir.param.system.decf = FIRFilterDec.Min; break;
-                        case 0x01: tmp_data.fir.param.system.decf = FIRFilterDec.DEC2; break;
-                        case 0x02: tmp_data.fir.param.system.decf = FIRFilterDec.DEC4; break;
-                        case 0x03: tmp_data.fir.param.system.decf = FIRFilterDec.DEC8; break;
-                        case 0x04: tmp_data.fir.param.system.decf = FIRFilterDec.DEC16; break;
+                        case 0x00: tmp_data.fir.param.system.decf = FIRFilterDec._1; break;
+                        case 0x01: tmp_data.fir.param.system.decf = FIRFilterDec._2; break;
+                        case 0x02: tmp_data.fir.param.system.decf = FIRFilterDec._4; break;
+                        case 0x03: tmp_data.fir.param.system.decf = FIRFilterDec._8; break;
+                        case 0x04: tmp_data.fir.param.system.decf = FIRFilterDec._16; break;
                         default:
-                            tmp_data.fir.param.system.decf = FIRFilterDec.Min;
+                            tmp_data.fir.param.system.decf = FIRFilterDec._1;
                             OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                             break;
                     }

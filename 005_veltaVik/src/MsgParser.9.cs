@@ -423,12 +423,12 @@ namespace veltaVik
             //decimation
             FIRFilterDec l_dec;
             int l3 = ret_data[2] & 0x7; //bit0~2 decimation 3 bits
-            if (l3 == 0) { l_dec = FIRFilterDec.DEC1; }
-            else if (l3 == 1) { l_dec = FIRFilterDec.DEC2; }
-            else if (l3 == 2) { l_dec = FIRFilterDec.DEC4; }
-            else if (l3 == 3) { l_dec = FIRFilterDec.DEC8; }
-            else if (l3 == 4) { l_dec = FIRFilterDec.DEC16; }
-            else { l_dec = FIRFilterDec.DEC1; isInvalidData = true; OutDebugInvalidData(DevOpcode.IOMOD_ACK_FIRCUSTOM); }
+            if (l3 == 0) { l_dec = FIRFilterDec._1; }
+            else if (l3 == 1) { l_dec = FIRFilterDec._2; }
+            else if (l3 == 2) { l_dec = FIRFilterDec._4; }
+            else if (l3 == 3) { l_dec = FIRFilterDec._8; }
+            else if (l3 == 4) { l_dec = FIRFilterDec._16; }
+            else { l_dec = FIRFilterDec._1; isInvalidData = true; OutDebugInvalidData(DevOpcode.IOMOD_ACK_FIRCUSTOM); }
             bool bReceived = false;
             if (rev >= CommonDef.GetFWRevChange(RevChange.SWFLAGinFIRCUSTOM))
             {
@@ -465,7 +465,7 @@ namespace veltaVik
                 {
                     param_in.bUseCustom = b_input;
                     param_in.custom.decf = l_dec;
-                    param_in.custom.original_decf = FIRFilterDec.DEC1;
+                    param_in.custom.original_decf = FIRFilterDec._1;
                     param_in.custom.file_name = bReceived == true ? "Percept Filter" : default_path;
                     if (bReceived == true)
                     {
@@ -482,7 +482,7 @@ namespace veltaVik
                 {
                     param_out.bUseCustom = b_input;
                     param_out.custom.decf = l_dec;
-                    param_out.custom.original_decf = FIRFilterDec.DEC1;
+                    param_out.custom.original_decf = FIRFilterDec._1;
                     param_out.custom.file_name = bReceived == true ? "Percept Filter" : default_path;
                     if (bReceived == true)
                     {

@@ -48,17 +48,17 @@ namespace veltaVik
 			string ret_str = string.Empty;
 			bool bSavePDF = false;
 			string url = string.Empty;
-			DatabaseEnum database = DatabaseEnum.TALROTOR;
+			DatabaseEnum database = DatabaseEnum.Talrotor_Internal;
 
 			// This depends on enum order: every message type declared from
 			// REQUEST_BEINDID_FROM_SERIAL onward goes to the second database, and all earlier
 			// types go to the first.
-			if (msgtype >= ServerMsgType.REQUEST_BEINDID_FROM_SERIAL)
+			if (msgtype >= ServerMsgType.Test_Ext)
 			{
-				database = DatabaseEnum.SYVIZO;
+				database = DatabaseEnum.Talrotor_forSOLNEREX_External;
 			}
 
-			if (database == DatabaseEnum.SYVIZO)
+			if (database == DatabaseEnum.Talrotor_forSOLNEREX_External)
 			{
 				// These casts run before the try. If indata is not laid out as {string, int}, the
 				// exception is not swallowed and surfaces through the returned task.
@@ -69,7 +69,7 @@ namespace veltaVik
 				url += "&serial=" + serial;
 				url += "&renlerelid=" + syvizo_id.ToString();
 			}
-			else if (database == DatabaseEnum.TALROTOR)
+			else if (database == DatabaseEnum.Talrotor_Internal)
 			{
 				url = "https://intranet.example/schede/renlerel.php?opt=" + (int)msgtype;
 				// When this is true, local=1 is added to the query and the reply body is later
@@ -355,9 +355,9 @@ namespace veltaVik
             string calsavo_id = string.Empty;
             // The id returned in calsavo_id is used only to decide whether to continue; its value
             // is not read afterwards.
-            if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.REQUEST_SYVIZO_CALSAVOID_FROM_SERIAL, RQspeaker2, ref calsavo_id, ref bytes))
+            if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.Test_Ext, RQspeaker2, ref calsavo_id, ref bytes))
             {
-                if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.ENLIST_SERIAL_DATA, RQspeaker2, ref resp_data, ref bytes))
+                if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.GetItemData_Ext, RQspeaker2, ref resp_data, ref bytes))
                 {
                     // example format: {hwfix][01111111][fw][NOSMPC30BT_FW_v3_4][fwver][5610178827][original_type][4][actual_type][4][loudspeaker][30]
                     // notice: '[' and ']' (square brackets) are the 'container' of the value BMS field (see below)

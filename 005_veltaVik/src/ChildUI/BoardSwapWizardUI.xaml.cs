@@ -404,11 +404,11 @@ namespace veltaVik.ChildUI
                 string answer = String.Empty;
                 byte[] answer_buffer = null;
                 object[] vpars = { evalsn };
-                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                 // Both requests must succeed. They share answer and answer_buffer, so the bytes
                 // written are what answer_buffer holds after the second call.
-                if (app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.GET_CONFIG_FILE, vpars, ref answer, ref answer_buffer) == ErrorLog.SUCCESS)
-                    if (app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.READ_CONFIG_FILE_INFO, vpars, ref answer, ref answer_buffer) == ErrorLog.SUCCESS)
+                if (app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.ThereIs_ConfLast_Ext, vpars, ref answer, ref answer_buffer) == ErrorLog.SUCCESS)
+                    if (app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.GetDevice_ConfLast_Ext, vpars, ref answer, ref answer_buffer) == ErrorLog.SUCCESS)
                     {
                         FileStream fileStream = null;
                         BinaryWriter br = null;
@@ -486,7 +486,7 @@ namespace veltaVik.ChildUI
                 if (!PageSpeakerSN_fromContinue)
                 {
                     // Logs board event 7 for this board when online; the result is not checked.
-                    bool ok = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                    bool ok = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                     if (ok)
                     {
                         string evalsn = String.Empty;
@@ -494,7 +494,7 @@ namespace veltaVik.ChildUI
                         string valanswer = String.Empty;
                         byte[] answer_buffer = null;
                         object[] vpars = { evalsn, 7, string.Empty };
-                        app.nucore.PostServer(Window.GetWindow(this), ok, ServerMsgType.LOG_BOARD_EVENT_AND_UPDATE_FWVER, vpars, ref valanswer, ref answer_buffer);
+                        app.nucore.PostServer(Window.GetWindow(this), ok, ServerMsgType.SetStatus_Ext, vpars, ref valanswer, ref answer_buffer);
                     }
 
                     // Empty when offline, so offline use always falls through to manual entry.
@@ -532,14 +532,14 @@ namespace veltaVik.ChildUI
                     string answer = String.Empty;
                     byte[] answer_buffer = null;
                     object[] vpars = { app.nucore.CurrentDevice.HEDDdevModel, curr_speakerSN };
-                    bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                    bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                     ErrorLog err = ErrorLog.GENERIC_ERROR;
                     // With no speaker serial the request is skipped and err stays GENERIC_ERROR,
                     // which leads to the manual request text below.
                     if (curr_speakerSN != String.Empty)
                     {
                         err = app.nucore.PostServer(Window.GetWindow(this), isOnline,
-                                                ServerMsgType.CREATE_CONF_FILE, vpars, ref answer, ref answer_buffer);
+                                                ServerMsgType.GetGenericConf_Ext, vpars, ref answer, ref answer_buffer);
                     }
 
            
@@ -869,7 +869,7 @@ namespace veltaVik.ChildUI
             else if (CurrPage == 6)
             {
                 // Page 6 looks for the new board and checks whether it can be used.
-                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                 bool phantomNewDev = false;
                 bool deviceisrescue = false;
                 bool deviceisprod02 = false;
@@ -891,7 +891,7 @@ namespace veltaVik.ChildUI
                         string answer_string = String.Empty;
                         object[] vpars = { EvalSn };
                         if (app.nucore.PostServer(Window.GetWindow(this), isOnline,
-                                                ServerMsgType.READ_BOARD_STATUS, vpars, ref answer_string, ref answer_buffer) == ErrorLog.SUCCESS)
+                                                ServerMsgType.GetLastStatus_Ext, vpars, ref answer_string, ref answer_buffer) == ErrorLog.SUCCESS)
                         {
                             var tmp = answer_string.Split(new char[] { ';' });
                             if (tmp.Length != 0)
@@ -942,7 +942,7 @@ namespace veltaVik.ChildUI
                                     byte[] answer_buffer = null;
                                     string answer_string = String.Empty;
                                     object[] vpars = { EvalSn };
-                                    app.nucore.PostServer(null, true, ServerMsgType.READ_BOARD_HWFIXLIST, vpars, ref answer_string, ref answer_buffer);
+                                    app.nucore.PostServer(null, true, ServerMsgType.GetHWFix_Ext, vpars, ref answer_string, ref answer_buffer);
 
                                     // A server value that parses to a non-negative integer
                                     // replaces the board's fix revision, and a differing value is
@@ -1085,7 +1085,7 @@ namespace veltaVik.ChildUI
                 bThereIsOld = true;
 
                 //aggiorno database con conf
-                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                 if (isOnline)
                 {
                     string evalsn = String.Empty;
@@ -1096,7 +1096,7 @@ namespace veltaVik.ChildUI
 
                     // When online, the export is logged as board event 5.
                     object[] vpars = { evalsn, 5, answer };  //aggiungiamo la last conf
-                    app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.LOG_BOARD_EVENT_AND_UPDATE_FWVER, vpars, ref answer_string, ref answer_buffer);
+                    app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.SetStatus_Ext, vpars, ref answer_string, ref answer_buffer);
                 }
             }
             else
@@ -1178,7 +1178,7 @@ namespace veltaVik.ChildUI
                 // updated.
                 if (err == ErrorLog.SUCCESS)
                 {
-                    bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+                    bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
                     if (isOnline)
                     {
                         string evalsn = String.Empty;
@@ -1188,10 +1188,10 @@ namespace veltaVik.ChildUI
                         Utility.CreateSNString(app.nucore.CurrentDevice.SN, ref evalsn);
 
                         object[] vpars = { evalsn, 8, answer };  //aggiungiamo la eolog
-                        app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.LOG_BOARD_EVENT_AND_UPDATE_FWVER, vpars, ref answer_string, ref answer_buffer);
+                        app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.SetStatus_Ext, vpars, ref answer_string, ref answer_buffer);
                         
                         vpars = new object[2] { evalsn, curr_speakerSN };
-                        app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.READ_BOARD_MODEL, vpars, ref answer_string, ref answer_buffer);
+                        app.nucore.PostServer(Window.GetWindow(this), isOnline, ServerMsgType.SetSpeakerSN_Ext, vpars, ref answer_string, ref answer_buffer);
 
                         app.nucore.UpdateFWInfo_onExtDataBase(Window.GetWindow(this), app.nucore.CurrentDevice);
 
@@ -1204,9 +1204,9 @@ namespace veltaVik.ChildUI
                             // Utility.ConfigID_Date2Value, and the same value goes with both
                             // uploads of the same file. Factory configurations are not uploaded.
                             vpars = new object[] { evalsn, (int)Utility.ConfigID_Date2Value(confid) };
-                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.POST_CONFIG_FILE, path_conf, vpars);
+                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.UploadFile_ConfLast_Ext, path_conf, vpars);
                             vpars = new object[] { evalsn, (int)Utility.ConfigID_Date2Value(confid) };
-                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.POST_CONFIG_FILE_INFO, path_conf, vpars);
+                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.UploadFile_Conf0_Ext, path_conf, vpars);
                         }
                     }
 
@@ -1264,7 +1264,7 @@ namespace veltaVik.ChildUI
             App app = Application.Current as App;
 
             string curr_sn = String.Empty;
-            bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL, Window.GetWindow(this));
+            bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
             if (!isOnline)
                 return curr_sn;
 
@@ -1296,7 +1296,7 @@ namespace veltaVik.ChildUI
                     object[] vpars = { curr_speakerSN };
 
                     // Offline there is no validation, and curr_speakerSN keeps its earlier value.
-                    if (app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL))
+                    if (app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External))
                     {
                         // The serial must first fall in the range of the board model; otherwise
                         // message 302 is shown and the page stays.
@@ -1306,7 +1306,7 @@ namespace veltaVik.ChildUI
                             byte[] answer_buffer = null;
                             string answer_string = String.Empty;
                             vpars = new object[] { TXT_completesn.Text };
-                            app.nucore.PostServer(null, true, ServerMsgType.GET_BOARDS_WITH_SPEAKERSN, vpars, ref answer_string, ref answer_buffer);
+                            app.nucore.PostServer(null, true, ServerMsgType.GetSNfromSpeakerSN_Ext, vpars, ref answer_string, ref answer_buffer);
                             // The answer lists boards with this speaker serial, joined by "&&";
                             // empty or "0" means none. For "A&&B" each board's status is read, and
                             // any status other than PROTO2 marks the serial as taken. Boards whose
@@ -1323,7 +1323,7 @@ namespace veltaVik.ChildUI
                                         string EvalSN = ctsn;
                                         string tmp_answer = String.Empty;
                                         vpars = new object[] { EvalSN };
-                                        if (app.nucore.PostServer(null, true, ServerMsgType.READ_BOARD_STATUS, vpars, ref tmp_answer, ref answer_buffer) == ErrorLog.SUCCESS)
+                                        if (app.nucore.PostServer(null, true, ServerMsgType.GetLastStatus_Ext, vpars, ref tmp_answer, ref answer_buffer) == ErrorLog.SUCCESS)
                                         {
                                             int status = 0;
                                             var tmp4 = tmp_answer.Split(new char[] { ';' });
@@ -1355,7 +1355,7 @@ namespace veltaVik.ChildUI
                                 Utility.CreateSNString(app.nucore.CurrentDevice.SN, ref EvalSn);
                                 curr_speakerSN = TXT_completesn.Text;
                                 vpars = new object[] { EvalSn, curr_speakerSN };
-                                app.nucore.PostServer(null, true, ServerMsgType.READ_BOARD_MODEL, vpars, ref tmp_answer, ref answer_buffer);
+                                app.nucore.PostServer(null, true, ServerMsgType.SetSpeakerSN_Ext, vpars, ref tmp_answer, ref answer_buffer);
                             }
                             else
                             {
@@ -1655,12 +1655,12 @@ namespace veltaVik.ChildUI
         {
             App app = Application.Current as App;
 
-            if (app.nucore.CheckServerConnection(DatabaseEnum.EXTERNAL))
+            if (app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External))
             {
                 string answer_string = String.Empty;
                 byte[] answer_buffer = null;
                 object[] vpars = { reqconf_snstring, curr_speakerSN };
-                app.nucore.PostServer(null, true, ServerMsgType.SEND_REQUEST_CONFIG, vpars, ref answer_string, ref answer_buffer);
+                app.nucore.PostServer(null, true, ServerMsgType.SendInquiryDevEmail_Ext, vpars, ref answer_string, ref answer_buffer);
             }
 
             Close();

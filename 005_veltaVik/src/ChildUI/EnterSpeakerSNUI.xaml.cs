@@ -184,7 +184,7 @@ namespace veltaVik.ChildUI
 
         object[] arParam = null;
 
-        if (curApp.nucore.CheckServerConnection(DatabaseEnum.HEAD_DAMAGE_DETECTOR, null) == true)
+        if (curApp.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, null) == true)
         {
             Boolean bInRange = true;
 
@@ -199,7 +199,7 @@ namespace veltaVik.ChildUI
 
                 arParam = new object[] { TXT_completesn.Text };
 
-                curApp.nucore.PostServer(null, true, ServerMsgType.SERVER_AP_FINAL_SNCHECK, arParam, ref strParam, ref bytLot);
+                curApp.nucore.PostServer(null, true, ServerMsgType.GetSNfromSpeakerSN_Ext, arParam, ref strParam, ref bytLot);
 
                 //WSAU에서 해당 스피커에 기록된 제품 SN으로 전표 생성 후 스캔컨펌으로 전표 Finish 되어있는지 점검한다.
                 if ((strParam != string.Empty) && (strParam != "0"))
@@ -216,7 +216,7 @@ namespace veltaVik.ChildUI
 
                             arParam = new object[] { strSN };
 
-                            if (curApp.nucore.PostServer(null, true, ServerMsgType.SERVER_AP_RD_HEDDINFO, arParam, ref strStatus, ref bytLot) == ErrorLog.NoError)
+                            if (curApp.nucore.PostServer(null, true, ServerMsgType.GetLastStatus_Ext, arParam, ref strStatus, ref bytLot) == ErrorLog.NoError)
                             {
                                 int SOLNEREXStatus = 0;
 
@@ -255,7 +255,7 @@ namespace veltaVik.ChildUI
 
                     arParam = new object[] { serial, TXT_completesn.Text };
 
-                    curApp.nucore.PostServer(null, true, ServerMsgType.SERVER_AP_SPEAKER_SN_LINK, arParam, ref strResult, ref bytResult);
+                    curApp.nucore.PostServer(null, true, ServerMsgType.SetSpeakerSN_Ext, arParam, ref strResult, ref bytResult);
 
                     
                 }

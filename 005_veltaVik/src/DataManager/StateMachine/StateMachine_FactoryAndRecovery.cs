@@ -51,7 +51,7 @@ namespace veltaVik.DataManager.StateMachine
             ////////////////////////////////////////////////////////////////
             /// 1. download filename_conf0
             e = ErrorLog.NoError;
-            if (!nucore.CheckServerConnection(DatabaseEnum.app_data, ref_hWnd, true))
+            if (!nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd, true))
             {
                 e = ErrorLog.NoServerConnection;
             }
@@ -62,14 +62,14 @@ namespace veltaVik.DataManager.StateMachine
                 string errstr = string.Empty;
                 byte[] data = null;
                 object[] values = { sn_str };
-                e = nucore.PostServer(ref_hWnd, true, ServerMsgType.check_if_device_inconsistent_from_rescue, values, ref errstr, ref data);
+                e = nucore.PostServer(ref_hWnd, true, ServerMsgType.ThereIs_Conf0_Ext, values, ref errstr, ref data);
                 if (e != ErrorLog.NoError)
                 {
                     e = ErrorLog.InvalidServerData;
                 }
                 else
                 {
-                    e = nucore.PostServer(ref_hWnd, true, ServerMsgType.request_conf0, values, ref errstr, ref data);
+                    e = nucore.PostServer(ref_hWnd, true, ServerMsgType.GetDevice_Conf0_Ext, values, ref errstr, ref data);
                     if (e != ErrorLog.NoError)
                     {
                         e = ErrorLog.InvalidServerData;

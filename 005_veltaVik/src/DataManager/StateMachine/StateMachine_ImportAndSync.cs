@@ -50,7 +50,7 @@ namespace veltaVik.DataManager.StateMachine {
 
                 case ImportAndSync.SwitchToTarget:
                     if(device.FWType == FWType.UNKNOWN) {
-                        device.StateMachine_SwitchFirmware_Init(FWSwitch.DANTE, ref_hWnd, true, true, false, false, false, true, opcode, (int)ImportAndSync.ReqPowerStatus);
+                        device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd, true, true, false, false, false, true, opcode, (int)ImportAndSync.ReqPowerStatus);
                     } else {
                         GoToNextStep();
                     }

@@ -326,7 +326,7 @@ namespace veltaVik.DataManager.StateMachine
                     if ( nucore.admin.IsManAdminON && file_info.path_conf != String.Empty)
                     {
                         App current_app = Application.Current as App;
-                        bool server_conn = current_app.nucore.CheckServerConnection(DatabaseEnum.LOCAL, ref_hWnd, true);
+                        bool server_conn = current_app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_Internal, ref_hWnd, true);
                         if (server_conn)
                         {
                             string sn_str = string.Empty;
@@ -335,7 +335,7 @@ namespace veltaVik.DataManager.StateMachine
                             Utility.CreateSNString(device.SN, ref sn_str, true);
                             string filename = string.Empty;
                             object[] @object = { sn_str, FinalizationStep.CONSISTENTID, filename};
-                            current_app.nucore.PostServer(ref_hWnd, server_conn, Shared.ServerMsgType.UPDATE_DEVICE_FINALIZATION_STEP, @object, out str, out pic);
+                            current_app.nucore.PostServer(ref_hWnd, server_conn, Shared.ServerMsgType.SetTestStatus, @object, out str, out pic);
                         }
                     }
                     if (waitbar != null)
@@ -351,7 +351,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     if (device.FWType == FWType.NONE)
                     {
-                        device.StateMachine_SwitchFirmware_Init(FWSwitch.MAIN_FW, ref_hWnd, true,
+                        device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd, true,
                             true, false, false, false, false, opcode, (int)ManProductTest.Update_ReqPowerStatus, device);
                     }
                     else
@@ -417,7 +417,7 @@ namespace veltaVik.DataManager.StateMachine
                 case ManProductTest.Update_End:
                     if (waitbar != null)
                         waitbar.StopWaitBar();
-                    if (nucore.CheckServerConnection(DatabaseEnum.LOCAL, ref_hWnd, true))
+                    if (nucore.CheckServerConnection(DatabaseEnum.Talrotor_Internal, ref_hWnd, true))
                     {
                         nucore.UpdateFWInfo_onExtDataBase(ref_hWnd, device);
                     }

@@ -272,7 +272,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SetAmpliConfig.SwitchBootloader:
-                    device.StateMachine_SwitchFirmware_Init(FWSwitch.SKIP_BOOTLOADER, this.ref_hWnd, 
+                    device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoBootloader, this.ref_hWnd, 
                         true, true, false, true, false, false, opcode, (int)SetAmpliConfig.SendBoardInfo, null);
                     break;
                 

@@ -77,7 +77,7 @@ namespace veltaVik.DataManager.StateMachine
                         GoToNextStep();
                     break;
                 case SetHWFixRevision.SwitchBootloader:
-                    device.StateMachine_SwitchFirmware_Init(FWSwitch.kFWSwitch_Bootloader, ref_hWnd,
+                    device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoBootloader, ref_hWnd,
                         true, true, false, true, true, true, opcode, 2, null);
                     break;
                 case SetHWFixRevision.ReqAdvPage1:
@@ -108,7 +108,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SetHWFixRevision.SwitchTarget:
                     if (switchToTarget || bReconnect)
                     {
-                        device.StateMachine_SwitchFirmware_Init(FWSwitch.kFWSwitch_Target, ref_hWnd,
+                        device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd,
                             bReconnect, bReconnect,
                             false, !nucore.MainWin.ManProdTestUI_IsVisible, true, true, opcode, 5, null);
                     }

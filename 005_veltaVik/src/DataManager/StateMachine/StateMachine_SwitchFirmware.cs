@@ -56,7 +56,7 @@ namespace veltaVik.DataManager.StateMachine
 		public ErrorLog Init(FWSwitch mode, bool bUpdateFWInfo, bool bReconnect, bool bStreamOff, bool bDoInitDevConf, bool bFromRMA, bool bCheckFinalize, Window hWnd, StateMachine.StateMachineReturnState _state)
 		{
 			if (device.IsVirtual_or_Admin) { return ErrorLog.SUCCESS; }
-			if (mode == FWSwitch.RESTART)
+			if (mode == FWSwitch.Restart)
 			{
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.RESTARTDEVICE))
 				{
@@ -65,7 +65,7 @@ namespace veltaVik.DataManager.StateMachine
 				}
 			}
 			#region AcivationAppli.R.MultiFW
-			else if (mode == FWSwitch.DSP_DEMO || mode == FWSwitch.DSP_SOUNDOPEN || mode == FWSwitch.DSP_SOUNDSUPPORT)
+			else if (mode == FWSwitch.gotoFirstFW || mode == FWSwitch.gotoSecondFW || mode == FWSwitch.gotoSecondFW)
 			#endregion
 			{
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.MULTIFW))
@@ -86,7 +86,7 @@ namespace veltaVik.DataManager.StateMachine
 			attempt = 0;
 			bConnected = false;
 			osUpdate_URL = string.Empty;
-			if (mode == FWSwitch.DOWNLOAD_FW_OS)
+			if (mode == FWSwitch.SetOSUpdateMode)
 			{
 				init_data.bUpdateFWInfo = false;
 				init_data.bReconnect = false;
@@ -154,10 +154,10 @@ namespace veltaVik.DataManager.StateMachine
 						MsgParser.Parse_GetDeviceFWInfo(rcvd, len, ref fwinfo);
 
 						// when device is CSDSP, we have to stop here.
-						if (init_data.mode == FWSwitch.BOOTLOADER && fwinfo.type == CommonDef.INVALID_FWTYPE) { End(ErrorLog.SUCCESS); }
-						else if (init_data.mode == FWSwitch.DSP && fwinfo.type != CommonDef.INVALID_FWTYPE) { End(ErrorLog.SUCCESS); }
-						else if (init_data.mode == FWSwitch.DSP_DEMO && fwinfo.multifw.fw_current == (int)FW_TYPE.MULF_FW_DEMO) { End(ErrorLog.SUCCESS); }
-						else if (init_data.mode == FWSwitch.DSP_SOUNDOPEN && fwinfo.multifw.fw_current == (int)FW_TYPE.MULF_FW_SOUND) { End(ErrorLog.SUCCESS); }
+						if (init_data.mode == FWSwitch.gotoBootloader && fwinfo.type == CommonDef.INVALID_FWTYPE) { End(ErrorLog.SUCCESS); }
+						else if (init_data.mode == FWSwitch.gotoTarget && fwinfo.type != CommonDef.INVALID_FWTYPE) { End(ErrorLog.SUCCESS); }
+						else if (init_data.mode == FWSwitch.gotoFirstFW && fwinfo.multifw.fw_current == (int)FW_TYPE.MULF_FW_DEMO) { End(ErrorLog.SUCCESS); }
+						else if (init_data.mode == FWSwitch.gotoSecondFW && fwinfo.multifw.fw_current == (int)FW_TYPE.MULF_FW_SOUND) { End(ErrorLog.SUCCESS); }
 						else
 						{
 							device.DisableKeepAlive(true, opcode);
@@ -198,7 +198,7 @@ namespace veltaVik.DataManager.StateMachine
 				//6.Request Reconnect
 				case SwicthFWState.Reconnect:
 				{
-					if (init_data.mode == FWSwitch.DOWNLOAD_FW_OS) { End(ErrorLog.SUCCESS); return; }
+					if (init_data.mode == FWSwitch.SetOSUpdateMode) { End(ErrorLog.SUCCESS); return; }
 
 					if (device.IsDemoDevice)
 					{
@@ -259,7 +259,7 @@ namespace veltaVik.DataManager.StateMachine
 						device.devinfo.fwInfo.InitAllocVect();
 						device.InitAllocPresetInfo();
 
-						if (init_data.mode != FWSwitch.BOOTLOADER)
+						if (init_data.mode != FWSwitch.gotoBootloader)
 							device.CreateBlockList(device.FWType);
 						
 						device.gpio.InitType(gpioType);
@@ -272,7 +272,7 @@ namespace veltaVik.DataManager.StateMachine
 					}
 
 					bool bBootLoader = false;
-					if (init_data.mode == FWSwitch.BOOTLOADER)
+					if (init_data.mode == FWSwitch.gotoBootloader)
 						bBootLoader = true;
 					
 					bool temp = false;
@@ -412,7 +412,7 @@ namespace veltaVik.DataManager.StateMachine
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 
-					if (init_data.mode == FWSwitch.BOOTLOADER && device.IsCurrent)
+					if (init_data.mode == FWSwitch.gotoBootloader && device.IsCurrent)
 					{
 						nucore.SetCurrentDevice(null, true);
 					}							
@@ -428,7 +428,7 @@ namespace veltaVik.DataManager.StateMachine
 					}
 					nucore.FindConflictInDevice(device.devinfo);
 
-					if (init_data.mode == FWSwitch.BOOTLOADER)
+					if (init_data.mode == FWSwitch.gotoBootloader)
 					{
 						if (device.IsCurrent)
 						{

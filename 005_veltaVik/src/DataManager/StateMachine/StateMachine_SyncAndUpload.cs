@@ -39,15 +39,15 @@ namespace veltaVik.DataManager.StateMachine {
                     byte[] responses;
 
                     Utility.CreateSNString(device.SN, ref snString);
-                    bServerON = nucore.CheckServerConnection(DatabaseEnum.UNIT_SN, ref_hWnd);
+                    bServerON = nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd);
                     if(bServerON) {
                         object[] data_param = { snString };
-                        ErrorLog loge = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.SNCHECK_R_HASCONF_DATE_ONLY, data_param, ref pathc, out responses);
+                        ErrorLog loge = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.ThereIs_ConfLast_Ext, data_param, ref pathc, out responses);
                         if(loge == ErrorLog.SUCCESS || loge == ErrorLog.SERVER_NOT_READY) {
                             bool bServerConfNewer = false;
                             if(loge == ErrorLog.SUCCESS) {
                                 pathc = string.Empty;
-                                nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.SN_GET_CONFIG, data_param, ref pathc, out responses);
+                                nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetConfigID_ConfLast_Ext, data_param, ref pathc, out responses);
                                 if(!string.IsNullOrEmpty(pathc)) {
                                     int date_curr = (int)Utility.ConfigID_Date2Value(device.configID_date);
                                     int date_v = 0;
@@ -79,15 +79,15 @@ namespace veltaVik.DataManager.StateMachine {
                         string tmpfilename = device.GetTmpExportFileName();
                         nucore.SaveDeviceInFile(tmpfilename, device.SN);
                         object[] data_param = { sn, (int)Utility.ConfigID_Date2Value(device.configID_date) };
-                        nucore.UploadFileServer(ref_hWnd, ServerMsgType.SEND_CONF_WDATE, tmpfilename, data_param);
+                        nucore.UploadFileServer(ref_hWnd, ServerMsgType.UploadFile_ConfLast_Ext, tmpfilename, data_param);
 
                         byte[] responses;
                         string fc_t = string.Empty;
-                        ErrorLog errc = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GET_HISTORY_FACTORYDONE, data_param, ref fc_t, out responses);
+                        ErrorLog errc = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetStatusHistory_Ext, data_param, ref fc_t, out responses);
                         if(errc == ErrorLog.SERVER_NOT_READY) {
                             data_param[0] = sn;
                             data_param[1] = (int)Utility.ConfigID_Date2Value(device.configID_date);
-                            nucore.UploadFileServer(ref_hWnd, ServerMsgType.SENDZIP_LOG_FACTORYDONE, tmpfilename, data_param);
+                            nucore.UploadFileServer(ref_hWnd, ServerMsgType.UploadFile_Conf0_Ext, tmpfilename, data_param);
                         }
                         try {
                             File.Delete(tmpfilename);

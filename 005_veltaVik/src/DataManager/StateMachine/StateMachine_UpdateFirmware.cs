@@ -436,7 +436,7 @@ namespace veltaVik.DataManager.StateMachine
             else if (version < RevChange._32CHANNEL) { len_bi = 16; }
             else if (version < RevChange.NUMCHSW_MAX_OPT) { len_bi = 32; }
             ErrorUpdateFW retval = device.VerifyHeader(version, len_bi, tmp_bytes, pos);
-            if (retval != ErrorUpdateFW.OK)
+            if (retval != ErrorUpdateFW.SUCCESS)
             {
                 ret_val = (ErrorLog)(0x1100 + (int)retval);
                 // because device.VerifyHeader doesn't open any windows, then it returns an errors also if PAC file correct
@@ -478,7 +478,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (flag.CheckHWFix == UpdateFW_CheckHWFixEnum.ON_SERVER)
             {
-                if (nucore.CheckServerConnection(DatabaseEnum.MAIN, ref_hWnd, true))
+                if (nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd, true))
                 {
                     byte[] server_def_obj = null;
 
@@ -487,7 +487,7 @@ namespace veltaVik.DataManager.StateMachine
 
                     string answ_str = string.Empty;
                     object[] search_obj = { SN_string };
-                    nucore.PostServer(ref_hWnd, true, ServerMsgType.CALL_HWFIX_ROW_BY_SN, search_obj, ref answ_str, ref server_def_obj);
+                    nucore.PostServer(ref_hWnd, true, ServerMsgType.GetHWFix_Ext, search_obj, ref answ_str, ref server_def_obj);
                     int tmp_int = -1;
                     try { tmp_int = Convert.ToInt32(answ_str); }
                     catch { }
@@ -641,7 +641,7 @@ namespace veltaVik.DataManager.StateMachine
                             bool bprev = true; bprev = false;
 
                             //manual park (the command is sent in SwitchFw)
-                            ErrorLog err_log = device.StateMachine_SwitchFirmware_Init(FWSwitch.TO_MINIDRIVER, ref_hWnd, true, true, false, true, false, bprev, opcode, (int)UpdateFirmwareState.GoneInBootloader, null);
+                            ErrorLog err_log = device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoBootloader, ref_hWnd, true, true, false, true, false, bprev, opcode, (int)UpdateFirmwareState.GoneInBootloader, null);
                             if (err_log != ErrorLog.OK) { End(err_log); break; }
                         }
                         else { GoToNextStep(null, 0); }
@@ -658,7 +658,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             if (init_data.flag.bRestorOnTarget)
                             {
-                                device.StateMachine_SwitchFirmware_Init(FWSwitch.Actual_to_Target, ref_hWnd, true, true, false, true, false, true, opcode, (int)UpdateFirmwareState.BootloaderMismatch);
+                                device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd, true, true, false, true, false, true, opcode, (int)UpdateFirmwareState.BootloaderMismatch);
                                 if (bStopWaitBar) init_data.flag.hWaitBar.StopWaitBar();
                             }
                             else
@@ -797,7 +797,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         if (init_data.micro_len[1] > 0)
                         {
-                            device.StateMachine_SwitchFirmware_Init(FWSwitch.Actual_to_Secondary, ref_hWnd, true, init_data.flag.bReconnect, true, true, false, true, opcode, (int)UpdateFirmwareState.StartTargetFW);
+                            device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoSecondFW, ref_hWnd, true, init_data.flag.bReconnect, true, true, false, true, opcode, (int)UpdateFirmwareState.StartTargetFW);
                         }
                         else
                         {
@@ -809,8 +809,8 @@ namespace veltaVik.DataManager.StateMachine
 
                 case UpdateFirmwareState.StartTargetFW:
                     {
-                        FWSwitch _fwswitch_type = FWSwitch.Actual_to_Target;
-                        if (init_data.micro_len[1] > 0) { _fwswitch_type = FWSwitch.Secondary_to_Target; }
+                        FWSwitch _fwswitch_type = FWSwitch.gotoTarget;
+                        if (init_data.micro_len[1] > 0) { _fwswitch_type = FWSwitch.gotoTarget; }
                         int nextstep = (int)UpdateFirmwareState.CustomFW_CopyDevice;
                         device.StateMachine_SwitchFirmware_Init(
                             _fwswitch_type,
@@ -870,8 +870,8 @@ namespace veltaVik.DataManager.StateMachine
                     if (custom_data.bResetMem) { device.StateMachine_FactoryDef_Init(false, -1, ref_hWnd, ReconnectDevEnum.MANRESET, opcode, (int)UpdateFirmwareState.CustomFW_StartStreaming); }
                     else
                     {
-                        FWSwitch _fwswitch_type = FWSwitch.Actual_to_Target;
-                        if (init_data.micro_len[1] > 0) { _fwswitch_type = FWSwitch.Secondary_to_Target; }
+                        FWSwitch _fwswitch_type = FWSwitch.gotoTarget;
+                        if (init_data.micro_len[1] > 0) { _fwswitch_type = FWSwitch.gotoTarget; }
                         device.StateMachine_SwitchFirmware_Init(
                             _fwswitch_type, ref_hWnd, true, init_data.flag.bReconnect, custom_data.bIsCustomFW, true, false, true, opcode, (int)UpdateFirmwareState.CustomFW_StartStreaming);
                     }
@@ -932,7 +932,7 @@ namespace veltaVik.DataManager.StateMachine
                         //check if file exist otherwise search online
                         if (!File.Exists(admindev_fname))
                         {
-                            bool b_server_avail = nucore.CheckServerConnection(DatabaseEnum.MAIN, ref_hWnd, true);
+                            bool b_server_avail = nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd, true);
                             if (b_server_avail)
                             {
                                 string SN_string = string.Empty;
@@ -942,9 +942,9 @@ namespace veltaVik.DataManager.StateMachine
                                 byte[] server_def_data = null;
 
                                 object[] search_obj = { SN_string };
-                                if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.CALL_ADMINDEVICE_VR, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
+                                if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.ThereIs_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
                                 {
-                                    if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.CALL_ADMINDEVICE, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
+                                    if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.GetDevice_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
                                     {
                                         FileStream fs = null;
                                         BinaryWriter bw = null;

@@ -108,7 +108,7 @@ namespace veltaVik.DataManager.StateMachine
                             if (!bloc)
                             {
                                 bResultOK = false;
-                                bool bok = nucore.CheckServerConnection(DatabaseEnum.HOSP, ref_hWnd);
+                                bool bok = nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd);
                                 if (bok)
                                 {
                                     string snstr = string.Empty;
@@ -117,9 +117,9 @@ namespace veltaVik.DataManager.StateMachine
                                     byte[] params_buffer = null;
                                     object[] data = new object[1];
                                     data[0] = snstr;
-                                    ErrorLog err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.GetDevFirmware, data, ref errmsg, ref params_buffer);
+                                    ErrorLog err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.ThereIs_ConfLast_Ext, data, ref errmsg, ref params_buffer);
                                     if (err == ErrorLog.NoError)
-                                        err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.GetJsonDevFirmware, data, ref errmsg, ref params_buffer);
+                                        err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.GetDevice_ConfLast_Ext, data, ref errmsg, ref params_buffer);
                                     if (err == ErrorLog.NoError)
                                     {
                                         FileStream fout = null;
