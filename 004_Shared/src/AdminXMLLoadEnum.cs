@@ -306,7 +306,8 @@ namespace Shared
     public enum CommunicationMode
     {
         Virtual = 0,
-        TCP     = 2
+        TCP     = 2,
+        COM     = 1
     }
 
     public enum CoreID

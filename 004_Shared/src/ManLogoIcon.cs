@@ -2,6 +2,6 @@ namespace Shared
 {
     public enum ManLogoIcon
     {
-        None, MELLETOR, Wellavan, Comma
+        None, MELLETOR, Wellavan, Comma, VW
     }
 }

@@ -5,6 +5,7 @@ namespace Shared
         Warning,
         Error,
         Information,
-        Question
+        Question,
+        Monitor
     }
 }

@@ -535,6 +535,8 @@ namespace Shared
         SW_OSARMUPDATE_OPENURL = 0x80c3,
 
         SENDSECMSG_BASEIDX = 0xA000,
+
+        OP_NULL = 0,
     }
 
     public enum OverviewView
@@ -733,7 +735,15 @@ namespace Shared
 
         Sleep,
 
-        Standby
+        Standby,
+
+        Valid,
+
+        Mute,
+
+        Alert,
+
+        Delay
     }
 
     public enum RadPaneEnum

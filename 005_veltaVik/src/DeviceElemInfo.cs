@@ -35,11 +35,11 @@ namespace veltaVik
             : base (dev.Name)
 		{
             // Always 3 ways(4 included null)
-            Shared.Utility.CreateZoneSideTypeList(ref this.list_alltype, ExtenedSideList.ONLY_4_way, false);
+            Shared.Utility.CreateZoneSideTypeList(ref this.list_alltype, ExtenedSideList.simple, false);
 
             missing_grID = 0;
             sn = 0;
-            spkID = ZoneSideType.EXCLUDED;
+            spkID = ZoneSideType.Unknown;
             spkdescription = string.Empty;
             spkcmbidx = -1;
             bAsteriskPos = true;
@@ -87,8 +87,8 @@ namespace veltaVik
         }
         private void UpdateSpkID() {
             this.spkID = device.SpeakerIDType;
-            this.SpkDescription = Shared.Utility.GetZoneSideTypeLabel(spkID, ExtenedSideList.ONLY_4_way);
-            this.SpkLabel = Shared.Utility.GetZoneSideTypeLabelShort(spkID, ExtenedSideList.ONLY_4_way);
+            this.SpkDescription = Shared.Utility.GetZoneSideTypeLabel(spkID, ExtenedSideList.simple);
+            this.SpkLabel = Shared.Utility.GetZoneSideTypeLabelShort(spkID, ExtenedSideList.simple);
 
             bool bFind = false;
             for (int i = 0; i < list_alltype.Length; i++) {
@@ -196,21 +196,21 @@ namespace veltaVik
 
                     App a = Application.Current as App;
                     if ( dev_state == 8) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.DEVLIST_NOTFOUND);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_OFFLINE);
                     } else if (dev_state == 3) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.DEVLIST_NOTFOUND);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_OFFLINE);
 
                     } else if (dev_state == 6) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.DEVLIST_ONSTANDBY);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_INCONSISTENT_STANDBY);
 
                     } else if (dev_state == 7) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.DEVLIST_CONN_LOST);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_INCONSISTENT_CONNECTIONLOST);
 
                     } else if (dev_state == 10) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.DEVLIST_FW_OUTDATE);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_INCONSISTENT_FWVEROUTDATE);
 
                     } else if (dev_state == 4) {
-                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.OFFLINEQ_INCONS);
+                        this.InfoState = a.nucore.lang.GetHelp(MsgHelpID.NETWORK_OFFLINE);
 
                     } else {
                         this.InfoState = string.Empty;

@@ -84,7 +84,7 @@ namespace veltaVik
             }
             else if (IsReal && bShowIncompWarning)
             {
-                nucore.ShowMessageBox(MessageBoxType.WARNING, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.INCOMPATIBLE_S2S));
+                nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.INCOMPATIBLE_S2S));
                 return CommonDefLibrary.ErrorLog.TIMEOUT_ERR;
             }
 
@@ -336,9 +336,9 @@ namespace veltaVik
             if ((bWarning == true) && (bShowMessageBox_onRestartTCP == true))
             {
                 if ((ret == CommonDefLibrary.ErrorLog.IPCHANGED_ERR) && (devinfo.comm_info.bUseDHCP == true))
-                    nucore.ShowMessageBox(MessageBoxType.WARNING, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DHCPWRONG_ERR));
+                    nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DHCPWRONG_ERR));
                 else
-                    nucore.ShowMessageBox(MessageBoxType.WARNING, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.S2S_ERROR), new int[] { (int)ret });
+                    nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.S2S_ERROR), new int[] { (int)ret });
             }
 
             if (ret == CommonDefLibrary.ErrorLog.NO_ERR)
@@ -347,7 +347,7 @@ namespace veltaVik
                 {
                     List<byte[]> arr2 = new List<byte[]>();
                     arr2.Add(devinfo.comm_info.Address);
-                    object[] list2 = new object[] { DiscoveryByIPEnum.CLEAR_EXISTING, arr2, false, null };
+                    object[] list2 = new object[] { DiscoveryByIPEnum.Single, arr2, false, null };
                     nucore.DiscoveryDevice(DiscoveryMode.SEARCH_BY_IP, list2, false);
                 }
             }

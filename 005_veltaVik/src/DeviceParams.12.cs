@@ -68,7 +68,7 @@ namespace veltaVik
 
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.WIZARDATMOS_phase2))
             {
-                nucore.ShowMessageBox(MessageBoxType.ERROR, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
+                nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
                 return ErrorLog.CMD_NOT_SUPPORTED;
             }
 
@@ -124,7 +124,7 @@ namespace veltaVik
 
             if (IsReal && tab == ApplicationTab.EQUALIZER_INPUT2 && FWRevision < CommonDef.GetFWRevChange(RevChange.EQIN2))
             {
-                nucore.ShowMessageBox(MessageBoxType.ERROR, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
+                nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
                 return ErrorLog.CMD_NOT_SUPPORTED;
             }
 

@@ -204,7 +204,7 @@ namespace veltaVik
 
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.DEVICEGAIN))
             {
-                nucore.ShowMessageBox(MessageBoxType.OK, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERROR_MSG_DEVICEGAIN_FW));
+                nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERROR_MSG_DEVICEGAIN_FW));
                 return ErrorLog.UNSUPPORTED_MSGCODE;   // not supported
             }
 
@@ -433,7 +433,7 @@ namespace veltaVik
                 fir.bUseCustom = false;
                 fir.system.method = FIRFilterDesign.STANDARD;
                 fir.system.shape = FilterShape.ALLPASS;
-                fir.system.len = FIRFilterLen.LEN_512;
+                fir.system.len = FIRFilterLen._512;
                 Utility.DesignFIRFilter(fir, fs);
             }
 

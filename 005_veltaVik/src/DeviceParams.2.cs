@@ -599,7 +599,7 @@ namespace veltaVik
             {
                 if (module_input == null || module_input.Length == 0 || module_input[0].Length == 0)
                 {
-                    return ZoneSideType._UNDEFINED;
+                    return ZoneSideType.Unknown;
                 }
                 return module_input[0][0].zone_type;
             }

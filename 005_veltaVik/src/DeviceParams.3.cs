@@ -26,7 +26,7 @@ namespace veltaVik
             }
             else
             {
-                if (devinfo.StateIcon == DeviceStateIcon.DEMO)
+                if (devinfo.StateIcon == DeviceStateIcon.DemoDev)
                 {
                     info += "[DEMO DEVICE]\n";
                 }
@@ -74,7 +74,7 @@ namespace veltaVik
                     info += "\nMan: " + (man == null ? "Unknown" : man);
                 }
 
-                if (devinfo.comm_info.Mode == Shared.CommunicationMode.ETH)
+                if (devinfo.comm_info.Mode == Shared.CommunicationMode.TCP)
                 {
                     info += "\nIP: " + devinfo.comm_info.Address[0].ToString() + "." + devinfo.comm_info.Address[1].ToString() + "." + devinfo.comm_info.Address[2].ToString() + "." + devinfo.comm_info.Address[3].ToString();
                     if (nucore.admin.IsLoaded)
@@ -583,7 +583,7 @@ namespace veltaVik
 				{
 					if (bUpdateUI)
 					{
-						nucore.ShowMessageBox(MessageBoxType.Info, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.NOT_SUPPORT_IN_THIS_FW), null);
+						nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.NOT_SUPPORT_IN_THIS_FW), null);
 					}
 					return false;
 				}
@@ -596,7 +596,7 @@ namespace veltaVik
                     {
                         if (bUpdateUI)
                         {
-                            nucore.ShowMessageBox(MessageBoxType.Info, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.NM_ACTIVATE_ERR), null);
+                            nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.NM_ACTIVATE_ERR), null);
                         }
                         return false;
                     }

@@ -42,7 +42,7 @@ namespace veltaVik
             if (IsFake)
                 return res;
 
-            if (type == MixerMatrixType.PIN_TO_MIXER)
+            if (type == MixerMatrixType.input)
             {
                 if (chin < this.NumPinIn && pin_input[iMem][chin].enable)
                 {
@@ -51,15 +51,15 @@ namespace veltaVik
                          res = m.input[chin];
                 }
             }
-            else if (type == MixerMatrixType.MIXER_TO_XOVER)
+            else if (type == MixerMatrixType.channel_in)
             {
                 res = GetXoInMap(iMem, chout).input[chin];
             }
-            else if (type == MixerMatrixType.XOVER_TO_MOD)
+            else if (type == MixerMatrixType.channel_out)
             {
                 res = GetXoOutMap(iMem, chin).output[chout];
             }
-            else if (type == MixerMatrixType.MOD_TO_PIN)
+            else if (type == MixerMatrixType.output)
             {
                 if (chout < this.NumPinOut && pin_output[iMem][chout].enable)
                     res = pin_output[iMem][chout].outmod == chin;
@@ -75,7 +75,7 @@ namespace veltaVik
         {
             int iMem = nucore.CurrLiveMem;
 
-            if (mixerType == MixerMatrixType.PIN_TO_MIXER)
+            if (mixerType == MixerMatrixType.input)
             {
                 if (bCheckZone)
                 {
@@ -83,19 +83,19 @@ namespace veltaVik
                     if (idxch2 < NumModIn && module_input[iMem][idxch2].zone_id == ZoneIdANC)
                     {
                         if (bShowWarning)
-                            nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)260));
+                            nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)260));
                         return false;
                     }
 
                     if (bCreate && idxch1 < NumPinIn && idxch2 < NumModIn && module_input[iMem][idxch2].zone_id != uint.MaxValue && pin_input[iMem][idxch1].source_idx == -1)
                     {
                         if (bShowWarning)
-                            nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)213));
+                            nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)213));
                         return false;
                     }
                 }
             }
-            else if (mixerType == MixerMatrixType.MIXER_TO_XOVER)  // solnerex 5
+            else if (mixerType == MixerMatrixType.channel_in)  // solnerex 5
             {
                 if (bCheckZone)
                 {
@@ -124,14 +124,14 @@ namespace veltaVik
                         else
                         {
                             if (bShowWarning)
-                                nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)159));
+                                nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)159));
                             return false;
                         }
 
                     }
                 }
             }
-            else if (mixerType == MixerMatrixType.XOVER_TO_MOD) // solnerex 5
+            else if (mixerType == MixerMatrixType.channel_out) // solnerex 5
             {
                 if (bCreate)
                 {
@@ -172,19 +172,19 @@ namespace veltaVik
                     else
                     {
                         if (bShowWarning)
-                            nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)159));
+                            nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)159));
                         return false;
                     }
 
                 }
             }
-            else if (mixerType == MixerMatrixType.MOD_TO_PIN) // solnerex 5
+            else if (mixerType == MixerMatrixType.output) // solnerex 5
             {
 
                 if (this.FWRevision < CommonDef.GetFWRevChange(RevChange.MATRIX_MOD))
                 {
                     if (bCreate && bShowWarning)
-                        nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)111));
+                        nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)111));
                     return false;
                 }
 
@@ -194,7 +194,7 @@ namespace veltaVik
                 if (bCheckZone && HasOutModuleANCZone(iMem, idxch1))
                 {
                     if (bShowWarning)
-                        nucore.ShowMessageBox(hRef, MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)260));
+                        nucore.ShowMessageBox(hRef, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)260));
                     return false;
                 }
             }
@@ -219,7 +219,7 @@ namespace veltaVik
         public LockType GetManufacturerBlockLock(ApplicationTab tab)
         {
             if (this.devinfo == null)
-                return LockType.UNLOCKED;
+                return LockType.Unlocked;
             return this.devinfo.security.lock_functions_manlvl.GetBlockLock(tab);
         }
         #endregion
@@ -239,7 +239,7 @@ namespace veltaVik
 
         public RightsCheckEnum CheckDeviceRights()
         {
-            return RightsCheckEnum.ALLOWED;
+            return RightsCheckEnum.OK;
         }
 
         public bool IsInFactory()
@@ -397,7 +397,7 @@ namespace veltaVik
             this.CustomizeMixerXoverSplitMaps(lv);
             if (bSendDSP)
             {
-                this.StateMachine_SyncPCDev_Init(SyncDevPCMode.ENDPOINT_DEVICE, lv, lv, -1, -1, null, false, 0, 0, null);
+                this.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_OnlyConfig, lv, lv, -1, -1, null, false, 0, 0, null);
             }
         }
 
@@ -406,7 +406,7 @@ namespace veltaVik
             foreach (GenericBlockParams b in this.block_list)
             {
                 if (b.my_tab != ApplicationTab.TAB_CROSSOVER || bAlsoXover)
-                    if (GetBlockLock(b.my_tab) == LockType.UNLOCKED)
+                    if (GetBlockLock(b.my_tab) == LockType.Unlocked)
                     {
                         b.SetDefaultParams(lv, bSendDSP);
                     }
@@ -439,7 +439,7 @@ namespace veltaVik
 
                 if (bValid)
                 {
-                    if (GetBlockLock(b.my_tab) == LockType.UNLOCKED)
+                    if (GetBlockLock(b.my_tab) == LockType.Unlocked)
                     {
                         b.SetDefaultParams(lv, ch, bSendDSP);
                     }
@@ -796,7 +796,7 @@ namespace veltaVik
         {
             if (nucore.bLockUI_AdvancedMode)
             {
-                nucore.ShowMessageBox(MessageBoxType.Exclamation, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)374));
+                nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg((MsgID)374));
                 return false;
             }
 

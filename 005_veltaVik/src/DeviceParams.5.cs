@@ -138,7 +138,7 @@ namespace veltaVik
                 if (devinfo == null) return false;
                 for (int i = 0; i < 32; i++)
                 {
-                    if (devinfo.boardInfo.pin_gpio[i] != GPIOType.GPIOTYPE_NONE && devinfo.boardInfo.pin_gpio[i] != GPIOType.GPIOTYPE_END)
+                    if (devinfo.boardInfo.pin_gpio[i] != GPIOType.None && devinfo.boardInfo.pin_gpio[i] != GPIOType.NotDef)
                         return true;
                 }
                 return false;
@@ -468,7 +468,7 @@ namespace veltaVik
 
         public bool HasZonesMan(bool bEvalLock = true)
         {
-            if (bEvalLock && GetLockFuncts(false).features.zoneManager == LockType.SW_LOCK)
+            if (bEvalLock && GetLockFuncts(false).features.zoneManager == LockType.FullLocked)
                 return false;
             if (FWType != FWType.FWTYPE_2626 && FWType != FWType.FWTYPE_2727 && FWType != FWType.FWTYPE_2727_42 &&
                 FWType !=FWType.FWTYPE_3131)
@@ -589,12 +589,12 @@ namespace veltaVik
 
         public void SetModuleMute(int direction, int ch, bool bMute)
         {
-            if (GetLockFuncts(false).features.muteCh != LockType.NO_LOCK)
+            if (GetLockFuncts(false).features.muteCh != LockType.Unlocked)
             {
                 nucore.ShowMessageBoxLockedFunction(null);
                 return;
             }
-            if (CheckDeviceRights() != RightsCheckEnum.RIGHTS_OK)
+            if (CheckDeviceRights() != RightsCheckEnum.OK)
                 return;
 
             int lv = nucore.CurrLiveMem;
@@ -623,11 +623,11 @@ namespace veltaVik
         public void DoubleClickStateManager()
         {
             if (devinfo == null) return;
-            if (devinfo.StateIcon == DeviceStateIcon.CONNECT_LOST || devinfo.StateIcon == DeviceStateIcon.CONNECT_LOST2)
+            if (devinfo.StateIcon == DeviceStateIcon.ConnectionLost || devinfo.StateIcon == DeviceStateIcon.ConnectionLost)
             {
                 nucore.DevMsg_ConnectDevice(SN, devinfo.comm_info.Address, CommonDef.DEFAULT_DEVPORT_COMM, Name, 1, this, 0, false, true, true);
             }
-            else if (devinfo.StateIcon != DeviceStateIcon.FIRMWARE_WARNING && devinfo.StateIcon != DeviceStateIcon.FIRMWARE_CHOOSER)
+            else if (devinfo.StateIcon != DeviceStateIcon.Inconsistent && devinfo.StateIcon != DeviceStateIcon.RescueMode)
             {
                 WaitingParamsInterface w = new WaitingParamsInterface(nucore.MainWin, this);
                 w.IsEnabled = true;
@@ -677,7 +677,7 @@ namespace veltaVik
             }
             else if (Inconsistent == InconsistentState.WRONG_HW || Inconsistent == InconsistentState.WRONG_BOOT)
             {
-                if (nucore.ShowMessageBox(MessageBoxType.STANDBY_EXITQUESTION, MessageBoxButton.YesNo, nucore.lang.GetMsg(MsgID.STANDBY_EXITQUESTION)) == MessageBoxResult.Yes)
+                if (nucore.ShowMessageBox(MessageBoxType.Question, MessageBoxButton.YesNo, nucore.lang.GetMsg(MsgID.STANDBY_EXITQUESTION)) == MessageBoxResult.Yes)
                     nucore.DSPSendCommand(0, false, (int)ControlCommands.GOTO_STANDBY_MODE, 0, 0, 2, 0, this);
                 return true;
             }
@@ -822,11 +822,11 @@ namespace veltaVik
             {
                 pin_amplifier[i].Copy(srcdev.pin_amplifier[i]);
 
-                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.MUTE_UNMUTE))
+                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.PMute))
                     pin_amplifier[i].powermute = false;
-                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.POWER))
+                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.Power))
                     pin_amplifier[i].powerdown = false;
-                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.ALL))
+                if (!nucore.IsCurrAmplParamsPresent(this, i, AmplParams.Enable))
                     pin_amplifier[i].enable = true;
             }
 

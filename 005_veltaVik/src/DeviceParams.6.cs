@@ -124,9 +124,9 @@ namespace veltaVik
             }
 
             if (isMatch)
-                nucore.ShowMessageBox(MessageBoxType.OK, MessageBoxButton.OK, "Differences!\n\n" + mismatch);
+                nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, "Differences!\n\n" + mismatch);
             else
-                nucore.ShowMessageBox(MessageBoxType.MSG, MessageBoxButton.OK, "NO Differences!");
+                nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, "NO Differences!");
 
             return true;
         }
@@ -667,7 +667,7 @@ namespace veltaVik
             if (tab == ApplicationTab.InputDelay)
                 val = this.devinfo.fwInfo.delaymax_in;
 
-            return Utility.ConvertDelay(UMType.SAMPLE, val, um);
+            return Utility.ConvertDelay(UMType.samples, val, um);
         }
 
         public EQType GetEQType(int lv, int ch, ApplicationTab tab)

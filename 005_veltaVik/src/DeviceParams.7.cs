@@ -206,11 +206,11 @@ namespace veltaVik
                     bw.Write(pin_output[lv][ch].ampl.limiter.bUsedByLimHW ? 1 : 0);
                     bw.Write(pin_output[lv][ch].ampl.limiter.pinout_limhw);
 
-                    bw.Write(Utility.ConvertDelay(UMType.TIME_SECOND, pin_output[lv][ch].ampl.limiter.release_time, UMType.TIME_CM, 0));
+                    bw.Write(Utility.ConvertDelay(UMType.reference, pin_output[lv][ch].ampl.limiter.release_time, UMType.msec, 0));
                     bw.Write(pin_output[lv][ch].ampl.limiter.release_time);
-                    bw.Write(Utility.ConvertDelay(UMType.TIME_SECOND, pin_output[lv][ch].ampl.limiter.lookahead_time, UMType.TIME_CM, 0));
+                    bw.Write(Utility.ConvertDelay(UMType.reference, pin_output[lv][ch].ampl.limiter.lookahead_time, UMType.msec, 0));
                     bw.Write(pin_output[lv][ch].ampl.limiter.lookahead_time);
-                    bw.Write(Utility.ConvertDelay(UMType.TIME_SECOND, pin_output[lv][ch].ampl.limiter.attack_time, UMType.TIME_CM, 0));
+                    bw.Write(Utility.ConvertDelay(UMType.reference, pin_output[lv][ch].ampl.limiter.attack_time, UMType.msec, 0));
                     bw.Write(pin_output[lv][ch].ampl.limiter.attack_time);
 
                     bw.Write(pin_output[lv][ch].outmod);
@@ -482,7 +482,7 @@ namespace veltaVik
                 for (int ch = 0; ch < 20; ch++)
                 {
                     ApplicationTab c_tab = nucore.GetCurrentFWTAbList_byPos(this, ch, false);
-                    LockType lock_value = LockType.UNLOCKED;
+                    LockType lock_value = LockType.Unlocked;
                     if (c_tab != ApplicationTab.INVALID)
                         lock_value = GetBlockLock(c_tab, true);
                     bw.Write((int)lock_value);

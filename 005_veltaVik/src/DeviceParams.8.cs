@@ -57,7 +57,7 @@ namespace veltaVik {
 				else pin_input[ind_livemem][ind_pinin].source_idx = -1;
 				if (rev >= CommonDefLibrary.RevChange.MATRIX_MOD)
 					pin_input[ind_livemem][ind_pinin].source_side = (Shared.ZoneSideType)br.ReadInt32();
-				else pin_input[ind_livemem][ind_pinin].source_side = Shared.ZoneSideType.ZONE_ALL;
+				else pin_input[ind_livemem][ind_pinin].source_side = Shared.ZoneSideType.Unknown;
 			}
 			for (int ind_pinout=0;ind_pinout<num_pin_output; ind_pinout++) {
 				pin_output[ind_livemem][ind_pinout].enable = br.ReadInt32() == 1;
@@ -107,11 +107,11 @@ namespace veltaVik {
 					}
 					for (int inch=0;inch<maxch_legacy;inch++){
 						module_input[ind_livemem][inch].zone_id = uint.MaxValue;
-						module_input[ind_livemem][inch].zone_type = Shared.ZoneSideType.ZONE_ALL;
-						module_input[ind_livemem][inch].zone_xotype = Shared.ZoneXoverType.ZONE_XOVER_ALL;
+						module_input[ind_livemem][inch].zone_type = Shared.ZoneSideType.Unknown;
+						module_input[ind_livemem][inch].zone_xotype = Shared.ZoneXoverType.Unknown;
 						module_output[ind_livemem][inch].zone_id = uint.MaxValue;
-						module_output[ind_livemem][inch].zone_type = Shared.ZoneSideType.ZONE_ALL;
-						module_output[ind_livemem][inch].zone_xotype = Shared.ZoneXoverType.ZONE_XOVER_ALL;
+						module_output[ind_livemem][inch].zone_type = Shared.ZoneSideType.Unknown;
+						module_output[ind_livemem][inch].zone_xotype = Shared.ZoneXoverType.Unknown;
 					}
 				}
 				else {
@@ -395,7 +395,7 @@ namespace veltaVik {
 					devinfo.fwInfo.availableSR[ftab] = br.ReadInt32() == 1;
 			}
 			else {
-				devinfo.audio_settings.FrameSize = Shared.FrameSizeEnum.FRAMESIZE_DEFAULT;
+				devinfo.audio_settings.FrameSize = Shared.FrameSizeEnum._128;
 				System.Array.Clear(devinfo.fwInfo.availableFS, 0, 20);
 				devinfo.fwInfo.availableFS[0] = true;
 				System.Array.Clear(devinfo.fwInfo.availableSR, 0, 20);
@@ -585,7 +585,7 @@ namespace veltaVik {
 			else if(rev < CommonDefLibrary.RevChange.PERCEPTBLOCK) maxblock = 15;
 			for (int tab=0; tab<maxblock; tab++) {
 				CommonDefLibrary.ApplicationTab mytab = nucore.GetCurrentFWTAbList_byPos(this,tab,false);
-				Shared.LockType locktyp = Shared.LockType.LOCKED;
+				Shared.LockType locktyp = Shared.LockType.FullLocked;
 				locktyp = (Shared.LockType)br.ReadInt32();
 				SetBlockLock(mytab,locktyp);
 			}

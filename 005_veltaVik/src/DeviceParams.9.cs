@@ -377,15 +377,15 @@ namespace veltaVik
                 else if (msg.sndmsg.coderef == DevOpcode.BROADCAST_SET_ETHINFO)
                 {
                     byte[] newaddr = { msg.sndmsg.msg.data[9], msg.sndmsg.msg.data[10], msg.sndmsg.msg.data[11], msg.sndmsg.msg.data[12] };
-                    DevMsg_SendNewAddress_Return(((GUIMessage)msg).type == GUIEventTypeEnum.SET_NEW_IP_DIFFER_NET, 
+                    DevMsg_SendNewAddress_Return(((GUIMessage)msg).type == GUIEventTypeEnum.Return_SendMulticastBlockingMsg, 
                         msg.rcvmsg.msg.data, msg.rcvmsg.msg.len, newaddr, false, 0, true);
                 }
                 else if (msg.sndmsg.coderef == DevOpcode.SECURITY_SEND_LCDPASSWORD)
                 {
                     if(devinfo.security.LCDpswd >= 0)
-                        nucore.ShowMessageBox(MessageBoxType.INFO, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_MODIFIED));
+                        nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_MODIFIED));
                     else
-                        nucore.ShowMessageBox(MessageBoxType.INFO, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_REMOVED));
+                        nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_REMOVED));
                 }
                 else if ((msg.sndmsg.coderef == DevOpcode.BLUETOOTH_SET_VISIBILITY) ||
                         (msg.sndmsg.coderef == DevOpcode.BLUETOOTH_SET_PAIRMODE) ||
@@ -396,9 +396,9 @@ namespace veltaVik
                 else if (msg.sndmsg.coderef == DevOpcode.BT_SET_PINRESET)
                 {
                     if (bluetooth.pincode >= 0)
-                        nucore.ShowMessageBox(MessageBoxType.INFO, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_MODIFIED));
+                        nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_MODIFIED));
                     else
-                        nucore.ShowMessageBox(MessageBoxType.INFO, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_REMOVED));
+                        nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DEVICE_PWD_REMOVED));
                 }
             }
 
@@ -422,7 +422,7 @@ namespace veltaVik
                     devinfo.Gender = DeviceGender.Inconsistent;
                     devinfo.Inconsistent = inconsistentState;
                 }
-                nucore.DSPSendCommand(0, true, (int)GUIEventTypeEnum.DEV_WAITBAR_CLOSE, (int)0, (int)0, (int)inconsistentState, null, this);
+                nucore.DSPSendCommand(0, true, (int)Opcode.DEVICE_CONNECTIONERROR, (int)0, (int)0, (int)inconsistentState, null, this);
             }
 
             count_msg++;
@@ -492,7 +492,7 @@ namespace veltaVik
             if (info.err != (int)ErrorLog.NO_ERROR)
             {
                 KeepAliveErrorManagerRet ret = keepalive.NewAttempt();
-                if (ret == KeepAliveErrorManagerRet.KEEPALIVE_ERR_MAX_ATTEMPT)
+                if (ret == KeepAliveErrorManagerRet.Error)
                 {
                     if (bCurrent == true ||
                         info.err != (int)ErrorLog.CURRENT_DEVICE_IN_STDBY)
@@ -503,18 +503,18 @@ namespace veltaVik
 
                             if (nucore.MainWin.ProductionTestUI_IsVisible == false)
                             {
-                                nucore.DSPSendCommand(0, true, (int)GUIEventTypeEnum.DEV_WAITBAR_CLOSE, 0, 0, 0, null, this);
+                                nucore.DSPSendCommand(0, true, (int)Opcode.DEVICE_CONNECTIONERROR, 0, 0, 0, null, this);
 
                                 if (nucore.admin.IsLoaded && nucore.admin.ShowDeviceError)
                                 {
                                     string _msg = Utility.GetGenericErrorString(SN, (int)DevOpcode.MISC_GET_REALTIMEINFO, info.err);
-                                    nucore.ShowMessageBox(MessageBoxType.ERROR, MessageBoxButton.OK, _msg);
+                                    nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, _msg);
                                 }
                             }
                         }
                     }
                 }
-                else if (ret == KeepAliveErrorManagerRet.KEEPALIVE_ERR_LAST_ATTEMPT)
+                else if (ret == KeepAliveErrorManagerRet.ChangeInterval)
                 {
                     nucore.logman.Log(ACKNOWLEDGE_LOG.RESTORED_RESTORED, SN, 0, (byte)keepalive.DIV_FACTOR);
                     nucore.EnqueueMessageKeepAlive(this, nucore.keepalive_params);
@@ -598,16 +598,16 @@ namespace veltaVik
 
             if (devinfo.state.bCPUOverload)
             {
-                if (devinfo.StateIcon != DeviceStateIcon.CPU_OVERLOAD)
+                if (devinfo.StateIcon != DeviceStateIcon.Allert)
                 {
                     stateincon_prev = devinfo.StateIcon;
-                    devinfo.StateIcon = DeviceStateIcon.CPU_OVERLOAD;
+                    devinfo.StateIcon = DeviceStateIcon.Allert;
                     nucore.MainWin.UpdateGUI_onDSPBarChange();
                 }
             }
             else
             {
-                if (devinfo.StateIcon == DeviceStateIcon.CPU_OVERLOAD)
+                if (devinfo.StateIcon == DeviceStateIcon.Allert)
                 {
                     devinfo.StateIcon = stateincon_prev;
                     nucore.MainWin.UpdateGUI_onDSPBarChange();

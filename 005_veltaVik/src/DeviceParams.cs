@@ -529,7 +529,7 @@ namespace veltaVik
         {
             nucore = obj;
             HashCode = GetHashCode();
-            discovered_with = DiscoveryWith.UNICAST;
+            discovered_with = DiscoveryWith.TCP;
             devinfo = new DeviceInfo();
             devinfo.boardInfo.SN = SN;
             // For a device that is not physical, the firmware version copies the application's
@@ -571,21 +571,21 @@ namespace veltaVik
             devinfo.fwInfo.target[0].type = FWType;
             devinfo.security.LCDpswd = -1;
             // Delay limits are converted from 100 m for inputs and 10 m for outputs into samples.
-            devinfo.fwInfo.delaymax_in = Utility.ConvertDelay(UMType.Meters, 100.0, UMType.Samples, 0);
-            devinfo.fwInfo.delaymax_out = Utility.ConvertDelay(UMType.Meters, 10.0, UMType.Samples, 0);
+            devinfo.fwInfo.delaymax_in = Utility.ConvertDelay(UMType.meter, 100.0, UMType.samples, 0);
+            devinfo.fwInfo.delaymax_out = Utility.ConvertDelay(UMType.meter, 10.0, UMType.samples, 0);
 
             // The manager is built with 3, and OnNotifyKeepAliveRestored is subscribed to its
             // restore notification.
             keepalive = new KeepAliveErrorManager(3);
             keepalive.onNotifyKeepAliveRestored += new KeepAliveErrorManager.OnNotifyKeepAliveRestored(OnNotifyKeepAliveRestored);
-            stateincon_prev = DeviceStateIcon.NONE;
+            stateincon_prev = DeviceStateIcon.Empty;
             // A four-byte address buffer is allocated, all zero. The communication mode is set
             // only for Speaker and StandbySpeaker.
             devinfo.comm_info.Address = new byte[4];
             if (_gender == DeviceGender.Real ||
                 _gender == DeviceGender.DemoDev)
             {
-                devinfo.comm_info.Mode = CommunicationMode.USBisMaster;
+                devinfo.comm_info.Mode = CommunicationMode.TCP;
             }
             solnerex_model = SOLNEREXModel.Unknown;
             pinInDante0 = -1;

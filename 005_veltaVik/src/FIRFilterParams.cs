@@ -217,7 +217,7 @@ namespace veltaVik
                 switch(id)
                 {
                     case 1:
-                        type = ToTableDataType.STRING;
+                        type = ToTableDataType._string;
                         string str = string.Empty;
                         if (live[lv].channel[ch].bUseCustom == true)
                         {
@@ -229,22 +229,22 @@ namespace veltaVik
                         }
                         return str;
                     case 2:
-                        type = ToTableDataType.FLOAT;
+                        type = ToTableDataType._double;
                         return live[lv].channel[ch].system.freq1;
                     case 3:
-                        type = ToTableDataType.FLOAT;
+                        type = ToTableDataType._double;
                         return live[lv].channel[ch].system.freq2;
                     case 4:
-                        type = ToTableDataType.TEXTID;
+                        type = ToTableDataType._combobox;
                         return live[lv].channel[ch].system.win_type;
                     case 5:
-                        type = ToTableDataType.TEXTID;
+                        type = ToTableDataType._combobox;
                         return live[lv].channel[ch].system.shape;
                     case 6:
-                        type = ToTableDataType.TEXTID;
+                        type = ToTableDataType._combobox;
                         return live[lv].channel[ch].system.len;
                     case 7:
-                        type = ToTableDataType.TEXTID;
+                        type = ToTableDataType._combobox;
                         return live[lv].channel[ch].system.decf;
                 }
                 return null;

@@ -183,7 +183,7 @@ namespace veltaVik
 
             if (id == 0)    // Bypass
             {
-                type = ToTableDataType.Boolean;
+                type = ToTableDataType._bool;
                 return bypass[lv, ch];
             }
 

@@ -176,37 +176,37 @@ namespace veltaVik
             switch (id)
             {
                 case (int)DevOpcode.GROUP_SET_BYPASS:
-                    type = ToTableDataType.CHECKBOX_RW; return live[lv].bBypass;
+                    type = ToTableDataType._bool; return live[lv].bBypass;
                 case (int)DevOpcode.GROUP_SET_LABEL:
-                    type = ToTableDataType.STRING; return label;
+                    type = ToTableDataType._string; return label;
                 case (int)DevOpcode.GROUP_SET_MUTE:
-                    type = ToTableDataType.CHECKBOX_RW; return live[lv].bMute;
+                    type = ToTableDataType._bool; return live[lv].bMute;
 
                 case (int)DevOpcode.GROUP_SET_GAIN_BYPASS:
-                    type = ToTableDataType.CHECKBOX_RW; return !live[lv].bEnableGAIN;
+                    type = ToTableDataType._bool; return !live[lv].bEnableGAIN;
                 case (int)DevOpcode.GROUP_SET_GAIN:
-                    type = ToTableDataType.FLOAT; return live[lv].group_gain.gain;
+                    type = ToTableDataType._double; return live[lv].group_gain.gain;
                 case (int)DevOpcode.GROUP_SET_GAIN_PH_INVERSION:
-                    type = ToTableDataType.CHECKBOX_RW; return live[lv].group_gain.bPhaseInv;
+                    type = ToTableDataType._bool; return live[lv].group_gain.bPhaseInv;
 
                 case (int)DevOpcode.GROUP_SET_DELAY_BYPASS:
-                    type = ToTableDataType.CHECKBOX_RW; return !live[lv].bEnableDELAY;
+                    type = ToTableDataType._bool; return !live[lv].bEnableDELAY;
                 case (int)DevOpcode.GROUP_SET_DELAY:
-                    type = ToTableDataType.FLOAT; return Utility.ConvertDelay(UMType.Sample48k, live[lv].group_delay.delay_time, UMType.ms);
+                    type = ToTableDataType._double; return Utility.ConvertDelay(UMType.reference, live[lv].group_delay.delay_time, UMType.msec);
 
                 case (int)DevOpcode.GROUP_SET_PEQ_BYPASS:
-                    type = ToTableDataType.CHECKBOX_RW; return !live[lv].bEnableEQ;
+                    type = ToTableDataType._bool; return !live[lv].bEnableEQ;
 
                 case (int)DevOpcode.GROUP_SET_PEQ_ENABLE:
-                    type = ToTableDataType.CHECKBOX_RW; return live[lv].group_peq[idx].enable;
+                    type = ToTableDataType._bool; return live[lv].group_peq[idx].enable;
                 case (int)DevOpcode.GROUP_SET_PEQ_TYPE:
-                    type = ToTableDataType.COMBOBOX; return live[lv].group_peq[idx].type;
+                    type = ToTableDataType._combobox; return live[lv].group_peq[idx].type;
                 case (int)DevOpcode.GROUP_SET_PEQ_FREQ:
-                    type = ToTableDataType.FLOAT; return (double)live[lv].group_peq[idx].freq;
+                    type = ToTableDataType._double; return (double)live[lv].group_peq[idx].freq;
                 case (int)DevOpcode.GROUP_SET_PEQ_GAIN:
-                    type = ToTableDataType.FLOAT; return (double)live[lv].group_peq[idx].gain;
+                    type = ToTableDataType._double; return (double)live[lv].group_peq[idx].gain;
                 case (int)DevOpcode.GROUP_SET_PEQ_Q:
-                    type = ToTableDataType.FLOAT; return (double)live[lv].group_peq[idx].Q;
+                    type = ToTableDataType._double; return (double)live[lv].group_peq[idx].Q;
                 default: break;
             }
             return null;

@@ -172,7 +172,7 @@ namespace veltaVik
                         if (g.live[lv].group_peq[l].enable)
                         {
                             double[] taps = new double[6];
-                            DSPWrapper.DesignParametric_Wrapper(g.live[lv].group_peq[l].type, g.live[lv].group_peq[l].freq, g.live[lv].group_peq[l].gain, g.live[lv].group_peq[l].Q, g.live[lv].group_peq[l].ripple, 0.0f, 0.0f, taps, Utility.SRenum2SRval(SampleRateEnum.NORMAL_48000));
+                            DSPWrapper.DesignParametric_Wrapper(g.live[lv].group_peq[l].type, g.live[lv].group_peq[l].freq, g.live[lv].group_peq[l].gain, g.live[lv].group_peq[l].Q, g.live[lv].group_peq[l].ripple, 0.0f, 0.0f, taps, Utility.SRenum2SRval(SampleRateEnum._48000));
                             System.Array.Copy(taps, 0, g.live[lv].taps, 6 * l, 6);
                         }
                         else

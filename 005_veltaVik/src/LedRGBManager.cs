@@ -74,10 +74,10 @@ namespace veltaVik
             string label = string.Empty;
             switch (type)
             {
-                case RGBLedType.Pilot: label = nucore.lang.GetLabel(LabelID.LedColors_Pilot); break;
+                case RGBLedType.PowerOn: label = nucore.lang.GetLabel(LabelID.LedColors_Pilot); break;
                 case RGBLedType.Valid: label = nucore.lang.GetLabel(LabelID.LedColors_Valid); break;
                 case RGBLedType.Mute: label = nucore.lang.GetLabel(LabelID.LedColors_Mute); break;
-                case RGBLedType.Peak: label = nucore.lang.GetLabel(LabelID.LedColors_Peak); break;
+                case RGBLedType.Clip: label = nucore.lang.GetLabel(LabelID.LedColors_Peak); break;
                 case RGBLedType.Alert: label = nucore.lang.GetLabel(LabelID.LedColors_Alert); break;
                 case RGBLedType.Delay: label = nucore.lang.GetLabel(LabelID.LedColors_Delay); break;
                 default: break;
@@ -89,10 +89,10 @@ namespace veltaVik
             System.Windows.Media.Color defColor = System.Windows.Media.Colors.Red;
             switch (type)
             {
-                case RGBLedType.Pilot: defColor = System.Windows.Media.Color.FromRgb(0, 0xFF, 0); break;
+                case RGBLedType.PowerOn: defColor = System.Windows.Media.Color.FromRgb(0, 0xFF, 0); break;
                 case RGBLedType.Valid: defColor = System.Windows.Media.Color.FromRgb(0xFF, 0, 0); break;
                 case RGBLedType.Mute: defColor = System.Windows.Media.Color.FromRgb(0xFF, 0x80, 0); break;
-                case RGBLedType.Peak: defColor = System.Windows.Media.Color.FromRgb(0xFF, 0xFF, 0); break;
+                case RGBLedType.Clip: defColor = System.Windows.Media.Color.FromRgb(0xFF, 0xFF, 0); break;
                 case RGBLedType.Alert: defColor = System.Windows.Media.Color.FromRgb(0, 0, 0xFF); break;
                 case RGBLedType.Delay: defColor = System.Windows.Media.Color.FromRgb(0xFF, 0xFF, 0xFF); break;
                 default: break;

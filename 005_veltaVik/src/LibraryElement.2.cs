@@ -239,36 +239,36 @@ namespace veltaVik
 		{
 			switch (params_type)
 			{
-				case (int)Shared.AmplParams.TEMP:
+				case (int)Shared.AmplParams.Temp:
 					return (param as Shared.AmplifierChannelParams).temp.flag;
-				case (int)Shared.AmplParams.VOLT:
+				case (int)Shared.AmplParams.Volt:
 					return (param as Shared.AmplifierChannelParams).volt.flag;
-				case (int)Shared.AmplParams.CURR:
+				case (int)Shared.AmplParams.Curr:
 					return (param as Shared.AmplifierChannelParams).curr.flag;
-				case (int)Shared.AmplParams.POWER:
+				case (int)Shared.AmplParams.Power:
 					return (param as Shared.AmplifierChannelParams).power.flag;
-				case (int)Shared.AmplParams.CLIP:
+				case (int)Shared.AmplParams.Clip:
 					return (param as Shared.AmplifierChannelParams).clip.flag;
-				case (int)Shared.AmplParams.OVERCURR:
+				case (int)Shared.AmplParams.OverCurrent:
 					return (param as Shared.AmplifierChannelParams).overcurr.flag;
-				case (int)Shared.AmplParams.OVERTEMP:
+				case (int)Shared.AmplParams.OverTemp:
 					return (param as Shared.AmplifierChannelParams).overtemp.flag;
-				case (int)Shared.AmplParams.PROTECTON:
+				case (int)Shared.AmplParams.Prot:
 					return (param as Shared.AmplifierChannelParams).prot.flag;
-				case (int)Shared.AmplParams.MUTE:
+				case (int)Shared.AmplParams.PMute:
 					return (param as Shared.AmplifierChannelParams).mute;
-				case (int)Shared.AmplParams.SLEEP:
+				case (int)Shared.AmplParams.Sleep:
 					return (param as Shared.AmplifierChannelParams).sleep;
-				case (int)Shared.AmplParams.ENABLE:
+				case (int)Shared.AmplParams.Enable:
 					return (param as Shared.AmplifierChannelParams).enable;
-				case (int)Shared.AmplParams.GAIN:
+				case (int)Shared.AmplParams.Gain:
 					return (param as Shared.AmplifierChannelParams).gain.flag;
-				case (int)Shared.AmplParams.VOLT_INVERTED: //same flag of VOLT
+				case (int)Shared.AmplParams.VoltRange: //same flag of VOLT
 					if ((param as Shared.AmplifierChannelParams).volt.range.range!=0)
 						return (param as Shared.AmplifierChannelParams).volt.flag;
 					else
 						return -1;
-				case (int)Shared.AmplParams.INIMPEDANCE:
+				case (int)Shared.AmplParams.Impedance:
 					return (param as Shared.AmplifierChannelParams).impedance.flag;
 			}
 
@@ -364,11 +364,11 @@ namespace veltaVik
 		{
 			switch (params_type)
 			{
-				case (int)Shared.PreMicParams.PHANTOM:
+				case (int)Shared.PreMicParams.Phantom:
 					return (param as Shared.PreMicChannelParams).phantom;
-				case (int)Shared.PreMicParams.PHANTOMRED:
+				case (int)Shared.PreMicParams.PhRed:
 					return (param as Shared.PreMicChannelParams).phred;
-				case (int)Shared.PreMicParams.PHANTOMGAIN:
+				case (int)Shared.PreMicParams.PhGain:
 					return (param as Shared.PreMicChannelParams).phgain.flag;
 			}
 
@@ -501,21 +501,21 @@ namespace veltaVik
 		{
 			switch (params_type)
 			{
-				case (int)Shared.ADCParamsEnum.TYPE:
+				case (int)Shared.ADCParamsEnum.Type:
 					return (int)(param as Shared.ADCChannelParams).type;
 				case (int)Shared.ADCParamsEnum.SPDIF:
 					return (param as Shared.ADCChannelParams).spdif;
-				case (int)Shared.ADCParamsEnum.GAIN:
+				case (int)Shared.ADCParamsEnum.Gain:
 					return (param as Shared.ADCChannelParams).gain.flag;
-				case (int)Shared.ADCParamsEnum.LINEBOOST:
+				case (int)Shared.ADCParamsEnum.LineBoost:
 					return (param as Shared.ADCChannelParams).lineboost;
-				case (int)Shared.ADCParamsEnum.PHANTOM:
+				case (int)Shared.ADCParamsEnum.Phantom:
 					return (param as Shared.ADCChannelParams).phantom_deprecated;
-				case (int)Shared.ADCParamsEnum.PHANTOMRED:
+				case (int)Shared.ADCParamsEnum.PhRed:
 					return (param as Shared.ADCChannelParams).phred_deprecated;
-				case (int)Shared.ADCParamsEnum.PHANTOMGAIN:
+				case (int)Shared.ADCParamsEnum.PhGain:
 					return (param as Shared.ADCChannelParams).phgain_deprecated.flag;
-				case (int)Shared.ADCParamsEnum.BALUNBAL:
+				case (int)Shared.ADCParamsEnum.BalUnbal:
 					return (param as Shared.ADCChannelParams).balunbal;
 			}
 
@@ -609,13 +609,13 @@ namespace veltaVik
 		{
 			switch (params_type)
 			{
-				case (int)Shared.DACParamsEnum.TYPE:
+				case (int)Shared.DACParamsEnum.Type:
 					return (int)(param as Shared.DACChannelParams).type;
 				case (int)Shared.DACParamsEnum.SPDIF:
 					return (param as Shared.DACChannelParams).spdif;
-				case (int)Shared.DACParamsEnum.GAIN:
+				case (int)Shared.DACParamsEnum.Gain:
 					return (param as Shared.DACChannelParams).gain.flag;
-				case (int)Shared.DACParamsEnum.BALUNBAL:
+				case (int)Shared.DACParamsEnum.BalUnbal:
 					return (param as Shared.DACChannelParams).balunbal;
 			}
 
@@ -668,7 +668,7 @@ namespace veltaVik
 
 		private Shared.ReadXMLError LoadProdLibrary()
 		{
-			var iRes = Shared.ReadXMLError.ERR_UNDEF;
+			var iRes = Shared.ReadXMLError.GENERIC;
 			var strPath = string.Empty;
 			var strFullPath = string.Empty;
 
@@ -686,7 +686,7 @@ namespace veltaVik
 				}
 				else
 				{
-					iRes = Shared.ReadXMLError.ERR_EMPTY;
+					iRes = Shared.ReadXMLError.EMPTYFILE;
 				}
 			}
 			else
@@ -727,7 +727,7 @@ namespace veltaVik
 								}
 								else
 								{
-									iRes = Shared.ReadXMLError.ERR_LOAD;
+									iRes = Shared.ReadXMLError.INVALIDFILESIZE;
 								}
 								pBR.Close();
 							}
@@ -735,17 +735,17 @@ namespace veltaVik
 						}
 						else
 						{
-							iRes = Shared.ReadXMLError.ERR_EMPTY;
+							iRes = Shared.ReadXMLError.EMPTYFILE;
 						}
 					}
 					else
 					{
-						iRes = Shared.ReadXMLError.ERR_OPEN;
+						iRes = Shared.ReadXMLError.FILENOTFOUND;
 					}
 				}
 				else
 				{
-					iRes = Shared.ReadXMLError.ERR_OPEN;
+					iRes = Shared.ReadXMLError.FILENOTFOUND;
 				}
 			}
 
@@ -754,7 +754,7 @@ namespace veltaVik
 
 		private Shared.ReadXMLError LoadProdLibrary_FromMemory(byte[] xml_data,int xml_size,bool bIsCrypto)
 		{
-			var iRes = Shared.ReadXMLError.ERR_XMLDATA;
+			var iRes = Shared.ReadXMLError.NULLXMLLIST;
 			if (xml_data != null && xml_size > 0)
 			{
 				if (bIsCrypto)
@@ -771,7 +771,7 @@ namespace veltaVik
 					if (iSum != iDataCheck)
 					{
 						//wrong library
-						return Shared.ReadXMLError.ERR_CRYPTO_DATA;
+						return Shared.ReadXMLError.CHECKSUM;
 					}
 				}
 
@@ -826,7 +826,7 @@ namespace veltaVik
 									dac_list.Add(ucDAC);
 								}
 							}
-							iRes = Shared.ReadXMLError.ERR_OK;
+							iRes = Shared.ReadXMLError.SUCCESS;
 						}
 					}
 				}
@@ -838,7 +838,7 @@ namespace veltaVik
 		{
 			var adminSettings = Shared.AdminSettingsManager.Instance;
 
-			CreateItemList(ampl_list,adminSettings.GetLibraryList(Shared.LibElem.AMPLIFIER));
+			CreateItemList(ampl_list,adminSettings.GetLibraryList(Shared.LibElem.Ampl));
 			CreateItemList(adc_list,adminSettings.GetLibraryList(Shared.LibElem.ADC));
 			CreateItemList(premic_list,adminSettings.GetLibraryList(Shared.LibElem.PREMIC));
 			CreateItemList(dac_list,adminSettings.GetLibraryList(Shared.LibElem.DAC));
@@ -871,7 +871,7 @@ namespace veltaVik
 		{
 			switch (type)
 			{
-				case Shared.LibElem.AMPLIFIER:
+				case Shared.LibElem.Ampl:
 					return ampl_list;
 				case Shared.LibElem.ADC:
 					return adc_list;

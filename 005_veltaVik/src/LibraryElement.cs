@@ -238,13 +238,13 @@ namespace veltaVik
         }
         public CodecChType ReadCodecChType(XmlNode pNodeMap, string node)
         {
-            CodecChType type_e = CodecChType.ANALOG;
+            CodecChType type_e = CodecChType.Analog;
             string str = "Analog";
             XMLUtility.GetXMLStr(pNodeMap, "Type", out str);
 
             if (String.Compare(str, "Analog") == 0)
             {
-                type_e = CodecChType.ANALOG;
+                type_e = CodecChType.Analog;
             }
             if (String.Compare(str, "AESEBU") == 0)
             {

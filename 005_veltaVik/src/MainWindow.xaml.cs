@@ -984,7 +984,7 @@ namespace veltaVik
                 
                 if (dev.device.IsOnline == true)
                 {
-                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.FOP_EXPORTPRESET, 0, 0, null);
+                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo, 0, 0, null);
                 }
                 else
                 {
@@ -2374,7 +2374,7 @@ namespace veltaVik
         /// </summary>
         public void ManProdTestUI_SendEndTest(DeviceParams dev, ManTestType type, ErrorLog err, string file_toimport)
         {
-            if (type == ManTestType.TEST_LND)
+            if (type == ManTestType.LED)
             {
                 App apl = Application.Current as App;
                 if (WizardBoardSwapUI_IsVisible == true)
@@ -2392,7 +2392,7 @@ namespace veltaVik
                 return;
             }
             // update connection
-            else if (type == ManTestType.REFRESH_CONNECTION)
+            else if (type == ManTestType.Standby)
             {
                 OnConnectionStateChange(dev);
                 return;
@@ -2560,7 +2560,7 @@ namespace veltaVik
             }
 
             // virtual
-            ZoneSideType zone = ZoneSideType.VIRTUAL;
+            ZoneSideType zone = ZoneSideType.Unknown;
             {
                 RadComboBoxItem itm = new RadComboBoxItem();
                 itm.Content = new ComboBoxItem_wCheck(app.nucore.lang.GetLabel(LabelID.LBL_VIRTUALCONTROLBOARD));
@@ -2604,7 +2604,7 @@ namespace veltaVik
                 }
 
                 if (devinlst.device.SpeakerIDType == nextspeakerID)
-                    devinlst.SetSpeakerType(ZoneSideType.VIRTUAL);
+                    devinlst.SetSpeakerType(ZoneSideType.Unknown);
             }
 
 
@@ -2826,7 +2826,7 @@ namespace veltaVik
             if (dev.IsReal == false)
                 return;
 
-            if (dev.StateMachine_ManProductTest_Init(ManTestType.TEST_LND, null, null, Window.GetWindow(this), 0, 0, null) == true)
+            if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
             {
                 devel.IdentState = 1;
             }
@@ -3009,7 +3009,7 @@ namespace veltaVik
                 // set virtual elements with the same spk type: the previous one
                 if (dev.device.SpeakerIDType == selecteddev.device.SpeakerIDType)
                 {
-                    dev.SetSpeakerType(ZoneSideType.VIRTUAL);
+                    dev.SetSpeakerType(ZoneSideType.Unknown);
                 }
             }
 
@@ -3033,7 +3033,7 @@ namespace veltaVik
             if (dev == null)
                 return;
 
-            if (dev.StateMachine_ManProductTest_Init(ManTestType.TEST_LND, null, null, Window.GetWindow(this), 0, 0, null) == true)
+            if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
             {
                 device_menu.IdentState = 1;
             }
@@ -3231,7 +3231,7 @@ namespace veltaVik
             {
                 if (dev.GetGroupList(iMem).Contains(gr.ID) == true)
                 {
-                    if (dev.StateMachine_ManProductTest_Init(ManTestType.TEST_LND, null, null, Window.GetWindow(this), 0, 0, null) == true)
+                    if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
                     {
                         gr.IdentState = 1;
                         currIdent_ID = gr.ID;
@@ -3406,7 +3406,7 @@ namespace veltaVik
             {
                 if (dev.GetGroupList(iMem).Contains(group_menu.ID) == true)
                 {
-                    if (dev.StateMachine_ManProductTest_Init(ManTestType.TEST_LND, null, null, Window.GetWindow(this), 0, 0, null) == true)
+                    if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
                     {
                         group_menu.IdentState = 1;
                         currIdent_ID = group_menu.ID;

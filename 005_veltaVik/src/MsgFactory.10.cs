@@ -433,26 +433,26 @@ namespace veltaVik
 			Array.Copy(BitConverter.GetBytes(idMsg), 0, send_data, 2, 4);
 			send_data[7] = (byte)type;
 			Array.Copy(BitConverter.GetBytes((short)idxStart), 0, send_data, 8, 2);
-			send_data[10] = (byte)(((type == MemoryTypeSWUse.ConfigData)
-										|| (type == MemoryTypeSWUse.MfgInfo)) ?
+			send_data[10] = (byte)(((type == MemoryTypeSWUse.config)
+										|| (type == MemoryTypeSWUse.preset_dsp)) ?
 									lv : 0);
 			if (mem_length == -1)
 			{
 				mem_length = 0;
 				switch (type)
 				{
-					case MemoryTypeSWUse.ConfigPreset:
+					case MemoryTypeSWUse.preset_mcu:
 						mem_length = CommonDef.SWDATALEN_MEMPRESET;
 						break;
 
-					case MemoryTypeSWUse.ConfigData:
+					case MemoryTypeSWUse.config:
 						mem_length = CommonDef.SWDATALEN_MEMCONFIG;
 						break;
-					case MemoryTypeSWUse.HLCR:
+					case MemoryTypeSWUse.log:
 						mem_length = CommonDef.SWDATALEN_MEMLOG;
 						break;
 
-					case MemoryTypeSWUse.MfgInfo:
+					case MemoryTypeSWUse.preset_dsp:
 						mem_length = 256;
 						break;
 				}
@@ -464,35 +464,35 @@ namespace veltaVik
 
 		static public ErrorLog Create_GetManufacturerModel(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
-			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.ConfigData,
+			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.config,
 													0, 2, 0,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
 
 		static public ErrorLog Create_GetVirtualCB_ExtraData(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
-			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.ConfigData,
+			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.config,
 													2, 1, 0,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
 
 		static public ErrorLog Create_GetVirtualCB_Flag(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
-			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.ConfigData,
+			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.config,
 													5, 1, 0,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
 
 		static public ErrorLog Create_GetVirtualCB_Volume(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
-			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.ConfigData,
+			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.config,
 													6, 6, 0,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
 
 		static public ErrorLog Create_GetConfigDataID(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
-			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.ConfigData,
+			return Create_GetDataMemory_forSWUse(idMsg, Shared.MemoryTypeSWUse.config,
 													3, 2, 0,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
@@ -515,18 +515,18 @@ namespace veltaVik
 				mem_length = 0;
 				switch (type)
 				{
-					case MemoryTypeSWUse.ConfigPreset:
+					case MemoryTypeSWUse.preset_mcu:
 						mem_length = CommonDef.SWDATALEN_MEMPRESET;
 						break;
 
-					case MemoryTypeSWUse.ConfigData:
+					case MemoryTypeSWUse.config:
 						mem_length = CommonDef.SWDATALEN_MEMCONFIG;
 						break;
-					case MemoryTypeSWUse.HLCR:
+					case MemoryTypeSWUse.log:
 						mem_length = CommonDef.SWDATALEN_MEMLOG;
 						break;
 
-					case MemoryTypeSWUse.MfgInfo:
+					case MemoryTypeSWUse.preset_dsp:
 						mem_length = 0;
 						break;
 				}
@@ -543,7 +543,7 @@ namespace veltaVik
 		{
 			byte[] mem_data = BitConverter.GetBytes((short)(model + 1));
 
-			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.ConfigData,
+			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.config,
 													0, 2, mem_data,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
@@ -559,7 +559,7 @@ namespace veltaVik
 			if (bIsNeutral)
 				mem_data[0] += 0x80;
 
-			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.ConfigData,
+			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.config,
 													2, 1, mem_data,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
@@ -572,7 +572,7 @@ namespace veltaVik
 			if (bSys_wXLR)
 				mem_data[0] += 0x01;
 
-			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.ConfigData,
+			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.config,
 													5, 1, mem_data,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
@@ -608,7 +608,7 @@ namespace veltaVik
 			mem_data[4] = (byte)((iVol_group >> 8) & 0xFF);
 			mem_data[5] = (byte)((iVol_group >> 16) & 0xFF);
 
-			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.ConfigData,
+			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.config,
 													6, 6, mem_data,
 													ref send_data, ref len_send, ref len_rcvd);
 		}
@@ -618,7 +618,7 @@ namespace veltaVik
 		{
 			byte[] mem_data = BitConverter.GetBytes((UInt16)configID);
 
-			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.ConfigData,
+			return Create_SetDataMemory_forSWUse(idMsg, MemoryTypeSWUse.config,
 													3, 2, mem_data,
 													ref send_data, ref len_send, ref len_rcvd);
 		}

@@ -354,7 +354,7 @@ namespace veltaVik
       {
         for (int i = 0; i < 8; i++)
         {
-          if (param.enableCH_deprecated[i] != Shared.TriState.NA)
+          if (param.enableCH_deprecated[i] != Shared.TriState.Disable)
           {
             //enable (TriState:ON=1, OFF=0)
             send_data[1] += (byte)(((int)param.enableCH_deprecated[i] & 1) << i);

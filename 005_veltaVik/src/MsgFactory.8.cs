@@ -374,7 +374,7 @@ namespace veltaVik
                     int[] numL = new int[8] { 0, 0, 0, 0, 0, 0, 0, 0, };
                     foreach (OutputZonePresetParams opp in zone_param.output_list)
                     {
-                        PerceptIdentSpkGroup pisg = PerceptIdentSpkGroup.None;
+                        PerceptIdentSpkGroup pisg = PerceptIdentSpkGroup.All;
                         int targetGroupA = 0;
                         Utility.GetHomeTheaterIndentGroup(opp.type, ref pisg, ref targetGroupA);
                         int idx = ch + targetGroupA * 64 + numL[targetGroupA] * 2;

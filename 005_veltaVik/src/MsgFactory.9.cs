@@ -83,11 +83,11 @@ namespace veltaVik
             if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 send_data[2] = (byte)ch;
-                send_data[3] += (byte)(param.gpio_type == GPIOType.OUTPUT ? 0x01 : 0);
+                send_data[3] += (byte)(param.gpio_type == GPIOType.GPO ? 0x01 : 0);
                 send_data[3] += (byte)(param.bLow ? 0x02 : 0);
                 send_data[3] += (byte)(param.bRuleOR ? 0x04 : 0);
                 byte type = 0;
-                if (param.gpio_type == GPIOType.INPUT) type = (byte)(param.in_type);
+                if (param.gpio_type == GPIOType.GPI) type = (byte)(param.in_type);
                 else type = (byte)(param.out_type);
                 send_data[4] = type;
                 int iMax = Math.Min(param.ch_list.Length, 32);
@@ -107,11 +107,11 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(idMsg), 0, send_data, 2, 4);
                 Array.Copy(BitConverter.GetBytes((Int16)first_idx), 0, send_data, 9, 2);                
                 send_data[7] = (byte)ch;
-                send_data[13] += (byte)(param.gpio_type == GPIOType.OUTPUT ? 0x01 : 0);
+                send_data[13] += (byte)(param.gpio_type == GPIOType.GPO ? 0x01 : 0);
                 send_data[13] += (byte)(param.bLow ? 0x02 : 0);
                 send_data[13] += (byte)(param.bRuleOR ? 0x04 : 0);
                 byte type = 0;
-                if (param.gpio_type == GPIOType.INPUT) type = (byte)(param.in_type);
+                if (param.gpio_type == GPIOType.GPI) type = (byte)(param.in_type);
                 else type = (byte)(param.out_type);
                 send_data[14] = type;
                 int iMax = Math.Min(param.ch_list.Length - first_idx, 32);

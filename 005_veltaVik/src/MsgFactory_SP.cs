@@ -410,9 +410,9 @@ namespace veltaVik {
 
                 len_send = LenSend.GENERATE_PININ_SETDATA;
 
-                if (param.typech[ch] == GenerateChannelType.BYPASS) {
+                if (param.typech[ch] == GenerateChannelType.Codec) {
                     generate_type = GenerateType.ET_SPR_HOLD;
-                } else if (param.typech[ch] == GenerateChannelType.CONNECT) {
+                } else if (param.typech[ch] == GenerateChannelType.TestSign) {
                     generate_type = param.type;
                 } else {
                     generate_type = GenerateType.ET_NONE;
@@ -420,9 +420,9 @@ namespace veltaVik {
             } else {
                 generate_msg = DevOpcode.GENERATE_PINIO_SETDATA;
 
-                if (param.typech[ch] == GenerateChannelType.BYPASS) {
+                if (param.typech[ch] == GenerateChannelType.Codec) {
                     generate_type = GenerateType.ET_SPR_HOLD;
-                } else if (param.typech[ch] == GenerateChannelType.CONNECT) {
+                } else if (param.typech[ch] == GenerateChannelType.TestSign) {
                     generate_type = param.type;
                 } else {
                     generate_type = GenerateType.ET_NONE;

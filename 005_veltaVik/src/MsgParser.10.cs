@@ -279,7 +279,7 @@ namespace veltaVik
                 FIRFilterLen len_info = (FIRFilterLen)(tmp * (int)dec_info);
                 if ((int)len_info % 64 != 0)
                 {
-                    len_info = FIRFilterLen.FIRLEN_1024;
+                    len_info = FIRFilterLen._1024;
                     OutDebugInvalidData(DevOpcode.IOMOD_GET_FIRFILTER);
                     has_invalid = true;
                 }
@@ -337,7 +337,7 @@ namespace veltaVik
                 FIRFilterDesign design_info = FIRFilterDesign.FIRF_FIXED;
                 FIRFilterPM pm_info = FIRFilterPM.PM_FIXED;
 
-                FilterSlope fix_slope = FilterSlope.SLOPE_24dB;
+                FilterSlope fix_slope = FilterSlope._24dBoct;
                 double tBand = 2400;
                 double ripple_pass = 0.01;
                 double ripple_stop = 60;

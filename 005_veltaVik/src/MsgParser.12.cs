@@ -724,11 +724,11 @@ namespace veltaVik
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                param.gpio_type = ((ret_data[3] & 1) == 1) ? Shared.GPIOType.GPIO_OUTPUT : Shared.GPIOType.GPIO_INPUT;
+                param.gpio_type = ((ret_data[3] & 1) == 1) ? Shared.GPIOType.GPO : Shared.GPIOType.GPI;
                 param.bLow = (((ret_data[3] >> 1) & 1) == 1);
                 param.bRuleOR = (((ret_data[3] >> 2) & 1) == 1);
                 byte idx = ret_data[4];
-                if (param.gpio_type == Shared.GPIOType.GPIO_INPUT)
+                if (param.gpio_type == Shared.GPIOType.GPI)
                 {
                     param.in_type = (Shared.GPInType)idx;
                 }
@@ -750,11 +750,11 @@ namespace veltaVik
             }
             else
             {
-                param.gpio_type = ((ret_data[13] & 1) == 1) ? Shared.GPIOType.GPIO_OUTPUT : Shared.GPIOType.GPIO_INPUT;
+                param.gpio_type = ((ret_data[13] & 1) == 1) ? Shared.GPIOType.GPO : Shared.GPIOType.GPI;
                 param.bLow = (((ret_data[13] >> 1) & 1) == 1);
                 param.bRuleOR = (((ret_data[13] >> 2) & 1) == 1);
                 byte idx = ret_data[14];
-                if (param.gpio_type == Shared.GPIOType.GPIO_INPUT)
+                if (param.gpio_type == Shared.GPIOType.GPI)
                 {
                     param.in_type = (Shared.GPInType)idx;
                 }

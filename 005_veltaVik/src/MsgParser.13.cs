@@ -70,7 +70,7 @@ namespace veltaVik
                 for(int i = 0; i < 12; i++)
                 {
                     var type = (Shared.RGBLedType)ret_data[key_pos + i * 4];
-                    if(type == Shared.RGBLedType.NORMAL) break;
+                    if(type == Shared.RGBLedType.None) break;
                     
                     Shared.RGBLedInfo tmp = new Shared.RGBLedInfo();
                     tmp.type = type;

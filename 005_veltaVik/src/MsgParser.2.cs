@@ -332,30 +332,30 @@ namespace veltaVik
 				info.lock_features = new LockFeatures();				
 				if ((ret_data[23] & 1) == 1)
 				{
-					info.lock_features.mixerConnection = LockType.standard;
+					info.lock_features.mixerConnection = LockType.FullLocked;
 				}
 				if (((ret_data[23] >> 1) & 1) == 1)
 				{
-					info.lock_features.xoInConnection = LockType.standard;
+					info.lock_features.xoInConnection = LockType.FullLocked;
 				}
 				if (info.version.Revision >= GetFWRevChange(RevChange.LOCKSOURCEMAN_phase2))
 				{
 					if (((ret_data[20] >> 3) & 1) == 1)
 					{
-						info.lock_features.sourcesMan_pinassign = LockType.standard;
+						info.lock_features.sourcesMan_pinassign = LockType.FullLocked;
 					}
 					if (((ret_data[20] >> 4) & 1) == 1)
 					{
-						info.lock_features.sourcesMan_create = LockType.standard;
+						info.lock_features.sourcesMan_create = LockType.FullLocked;
 					}
 				}
 				if ((info.version.Revision >= GetFWRevChange(RevChange.ARCHCUSTOM)) && ((ret_data[48] >> 6) & 1) == 1)
 				{
-					info.lock_features.speakerBlock_manager = LockType.standard;
+					info.lock_features.speakerBlock_manager = LockType.FullLocked;
 				}
 				if ((info.version.Revision >= GetFWRevChange(RevChange.MATRIX_MOD)) && ((ret_data[48] >> 5) & 1) == 1)
 				{
-					info.lock_features.splitOutConnection = LockType.standard;
+					info.lock_features.splitOutConnection = LockType.FullLocked;
 				}
 			}
 
@@ -573,8 +573,8 @@ namespace veltaVik
 			}
 			else
 			{
-				info.delaymax_in = Utility.ConvertDelay(UMType.M10, 100, UMType.MS, 0);
-				info.delaymax_out = Utility.ConvertDelay(UMType.M10, 10, UMType.MS, 0);
+				info.delaymax_in = Utility.ConvertDelay(UMType.meter, 100, UMType.msec, 0);
+				info.delaymax_out = Utility.ConvertDelay(UMType.meter, 10, UMType.msec, 0);
 			}
 
 			if (info.version.Revision >= GetFWRevChange(RevChange.RTINFOLOWPOWER))

@@ -242,7 +242,7 @@
                 }
                 else
                 {
-                    pinin.source_side = ZoneSideType.FRONT;
+                    pinin.source_side = ZoneSideType.FrontMono;
                 }
 
                 if ((ret_data[1] & 0xD8) != 0) // b7,b6 are removed. (180406).

@@ -370,7 +370,7 @@ namespace veltaVik
                 tmp_data.module_param.param.zone_xotype = (ZoneXoverType)(ret_data[(int)DevGWIdx.IN_ZONE_XOVTYPE] & 0x0F);
             }
             else {
-                tmp_data.module_param.param.zone_xotype = ZoneXoverType.UNDEFINE;
+                tmp_data.module_param.param.zone_xotype = ZoneXoverType.Unknown;
             }
 
             int idxlast = (int)DevGWIdx.IN_LINK_CH;

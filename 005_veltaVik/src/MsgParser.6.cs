@@ -312,7 +312,7 @@ namespace veltaVik
                             tmp_data.nmask.param.enableCH_deprecated[i] = (TriState)((ret_data[_sfnm] >> i) & 1);
                         }
                         else{
-                            tmp_data.nmask.param.enableCH_deprecated[i] = TriState.Keep;
+                            tmp_data.nmask.param.enableCH_deprecated[i] = TriState.Disable;
                         }
                     }
                 }

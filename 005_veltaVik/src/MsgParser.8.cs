@@ -50,8 +50,8 @@ namespace veltaVik
                 else
                 {
                     tmp_data.module_param.param.zone_id = uint.MaxValue;
-                    tmp_data.module_param.param.zone_type = ZoneSideType.INVALID;
-                    tmp_data.module_param.param.zone_xotype = ZoneXoverType.UNDEF;
+                    tmp_data.module_param.param.zone_type = ZoneSideType.Unknown;
+                    tmp_data.module_param.param.zone_xotype = ZoneXoverType.Unknown;
                 }
 
                 if (rev >= CommonDef.GetFWRevChange(RevChange.CHANNELSOLO_ONDSP) && rev < CommonDef.GetFWRevChange(RevChange.MATRIX_MOD))
@@ -487,7 +487,7 @@ namespace veltaVik
                     tmp_data.fir.param.system.len = (FIRFilterLen)((uint)temp_int * (uint)tmp_data.fir.param.system.decf);
                     if ((int)tmp_data.fir.param.system.len % 64 != 0)
                     {
-                        tmp_data.fir.param.system.len = FIRFilterLen.LEN1024;
+                        tmp_data.fir.param.system.len = FIRFilterLen._1024;
                         OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                     }
 

@@ -860,14 +860,14 @@ namespace veltaVik
         /// </summary>
         public int EnqueueDeviceKeepAlivePaused(int handle, bool bPause)
         {
-            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan((bPause==true) ? GUIEventTypeEnum.KEEPALIVEEVENT_PAUSE : GUIEventTypeEnum.KEEPALIVEEVENT_RESUME, handle);
+            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan((bPause==true) ? GUIEventTypeEnum.KeepAlive_Pause : GUIEventTypeEnum.KeepAlive_Resume, handle);
             nucom.Post(msg);
             return 0;
         }
 
         public int EnqueueDisconnectDevice(int handle)
         {
-            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.DISCONNECT_DEVICE, handle);
+            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.Request_DisconnectDevice, handle);
             nucom.Post(msg);
             return 0;
         }
@@ -878,7 +878,7 @@ namespace veltaVik
         /// </summary>
         public ErrorLog EnqueueUpdFWRecords(DeviceParams dev, uint sm_ref, int addr, bool bDSP, int idxFW, bool bAsync, List<FWRecordMan> record_list)
         {
-            UpdateFWParamsMessage msg = new UpdateFWParamsMessage(GUIEventTypeEnum.UPD_FW_RECORDS, dev.GetHashCode(), sm_ref);
+            UpdateFWParamsMessage msg = new UpdateFWParamsMessage(GUIEventTypeEnum.Request_UpdateFW, dev.GetHashCode(), sm_ref);
 
             msg.FWrev = (dev == null) ? 0 : dev.FWRevision;
             msg.addr = (byte)addr;
@@ -934,7 +934,7 @@ namespace veltaVik
             RcvdMsg rcvdmsg = new RcvdMsg();            
             rcvdmsg.msg.data = new byte[len_rcvd];
             rcvdmsg.msg.len = len_rcvd;
-            BlockingMessage newmsg = new BlockingMessage(GUIEventTypeEnum.WAITINGREQUEST, sndmsg, rcvdmsg);
+            BlockingMessage newmsg = new BlockingMessage(GUIEventTypeEnum.Request_SendMsg, sndmsg, rcvdmsg);
             nucom.Post(newmsg);
             return ErrorLog.NONE;
         }
@@ -973,7 +973,7 @@ namespace veltaVik
                 rcvdmsg.msg.len = CommonDef.SIZEOFHEADER + len_rcvd + 1;
                 rcvdmsg.msg.data = new byte[rcvdmsg.msg.len];
 
-                newmsg = new BlockingMessage(GUIEventTypeEnum.MULTICASTREQUEST, sndmsg, rcvdmsg);
+                newmsg = new BlockingMessage(GUIEventTypeEnum.Request_SendMulticastBlockingMsg, sndmsg, rcvdmsg);
             }
             else
             {
@@ -982,7 +982,7 @@ namespace veltaVik
                 sndmsg.msg.len = len;
                 sndmsg.coderef = coderef;
                 sndmsg.unicast_addr = 0;
-                newmsg = new BlockingMessage(GUIEventTypeEnum.MULTICAST, sndmsg, null);
+                newmsg = new BlockingMessage(GUIEventTypeEnum.Request_SendMulticastMsg, sndmsg, null);
             }
 
             nucom.Post(newmsg);
@@ -995,12 +995,12 @@ namespace veltaVik
         /// </summary>
         public void NotifyDeviceParamsCreate(int handle, bool isMock)
         {
-            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.NOTIFY_DEVICEPARAMS_CREATE, handle, 0, isMock);
+            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.Create_DeviceCmdManager, handle, 0, isMock);
             nucom.Post(msg);
         }
         public void NotifyDeviceParamsDelete(int handle)
         {
-            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.NOTIFY_DEVICEPARAMS_DELETE, handle);
+            DeviceCmdMananagerInfoMan msg = new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.Delete_DeviceCmdManager, handle);
             nucom.Post(msg);
         }
 

@@ -1474,7 +1474,7 @@ namespace veltaVik
                     {
                         nucore.MainWin.NeedBassWarning = false;
                     }
-                    nucore.ShowMessageBox(MessageBoxType.INFO, MessageBoxButton.OK, msg);
+                    nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, msg);
                 }
             }
             else

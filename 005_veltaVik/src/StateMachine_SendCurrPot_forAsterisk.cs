@@ -106,12 +106,12 @@ namespace veltaVik
                     }
 
                 case SendCurrPot_forAsterisk.SendFinalize:
-                    if (op == FinalizeOpEnum.NOT_USED)
+                    if (op == FinalizeOpEnum.nope)
                     {
                         GoToNextStep(null, 0);
                         break;
                     }
-                    bool bFinalNeeded = (op == FinalizeOpEnum.FINALIZE_NEEDED);
+                    bool bFinalNeeded = (op == FinalizeOpEnum.todo_onClosing);
                     device.StateMachine_Finalize_Init(true, false, bFinalNeeded, false, false, null, opcode, (int)SendCurrPot_forAsterisk.EndSuccess, device);
                     if (bFinalNeeded)
                         nucore.finalized_onclosing_list.Add(device);

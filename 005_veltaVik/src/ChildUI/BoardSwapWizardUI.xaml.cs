@@ -242,7 +242,7 @@ namespace veltaVik.ChildUI
         /// Fills the localized texts and the model list. Each combo item's Tag holds the
         /// SOLNEREXModel that the Model property reads back, and the "TEST" item carries UNKNOWN.
         /// </summary>
-        public BoardSwapWizardUI() : base(null, null, ChildUIID.BOARD_SWAP)
+        public BoardSwapWizardUI() : base(null, null, ChildUIID.RMATEAMHWUI)
         {
             App app = Application.Current as App;
             InitializeComponent();
@@ -438,7 +438,7 @@ namespace veltaVik.ChildUI
                         catch (Exception ex) //show a generic message
                         {
                             app.nucore.logman.OutDebugString(ex.Message, false);
-                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.ERROR, MessageBoxButton.OK, app.nucore.lang.GetMsg(0));  //error
+                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Error, MessageBoxButton.OK, app.nucore.lang.GetMsg(0));  //error
                         }
 
                         // Closing sits in its own try so the streams are closed even after a
@@ -573,7 +573,7 @@ namespace veltaVik.ChildUI
                         catch (Exception ex) //show a generic message
                         {
                             app.nucore.logman.OutDebugString(ex.Message, false);
-                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.ERROR, MessageBoxButton.OK, app.nucore.lang.GetMsg(0));  //error
+                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Error, MessageBoxButton.OK, app.nucore.lang.GetMsg(0));  //error
                         }
 
                         try
@@ -818,7 +818,7 @@ namespace veltaVik.ChildUI
             // the combo box.
             f_info.model = vdevice.SetSOLNEREXModel();
             f_info.path_fw = path_fwbin; f_info.path_conf = path_conf;
-            app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.UPDATE_FW, f_info, waitbar, Window.GetWindow(this));
+            app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.Update, f_info, waitbar, Window.GetWindow(this));
         }
 
         /// <summary>
@@ -876,7 +876,7 @@ namespace veltaVik.ChildUI
                 foreach (DeviceParams dev in app.nucore.devices_list)
                 {
                     //CHECK stato del device
-                    SOLNEREXStatus devstatus = SOLNEREXStatus.OPERATIONAL;
+                    SOLNEREXStatus devstatus = SOLNEREXStatus.QCPassed;
 
                     // Status defaults to OPERATIONAL and is replaced only when online and the
                     // first ';'-separated field of the server answer parses. For example "3;..."
@@ -913,7 +913,7 @@ namespace veltaVik.ChildUI
                         if (val == sn)
                         {
                             isnew = true;
-                            deviceisprod02 = devstatus == SOLNEREXStatus.PROTO2;
+                            deviceisprod02 = devstatus == SOLNEREXStatus.Defect;
                             break;
                         }
 
@@ -924,7 +924,7 @@ namespace veltaVik.ChildUI
                         if (dev.devinfo.boardInfo.manufacturer_id == app.nucore.man.ID_Whole)
                         {
                             phantomNewDev = true;
-                            deviceisprod02 = devstatus == SOLNEREXStatus.PROTO2;
+                            deviceisprod02 = devstatus == SOLNEREXStatus.Defect;
 
                             //check fix richiesti
                             byte CoreVer = dev.devinfo.boardInfo.CoreVer;
@@ -1043,7 +1043,7 @@ namespace veltaVik.ChildUI
                     ManProdTest_FileInfo fileinfos = new ManProdTest_FileInfo();
                     fileinfos.model = vdevice.SetSOLNEREXModel();
                     fileinfos.path_fw = path_fwbin; fileinfos.path_conf = path_conf;
-                    app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.UPDATE_FW, fileinfos, waitbar, Window.GetWindow(this));
+                    app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.Update, fileinfos, waitbar, Window.GetWindow(this));
                 }
                 else
                 {
@@ -1336,7 +1336,7 @@ namespace veltaVik.ChildUI
                                             //ENDOF LEGGO STATUS
 
 
-                                            if (Utility.GetSOLNEREXStatus(status) != SOLNEREXStatus.PROTO2)  //se e' operativo lo sn e' occupato, anche se ci sono righe con lo stesso sn exp non utilizzate
+                                            if (Utility.GetSOLNEREXStatus(status) != SOLNEREXStatus.Defect)  //se e' operativo lo sn e' occupato, anche se ci sono righe con lo stesso sn exp non utilizzate
                                             {
                                                 exist = false; break;
                                             }
@@ -1360,13 +1360,13 @@ namespace veltaVik.ChildUI
                             else
                             {
                                 onError = true;
-                                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.WARNING, MessageBoxButton.OK, app.nucore.lang.GetMsg(305));
+                                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.OK, app.nucore.lang.GetMsg(305));
                             }
                         }
                         else
                         {
                             onError = true;
-                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.WARNING, MessageBoxButton.OK, app.nucore.lang.GetMsg(302));
+                            app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.OK, app.nucore.lang.GetMsg(302));
                         }
                     }
                 }
@@ -1541,7 +1541,7 @@ namespace veltaVik.ChildUI
                 }
                 else //inizio led test vero e proprio
                 {
-                    app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.LEDS_TEST, null, null, Window.GetWindow(this));
+                    app.nucore.CurrentDevice.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this));
                 }
             }
             else  //non ledtest

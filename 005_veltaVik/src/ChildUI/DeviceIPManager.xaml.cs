@@ -19,7 +19,7 @@ namespace veltaVik.ChildUI
     public partial class DeviceIPManagerUI : GenericChildUI
     {
 
-        public DeviceIPManagerUI(DeviceParams dev) : base(null, dev, Shared.ChildUIID.DEVICE_IP_MANAGER)
+        public DeviceIPManagerUI(DeviceParams dev) : base(null, dev, Shared.ChildUIID.CHANGEIPMANAGER)
         {
             App app = Application.Current as App;
 

@@ -153,7 +153,7 @@ namespace veltaVik.ChildUI
         /// Each combo item's Tag holds a DiscoveryByIPEnum, which DiscoveryType and
         /// CMB_type_SelectionChanged cast back. No item is selected here; UpdateUI sets the mode.
         /// </summary>
-        public DiscoveryIPRangeUI(Window _owner) : base(_owner, null, ChildUIID.DISCOVERY)
+        public DiscoveryIPRangeUI(Window _owner) : base(_owner, null, ChildUIID.DISCOVERYIPRANGEUI)
         {
             InitializeComponent();
 
@@ -164,13 +164,13 @@ namespace veltaVik.ChildUI
 
             this.CMB_type.Items.Clear();
             var cmb_item1 = new Telerik.Windows.Controls.RadComboBoxItem();
-            cmb_item1.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_SIMPLE); cmb_item1.Tag = DiscoveryByIPEnum.SIMPLE;
+            cmb_item1.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_SIMPLE); cmb_item1.Tag = DiscoveryByIPEnum.Single;
             this.CMB_type.Items.Add(cmb_item1);
             var cmb_item2 = new Telerik.Windows.Controls.RadComboBoxItem();
-            cmb_item2.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_RANGE); cmb_item2.Tag = DiscoveryByIPEnum.RANGE;
+            cmb_item2.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_RANGE); cmb_item2.Tag = DiscoveryByIPEnum.Range;
             this.CMB_type.Items.Add(cmb_item2);
             var cmb_item3 = new Telerik.Windows.Controls.RadComboBoxItem();
-            cmb_item3.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_DISCREATIONARY); cmb_item3.Tag = DiscoveryByIPEnum.DISCREATIONARY;
+            cmb_item3.Content = app.nucore.lang.GetLabel(LabelID.LABEL_ID_DISCREATIONARY); cmb_item3.Tag = DiscoveryByIPEnum.List;
             this.CMB_type.Items.Add(cmb_item3);
 
             IPList = new ObservableCollection<IPElemInfo>();
@@ -253,7 +253,7 @@ namespace veltaVik.ChildUI
            // Rebuilds the rows from the saved list, replacing any row the selection handler
            // seeded. Only the last row keeps the add button. If the saved list is empty, no rows
            // are left.
-           if( this.DiscoveryType == DiscoveryByIPEnum.DISCREATIONARY)
+           if( this.DiscoveryType == DiscoveryByIPEnum.List)
             {
                 IPList.Clear();
                 int cnt = app.nucore.swsettings.IPDiscovery_List.Count;
@@ -301,11 +301,11 @@ namespace veltaVik.ChildUI
             SetEnableDuringDiscovery();
 
             discoveringIP_list.Clear();
-            if (this.DiscoveryType == DiscoveryByIPEnum.SIMPLE)
+            if (this.DiscoveryType == DiscoveryByIPEnum.Single)
             {
                 this.discoveringIP_list.Add(this.ipstart.IP);
             }
-            else if (this.DiscoveryType == DiscoveryByIPEnum.RANGE)
+            else if (this.DiscoveryType == DiscoveryByIPEnum.Range)
             {
                 for (int ip1 = this.ipstart.IP[0]; ip1 <= this.ipstop.IP[0]; ++ip1)
                 {
@@ -322,7 +322,7 @@ namespace veltaVik.ChildUI
                     }
                 }
             }
-            else if (this.DiscoveryType == DiscoveryByIPEnum.DISCREATIONARY)
+            else if (this.DiscoveryType == DiscoveryByIPEnum.List)
             {
                 foreach (var elem in this.IPList)
                 {
@@ -410,18 +410,18 @@ namespace veltaVik.ChildUI
             this.DiscoveryType = (DiscoveryByIPEnum)selected_item.Tag;
             // SIMPLE shows only the start field, labelled "IP". RANGE shows start and stop.
             // DISCREATIONARY shows only the row list.
-            this.PNL_StartIP.Visibility = this.DiscoveryType != DiscoveryByIPEnum.DISCREATIONARY ? Visibility.Visible : Visibility.Collapsed;
-            this.PNL_StopIP.Visibility = this.DiscoveryType == DiscoveryByIPEnum.RANGE ? Visibility.Visible : Visibility.Collapsed;
-            this.PNL_iplist.Visibility = this.DiscoveryType == DiscoveryByIPEnum.DISCREATIONARY ? Visibility.Visible : Visibility.Collapsed;
-            if (this.DiscoveryType == DiscoveryByIPEnum.SIMPLE)
+            this.PNL_StartIP.Visibility = this.DiscoveryType != DiscoveryByIPEnum.List ? Visibility.Visible : Visibility.Collapsed;
+            this.PNL_StopIP.Visibility = this.DiscoveryType == DiscoveryByIPEnum.Range ? Visibility.Visible : Visibility.Collapsed;
+            this.PNL_iplist.Visibility = this.DiscoveryType == DiscoveryByIPEnum.List ? Visibility.Visible : Visibility.Collapsed;
+            if (this.DiscoveryType == DiscoveryByIPEnum.Single)
             {
                 LBL_StartIP.Text = "IP";
             }
-            else if (this.DiscoveryType == DiscoveryByIPEnum.RANGE)
+            else if (this.DiscoveryType == DiscoveryByIPEnum.Range)
             {
                 LBL_StartIP.Text = "Start IP";
             }
-            else if (this.DiscoveryType == DiscoveryByIPEnum.DISCREATIONARY)
+            else if (this.DiscoveryType == DiscoveryByIPEnum.List)
             {
                 // Entering list mode with no rows seeds one row from the current ipstart address.
                 if(this.IPList.Count<=0)
@@ -432,7 +432,7 @@ namespace veltaVik.ChildUI
                 }
             }
 
-            if (this.DiscoveryType == DiscoveryByIPEnum.DISCREATIONARY)
+            if (this.DiscoveryType == DiscoveryByIPEnum.List)
             {
                 // Taller window to make room for the rows.
                 this.Height = 380.0;

@@ -37,7 +37,7 @@ namespace veltaVik.ChildUI
 
         private ContinueAfterCheckEnum nextop;
 
-        public EnterSpeakerSNUI(DeviceParams dev, ContinueAfterCheckEnum op) : base(null, dev, ChildUIID.ENTER_SPEAKER_SN)
+        public EnterSpeakerSNUI(DeviceParams dev, ContinueAfterCheckEnum op) : base(null, dev, ChildUIID.ENTERHEDDSPEAKERSNUI)
         {
             InitializeComponent();
             nextop = op;
@@ -233,7 +233,7 @@ namespace veltaVik.ChildUI
                                 }
 
                                 //Finish conform 상태가 아니면 실패한다.
-                                if (Utility.GetSOLNEREXStatus(SOLNEREXStatus) != Shared.SOLNEREXStatus.FINISH_CONFIRM)
+                                if (Utility.GetSOLNEREXStatus(SOLNEREXStatus) != Shared.SOLNEREXStatus.QCPassed)
                                 {
                                     bInRange = false;
                                     break;

@@ -74,7 +74,7 @@ namespace veltaVik.ChildUI
 		/// Labels are loaded from the language table here; the Model column and Close button keep
 		/// their fixed XAML headers.
 		/// </summary>
-		public FirmawareManagerUI() : base(null, null, ChildUIID.FirmwareManagerUI)
+		public FirmawareManagerUI() : base(null, null, ChildUIID.UPDATEFIRMWAREMANUI)
 		{
 			App thisApp = Application.Current as App;
 
@@ -198,7 +198,7 @@ namespace veltaVik.ChildUI
 			{
 				// Offline devices are connected first and the matching update action is run after
 				// the connection.
-				thisApp.nucore.ConnectAndThen(this.CurrDevice, bRes ? ConnectAndThenEnum.UpdateFW_Offline_FileRemoved : ConnectAndThenEnum.UpdateFW_Offline);
+				thisApp.nucore.ConnectAndThen(this.CurrDevice, bRes ? ConnectAndThenEnum.SendParams : ConnectAndThenEnum.UpdateFW_Offline);
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace veltaVik.ChildUI
 			// and the window closes at once.
 			if (this.IsUpdatingDevice())
 			{
-				msgbutton = thisApp.nucore.MainWin.ShowMessageBox(System.Windows.Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.YesNo, thisApp.nucore.lang.GetMsg(MsgID.msg_resetting_device_wrn), null, DontShowEnum.NoSetting, null);
+				msgbutton = thisApp.nucore.MainWin.ShowMessageBox(System.Windows.Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.YesNo, thisApp.nucore.lang.GetMsg(MsgID.msg_resetting_device_wrn), null, DontShowEnum.NONE, null);
 			}
 
 			if (msgbutton == MessageBoxResult.Yes)
@@ -581,7 +581,7 @@ namespace veltaVik.ChildUI
 
 			if (bUpdAvailable != null)
 			{
-				row.UpdateStringStatus((bool)bUpdAvailable ? UpdFwElemInfo.StatusStringEnum.upd_available : UpdFwElemInfo.StatusStringEnum.noupd);
+				row.UpdateStringStatus((bool)bUpdAvailable ? UpdFwElemInfo.StatusStringEnum.upd_available : UpdFwElemInfo.StatusStringEnum.updated);
 			}
 			else
 			{
@@ -685,7 +685,7 @@ namespace veltaVik.ChildUI
 				binFile = dev.GetTmpBinaryFWFileName();
 				if (!System.IO.File.Exists(binFile))
 				{
-					thisApp.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.OK, thisApp.nucore.lang.GetMsg(MsgID.msg_error_impossible_update_firmware), null, DontShowEnum.NoSetting, null);
+					thisApp.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.OK, thisApp.nucore.lang.GetMsg(MsgID.msg_error_impossible_update_firmware), null, DontShowEnum.NONE, null);
 					return;
 				}
 

@@ -30,7 +30,7 @@ namespace veltaVik.ChildUI
     /// </summary>
     public partial class GeneralSettingsUI : GenericChildUI
     {
-        public GeneralSettingsUI() : base(null, null, ChildUIID.General_Settingss)
+        public GeneralSettingsUI() : base(null, null, ChildUIID.GENERALSETTINGSUI)
         {
             InitializeComponent();
         }
@@ -159,9 +159,9 @@ namespace veltaVik.ChildUI
                 }
                 if (bConnOrRes == true)
                 {
-                    app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Info, MessageBoxButton.OK,
+                    app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Information, MessageBoxButton.OK,
                                               app.nucore.lang.GetMsg(MsgID.GenSet_ChangeAdapter_Message), null,
-                                              DontShowEnum.Visible, null);
+                                              DontShowEnum.NETWORK_CLEARALL, null);
                     bRet = true;
                 }
             }

@@ -49,7 +49,7 @@ namespace veltaVik.ChildUI
         /// devlist supplies every selectable device, and _grID is null when creating a new group or
         /// holds the ID of an existing group to edit.
         /// </summary>
-        public GroupManagerUI(ObservableCollection<DeviceElemInfo> devlist, int? _grID) : base(null, null, ChildUIID.GRPMANAGER)
+        public GroupManagerUI(ObservableCollection<DeviceElemInfo> devlist, int? _grID) : base(null, null, ChildUIID.AT_GROUPMANAGERUI)
         {
             App app = (Application.Current as App);
 
@@ -375,12 +375,12 @@ namespace veltaVik.ChildUI
             //Se non ci sono elementi da salvare non salva nulla e avvisa con popup
             if (GroupSpeakerList.Count == 0)
             {
-                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.ERROR, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_EMPTY_DATA)); //"Impossibile salvare gruppo senza dispositivi assegnati"
+                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Error, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_EMPTY_DATA)); //"Impossibile salvare gruppo senza dispositivi assegnati"
                 return;
             }
             if (string.IsNullOrEmpty(TXT_label.Value))
             {
-                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.ERROR, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_EMPTY_LABEL)); //"Impossibile salvare gruppo senza essere stata la label del gruppo"
+                app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Error, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_EMPTY_LABEL)); //"Impossibile salvare gruppo senza essere stata la label del gruppo"
                 return;
             }
 
@@ -388,7 +388,7 @@ namespace veltaVik.ChildUI
             {
                 if (CHK_SysAudioBASS.IsChecked == false && CHK_SysIndChannels.IsChecked == false)
                 {
-                    app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.ERROR, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_SEL_21_MODE));
+                    app.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Error, MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.GROUP_MANAGER_SEL_21_MODE));
                     return;
                 }
             }
@@ -588,7 +588,7 @@ namespace veltaVik.ChildUI
             // shown and no device is changed.
             if (groupID == -1)
             {
-                _app.nucore.ShowMessageBox(MessageBoxType.ERROR, MessageBoxButton.OK, _app.nucore.lang.GetMsg(MsgID.ERROR_MAXGROUP)); //"Impossibile crearre nuovo gruppo, raggiunto il massimo numero di gruppi"
+                _app.nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, _app.nucore.lang.GetMsg(MsgID.ERROR_MAXGROUP)); //"Impossibile crearre nuovo gruppo, raggiunto il massimo numero di gruppi"
                 return;
             }
 

@@ -45,7 +45,7 @@ namespace veltaVik.ChildUI
                 OnPropertyChanged(new PropertyChangedEventArgs("DevList"));
             }
         }
-        public LEDManagerUI() : base(null, null, ChildUIID.LEDMANAGER)
+        public LEDManagerUI() : base(null, null, ChildUIID.LEDMANAGERUI)
         {
             InitializeComponent();
             DevList = new ObservableCollection<DeviceElemInfo>();
@@ -168,7 +168,7 @@ namespace veltaVik.ChildUI
             if (!dev_radio.IsReal) return;
 
             // IdentState becomes 1 only when the state machine accepts the LED test start.
-            if (dev_radio.StateMachine_ManProductTest_Init(ManTestType.LEDTEST, null, null, Window.GetWindow(this)))
+            if (dev_radio.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this)))
             {
                 info.IdentState = 1;
             }

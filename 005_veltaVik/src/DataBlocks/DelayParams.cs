@@ -130,8 +130,8 @@ namespace veltaVik.DataBlocks
 
             if (id == (int)GenericParam.ID.DELAY)
             {
-                type = ToTableDataType.Double;
-                return Utility.ConvertDelay(UMType.sec, live[lv].channel[ch].delay_time, UMType.ms, 0);
+                type = ToTableDataType._double;
+                return Utility.ConvertDelay(UMType.reference, live[lv].channel[ch].delay_time, UMType.msec, 0);
             }
 
             return null;

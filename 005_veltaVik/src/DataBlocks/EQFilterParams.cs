@@ -412,7 +412,7 @@ namespace veltaVik.DataBlocks
             switch (id)
             {
                 case 1:     //EQType
-                    type = Shared.ToTableDataType.DATATYPE_LISTSTR;
+                    type = Shared.ToTableDataType._string_readonly;
                     string eqname = string.Empty;
                     if (eqtype == CommonDefLibrary.EQType.EQ_GEQ30)
                     {
@@ -433,7 +433,7 @@ namespace veltaVik.DataBlocks
 
                     return eqname;
                 case 3:     //Band Enable
-                    type = Shared.ToTableDataType.DATATYPE_BOOL;
+                    type = Shared.ToTableDataType._bool;
                     bool b_enable = true;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
@@ -449,7 +449,7 @@ namespace veltaVik.DataBlocks
                     }
                     return b_enable;
                 case 4:     //EQ Type
-                    type = Shared.ToTableDataType.DATATYPE_COMBO;
+                    type = Shared.ToTableDataType._combobox;
                     CommonDefLibrary.EQFilterType eftype = CommonDefLibrary.EQFilterType.Bell_Buttw;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
@@ -465,7 +465,7 @@ namespace veltaVik.DataBlocks
                     }
                     return eftype;
                 case 5:     //Freq
-                    type = Shared.ToTableDataType.DATATYPE_DOUBLE;
+                    type = Shared.ToTableDataType._double;
                     double freq = 1000;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
@@ -481,7 +481,7 @@ namespace veltaVik.DataBlocks
                     }
                     return freq;
                 case 6:     //Gain
-                    type = Shared.ToTableDataType.DATATYPE_DOUBLE;
+                    type = Shared.ToTableDataType._double;
                     double gain = 0;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
@@ -497,7 +497,7 @@ namespace veltaVik.DataBlocks
                     }
                     return gain;
                 case 7:     //Q
-                    type = Shared.ToTableDataType.DATATYPE_DOUBLE;
+                    type = Shared.ToTableDataType._double;
                     double q = 2;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
@@ -513,7 +513,7 @@ namespace veltaVik.DataBlocks
                     }
                     return q;
                 case 8:     //Angle
-                    type = Shared.ToTableDataType.DATATYPE_DOUBLE;
+                    type = Shared.ToTableDataType._double;
                     double angle = 0;
                     if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
                     {

@@ -125,10 +125,10 @@ namespace veltaVik.DataBlocks
 				switch (id)
 				{
 					case 1:
-						type = ToTableDataType.DataTypeNumber;
+						type = ToTableDataType._double;
 						return live[lv].channel[ch].gain;
 					case 2:
-						type = ToTableDataType.DataTypeBool;
+						type = ToTableDataType._bool;
 						return live[lv].channel[ch].bPhaseInv;
 				}
 			}
@@ -627,25 +627,25 @@ namespace veltaVik.DataBlocks
 				switch (id)
 				{
 					case 1:
-						type = ToTableDataType.DataTypeNumber;
-						return Utility.ConvertDelay(UMType.UMDSP,live[lv].channel[ch].lookahead_time,UMType.UMms,0);
+						type = ToTableDataType._double;
+						return Utility.ConvertDelay(UMType.reference,live[lv].channel[ch].lookahead_time,UMType.msec,0);
 					case 2:
-						type = ToTableDataType.DataTypeNumber;
-						return Utility.ConvertDelay(UMType.UMDSP,live[lv].channel[ch].attack_time,UMType.UMms,0);
+						type = ToTableDataType._double;
+						return Utility.ConvertDelay(UMType.reference,live[lv].channel[ch].attack_time,UMType.msec,0);
 					case 3:
-						type = ToTableDataType.DataTypeNumber;
-						return Utility.ConvertDelay(UMType.UMDSP,live[lv].channel[ch].release_time,UMType.UMms,0);
+						type = ToTableDataType._double;
+						return Utility.ConvertDelay(UMType.reference,live[lv].channel[ch].release_time,UMType.msec,0);
 					case 4:
-						type = ToTableDataType.DataTypeNumber;
+						type = ToTableDataType._double;
 						return live[lv].channel[ch].thRMS;
 					case 5:
-						type = ToTableDataType.DataTypeNumber;
+						type = ToTableDataType._double;
 						return live[lv].channel[ch].thPeak;
 					case 6:
-						type = ToTableDataType.DataTypeBool;
+						type = ToTableDataType._bool;
 						return live[lv].channel[ch].bRMS;
 					case 7:
-						type = ToTableDataType.DataTypeBool;
+						type = ToTableDataType._bool;
 						return live[lv].channel[ch].bPeak;
 				}
 			}

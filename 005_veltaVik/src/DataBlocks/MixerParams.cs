@@ -92,10 +92,10 @@ namespace veltaVik.DataBlocks
 			switch (id)
 			{
 			case 1:
-				type = ToTableDataType.double_val1;
+				type = ToTableDataType._double;
 				return live[lv].channel[ch].map.mixer_val[num];
 			case 2:
-				type = ToTableDataType.check_val1;
+				type = ToTableDataType._bool;
 				return live[lv].channel[ch].map.mixer_sub[num];
 			default:
 				return null;

@@ -205,22 +205,22 @@ namespace veltaVik.DataBlocks
                 case 5:
                     List<ComboItem> list_slope = new List<ComboItem>();
                     ComboItem s6 = new ComboItem();
-                    s6.label = "6 dB"; s6.tag = (int)FilterSlope.s6;
+                    s6.label = "6 dB"; s6.tag = (int)FilterSlope._6dBoct;
                     list_slope.Add(s6);
                     ComboItem s12 = new ComboItem();
-                    s12.label = "12 dB"; s12.tag = (int)FilterSlope.s12;
+                    s12.label = "12 dB"; s12.tag = (int)FilterSlope._12dBoct;
                     list_slope.Add(s12);
                     ComboItem s18 = new ComboItem();
-                    s18.label = "18 dB"; s18.tag = (int)FilterSlope.s18;
+                    s18.label = "18 dB"; s18.tag = (int)FilterSlope._18dBoct;
                     list_slope.Add(s18);
                     ComboItem s24 = new ComboItem();
-                    s24.label = "24 dB"; s24.tag = (int)FilterSlope.s24;
+                    s24.label = "24 dB"; s24.tag = (int)FilterSlope._24dBoct;
                     list_slope.Add(s24);
                     ComboItem s36 = new ComboItem();
-                    s36.label = "36 dB"; s36.tag = (int)FilterSlope.s36;
+                    s36.label = "36 dB"; s36.tag = (int)FilterSlope._36dBoct;
                     list_slope.Add(s36);
                     ComboItem s48 = new ComboItem();
-                    s48.label = "48 dB"; s48.tag = (int)FilterSlope.s48;
+                    s48.label = "48 dB"; s48.tag = (int)FilterSlope._48dBoct;
                     list_slope.Add(s48);
 
                     return list_slope;
@@ -253,32 +253,32 @@ namespace veltaVik.DataBlocks
             id = id & 0xF;
             switch (id)
             {
-                case 1: type = ToTableDataType.Text;
+                case 1: type = ToTableDataType._string_readonly;
                     string s = "--";
                     if (live[lv].channel[ch].out_map.band_outch[idx_band] >= 0)
                     {
                         s = Utility.GetModuleCaption(DSPType.OutputMod, live[lv].channel[ch].out_map.band_outch[idx_band]);
                     }
                     return s;
-                case 8: type = ToTableDataType.Combobox;
+                case 8: type = ToTableDataType._combobox;
                     return live[lv].channel[ch].bands[idx_band].shape;
-                case 2: type = ToTableDataType.Number;
+                case 2: type = ToTableDataType._double;
                     return (double)live[lv].channel[ch].bands[idx_band].freq1;
-                case 3: type = ToTableDataType.Number;
+                case 3: type = ToTableDataType._double;
                     return (double)live[lv].channel[ch].bands[idx_band].freq2;
-                case 4: type = ToTableDataType.Combobox;
+                case 4: type = ToTableDataType._combobox;
                     return live[lv].channel[ch].bands[idx_band].slope1;
-                case 5: type = ToTableDataType.Combobox;
+                case 5: type = ToTableDataType._combobox;
                     return live[lv].channel[ch].bands[idx_band].slope2;
-                case 6: type = ToTableDataType.Combobox;
+                case 6: type = ToTableDataType._combobox;
                     return live[lv].channel[ch].bands[idx_band].prot1;
-                case 7: type = ToTableDataType.Combobox;
+                case 7: type = ToTableDataType._combobox;
                     return live[lv].channel[ch].bands[idx_band].prot2;
-                case 9: type = ToTableDataType.Checkbox;
+                case 9: type = ToTableDataType._bool;
                     return live[lv].channel[ch].bands[idx_band].phase_inv;
-                case 10: type = ToTableDataType.Number;
+                case 10: type = ToTableDataType._double;
                     return live[lv].channel[ch].in_map.mixer_val[idx_band];
-                case 11: type = ToTableDataType.Checkbox;
+                case 11: type = ToTableDataType._bool;
                     return live[lv].channel[ch].in_map.mixer_sub[idx_band];
             }
             return null;

@@ -250,7 +250,7 @@ namespace veltaVik.UCCollection
 
             TXT_latency_msec.Minimum = 0.0;
 
-            TXT_latency_msec.Maximum = Utility.ConvertDelay(UMType.Sample, maxdelay_in_samples, UMType.mSec, 0.0);
+            TXT_latency_msec.Maximum = Utility.ConvertDelay(UMType.samples, maxdelay_in_samples, UMType.msec, 0.0);
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace veltaVik.UCCollection
                     // clickable lineariser text.
                     LBL_settings_header.Text = app.nucore.lang.GetLabel(LabelID.ID_U1_SUB_SETTINGS);
 
-                    UpdateCmbBassRangeString((DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? ModelLFRange.t40sub : ModelLFRange.spekaer);
+                    UpdateCmbBassRangeString((DeviceList[0].device.HEDDdevModel == SOLNEREXModel.Type40) ? ModelLFRange.T40 : ModelLFRange.spekaer);
 
                     PNL_shelving.Visibility = Visibility.Visible;
                     PNL_desktopEQ.Visibility = Visibility.Visible;
@@ -1258,13 +1258,13 @@ namespace veltaVik.UCCollection
         {
             get
             {
-                return Utility.ConvertDelay(UMType.mSec, (TXT_latency_msec.Value.HasValue ? TXT_latency_msec.Value.Value : 0), UMType.Sample, 0);
+                return Utility.ConvertDelay(UMType.msec, (TXT_latency_msec.Value.HasValue ? TXT_latency_msec.Value.Value : 0), UMType.samples, 0);
             }
             set
             {
                 bSuppressNotifications = true;
                 int sample_rate = ((App)Application.Current).nucore.CurrentDevice.GetSampleRate(FSSRGet.RealVal);
-                TXT_latency_msec.Value = Utility.ConvertDelay(UMType.Sample, value, UMType.mSec, sample_rate);
+                TXT_latency_msec.Value = Utility.ConvertDelay(UMType.samples, value, UMType.msec, sample_rate);
                 bSuppressNotifications = false;
             }
         }
@@ -1288,7 +1288,7 @@ namespace veltaVik.UCCollection
                 return;
             }
 
-            SetLatencyVal(TXT_latency_msec.Value.Value, UMType.mSec);
+            SetLatencyVal(TXT_latency_msec.Value.Value, UMType.msec);
         }
 
         private void TXT_gainlow_ValueChanged(object sender, Telerik.Windows.Controls.RadRangeBaseValueChangedEventArgs e)
@@ -2169,7 +2169,7 @@ namespace veltaVik.UCCollection
 
                 // Undef rewrites all nine slots from the reset panel values and sends them to
                 // online devices.
-                UpdateAndSendHWPreset(info.device, SOLNEREXAsteriskCtrlID.Undef);
+                UpdateAndSendHWPreset(info.device, SOLNEREXAsteriskCtrlID.ALL);
 
                 // Enables EQ on the device's default group and sends that state before the PEQ
                 // bands are cleared.
@@ -2193,7 +2193,7 @@ namespace veltaVik.UCCollection
 
                 // Latency is cleared once per device through SetLatencyVal, which acts on the
                 // current device or, for groups, on the devices that share its group.
-                SetLatencyVal(0.0, UMType.mSec);                    
+                SetLatencyVal(0.0, UMType.msec);                    
                 app.nucore.MainWin.UpdatePEQUI();
                 app.nucore.SetUnsaved();
             }
@@ -2221,7 +2221,7 @@ namespace veltaVik.UCCollection
         /// </summary>
         void UpdateAndSendHWPreset(DeviceParams dev, SOLNEREXAsteriskCtrlID id)
         {
-            if (id == SOLNEREXAsteriskCtrlID.InputVolume || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.Volume || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 // Slot 0 holds VolumeIdx + 1, from 1 to 25. Whole-step firmware clears
                 // volume_onCB, so the slot is the only record of the volume.
@@ -2230,17 +2230,17 @@ namespace veltaVik.UCCollection
                     dev.extHWctr.volume_onCB = null;
             }
 
-            if (id == SOLNEREXAsteriskCtrlID.LINEARIZE_EQ || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.Lineariser || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 dev.extHWctr.curr_asterisk_pos[1] = LineariserVal + 1;
             }
 
-            if (id == SOLNEREXAsteriskCtrlID.BassMode || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.BassMode || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 dev.extHWctr.curr_asterisk_pos[2] = BassModeVal + 1;
             }
 
-            if (id == SOLNEREXAsteriskCtrlID.ShelvingLow || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.ShelvLow_or_Delay || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 // Slot 3 holds the delay for bass devices (1.5 ms becomes 8) and the low shelf
                 // gain for others (-2 dB becomes 3). The cast truncates toward zero.
@@ -2253,7 +2253,7 @@ namespace veltaVik.UCCollection
             // Slot 4 means the cutoff index on bass devices, the T40 tuning index on T40_Sub
             // devices and the high shelf gain elsewhere, so the right id depends on the device
             // type.
-            if (id == SOLNEREXAsteriskCtrlID.ShelvingHigh || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.ShelvHigh_or_XoverFreq || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 if (dev.IsSOLNEREXBass)
                     dev.extHWctr.curr_asterisk_pos[4] = (int)(CutOffPos + 1);
@@ -2264,7 +2264,7 @@ namespace veltaVik.UCCollection
             }
 
             // Slot 5 is ExtQuantity on T40_Sub devices and bass range elsewhere.
-            if (id == SOLNEREXAsteriskCtrlID.BassRange || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.BassRange || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 if (dev.HEDDdevModel == SOLNEREXModel.Type40Sub)
                     dev.extHWctr.curr_asterisk_pos[5] = ExtQuantityVal + 1;
@@ -2272,19 +2272,19 @@ namespace veltaVik.UCCollection
                     dev.extHWctr.curr_asterisk_pos[5] = BassRangeVal + 1;
             }
 
-            if (id == SOLNEREXAsteriskCtrlID.InputSwitch || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.INSwitch || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 dev.extHWctr.curr_asterisk_pos[6] = INSwitchVal + 1;
             }
 
-            if (id == SOLNEREXAsteriskCtrlID.ADGain || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.ADGain || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 dev.extHWctr.curr_asterisk_pos[7] = ADGainVal + 1;
             }
 
             // Slot 8 carries phase on bass devices, CoP on T40_Sub devices and desktop EQ
             // elsewhere. SetPhase and SetCoPT40SubVal therefore pass DesktopEQ as their id.
-            if (id == SOLNEREXAsteriskCtrlID.DesktopEQ || id == SOLNEREXAsteriskCtrlID.Undef)
+            if (id == SOLNEREXAsteriskCtrlID.DesktopEQ_or_Phase || id == SOLNEREXAsteriskCtrlID.ALL)
             {
                 if (dev.IsSOLNEREXBass)
                     dev.extHWctr.curr_asterisk_pos[8] = (int)(PhasePosVal + 1);
@@ -2297,7 +2297,7 @@ namespace veltaVik.UCCollection
             // Offline devices keep the new slot values in memory only.
             if (dev.IsOnline)
             {
-                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.ShowToast, 0, 0, null);
+                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
             }
         }
 
@@ -2344,7 +2344,7 @@ namespace veltaVik.UCCollection
             {
                 if (!dev.device.IsSOLNEREXBass && dev.device.HEDDdevModel != SOLNEREXModel.Type40Sub)
                 {
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ_or_Phase);
                 }
             }
             ((App)Application.Current).nucore.SetUnsaved();
@@ -2361,7 +2361,7 @@ namespace veltaVik.UCCollection
             {
                 if (dev.device.HEDDdevModel == SOLNEREXModel.Type40Sub)
                 {
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ_or_Phase);
                 }
             }
             ((App)Application.Current).nucore.SetUnsaved();
@@ -2374,7 +2374,7 @@ namespace veltaVik.UCCollection
         private void SetDeviceCoPT40SubVal(DeviceParams dev, int NewVal)
         {
             dev.extHWctr.curr_asterisk_pos[8] = NewVal + 1;
-            dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.ShowToast, 0, 0, null);
+            dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
             ((App)Application.Current).nucore.SetUnsaved();
         }
 
@@ -2404,7 +2404,7 @@ namespace veltaVik.UCCollection
                     DeviceList[0].device.extHWctr.volume_group = 0.0;
                 }
                 DeviceList[0].device.extHWctr.volume_onCB = DeviceList[0].device.extHWctr.volume_group + DeviceList[0].device.extHWctr.volume_device;
-                UpdateAndSendHWPreset(DeviceList[0].device, SOLNEREXAsteriskCtrlID.InputVolume);
+                UpdateAndSendHWPreset(DeviceList[0].device, SOLNEREXAsteriskCtrlID.Volume);
 
                 // For an online non-bass device flagged bUserSetNeutral, the stored balance is
                 // sent again with neutral turned off after the volume change.
@@ -2425,14 +2425,14 @@ namespace veltaVik.UCCollection
                         {
                             dev.device.extHWctr.volume_group = Volume;
                             dev.device.extHWctr.volume_onCB = dev.device.extHWctr.volume_group + dev.device.extHWctr.volume_device;
-                            UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.InputVolume);
+                            UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.Volume);
                         }
                     }
                     else
                     {
                         dev.device.extHWctr.volume_group = Volume;
                         dev.device.extHWctr.volume_onCB = dev.device.extHWctr.volume_group + dev.device.extHWctr.volume_device;
-                        UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.InputVolume);
+                        UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.Volume);
                     }
                 }
             }
@@ -2479,13 +2479,13 @@ namespace veltaVik.UCCollection
 
             int focusedSampleRate = 48000;
 
-            NewVal = Utility.ConvertDelay(um, NewVal, UMType.Sample, focusedSampleRate);
+            NewVal = Utility.ConvertDelay(um, NewVal, UMType.samples, focusedSampleRate);
 
             double min = -100.0;
             double max = 100.0;
 
-            min = Utility.ConvertDelay(UMType.ms, min, UMType.Sample, focusedSampleRate);
-            max = Utility.ConvertDelay(UMType.ms, max, UMType.Sample, focusedSampleRate);
+            min = Utility.ConvertDelay(UMType.msec, min, UMType.samples, focusedSampleRate);
+            max = Utility.ConvertDelay(UMType.msec, max, UMType.samples, focusedSampleRate);
 
             if (NewVal < min)
                 NewVal = min;
@@ -2558,7 +2558,7 @@ namespace veltaVik.UCCollection
                 if (bCh)
                 {
                     SetDeviceShelvGainVal(dev.device, NewVal, bLow);
-                    UpdateAndSendHWPreset(dev.device, bLow ? SOLNEREXAsteriskCtrlID.ShelvingLow : SOLNEREXAsteriskCtrlID.ShelvingHigh);
+                    UpdateAndSendHWPreset(dev.device, bLow ? SOLNEREXAsteriskCtrlID.ShelvLow_or_Delay : SOLNEREXAsteriskCtrlID.ShelvHigh_or_XoverFreq);
                 }
             }
 
@@ -2630,7 +2630,7 @@ namespace veltaVik.UCCollection
                 if (dev.device.IsSOLNEREXBass)
                 {
                     SetDeviceCutOffFreq(dev.device, NewPos);
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvingHigh);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvHigh_or_XoverFreq);
                 }
             }
             app.nucore.SetUnsaved();
@@ -2676,7 +2676,7 @@ namespace veltaVik.UCCollection
                 if (dev.device.HEDDdevModel == SOLNEREXModel.Type40Sub)
                 {
                     SetDeviceShelvFreqVal(dev.device, NewPos);
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvingHigh);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvHigh_or_XoverFreq);
                 }
             }
             app.nucore.SetUnsaved();
@@ -2724,7 +2724,7 @@ namespace veltaVik.UCCollection
                 if (dev.device.IsSOLNEREXBass)
                 {
                     SetDeviceDelay(dev.device, DelayVal);
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvingLow);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.ShelvLow_or_Delay);
                 }
             }
             app.nucore.SetUnsaved();
@@ -2746,15 +2746,15 @@ namespace veltaVik.UCCollection
 
             if (DelayVal >= 0)
             {
-                SetDelayVal(dev, 0, 0, UMType.ms);
-                SetDelayVal(dev, 1, DelayVal, UMType.ms);
-                SetDelayVal(dev, 2, DelayVal, UMType.ms);
+                SetDelayVal(dev, 0, 0, UMType.msec);
+                SetDelayVal(dev, 1, DelayVal, UMType.msec);
+                SetDelayVal(dev, 2, DelayVal, UMType.msec);
             }
             else
             {
-                SetDelayVal(dev, 0, -DelayVal, UMType.ms);
-                SetDelayVal(dev, 1, 0, UMType.ms);
-                SetDelayVal(dev, 2, 0, UMType.ms);
+                SetDelayVal(dev, 0, -DelayVal, UMType.msec);
+                SetDelayVal(dev, 1, 0, UMType.msec);
+                SetDelayVal(dev, 2, 0, UMType.msec);
             }
         }
 
@@ -2768,7 +2768,7 @@ namespace veltaVik.UCCollection
                 if (dev.device.IsSOLNEREXBass)
                 {
                     SetDevicePhase(dev.device, NewVal);
-                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ);
+                    UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.DesktopEQ_or_Phase);
                 }
             }
             ((App)Application.Current).nucore.SetUnsaved();
@@ -2802,7 +2802,7 @@ namespace veltaVik.UCCollection
             foreach (DeviceElemInfo dev in DeviceList)
             {
                 SetDeviceInputSwitchVal(dev.device, NewVal);
-                UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.InputSwitch);
+                UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.INSwitch);
             }
             ((App)Application.Current).nucore.SetUnsaved();
         }
@@ -2956,7 +2956,7 @@ namespace veltaVik.UCCollection
                 else
                     dev.extHWctr.curr_asterisk_pos[5] = 3;
 
-                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.ShowToast, 0, 0, null);
+                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
             }
         }
 
@@ -3206,7 +3206,7 @@ namespace veltaVik.UCCollection
             {
                 app.nucore.DSPSendCommand(dev.SN, false, (int)DevOpcode.OUTMOD_SET_XOVER, lv, xo_ch, ch_out, new object[] { (int)iBand, param_xover.bands[iBand] }, null);
 
-                UpdateAndSendHWPreset(dev, SOLNEREXAsteriskCtrlID.ShelvingHigh);
+                UpdateAndSendHWPreset(dev, SOLNEREXAsteriskCtrlID.ShelvHigh_or_XoverFreq);
             }
         }
 
@@ -3223,7 +3223,7 @@ namespace veltaVik.UCCollection
 
             int focusedSampleRate = dev.GetSampleRate(FSSRGet.RealVal);            
 
-            NewVal = Utility.ConvertDelay(um, NewVal, UMType.Sample, focusedSampleRate);
+            NewVal = Utility.ConvertDelay(um, NewVal, UMType.samples, focusedSampleRate);
 
             double min = 0.0;
             double max = 100.0;
@@ -3233,12 +3233,12 @@ namespace veltaVik.UCCollection
             else if (tab == ApplicationTab.OutDelay_USBDSP)
                 max = 1;
 
-            min = Utility.ConvertDelay(UMType.ms, min, UMType.Sample, focusedSampleRate);
-            max = Utility.ConvertDelay(UMType.ms, max, UMType.Sample, focusedSampleRate);            
+            min = Utility.ConvertDelay(UMType.msec, min, UMType.samples, focusedSampleRate);
+            max = Utility.ConvertDelay(UMType.msec, max, UMType.samples, focusedSampleRate);            
 
             // The device's own maximum in samples can lower the cap further.
-            if (max > dev.GetMaxDelay(UMType.Sample, tab))
-                max = dev.GetMaxDelay(UMType.Sample, tab);
+            if (max > dev.GetMaxDelay(UMType.samples, tab))
+                max = dev.GetMaxDelay(UMType.samples, tab);
 
             DelayChannelParams param = dev.GetCurrentParams(mem, ch, tab) as DelayChannelParams;
 
@@ -3356,7 +3356,7 @@ namespace veltaVik.UCCollection
                         dev.device.extHWctr.volume_onCB = dev.device.extHWctr.volume_device + dev.device.extHWctr.volume_group;
                     }
 
-                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.ShowToast, 0, 0, null);
+                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
                 }
             }
 
@@ -3402,7 +3402,7 @@ namespace veltaVik.UCCollection
 
             foreach (DeviceElemInfo dev in DeviceList)
             {
-                UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.LINEARIZE_EQ);
+                UpdateAndSendHWPreset(dev.device, SOLNEREXAsteriskCtrlID.Lineariser);
             }
             ((App)Application.Current).nucore.SetUnsaved();
         }

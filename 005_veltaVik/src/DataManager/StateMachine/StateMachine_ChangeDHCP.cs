@@ -189,7 +189,7 @@ namespace veltaVik.DataManager.StateMachine
                         strDev += "\n" + dev_list[i].devinfo.Name + " (" + dev_list[i].devinfo.comm_info.AddressString + ")";
                     }
                 }
-                nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Info, MessageBoxButton.OK, strDev);
+                nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Information, MessageBoxButton.OK, strDev);
             }
 
             return ErrorLog.NoError;

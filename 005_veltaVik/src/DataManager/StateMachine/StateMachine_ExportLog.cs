@@ -61,7 +61,7 @@ namespace veltaVik.DataManager.StateMachine
 
          if (device.IsReal && device.FWRevision < CommonDef.GetFWRevChange(RevChange.EXPORTDSPLOG))
          {
-            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.STOP, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERR_GENERIC_MISSINGFWFEATURE), null);
+            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERR_GENERIC_MISSINGFWFEATURE), null);
             return ErrorLog.ERRORCOMM;
          }
 
@@ -213,7 +213,7 @@ namespace veltaVik.DataManager.StateMachine
                catch (Exception e)
                {
                   nucore.logman.OutDebugString(e.Message);
-                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.ERROR, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERR_GENERIC_CL), null);
+                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERR_GENERIC_CL), null);
                }
             }
 

@@ -157,7 +157,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.factory, ErrorLog.NoError);
 
                         // Factory device as virgin
-                        device.StateMachine_FactoryDef_Init(false, 1, ref_hWnd, ReconnectDevEnum.none, opcode, (int)FactoryAndRecoveryEnum.WaitRestart, device);
+                        device.StateMachine_FactoryDef_Init(false, 1, ref_hWnd, ReconnectDevEnum.no, opcode, (int)FactoryAndRecoveryEnum.WaitRestart, device);
                     }
                     break;
 
@@ -249,7 +249,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case FactoryAndRecoveryEnum.Sync:
                     device.StateMachine_SyncPCDev_Init(
-                        SyncDevPCMode.SyncSettings,
+                        SyncDevPCMode.mode_All,
                         nucore.CurrLiveMem,
                         nucore.CurrLiveMem,
                         -1,

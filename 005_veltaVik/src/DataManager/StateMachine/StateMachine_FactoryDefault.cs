@@ -32,7 +32,7 @@ namespace veltaVik.DataManager.StateMachine
       {
          this.bFromUI = false;
          this.bRestartKeepAlive = false;
-         this.reconnect = ReconnectDevEnum.CONNECT;
+         this.reconnect = ReconnectDevEnum.connect;
          this.SN = 0;
          this.timer_restart = null;
       }
@@ -123,10 +123,10 @@ namespace veltaVik.DataManager.StateMachine
                      strTmp = nucore.lang.GetMsg(MsgID.FACTORYDEFAULT_RESTARTREMAP);
 
                   MessageBoxResult mbr = MessageBoxResult.No;
-                  if (reconnect == ReconnectDevEnum.CONNECT)
+                  if (reconnect == ReconnectDevEnum.connect)
                      mbr = MessageBoxResult.OK;
                   else 
-                  if (reconnect == ReconnectDevEnum.ASK)
+                  if (reconnect == ReconnectDevEnum.ask_first)
                      mbr = nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Question, MessageBoxButton.OKCancel, strTmp, null);
                   else
                      mbr = MessageBoxResult.Cancel;
@@ -178,7 +178,7 @@ namespace veltaVik.DataManager.StateMachine
                nucore.MainWin.UpdateUI_PerceptStandAlone_onSystemHighOpEnd();
 
                if (err != ErrorLog.NOERR)
-                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.ERROR, MessageBoxButton.OK, (Utility.GetGenericErrorString(device.SN, CommonCmd.MSG_FACTORYRESET, (int)err)), null);
+                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, (Utility.GetGenericErrorString(device.SN, CommonCmd.MSG_FACTORYRESET, (int)err)), null);
             }
          }
 

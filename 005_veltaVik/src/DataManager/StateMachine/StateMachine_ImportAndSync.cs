@@ -74,7 +74,7 @@ namespace veltaVik.DataManager.StateMachine {
                     break;
 
                 case ImportAndSync.Sync:
-                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.DEVICE_PARAMS, nucore.CurrLiveMem, nucore.CurrLiveMem, -1, -1, null, false, opcode, (int)ImportAndSync.Finalize);
+                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_All, nucore.CurrLiveMem, nucore.CurrLiveMem, -1, -1, null, false, opcode, (int)ImportAndSync.Finalize);
                     break;
 
                 case ImportAndSync.Finalize:

@@ -68,7 +68,7 @@ namespace veltaVik.DataManager.StateMachine
         public StateMachine_ManProductTest(NUCoreApp obj, DeviceParams dev, uint _opcode)
             : base( obj, dev, _opcode)
         {
-            test_type = ManTestType.NONE;
+            test_type = ManTestType.Nope;
             timer_wait = new DispatcherTimer();
             timer_wait.Tick += Timer_Tick;
             timer_wait.IsEnabled = false;
@@ -121,22 +121,22 @@ namespace veltaVik.DataManager.StateMachine
                         state = (int)ManProductTest.LED_Init;
                         Process();
                     }
-                    else if (test_type == ManTestType.FINALIZE)
+                    else if (test_type == ManTestType.Finalize)
                     {
                         state = (int)ManProductTest.Finalize_Init;
                         Process();
                     }
-                    else if (test_type == ManTestType.STANDBYRESUME)
+                    else if (test_type == ManTestType.Standby)
                     {
                         state = (int)ManProductTest.Standby_Init;
                         Process();
                     }
-                    else if (test_type == ManTestType.AIRLEAKAGE)
+                    else if (test_type == ManTestType.AirLeakage)
                     {
                         state = (int)ManProductTest.AirLeakage_Init;
                         Process();
                     }
-                    else if (test_type == ManTestType.UPDATE)
+                    else if (test_type == ManTestType.Update)
                     {
                         state = (int)ManProductTest.Update_Init;
                         Process();
@@ -158,7 +158,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     else
                     {
-                        nucore.ShowMessageBox(ref_hWnd,MessageBoxType.STOPERROR, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
+                        nucore.ShowMessageBox(ref_hWnd,MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
                         End(ErrorLog.COMMAND_NOT_SUPPORTED);
                     }
                     break;
@@ -202,7 +202,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     else
                     {
-                        nucore.ShowMessageBox(ref_hWnd, MessageBoxType.STOPERROR, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
+                        nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
                         End(ErrorLog.COMMAND_NOT_SUPPORTED);
                     }
                     break;
@@ -295,17 +295,17 @@ namespace veltaVik.DataManager.StateMachine
                     updfw_flag.bRemoveDevice = false;
                     updfw_flag.bShowWarning = false;
                     updfw_flag.man_info = null;
-                    updfw_flag.CheckHWFix = UpdateFW_CheckHWFixEnum.ALWAYS;
+                    updfw_flag.CheckHWFix = UpdateFW_CheckHWFixEnum.SetFix;
                     updfw_flag.bExit_ifChangeFWType = !nucore.admin.IsManAdminON;
                     updfw_flag.hWaitBar = waitbar;
                     if (file_info.model== SOLNEREXModel.Unknown)
                     {
-                        updfw_flag.bOnlyUpgrade=UpdateFW_UpgradeRuleEnum.NONE;
+                        updfw_flag.bOnlyUpgrade=UpdateFW_UpgradeRuleEnum.Nope;
                         updfw_flag.model_ref = device.HEDDdevModel;
                     }
                     else
                     {
-                        updfw_flag.bOnlyUpgrade = UpdateFW_UpgradeRuleEnum.IFSAME_MODEL;
+                        updfw_flag.bOnlyUpgrade = UpdateFW_UpgradeRuleEnum.ifVerDifferent;
                         updfw_flag.model_ref = file_info.model;
                     }
                     ErrorLog ret_udpfw = device.StateMachine_UpdateFirmware_Init(updfw_flag, file_info.path_fw, null,opcode,
@@ -399,7 +399,7 @@ namespace veltaVik.DataManager.StateMachine
                     next_step = (int)ManProductTest.Update_SendAllParams;
 
                     device.SetUnfinalized(false);
-                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.TOTARGET,
+                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_All,
                               nucore.CurrLiveMem, nucore.CurrLiveMem,-1,-1, null, false, opcode, next_step);
                     
                     break;
@@ -458,7 +458,7 @@ namespace veltaVik.DataManager.StateMachine
 
             nucore.MainWin.ManProdTestUI_SendEndTest(device, test_type, err, conf_to_save);
 
-            if (test_type == ManTestType.UPDATE)
+            if (test_type == ManTestType.Update)
             {
                 nucore.UpdateFirmware_EndOperations(device, err);
             }
@@ -468,7 +468,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public void TryReconnect(ManTestType type)
         {
-            if (type == ManTestType.AIRLEAKAGE)
+            if (type == ManTestType.AirLeakage)
             {
                 timer_wait.Stop();
                 if (state == (int)ManProductTest.AirLeakage_WaitTarget)

@@ -90,21 +90,21 @@ namespace veltaVik.DataManager.StateMachine
                         //AUXAD
                         //Volt Monitoring
                         if (ampli_idx_matrix[i].auxad_volt != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.VOLT_MONIT) && ampli_idx_matrix[i].auxad_volt < device.devinfo.boardInfo.pin_aux_ad.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.Volt) && ampli_idx_matrix[i].auxad_volt < device.devinfo.boardInfo.pin_aux_ad.Length)
                         {
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_volt].IDtype = (int)AUXADType.AUXAD_VOLT;
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_volt].ch = idx;
                         }
                         //Current Monitoring
                         if (ampli_idx_matrix[i].auxad_curr != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.CURR_MONIT) && ampli_idx_matrix[i].auxad_curr < device.devinfo.boardInfo.pin_aux_ad.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.Curr) && ampli_idx_matrix[i].auxad_curr < device.devinfo.boardInfo.pin_aux_ad.Length)
                         {
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_curr].IDtype = (int)AUXADType.AUXAD_CURR;
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_curr].ch = idx;
                         }
                         //Temperature Monitoring
                         if (ampli_idx_matrix[i].auxad_temp != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.TEMP_MONIT) && ampli_idx_matrix[i].auxad_temp < device.devinfo.boardInfo.pin_aux_ad.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.Temp) && ampli_idx_matrix[i].auxad_temp < device.devinfo.boardInfo.pin_aux_ad.Length)
                         {
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_temp].IDtype = (int)AUXADType.AUXAD_TEMP;
                             device.devinfo.boardInfo.pin_aux_ad[ampli_idx_matrix[i].auxad_temp].ch = idx;
@@ -113,7 +113,7 @@ namespace veltaVik.DataManager.StateMachine
                         //AUXIN
                         //Clipping Monitoring
                         if (ampli_idx_matrix[i].auxin_clip != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.CLIP_MONIT) && ampli_idx_matrix[i].auxin_clip < device.devinfo.boardInfo.pin_aux_in.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.Clip) && ampli_idx_matrix[i].auxin_clip < device.devinfo.boardInfo.pin_aux_in.Length)
                         {
                             if (ampli_idx_matrix[i].auxin_ALclip == true)
                                 device.devinfo.boardInfo.pin_aux_in[ampli_idx_matrix[i].auxin_clip].IDtype = (int)AUXINType.AUXIN_CLIP_ACTIVELOW;
@@ -123,7 +123,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         //Protection Monitoring
                         if (ampli_idx_matrix[i].auxin_prot != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.PROT_MONIT) && ampli_idx_matrix[i].auxin_prot < device.devinfo.boardInfo.pin_aux_in.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.Prot) && ampli_idx_matrix[i].auxin_prot < device.devinfo.boardInfo.pin_aux_in.Length)
                         {
                             if (ampli_idx_matrix[i].auxin_ALprot == true)
                                 device.devinfo.boardInfo.pin_aux_in[ampli_idx_matrix[i].auxin_prot].IDtype = (int)AUXINType.AUXIN_PROT_ACTIVELOW;
@@ -133,7 +133,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         //OvercurrProtection Monitoring
                         if (ampli_idx_matrix[i].auxin_ocurr != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.OCURR_MONIT) && ampli_idx_matrix[i].auxin_ocurr < device.devinfo.boardInfo.pin_aux_in.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.OverCurrent) && ampli_idx_matrix[i].auxin_ocurr < device.devinfo.boardInfo.pin_aux_in.Length)
                         {
                             if (ampli_idx_matrix[i].auxin_ALocurr == true)
                                 device.devinfo.boardInfo.pin_aux_in[ampli_idx_matrix[i].auxin_ocurr].IDtype = (int)AUXINType.AUXIN_OCURR_ACTIVELOW;
@@ -143,7 +143,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         //OvertempProtection Monitoring
                         if (ampli_idx_matrix[i].auxin_otemp != -1 &&
-                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.OTEMP_MONIT) && ampli_idx_matrix[i].auxin_otemp < device.devinfo.boardInfo.pin_aux_in.Length)
+                            nucore.IsFirstChLinked(device, ampli_idx_matrix, i, AmplParams.OverTemp) && ampli_idx_matrix[i].auxin_otemp < device.devinfo.boardInfo.pin_aux_in.Length)
                         {
                             if (ampli_idx_matrix[i].auxin_ALotemp == true)
                                 device.devinfo.boardInfo.pin_aux_in[ampli_idx_matrix[i].auxin_otemp].IDtype = (int)AUXINType.AUXIN_OTEMP_ACTIVELOW;
@@ -277,7 +277,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
                 
                 case SetAmpliConfig.SendBoardInfo:
-                    device.StateMachine_SetBoardInfo_Init(SetBoardInfoEnum.FROM_BIF, true, false, false, null, null, 
+                    device.StateMachine_SetBoardInfo_Init(SetBoardInfoEnum.All, true, false, false, null, null, 
                         opcode, (int)SetAmpliConfig.EndSuccess, null);
                     break;
 
@@ -309,9 +309,9 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         nucore.DSPSendCommand(0, true, 65316, 0, 1, 0, 0, device);
                         if(bOnlyParam)
-                            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.INFORMATION, System.Windows.MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MsgID_Modify_SettingOK));
+                            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Information, System.Windows.MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MsgID_Modify_SettingOK));
                         else
-                            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.INFORMATION, System.Windows.MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MsgID_Modify_AmpliOK));
+                            nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Information, System.Windows.MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MsgID_Modify_AmpliOK));
                         
                     }
                 }

@@ -45,12 +45,12 @@ namespace veltaVik.DataManager.StateMachine
                 Array.Copy(new_licarray, device.devinfo.lic_array, new_licarray.Length);
             }
 
-            if (init_data.op == SetBoardInfoEnum.kEndHost)
+            if (init_data.op == SetBoardInfoEnum.OnlyDaughter)
                 state = (int)SetBoardInfoState.ReqDaughter;
 
-            if (init_data.op == SetBoardInfoEnum.kSetBoardID)
+            if (init_data.op == SetBoardInfoEnum.Daughter_n_CoreBrdInfo)
                 state = (int)SetBoardInfoState.ReqAdvPage0;
-            if (init_data.op == SetBoardInfoEnum.kSetBridgePage)
+            if (init_data.op == SetBoardInfoEnum.None)
                 state = (int)SetBoardInfoState.EndSuccess;
             Process();
             return ErrorLog.kError_NoError;
@@ -129,7 +129,7 @@ namespace veltaVik.DataManager.StateMachine
                         GoToNextStep();
                     break;
                 case SetBoardInfoState.ReqAdvPage1:
-                    if (init_data.op == SetBoardInfoEnum.kSetBoardID)
+                    if (init_data.op == SetBoardInfoEnum.Daughter_n_CoreBrdInfo)
                     {
                         state = (int)SetBoardInfoState.ReqDaughter;
                         Process();
@@ -186,7 +186,7 @@ namespace veltaVik.DataManager.StateMachine
                         GoToNextStep();
                     break;
                 case SetBoardInfoState.ReqDaughter:
-                    if (init_data.op != SetBoardInfoEnum.kSetBoardInfoOnly
+                    if (init_data.op != SetBoardInfoEnum.OnlyMother
                         && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.DAUGHTERSN)
                         && device.HasDaughterBoard)
                     {
@@ -214,8 +214,8 @@ namespace veltaVik.DataManager.StateMachine
                         GoToNextStep();
                     break;
                 case SetBoardInfoState.SetDeviceIO:
-                    if (init_data.op == SetBoardInfoEnum.kEndHost ||
-                        init_data.op == SetBoardInfoEnum.kSetBoardID)
+                    if (init_data.op == SetBoardInfoEnum.OnlyDaughter ||
+                        init_data.op == SetBoardInfoEnum.Daughter_n_CoreBrdInfo)
                     {
                         state = (int)SetBoardInfoState.ReqDaughterInfo;
                         Process();
@@ -421,7 +421,7 @@ namespace veltaVik.DataManager.StateMachine
                     GoToNextStep();
                     break;
                 case SetBoardInfoState.ReqDaughterInfo:
-                    if (init_data.op != SetBoardInfoEnum.kSetBoardInfoOnly
+                    if (init_data.op != SetBoardInfoEnum.OnlyMother
                         && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.DAUGHTERSN)
                         && device.HasDaughterBoard)
                     {
@@ -442,8 +442,8 @@ namespace veltaVik.DataManager.StateMachine
                     GoToNextStep();
                     break;
                 case SetBoardInfoState.ReqLicenceArray:
-                    if (init_data.op == SetBoardInfoEnum.kEndHost ||
-                        init_data.op == SetBoardInfoEnum.kSetBoardID)
+                    if (init_data.op == SetBoardInfoEnum.OnlyDaughter ||
+                        init_data.op == SetBoardInfoEnum.Daughter_n_CoreBrdInfo)
                     {
                         state = (int)SetBoardInfoState.EndSuccess;
                         Process();
@@ -483,7 +483,7 @@ namespace veltaVik.DataManager.StateMachine
             if (init_data.bUpdateAtEnd)
                 nucore.MainWin.UpdateGUI_onBoardSettingsChanged();
             if (init_data.bShowDone && err == ErrorLog.kError_NoError)
-                nucore.ShowMessageBox(ref_hWnd, MessageBoxType.kMessageBoxType_Info, MessageBoxButton.OK, "Done");
+                nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Information, MessageBoxButton.OK, "Done");
             return ErrorLog.kError_NoError;
         }
     }

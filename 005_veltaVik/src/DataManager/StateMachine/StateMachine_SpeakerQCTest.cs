@@ -123,15 +123,15 @@ namespace veltaVik.DataManager.StateMachine {
                     gp.type = GenerateType.PINK;
                     gp.gain = -20;
                     if(ref_ch < 0) {
-                        gp.typech[0] = GenerateChannelType.SPECIFIC;
-                        gp.typech[1] = GenerateChannelType.SPECIFIC;
-                        gp.typech[2] = GenerateChannelType.SPECIFIC;
-                        gp.typech[3] = GenerateChannelType.SPECIFIC;
+                        gp.typech[0] = GenerateChannelType.Codec;
+                        gp.typech[1] = GenerateChannelType.Codec;
+                        gp.typech[2] = GenerateChannelType.Codec;
+                        gp.typech[3] = GenerateChannelType.Codec;
                     } else {
-                        gp.typech[0] = GenerateChannelType.EACH;
-                        gp.typech[1] = GenerateChannelType.EACH;
-                        gp.typech[2] = GenerateChannelType.EACH;
-                        gp.typech[3] = GenerateChannelType.EACH;
+                        gp.typech[0] = GenerateChannelType.TestSign;
+                        gp.typech[1] = GenerateChannelType.TestSign;
+                        gp.typech[2] = GenerateChannelType.TestSign;
+                        gp.typech[3] = GenerateChannelType.TestSign;
                     }
                     byte[] payload4;
                     int payloadOffset4, payloadCount4;
@@ -191,7 +191,7 @@ namespace veltaVik.DataManager.StateMachine {
 
         public override ErrorLog End(ErrorLog err) {
             base.End(err);
-            if(bTestLED) device.StateMachine_ManProductTest_Init(ManTestType.LED_RGB, null, null, ref_hWnd, opcode, 8);
+            if(bTestLED) device.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, ref_hWnd, opcode, 8);
             return ErrorLog.SUCCESS;
         }
     }

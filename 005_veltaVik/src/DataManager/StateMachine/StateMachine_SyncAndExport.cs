@@ -30,7 +30,7 @@ namespace veltaVik.DataManager.StateMachine {
                         isNeededSync = false;
                     }
                     if(isNeededSync) {
-                        device.StateMachine_SyncDevPC_Init(SyncDevPCMode.DEVICE_PARAMS, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, opcode, (int)SyncAndExport.Export);
+                        device.StateMachine_SyncDevPC_Init(SyncDevPCMode.mode_All, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, opcode, (int)SyncAndExport.Export);
                     } else {
                         GoToNextStep();
                     }

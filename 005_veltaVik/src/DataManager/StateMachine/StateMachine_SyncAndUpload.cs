@@ -69,7 +69,7 @@ namespace veltaVik.DataManager.StateMachine {
                     break;
 
                 case SyncAndUpload.Sync:
-                    device.StateMachine_SyncDevPC_Init(SyncDevPCMode.DEVICE_PARAMS, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, opcode, (int)SyncAndUpload.Upload);
+                    device.StateMachine_SyncDevPC_Init(SyncDevPCMode.mode_All, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, opcode, (int)SyncAndUpload.Upload);
                     break;
 
                 case SyncAndUpload.Upload:

@@ -844,12 +844,12 @@ namespace veltaVik.DataManager.StateMachine
 
             device.waitbar.StopWaitBar();
 
-            if (retstate.opcode == Opcode.OP_NULL)
+            if (retstate.opcode == (uint)Opcode.OP_NULL)
             {
                 device.DisableKeepAlive(true, opcode);
             }
 
-            if (mode == SyncDevPCMode.SyncDevPCMode_HWPreset)
+            if (mode == SyncDevPCMode.mode_HWPreset)
             {
                 state = (int)SyncDevPCState.HWPreset_FirstEntry;
             }
@@ -904,12 +904,12 @@ namespace veltaVik.DataManager.StateMachine
             device.ItsSyncing = false;
 
             // Hide "wait"
-            if (retstate.opcode == Opcode.OP_NULL)
+            if (retstate.opcode == (uint)Opcode.OP_NULL)
             {
                 device.waitbar.StopWaitBar();
             }
 
-            if (retstate.opcode == Opcode.OP_NULL)
+            if (retstate.opcode == (uint)Opcode.OP_NULL)
             {
                 device.DisableKeepAlive(false, opcode);
             }
@@ -930,7 +930,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (err == ErrorLog.PASS)
             {
-                if (init_data.mode != SyncDevPCMode.SyncDevPCMode_WaitFirstSync)
+                if (init_data.mode != SyncDevPCMode.mode_OnlyConfig)
                 {
                     device.devinfo.IsSync = true;
                     device.devinfo.bWaitFirstSync = false;

@@ -277,7 +277,7 @@ namespace veltaVik.DataManager.StateMachine
             else
                 init_data.group_list = group_list;
 
-            init_data.bOnlyPrData = (mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG);
+            init_data.bOnlyPrData = (mode == SyncDevPCMode.mode_OnlyData);
 
             device.waitbar.StartWaitBar();
 
@@ -291,7 +291,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (retstate.opcode > 0)
                 state = (int)SyncPCDevState.InitAll;
-            if (mode == SyncDevPCMode.SYNCDEV_PC_OUTMODULE)
+            if (mode == SyncDevPCMode.mode_SpeakerBlock)
             {
                 state = (int)SyncPCDevState.OutModuleConfig;
                 idx_ch = init_data.startCh;
@@ -351,7 +351,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
-                            if (init_data.bRestartStreaming && init_data.mode != SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                            if (init_data.bRestartStreaming && init_data.mode != SyncDevPCMode.mode_OnlyData)
                             {   //Restart must be done at the very beginning
                                 device.DevMsg_StopStreaming(opcode);
                             }
@@ -403,7 +403,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.SetLiveMemData:
                     {
-                        if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (init_data.mode == SyncDevPCMode.mode_OnlyData)
                         {   //no preset data, live_dsp only
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -427,7 +427,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.SetLiveMemDataInfo:
                     {
-                        if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (init_data.mode == SyncDevPCMode.mode_OnlyData)
                         {   //no preset data, live_dsp only
                             LiveInfo li = new LiveInfo();
                             li.Copy(device.devinfo.live_info[nucore.CurrLiveMem]);
@@ -481,7 +481,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
-                            if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                            if (init_data.mode == SyncDevPCMode.mode_OnlyData)
                             { //live_dsp no need to set again
                                 GoToNextStep();
                             }
@@ -801,7 +801,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.InModuleConnection:
                     {
-                        if (init_data.mode != SyncDevPCMode.SYNCDEV_PC_CONNECTION)
+                        if (init_data.mode != SyncDevPCMode.mode_OnlyConfig)
                         {
                             state += 2;
                             Process();
@@ -1046,8 +1046,8 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
-                            if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG ||
-                                init_data.mode == SyncDevPCMode.SYNCDEV_PC_STDCONFIG)
+                            if (init_data.mode == SyncDevPCMode.mode_OnlyData ||
+                                init_data.mode == SyncDevPCMode.mode_OnlyConfig)
                             {
                                 state = (int)SyncPCDevState.EndSyncConfig;
                                 Process();
@@ -1124,7 +1124,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.BoardIDName:
                     {
-                        if (!init_data.bOnlyPrData && init_data.mode != SyncDevPCMode.SYNCDEV_PC_KEEP_NAME)
+                        if (!init_data.bOnlyPrData && init_data.mode != SyncDevPCMode.mode_All_butName)
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -1211,7 +1211,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB_phase3) && device.IsFWHEDD)
                         {
-                            device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.NO_OPSEQUENCE_ONLY_FIRST, opcode, (int)SyncPCDevState.ConfigID, device);
+                            device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.nope, opcode, (int)SyncPCDevState.ConfigID, device);
                         }
                         else
                             GoToNextStep();
@@ -1386,7 +1386,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EndSyncConfig:
                     {
-                        if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_CONNECTION)
+                        if (init_data.mode == SyncDevPCMode.mode_OnlyConfig)
                         {
                             state = (int)SyncPCDevState.RestartStreaming;
                             Process();
@@ -1414,7 +1414,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FirstEntryLoopLv_Data:
                     {
-                        if (init_data.mode == SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (init_data.mode == SyncDevPCMode.mode_OnlyData)
                         {   //no preset data, live_dsp only
                             state = (int)SyncPCDevState.SetCurrLiveMem;
                             Process();
@@ -1473,7 +1473,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.SetCurrLiveMem:
                     {
                         idx_i = 0;
-                        if (init_data.mode != SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (init_data.mode != SyncDevPCMode.mode_OnlyData)
                         {   //live_dsp no need to set currlivemem again
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -1670,7 +1670,7 @@ namespace veltaVik.DataManager.StateMachine
                                                               linkblocks, hiddenblocks, hiddenblocks_inInstance, shownblocks_inOverview,
                                                               out msg, out length, out payload, out status);
 
-                        if (dsp_addr != 0 && init_data.mode != SyncDevPCMode.SYNCDEV_PC_OUTMODULE)
+                        if (dsp_addr != 0 && init_data.mode != SyncDevPCMode.mode_SpeakerBlock)
                             ch_ref = -1;
                         nucore.EnqueueMsg(device, opcode, status,
                                           msg, length, payload,
@@ -2594,7 +2594,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.EndLoopLv_Data:
                     {
                         idx_lv++;
-                        if (idx_lv < init_data.stopLive && init_data.mode != SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (idx_lv < init_data.stopLive && init_data.mode != SyncDevPCMode.mode_OnlyData)
                         {
                             state = (int)SyncPCDevState.FirstEntryLoopLv_Data;
                             Process();
@@ -2609,7 +2609,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.RestoreCurrLiveMem:
                     {
-                        if (init_data.mode != SyncDevPCMode.SYNCDEV_PC_MODULE_CONFIG)
+                        if (init_data.mode != SyncDevPCMode.mode_OnlyData)
                         {   //live_dsp no need to set currlivemem again
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -3695,7 +3695,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.waitbar.StopWaitBar();
 
             device.devinfo.rcxn_flag.bLastReconnectionFailed = (err != ErrorLog.NO_ERROR);
-            if (init_data.mode != SyncDevPCMode.SYNCDEV_PC_CONNECTION)
+            if (init_data.mode != SyncDevPCMode.mode_OnlyConfig)
             {   //for speedup, no needed connection data is updated
                 device.devinfo.IsSync = true;
                 device.devinfo.bWaitFirstSync = false;

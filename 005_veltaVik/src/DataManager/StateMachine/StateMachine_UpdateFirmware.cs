@@ -380,13 +380,13 @@ namespace veltaVik.DataManager.StateMachine
 
 
 
-            if (init_data.flag.bOnlyUpgrade != UpdateFW_UpgradeRuleEnum.DEACTIVATE && !isCustomized)
+            if (init_data.flag.bOnlyUpgrade != UpdateFW_UpgradeRuleEnum.Nope && !isCustomized)
             {
-                if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.OLD_FROM_NEW && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev >= vers.Revision)
+                if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.OnlyUpgrade && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev >= vers.Revision)
                 {
                     ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
                 }
-                if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.SAME_FROM_SAME && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev == vers.Revision)
+                if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.ifVerDifferent && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev == vers.Revision)
                 {
                     ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
                 }
@@ -410,7 +410,7 @@ namespace veltaVik.DataManager.StateMachine
                 }
                 else
                 {
-                    if (nucore.ShowMessageBox(ref_hWnd, MessageBoxType.WARNING, MessageBoxButton.OKCancel, nucore.lang.GetMsg(MsgID.UPDATE_fw_warn1), null, DontShowEnum.NO_DONTSHOW, null) != MessageBoxResult.OK)
+                    if (nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Warning, MessageBoxButton.OKCancel, nucore.lang.GetMsg(MsgID.UPDATE_fw_warn1), null, DontShowEnum.NONE, null) != MessageBoxResult.OK)
                     {
                         ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
                     }
@@ -476,7 +476,7 @@ namespace veltaVik.DataManager.StateMachine
                 }
             }
 
-            if (flag.CheckHWFix == UpdateFW_CheckHWFixEnum.ON_SERVER)
+            if (flag.CheckHWFix == UpdateFW_CheckHWFixEnum.Check_n_setfix)
             {
                 if (nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd, true))
                 {
@@ -495,10 +495,10 @@ namespace veltaVik.DataManager.StateMachine
                 }
                 else
                 {
-                    nucore.ShowMessageBox(ref_hWnd, MessageBoxType.WARNING, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.SERVER_NO_CONNECTION));
+                    nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.SERVER_NO_CONNECTION));
                 }
             }
-            else if (flag.CheckHWFix == UpdateFW_CheckHWFixEnum.KEEP_DEVICE)
+            else if (flag.CheckHWFix == UpdateFW_CheckHWFixEnum.Nope)
             {
                 new_boardinfo.HWFix_Revision = device.devinfo.boardInfo.HWFix_Revision;
             }
@@ -674,7 +674,7 @@ namespace veltaVik.DataManager.StateMachine
                 case UpdateFirmwareState.SetDeviceBoardInfo:  //100%
                     if (init_data.bChangeBoardInfo || custom_data.bIsCustomFW)
                     {
-                        device.StateMachine_SetBoardInfo_Init(SetBoardInfoEnum.INVALIDATE, init_data.bChangeBoardInfo, false, false, null, null, opcode, (int)UpdateFirmwareState.SetLicence);
+                        device.StateMachine_SetBoardInfo_Init(SetBoardInfoEnum.All, init_data.bChangeBoardInfo, false, false, null, null, opcode, (int)UpdateFirmwareState.SetLicence);
                     }
                     else { GoToNextStep(null, 0); }
                     break;
@@ -778,7 +778,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         init_data.flag.hWaitBar.CurrPhase++;
                         if (init_data.flag.bShowWaitBar) { init_data.flag.hWaitBar.StartWaitBar(); bStopWaitBar = true; }
-                        device.StateMachine_FactoryDef_Init(false, -1, ref_hWnd, ReconnectDevEnum.MANRESET, opcode, (int)UpdateFirmwareState.StartSecondaryFW);
+                        device.StateMachine_FactoryDef_Init(false, -1, ref_hWnd, ReconnectDevEnum.no, opcode, (int)UpdateFirmwareState.StartSecondaryFW);
                         if (bStopWaitBar) init_data.flag.hWaitBar.StopWaitBar();
                     }
                     else { GoToNextStep(null, 0); }
@@ -851,7 +851,7 @@ namespace veltaVik.DataManager.StateMachine
                 case UpdateFirmwareState.CustomFW_SyncDevice:
                     custom_data.dsp_lv = nucore.CurrLiveMem;
                     if (device.devinfo.fwInfo.bLiveDataPreset) { custom_data.dsp_lv = device.NumLiveMem; }
-                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.USER_SYNC, nucore.CurrLiveMem, custom_data.dsp_lv, -1, -1, null, false, opcode, (int)UpdateFirmwareState.CustomFW_SavePreset);
+                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_Preset, nucore.CurrLiveMem, custom_data.dsp_lv, -1, -1, null, false, opcode, (int)UpdateFirmwareState.CustomFW_SavePreset);
                     break;
                 case UpdateFirmwareState.CustomFW_SavePreset:
                     device.StateMachine_SavePreset_Init(custom_data.dsp_lv, device.devinfo.fwInfo.num_preset, null, null, opcode, (int)UpdateFirmwareState.CustomFW_DisableFactoryDef);
@@ -867,7 +867,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case UpdateFirmwareState.CustomFW_ResetMem:
-                    if (custom_data.bResetMem) { device.StateMachine_FactoryDef_Init(false, -1, ref_hWnd, ReconnectDevEnum.MANRESET, opcode, (int)UpdateFirmwareState.CustomFW_StartStreaming); }
+                    if (custom_data.bResetMem) { device.StateMachine_FactoryDef_Init(false, -1, ref_hWnd, ReconnectDevEnum.no, opcode, (int)UpdateFirmwareState.CustomFW_StartStreaming); }
                     else
                     {
                         FWSwitch _fwswitch_type = FWSwitch.gotoTarget;
@@ -1007,7 +1007,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case UpdateFirmwareState.AfterMemReset_SyncDev:
                     device.SetUnfinalized(false);
-                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.FULL_SYNC, nucore.CurrLiveMem, nucore.CurrLiveMem, -1, -1, null, false, opcode, (int)UpdateFirmwareState.AfterMemReset_Finalize);
+                    device.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_All, nucore.CurrLiveMem, nucore.CurrLiveMem, -1, -1, null, false, opcode, (int)UpdateFirmwareState.AfterMemReset_Finalize);
                     break;
 
                 case UpdateFirmwareState.AfterMemReset_Finalize:
@@ -1036,7 +1036,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case UpdateFirmwareState.BootloaderMismatch:
                     if (bStopWaitBar) init_data.flag.hWaitBar.StopWaitBar();
-                    nucore.ShowMessageBox(ref_hWnd, MessageBoxType.ERROR, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.UPDATE_fw_bootloader_mismatch));
+                    nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.UPDATE_fw_bootloader_mismatch));
                     End(ErrorLog.UpdateFW_WrongBootloader);
                     break;
 

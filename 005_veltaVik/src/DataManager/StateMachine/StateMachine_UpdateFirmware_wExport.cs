@@ -85,7 +85,7 @@ namespace veltaVik.DataManager.StateMachine
                         // now process
                         if (bLocalDevicePresent)
                         { 
-                            this.device.StateMachine_SyncDevPC_Init(SyncDevPCMode.HostMemory_to_Dev, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, this.opcode, 1, null);
+                            this.device.StateMachine_SyncDevPC_Init(SyncDevPCMode.mode_All, false, nucore.CurrLiveMem, nucore.CurrLiveMem, false, true, true, false, this.opcode, 1, null);
                         }
                         else if (bSync)
                         { 

@@ -157,7 +157,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         if (this.retstate.opcode == 0 && !nucore.MainWin.ProductionTestUI_IsVisible)
                         {
-                            nucore.DSPSendCommand((uint)DSPCmdLockMan.LOCK.DEVICE_IDANDNAME, true, Opcode.DSPINCONSISTENTLOCK_CMD, (uint)0, 0, (int)device.Inconsistent, null, device);
+                            nucore.DSPSendCommand((uint)DSPCmdLockMan.LOCK.DEVICE_IDANDNAME, true, (int)Opcode.DEVICE_CONNECTIONERROR, (uint)0, 0, (int)device.Inconsistent, null, device);
                         }
                     }
                     break;
