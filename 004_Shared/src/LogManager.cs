@@ -267,7 +267,7 @@ namespace Shared
             }
 
             // Filer OUT debug logs
-            if (!bLoggingDebug && opcode == (uint)CommonDefLibrary.Opcode.SW_DEBUGLOG)
+            if (!bLoggingDebug && opcode == (uint)Shared.Opcode.SW_DEBUGLOG)
             {
                 return bResult;
             }
@@ -362,7 +362,7 @@ namespace Shared
             string sColor                   = "#FF82C3FF";
 
             // LOG CONNECTION success
-            if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_SYNCDEVEVENT_END)
+            if (log.opcode == (uint)Shared.Opcode.SW_SYNCDEVEVENT_END)
             {
                 sColor                      = ThemeLogEvent.SW_EVENT;
                 local_time                  = System.DateTime.FromFileTime(log.timestamp);
@@ -390,12 +390,12 @@ namespace Shared
                 }
             }
             // manuprod final
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_LEDEND ||
-                     log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_UPDATEEND ||
-                     log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_STANDBYEND ||
+            else if (log.opcode == (uint)Shared.Opcode.SW_MANPROD_LEDEND ||
+                     log.opcode == (uint)Shared.Opcode.SW_MANPROD_UPDATEEND ||
+                     log.opcode == (uint)Shared.Opcode.SW_MANPROD_STANDBYEND ||
                      log.opcode == (uint)Opcode.SW_MANPROD_FINETUNINGEND ||
                      log.opcode == (uint)Opcode.SW_MANPROD_SPEAKERSNEND ||
-                     log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_FINALIZEEND ||
+                     log.opcode == (uint)Shared.Opcode.SW_MANPROD_FINALIZEEND ||
                      log.opcode == (uint)Opcode.SW_MANPROD_AIRLEAKAGEEND)
             {
                 sColor = ThemeLogEvent.SW_EVENT;
@@ -411,13 +411,13 @@ namespace Shared
                 {
                     Utility.CreateSNString(SN, ref strSN);
                     eventStr += strSN;
-                    if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_LEDEND)
+                    if (log.opcode == (uint)Shared.Opcode.SW_MANPROD_LEDEND)
                         eventStr += ": Test LED";
-                    else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_FINALIZEEND)
+                    else if (log.opcode == (uint)Shared.Opcode.SW_MANPROD_FINALIZEEND)
                         eventStr += ": Finalization";
-                    else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_UPDATEEND)
+                    else if (log.opcode == (uint)Shared.Opcode.SW_MANPROD_UPDATEEND)
                         eventStr += ": Update FW & Config";
-                    else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_MANPROD_STANDBYEND)
+                    else if (log.opcode == (uint)Shared.Opcode.SW_MANPROD_STANDBYEND)
                         eventStr += ": Test Standby";
                     else if (log.opcode == (uint)Opcode.SW_MANPROD_FINETUNINGEND)
                         eventStr += ": Fine Tuning";
@@ -430,7 +430,7 @@ namespace Shared
                         eventStr += " -> ERROR 0x" + log.ret.ToString("X2");
                 }
             }
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_OSARMUPDATE_OPENURL)
+            else if (log.opcode == (uint)Shared.Opcode.SW_OSARMUPDATE_OPENURL)
             {
                 sColor                      = ThemeLogEvent.SW_EVENT;
                 local_time                  = System.DateTime.FromFileTime(log.timestamp);
@@ -444,7 +444,7 @@ namespace Shared
                 eventStr = pathStr + ": " + eventStr;
             }
             // LOG power off/on device
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_STANDBYDEVICE_EVENT)
+            else if (log.opcode == (uint)Shared.Opcode.SW_STANDBYDEVICE_EVENT)
             {
                 sColor                        = ThemeLogEvent.SW_EVENT;
                 local_time                    = System.DateTime.FromFileTime(log.timestamp);
@@ -479,7 +479,7 @@ namespace Shared
                 }
             }
             // LOG external connection
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_EXTERNALCONNECTION)
+            else if (log.opcode == (uint)Shared.Opcode.SW_EXTERNALCONNECTION)
             {
                 sColor                        = ThemeLogEvent.SW_EVENT;
                 local_time                    = System.DateTime.FromFileTime(log.timestamp);
@@ -514,7 +514,7 @@ namespace Shared
                 }
             }
             // LOG disconnection success
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_DISCONNECTDEVICE_EVENT)
+            else if (log.opcode == (uint)Shared.Opcode.SW_DISCONNECTDEVICE_EVENT)
             {
                 bool disconnection            = false;
                 string strSN                  = String.Empty;
@@ -553,8 +553,8 @@ namespace Shared
                 }
             }
             // LOG device sync async errors
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_DEVICEEVENT ||
-                     log.opcode == (uint)CommonDefLibrary.Opcode.SW_DEVICEEVENT_ASYNC )
+            else if (log.opcode == (uint)Shared.Opcode.SW_DEVICEEVENT ||
+                     log.opcode == (uint)Shared.Opcode.SW_DEVICEEVENT_ASYNC )
             {
                 string strSN                  = String.Empty;
 
@@ -615,7 +615,7 @@ namespace Shared
                     sColor                    = ThemeLogEvent.FAULT;
             }
             // LOG ManuProd IP target start
-            else if (log.opcode == (uint)CommonDefLibrary.Opcode.SW_LOADDEVICE_forUI)
+            else if (log.opcode == (uint)Shared.Opcode.SW_LOADDEVICE_forUI)
             {
                 sColor                      = ThemeLogEvent.SW_EVENT;
                 string strIP                = new string(log.path);

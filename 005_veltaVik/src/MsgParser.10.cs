@@ -18,7 +18,7 @@ namespace veltaVik
             ErrorLog err = ErrorLog.ERR_NO_ERROR;
             bool has_invalid = false;
             int io = 1;
-            if (((DevOpcode)ret_data[0]) != DevOpcode.IOMOD_ACK_FIRCUSTOM)
+            if ((ret_data[0]) != DevOpcode.IOMOD_ACK_FIRCUSTOM)
             {
                 err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
             }
@@ -228,7 +228,7 @@ namespace veltaVik
             ErrorLog err = ErrorLog.ERR_NO_ERROR;
             bool has_invalid = false;
             int io = 1;
-            if (((DevOpcode)ret_data[0]) != DevOpcode.IOMOD_ACK_FIRFILTER)
+            if ((ret_data[0]) != DevOpcode.IOMOD_ACK_FIRFILTER)
             {
                 err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
             }
@@ -519,11 +519,11 @@ namespace veltaVik
             ErrorLog err = ErrorLog.ERR_NO_ERROR;
             bool has_invalid = false;
             int io = 1;
-            if (((DevOpcode)ret_data[0]) == DevOpcode.IOMOD_ACK_EQCUSTOM)
+            if ((ret_data[0]) == DevOpcode.IOMOD_ACK_EQCUSTOM)
             {
                 err = ErrorLog.ERR_CMD_EQCUSTOM_NOT_SUPPORT;
             }
-            else if (((DevOpcode)ret_data[0]) != DevOpcode.IOMOD_ACK_EQ)
+            else if ((ret_data[0]) != DevOpcode.IOMOD_ACK_EQ)
             {
                 err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
             }
