@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using CommonDefLibrary;
 
 namespace DSPComponent.DesignFIRProcessing
 {
@@ -41,6 +43,44 @@ namespace DSPComponent.DesignFIRProcessing
             }
             impl = l2;
             System.GC.KeepAlive(this);
+        }
+
+        // The design runs on a worker task; its results wait here until IsProcDone hands them over.
+        Task job;
+        int res_err, res_decf, res_len;
+        float[] res_taps;
+
+        /// <summary>
+        /// Starts the design of the FIR that the shape, length, frequencies and Kaiser alpha ask
+        /// for (FilterDesign.KaiserFIR) at _SampleRate and returns at once.
+        /// </summary>
+        public void Processing(FilterShape _shape, int len, int _max_len, double _freq, double _freq_stop, double _eigen_alpha, int _SampleRate)
+        {
+            job = Task.Run(() =>
+            {
+                res_err = FilterDesign.KaiserFIR(_shape, len, _max_len, _freq, _freq_stop, _eigen_alpha, _SampleRate, out res_taps, out res_decf);
+                res_len = res_taps.Length;
+            });
+        }
+
+        /// <summary>
+        /// False with err = FIRFilterError.WaitThreadDone while the design runs; then true with
+        /// the FIRFilterError code in err, the decimation factor in decf, the length in len and
+        /// the taps copied into taps (as many as it holds).
+        /// </summary>
+        public bool IsProcDone(ref int err, ref int decf, ref int len, float[] taps)
+        {
+            if (job != null && !job.IsCompleted)
+            {
+                err = (int)FIRFilterError.WaitThreadDone;
+                return false;
+            }
+            err = res_err;
+            decf = res_decf;
+            len = res_len;
+            if (res_taps != null)
+                Array.Copy(res_taps, taps, Math.Min(res_len, taps.Length));
+            return true;
         }
 
         public unsafe void DisposeImpl()

@@ -217,7 +217,7 @@ namespace DSPComponent.ProcessingChain
             num_outmod = 0;
             num_pinin = 0;
 
-            source_type = CommonDefLibrary.GenerateType.SPATIAL_NOISE;
+            source_type = CommonDefLibrary.GenerateType.WhiteNoise;
             source_params = null;
 
             map         = null;
