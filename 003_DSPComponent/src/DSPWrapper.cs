@@ -1130,6 +1130,113 @@ namespace DSPComponent
 			return handle.IsProcDone(ref err, ref decf, ref len, taps);
 		}
 
+		// Filter design wrappers. Each fills taps with second-order sections of six coefficients
+		// b0 b1 b2 a0 a1 a2 (a0 = 1) for the sample rate SR given, and never writes past the end
+		// of taps: a design needing more sections than taps holds keeps the first ones.
+
+		/// <summary>
+		/// Crossover band design. shape HP or LP puts one edge at _freq1 with _slope1 (dB/oct,
+		/// 6 per order, up to 48) and _prot1 (Butterworth: -3 dB at the edge; Linkwitz: the
+		/// Butterworth of half the order squared, -6 dB at the edge; Bessel: -3 dB at the edge);
+		/// BP puts the high-pass edge at _freq1 (_slope1, _prot1) and the low-pass edge at _freq2
+		/// (_slope2, _prot2); AP is the all-pass the crossover at _freq1 sums to; NO passes the
+		/// signal and Mute silences it. _phase_inv negates the first section. _nSez returns the
+		/// section count: slope / 12 rounded up per edge, so a 48 + 48 dB band takes 8.
+		/// </summary>
+		public static void DesignXOVERFilter_Wrapper(FilterShape _shape, double _freq1, XoverProt _prot1, int _slope1, double _freq2, XoverProt _prot2, int _slope2, bool _phase_inv, ref int _nSez, float[] _taps, double _SR)
+		{
+			double[] sos = new double[_taps.Length];
+			_nSez = FilterDesign.Crossover(_shape, _freq1, _prot1, _slope1, _freq2, _prot2, _slope2, _phase_inv, sos, _SR);
+			for (int i = 0; i < 6 * _nSez; i++)
+			{
+				_taps[i] = (float)sos[i];
+			}
+		}
+
+		/// <summary>
+		/// IIR crossover design (LowPass, HighPass, AllPass, band-pass, inactive): the same design
+		/// and arguments as DesignXOVERFilter_Wrapper.
+		/// </summary>
+		public static void DesignIIRFilter_Wrapper(FilterShape _shape, double _freq1, XoverProt _prot1, int _slope1, double _freq2, XoverProt _prot2, int _slope2, bool _phase_inv, ref int _nSez, float[] _taps, double _SR)
+		{
+			DesignXOVERFilter_Wrapper(_shape, _freq1, _prot1, _slope1, _freq2, _prot2, _slope2, _phase_inv, ref _nSez, _taps, _SR);
+		}
+
+		/// <summary>
+		/// One section of parametric EQ of _type at _freq into _taps[0..5]: _gain in dB (bells and
+		/// shelves), _Q (bells, resonant and band filters, notch, all-passes, VariQ shelves), _ripple
+		/// in dB (Chebyshev passes). AllPass_angle takes its phase angle in degrees in _gain.
+		/// LinkwitzTransform takes the speaker's resonance and Q in _freq2 and _Q2 and moves them
+		/// to _freq and _Q; the other types ignore _freq2 and _Q2. Custom passes the signal.
+		/// </summary>
+		public static void DesignParametric_Wrapper(EQFilterType _type, double _freq, double _gain, double _Q, double _ripple, double _freq2, double _Q2, double[] _taps, double _SR)
+		{
+			FilterDesign.Parametric(_type, _freq, _gain, _Q, _ripple, _freq2, _Q2, _taps, _SR);
+		}
+
+		/// <summary>
+		/// Virtual-bass filters, Butterworth. _taps holds one block of _taps_display.Length / 6
+		/// sections per filter: block 0 the loudspeaker filter, a low-pass at _freqlow with
+		/// _slopelow that picks the bass the speaker cannot play for the harmonic generator
+		/// (_nsez_lspk sections); block 1 the timbre filter, a band-pass from _freqlow (_slopelow)
+		/// to _freqhigh (_slopehigh) that shapes the generated harmonics (_nsez_timbr sections).
+		/// _taps_display receives the timbre filter.
+		/// </summary>
+		public static void DesignVBFilter_Wrapper(double _freqlow, int _slopelow, double _freqhigh, int _slopehigh, ref int _nsez_lspk, ref int _nsez_timbr, double[] _taps, double[] _taps_display, double _SR)
+		{
+			int maxsez = _taps_display.Length / 6;
+			double[] lspk = new double[6 * maxsez];
+			double[] timbr = new double[6 * maxsez];
+			_nsez_lspk = FilterDesign.Edge(lspk, 0, false, _freqlow, XoverProt.Butterworth, _slopelow, _SR);
+			_nsez_timbr = FilterDesign.Edge(timbr, 0, true, _freqlow, XoverProt.Butterworth, _slopelow, _SR);
+			_nsez_timbr = FilterDesign.Edge(timbr, _nsez_timbr, false, _freqhigh, XoverProt.Butterworth, _slopehigh, _SR);
+			Array.Copy(lspk, _taps, Math.Min(lspk.Length, _taps.Length));
+			if (_taps.Length >= 2 * timbr.Length)
+			{
+				Array.Copy(timbr, 0, _taps, timbr.Length, timbr.Length);
+			}
+			Array.Copy(timbr, _taps_display, timbr.Length);
+		}
+
+		/// <summary>
+		/// One section for a limiter band's side-chain filter into _taps[0..5]: HP and LP are the
+		/// resonant high- and low-pass of quality _Q at _freq, BP the band-pass (0 dB at _freq), AP
+		/// the all-pass, Mute silences and any other shape passes the signal.
+		/// </summary>
+		public static void DesignLimiterBand_Wrapper(FilterShape _shape, double _freq, double _Q, double[] _taps, double _SR)
+		{
+			EQFilterType type = EQFilterType.Custom;
+			if (_shape == FilterShape.HP) type = EQFilterType.ResonantHP;
+			else if (_shape == FilterShape.LP) type = EQFilterType.ResonantLP;
+			else if (_shape == FilterShape.BP) type = EQFilterType.BandPass_Buttw;
+			else if (_shape == FilterShape.AP) type = EQFilterType.AllPass_180;
+			FilterDesign.Parametric(type, _freq, 0.0, _Q, 0.0, 0.0, 0.0, _taps, _SR);
+			if (_shape == FilterShape.Mute)
+			{
+				_taps[0] = 0.0;
+			}
+		}
+
+		/// <summary>
+		/// Reads the 8-byte head of a device log entry (little-endian): bytes 0-1 the entry id
+		/// (log type in the high byte, event in the low byte) into _id, bytes 2-3 the entry's
+		/// value into _value, bytes 4-7 the device time as NTP seconds (since 1900-01-01 UTC)
+		/// into pTime.
+		/// </summary>
+		public static void ParseLogData_Wrapper(byte[] _data, ref int _id, ref int _value, NtpTimeMan pTime)
+		{
+			_id = BitConverter.ToUInt16(_data, 0);
+			_value = BitConverter.ToUInt16(_data, 2);
+			DateTime t = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(BitConverter.ToUInt32(_data, 4));
+			pTime.year = (ushort)t.Year;
+			pTime.month = (byte)t.Month;
+			pTime.day = (byte)t.Day;
+			pTime.hour = (byte)t.Hour;
+			pTime.min = (byte)t.Minute;
+			pTime.sec = (byte)t.Second;
+			pTime.mSec = 0;
+		}
+
 		/// <summary>
 		/// Does nothing, because the class holds no fields to release.
 		/// </summary>
