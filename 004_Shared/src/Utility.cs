@@ -345,7 +345,7 @@ namespace Shared
             list = types.ToArray();
         }
 
-        public static string GetZoneSideTypeLabel(ZoneSideType type, ExtenedSideList ext)
+        public static string GetZoneSideTypeLabel(this ZoneSideType type, ExtenedSideList ext = ExtenedSideList.simple)
         {
             return type.ToString();
         }
@@ -504,10 +504,11 @@ namespace Shared
             }
         }
 
-        static void DesignBand(EQFilterType type, float freq, float gain, float Q, float ripple, double[] taps, int idx, int SR)
+        // freq2, Q2: resonance of the speaker, for a Linkwitz transform
+        static void DesignBand(EQFilterType type, float freq, float gain, float Q, float ripple, double[] taps, int idx, int SR, float freq2 = 0.0f, float Q2 = 0.0f)
         {
             double[] tmp = new double[6];
-            DSPWrapper.DesignParametric_Wrapper(type, freq, gain, Q, ripple, 0.0f, 0.0f, tmp, SR);
+            DSPWrapper.DesignParametric_Wrapper(type, freq, gain, Q, ripple, freq2, Q2, tmp, SR);
             Array.Copy(tmp, 0, taps, 6 * idx, 6);
         }
 
@@ -561,7 +562,7 @@ namespace Shared
                         PEQFilterParams peq = (type == EQType.PEQ10) ? eq.peq10[i] : eq.peq5[i];
                         if (peq.enable)
                         {
-                            DesignBand(peq.type, peq.freq, peq.gain, peq.Q, peq.ripple, eq.taps, i, SR);
+                            DesignBand(peq.type, peq.freq, peq.gain, peq.Q, peq.ripple, eq.taps, i, SR, eq.speaker_freq, eq.speaker_q);
                             eq.bFlat = false;
                         }
                         break;
