@@ -292,7 +292,7 @@ namespace Shared
 		}
 		public bool SetLimits()
 		{
-            return delay.SetLimits(CommonDefLibrary.ApplicationTab.PERCEPT);
+            return delay.SetLimits(CommonDefLibrary.ApplicationTab.perceptout);
 		}
 
 		public void Copy(PerceptChannelMinimalParams src)

@@ -27,33 +27,33 @@ namespace Shared
 			LockType out_lock = LockType.Unlocked;
 			switch (tab)
 			{
-				case ApplicationTab.TAB_IN1: out_lock = blocks.eqin1; break;
-				case ApplicationTab.TAB_IN2: out_lock = blocks.eqin2; break;
-				case ApplicationTab.TAB_XOVER: out_lock = blocks.xover; break;
-				case ApplicationTab.TAB_OUT1: out_lock = blocks.eqout1; break;
-				case ApplicationTab.TAB_OUT2: out_lock = blocks.eqout2; break;
-				case ApplicationTab.TAB_DELAYIN: out_lock = blocks.delayin; break;
-				case ApplicationTab.TAB_GAININ: out_lock = blocks.gainin; break;
-				case ApplicationTab.TAB_DELAYOUT: out_lock = blocks.delayout; break;
-				case ApplicationTab.TAB_GAINOUT: out_lock = blocks.gainout; break;
-				case ApplicationTab.TAB_LIMITER: out_lock = blocks.limiter; break;
-				case ApplicationTab.TAB_LIMITER2: out_lock = blocks.multilim; break;
-				case ApplicationTab.TAB_COMP: out_lock = blocks.compressor; break;
-				case ApplicationTab.TAB_EQDYNAMIC: out_lock = blocks.eqdyn; break;
-				case ApplicationTab.TAB_FIR_OUT: out_lock = blocks.firout; break;
-				case ApplicationTab.TAB_FIR_IN: out_lock = blocks.firin; break;
-				case ApplicationTab.TAB_PERCEPT_IN: out_lock = blocks.perceptin; break;
-				case ApplicationTab.TAB_PERCEPT_OUT: out_lock = blocks.perceptout; break;
-				case ApplicationTab.TAB_MIXER: out_lock = blocks.mixer; break;
-				case ApplicationTab.TAB_VBASS: out_lock = blocks.vbass; break;
-				case ApplicationTab.TAB_NMASKING: out_lock = blocks.nmasking; break;
-				case ApplicationTab.TAB_IIR: out_lock = blocks.iir; break;
-				case ApplicationTab.TAB_ANC: out_lock = blocks.anc; break;
-				case ApplicationTab.TAB_PHASE_INVERT: out_lock = blocks.phaseinv; break;
-				case ApplicationTab.TAB_3D: out_lock = blocks.audio3D; break;
-				case ApplicationTab.TAB_OVERLAY_DELAY: out_lock = blocks.delayoverlay; break;
-				case ApplicationTab.TAB_OVERLAY_GAIN: out_lock = blocks.gainoverlay; break;
-				case ApplicationTab.TAB_SPEAKER_BLOCK: out_lock = blocks.speakerblock; break;
+				case ApplicationTab.eqin1: out_lock = blocks.eqin1; break;
+				case ApplicationTab.eqin2: out_lock = blocks.eqin2; break;
+				case ApplicationTab.xover: out_lock = blocks.xover; break;
+				case ApplicationTab.eqout1: out_lock = blocks.eqout1; break;
+				case ApplicationTab.eqout2: out_lock = blocks.eqout2; break;
+				case ApplicationTab.delayin: out_lock = blocks.delayin; break;
+				case ApplicationTab.gainin: out_lock = blocks.gainin; break;
+				case ApplicationTab.delayout: out_lock = blocks.delayout; break;
+				case ApplicationTab.gainout: out_lock = blocks.gainout; break;
+				case ApplicationTab.limiter: out_lock = blocks.limiter; break;
+				case ApplicationTab.multilim: out_lock = blocks.multilim; break;
+				case ApplicationTab.compressor: out_lock = blocks.compressor; break;
+				case ApplicationTab.eqdyn: out_lock = blocks.eqdyn; break;
+				case ApplicationTab.firout: out_lock = blocks.firout; break;
+				case ApplicationTab.firin: out_lock = blocks.firin; break;
+				case ApplicationTab.perceptin: out_lock = blocks.perceptin; break;
+				case ApplicationTab.perceptout: out_lock = blocks.perceptout; break;
+				case ApplicationTab.mixer: out_lock = blocks.mixer; break;
+				case ApplicationTab.vbass: out_lock = blocks.vbass; break;
+				case ApplicationTab.nmasking: out_lock = blocks.nmasking; break;
+				case ApplicationTab.iir: out_lock = blocks.iir; break;
+				case ApplicationTab.anc: out_lock = blocks.anc; break;
+				case ApplicationTab.phaseinv: out_lock = blocks.phaseinv; break;
+				case ApplicationTab.audio3D: out_lock = blocks.audio3D; break;
+				case ApplicationTab.delayoverlay: out_lock = blocks.delayoverlay; break;
+				case ApplicationTab.gainoverlay: out_lock = blocks.gainoverlay; break;
+				case ApplicationTab.speaker: out_lock = blocks.speakerblock; break;
 			}
 			return out_lock;
 		}
@@ -61,33 +61,33 @@ namespace Shared
 		{
 			switch (tab)
 			{
-				case ApplicationTab.TAB_IN1: blocks.eqin1 = _lock; break;
-				case ApplicationTab.TAB_IN2: blocks.eqin2 = _lock; break;
-				case ApplicationTab.TAB_XOVER: blocks.xover = _lock; break;
-				case ApplicationTab.TAB_OUT1: blocks.eqout1 = _lock; break;
-				case ApplicationTab.TAB_OUT2: blocks.eqout2 = _lock; break;
-				case ApplicationTab.TAB_DELAYIN: blocks.delayin = _lock; break;
-				case ApplicationTab.TAB_GAININ: blocks.gainin = _lock; break;
-				case ApplicationTab.TAB_DELAYOUT: blocks.delayout = _lock; break;
-				case ApplicationTab.TAB_GAINOUT: blocks.gainout = _lock; break;
-				case ApplicationTab.TAB_LIMITER: blocks.limiter = _lock; break;
-				case ApplicationTab.TAB_LIMITER2: blocks.multilim = _lock; break;
-				case ApplicationTab.TAB_COMP: blocks.compressor = _lock; break;
-				case ApplicationTab.TAB_EQDYNAMIC: blocks.eqdyn = _lock; break;
-				case ApplicationTab.TAB_FIR_OUT: blocks.firout = _lock; break;
-				case ApplicationTab.TAB_FIR_IN: blocks.firin = _lock; break;
-				case ApplicationTab.TAB_PERCEPT_IN: blocks.perceptin = _lock; break;
-				case ApplicationTab.TAB_PERCEPT_OUT: blocks.perceptout = _lock; break;
-				case ApplicationTab.TAB_MIXER: blocks.mixer = _lock; break;
-				case ApplicationTab.TAB_VBASS: blocks.vbass = _lock; break;
-				case ApplicationTab.TAB_NMASKING: blocks.nmasking = _lock; break;
-				case ApplicationTab.TAB_IIR: blocks.iir = _lock; break;
-				case ApplicationTab.TAB_ANC: blocks.anc = _lock; break;
-				case ApplicationTab.TAB_PHASE_INVERT: blocks.phaseinv = _lock; break;
-				case ApplicationTab.TAB_3D: blocks.audio3D = _lock; break;
-				case ApplicationTab.TAB_OVERLAY_DELAY: blocks.delayoverlay = _lock; break;
-				case ApplicationTab.TAB_OVERLAY_GAIN: blocks.gainoverlay = _lock; break;
-				case ApplicationTab.TAB_SPEAKER_BLOCK: blocks.speakerblock = _lock; break;
+				case ApplicationTab.eqin1: blocks.eqin1 = _lock; break;
+				case ApplicationTab.eqin2: blocks.eqin2 = _lock; break;
+				case ApplicationTab.xover: blocks.xover = _lock; break;
+				case ApplicationTab.eqout1: blocks.eqout1 = _lock; break;
+				case ApplicationTab.eqout2: blocks.eqout2 = _lock; break;
+				case ApplicationTab.delayin: blocks.delayin = _lock; break;
+				case ApplicationTab.gainin: blocks.gainin = _lock; break;
+				case ApplicationTab.delayout: blocks.delayout = _lock; break;
+				case ApplicationTab.gainout: blocks.gainout = _lock; break;
+				case ApplicationTab.limiter: blocks.limiter = _lock; break;
+				case ApplicationTab.multilim: blocks.multilim = _lock; break;
+				case ApplicationTab.compressor: blocks.compressor = _lock; break;
+				case ApplicationTab.eqdyn: blocks.eqdyn = _lock; break;
+				case ApplicationTab.firout: blocks.firout = _lock; break;
+				case ApplicationTab.firin: blocks.firin = _lock; break;
+				case ApplicationTab.perceptin: blocks.perceptin = _lock; break;
+				case ApplicationTab.perceptout: blocks.perceptout = _lock; break;
+				case ApplicationTab.mixer: blocks.mixer = _lock; break;
+				case ApplicationTab.vbass: blocks.vbass = _lock; break;
+				case ApplicationTab.nmasking: blocks.nmasking = _lock; break;
+				case ApplicationTab.iir: blocks.iir = _lock; break;
+				case ApplicationTab.anc: blocks.anc = _lock; break;
+				case ApplicationTab.phaseinv: blocks.phaseinv = _lock; break;
+				case ApplicationTab.audio3D: blocks.audio3D = _lock; break;
+				case ApplicationTab.delayoverlay: blocks.delayoverlay = _lock; break;
+				case ApplicationTab.gainoverlay: blocks.gainoverlay = _lock; break;
+				case ApplicationTab.speaker: blocks.speakerblock = _lock; break;
 			}
 		}
 		public void SetFunctionLock(LockFunctionsList type, LockType _lock)

@@ -306,10 +306,10 @@ namespace Shared
             double btm_time = 0; //0m
             double top_time = 100;    //100m
 
-            if (tab == ApplicationTab.DelayLocal)
+            if (tab == ApplicationTab.delayout)
                 top_time = 10; //10m
 
-            if (tab == ApplicationTab.SubOFF)
+            if (tab == ApplicationTab.perceptout)
                 top_time = 1;  //1000mm
 
             btm_time = Utility.ConvertDelay(UMType.meter, btm_time, UMType.reference, 0);

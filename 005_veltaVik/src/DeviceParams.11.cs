@@ -478,12 +478,12 @@ namespace veltaVik
 
             if (FWRevision >= CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                MsgFactory.Create_GetFIRFIlterCustom_HL(FWRevision, count_msg, false, (tab == ApplicationTab.SPLITTER ? 0 : 1), lv, chMod, lvMod, iPkg, ref arrMsg, ref lenMsg, ref npkg);
+                MsgFactory.Create_GetFIRFIlterCustom_HL(FWRevision, count_msg, false, (tab == ApplicationTab.firin ? 0 : 1), lv, chMod, lvMod, iPkg, ref arrMsg, ref lenMsg, ref npkg);
                 nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.HL, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), -1, -1, default(DevicePauseStreaming), 10000);
             }
             else
             {
-                MsgFactory.Create_GetFIRFIlterCustom(FWRevision, (tab == ApplicationTab.SPLITTER ? 0 : 1), lv, chMod, ref arrMsg, ref lenMsg, ref npkg);
+                MsgFactory.Create_GetFIRFIlterCustom(FWRevision, (tab == ApplicationTab.firin ? 0 : 1), lv, chMod, ref arrMsg, ref lenMsg, ref npkg);
                 nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), lvMod, -1, default(DevicePauseStreaming), 10000);
             }
 
@@ -599,13 +599,13 @@ namespace veltaVik
                     int sizecpy = Math.Min(vch.Length - (i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX), CommonDefLibrary.CommonDef.NUMCHDSP_MAX);
                     Array.Copy(vch, (i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX), b_send_message, 0, sizecpy);
 
-                    if (tab == ApplicationTab.SHORTEREDIT)
+                    if (tab == ApplicationTab.APP_SPKBLK_GAIN)
                     {
                         for (int j = 0; j < CommonDefLibrary.CommonDef.NUMCHDSP_MAX; j++)
                         {
                             if (b_send_message[j])
                             {
-                                SpeakerBlockChannelParams temp = GetCurrentParams(lv, ((i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX) + j), ApplicationTab.SPEAKER) as SpeakerBlockChannelParams;
+                                SpeakerBlockChannelParams temp = GetCurrentParams(lv, ((i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX) + j), ApplicationTab.speaker) as SpeakerBlockChannelParams;
                                 temp.gain.gain = val.gain;
                                 temp.gain.bPhaseInv = val.bPhaseInv;
 
@@ -629,7 +629,7 @@ namespace veltaVik
                         byte[] arrMsgFin = null;
                         int totalbyte_msg = 0;
                         int npkgs = 0;
-                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)myVal, true, tab == ApplicationTab.GAIN ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
+                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)myVal, true, tab == ApplicationTab.gainin ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
                         nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }
@@ -681,13 +681,13 @@ namespace veltaVik
                     int sizecpy = Math.Min(vch.Length - (i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX), CommonDefLibrary.CommonDef.NUMCHDSP_MAX);
                     Array.Copy(vch, (i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX), b_send_message, 0, sizecpy);
 
-                    if (tab == ApplicationTab.SHORTEREDIT_DELAY)
+                    if (tab == ApplicationTab.APP_SPKBLK_DELAY)
                     {
                         for (int j = 0; j < CommonDefLibrary.CommonDef.NUMCHDSP_MAX; j++)
                         {
                             if (b_send_message[j])
                             {
-                                SpeakerBlockChannelParams temp = GetCurrentParams(lv, ((i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX) + j), ApplicationTab.SPEAKER) as SpeakerBlockChannelParams;
+                                SpeakerBlockChannelParams temp = GetCurrentParams(lv, ((i * CommonDefLibrary.CommonDef.NUMCHDSP_MAX) + j), ApplicationTab.speaker) as SpeakerBlockChannelParams;
                                 temp.delay.delay_time = val;
 
                                 bool shortlist = nucore.HasSpeakerBlockShortenedList(this, temp.speakerID);
@@ -706,7 +706,7 @@ namespace veltaVik
                         byte[] arrMsgFin = null;
                         int totalbyte_msg = 0;
                         int npkgs = 0;
-                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)val, false, tab == ApplicationTab.DELAY ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
+                        MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)val, false, tab == ApplicationTab.delayin ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
                         nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }

@@ -122,7 +122,7 @@ namespace veltaVik
             if (Gender == DeviceGender.AdminDevice)
                 return ret;
 
-            if (IsReal && tab == ApplicationTab.EQUALIZER_INPUT2 && FWRevision < CommonDef.GetFWRevChange(RevChange.EQIN2))
+            if (IsReal && tab == ApplicationTab.eqin2 && FWRevision < CommonDef.GetFWRevChange(RevChange.EQIN2))
             {
                 nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
                 return ErrorLog.CMD_NOT_SUPPORTED;
@@ -196,7 +196,7 @@ namespace veltaVik
             int dsp = ch / CommonDef.NUMCHDSP_MAX;
             int i = ch % CommonDef.NUMCHDSP_MAX;
 
-            int numMod = GetNumModuleFromTab(ApplicationTab.CROSSOVER);
+            int numMod = GetNumModuleFromTab(ApplicationTab.xover);
             MixerMap xo_inmap = new MixerMap(NumModIn);
             for (int j = 0; j < numMod; j++)
             {
@@ -343,7 +343,7 @@ namespace veltaVik
                 return ErrorLog.NOERR;
 
             ErrorLog ret = ErrorLog.NOERR;
-            int numMod = GetNumModuleFromTab(ApplicationTab.CROSSOVER);
+            int numMod = GetNumModuleFromTab(ApplicationTab.xover);
             XoverMap[] maps = new XoverMap[numMod];
             for (int ch = 0; ch < numMod; ch++)
             {

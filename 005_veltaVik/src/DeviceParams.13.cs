@@ -25,7 +25,7 @@ namespace veltaVik
             {
                 devinfo.Name = txt.Substring(0, CommonDef.DSPNAME_MAXLEN);
             }
-            nucore.MainWin.UpdateDataTable(this, ApplicationTab.None, -1, false);
+            nucore.MainWin.UpdateDataTable(this, ApplicationTab.other, -1, false);
 
             // Simulator case
             if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;

@@ -256,90 +256,90 @@ namespace veltaVik
             List<ApplicationTab> appstabarr = new List<ApplicationTab>();
             if (fwtype == FWType.SOLNEREX_2AMP_SPEAKER)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.FIR_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
-                appstabarr.Add(ApplicationTab.AMPLIFIER_2AMP);
-                appstabarr.Add(ApplicationTab.GPIO_2AMP);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.firout);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
+                appstabarr.Add(ApplicationTab.AMPLIFIER);
+                appstabarr.Add(ApplicationTab.GPIO);
+                appstabarr.Add(ApplicationTab.outmodule);
             }
             else if (fwtype == FWType.SOLNEREX_NAMP_SPEAKER)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
-                appstabarr.Add(ApplicationTab.AMPLIFIER_NAMP);
-                appstabarr.Add(ApplicationTab.GPIO_NAMP);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
+                appstabarr.Add(ApplicationTab.AMPLIFIER);
+                appstabarr.Add(ApplicationTab.GPIO);
+                appstabarr.Add(ApplicationTab.outmodule);
             }
             else if (fwtype == FWType.SOLNEREX_NAMPBC1_SPEAKER)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
                 appstabarr.Add(ApplicationTab.FIR);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.FIR_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
-                appstabarr.Add(ApplicationTab.AMPLIFIER_NAMPBC1);
+                appstabarr.Add(ApplicationTab.firout);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
+                appstabarr.Add(ApplicationTab.AMPLIFIER);
                 appstabarr.Add(ApplicationTab.GPIO);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.outmodule);
             }
             else if (fwtype == FWType.SOLNEREX_NAMPBC2_SPEAKER)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
                 appstabarr.Add(ApplicationTab.FIR);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.FIR_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_OUT_NAMPBC2);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
+                appstabarr.Add(ApplicationTab.firout);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.eqout2);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
                 appstabarr.Add(ApplicationTab.GPIO);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.outmodule);
             }
             else if (fwtype == FWType.SOLNEREX_DGAIN || fwtype == FWType.SOLNEREX_FIR || fwtype == FWType.SOLNEREX_DGAIN_SP || fwtype == FWType._RESERVED_)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
-                appstabarr.Add(ApplicationTab.LIMITER);
-                appstabarr.Add(ApplicationTab.FIR_IN);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
+                appstabarr.Add(ApplicationTab.limiter);
+                appstabarr.Add(ApplicationTab.firin);
+                appstabarr.Add(ApplicationTab.eqin1);
                 if (fwtype == FWType.SOLNEREX_DGAIN || fwtype == FWType.SOLNEREX_DGAIN_SP)
                 {
-                    appstabarr.Add(ApplicationTab.PEQ_IN2ND);
+                    appstabarr.Add(ApplicationTab.eqin2);
                 }
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
+                appstabarr.Add(ApplicationTab.outmodule);
                 if (fwtype == FWType.SOLNEREX_DGAIN_SP || fwtype == FWType._RESERVED_)
                 {
                     appstabarr.Add(ApplicationTab.GPIO);
@@ -348,41 +348,41 @@ namespace veltaVik
             }
             else if (fwtype == FWType.SOLNEREX_2ND_AMP)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
                 appstabarr.Add(ApplicationTab.FIR);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.FIR_IN);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_OUT2);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
+                appstabarr.Add(ApplicationTab.firin);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.eqout2);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
                 appstabarr.Add(ApplicationTab.GPIO);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
-                appstabarr.Add(ApplicationTab.AMPLIFIER_2ND);
+                appstabarr.Add(ApplicationTab.outmodule);
+                appstabarr.Add(ApplicationTab.AMPLIFIER);
                 appstabarr.Add(ApplicationTab.EXT_CONTROL);
             }
             else if (fwtype != FWType.SOLNEREX_AMP_BAMP && fwtype != FWType.LOBA)
             {
-                appstabarr.Add(ApplicationTab.GAIN_IN);
-                appstabarr.Add(ApplicationTab.GAIN_OUT);
-                appstabarr.Add(ApplicationTab.DELAY_IN);
-                appstabarr.Add(ApplicationTab.DELAY_OUT);
+                appstabarr.Add(ApplicationTab.gainin);
+                appstabarr.Add(ApplicationTab.gainout);
+                appstabarr.Add(ApplicationTab.delayin);
+                appstabarr.Add(ApplicationTab.delayout);
                 appstabarr.Add(ApplicationTab.FIR);
-                appstabarr.Add(ApplicationTab.LIMITER);
+                appstabarr.Add(ApplicationTab.limiter);
                 appstabarr.Add(ApplicationTab.MATRIX);
-                appstabarr.Add(ApplicationTab.FIR_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_IN);
-                appstabarr.Add(ApplicationTab.PEQ_OUT);
-                appstabarr.Add(ApplicationTab.PEQ_OUT2);
-                appstabarr.Add(ApplicationTab.CROSSOVER);
-                appstabarr.Add(ApplicationTab.MIXER);
+                appstabarr.Add(ApplicationTab.firout);
+                appstabarr.Add(ApplicationTab.eqin1);
+                appstabarr.Add(ApplicationTab.eqout1);
+                appstabarr.Add(ApplicationTab.eqout2);
+                appstabarr.Add(ApplicationTab.xover);
+                appstabarr.Add(ApplicationTab.mixer);
                 appstabarr.Add(ApplicationTab.GPIO);
-                appstabarr.Add(ApplicationTab.OUTPUT_CFG);
+                appstabarr.Add(ApplicationTab.outmodule);
                 appstabarr.Add(ApplicationTab.AMPLIFIER);
                 appstabarr.Add(ApplicationTab.EXT_CONTROL);
             }
@@ -406,23 +406,23 @@ namespace veltaVik
             {
                 switch (tab)
                 {
-                    case ApplicationTab.GAIN_IN:
+                    case ApplicationTab.gainin:
                         gainin = new GainParams(nucore, this, tab, 0);
                         block_list.Add(gainin);
                         break;
-                    case ApplicationTab.GAIN_OUT:
+                    case ApplicationTab.gainout:
                         gainout = new GainParams(nucore, this, tab, 1);
                         block_list.Add(gainout);
                         break;
-                    case ApplicationTab.DELAY_IN:
+                    case ApplicationTab.delayin:
                         delayin = new DelayParams(nucore, this, tab, 0);
                         block_list.Add(delayin);
                         break;
-                    case ApplicationTab.DELAY_OUT:
+                    case ApplicationTab.delayout:
                         delayout = new DelayParams(nucore, this, tab, 1);
                         block_list.Add(delayout);
                         break;
-                    case ApplicationTab.CROSSOVER:
+                    case ApplicationTab.xover:
                         int direction = 0; // 0 : only 1way, 2ch
                         if (fwtype == FWType.SOLNEREX_NAMPBC1_SPEAKER || fwtype == FWType.SOLNEREX_3WAY_SPEAKER) // including also 3way, 2ch
                         {
@@ -431,39 +431,39 @@ namespace veltaVik
                         xover = new XoverFilterParams(nucore, this, tab, direction);
                         block_list.Add(xover);
                         break;
-                    case ApplicationTab.MIXER:
+                    case ApplicationTab.mixer:
                         mixer = new MixerParams(nucore, this, tab, 0);
                         block_list.Add(mixer);
                         break;
-                    case ApplicationTab.PEQ_IN:
+                    case ApplicationTab.eqin1:
                         eqin1 = new EQFilterParams(nucore, this, tab, 0);
                         block_list.Add(eqin1);
                         break;
-                    case ApplicationTab.PEQ_OUT:
+                    case ApplicationTab.eqout1:
                         eqout1 = new EQFilterParams(nucore, this, tab, 1);
                         block_list.Add(eqout1);
                         break;
-                    case ApplicationTab.PEQ_OUT2:
+                    case ApplicationTab.eqout2:
                         eqout2 = new EQFilterParams(nucore, this, tab, 1);
                         block_list.Add(eqout2);
                         break;
-                    case ApplicationTab.LIMITER:
+                    case ApplicationTab.limiter:
                         limiter = new LimiterParams(nucore, this, tab, 1);
                         block_list.Add(limiter);
                         break;
-                    case ApplicationTab.FIR_OUT:
+                    case ApplicationTab.firout:
                         firout = new FIRFilterParams(nucore, this, tab, 1);
                         block_list.Add(firout);
                         break;
-                    case ApplicationTab.FIR_IN:
+                    case ApplicationTab.firin:
                         firin = new FIRFilterParams(nucore, this, tab, 0);
                         block_list.Add(firin);
                         break;
-                    case ApplicationTab.PEQ_IN2ND:
+                    case ApplicationTab.eqin2:
                         eqin2 = new EQFilterParams(nucore, this, tab, 0);
                         block_list.Add(eqin2);
                         break;
-                    case ApplicationTab.OUTPUT_CFG:
+                    case ApplicationTab.outmodule:
                         outmodule = new OutputModuleParams(nucore, this, tab, 1);
                         block_list.Add(outmodule);
                         break;
@@ -532,11 +532,11 @@ namespace veltaVik
         public FIRLimitVal GetFIRLimit(ApplicationTab tab)
         {
             FIRLimitVal limitfft = null;
-            if (tab == ApplicationTab.FIR_IN && firin != null)
+            if (tab == ApplicationTab.firin && firin != null)
             {
                 limitfft = firin.FirLimit;
             }
-            if (tab == ApplicationTab.FIR_OUT && firout != null)
+            if (tab == ApplicationTab.firout && firout != null)
             {
                 limitfft = firout.FirLimit;
             }

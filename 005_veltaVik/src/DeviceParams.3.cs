@@ -444,7 +444,7 @@ namespace veltaVik
         {
             get
             {
-                return GetCurrentParams(0, 0, ApplicationTab.APP_PERCEPT_IN) is PerceptChannelParams;
+                return GetCurrentParams(0, 0, ApplicationTab.perceptin) is PerceptChannelParams;
             }
         }
         public bool HasARM
@@ -556,7 +556,7 @@ namespace veltaVik
             bool bSetfirin = false;
             if (tab == ApplicationTab.APP_SPKBLK_DELAY || tab == ApplicationTab.APP_SPKBLK_GAIN)
             {
-                SpeakerBlockChannelParams spkblk = this.GetCurrentParams(lv, ch, ApplicationTab.SPEAKER_BLOCK) as SpeakerBlockChannelParams;
+                SpeakerBlockChannelParams spkblk = this.GetCurrentParams(lv, ch, ApplicationTab.speaker) as SpeakerBlockChannelParams;
                 if (spkblk == null)
                 {
                     return false;
@@ -572,12 +572,12 @@ namespace veltaVik
             }
             if (this.IsFWHEDD && ch > 0)
             {
-                if (tab == ApplicationTab.APP_FIR || tab == ApplicationTab.APP_EQ_IN || tab == ApplicationTab.APP_EQ_IN2)
+                if (tab == ApplicationTab.firin || tab == ApplicationTab.eqin1 || tab == ApplicationTab.eqin2)
                 {
                     return false;
                 }
             }
-            if (tab == ApplicationTab.APP_DC_LIMITER || tab == ApplicationTab.APP_LIMITER)
+            if (tab == ApplicationTab.APP_DC_LIMITER || tab == ApplicationTab.multilim)
             {
 				if (this.FWRevision < CommonDef.GetFWRevChange(RevChange.MULTILIMITER))
 				{
@@ -588,7 +588,7 @@ namespace veltaVik
 					return false;
 				}
 			}
-            if (tab == ApplicationTab.APP_NMASKING)
+            if (tab == ApplicationTab.nmasking)
                 if (bypass == false)
                 {
                     NMaskingChannelParams pm = this.GetCurrentParams(lv, 0, tab) as NMaskingChannelParams;
@@ -644,26 +644,26 @@ namespace veltaVik
                             {
                                 if (tab == ApplicationTab.APP_SPKBLK_DELAY || tab == ApplicationTab.APP_SPKBLK_GAIN)
                                 {
-                                    SpeakerBlockChannelParams spkblk = this.GetCurrentParams(lv, ch, ApplicationTab.SPEAKER_BLOCK) as SpeakerBlockChannelParams;
+                                    SpeakerBlockChannelParams spkblk = this.GetCurrentParams(lv, ch, ApplicationTab.speaker) as SpeakerBlockChannelParams;
                                     nucore.DSPSendCommand(SN, false, 65365, lv, ich, 0, spkblk);
                                 }
-                                else if (tab == ApplicationTab.APP_XOVER)
+                                else if (tab == ApplicationTab.xover)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65289, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_MIXER)
+                                else if (tab == ApplicationTab.mixer)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65342, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_ANC)
+                                else if (tab == ApplicationTab.anc)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65339, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_DYNAMICS)
+                                else if (tab == ApplicationTab.compressor)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65369, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_NMASKING)
+                                else if (tab == ApplicationTab.nmasking)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65340, lv, ich, 0, bypass);
                                 }
@@ -671,11 +671,11 @@ namespace veltaVik
                                 {
                                     nucore.DSPSendCommand(SN, false, 65343, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_LIMITER)
+                                else if (tab == ApplicationTab.multilim)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65376, lv, ich, 0, bypass);
                                 }
-                                else if (tab == ApplicationTab.APP_PERCEPT_IN || tab == ApplicationTab.APP_AIRCRAFTMASK_IN)
+                                else if (tab == ApplicationTab.perceptin || tab == ApplicationTab.APP_AIRCRAFTMASK_IN)
                                 {
                                     nucore.DSPSendCommand(SN, false, 65377, lv, ich, (int)tab, bypass);
                                 }
@@ -703,7 +703,7 @@ namespace veltaVik
         }
         public GenericBlockParams GetBlock(ApplicationTab tab)
         {
-            if (tab == ApplicationTab.APP_EQ_IN2 && (long)this.FWRevision < RevChange.EQIN2)
+            if (tab == ApplicationTab.eqin2 && (long)this.FWRevision < RevChange.EQIN2)
             {
                 return null;
             }
@@ -747,7 +747,7 @@ namespace veltaVik
             if (tab == ApplicationTab.APP_GENERAL ||
                 tab == ApplicationTab.APP_SPKSETUP ||
                 tab == ApplicationTab.APP_SOURCES ||
-                tab == ApplicationTab.APP_ZONE)
+                tab == ApplicationTab.zone)
             {
                 return GetGenericParamsToTableList(tab, dir);
             }
@@ -765,7 +765,7 @@ namespace veltaVik
             if (tab == ApplicationTab.APP_GENERAL ||
                 tab == ApplicationTab.APP_SPKSETUP ||
                 tab == ApplicationTab.APP_SOURCES ||
-                tab == ApplicationTab.APP_ZONE)
+                tab == ApplicationTab.zone)
             {
                 return GetGenericParamsToTableLabel(tab, id);
             }
@@ -783,7 +783,7 @@ namespace veltaVik
             if (tab == ApplicationTab.APP_GENERAL ||
                 tab == ApplicationTab.APP_SPKSETUP ||
                 tab == ApplicationTab.APP_SOURCES ||
-                tab == ApplicationTab.APP_ZONE)
+                tab == ApplicationTab.zone)
             {
                 return GetGenericParamsToTableCustomUM(tab, id);
             }
@@ -806,7 +806,7 @@ namespace veltaVik
             if (tab == ApplicationTab.APP_GENERAL ||
                 tab == ApplicationTab.APP_SPKSETUP ||
                 tab == ApplicationTab.APP_SOURCES ||
-                tab == ApplicationTab.APP_ZONE)
+                tab == ApplicationTab.zone)
             {
                 return GetGenericParamsToTable(tab, dir, lv, ch, id, ref type);
             }
@@ -824,7 +824,7 @@ namespace veltaVik
             if (tab == ApplicationTab.APP_GENERAL ||
                 tab == ApplicationTab.APP_SPKSETUP ||
                 tab == ApplicationTab.APP_SOURCES ||
-                tab == ApplicationTab.APP_ZONE)
+                tab == ApplicationTab.zone)
             {
                 return GetGenericParamsToTableComboboxList(tab, id);
             }
@@ -863,7 +863,7 @@ namespace veltaVik
                 IDlist.Add((int)TABLEID.SPKSETUP_PRESET_ZONE);
                 IDlist.Add((int)TABLEID.SPKSETUP_PRESET_GROUP);
             }
-            else if (tab == ApplicationTab.APP_ZONE)
+            else if (tab == ApplicationTab.zone)
             {
                 IDlist.Add((int)TABLEID.ZONE_FMTMOD_MUTE);
                 IDlist.Add((int)TABLEID.ZONE_FMTMOD_ZONE);
@@ -894,7 +894,7 @@ namespace veltaVik
                     case (int)TABLEID.GENERAL_PASSTHRU: return "Pass Through from";
                 }
             }
-            else if (tab == ApplicationTab.APP_SPKSETUP || tab == ApplicationTab.APP_ZONE)
+            else if (tab == ApplicationTab.APP_SPKSETUP || tab == ApplicationTab.zone)
             {
                 switch (id)
                 {
@@ -991,35 +991,35 @@ namespace veltaVik
         {
             foreach (GenericBlockParams pm in this.block_list)
             {
-                if (pm.my_tab == ApplicationTab.APP_FIR)
+                if (pm.my_tab == ApplicationTab.firin)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.firin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_EQ_IN)
+                else if (pm.my_tab == ApplicationTab.eqin1)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.eqin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_EQ_OUT)
+                else if (pm.my_tab == ApplicationTab.eqout1)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.eqout1);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_DELAY_IN)
+                else if (pm.my_tab == ApplicationTab.delayin)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.delayin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_DELAY_OUT)
+                else if (pm.my_tab == ApplicationTab.delayout)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.delayout);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_GAIN_IN)
+                else if (pm.my_tab == ApplicationTab.gainin)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.gainin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_XOVER)
+                else if (pm.my_tab == ApplicationTab.xover)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.xover);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_GAIN_OUT)
+                else if (pm.my_tab == ApplicationTab.gainout)
                 {
                     pm.UpdateHWPreset(this.extHWctr.used_mask.gainout);
                 }
@@ -1029,35 +1029,35 @@ namespace veltaVik
         {
             foreach (GenericBlockParams pm in this.block_list)
             {
-                if (pm.my_tab == ApplicationTab.APP_FIR)
+                if (pm.my_tab == ApplicationTab.firin)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.firin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_EQ_IN)
+                else if (pm.my_tab == ApplicationTab.eqin1)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.eqin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_EQ_OUT)
+                else if (pm.my_tab == ApplicationTab.eqout1)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.eqout1);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_DELAY_IN)
+                else if (pm.my_tab == ApplicationTab.delayin)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.delayin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_DELAY_OUT)
+                else if (pm.my_tab == ApplicationTab.delayout)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.delayout);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_GAIN_IN)
+                else if (pm.my_tab == ApplicationTab.gainin)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.gainin);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_XOVER)
+                else if (pm.my_tab == ApplicationTab.xover)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.xover);
                 }
-                else if (pm.my_tab == ApplicationTab.APP_GAIN_OUT)
+                else if (pm.my_tab == ApplicationTab.gainout)
                 {
                     pm.InitHWPreset(this.extHWctr.used_mask.gainout);
                 }

@@ -259,7 +259,7 @@ namespace veltaVik
                                 hw[(int)HardwarePresetType.HW_PRESET_TYPE_RANGE] = range;
                                 hw[(int)HardwarePresetType.HW_PRESET_TYPE_SELECTORZIN] = Rset;
                                 hw[(int)HardwarePresetType.HW_PRESET_TYPE_SPSELECTMODE] = Rmode;
-                                FIRChannelParams ch1 = this.GetCurrentHWPreset(iMod, hw, ApplicationTab.TAB_FIR_OUTPUT_SP2) as FIRChannelParams;
+                                FIRChannelParams ch1 = this.GetCurrentHWPreset(iMod, hw, ApplicationTab.firin) as FIRChannelParams;
                                 if (ch1 != null)
                                 {
                                     if (ch1.bUseCustom != true)
@@ -305,7 +305,7 @@ namespace veltaVik
 
             for (int iMem = from; iMem < to; iMem++)
             {
-                int numbands = GetNumModuleFromTab(ApplicationTab.TAB_CROSSOVER);
+                int numbands = GetNumModuleFromTab(ApplicationTab.xover);
                 //use xo->ochannel_params
                 xo_params = new XOVERChannelParams[numbands];
 
@@ -336,16 +336,16 @@ namespace veltaVik
 
                         xo_params[xoch].out_map.Copy(this.xover.GetOutMap(iMem, xoch));
 
-                        SetBypass(ApplicationTab.TAB_CROSSOVER, iMem, xoch, xobypass[iMem][i]);
+                        SetBypass(ApplicationTab.xover, iMem, xoch, xobypass[iMem][i]);
 
-                        XOVERChannelParams loadparams = (XOVERChannelParams)GetCurrentParams(iMem, xoch, ApplicationTab.TAB_CROSSOVER);
+                        XOVERChannelParams loadparams = (XOVERChannelParams)GetCurrentParams(iMem, xoch, ApplicationTab.xover);
                     }
                 }
 
                 for (int i = 0; i < numbands; i++)
                 {
-                    SetDefaultParams(iMem, i, false, ApplicationTab.TAB_CROSSOVER);
-                    LoadParams(iMem, i, -1, xo_params[i], false, ApplicationTab.TAB_CROSSOVER);
+                    SetDefaultParams(iMem, i, false, ApplicationTab.xover);
+                    LoadParams(iMem, i, -1, xo_params[i], false, ApplicationTab.xover);
                 }
 
                 if (HasPerceptIN)
@@ -353,7 +353,7 @@ namespace veltaVik
                     for (int j = 0; j < NumModIn; j++)
                     {
                         PerceptChannelParams percept_in_params =
-                            GetCurrentParams(iMem, j, ApplicationTab.TAB_PERCEPT_STANDARD_INPUT) as PerceptChannelParams;
+                            GetCurrentParams(iMem, j, ApplicationTab.perceptin) as PerceptChannelParams;
                         foreach (Shared.PerceptChannelMinimalParams p in percept_in_params.coppioch_stdparams_list)
                         {
                             if (p.ch_ref >= 0)
@@ -366,7 +366,7 @@ namespace veltaVik
                     for (int i = 0; i < NumModOut; i++)
                     {
                         PerceptChannelParams percept_out_params =
-                            GetCurrentParams(iMem, i, ApplicationTab.TAB_PERCEPT_STANDARD) as PerceptChannelParams;
+                            GetCurrentParams(iMem, i, ApplicationTab.perceptout) as PerceptChannelParams;
                         if (percept_out_params != null)
                         {
                             uint zoneid = module_output[iMem][i].zone_id;
@@ -405,7 +405,7 @@ namespace veltaVik
         {
             foreach (GenericBlockParams b in this.block_list)
             {
-                if (b.my_tab != ApplicationTab.TAB_CROSSOVER || bAlsoXover)
+                if (b.my_tab != ApplicationTab.xover || bAlsoXover)
                     if (GetBlockLock(b.my_tab) == LockType.Unlocked)
                     {
                         b.SetDefaultParams(lv, bSendDSP);
@@ -418,13 +418,13 @@ namespace veltaVik
             foreach (GenericBlockParams b in this.block_list)
             {
                 bool bOnly1Chk = true;
-                if (tab == (ApplicationTab) (-99) || tab == ApplicationTab.MIXEROVERVIEW_XO_INPIN || tab == ApplicationTab.MIXEROVERVIEW_XOUT_PIN)
+                if (tab == (ApplicationTab) (-99) || tab == ApplicationTab.allinput || tab == ApplicationTab.alloutput)
                     bOnly1Chk = false;
 
                 bool? isInValid = null;
-                if (tab== ApplicationTab.MIXEROVERVIEW_XO_INPIN)
+                if (tab== ApplicationTab.allinput)
                     isInValid = (b.direction == (int)DeviceDirection.INPUT);
-                else if (tab == ApplicationTab.MIXEROVERVIEW_XOUT_PIN)
+                else if (tab == ApplicationTab.alloutput)
                     isInValid = (b.direction == (int)DeviceDirection.OUTPUT);
 
                 bool bValid = false;
@@ -512,20 +512,20 @@ namespace veltaVik
             bypass = new bool[(int)InModBlocks.NUM];
             bypass[(int)InModBlocks.HPF] = this.GetBypass(ApplicationTab.TAB_HPF, lv, ch);
             bypass[(int)InModBlocks.FDSP_INPUT] = this.GetBypass(ApplicationTab.TAB_INPUT_2, lv, ch);
-            bypass[(int)InModBlocks.INPUT_EQ] = this.GetBypass(ApplicationTab.TAB_EQ, lv, ch);
-            bypass[(int)InModBlocks.FIR] = this.GetBypass(ApplicationTab.TAB_FIR_OUTPUT_SP2, lv, ch);
+            bypass[(int)InModBlocks.INPUT_EQ] = this.GetBypass(ApplicationTab.eqin1, lv, ch);
+            bypass[(int)InModBlocks.FIR] = this.GetBypass(ApplicationTab.firin, lv, ch);
 
-            bypass[(int)InModBlocks.INPUT_GAIN] = this.GetBypass(ApplicationTab.TAB_INPUT_GAIN_SP2, lv, ch);
+            bypass[(int)InModBlocks.INPUT_GAIN] = this.GetBypass(ApplicationTab.gainin, lv, ch);
         }
 
         public void SetInModuleBlockBypass(int lv, int ch, bool[] bypass, bool bSendNow, bool bCheckSpkBlk)
         {
             this.SetBypass(ApplicationTab.TAB_HPF, lv, ch, bypass[(int)InModBlocks.HPF], bSendNow, false, bCheckSpkBlk);
             this.SetBypass(ApplicationTab.TAB_INPUT_2, lv, ch, bypass[(int)InModBlocks.FDSP_INPUT], bSendNow, false, bCheckSpkBlk);
-            this.SetBypass(ApplicationTab.TAB_EQ, lv, ch, bypass[(int)InModBlocks.INPUT_EQ], bSendNow, false, bCheckSpkBlk);
-            this.SetBypass(ApplicationTab.TAB_FIR_OUTPUT_SP2, lv, ch, bypass[(int)InModBlocks.FIR], bSendNow, false, bCheckSpkBlk);
+            this.SetBypass(ApplicationTab.eqin1, lv, ch, bypass[(int)InModBlocks.INPUT_EQ], bSendNow, false, bCheckSpkBlk);
+            this.SetBypass(ApplicationTab.firin, lv, ch, bypass[(int)InModBlocks.FIR], bSendNow, false, bCheckSpkBlk);
 
-            this.SetBypass(ApplicationTab.TAB_INPUT_GAIN_SP2, lv, ch, bypass[(int)InModBlocks.INPUT_GAIN], bSendNow, false, bCheckSpkBlk);
+            this.SetBypass(ApplicationTab.gainin, lv, ch, bypass[(int)InModBlocks.INPUT_GAIN], bSendNow, false, bCheckSpkBlk);
         }
 
         public void GetLinkBlocks(int lv, int ch, int dir, ref List<int> link_blocks)
@@ -820,57 +820,57 @@ namespace veltaVik
             this.GetXoOutChBand(lv, ch, ref xoch, ref xoband);
             if (xoch >= 0)
             {
-                bypass[(int)OutModBlocks.CROSSOVER] = this.GetBypass(ApplicationTab.TAB_CROSSOVER, lv, xoch);
+                bypass[(int)OutModBlocks.CROSSOVER] = this.GetBypass(ApplicationTab.xover, lv, xoch);
             }
 
-            bypass[(int)OutModBlocks.PHASE_INVERTER] = this.GetBypass(ApplicationTab.TAB_PHASE, lv, ch);
-            bypass[(int)OutModBlocks.OUTPUT_DELAY] = this.GetBypass(ApplicationTab.TAB_DELAY, lv, ch);
+            bypass[(int)OutModBlocks.PHASE_INVERTER] = this.GetBypass(ApplicationTab.phaseinv, lv, ch);
+            bypass[(int)OutModBlocks.OUTPUT_DELAY] = this.GetBypass(ApplicationTab.delayout, lv, ch);
             bypass[(int)OutModBlocks.OUTPUT_GAINBOOST] = this.GetBypass(ApplicationTab.TAB_OUT_BOOST_GAIN_SP2, lv, ch);
-            bypass[(int)OutModBlocks.OUTPUT_GAIN] = this.GetBypass(ApplicationTab.TAB_OUTGAIN, lv, ch);
-            bypass[(int)OutModBlocks.PEAK_LIMITER] = this.GetBypass(ApplicationTab.TAB_LIMITER, lv, ch);
+            bypass[(int)OutModBlocks.OUTPUT_GAIN] = this.GetBypass(ApplicationTab.gainout, lv, ch);
+            bypass[(int)OutModBlocks.PEAK_LIMITER] = this.GetBypass(ApplicationTab.limiter, lv, ch);
 
-            bypass[(int)OutModBlocks.MULTI_LIMITER] = FWRevision >= CommonDef.GetFWRevChange(RevChange.MULTILIMITER) ? this.GetBypass(ApplicationTab.TAB_MULTI_LIMITER, lv, ch) : true;
+            bypass[(int)OutModBlocks.MULTI_LIMITER] = FWRevision >= CommonDef.GetFWRevChange(RevChange.MULTILIMITER) ? this.GetBypass(ApplicationTab.multilim, lv, ch) : true;
             
             bypass[(int)OutModBlocks.THERMAL_PROTECTION] = this.GetBypass(ApplicationTab.TAB_PROTECT, lv, ch);
-            bypass[(int)OutModBlocks.OUTPUT_EQ] = this.GetBypass(ApplicationTab.TAB_OUTPUT_EQ, lv, ch);
+            bypass[(int)OutModBlocks.OUTPUT_EQ] = this.GetBypass(ApplicationTab.eqout1, lv, ch);
         }
 
         public void SetOutModuleBlockBypass(int lv, int ch, bool[] bypass, bool bSendNow, bool bCheckSpkBlk, List<ApplicationTab> tab_list = null)
         {
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_CROSSOVER))
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.xover))
             {
                 int xoch = -1;
                 int xoband = -1;
                 this.GetXoOutChBand(lv, ch, ref xoch, ref xoband);
                 if (xoch >= 0)
                 {
-                    this.SetBypass(ApplicationTab.TAB_CROSSOVER, lv, xoch, bypass[(int)OutModBlocks.CROSSOVER], bSendNow, false, bCheckSpkBlk);
+                    this.SetBypass(ApplicationTab.xover, lv, xoch, bypass[(int)OutModBlocks.CROSSOVER], bSendNow, false, bCheckSpkBlk);
                 }
             }
 
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_PHASE))
-                this.SetBypass(ApplicationTab.TAB_PHASE, lv, ch, bypass[(int)OutModBlocks.PHASE_INVERTER], bSendNow, false, bCheckSpkBlk);
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.phaseinv))
+                this.SetBypass(ApplicationTab.phaseinv, lv, ch, bypass[(int)OutModBlocks.PHASE_INVERTER], bSendNow, false, bCheckSpkBlk);
 
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_DELAY))
-                this.SetBypass(ApplicationTab.TAB_DELAY, lv, ch, bypass[(int)OutModBlocks.OUTPUT_DELAY], bSendNow, false, bCheckSpkBlk);
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.delayout))
+                this.SetBypass(ApplicationTab.delayout, lv, ch, bypass[(int)OutModBlocks.OUTPUT_DELAY], bSendNow, false, bCheckSpkBlk);
 
             if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_OUT_BOOST_GAIN_SP2))
                 this.SetBypass(ApplicationTab.TAB_OUT_BOOST_GAIN_SP2, lv, ch, bypass[(int)OutModBlocks.OUTPUT_GAINBOOST], bSendNow, false, bCheckSpkBlk);
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_OUTGAIN))
-                this.SetBypass(ApplicationTab.TAB_OUTGAIN, lv, ch, bypass[(int)OutModBlocks.OUTPUT_GAIN], bSendNow, false, bCheckSpkBlk);
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_LIMITER))
-                this.SetBypass(ApplicationTab.TAB_LIMITER, lv, ch, bypass[(int)OutModBlocks.PEAK_LIMITER], bSendNow, false, bCheckSpkBlk);
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.gainout))
+                this.SetBypass(ApplicationTab.gainout, lv, ch, bypass[(int)OutModBlocks.OUTPUT_GAIN], bSendNow, false, bCheckSpkBlk);
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.limiter))
+                this.SetBypass(ApplicationTab.limiter, lv, ch, bypass[(int)OutModBlocks.PEAK_LIMITER], bSendNow, false, bCheckSpkBlk);
 
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_MULTI_LIMITER))
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.multilim))
             {
                 if (FWRevision >= CommonDef.GetFWRevChange(RevChange.MULTILIMITER))
-                    this.SetBypass(ApplicationTab.TAB_MULTI_LIMITER, lv, ch, bypass[(int)OutModBlocks.MULTI_LIMITER], bSendNow, false, bCheckSpkBlk);
+                    this.SetBypass(ApplicationTab.multilim, lv, ch, bypass[(int)OutModBlocks.MULTI_LIMITER], bSendNow, false, bCheckSpkBlk);
             }
 
             if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_PROTECT))
                 this.SetBypass(ApplicationTab.TAB_PROTECT, lv, ch, bypass[(int)OutModBlocks.THERMAL_PROTECTION], bSendNow, false, bCheckSpkBlk);
-            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.TAB_OUTPUT_EQ))
-                this.SetBypass(ApplicationTab.TAB_OUTPUT_EQ, lv, ch, bypass[(int)OutModBlocks.OUTPUT_EQ], bSendNow, false, bCheckSpkBlk);
+            if (tab_list == null || tab_list != null && tab_list.Contains(ApplicationTab.eqout1))
+                this.SetBypass(ApplicationTab.eqout1, lv, ch, bypass[(int)OutModBlocks.OUTPUT_EQ], bSendNow, false, bCheckSpkBlk);
         }
 
         public void GetOutModuleMuteDueToSolo(int lv, bool[] curr_mute, int len, int offset)

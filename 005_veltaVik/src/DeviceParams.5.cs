@@ -224,14 +224,14 @@ namespace veltaVik
             {
                 for (int i = 0; i < NumModOut; i++)
                 {
-                    SpeakerBlockChannelParams sp_params = nucore.CurrentDevice.GetCurrentParams(nucore.CurrLiveMem, i, ApplicationTab.eSpeakerControl) as SpeakerBlockChannelParams;
+                    SpeakerBlockChannelParams sp_params = nucore.CurrentDevice.GetCurrentParams(nucore.CurrLiveMem, i, ApplicationTab.speaker) as SpeakerBlockChannelParams;
                     if (sp_params != null && sp_params.speakerID != UInt32.MaxValue)
                         return true;
                 }
                 return false;
             }
 
-            return nucore.MainWin.GetSpeakerBlockView(ch, ApplicationTab.eSpeakerControl);
+            return nucore.MainWin.GetSpeakerBlockView(ch, ApplicationTab.speaker);
         }
 
         public bool HasAllBand_wSpeakerBlock(int lv, int xo_ch)
@@ -252,7 +252,7 @@ namespace veltaVik
                     break;
                 }
 
-                if (out_ch >= 0 && !nucore.MainWin.GetSpeakerBlockView(out_ch, ApplicationTab.eXover))
+                if (out_ch >= 0 && !nucore.MainWin.GetSpeakerBlockView(out_ch, ApplicationTab.xover))
                 {
                     b = false;
                     break;
@@ -615,7 +615,7 @@ namespace veltaVik
                 }
             }
 
-            nucore.MainWin.UpdateDataTable(this, direction == 0 ? ApplicationTab.eRearrangeInput : ApplicationTab.eRearrangeOutput, ch);
+            nucore.MainWin.UpdateDataTable(this, direction == 0 ? ApplicationTab.allinput : ApplicationTab.alloutput, ch);
             
             nucore.MainWin.UpdateGUI_onModuleMuteChange(this, nucore.CurrTab, direction, ch);
         }
@@ -689,13 +689,13 @@ namespace veltaVik
         {
             foreach (GenericBlockParams b in block_list)
             {
-                if (b.my_tab == dsttab || dsttab == ApplicationTab.eAll)
+                if (b.my_tab == dsttab || dsttab == ApplicationTab.all)
                 {
                     ApplicationTab t = srctab;
-                    if (t == ApplicationTab.eAll)
+                    if (t == ApplicationTab.all)
                         t = b.my_tab;
                     b.CopyHWPreset(dstch, srcdev.GetAllHWPreset(srcch, t));
-                    if (dsttab != ApplicationTab.eAll)
+                    if (dsttab != ApplicationTab.all)
                         return;
                 }
             }
@@ -710,20 +710,20 @@ namespace veltaVik
                 if (vch[ch])
                 {
                     //GAIN
-                    if (tab == ApplicationTab.eGainIn || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.gainin || tab == ApplicationTab.all)
                     {
-                        GainChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.eGainIn) as GainChannelParams;
-                        GainChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eGainIn) as GainChannelParams;
+                        GainChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.gainin) as GainChannelParams;
+                        GainChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.gainin) as GainChannelParams;
                         if (p2 != null && p1 != null)
                         {
                             p2.Copy(p1);
                             b = true;
                         }
                     }
-                    if (tab == ApplicationTab.eGainOut || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.gainout || tab == ApplicationTab.all)
                     {
-                        GainChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.eGainOut) as GainChannelParams;
-                        GainChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eGainOut) as GainChannelParams;
+                        GainChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.gainout) as GainChannelParams;
+                        GainChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.gainout) as GainChannelParams;
                         if (p2 != null && p1 != null)
                         {
                             p2.Copy(p1);
@@ -732,20 +732,20 @@ namespace veltaVik
                     }
 
                     //DELAY
-                    if (tab == ApplicationTab.eDelayIn || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.delayin || tab == ApplicationTab.all)
                     {
-                        DelayChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.eDelayIn) as DelayChannelParams;
-                        DelayChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eDelayIn) as DelayChannelParams;
+                        DelayChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.delayin) as DelayChannelParams;
+                        DelayChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.delayin) as DelayChannelParams;
                         if (p2 != null && p1 != null)
                         {
                             p2.delay_time = p1.delay_time;
                             b = true;
                         }
                     }
-                    if (tab == ApplicationTab.eDelayOut || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.delayout || tab == ApplicationTab.all)
                     {
-                        DelayChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.eDelayOut) as DelayChannelParams;
-                        DelayChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eDelayOut) as DelayChannelParams;
+                        DelayChannelParams p1 = GetCurrentParams(lv, ch, ApplicationTab.delayout) as DelayChannelParams;
+                        DelayChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.delayout) as DelayChannelParams;
                         if (p2 != null && p1 != null)
                         {
                             p2.delay_time = p1.delay_time;
@@ -754,44 +754,44 @@ namespace veltaVik
                     }
 
                     //EQ
-                    if (tab == ApplicationTab.eEQ || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.eqin1 || tab == ApplicationTab.all)
                     {
-                        EQChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.eEQ) as EQChannelParams;
-                        EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eEQ) as EQChannelParams;
+                        EQChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.eqin1) as EQChannelParams;
+                        EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eqin1) as EQChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eEQ));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eqin1));
                             b = true;
                         }
                     }
-                    if (tab == ApplicationTab.eNotch || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.eqout1 || tab == ApplicationTab.all)
                     {
-                        EQChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.eNotch) as EQChannelParams;
-                        EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eNotch) as EQChannelParams;
+                        EQChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.eqout1) as EQChannelParams;
+                        EQChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eqout1) as EQChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eNotch));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetEQType(lv, ch, ApplicationTab.eqout1));
                             b = true;
                         }
                     }
 
                     //FIR
-                    if (tab == ApplicationTab.eFIR || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.firin || tab == ApplicationTab.all)
                     {
-                        FIRChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.eFIR) as FIRChannelParams;
-                        FIRChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eFIR) as FIRChannelParams;
+                        FIRChannelParams cp = GetCurrentParams(lv, ch, ApplicationTab.firin) as FIRChannelParams;
+                        FIRChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.firin) as FIRChannelParams;
                         if (p2 != null && cp != null)
                         {
-                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetFIRLimit(ApplicationTab.eFIR));
+                            p2.Copy(cp, GetSampleRate(FSSRGet.RealVal), GetFIRLimit(ApplicationTab.firin));
                             b = true;
                         }
                     }
 
                     //XOVER
-                    if (tab == ApplicationTab.eXover || tab == ApplicationTab.eAll)
+                    if (tab == ApplicationTab.xover || tab == ApplicationTab.all)
                     {
-                        XOVERChannelParams xcp = GetCurrentParams(lv, ch, ApplicationTab.eXover) as XOVERChannelParams;
-                        XOVERChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.eXover) as XOVERChannelParams;
+                        XOVERChannelParams xcp = GetCurrentParams(lv, ch, ApplicationTab.xover) as XOVERChannelParams;
+                        XOVERChannelParams p2 = GetCurrentHWPreset(ch, extHWctr.curr_pos, ApplicationTab.xover) as XOVERChannelParams;
                         if (p2 != null && xcp != null)
                         {
                             p2.Copy(xcp, false, false, -1, GetSampleRate(FSSRGet.RealVal));
@@ -896,7 +896,7 @@ namespace veltaVik
                     }
                 }
 
-                j = Math.Min(GetNumModuleFromTab(ApplicationTab.eXover), srcdev.GetNumModuleFromTab(ApplicationTab.eXover));
+                j = Math.Min(GetNumModuleFromTab(ApplicationTab.xover), srcdev.GetNumModuleFromTab(ApplicationTab.xover));
                 for (int ch = 0; ch < j; ch ++)
                 {
                     if (xover != null)
@@ -924,17 +924,17 @@ namespace veltaVik
                     if (GetBlockLock(b.my_tab) <= srcdev.GetBlockLock(b.my_tab) || srcdev.IsAdminDevice)
                     {
                         int mode = 0;
-                        if (b.my_tab == ApplicationTab.eXover)
+                        if (b.my_tab == ApplicationTab.xover)
                             mode = -1;
 
                         j = b.NumMod;
                         for (int ch = 0; ch < j; ch++)
                         {
-                            if (b.my_tab == ApplicationTab.eEQ || b.my_tab == ApplicationTab.eEQ2 || b.my_tab == ApplicationTab.eNotch || b.my_tab == ApplicationTab.eNotch2)
+                            if (b.my_tab == ApplicationTab.eqin1 || b.my_tab == ApplicationTab.eqin2 || b.my_tab == ApplicationTab.eqout1 || b.my_tab == ApplicationTab.eqout2)
                                 mode = (int)srcdev.GetEQType(live, ch, b.my_tab);
-                            if (b.my_tab == ApplicationTab.eFIR || b.my_tab == ApplicationTab.eFIR2)
+                            if (b.my_tab == ApplicationTab.firin || b.my_tab == ApplicationTab.firout)
                                 mode = srcdev.GetFIRAlignment() ? 1 : 0;
-                            if (b.my_tab == ApplicationTab.eLimiter)
+                            if (b.my_tab == ApplicationTab.limiter)
                                 mode = srcdev.GetLimiterAlignment() ? 1 : 0;
 
                             object p = srcdev.GetCurrentParams(live, ch, b.my_tab);

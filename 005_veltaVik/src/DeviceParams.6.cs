@@ -36,7 +36,7 @@ namespace veltaVik
             {
                 this.extHWctr.curr_asterisk_pos[6] = srcdev.extHWctr.curr_asterisk_pos[6];
 
-                this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.Mixer, lv_idx, 0, ApplicationTab.Mixer, false);
+                this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.mixer, lv_idx, 0, ApplicationTab.mixer, false);
             }
 
             this.extHWctr.curr_asterisk_pos[7] = srcdev.extHWctr.curr_asterisk_pos[7];
@@ -50,23 +50,23 @@ namespace veltaVik
                 {
                     this.extHWctr.curr_asterisk_pos[3] = srcdev.extHWctr.curr_asterisk_pos[3];
                     this.extHWctr.curr_asterisk_pos[4] = srcdev.extHWctr.curr_asterisk_pos[4];
-                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.OutputDelay, lv_idx, 0, ApplicationTab.OutputDelay, false);
-                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.OutputEQ, lv_idx, 0, ApplicationTab.OutputEQ, false);
+                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.delayout, lv_idx, 0, ApplicationTab.delayout, false);
+                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.eqout1, lv_idx, 0, ApplicationTab.eqout1, false);
 
-                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.InputDelay, lv_idx, 0, ApplicationTab.InputDelay, false);
-                    this.CopyParams(srcdev, lv_idx, 1, ApplicationTab.InputDelay, lv_idx, 1, ApplicationTab.InputDelay, false);
-                    this.CopyParams(srcdev, lv_idx, 2, ApplicationTab.InputDelay, lv_idx, 2, ApplicationTab.InputDelay, false);
+                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.delayin, lv_idx, 0, ApplicationTab.delayin, false);
+                    this.CopyParams(srcdev, lv_idx, 1, ApplicationTab.delayin, lv_idx, 1, ApplicationTab.delayin, false);
+                    this.CopyParams(srcdev, lv_idx, 2, ApplicationTab.delayin, lv_idx, 2, ApplicationTab.delayin, false);
 
 
                     this.module_output[lv_idx][0].bMute = srcdev.module_output[lv_idx][0].bMute;
-                    this.SetBypass(ApplicationTab.OutputEQ, lv_idx, 1, srcdev.GetBypass(ApplicationTab.OutputEQ, lv_idx, 1), false);
-                    this.SetBypass(ApplicationTab.OutputEQ, lv_idx, 2, srcdev.GetBypass(ApplicationTab.OutputEQ, lv_idx, 2), false);
+                    this.SetBypass(ApplicationTab.eqout1, lv_idx, 1, srcdev.GetBypass(ApplicationTab.eqout1, lv_idx, 1), false);
+                    this.SetBypass(ApplicationTab.eqout1, lv_idx, 2, srcdev.GetBypass(ApplicationTab.eqout1, lv_idx, 2), false);
                 }
                 else
                 {
                     this.extHWctr.curr_asterisk_pos[3] = srcdev.extHWctr.curr_asterisk_pos[3];
                     this.extHWctr.curr_asterisk_pos[4] = srcdev.extHWctr.curr_asterisk_pos[4];
-                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.OutputDelay, lv_idx, 0, ApplicationTab.OutputDelay, false);
+                    this.CopyParams(srcdev, lv_idx, 0, ApplicationTab.delayout, lv_idx, 0, ApplicationTab.delayout, false);
                 }
             }
 
@@ -239,7 +239,7 @@ namespace veltaVik
         {
             int INSwitchVal = 0;
             MixerChannelParams mixer_obj;
-            mixer_obj = GetCurrentParams(nucore.CurrLiveMem, 0, ApplicationTab.Mixer) as MixerChannelParams;
+            mixer_obj = GetCurrentParams(nucore.CurrLiveMem, 0, ApplicationTab.mixer) as MixerChannelParams;
             if (IsSOLNEREXBass)
             {
                 if ((mixer_obj.map.mixer_val[0] == 50) && (mixer_obj.map.mixer_val[1] == 50)) // pos1
@@ -271,7 +271,7 @@ namespace veltaVik
             {
                 int level_idx = 0;
                 MixerChannelParams mixer_obj;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -304,7 +304,7 @@ namespace veltaVik
                     }
                 }
                 level_idx = 1;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -337,7 +337,7 @@ namespace veltaVik
                     }
                 }
                 level_idx = 2;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -374,7 +374,7 @@ namespace veltaVik
             {
                 int level_idx = 0;
                 MixerChannelParams mixer_obj;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -407,7 +407,7 @@ namespace veltaVik
                     }
                 }
                 level_idx = 1;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -444,7 +444,7 @@ namespace veltaVik
             {
                 int level_idx = 0;
                 MixerChannelParams mixer_obj;
-                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.Mixer) as MixerChannelParams;
+                mixer_obj = GetCurrentParams(nucore.CurrLiveMem, level_idx, ApplicationTab.mixer) as MixerChannelParams;
                 if (mixer_obj != null)
                 {
                     if (INSwitchVal == 0)
@@ -489,8 +489,8 @@ namespace veltaVik
                 return 1;
 
             int level_idx = nucore.CurrLiveMem;
-            bool bLEnable = GetBypass(ApplicationTab.OutputEQ, level_idx, 1);
-            bool bREnable = GetBypass(ApplicationTab.OutputEQ, level_idx, 2);
+            bool bLEnable = GetBypass(ApplicationTab.eqout1, level_idx, 1);
+            bool bREnable = GetBypass(ApplicationTab.eqout1, level_idx, 2);
 
             if ((module_output[level_idx][0].bMute) 
                 && bLEnable && bREnable)
@@ -508,13 +508,13 @@ namespace veltaVik
             if (subSat == 1) // off
             {
                 SetModuleMute(1, 0, true);
-                this.SetBypass(ApplicationTab.OutputEQ, level_idx, 1, true, true, true);
-                this.SetBypass(ApplicationTab.OutputEQ, level_idx, 2, true, true, true);
+                this.SetBypass(ApplicationTab.eqout1, level_idx, 1, true, true, true);
+                this.SetBypass(ApplicationTab.eqout1, level_idx, 2, true, true, true);
             }
             else
             {
-                this.SetBypass(ApplicationTab.OutputEQ, level_idx, 1, false, true, true);
-                this.SetBypass(ApplicationTab.OutputEQ, level_idx, 2, false, true, true);
+                this.SetBypass(ApplicationTab.eqout1, level_idx, 1, false, true, true);
+                this.SetBypass(ApplicationTab.eqout1, level_idx, 2, false, true, true);
                 SetModuleMute(1, 0, false);
             }
             return true;
@@ -664,7 +664,7 @@ namespace veltaVik
         public double GetMaxDelay(UMType um, ApplicationTab tab)
         {
             double val = this.devinfo.fwInfo.delaymax_out;
-            if (tab == ApplicationTab.InputDelay)
+            if (tab == ApplicationTab.delayin)
                 val = this.devinfo.fwInfo.delaymax_in;
 
             return Utility.ConvertDelay(UMType.samples, val, um);

@@ -17,19 +17,19 @@ namespace veltaVik
             foreach (GenericBlockParams block in block_list)
             {
                 //srctab DEF means block srctab equals to block.my_tab
-                if (block.my_tab == dsttab || dsttab == ApplicationTab.DEF)
+                if (block.my_tab == dsttab || dsttab == ApplicationTab.all)
                 {
                     object param = 0;
-                    ApplicationTab srcBlockTab = srctab != ApplicationTab.DEF ? srctab:block.my_tab;
+                    ApplicationTab srcBlockTab = srctab != ApplicationTab.all ? srctab:block.my_tab;
 
-                    if (block.my_tab == ApplicationTab.PEQ || block.my_tab == ApplicationTab.GEQ || block.my_tab == ApplicationTab.INPUT || block.my_tab == ApplicationTab.OUTPUT)
+                    if (block.my_tab == ApplicationTab.eqin2 || block.my_tab == ApplicationTab.eqout1 || block.my_tab == ApplicationTab.eqin1 || block.my_tab == ApplicationTab.eqout2)
                     {
                         param = srcdev.GetEQType(srclv, srcch, srcBlockTab);
 
                         //filtershape copy
-                        if (block.my_tab == ApplicationTab.OUTPUT)
+                        if (block.my_tab == ApplicationTab.eqout2)
                         {
-                            PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.FIRFILTER) as PerceptChannelParams;
+                            PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptout) as PerceptChannelParams;
                             if (perceptParameter is not null)
                             {
                                 if (perceptParameter.type == PerceptFilterTypeMan.BLOCK)
@@ -39,9 +39,9 @@ namespace veltaVik
                             }
                         }
 
-                        if (block.my_tab == ApplicationTab.PEQ)
+                        if (block.my_tab == ApplicationTab.eqin2)
                         {
-                            PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.PEQFILTER) as PerceptChannelParams;
+                            PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptin) as PerceptChannelParams;
                             if (perceptParameter is not null)
                             {
                                 if (perceptParameter.type == PerceptFilterTypeMan.BLOCK)
@@ -51,21 +51,21 @@ namespace veltaVik
                             }
                         }
                     }
-                    else if (block.my_tab == ApplicationTab.XOVER)
+                    else if (block.my_tab == ApplicationTab.xover)
                     {
                         bool isMaster = true;
                         if (srcdev.SN == this.SN && srclv == dstlv)
                             isMaster = false;
                         param = isMaster;
                     }
-                    else if (block.my_tab == ApplicationTab.MASTERLIMITERCOMP) //limiter alignment
+                    else if (block.my_tab == ApplicationTab.limiter) //limiter alignment
                     {
                         param = srcdev.GetLimiterAlignment();
                     }
-                    else if (block.my_tab == ApplicationTab.OUTPUT_FIR)
+                    else if (block.my_tab == ApplicationTab.firout)
                     { //fir alignment
                         param = srcdev.GetFIRAlignment();
-                        PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.FIRFILTER) as PerceptChannelParams;
+                        PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptout) as PerceptChannelParams;
                         if (perceptParameter is not null)
                         {
                             if (perceptParameter.type == PerceptFilterTypeMan.PEQ24 || perceptParameter.type == PerceptFilterTypeMan.PEQ31)
@@ -74,11 +74,11 @@ namespace veltaVik
                                 return;
                         }
                     }
-                    else if (block.my_tab == ApplicationTab.OUTPUT_XN) //fir alignment
+                    else if (block.my_tab == ApplicationTab.firin) //fir alignment
                     {
                         param = srcdev.GetFIRAlignment();
                         //XN filtershape copy
-                        PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.PEQFILTER) as PerceptChannelParams;
+                        PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptin) as PerceptChannelParams;
                         if (perceptParameter is not null)
                         {
                             if (perceptParameter.type == PerceptFilterTypeMan.PEQ24 || perceptParameter.type == PerceptFilterTypeMan.PEQ31)
@@ -89,7 +89,7 @@ namespace veltaVik
                     }
 
                     block.CopyParams(dstlv, dstch, param, srcdev.GetCurrentParams(srclv, srcch, srcBlockTab), bSendDSP);
-                    if (dsttab == ApplicationTab.XOVER)
+                    if (dsttab == ApplicationTab.xover)
                     { //crossover out filter(band_outlink)
                         XOVERChannelParams param_ = srcdev.GetCurrentParams(srclv, srcch, srcBlockTab) as XOVERChannelParams;
                         if (param_ is not null)
@@ -103,7 +103,7 @@ namespace veltaVik
                                     if (xoutmap is not null)
                                     {
                                         if (xoutmap.band_outch[band_out] >= 0)
-                                            CopyParams(srcdev, srclv, param_.out_map.band_outch[band_out], ApplicationTab.OUTPUT_MODULE, dstlv, xoutmap.band_outch[band_out], ApplicationTab.OUTPUT_MODULE, bSendDSP);
+                                            CopyParams(srcdev, srclv, param_.out_map.band_outch[band_out], ApplicationTab.outmodule, dstlv, xoutmap.band_outch[band_out], ApplicationTab.outmodule, bSendDSP);
                                     }
                                 }
                             }
@@ -116,17 +116,17 @@ namespace veltaVik
                     {
                         if (block.direction == 0)
                         {
-                            if (dsttab == ApplicationTab.INPUT_PEQ)
+                            if (dsttab == ApplicationTab.eqin1)
                                 nucore.DSPSendCommand(SN, false, (int)DevOpcode.INMOD_PEQ_ENABLE, dstlv, dstch, 0, block.GetBypass(dstlv, dstch));
                             else if (dsttab == ApplicationTab.INPUT_CORR)
                                 nucore.DSPSendCommand(SN, false, (int)DevOpcode.INMOD_CORR_ENABLE, dstlv, dstch, 0, block.GetBypass(dstlv, dstch));
-                            else if (dsttab == ApplicationTab.EQ)
+                            else if (dsttab == ApplicationTab.eqin2)
                                 nucore.DSPSendCommand(SN, false, (int)DevOpcode.INMOD_EQ_ENABLE, dstlv, dstch, 0, block.GetBypass(dstlv, dstch));
                             else if (dsttab == ApplicationTab.INPUT_XOVER)
                                 nucore.DSPSendCommand(SN, false, (int)DevOpcode.INMOD_XOVER_ENABLE, dstlv, dstch, 0, block.GetBypass(dstlv, dstch));
                             else if (dsttab == ApplicationTab.ACTIVATIONDELAY)
                                 nucore.DSPSendCommand(SN, false, (int)DevOpcode.INMOD_ACTDELAY_ENABLE, dstlv, dstch, 0, block.GetBypass(dstlv, dstch));
-                            else if (dsttab == ApplicationTab.XOVER)
+                            else if (dsttab == ApplicationTab.xover)
                             {
                                 XOVERChannelParams param_ = GetCurrentParams(dstlv, dstch, srcBlockTab) as XOVERChannelParams;
                                 if (param_ is not null)
@@ -152,7 +152,7 @@ namespace veltaVik
                         }
                     }
                     #endregion Bypass
-                    if (dsttab != ApplicationTab.DEF)
+                    if (dsttab != ApplicationTab.all)
                         break; //one tab copy, exit loop
                 }
             }
@@ -483,7 +483,7 @@ namespace veltaVik
                 {
                     ApplicationTab c_tab = nucore.GetCurrentFWTAbList_byPos(this, ch, false);
                     LockType lock_value = LockType.Unlocked;
-                    if (c_tab != ApplicationTab.INVALID)
+                    if (c_tab != ApplicationTab.other)
                         lock_value = GetBlockLock(c_tab, true);
                     bw.Write((int)lock_value);
                 }
@@ -590,11 +590,11 @@ namespace veltaVik
             ledRGB.SaveInFile(bw);
         }
 
-        public void SaveLiveMemDataInFile(BinaryWriter bw, int lv, int ch, int manid, ApplicationTab tab = ApplicationTab.DEF)
+        public void SaveLiveMemDataInFile(BinaryWriter bw, int lv, int ch, int manid, ApplicationTab tab = ApplicationTab.all)
         {
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.DEF || (tab == ApplicationTab.DEF_IN && block.direction == 0) || (tab == ApplicationTab.DEF_OUT && block.direction == 1))
+                if (tab == ApplicationTab.all || (tab == ApplicationTab.allinput && block.direction == 0) || (tab == ApplicationTab.alloutput && block.direction == 1))
                 {
                     block.SaveLiveMemDataInFile_Binary(bw, lv, ch, manid);
                 }
@@ -606,11 +606,11 @@ namespace veltaVik
             }
         }
 
-        public void SaveHWPresetDataInFile(BinaryWriter bw, int ch, int manid, ApplicationTab tab = ApplicationTab.DEF)
+        public void SaveHWPresetDataInFile(BinaryWriter bw, int ch, int manid, ApplicationTab tab = ApplicationTab.all)
         {
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.DEF || (tab == ApplicationTab.DEF_IN && block.direction == 0) || (tab == ApplicationTab.DEF_OUT && block.direction == 1))
+                if (tab == ApplicationTab.all || (tab == ApplicationTab.allinput && block.direction == 0) || (tab == ApplicationTab.alloutput && block.direction == 1))
                 {
                     block.SaveHWPresetDataInFile_Binary(bw, ch, manid);
                 }
@@ -622,11 +622,11 @@ namespace veltaVik
             }
         }
 
-        public void SaveLinkBlockInFile(BinaryWriter bw, ApplicationTab tab = ApplicationTab.DEF)
+        public void SaveLinkBlockInFile(BinaryWriter bw, ApplicationTab tab = ApplicationTab.all)
         {
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.DEF || (tab == ApplicationTab.DEF_IN && block.direction == 0) || (tab == ApplicationTab.DEF_OUT && block.direction == 1))
+                if (tab == ApplicationTab.all || (tab == ApplicationTab.allinput && block.direction == 0) || (tab == ApplicationTab.alloutput && block.direction == 1))
                 {
                     block.linkman.SaveInFile_Binary(bw);
                 }

@@ -633,10 +633,10 @@ namespace veltaVik {
 		int bypcolnum = maxch_legacy;
 		if(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT) bypcolnum = NumModMax;
 		foreach (GenericBlockParams block in block_list) {
-			if(block.my_tab != CommonDefLibrary.ApplicationTab.ZONE_EQ73B || rev >= CommonDefLibrary.RevChange.EQIN2) {
-				if(block.my_tab != CommonDefLibrary.ApplicationTab.MODULE_EQ43B || rev >= CommonDefLibrary.RevChange.OUTMODULE_BLOCK) {
-					if(block.my_tab != CommonDefLibrary.ApplicationTab.MODULE_PERCEPT_LIVE || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK) {
-						if(block.my_tab != CommonDefLibrary.ApplicationTab.MODULE_PERCEPT_SPEAK || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK_IN) {
+			if(block.my_tab != CommonDefLibrary.ApplicationTab.eqin2 || rev >= CommonDefLibrary.RevChange.EQIN2) {
+				if(block.my_tab != CommonDefLibrary.ApplicationTab.outmodule || rev >= CommonDefLibrary.RevChange.OUTMODULE_BLOCK) {
+					if(block.my_tab != CommonDefLibrary.ApplicationTab.perceptout || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK) {
+						if(block.my_tab != CommonDefLibrary.ApplicationTab.perceptin || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK_IN) {
 							for (int ind_livemem=0;ind_livemem<live_mem_num;ind_livemem ++)
 								for (int col=0;col<bypcolnum;col ++) {
 									bool byp = br.ReadInt32() == 1;
@@ -654,7 +654,7 @@ namespace veltaVik {
 		if(rev >= CommonDefLibrary.RevChange.HIDDENBLOCKS) {
 			block_count = 0;
 			foreach (GenericBlockParams block in block_list) {
-				if(block.my_tab != CommonDefLibrary.ApplicationTab.MODULE_PERCEPT_SPEAK || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK_IN) {
+				if(block.my_tab != CommonDefLibrary.ApplicationTab.perceptin || rev >= CommonDefLibrary.RevChange.PERCEPTBLOCK_IN) {
 					for (int ind_livemem=0;ind_livemem<live_mem_num;ind_livemem ++)
 						for (int mod=0;mod<bypcolnum;mod ++) {
 							bool hid = br.ReadInt32() == 1;

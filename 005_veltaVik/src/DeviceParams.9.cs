@@ -19,13 +19,13 @@ namespace veltaVik
 {
     public partial class DeviceParams : INotifyPropertyChanged
     {
-        public bool LoadLiveMemDataFromFile(int rev, int manid, BinaryReader br, int lv, int ch, int NumChMax, ApplicationTab tab = ApplicationTab.NOTHING)
+        public bool LoadLiveMemDataFromFile(int rev, int manid, BinaryReader br, int lv, int ch, int NumChMax, ApplicationTab tab = ApplicationTab.all)
         {
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.NOTHING ||
-                    (tab == ApplicationTab.ALL_INITED_INPUT && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
-                    (tab == ApplicationTab.ALL_INITED_OUTPUT && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
+                if (tab == ApplicationTab.all ||
+                    (tab == ApplicationTab.allinput && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
+                    (tab == ApplicationTab.alloutput && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
                 {
                     if (block.LoadLiveMemDataFromFile_Binary(rev, manid, br, lv, ch, NumChMax) == false)
                         return false;
@@ -41,16 +41,16 @@ namespace veltaVik
             return true;
         }
        
-        public bool LoadHWPresetDataFromFile(int rev, int manid, BinaryReader br, int ch, ApplicationTab tab = ApplicationTab.NOTHING)
+        public bool LoadHWPresetDataFromFile(int rev, int manid, BinaryReader br, int ch, ApplicationTab tab = ApplicationTab.all)
         {
             if (rev < RevChange.HWPRESET)
                 return true;
 
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.NOTHING ||
-                    (tab == ApplicationTab.ALL_INITED_INPUT && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
-                    (tab == ApplicationTab.ALL_INITED_OUTPUT && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
+                if (tab == ApplicationTab.all ||
+                    (tab == ApplicationTab.allinput && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
+                    (tab == ApplicationTab.alloutput && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
                 {
                     if (block.LoadHWPresetDataFromFile_Binary(rev, manid, br, ch) == false)
                         return false;
@@ -65,16 +65,16 @@ namespace veltaVik
 
             return true;
         }
-        public bool LoadLinkBlockFromFile(int rev, BinaryReader br, ApplicationTab tab = ApplicationTab.NOTHING)
+        public bool LoadLinkBlockFromFile(int rev, BinaryReader br, ApplicationTab tab = ApplicationTab.all)
         {
             if (rev < RevChange.LINKBLOCK)
                 return true;
 
             foreach (GenericBlockParams block in block_list)
             {
-                if (tab == ApplicationTab.NOTHING ||
-                    (tab == ApplicationTab.ALL_INITED_INPUT && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
-                    (tab == ApplicationTab.ALL_INITED_OUTPUT && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
+                if (tab == ApplicationTab.all ||
+                    (tab == ApplicationTab.allinput && block.direction == HWBlockDirection.HW_DIRECTION_IN) ||
+                    (tab == ApplicationTab.alloutput && block.direction == HWBlockDirection.HW_DIRECTION_OUT))
                 {
                     if (block.linkman.LoadFromFile_Binary(rev, block.my_tab, br) == false)
                         return false;
@@ -97,7 +97,7 @@ namespace veltaVik
             {
                 list = new ApplicationTab[26];
                 for (int i = 0; i < 26; i++)
-                    list[i] = ApplicationTab.UNDEFINED;
+                    list[i] = ApplicationTab.other;
             }
 
             icurr = 0;
@@ -164,15 +164,15 @@ namespace veltaVik
         }
         public bool IsBlockTabInLightList(ApplicationTab tab)
         {
-            if (tab == ApplicationTab.CROSSOVER) return true;
+            if (tab == ApplicationTab.xover) return true;
             if (tab == ApplicationTab.NETWORK) return true;
-            if (tab == ApplicationTab.VOLUME) return true;
-            if (tab == ApplicationTab.DELAY) return true;
-            if (tab == ApplicationTab.IN_FILTER) return true;
-            if (tab == ApplicationTab.OUT_FILTER) return true;
-            if (tab == ApplicationTab.DYNAMICS) return true;
-            if (tab == ApplicationTab.BLK_OUTPUT) return true;
-            if (tab == ApplicationTab.BLK_INPUT) return true;
+            if (tab == ApplicationTab.gainout) return true;
+            if (tab == ApplicationTab.delayin) return true;
+            if (tab == ApplicationTab.eqin1) return true;
+            if (tab == ApplicationTab.eqout1) return true;
+            if (tab == ApplicationTab.compressor) return true;
+            if (tab == ApplicationTab.outmodule) return true;
+            if (tab == ApplicationTab.inmodule) return true;
 
             return false;
         }
@@ -184,10 +184,10 @@ namespace veltaVik
         }
         public int GetNumModuleFromTab(ApplicationTab tab)
         {
-            if (tab == ApplicationTab.BLK_INPUT) return NumModIn;
-            if (tab == ApplicationTab.BLK_OUTPUT) return NumModOut;
-            if (tab == ApplicationTab.BLK_PIN_INPUT) return NumPinIn;
-            if (tab == ApplicationTab.BLK_PIN_OUTPUT) return NumPinOut;
+            if (tab == ApplicationTab.inmodule) return NumModIn;
+            if (tab == ApplicationTab.outmodule) return NumModOut;
+            if (tab == ApplicationTab.pinin) return NumPinIn;
+            if (tab == ApplicationTab.pinout) return NumPinOut;
 
             foreach (GenericBlockParams block in block_list)
             {
@@ -199,10 +199,10 @@ namespace veltaVik
         }
         public int GetDirectionFromTab(ApplicationTab tab, bool bEvaluateAltView = false)
         {
-            if (tab == ApplicationTab.BLK_INPUT) return HWBlockDirection.HW_DIRECTION_IN;
-            if (tab == ApplicationTab.BLK_OUTPUT) return HWBlockDirection.HW_DIRECTION_OUT;
-            if (tab == ApplicationTab.BLK_PIN_INPUT) return HWBlockDirection.HW_DIRECTION_PIN;
-            if (tab == ApplicationTab.BLK_PIN_OUTPUT) return HWBlockDirection.HW_DIRECTION_PIN;
+            if (tab == ApplicationTab.inmodule) return HWBlockDirection.HW_DIRECTION_IN;
+            if (tab == ApplicationTab.outmodule) return HWBlockDirection.HW_DIRECTION_OUT;
+            if (tab == ApplicationTab.pinin) return HWBlockDirection.HW_DIRECTION_PIN;
+            if (tab == ApplicationTab.pinout) return HWBlockDirection.HW_DIRECTION_PIN;
             if (nucore.MainWin.AlternativeBlockDiagram && bEvaluateAltView && tab == ApplicationTab.INPUT_GROUP) return HWBlockDirection.HW_DIRECTION_OUT;
             if (bEvaluateAltView && tab == ApplicationTab.MATRIX) return HWBlockDirection.HW_DIRECTION_PIN;
 
@@ -239,7 +239,7 @@ namespace veltaVik
             }
             for (int ch = 0; ch < NumModMax; ch++)
             {
-                CopyParams(this, srclv, ch, ApplicationTab.NOTHING, dstlv, ch, ApplicationTab.NOTHING);
+                CopyParams(this, srclv, ch, ApplicationTab.all, dstlv, ch, ApplicationTab.all);
             }
         }
        

@@ -96,7 +96,7 @@ namespace veltaVik
             {
                 List<int> pList = new List<int>();
 
-                if (my_tab == ApplicationTab.SOLNEREX_CTRL_EQ)
+                if (my_tab == ApplicationTab.firin)
                 {
                     if (device.IsFWHEDD && device.IsSOLNEREXDoubleSat == false && ch > 0)
                     {
@@ -104,13 +104,13 @@ namespace veltaVik
                     }
                 }
 
-                if (my_tab == ApplicationTab.Name_Percept)
+                if (my_tab == ApplicationTab.firout)
                 {
                     PerceptChannelParams ptrPercept =
-                        (device.GetCurrentParams(lv, ch, ApplicationTab.SOLNEREX_CTRL_EQ2) as PerceptChannelParams);
+                        (device.GetCurrentParams(lv, ch, ApplicationTab.perceptout) as PerceptChannelParams);
                     if (ptrPercept != null)
                     {
-                        if (device.GetBypass(ApplicationTab.SOLNEREX_CTRL_EQ2, lv, ch) == false)
+                        if (device.GetBypass(ApplicationTab.perceptout, lv, ch) == false)
                         {
                             PerceptFilterTypeMan ptype = ptrPercept.type;
                             if (ptype == PerceptFilterTypeMan.LOW_PASS || ptype == PerceptFilterTypeMan.HIGH_PASS ||
@@ -121,13 +121,13 @@ namespace veltaVik
                         }
                     }
                 }
-                if (my_tab == ApplicationTab.SOLNEREX_CTRL_EQ)
+                if (my_tab == ApplicationTab.firin)
                 {
                     PerceptChannelParams ptrPercept =
-                        (device.GetCurrentParams(lv, ch, ApplicationTab.SOLNEREX_CTRL_Percept) as PerceptChannelParams);
+                        (device.GetCurrentParams(lv, ch, ApplicationTab.perceptin) as PerceptChannelParams);
                     if (ptrPercept != null)
                     {
-                        if (device.GetBypass(ApplicationTab.SOLNEREX_CTRL_Percept, lv, ch) == false)
+                        if (device.GetBypass(ApplicationTab.perceptin, lv, ch) == false)
                         {
                             PerceptFilterTypeMan ptype = ptrPercept.type;
                             if (ptype == PerceptFilterTypeMan.LOW_PASS || ptype == PerceptFilterTypeMan.HIGH_PASS ||

@@ -219,17 +219,17 @@ namespace veltaVik
 			}
 
 			// non ho il blocco per le uscite dei moduli.
-			if (tab == ApplicationTab.eOUTPUT_MODULE && rev < RevChange.OUTMODULE_BLOCK)
+			if (tab == ApplicationTab.outmodule && rev < RevChange.OUTMODULE_BLOCK)
 			{
 				return true;
 			}
 			// non ho il blocco per il percettivo
-			if (tab == ApplicationTab.ePERCEPTUAL && rev < RevChange.PERCEPTBLOCK)
+			if (tab == ApplicationTab.perceptout && rev < RevChange.PERCEPTBLOCK)
 			{
 				return true;
 			}
 			// non ho il blocco per il percettivo degli input
-			if (tab == ApplicationTab.eINMODULE && rev < RevChange.PERCEPTBLOCK_IN)
+			if (tab == ApplicationTab.perceptin && rev < RevChange.PERCEPTBLOCK_IN)
 			{
 				return true;
 			}

@@ -101,23 +101,23 @@ namespace veltaVik
 
             int reqForAP = 0;
             int reqForEQ = 1;
-            if (tab == ApplicationTab.MATRIX || tab == ApplicationTab.MATRIX_EQ)
+            if (tab == ApplicationTab.eqin2 || tab == ApplicationTab.eqout2)
             {
                 reqForEQ = 0;
             }
             int eqScope = 0;
-            if (tab == ApplicationTab.OUTPUTMODULE || tab == ApplicationTab.MATRIX_EQ)
+            if (tab == ApplicationTab.eqout1 || tab == ApplicationTab.eqout2)
             {
                 eqScope = 1;
             }
 
-            if (tab == ApplicationTab.INPUTMODULE)
+            if (tab == ApplicationTab.perceptin)
             {
                 reqForAP = bAPpercept == true ? 0x01 : 0x20;
                 reqForEQ = 0;
                 eqScope = 0;
             }
-            else if (tab == ApplicationTab.MATRIX_PERCEPT)
+            else if (tab == ApplicationTab.perceptout)
             {
                 reqForAP = bAPpercept == true ? 0x01 : 0x20;
                 reqForEQ = 1;

@@ -136,9 +136,9 @@ namespace veltaVik
                 int bypass_customEQread = (ret_data[10] >> 3 & 1);
                 bool bFIRforParallelIIR = ((ret_data[10] >> 6) & 1) == 1;
                 int bypass_percept = ((ret_data[10] >> 7) & 1);
-                int bypasser = (tab == ApplicationTab.perceptPDQ || tab == ApplicationTab.percept ||  tab == ApplicationTab.IFIR)? 0 : 1;
-                bool bFIRrefOut = (tab == ApplicationTab.perceptOut ||  tab == ApplicationTab.perceptPDQ);
-                int bypasscomp = (tab ==ApplicationTab.oweq || tab ==ApplicationTab.IFIR) ? 1 : 0;
+                int bypasser = (tab == ApplicationTab.perceptPDQ || tab == ApplicationTab.perceptin ||  tab == ApplicationTab.IFIR)? 0 : 1;
+                bool bFIRrefOut = (tab == ApplicationTab.perceptout ||  tab == ApplicationTab.perceptPDQ);
+                int bypasscomp = (tab ==ApplicationTab.eqout1 || tab ==ApplicationTab.IFIR) ? 1 : 0;
                 if (bypass_percept != bypasser )
                 {
                     return ErrorLog.ARCH_CH_OUTOF_RANGE;

@@ -655,14 +655,14 @@ namespace veltaVik
             list_block_fwNOS = new ApplicationTab[20];
             for (int i = 0; i < 20; i++)
             {
-                list_block_fwNOS[i] = ApplicationTab.NONE;
+                list_block_fwNOS[i] = ApplicationTab.other;
             }
             list_block_fwNOS[0] = ApplicationTab.ADVANCED_NETWORK;
             list_block_fwNOS[1] = ApplicationTab.FULLMAPPING;
             list_block_fwNOS[2] = ApplicationTab.BLOCK_UNBLOCK_FEATURE;
             list_block_fwNOS[3] = ApplicationTab.IO;
             list_block_fwNOS[4] = ApplicationTab.BALANCE;
-            list_block_fwNOS[5] = ApplicationTab.LIMITER;
+            list_block_fwNOS[5] = ApplicationTab.limiter;
             list_block_fwNOS[6] = ApplicationTab.SCOPE;
             list_block_fwNOS[7] = ApplicationTab.ADMIN;
             list_block_fwNOS[8] = ApplicationTab.LIVE;
@@ -676,7 +676,7 @@ namespace veltaVik
 			list_block_fwSOLNEREX_Spk = new ApplicationTab[20];
 			for (int i = 0; i < 20; i++)
 			{
-				list_block_fwSOLNEREX_Spk[i] = ApplicationTab.NONE;
+				list_block_fwSOLNEREX_Spk[i] = ApplicationTab.other;
 			}
 			list_block_fwSOLNEREX_Spk[0] = ApplicationTab.ADVANCED_NETWORK;
 			list_block_fwSOLNEREX_Spk[1] = ApplicationTab.FULLMAPPING;
@@ -685,7 +685,7 @@ namespace veltaVik
 			list_block_fwSOLNEREX_Spk[4] = ApplicationTab.IO;
 			list_block_fwSOLNEREX_Spk[5] = ApplicationTab.FLEX_SPRING;
 			list_block_fwSOLNEREX_Spk[6] = ApplicationTab.BALANCE;
-			list_block_fwSOLNEREX_Spk[7] = ApplicationTab.LIMITER;
+			list_block_fwSOLNEREX_Spk[7] = ApplicationTab.limiter;
 			list_block_fwSOLNEREX_Spk[8] = ApplicationTab.SCOPE;
 			list_block_fwSOLNEREX_Spk[9] = ApplicationTab.ADMIN;
 			list_block_fwSOLNEREX_Spk[10] = ApplicationTab.RTA_ANALYZER;
@@ -694,7 +694,7 @@ namespace veltaVik
 			list_block_fwSOLNEREX_Sub = new ApplicationTab[20];
 			for (int i = 0; i < 20; i++)
 			{
-				list_block_fwSOLNEREX_Sub[i] = ApplicationTab.NONE;
+				list_block_fwSOLNEREX_Sub[i] = ApplicationTab.other;
 			}
 			list_block_fwSOLNEREX_Sub[0] = ApplicationTab.ADVANCED_NETWORK;
 			list_block_fwSOLNEREX_Sub[1] = ApplicationTab.FULLMAPPING;
@@ -702,7 +702,7 @@ namespace veltaVik
 			list_block_fwSOLNEREX_Sub[3] = ApplicationTab.PIQ_SPRING;
 			list_block_fwSOLNEREX_Sub[4] = ApplicationTab.IO;
 			list_block_fwSOLNEREX_Sub[5] = ApplicationTab.BALANCE;
-			list_block_fwSOLNEREX_Sub[6] = ApplicationTab.LIMITER;
+			list_block_fwSOLNEREX_Sub[6] = ApplicationTab.limiter;
 			list_block_fwSOLNEREX_Sub[7] = ApplicationTab.SCOPE;
 			list_block_fwSOLNEREX_Sub[8] = ApplicationTab.ADMIN;
 			list_block_fwSOLNEREX_Sub[9] = ApplicationTab.RTA_ANALYZER;

@@ -677,7 +677,7 @@ namespace veltaVik
 
                     tmp_6.gain.param.gain += 6.0;
 
-                    GainParams blkParam = device.GetBlock(ApplicationTab.GAIN_OUT) as GainParams;
+                    GainParams blkParam = device.GetBlock(ApplicationTab.gainout) as GainParams;
                     if (blkParam != null)
                         if (((ParseModule_AtomicInfo)tmp_6.gain).bUse)
                             blkParam.LoadParams(tmp_lv_6, tmp_ch_6, 0, tmp_6.gain.param, false);
@@ -773,7 +773,7 @@ namespace veltaVik
                         tmp_6.gain.param.gain = gainTarget;
                         nucore.MainWin.NeedBassWarning = true;
 
-                        GainParams blkParam = device.GetBlock(ApplicationTab.GAIN_OUT) as GainParams;
+                        GainParams blkParam = device.GetBlock(ApplicationTab.gainout) as GainParams;
                         if (blkParam != null)
                             if (((ParseModule_AtomicInfo)tmp_6.gain).bUse)
                                 blkParam.LoadParams(tmp_lv_6, tmp_ch_6, 0, tmp_6.gain.param, false);
@@ -872,7 +872,7 @@ namespace veltaVik
                     if (param_8 != null && param_8.bUseCustom.HasValue && param_8.custom.len > 0)
                     {
                         bool[] outID_8 = new bool[(tmp_ch_8 + 1)];    outID_8[tmp_ch_8] = true;
-                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.LOWPASS, -1, outID_8, true, param_8, opcode, (uint)SendAllParamsState.HWPresetFIR_Preset_Save, device);
+                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_8, true, param_8, opcode, (uint)SendAllParamsState.HWPresetFIR_Preset_Save, device);
                         break;
                     }
 
@@ -984,7 +984,7 @@ namespace veltaVik
                 }
 
                 case SendAllParamsState.HWPresetGainIn_ReqGainIn:
-                    if (device.GetBlock(ApplicationTab.GAIN) != null)
+                    if (device.GetBlock(ApplicationTab.gainin) != null)
                     {
                         int tmp_dsp_9 = idx_ch / CommonDef.NUMCHDSP_MAX;  int tmp_modCh_9 = idx_ch % CommonDef.NUMCHDSP_MAX;
 
@@ -1012,7 +1012,7 @@ namespace veltaVik
                         ParseInMod_TmpData tmp_10 = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         {
-                            int num_module = device.GetNumModuleFromTab(ApplicationTab.MIXER);
+                            int num_module = device.GetNumModuleFromTab(ApplicationTab.mixer);
                             MixerMap[] routMap = new MixerMap[num_module];
                             for (int i = 0; i < num_module; i++)
                                 routMap[i] = new MixerMap(device.NumModIn, (MixerMap)null);
@@ -1027,7 +1027,7 @@ namespace veltaVik
                                                                rcvd, len,
                                                                ref tmp_10);
 
-                        if (device.GetBlock(ApplicationTab.GAIN) != null && ((ParseModule_AtomicInfo)tmp_10.gain).bUse)
+                        if (device.GetBlock(ApplicationTab.gainin) != null && ((ParseModule_AtomicInfo)tmp_10.gain).bUse)
                         {
                             double targetGain = 0.0;
                             if (hwpreset_curr_sel[2] == 2)
@@ -1052,7 +1052,7 @@ namespace veltaVik
                     if (hwpreset_curr_sel[2] == 2)
                         targetGain_10 = 6.0;
 
-                    GainChannelParams param_10 = device.GetCurrentHWPreset(idx_ch, hwpreset_curr_sel, ApplicationTab.GAIN) as GainChannelParams;
+                    GainChannelParams param_10 = device.GetCurrentHWPreset(idx_ch, hwpreset_curr_sel, ApplicationTab.gainin) as GainChannelParams;
                     bool[] bUseCh = new bool[CommonDef.NUMCHDSP_MAX];
                     if (param_10 != null)
                     {
@@ -1358,7 +1358,7 @@ namespace veltaVik
                     if (param_15 != null && param_15.bUseCustom.HasValue && param_15.custom.len > 0)
                     {
                         bool[] outID_15 = new bool[(tmp_ch_15 + 1)];    outID_15[tmp_ch_15] = true;
-                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.LOWPASS, -1, outID_15, true, param_15, opcode, (uint)SendAllParamsState.LinPolaraty_HWPresetFIR_Preset_Save, device);
+                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_15, true, param_15, opcode, (uint)SendAllParamsState.LinPolaraty_HWPresetFIR_Preset_Save, device);
                         break;
                     }
 

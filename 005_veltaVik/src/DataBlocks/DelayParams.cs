@@ -249,7 +249,7 @@ namespace veltaVik.DataBlocks
         public override bool SaveLiveMemDataInXML(XmlDocument xml, XmlNode pMain, int lv, int ch)
         {
             XmlNode block = xml.CreateElement("Block");
-            WriteXMLHeader(xml, block, my_tab == ApplicationTab.DelayIn ? "DelayIn" : "DelayOut", lv, ch);
+            WriteXMLHeader(xml, block, my_tab == ApplicationTab.delayin ? "DelayIn" : "DelayOut", lv, ch);
 
             WriteXMLParams(xml, block, "Delay", "N5", live[lv].channel[ch].delay_time, "sec");
 

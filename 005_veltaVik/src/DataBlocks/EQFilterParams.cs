@@ -75,7 +75,7 @@ namespace veltaVik.DataBlocks
                 this.SetDefaultParams(i, false);
             }
 
-            if (my_tab == CommonDefLibrary.ApplicationTab.GPIEQ || my_tab == CommonDefLibrary.ApplicationTab.InputPerceptEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqin2 || my_tab == CommonDefLibrary.ApplicationTab.eqout2)
             {
                 this.SetHidden_inApp(-1, -1, true);
             }
@@ -84,7 +84,7 @@ namespace veltaVik.DataBlocks
         {
             List<int> list = new List<int>();
 
-            if (my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq || my_tab == CommonDefLibrary.ApplicationTab.GPIEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqout1 || my_tab == CommonDefLibrary.ApplicationTab.eqin2)
             {
                 if (device.IsFWHEDD && (!device.IsSOLNEREXDoubleSat) && (ch > 0))
                 {
@@ -92,12 +92,12 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (my_tab == CommonDefLibrary.ApplicationTab.InputPerceptEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqout2)
             {
-                Shared.PerceptChannelParams ppctch = device.GetCurrentParams(lv, ch, CommonDefLibrary.ApplicationTab.InputPercept) as Shared.PerceptChannelParams;
+                Shared.PerceptChannelParams ppctch = device.GetCurrentParams(lv, ch, CommonDefLibrary.ApplicationTab.perceptin) as Shared.PerceptChannelParams;
                 if (ppctch != null)
                 {
-                    if (!device.GetBypass(CommonDefLibrary.ApplicationTab.InputPercept, lv, ch))
+                    if (!device.GetBypass(CommonDefLibrary.ApplicationTab.perceptin, lv, ch))
                     {
                         if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.RIAA || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IEC)
                         {
@@ -107,12 +107,12 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
             {
-                Shared.PerceptChannelParams ppctch = device.GetCurrentParams(lv, ch, CommonDefLibrary.ApplicationTab.GPIPerceptEQ) as Shared.PerceptChannelParams;
+                Shared.PerceptChannelParams ppctch = device.GetCurrentParams(lv, ch, CommonDefLibrary.ApplicationTab.perceptout) as Shared.PerceptChannelParams;
                 if (ppctch != null)
                 {
-                    if (!device.GetBypass(CommonDefLibrary.ApplicationTab.GPIPerceptEQ, lv, ch))
+                    if (!device.GetBypass(CommonDefLibrary.ApplicationTab.perceptout, lv, ch))
                     {
                         if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.RIAA || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IEC)
                         {
@@ -163,7 +163,7 @@ namespace veltaVik.DataBlocks
             else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
             {
                 int numband = CommonDefLibrary.CommonDef.NUMBAND_PhEQ;
-                if (device.IsSOLNEREXBass && my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+                if (device.IsSOLNEREXBass && my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
                     numband = 1;
                 }
@@ -365,7 +365,7 @@ namespace veltaVik.DataBlocks
                     list.Add(it2);
 
                     //SOLNEREX, Input PEQ에서만 사용가능.
-                    if (device.IsFWHEDD && my_tab == CommonDefLibrary.ApplicationTab.InputPeqPEQ)
+                    if (device.IsFWHEDD && my_tab == CommonDefLibrary.ApplicationTab.eqin1)
                     {
                         Shared.ComboItem it21 = null;
 
@@ -576,7 +576,7 @@ namespace veltaVik.DataBlocks
         {
             if (fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_LS || fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_LS_SAT)
             {
-                if (my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+                if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
                     return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
                 }
@@ -587,7 +587,7 @@ namespace veltaVik.DataBlocks
             }
             else if (fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_ST || fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_ST_SAT)
             {
-                if (my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+                if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
                     return CommonDefLibrary.EQType.EQ_PhEQ;
                 }
@@ -598,19 +598,19 @@ namespace veltaVik.DataBlocks
             }
             else
             {
-                if (my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+                if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
                     return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
                 }
-                else if (my_tab == CommonDefLibrary.ApplicationTab.GPIEQ)
+                else if (my_tab == CommonDefLibrary.ApplicationTab.eqin2)
                 {
                     return CommonDefLibrary.EQType.EQ_PEQ10;
                 }
-                else if (my_tab == CommonDefLibrary.ApplicationTab.InputPeqPEQ)
+                else if (my_tab == CommonDefLibrary.ApplicationTab.eqin1)
                 {
                     return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
                 }
-                else if (my_tab == CommonDefLibrary.ApplicationTab.InputPerceptEQ)
+                else if (my_tab == CommonDefLibrary.ApplicationTab.eqout2)
                 {
                     return CommonDefLibrary.EQType.EQ_PhEQ;
                 }
@@ -1133,7 +1133,7 @@ namespace veltaVik.DataBlocks
 
         private void LoadFromFile(int rev, int manid, BinaryReader fp, Shared.EQChannelParams tmp, ref CommonDefLibrary.EQType eqtype)
         {
-            if (my_tab == CommonDefLibrary.ApplicationTab.GPIEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqin2)
             {
                 if (rev < CommonDefLibrary.RevChange.EQIN2)  //Rev = EQIN2 ~ EQIN6 => Support, otherwise No support
                     return;
@@ -1228,7 +1228,7 @@ namespace veltaVik.DataBlocks
                     return true;
             }
 
-            if (my_tab == CommonDefLibrary.ApplicationTab.GPIEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqin2)
             {
                 if (rev < CommonDefLibrary.RevChange.EQIN2)  //Rev = EQIN2 ~ EQIN6 => Support, otherwise No support
                     return true;
@@ -1262,7 +1262,7 @@ namespace veltaVik.DataBlocks
                 LoadFromFile(rev, manid, fp, tmp, ref eqtype);
                 if (rev < CommonDefLibrary.RevChange.LINKWITZTRANSFORM)
                 {
-                    if (device.IsFWHEDD && my_tab == CommonDefLibrary.ApplicationTab.InputPeqPEQ
+                    if (device.IsFWHEDD && my_tab == CommonDefLibrary.ApplicationTab.eqin1
                     && eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
                     {
                         //PEQ5 -> PEQ10로 Input PEQ의 타입을 변경시켜놓음.
@@ -1540,7 +1540,7 @@ namespace veltaVik.DataBlocks
                     float f_lowshelf_freq = live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].freq;
                     this.live[lv].channel[i].Copy(tmpPresetData, device.GetSampleRate(Shared.FSSRGet.RealVal), GetEQType(lv, i));
 
-                    if (device.IsSOLNEREXSpeaker && my_tab == CommonDefLibrary.ApplicationTab.SpeakerPeq)
+                    if (device.IsSOLNEREXSpeaker && my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                     {
                         live[lv].channel[i].peq5[0].enable = b_highshelf_enable;
                         live[lv].channel[i].peq5[CommonDefLibrary.CommonDef.NUMBAND_PEQ5 - 1].enable = b_lowshelf_enable;
@@ -1582,7 +1582,7 @@ namespace veltaVik.DataBlocks
         }
         public override bool LoadHWPresetDataFromFile_Binary(int rev, int manid, BinaryReader fp, int ch)
         {
-            if (my_tab == CommonDefLibrary.ApplicationTab.GPIEQ)
+            if (my_tab == CommonDefLibrary.ApplicationTab.eqin2)
             {
                 if (rev < CommonDefLibrary.RevChange.EQIN2)  //Rev = EQIN2 ~ EQIN6 => Support, otherwise No support
                     return true;

@@ -218,7 +218,7 @@ namespace veltaVik.DataBlocks
 		{
 			XmlNode node = xml.CreateElement("Block");
 			WriteXMLHeader(xml, node,
-				(my_tab == ApplicationTab.InputTab ? "GainIn" : "GainOut"),
+				(my_tab == ApplicationTab.gainin ? "GainIn" : "GainOut"),
 				lv, ch);
 			WriteXMLParams(xml, node, "Gain", "N1", live[lv].channel[ch].gain, null);
 			WriteXMLBool(xml, node, "PhaseInv", live[lv].channel[ch].bPhaseInv);

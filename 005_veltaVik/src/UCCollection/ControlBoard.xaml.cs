@@ -2130,7 +2130,7 @@ namespace veltaVik.UCCollection
                 // Each block runs only when the device has parameters of that kind in the live
                 // memory. Bass devices get phase 0, T40_Sub devices a 0 dB low shelf and the
                 // default tuning frequency, and other devices both shelves at 0 dB.
-                if (info.device.GetCurrentParams(mem, 0, ApplicationTab.GEQ) is EQChannelParams)
+                if (info.device.GetCurrentParams(mem, 0, ApplicationTab.eqout1) is EQChannelParams)
                 {
                     if (info.device.IsSOLNEREXBass)
                     {
@@ -2147,14 +2147,14 @@ namespace veltaVik.UCCollection
                     }
                 }
 
-                if (info.device.GetCurrentParams(mem, 0, ApplicationTab.Xover) is XOVERChannelParams)
+                if (info.device.GetCurrentParams(mem, 0, ApplicationTab.xover) is XOVERChannelParams)
                 {
                     SetDeviceCutOffFreq(info.device, CutOffPos);
                 }
 
-                DelayChannelParams delayCH1 = info.device.GetCurrentParams(mem, 0, ApplicationTab.Delay) as DelayChannelParams;
-                DelayChannelParams delayCH2 = info.device.GetCurrentParams(mem, 1, ApplicationTab.Delay) as DelayChannelParams;
-                DelayChannelParams delayCH3 = info.device.GetCurrentParams(mem, 2, ApplicationTab.Delay) as DelayChannelParams;
+                DelayChannelParams delayCH1 = info.device.GetCurrentParams(mem, 0, ApplicationTab.delayin) as DelayChannelParams;
+                DelayChannelParams delayCH2 = info.device.GetCurrentParams(mem, 1, ApplicationTab.delayin) as DelayChannelParams;
+                DelayChannelParams delayCH3 = info.device.GetCurrentParams(mem, 2, ApplicationTab.delayin) as DelayChannelParams;
                 // Delay is reset only when all three delay channels exist, because SetDeviceDelay
                 // writes channels 0 to 2.
                 if ((delayCH1 != null) && (delayCH2 != null) && (delayCH3 != null))
@@ -2588,7 +2588,7 @@ namespace veltaVik.UCCollection
             // 2.6) * 0.5 = 1.5.
             NewVal = Math.Floor(0.5 + (NewVal / Defines.HEDDPRESET_GAIN_STEP)) * Defines.HEDDPRESET_GAIN_STEP;
 
-            ApplicationTab tab = ApplicationTab.GEQ;
+            ApplicationTab tab = ApplicationTab.eqout1;
             int ch_idx = 0, peq_idx = 0;            
 
             if (bLow)
@@ -2691,7 +2691,7 @@ namespace veltaVik.UCCollection
             App app = ((App)Application.Current);
             int mem = app.nucore.CurrLiveMem;
 
-            ApplicationTab tabType = ApplicationTab.GEQ;
+            ApplicationTab tabType = ApplicationTab.eqout1;
             int ch_idx = 0, peq_idx = 0;
 
             if (NewPos < 0)
@@ -2794,7 +2794,7 @@ namespace veltaVik.UCCollection
                 }
             }
 
-            SetPhEQAngleVal(dev, ApplicationTab.GEQ, mem, ch, iBand, NewVal, true);
+            SetPhEQAngleVal(dev, ApplicationTab.eqout1, mem, ch, iBand, NewVal, true);
         }
 
         private void SetInputSwitchVal(int NewVal)
@@ -2969,7 +2969,7 @@ namespace veltaVik.UCCollection
         {
             App app = ((App)Application.Current);
             int mem = app.nucore.CurrLiveMem;            
-            ApplicationTab tab = ApplicationTab.Xover;
+            ApplicationTab tab = ApplicationTab.xover;
             double minval = (app.nucore.admin.IsLoaded) ? 1.0 : 10.0;
             double maxval = dev.XOVER_FREQ_MAXVAL;            
             XOVERChannelParams param_xover = dev.GetCurrentParams(mem, ch, tab) as XOVERChannelParams;
@@ -3029,7 +3029,7 @@ namespace veltaVik.UCCollection
                 {
                     if (param_xover.bands[iBand].shape == FilterShape.LP)
                     {
-                        int totalch = dev.GetBlockNumCh(ApplicationTab.Xover);
+                        int totalch = dev.GetBlockNumCh(ApplicationTab.xover);
                         for (int i = 0; i < totalch; ++i)
                         {
                             if (i != ch)
@@ -3050,7 +3050,7 @@ namespace veltaVik.UCCollection
                             }
                         }
 
-                        EQChannelParams param = dev.GetCurrentParams(mem, 0, ApplicationTab.GEQ) as EQChannelParams;
+                        EQChannelParams param = dev.GetCurrentParams(mem, 0, ApplicationTab.eqout1) as EQChannelParams;
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq1;
@@ -3072,7 +3072,7 @@ namespace veltaVik.UCCollection
         private void SetXoverFreq2Val(DeviceParams dev, int ch, int iBand, double NewVal, bool bUpdateNow = true, bool bCheckXOLink = true)
         {
             App app = ((App)Application.Current);
-            ApplicationTab tab = ApplicationTab.Xover;
+            ApplicationTab tab = ApplicationTab.xover;
             int mem = app.nucore.CurrLiveMem;            
             double minval = (app.nucore.admin.IsLoaded) ? 1.0 : 10.0;
             double maxval = dev.XOVER_FREQ_MAXVAL;
@@ -3121,7 +3121,7 @@ namespace veltaVik.UCCollection
                 {
                     if (param_xover.bands[iBand].shape == FilterShape.HP || param_xover.bands[iBand].shape == FilterShape.SEPARATE)
                     {
-                        int totalch = dev.GetBlockNumCh(ApplicationTab.Xover);
+                        int totalch = dev.GetBlockNumCh(ApplicationTab.xover);
                         for (int i = 0; i < totalch; ++i)
                         {
                             if (i != ch)
@@ -3142,7 +3142,7 @@ namespace veltaVik.UCCollection
                             }
                         }
 
-                        EQChannelParams param = dev.GetCurrentParams(mem, 0, ApplicationTab.GEQ) as EQChannelParams;
+                        EQChannelParams param = dev.GetCurrentParams(mem, 0, ApplicationTab.eqout1) as EQChannelParams;
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq2;
@@ -3162,7 +3162,7 @@ namespace veltaVik.UCCollection
         /// </summary>
         void DesignXoverFilter(DeviceParams dev, int lv, int ch, bool bSendDSP = true)
         {
-            XOVERChannelParams param_xover = dev.GetCurrentParams(lv, ch, ApplicationTab.Xover) as XOVERChannelParams;
+            XOVERChannelParams param_xover = dev.GetCurrentParams(lv, ch, ApplicationTab.xover) as XOVERChannelParams;
 
             for (int iBand = 0; iBand < param_xover.bands.Length; ++iBand)
             {
@@ -3196,7 +3196,7 @@ namespace veltaVik.UCCollection
         {
             App app = ((App)Application.Current);
             XoverMap param_map = dev.GetXoOutMap(lv, xo_ch);
-            XOVERChannelParams param_xover = dev.GetCurrentParams(lv, xo_ch, ApplicationTab.Xover) as XOVERChannelParams;
+            XOVERChannelParams param_xover = dev.GetCurrentParams(lv, xo_ch, ApplicationTab.xover) as XOVERChannelParams;
 
             if (param_map == null || param_xover == null)
                 return;
@@ -3219,7 +3219,7 @@ namespace veltaVik.UCCollection
             App app = ((App)Application.Current);
             int mem = app.nucore.CurrLiveMem;
 
-            ApplicationTab tab = ApplicationTab.Delay;
+            ApplicationTab tab = ApplicationTab.delayin;
 
             int focusedSampleRate = dev.GetSampleRate(FSSRGet.RealVal);            
 
@@ -3228,9 +3228,9 @@ namespace veltaVik.UCCollection
             double min = 0.0;
             double max = 100.0;
                 
-            if (tab == ApplicationTab.OutDelay_DSP || tab == ApplicationTab.OutDelay_DSP2)
+            if (tab == ApplicationTab.delayout || tab == ApplicationTab.delayoverlay)
                 max = 10;
-            else if (tab == ApplicationTab.OutDelay_USBDSP)
+            else if (tab == ApplicationTab.delayout)
                 max = 1;
 
             min = Utility.ConvertDelay(UMType.msec, min, UMType.samples, focusedSampleRate);
@@ -3326,17 +3326,17 @@ namespace veltaVik.UCCollection
                         stidx = 6;
 
                     bool[] bSend = new bool[dev.device.NumModIn];
-                    GainChannelParams gainch = dev.device.GetCurrentParams(mem, 1, ApplicationTab.LeftGain) as GainChannelParams;
+                    GainChannelParams gainch = dev.device.GetCurrentParams(mem, 1, ApplicationTab.gainin) as GainChannelParams;
                     gainch.gain = (-NewVal) + stidx;
                     gainch.dsp_value = gainch.gain;
                     bSend[1] = true;
-                    dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.LeftGain);
+                    dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.gainin);
                     bSend = new bool[dev.device.NumModIn];
-                    gainch = dev.device.GetCurrentParams(mem, 2, ApplicationTab.LeftGain) as GainChannelParams;
+                    gainch = dev.device.GetCurrentParams(mem, 2, ApplicationTab.gainin) as GainChannelParams;
                     gainch.gain = (-NewVal) + stidx;
                     gainch.dsp_value = gainch.gain;
                     bSend[2] = true;
-                    dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.LeftGain);
+                    dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.gainin);
 
                     // Only a negative balance lowers the neutral volume. For example, a neutral of
                     // -2 and a balance of -3 give -5, stored in slot 0 as (int)(-5 + 12) + 1 = 8.

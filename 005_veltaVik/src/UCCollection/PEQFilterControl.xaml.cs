@@ -346,7 +346,7 @@ namespace veltaVik.UCCollection
         {
             get
             {
-                return ApplicationTab.GRUPS;
+                return ApplicationTab.group;
             }
         }
 
@@ -571,7 +571,7 @@ namespace veltaVik.UCCollection
                 CurrApp.nucore.MainWin.UpdateDisplay();
                 CurrApp.nucore.SetUnsaved();
 
-                if (apptype == ApplicationTab.PRESET && CurrBand == 1)
+                if (apptype == ApplicationTab.preset && CurrBand == 1)
                     CurrApp.nucore.MainWin.UpdateUI_onHWPresetChanged();
             }
 
@@ -619,7 +619,7 @@ namespace veltaVik.UCCollection
                 CurrApp.nucore.MainWin.UpdateDisplay();
                 CurrApp.nucore.SetUnsaved();
 
-                if (apptype == ApplicationTab.PRESET && CurrBand == 1)
+                if (apptype == ApplicationTab.preset && CurrBand == 1)
                     CurrApp.nucore.MainWin.UpdateUI_onHWPresetChanged();
             }
 
@@ -696,7 +696,7 @@ namespace veltaVik.UCCollection
                 CurrApp.nucore.MainWin.UpdateDisplay();
                 CurrApp.nucore.SetUnsaved();
 
-                if (apptype == ApplicationTab.PRESET && CurrBand == 1)
+                if (apptype == ApplicationTab.preset && CurrBand == 1)
                     CurrApp.nucore.MainWin.UpdateUI_onHWPresetChanged();
             }
 

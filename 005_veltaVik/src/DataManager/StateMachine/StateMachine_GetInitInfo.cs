@@ -828,15 +828,15 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         idx_ch = 0;
 
-                        EQFilterParams param = (EQFilterParams)device.GetBlock(ApplicationTab.INEQ);
-                        if (device.IsActiveIfLight(ApplicationTab.INEQ, idx_ch) &&
+                        EQFilterParams param = (EQFilterParams)device.GetBlock(ApplicationTab.eqin1);
+                        if (device.IsActiveIfLight(ApplicationTab.eqin1, idx_ch) &&
                            device.FWRevision >= CommonDef.GetFWRevChange(RevChange.EQIN2) &&
                            param != null)
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
-                            MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.INEQ, false, idx_lv, idx_ch, out data, out data_len, out _len, out verPayload);
+                            MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.eqin1, false, idx_lv, idx_ch, out data, out data_len, out _len, out verPayload);
                             nucore.EnqueueMsg(
                                 device, opcode, verPayload, data, data_len, _len, device.IDaddr,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
@@ -855,10 +855,10 @@ namespace veltaVik.DataManager.StateMachine
                         // jump if condition do-not-met
                         if (rcvd != null && len != 0)
                         {
-                            EQFilterParams param = (EQFilterParams)device.GetBlock(ApplicationTab.INEQ);
+                            EQFilterParams param = (EQFilterParams)device.GetBlock(ApplicationTab.eqin1);
                             if(param != null)
                             {
-                                var par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.INEQ) as EQChannelParams;
+                                var par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.eqin1) as EQChannelParams;
                                 EQChannelParams crossloc = null;
                                 bool bBypass = false;
                                 MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref crossloc, ref bBypass);
@@ -896,7 +896,7 @@ namespace veltaVik.DataManager.StateMachine
                         var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG) || device.FWType == FWType.AMPLI || device.FWType == FWType.VCB)
                         {
-                            int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.XOVER);
+                            int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.xover);
                             MixerMap[] tmpchsw = new MixerMap[numchsw_groups];
 
                             for (int i = 0; i < numchsw_groups; i++)
@@ -914,7 +914,7 @@ namespace veltaVik.DataManager.StateMachine
                         // 1. Update data of Mixer
                         if (device.IsSOLNEREXBass || device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         {
-                            var mixer_param = (MixerParams)device.GetBlock(ApplicationTab.SWMATRIX);
+                            var mixer_param = (MixerParams)device.GetBlock(ApplicationTab.mixer);
 
                             if (mixer_param != null &&
                                 tmp.mixer.bUse)
@@ -924,7 +924,7 @@ namespace veltaVik.DataManager.StateMachine
                             }
 
                             // 3. Update data of Delay
-                            var delay_param = (DelayParams)device.GetBlock(ApplicationTab.DELAY);
+                            var delay_param = (DelayParams)device.GetBlock(ApplicationTab.delayin);
                             if (delay_param != null &&
                                 tmp.delay.bUse)
                             {
@@ -982,7 +982,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         // Fill data for Input Module Type
                         var tmp = new ParseInMod_TmpData(device.GetSampleRate(FSSRGet.RealVal), device.NumPinIn, device.NumModIn);
-                        int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.XOVER);
+                        int numchsw_groups = device.GetNumModuleFromTab(ApplicationTab.xover);
                         MixerMap[] tmpchsw = new MixerMap[numchsw_groups];
                         for (int i = 0; i < numchsw_groups; i++)
                         {
@@ -995,12 +995,12 @@ namespace veltaVik.DataManager.StateMachine
                         }
 
                         // 1. Update data of Mixer
-                        var mixer_param = (MixerParams)device.GetBlock(ApplicationTab.SWMATRIX);
+                        var mixer_param = (MixerParams)device.GetBlock(ApplicationTab.mixer);
 
                         if (mixer_param != null &&
                             tmp.mixer.bUse)
                         {
-                            var curr_mixer_param = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.SWMATRIX) as MixerChannelParams);
+                            var curr_mixer_param = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.mixer) as MixerChannelParams);
                             Array.Copy(curr_mixer_param.group_list, tmp.mixer.param.group_list, curr_mixer_param.group_list.Length);
                             mixer_param.LoadParams(idx_lv, idx_ch, 0, tmp.mixer.param);
                         }
@@ -1038,7 +1038,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         // Fill data for Output Module Type
                         var tmp = new ParseOutMod_TmpData(device.GetSampleRate(FSSRGet.RealVal));
-                        var xover_band = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.XOVER) as XOVERChannelParams).bands[0];
+                        var xover_band = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.xover) as XOVERChannelParams).bands[0];
                         bool bUseExtXO = false;
 
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
@@ -1053,10 +1053,10 @@ namespace veltaVik.DataManager.StateMachine
                         // 1. Update data of Gain, Delay and Limiter
                         if (device.IsSOLNEREXBass)
                         {
-                            device.SetBypass(ApplicationTab.OUTGAIN, idx_lv, idx_ch, tmp.gain.bBypass);
-                            device.SetBypass(ApplicationTab.CROSSTALK, idx_lv, idx_ch, tmp.delay.bBypass);
-                            device.SetBypass(ApplicationTab.LIMITER, idx_lv, idx_ch, tmp.limiter.bBypass);
-                            device.SetBypass(ApplicationTab.XOVER, idx_lv, idx_ch, bUseExtXO);
+                            device.SetBypass(ApplicationTab.gainout, idx_lv, idx_ch, tmp.gain.bBypass);
+                            device.SetBypass(ApplicationTab.delayout, idx_lv, idx_ch, tmp.delay.bBypass);
+                            device.SetBypass(ApplicationTab.limiter, idx_lv, idx_ch, tmp.limiter.bBypass);
+                            device.SetBypass(ApplicationTab.xover, idx_lv, idx_ch, bUseExtXO);
                         }
 
                         idx_ch++;
@@ -1451,9 +1451,9 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.HWPreset_ReqFIRInCustom:
                     {
                         if (idx_pkg == 0)
-                            firin_param = device.GetCurrentHWPreset(idx_ch, hwpreset_curr_sel, ApplicationTab.INFIR) as FIRChannelParams;
+                            firin_param = device.GetCurrentHWPreset(idx_ch, hwpreset_curr_sel, ApplicationTab.firin) as FIRChannelParams;
 
-                        device.DevMsg_GetFIRFIlterCustom_Req(ApplicationTab.INFIR, idx_lv, idx_ch, idx_pkg, opcode);
+                        device.DevMsg_GetFIRFIlterCustom_Req(ApplicationTab.firin, idx_lv, idx_ch, idx_pkg, opcode);
                     }
                     break;
                 case GetInitInfoState.HWPreset_ReturnFIRInCustom:
@@ -1463,7 +1463,7 @@ namespace veltaVik.DataManager.StateMachine
                         bool bReqNext = false;
                         if (rcvd != null && len != 0)
                         {
-                            ErrorLog ret = device.DevMsg_GetFIRFIlterCustom_Return(ApplicationTab.INFIR, opcode, idx_lv, idx_ch, rcvd, len, ref idx_pkg, ref firin_param, ref firin_param);      // need to do this in a single msg communication
+                            ErrorLog ret = device.DevMsg_GetFIRFIlterCustom_Return(ApplicationTab.firin, opcode, idx_lv, idx_ch, rcvd, len, ref idx_pkg, ref firin_param, ref firin_param);      // need to do this in a single msg communication
                             switch (ret)
                             {
                                 case ErrorLog.MORE_PKG_EXPECTED:

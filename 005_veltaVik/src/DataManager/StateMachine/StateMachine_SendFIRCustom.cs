@@ -155,7 +155,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] ret = null;
                             int len, size;
 
-                            MsgFactory.Create_SendFIRCustom_HL(device.FWRevision, device.count_msg, (tab == ApplicationTab.DYNAMICEQ || tab == ApplicationTab.SAFETY), device.GetDirectionFromTab(tab, false), idx_ch_lay, idx_lay, idx_pkg, (idx_pkg == nPkg-1), param, out ret, out len, out size);
+                            MsgFactory.Create_SendFIRCustom_HL(device.FWRevision, device.count_msg, (tab == ApplicationTab.perceptout || tab == ApplicationTab.perceptin), device.GetDirectionFromTab(tab, false), idx_ch_lay, idx_lay, idx_pkg, (idx_pkg == nPkg-1), param, out ret, out len, out size);
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.v1, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, idx_lv, DevicePauseStreaming.Nope, 5000u);
                             old_iPg = idx_lay;
                         }

@@ -93,13 +93,13 @@ namespace veltaVik.DataManager.StateMachine
                         device.GetLinkBlocks(idx_lv, idx_ch, 0, out linkBlocks);
 
                         List<bool> hiddenBlocks = new List<bool>();
-                        device.GetHiddenBlocks((int)ApplicationTab.AUDIO, out hiddenBlocks);
+                        device.GetHiddenBlocks((int)ApplicationTab.config, out hiddenBlocks);
 
                         List<bool> hiddenBlocks_inApp = new List<bool>();
-                        device.GetHiddenBlocks_inApp((int)ApplicationTab.AUDIO, idx_ch, out hiddenBlocks_inApp);
+                        device.GetHiddenBlocks_inApp((int)ApplicationTab.config, idx_ch, out hiddenBlocks_inApp);
 
                         List<bool> hiddenBlocks_inOverview = new List<bool>();
-                        device.GetShownBlocks_inOverview((int)ApplicationTab.AUDIO, idx_ch, out hiddenBlocks_inOverview);
+                        device.GetShownBlocks_inOverview((int)ApplicationTab.config, idx_ch, out hiddenBlocks_inOverview);
 
                         byte[] ret;
                         int len, size;
@@ -186,7 +186,7 @@ namespace veltaVik.DataManager.StateMachine
                             xomap.mixer_sub[n] = false;
                         }
 
-                        int iter_tot = device.GetNumModuleFromTab(ApplicationTab.ROUTING);
+                        int iter_tot = device.GetNumModuleFromTab(ApplicationTab.xover);
                         for(int n = 0; n < iter_tot; n++) {
                             MixerMap tmp = device.GetXoInMap(idx_lv, n);
                             if (tmp != null && tmp.input[idx_ch]) {
@@ -220,7 +220,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         idx_i += CommonDef.NUMCHDSP_MAX_HL;
 
-                        int tot = device.GetNumModuleFromTab(ApplicationTab.ROUTING);
+                        int tot = device.GetNumModuleFromTab(ApplicationTab.xover);
                         if (idx_i >= tot)
                         {
                             GoToNextStep();

@@ -77,12 +77,12 @@ namespace veltaVik.DataManager.StateMachine {
                     byte[] paydata2;
                     int payloadOffset2, payloadCount2;
                     PayloadVerMan payloadVersion2;
-                    MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.OUTPUT_EQ, false, idx_lv, idx_ch, out paydata2, out payloadOffset2, out payloadCount2, out payloadVersion2);
+                    MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.eqout1, false, idx_lv, idx_ch, out paydata2, out payloadOffset2, out payloadCount2, out payloadVersion2);
                     nucore.EnqueueMsg(device, opcode, payloadVersion2, paydata2, payloadOffset2, payloadCount2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1);
                     break;
 
                 case SpeakerQCTest.SetBackPanelShLP:
-                    param_eq = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.OUTPUT_EQ) as EQChannelParams;
+                    param_eq = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.eqout1) as EQChannelParams;
                     EQChannelParams saveData = null;
                     bool edited = false;
                     MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref param_eq, ref saveData, ref edited);
@@ -94,7 +94,7 @@ namespace veltaVik.DataManager.StateMachine {
                         isBandSelected[0] = true;
                         byte[] payload5;
                         int offset5, count3;
-                        MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.OUTPUT_EQ, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
+                        MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqout1, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
                     } else {
                         GoToNextStep();
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine {
                         isBandSelected[CommonDef.NUMBAND_PEQ5 - 1] = true;
                         byte[] payload5;
                         int offset5, count3;
-                        MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.OUTPUT_EQ, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
+                        MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqout1, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
                     } else {
                         GoToNextStep();

@@ -985,7 +985,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public void AllocData()
         {
-            int nblock = device.GetNumModuleFromTab(ApplicationTab.ApplicationTab_Build);
+            int nblock = device.GetNumModuleFromTab(ApplicationTab.xover);
 
             tmp_XOinMap = new MixerMap[6][];
             for (int j = 0; j < 6; j++)

@@ -822,7 +822,7 @@ namespace veltaVik.DataManager.StateMachine
                                 mapfromto.mixer_val[i] = 100.0;
                                 mapfromto.mixer_sub[i] = false;
                             }
-                            int numOut = device.GetNumModuleFromTab(ApplicationTab.CH_XOVER);
+                            int numOut = device.GetNumModuleFromTab(ApplicationTab.xover);
                             for (int i = 0; i < numOut; i++)
                             {
                                 MixerMap map = device.GetXoInMap(swlv, i);
@@ -886,7 +886,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.OutModuleSettings:
                     {
                         int swlv = idx_lv;
-                        int numOut = device.GetNumModuleFromTab(ApplicationTab.CH_XOVER);
+                        int numOut = device.GetNumModuleFromTab(ApplicationTab.xover);
                         XoverMap[] maps = new XoverMap[numOut];
                         for (int i = 0; i < numOut; i++)
                         {
@@ -1566,7 +1566,7 @@ namespace veltaVik.DataManager.StateMachine
                                 mapfromto.mixer_val[i] = 100.0;
                                 mapfromto.mixer_sub[i] = false;
                             }
-                            int numOut = device.GetNumModuleFromTab(ApplicationTab.CH_XOVER);
+                            int numOut = device.GetNumModuleFromTab(ApplicationTab.xover);
                             for (int i = 0; i < numOut; i++)
                             {
                                 MixerMap map = device.GetXoInMap(swlv, i);
@@ -1684,7 +1684,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
-                        SpeakerBlockChannelParams para = device.GetCurrentParams(swlv, ch, ApplicationTab.CH_SPEAKERBLOCK) as SpeakerBlockChannelParams;
+                        SpeakerBlockChannelParams para = device.GetCurrentParams(swlv, ch, ApplicationTab.speaker) as SpeakerBlockChannelParams;
                         if (para != null && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SPEAKERBLOCK))
                         {
                             bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
@@ -1742,7 +1742,7 @@ namespace veltaVik.DataManager.StateMachine
                         XOVERBandParams temppar = new XOVERBandParams();
                         if (maskxo_band >= 0 && maskxo_mode >= 0)
                         {
-                            XOVERChannelParams par = (XOVERChannelParams)device.GetCurrentParams(swlv, maskxo_band, ApplicationTab.CH_XOVER);
+                            XOVERChannelParams par = (XOVERChannelParams)device.GetCurrentParams(swlv, maskxo_band, ApplicationTab.xover);
                             if (par != null)
                                 temppar.Copy(par.bands[maskxo_mode], device.GetSampleRate(FSSRGet.RealVal));
 
@@ -1782,7 +1782,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqIn1_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PEQ_IN1))
+                        if (SyncBlockData(ApplicationTab.eqin1))
                         {
                             Process();
                         }
@@ -1791,14 +1791,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqIn1_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PEQ_IN1, SyncPCDevState.EqIn1_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.eqin1, SyncPCDevState.EqIn1_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.EqIn2_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PEQ_IN2))
+                        if (SyncBlockData(ApplicationTab.eqin2))
                         {
                             Process();
                         }
@@ -1807,14 +1807,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqIn2_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PEQ_IN2, SyncPCDevState.EqIn2_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.eqin2, SyncPCDevState.EqIn2_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.EqOut1_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PEQ_OUT1))
+                        if (SyncBlockData(ApplicationTab.eqout1))
                         {
                             Process();
                         }
@@ -1823,14 +1823,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqOut1_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PEQ_OUT1, SyncPCDevState.EqOut1_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.eqout1, SyncPCDevState.EqOut1_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.EqOut2_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PEQ_OUT2))
+                        if (SyncBlockData(ApplicationTab.eqout2))
                         {
                             Process();
                         }
@@ -1839,14 +1839,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqOut2_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PEQ_OUT2, SyncPCDevState.EqOut2_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.eqout2, SyncPCDevState.EqOut2_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.DelayIn_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_INDELAY))
+                        if (SyncBlockData(ApplicationTab.delayin))
                         {
                             Process();
                         }
@@ -1855,14 +1855,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.DelayIn_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_INDELAY, SyncPCDevState.DelayIn_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.delayin, SyncPCDevState.DelayIn_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.DelayOut_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_OUTDELAY))
+                        if (SyncBlockData(ApplicationTab.delayout))
                         {
                             Process();
                         }
@@ -1871,14 +1871,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.DelayOut_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_OUTDELAY, SyncPCDevState.DelayOut_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.delayout, SyncPCDevState.DelayOut_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.GainIn_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_INGAIN))
+                        if (SyncBlockData(ApplicationTab.gainin))
                         {
                             Process();
                         }
@@ -1887,14 +1887,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.GainIn_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_INGAIN, SyncPCDevState.GainIn_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.gainin, SyncPCDevState.GainIn_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.GainOut_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_OUTGAIN))
+                        if (SyncBlockData(ApplicationTab.gainout))
                         {
                             Process();
                         }
@@ -1903,14 +1903,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.GainOut_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_OUTGAIN, SyncPCDevState.GainOut_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.gainout, SyncPCDevState.GainOut_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.Compressor_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_COMP))
+                        if (SyncBlockData(ApplicationTab.compressor))
                         {
                             Process();
                         }
@@ -1919,14 +1919,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.Compressor_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_COMP, SyncPCDevState.Compressor_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.compressor, SyncPCDevState.Compressor_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.EqDyn_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_DYNEQ))
+                        if (SyncBlockData(ApplicationTab.eqdyn))
                         {
                             Process();
                         }
@@ -1935,14 +1935,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EqDyn_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_DYNEQ, SyncPCDevState.EqDyn_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.eqdyn, SyncPCDevState.EqDyn_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.IIR_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_MODIIR))
+                        if (SyncBlockData(ApplicationTab.iir))
                         {
                             Process();
                         }
@@ -1951,14 +1951,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.IIR_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_MODIIR, SyncPCDevState.IIR_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.iir, SyncPCDevState.IIR_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.VirtualBass_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_VB))
+                        if (SyncBlockData(ApplicationTab.vbass))
                         {
                             Process();
                         }
@@ -1967,14 +1967,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.VirtualBass_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_VB, SyncPCDevState.VirtualBass_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.vbass, SyncPCDevState.VirtualBass_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.PhaseInv_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PHINV_IN))
+                        if (SyncBlockData(ApplicationTab.phaseinv))
                         {
                             Process();
                         }
@@ -1983,14 +1983,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.PhaseInv_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PHINV_IN, SyncPCDevState.PhaseInv_Params, true);
+                        SyncBlockData_EndLoop(ApplicationTab.phaseinv, SyncPCDevState.PhaseInv_Params, true);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.Limiter_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_LIMITER))
+                        if (SyncBlockData(ApplicationTab.limiter))
                         {
                             Process();
                         }
@@ -1999,14 +1999,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.Limiter_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_LIMITER, SyncPCDevState.Limiter_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.limiter, SyncPCDevState.Limiter_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.MultiLimiter_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_MODLIMITER))
+                        if (SyncBlockData(ApplicationTab.multilim))
                         {
                             Process();
                         }
@@ -2015,14 +2015,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.MultiLimiter_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_MODLIMITER, SyncPCDevState.MultiLimiter_Params, false, CommonDef.NUMBAND_LIMITER);
+                        SyncBlockData_EndLoop(ApplicationTab.multilim, SyncPCDevState.MultiLimiter_Params, false, CommonDef.NUMBAND_LIMITER);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.FIRIn_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_FIR_IN))
+                        if (SyncBlockData(ApplicationTab.firin))
                         {
                             Process();
                         }
@@ -2031,14 +2031,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FIRIn_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_FIR_IN, SyncPCDevState.FIRIn_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.firin, SyncPCDevState.FIRIn_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.FIRCustomIn_Params:
                     {
-                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.CH_FIR_IN);
+                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.firin);
                         if (para != null)
                         {
                             int ch = idx_ch;
@@ -2053,7 +2053,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     bool[] ch_selector = new bool[ch + 1];
                                     ch_selector[ch] = true;
-                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.CH_FIR_IN, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.FIRCustomIn_Params_EndLoop, device);
+                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.FIRCustomIn_Params_EndLoop, device);
                                     break;
                                 }
                             }
@@ -2071,7 +2071,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FIRCustomIn_Params_EndLoop:
                     {
-                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.CH_FIR_IN);
+                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.firin);
                         if (para != null)
                         {
                             int maxch = 0;
@@ -2102,7 +2102,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FIROut_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_FIR_OUT))
+                        if (SyncBlockData(ApplicationTab.firout))
                         {
                             Process();
                         }
@@ -2111,14 +2111,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FIROut_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_FIR_OUT, SyncPCDevState.FIROut_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.firout, SyncPCDevState.FIROut_Params);
                         Process();
                         break;
                     }
 
                 case SyncPCDevState.FIRCustomOut_Params:
                     {
-                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.CH_FIR_OUT);
+                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.firout);
                         if (para != null)
                         {
                             int ch = idx_ch;
@@ -2133,7 +2133,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     bool[] ch_selector = new bool[ch + 1];
                                     ch_selector[ch] = true;
-                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.CH_FIR_OUT, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.FIRCustomOut_Params_EndLoop, device);
+                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firout, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.FIRCustomOut_Params_EndLoop, device);
                                     break;
                                 }
                             }
@@ -2151,7 +2151,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FIRCustomOut_Params_EndLoop:
                     {
-                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.CH_FIR_OUT);
+                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.firout);
                         if (para != null)
                         {
                             int maxch = 0;
@@ -2182,7 +2182,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.PerceptBlockIn_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PERCEPT_IN))
+                        if (SyncBlockData(ApplicationTab.perceptin))
                         {
                             Process();
                         }
@@ -2191,7 +2191,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.PerceptBlockIn_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PERCEPT_IN, SyncPCDevState.PerceptBlockIn_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.perceptin, SyncPCDevState.PerceptBlockIn_Params);
                         Process();
                         break;
                     }
@@ -2218,7 +2218,7 @@ namespace veltaVik.DataManager.StateMachine
                             bool bNotFound = true;
                             for (int v = 0; v < device.NumModIn; v++)
                             {
-                                PerceptChannelParams parv = device.GetCurrentParams(idx_lv, v, ApplicationTab.CH_PERCEPT_IN) as PerceptChannelParams;
+                                PerceptChannelParams parv = device.GetCurrentParams(idx_lv, v, ApplicationTab.perceptin) as PerceptChannelParams;
                                 foreach (PerceptChannelMinimalParams perceptCh in parv.coppioch_stdparams_list)
                                 {
                                     int ch = idx_ch;
@@ -2227,7 +2227,7 @@ namespace veltaVik.DataManager.StateMachine
 
                                     if (perceptCh.ch_ref == ch)
                                     {
-                                        bool is_ph_eq_bypassed = device.GetBypass(ApplicationTab.CH_PERCEPT_IN, swlv, v);
+                                        bool is_ph_eq_bypassed = device.GetBypass(ApplicationTab.perceptin, swlv, v);
                                         int sampleRate = device.GetSampleRate(FSSRGet.RealVal);
                                         PerceptChannelParams tmpparam = new PerceptChannelParams(numBand);
                                         tmpparam.std_params.Copy(perceptCh);
@@ -2272,7 +2272,7 @@ namespace veltaVik.DataManager.StateMachine
                         bool bNotSent = true;
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.WIZARDATMOS_phase2))
                         {
-                            PerceptChannelParams par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.CH_PERCEPT_FILTER) as PerceptChannelParams;
+                            PerceptChannelParams par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.perceptout) as PerceptChannelParams;
                             if (par != null)
                             {
                                 int ch = idx_ch % CommonDef.NUMCHDSP_MAX;
@@ -2283,7 +2283,7 @@ namespace veltaVik.DataManager.StateMachine
                                 byte[] msg = null;
                                 int length = 0, payload = 0;
                                 MsgFactory.Create_SendPerceptPhEQ(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX, 
-                                                                  idx_iBand, ApplicationTab.CH_PERCEPT_FILTER, 0, par,
+                                                                  idx_iBand, ApplicationTab.perceptout, 0, par,
                                                                   out msg, out length, out payload);
 
                                 bNotSent = false;
@@ -2311,7 +2311,7 @@ namespace veltaVik.DataManager.StateMachine
                         else
                         {
                             idx_iBand = 0;
-                            SyncBlockData_EndLoop(ApplicationTab.CH_PERCEPT_FILTER, SyncPCDevState.PerceptBlockMinimalOut_Params);
+                            SyncBlockData_EndLoop(ApplicationTab.perceptout, SyncPCDevState.PerceptBlockMinimalOut_Params);
                             Process();
                         }
 
@@ -2320,7 +2320,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.PerceptBlockOut_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_PERCEPT_FILTER))
+                        if (SyncBlockData(ApplicationTab.perceptout))
                         {
                             Process();
                         }
@@ -2329,7 +2329,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.PerceptBlockOut_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_PERCEPT_FILTER, SyncPCDevState.PerceptBlockOut_Params);
+                        SyncBlockData_EndLoop(ApplicationTab.perceptout, SyncPCDevState.PerceptBlockOut_Params);
                         Process();
                         break;
                     }
@@ -2363,14 +2363,14 @@ namespace veltaVik.DataManager.StateMachine
                                 bool is_ph_eq_bypassed = false;
                                 for (int v = 0; v < device.NumModOutClassic; v++)
                                 {
-                                    PerceptChannelParams parv = device.GetCurrentParams(idx_lv, v, ApplicationTab.CH_PERCEPT_FILTER) as PerceptChannelParams;
+                                    PerceptChannelParams parv = device.GetCurrentParams(idx_lv, v, ApplicationTab.perceptout) as PerceptChannelParams;
                                     if (parv != null)
                                     {
                                         for (int ipar = 0; ipar < parv.coppioch_stdparams_list.Count; ipar++)
                                         {
                                             if (parv.coppioch_stdparams_list[ipar].ch_ref == idx_ch)
                                             {
-                                                is_ph_eq_bypassed = device.GetBypass(ApplicationTab.CH_PERCEPT_FILTER, idx_lv, v);
+                                                is_ph_eq_bypassed = device.GetBypass(ApplicationTab.perceptout, idx_lv, v);
                                                 tmppercept_param = parv;
                                                 tmppercept_minparam_idx = ipar;
                                                 break;
@@ -2428,7 +2428,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] msg = null;
                             int length = 0, payload = 0;
                             MsgFactory.Create_SendPerceptPhEQ(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX,
-                                                              idx_iBand, ApplicationTab.CH_PERCEPT_IN, tmppercept_minparam_idx, tmppercept_param,
+                                                              idx_iBand, ApplicationTab.perceptin, tmppercept_minparam_idx, tmppercept_param,
                                                               out msg, out length, out payload);
 
                             nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
@@ -2486,7 +2486,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.NoiseMasking_Params:
                     {
-                        if (SyncBlockData(ApplicationTab.CH_NOISE_MASKING))
+                        if (SyncBlockData(ApplicationTab.nmasking))
                         {
                             Process();
                         }
@@ -2578,7 +2578,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.Audio3D_Params_EndLoop:
                     {
-                        SyncBlockData_EndLoop(ApplicationTab.CH_AUDIO3D, SyncPCDevState.Audio3D_Params, false, 5);
+                        SyncBlockData_EndLoop(ApplicationTab.audio3D, SyncPCDevState.Audio3D_Params, false, 5);
                         GoToNextStep();
                         break;
                     }
@@ -2665,7 +2665,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
                         tmpsel[dsp_addr] = true;
-                        FIRChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_FIR_IN) as FIRChannelParams;
+                        FIRChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.firin) as FIRChannelParams;
                         if (par != null)
                         {
                             byte[] msg = null;
@@ -2690,7 +2690,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.HWPreset_SendFIRInCustom:
                     {
-                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.CH_FIR_IN);
+                        FIRFilterParams para = (FIRFilterParams)device.GetBlock(ApplicationTab.firin);
                         if (para != null)
                         {
                             int ch = idx_ch;
@@ -2698,14 +2698,14 @@ namespace veltaVik.DataManager.StateMachine
                             int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                             int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
 
-                            FIRChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_FIR_IN) as FIRChannelParams;
+                            FIRChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.firin) as FIRChannelParams;
                             if (par != null)
                             {
                                 if (par.bUseCustom != null && (bool)par.bUseCustom == true && par.custom.len > 0)
                                 {
                                     bool[] ch_selector = new bool[ch + 1];
                                     ch_selector[ch] = true;
-                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.CH_FIR_IN, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.HWPreset_FIRIn_Save, device);
+                                    device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, ch_selector, true, par, opcode, (int)SyncPCDevState.HWPreset_FIRIn_Save, device);
                                     break;
                                 }
                             }
@@ -2738,7 +2738,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_FIRIn_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_FIR_IN))
+                        if (HWPreset_UpdateIndex(ApplicationTab.firin))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendFIRIn;
                             Process();
@@ -2764,12 +2764,12 @@ namespace veltaVik.DataManager.StateMachine
                         bool[] bandsel = new bool[CommonDef.NUMBAND_EQDSP];
                         for (int i = 0; i < bandsel.Length; i++)
                             bandsel[i] = true;
-                        EQChannelParams para = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_PEQ_IN1) as EQChannelParams;
+                        EQChannelParams para = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.eqin1) as EQChannelParams;
                         if (para != null)
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX, bandsel, CommonDef.NUMBAND_EQDSP, ApplicationTab.CH_PEQ_IN1,
+                            MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX, bandsel, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqin1,
                                                                 para.curr_eq, para,
                                                                 out msg, out length, out payload);
                             if (dsp_addr != 0)
@@ -2807,7 +2807,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_EQIn1_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_PEQ_IN1))
+                        if (HWPreset_UpdateIndex(ApplicationTab.eqin1))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendEQIn1;
                             Process();
@@ -2833,12 +2833,12 @@ namespace veltaVik.DataManager.StateMachine
                         bool[] bandsel = new bool[CommonDef.NUMBAND_EQDSP];
                         for (int i = 0; i < bandsel.Length; i++)
                             bandsel[i] = true;
-                        EQChannelParams para = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_PEQ_OUT1) as EQChannelParams;
+                        EQChannelParams para = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.eqout1) as EQChannelParams;
                         if (para != null)
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX, bandsel, CommonDef.NUMBAND_EQDSP, ApplicationTab.CH_PEQ_OUT1,
+                            MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, tmpsel, CommonDef.NUMCHDSP_MAX, bandsel, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqout1,
                                                                 para.curr_eq, para,
                                                                 out msg, out length, out payload);
                             if (dsp_addr != 0)
@@ -2876,7 +2876,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_EQOut_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_PEQ_OUT1))
+                        if (HWPreset_UpdateIndex(ApplicationTab.eqout1))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendEQOut;
                             Process();
@@ -2899,7 +2899,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
                         tmpsel[dsp_addr] = true;
-                        DelayChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_INDELAY) as DelayChannelParams;
+                        DelayChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.delayin) as DelayChannelParams;
                         if (par != null)
                         {
                             byte[] msg = null;
@@ -2945,7 +2945,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_DelayIn_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_INDELAY))
+                        if (HWPreset_UpdateIndex(ApplicationTab.delayin))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendDelayIn;
                             Process();
@@ -2968,7 +2968,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
                         tmpsel[dsp_addr] = true;
-                        DelayChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_OUTDELAY) as DelayChannelParams;
+                        DelayChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.delayout) as DelayChannelParams;
                         if (par != null)
                         {
                             byte[] msg = null;
@@ -3009,7 +3009,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_DelayOut_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_OUTDELAY))
+                        if (HWPreset_UpdateIndex(ApplicationTab.delayout))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendDelayOut;
                             Process();
@@ -3032,7 +3032,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
                         tmpsel[dsp_addr] = true;
-                        GainChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_INGAIN) as GainChannelParams;
+                        GainChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.gainin) as GainChannelParams;
                         if (par != null)
                         {
                             double gain = Math.Pow(10.0, par.gain / 20.0);
@@ -3077,7 +3077,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_GainIn_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_INGAIN))
+                        if (HWPreset_UpdateIndex(ApplicationTab.gainin))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendGainIn;
                             Process();
@@ -3100,7 +3100,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         bool[] tmpsel = new bool[CommonDef.NUMCHDSP_MAX];
                         tmpsel[dsp_addr] = true;
-                        GainChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_OUTGAIN) as GainChannelParams;
+                        GainChannelParams par = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.gainout) as GainChannelParams;
                         if (par != null)
                         {
                             double gain = Math.Pow(10.0, par.gain / 20.0);
@@ -3145,7 +3145,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_GainOut_EndLoop:
                     {
 
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_OUTGAIN))
+                        if (HWPreset_UpdateIndex(ApplicationTab.gainout))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendGainOut;
                             Process();
@@ -3172,14 +3172,14 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_SendXover:
                     {
                         int ch = idx_ch;
-                        XoverFilterParams para = device.GetBlock(ApplicationTab.CH_XOVER) as XoverFilterParams;
+                        XoverFilterParams para = device.GetBlock(ApplicationTab.xover) as XoverFilterParams;
                         if (para != null)
                         {
                             idx_out_ch = para.GetOutMap(nucore.CurrLiveMem, ch).band_outch[idx_iBand];
                             if (idx_out_ch >= 0)
                             {
                                 int ch_ref = idx_out_ch / CommonDef.NUMCHDSP_MAX;
-                                XOVERChannelParams xpar = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.CH_XOVER) as XOVERChannelParams;
+                                XOVERChannelParams xpar = device.GetCurrentHWPreset(ch, hwpreset_curr_sel, ApplicationTab.xover) as XOVERChannelParams;
                                 if (xpar != null)
                                 {
                                     byte[] msg = null;
@@ -3243,7 +3243,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.HWPreset_Xover_EndLoop:
                     {
                         Array.Clear(ch_sel,0, ch_sel.Length);
-                        if (HWPreset_UpdateIndex(ApplicationTab.CH_XOVER))
+                        if (HWPreset_UpdateIndex(ApplicationTab.xover))
                         {
                             state = (int)SyncPCDevState.HWPreset_SendXover;
                             Process();
@@ -3369,10 +3369,10 @@ namespace veltaVik.DataManager.StateMachine
 
             switch (tab)
             {
-                case ApplicationTab.CH_PEQ_IN1:
-                case ApplicationTab.CH_PEQ_OUT1:
-                case ApplicationTab.CH_PEQ_OUT2:
-                case ApplicationTab.CH_PEQ_IN2:
+                case ApplicationTab.eqin1:
+                case ApplicationTab.eqout1:
+                case ApplicationTab.eqout2:
+                case ApplicationTab.eqin2:
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
@@ -3419,8 +3419,8 @@ namespace veltaVik.DataManager.StateMachine
                         break;
                     }
 
-                case ApplicationTab.CH_INDELAY:
-                case ApplicationTab.CH_OUTDELAY:
+                case ApplicationTab.delayin:
+                case ApplicationTab.delayout:
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
@@ -3452,8 +3452,8 @@ namespace veltaVik.DataManager.StateMachine
                         break;
                     }
 
-                case ApplicationTab.CH_INGAIN:
-                case ApplicationTab.CH_OUTGAIN:
+                case ApplicationTab.gainin:
+                case ApplicationTab.gainout:
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
@@ -3490,20 +3490,20 @@ namespace veltaVik.DataManager.StateMachine
                     }
 
 
-                case ApplicationTab.CH_PERCEPT_FILTER:
-                case ApplicationTab.CH_PERCEPT_IN:
+                case ApplicationTab.perceptout:
+                case ApplicationTab.perceptin:
                     {
                         //Nothing to do dynamic process
                         state += 2;
                         return true;
                     }
-                case ApplicationTab.CH_PHINV_IN:
+                case ApplicationTab.phaseinv:
                     {
                         state += 1;
                         return true;
                     }
 
-                case ApplicationTab.CH_LIMITER:
+                case ApplicationTab.limiter:
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
@@ -3538,26 +3538,26 @@ namespace veltaVik.DataManager.StateMachine
                         break;
                     }
 
-                case ApplicationTab.CH_MODLIMITER:
+                case ApplicationTab.multilim:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_COMP:
+                case ApplicationTab.compressor:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_DYNEQ:
+                case ApplicationTab.eqdyn:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_FIR_OUT:
-                case ApplicationTab.CH_FIR_IN:
+                case ApplicationTab.firout:
+                case ApplicationTab.firin:
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
@@ -3589,31 +3589,31 @@ namespace veltaVik.DataManager.StateMachine
                         break;
                     }
 
-                case ApplicationTab.CH_MODIIR:
+                case ApplicationTab.iir:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_VB:
+                case ApplicationTab.vbass:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_NOISE_MASKING:
+                case ApplicationTab.nmasking:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_ANC:
+                case ApplicationTab.anc:
                     {
                         state += 2;
                         return true;
                     }
 
-                case ApplicationTab.CH_AUDIO3D:
+                case ApplicationTab.audio3D:
                     {
                         state += 2;
                         return true;
