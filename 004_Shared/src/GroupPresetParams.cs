@@ -157,7 +157,7 @@ namespace Shared
             for (int i = 0; i < num_peq; i++)
             {
                 bool bTmpON = (i == 0) ? (true) : (false);
-                EQFilterType type = EQFilterType.PEAKING_EQ;
+                EQFilterType type = EQFilterType.Bell_Buttw;
                 group_peq[i] = new PEQFilterParams(bTmpON, type, GetDefaultFreq(i));
             }
             gain_restore = new float[num_peq];

@@ -380,9 +380,9 @@ namespace Shared
         public void ResetPEQ()
         {
             bBypassEQ = true;
-            peq[0] = new PEQFilterParams(true,EQFilterType.HPF, 500);
-            peq[1] = new PEQFilterParams(true,EQFilterType.LPF, 1000);
-            peq[2] = new PEQFilterParams(true,EQFilterType.BSF, 5000);
+            peq[0] = new PEQFilterParams(true,EQFilterType.HighPass_Buttw_12dB, 500);
+            peq[1] = new PEQFilterParams(true,EQFilterType.LowPass_Buttw_12dB, 1000);
+            peq[2] = new PEQFilterParams(true,EQFilterType.Notch, 5000);
             SetMiddlePEQParams();
         }
         public void ResetSourceZoneParams(int id_src, int? priority)
@@ -588,7 +588,7 @@ namespace Shared
                             peq[i].LoadFromFile(rev, br);
                         else
                         {
-                            PEQFilterParams tmp = new PEQFilterParams(false, EQFilterType.LPF, 1000);
+                            PEQFilterParams tmp = new PEQFilterParams(false, EQFilterType.LowPass_Buttw_12dB, 1000);
                             tmp.LoadFromFile(rev, br);
                         }
                     }

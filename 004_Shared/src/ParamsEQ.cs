@@ -235,7 +235,7 @@ namespace Shared
             this.enable = _enable;
             this.freq = _freq;
             this.Q = 2.0f;
-            this.type = EQFilterType.UA_Phase1;
+            this.type = EQFilterType.AllPass_angle;
             this.angle = 0.0f;
         }
 
@@ -340,9 +340,9 @@ namespace Shared
             for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
             {
                 bool bEnable = (i == 1) ? true : false;
-                EQFilterType type = EQFilterType.Peaking;
-                if (i == 0) type = EQFilterType.LowShelving;
-                else if (i == CommonDef.NUMBAND_PEQ5-1) type = EQFilterType.HighShelving;
+                EQFilterType type = EQFilterType.Bell_Buttw;
+                if (i == 0) type = EQFilterType.ShelvingLP_12dB;
+                else if (i == CommonDef.NUMBAND_PEQ5-1) type = EQFilterType.ShelvingHP_12dB;
 
                 this.peq5[i] = new PEQFilterParams(bEnable, type, freq_common7[i]);
             }
@@ -351,7 +351,7 @@ namespace Shared
             for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
             {
                 bool bEnable = (i == 0) ? true : false;
-                EQFilterType type = EQFilterType.Peaking;
+                EQFilterType type = EQFilterType.Bell_Buttw;
                 this.peq10[i] = new PEQFilterParams(bEnable, type, freq_common10[i]);
             }
 
@@ -392,23 +392,23 @@ namespace Shared
             this.speaker_freq = src.speaker_freq;
             this.speaker_q = src.speaker_q;
 
-            if (eqtype == EQType.GEQ30 || eqtype == EQType.EQall)
+            if (eqtype == EQType.GEQ30 || eqtype == EQType.Unknown)
             {
                 for (int i = 0; i < CommonDef.NUMBAND_GEQ30; i++) { this.geq30[i].Copy(src.geq30[i]); }
             }
-            if (eqtype == EQType.PEQ5 || eqtype == EQType.EQall)
+            if (eqtype == EQType.PEQ5p2 || eqtype == EQType.Unknown)
             {
                 for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++) { this.peq5[i].Copy(src.peq5[i]); }
             }
-            if (eqtype == EQType.PEQ10 || eqtype == EQType.EQall)
+            if (eqtype == EQType.PEQ10 || eqtype == EQType.Unknown)
             {
                 for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++) { this.peq10[i].Copy(src.peq10[i]); }
             }
-            if (eqtype == EQType.PhaseEQ || eqtype == EQType.EQall)
+            if (eqtype == EQType.PhEQ || eqtype == EQType.Unknown)
             {
                 for (int i = 0; i < CommonDef.NUMBAND_PhEQ; i++) { this.pheq[i].Copy(src.pheq[i]); }
             }
-            if (eqtype == EQType.CustomEQ || eqtype == EQType.EQall)
+            if (eqtype == EQType.Cust15_Cascade || eqtype == EQType.Unknown)
             {
                 for (int i = 0; i < CommonDef.NUMBAND_CustomEQ; i++) { this.customeq[i].Copy(src.customeq[i]); }
             }
@@ -651,9 +651,9 @@ namespace Shared
             float[] freq_common7 = new float[7] { 50, 100, 278.2f, 774.3f, 2154.4f, 5994.8f, 16681 };            
 
             this.enable = (iBand == 1) ? true : false;
-            if (iBand == 0) this.type = EQFilterType.LowShelving;
-            else if (iBand == CommonDef.NUMBAND_EQDYN-1) this.type = EQFilterType.HighShelving;
-            else this.type = EQFilterType.Peaking;
+            if (iBand == 0) this.type = EQFilterType.ShelvingLP_12dB;
+            else if (iBand == CommonDef.NUMBAND_EQDYN-1) this.type = EQFilterType.ShelvingHP_12dB;
+            else this.type = EQFilterType.Bell_Buttw;
 
             this.freq = freq_common7[iBand];
             this.Q = 2.0f;
@@ -669,8 +669,8 @@ namespace Shared
             this.taps_current = new double[6];
             this.taps_current[3] = 1.0;
 
-            Utility.DesignEQDyn(EQDynCurve.PEQ, this, SR, 0.0f);
-            Utility.DesignEQDyn(EQDynCurve.TARGET, this, SR, 0.0f);
+            Utility.DesignEQDyn(EQDynCurve.peq, this, SR, 0.0f);
+            Utility.DesignEQDyn(EQDynCurve.target, this, SR, 0.0f);
         }
 
         public bool SetLimits()
@@ -688,8 +688,8 @@ namespace Shared
             this.Q = src.Q;
             this.gain_target = src.gain_target;
 
-            Utility.DesignEQDyn(EQDynCurve.PEQ, this, SR, 0.0f);
-            Utility.DesignEQDyn(EQDynCurve.TARGET, this, SR, 0.0f);
+            Utility.DesignEQDyn(EQDynCurve.peq, this, SR, 0.0f);
+            Utility.DesignEQDyn(EQDynCurve.target, this, SR, 0.0f);
         }
     }
 

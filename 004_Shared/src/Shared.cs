@@ -422,7 +422,7 @@ namespace Shared
 	public class EQChannelParamsTmp : ParseModule_AtomicInfo
 	{
 		public EQChannelParams param;
-		public EQChannelParamsTmp(int SR, EQType eqtype = EQType.EQ_AUTO)
+		public EQChannelParamsTmp(int SR, EQType eqtype = EQType.Unknown)
 		{
 			param = new EQChannelParams(SR, eqtype);
 		}

@@ -337,7 +337,7 @@ namespace Shared
     /// 
     public class DiscoveryDevParams
     {
-        public DiscoveryMode mode = DiscoveryMode.SEARCH_BY_NETWORK;
+        public DiscoveryMode mode = DiscoveryMode.ALL;
         public UInt64 SN = 0;
         public List<byte[]> ip_list;
         public int current_count = 0;          //current device count    

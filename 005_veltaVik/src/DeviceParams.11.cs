@@ -348,7 +348,7 @@ namespace veltaVik
                     List<byte[]> arr2 = new List<byte[]>();
                     arr2.Add(devinfo.comm_info.Address);
                     object[] list2 = new object[] { DiscoveryByIPEnum.Single, arr2, false, null };
-                    nucore.DiscoveryDevice(DiscoveryMode.SEARCH_BY_IP, list2, false);
+                    nucore.DiscoveryDevice(DiscoveryMode.byIP, list2, false);
                 }
             }
             return ret;

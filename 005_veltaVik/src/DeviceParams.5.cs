@@ -633,7 +633,7 @@ namespace veltaVik
                 w.IsEnabled = true;
                 w.IsMarquee = true;
                 nucore.MainWin.NotifyWaitBar(this, w);
-                nucore.DiscoveryDevice(DiscoveryMode.MODE_ONE_DEVICE, SN, false/*SyncGUI*/);
+                nucore.DiscoveryDevice(DiscoveryMode.bySN, SN, false/*SyncGUI*/);
             }
         }
 

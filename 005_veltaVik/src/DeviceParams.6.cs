@@ -678,12 +678,12 @@ namespace veltaVik
                 {
                     EQFilterParams obj = gen as EQFilterParams;
                     if (obj == null)
-                        return EQType.Invalid;
+                        return EQType.Unknown;
                     else
                         return obj.GetEQType(lv, ch);
                 }
             }
-            return EQType.Invalid;
+            return EQType.Unknown;
         }
 
         public void SetEqType(int lv, int ch, EQType eqtype, ApplicationTab tab)

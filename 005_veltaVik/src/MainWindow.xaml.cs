@@ -738,7 +738,7 @@ namespace veltaVik
             Notify_AsteriskPosChange(0, false);
 
             app.nucore.ClearDevicesList();
-            app.nucore.DiscoveryDevice(DiscoveryMode.DISCOVERY_DEVICES, null);
+            app.nucore.DiscoveryDevice(DiscoveryMode.ALL, null);
         }
 
 

@@ -428,7 +428,7 @@ namespace veltaVik
         private static void ExtractDataFromEqStrucutre(Shared.EQChannelParams eq, EQType eqtype, int iBand,
                                                         ref bool enable, ref float gain, ref float freq, ref float q, ref int type, ref float ripple, ref float spk_freq, ref float spk_q)
         {
-            if (eqtype == EQType.EQTYPE_GEQ30)
+            if (eqtype == EQType.GEQ30)
             {
                 if (iBand < CommonDef.NUMBAND_GEQ30)
                 {
@@ -450,7 +450,7 @@ namespace veltaVik
                 spk_freq = 0;
                 spk_q = 0;
             }
-            else if (eqtype == EQType.EQTYPE_PEQ5)
+            else if (eqtype == EQType.PEQ5p2)
             {
                 if (iBand < CommonDef.NUMBAND_PEQ5)
                 {
@@ -488,7 +488,7 @@ namespace veltaVik
 
                 }
             }
-            else if (eqtype == EQType.EQTYPE_PEQ10)
+            else if (eqtype == EQType.PEQ10)
             {
                 if (iBand < CommonDef.NUMBAND_PEQ10)
                 {
@@ -527,7 +527,7 @@ namespace veltaVik
 
                 }
             }
-            else if (eqtype == EQType.EQTYPE_PhEQ)
+            else if (eqtype == EQType.PhEQ)
             {
                 if (iBand < CommonDef.NUMBAND_PhEQ)
                 {

@@ -96,11 +96,11 @@ namespace veltaVik
 
             send_data[3] = (byte)(((param.enable ? 0x01 : 0x00) << 6) + ((int)param.type & 0x3f));
 
-            float a = (param.type == EQFilterType.NOTCH ||
-                       param.type == EQFilterType.HPF_ROLLOFF12_RIPPLE ||
-                       param.type == EQFilterType.HPF_ROLLOFF18_RIPPLE ||
-                       param.type == EQFilterType.LPF_ROLLOFF12_RIPPLE ||
-                       param.type == EQFilterType.LPF_ROLLOFF18_RIPPLE)
+            float a = (param.type == EQFilterType.Notch ||
+                       param.type == EQFilterType.HighPass_Cheb1_6dB ||
+                       param.type == EQFilterType.HighPass_Cheb1_12dB ||
+                       param.type == EQFilterType.LowPass_Cheb1_6dB ||
+                       param.type == EQFilterType.LowPass_Cheb1_12dB)
                 ? (float)Math.Pow(10, param.ripple / 20.0)
                 : (float)Math.Pow(10, param.gain / 20.0);
             Array.Copy(BitConverter.GetBytes(a), 0, send_data, 4, 4);

@@ -561,13 +561,13 @@ namespace veltaVik
                 int type = ret_data[dat_pos] & 7;
                 switch (type)
                 {
-                    case 0: type_curr_eq = EQType.EQ_GEQ30; break;
-                    case 1: type_curr_eq = EQType.EQ_PEQ5; break;
-                    case 2: type_curr_eq = EQType.EQ_PEQ10; break;
-                    case 3: type_curr_eq = EQType.EQ_PHEQ; break;
+                    case 0: type_curr_eq = EQType.GEQ30; break;
+                    case 1: type_curr_eq = EQType.PEQ5p2; break;
+                    case 2: type_curr_eq = EQType.PEQ10; break;
+                    case 3: type_curr_eq = EQType.PhEQ; break;
                     default: type_curr_eq = (EQType)(-1); has_invalid = true; break;
                 }
-                if ((int)type_curr_eq >= (int)EQType.EQTYPE_SIZE)
+                if ((int)type_curr_eq >= (int)EQType.EnumLast)
                 {
                     type_curr_eq = (EQType)(-1);
                     OutDebugInvalidData(DevOpcode.IOMOD_GET_EQ);
@@ -579,7 +579,7 @@ namespace veltaVik
                 //ret_data[dat_pos + 5 to 34]
                 //cut filter type, 30 max
 
-                if (param.curr_eq == EQType.EQ_GEQ30)
+                if (param.curr_eq == EQType.GEQ30)
                 {
                     for (int i = 0; i < CommonDef.NUMBAND_GEQ30; i++)
                     {
@@ -591,7 +591,7 @@ namespace veltaVik
                         has_invalid |= CheckFloatData(ref param.geq30[i].gain, 0f, DevOpcode.IOMOD_GET_EQ);
                     }
                 }
-                else if (param.curr_eq == EQType.EQ_PEQ5)
+                else if (param.curr_eq == EQType.PEQ5p2)
                 {
                     //Enable
                     for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
@@ -599,9 +599,9 @@ namespace veltaVik
                         param.peq5[i].enable = (((ret_data[dat_pos + 1] >> i) & 1) == 1) ? true : false;
                         param.peq5[i].type = (EQFilterType)(ret_data[dat_pos + 5 + i] & 0x3F);//6bits
                             fval = BitConverter.ToSingle(ret_data, dat_pos + 35 + i * 4);
-                            if (param.peq5[i].type == EQFilterType.FLN || param.peq5[i].type == EQFilterType.FLR
-                                || param.peq5[i].type == EQFilterType.FLS || param.peq5[i].type == EQFilterType.FLT
-                                || param.peq5[i].type == EQFilterType.FLX)
+                            if (param.peq5[i].type == EQFilterType.LowPass_Cheb1_6dB || param.peq5[i].type == EQFilterType.LowPass_Cheb1_12dB
+                                || param.peq5[i].type == EQFilterType.HighPass_Cheb1_6dB || param.peq5[i].type == EQFilterType.HighPass_Cheb1_12dB
+                                || param.peq5[i].type == EQFilterType.Notch)
                             {
                                 param.peq5[i].ripple = (float)(20.0 * Math.Log10((double)fval));
                             }
@@ -619,9 +619,9 @@ namespace veltaVik
 
                     for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                     {
-                        if ((int)param.peq5[i].type >= (int)EQFilterType.EQTYPE_SIZE)
+                        if ((int)param.peq5[i].type >= (int)EQFilterType.LastEnum)
                         {
-                            param.peq5[i].type = EQFilterType.LPF;
+                            param.peq5[i].type = EQFilterType.LowPass_Buttw_12dB;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             has_invalid = true;
                         }
@@ -632,7 +632,7 @@ namespace veltaVik
                         has_invalid |= CheckFloatData(ref param.peq5[i].ripple, 0f, DevOpcode.IOMOD_GET_EQ);
                     }
                 }
-                else if (param.curr_eq == EQType.EQ_PEQ10)
+                else if (param.curr_eq == EQType.PEQ10)
                 {
                     for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                     {
@@ -646,9 +646,9 @@ namespace veltaVik
                         }
                         param.peq10[i].type = (EQFilterType)(ret_data[dat_pos + 5 + i] & 0x3F);//6bits
                             fval = BitConverter.ToSingle(ret_data, dat_pos + 35 + i * 4);
-                            if (param.peq10[i].type == EQFilterType.FLN || param.peq10[i].type == EQFilterType.FLR
-                                || param.peq10[i].type == EQFilterType.FLS || param.peq10[i].type == EQFilterType.FLT
-                                || param.peq10[i].type == EQFilterType.FLX)
+                            if (param.peq10[i].type == EQFilterType.LowPass_Cheb1_6dB || param.peq10[i].type == EQFilterType.LowPass_Cheb1_12dB
+                                || param.peq10[i].type == EQFilterType.HighPass_Cheb1_6dB || param.peq10[i].type == EQFilterType.HighPass_Cheb1_12dB
+                                || param.peq10[i].type == EQFilterType.Notch)
                             {
                                 param.peq10[i].ripple = (float)(20.0 * Math.Log10((double)fval));
                             }
@@ -666,9 +666,9 @@ namespace veltaVik
 
                     for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                     {
-                        if ((int)param.peq10[i].type >= (int)EQFilterType.EQTYPE_SIZE)
+                        if ((int)param.peq10[i].type >= (int)EQFilterType.LastEnum)
                         {
-                            param.peq10[i].type = EQFilterType.LPF;
+                            param.peq10[i].type = EQFilterType.LowPass_Buttw_12dB;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             has_invalid = true;
                         }
@@ -679,7 +679,7 @@ namespace veltaVik
                         has_invalid |= CheckFloatData(ref param.peq10[i].ripple, 0f, DevOpcode.IOMOD_GET_EQ);
                     }
                 }
-                else if (param.curr_eq == EQType.EQ_PHEQ)
+                else if (param.curr_eq == EQType.PhEQ)
                 {
                     //Enable
                     for (int i = 0; i < CommonDef.NUMBAND_PhEQ; i++)
@@ -696,9 +696,9 @@ namespace veltaVik
 
                     for (int i = 0; i < CommonDef.NUMBAND_PhEQ; i++)
                     {
-                        if ((int)param.pheq[i].type >= (int)EQFilterType.EQTYPE_SIZE)
+                        if ((int)param.pheq[i].type >= (int)EQFilterType.LastEnum)
                         {
-                            param.pheq[i].type = EQFilterType.LPF;
+                            param.pheq[i].type = EQFilterType.LowPass_Buttw_12dB;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             has_invalid = true;
                         }

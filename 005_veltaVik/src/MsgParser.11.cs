@@ -26,7 +26,7 @@ namespace veltaVik
                 float freq = BitConverter.ToSingle(ret_data, po + 0x113 + i * 4);
                 if ((int)eqtype >= 26)
                 {
-                    eqtype = EQFilterType.Unused;
+                    eqtype = EQFilterType.Custom;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                     bOutData = true;
                 }
@@ -292,9 +292,9 @@ namespace veltaVik
                 param.group_peq[i2].enable = (((ret_data[pos_plus + 1] >> 3 + i) & 1) == 1) ? true : false;
                 param.group_peq[i2].type = (EQFilterType)(ret_data[pos_plus + 10 + i] & 0x3f);
                 fdata = BitConverter.ToSingle(ret_data, pos_plus + 0xf + i * 4);
-                if (param.group_peq[i2].type == EQFilterType._1x6LowShelving || param.group_peq[i2].type == EQFilterType._1x6HighShelving ||
-                    param.group_peq[i2].type == EQFilterType._2x6LowShelving || param.group_peq[i2].type == EQFilterType._2x6HighShelving ||
-                    param.group_peq[i2].type == EQFilterType._4x6LowShelving)
+                if (param.group_peq[i2].type == EQFilterType.LowPass_Cheb1_6dB || param.group_peq[i2].type == EQFilterType.HighPass_Cheb1_6dB ||
+                    param.group_peq[i2].type == EQFilterType.LowPass_Cheb1_12dB || param.group_peq[i2].type == EQFilterType.HighPass_Cheb1_12dB ||
+                    param.group_peq[i2].type == EQFilterType.Notch)
                 {
                     param.group_peq[i2].ripple = (float)(20 * Math.Log10(fdata));
                 }

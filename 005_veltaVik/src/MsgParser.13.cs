@@ -214,20 +214,20 @@ namespace veltaVik
                 byte eq_type_key = (byte)((ret_data[KEY + 1] >> 5) & 0x07);
                 switch(eq_type_key)
                 {
-                    case 0: tmp_data.eq.param.curr_eq = EQType.GEQ; break;
-                    case 1: tmp_data.eq.param.curr_eq = EQType.PEQ; break;
+                    case 0: tmp_data.eq.param.curr_eq = EQType.GEQ30; break;
+                    case 1: tmp_data.eq.param.curr_eq = EQType.PEQ5p2; break;
                     case 2: tmp_data.eq.param.curr_eq = EQType.PEQ10; break;
-                    default: tmp_data.eq.param.curr_eq = EQType.NONE; break;
+                    default: tmp_data.eq.param.curr_eq = EQType.Unknown; break;
                 }
 
-                if(tmp_data.eq.param.curr_eq >= EQType.MAX)
+                if(tmp_data.eq.param.curr_eq >= EQType.EnumLast)
                 {
-                    tmp_data.eq.param.curr_eq = EQType.NONE;
+                    tmp_data.eq.param.curr_eq = EQType.Unknown;
 
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
 
-                if(tmp_data.eq.param.curr_eq == EQType.GEQ) // geq
+                if(tmp_data.eq.param.curr_eq == EQType.GEQ30) // geq
                 {
                     for(int i = 0; i < CommonDef.NUMBAND_GEQ30; i++)
                     {
@@ -236,18 +236,18 @@ namespace veltaVik
                         CheckFloatData(ref tmp_data.eq.param.geq30[i].gain, 0, DevOpcode.EXTSERVER_ACK_INMODDATA);
                     }
                 }
-                else if(tmp_data.eq.param.curr_eq == EQType.PEQ) // peq
+                else if(tmp_data.eq.param.curr_eq == EQType.PEQ5p2) // peq
                 {
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                     {
                         tmp_data.eq.param.peq5[i].enable = ((ret_data[KEY + 69] >> i & 0x01) == 0x01) ? true : false;
                         tmp_data.eq.param.peq5[i].type = (EQFilterType)(ret_data[KEY + 103 + i] & 0x3F);
 
-                        if(tmp_data.eq.param.peq5[i].type != EQFilterType.LINEAR &&
-                           tmp_data.eq.param.peq5[i].type != EQFilterType.ALLPASS &&
-                           tmp_data.eq.param.peq5[i].type != EQFilterType.BANDPASS &&
-                           tmp_data.eq.param.peq5[i].type != EQFilterType.NOTCH &&
-                           tmp_data.eq.param.peq5[i].type != EQFilterType.TREBLE_TILT)
+                        if(tmp_data.eq.param.peq5[i].type != EQFilterType.Custom &&
+                           tmp_data.eq.param.peq5[i].type != EQFilterType.AllPass_180 &&
+                           tmp_data.eq.param.peq5[i].type != EQFilterType.BandPass_Buttw &&
+                           tmp_data.eq.param.peq5[i].type != EQFilterType.Notch &&
+                           tmp_data.eq.param.peq5[i].type != EQFilterType.ResonantHP)
                         {
                             tmp_data.eq.param.peq5[i].gain = (ret_data[KEY + 73 + i] - 192) / 2.0f;
                         }
@@ -260,9 +260,9 @@ namespace veltaVik
 
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                     {
-                        if(tmp_data.eq.param.peq5[i].type >= EQFilterType.MAX)
+                        if(tmp_data.eq.param.peq5[i].type >= EQFilterType.LastEnum)
                         {
-                            tmp_data.eq.param.peq5[i].type = EQFilterType.PEAKING;
+                            tmp_data.eq.param.peq5[i].type = EQFilterType.Bell_Buttw;
 
                             OutDebugInvalidData(DevOpcode.EXTSERVER_ACK_INMODDATA);
                         }
@@ -283,11 +283,11 @@ namespace veltaVik
                         tmp_data.eq.param.peq10[i].enable = ((ret_data[KEY + 69 + pos] >> offset & 0x01) == 0x01) ? true : false;
                         tmp_data.eq.param.peq10[i].type = (EQFilterType)(ret_data[KEY + 103 + i] & 0x3F);
 
-                        if(tmp_data.eq.param.peq10[i].type != EQFilterType.LINEAR &&
-                           tmp_data.eq.param.peq10[i].type != EQFilterType.ALLPASS &&
-                           tmp_data.eq.param.peq10[i].type != EQFilterType.BANDPASS &&
-                           tmp_data.eq.param.peq10[i].type != EQFilterType.NOTCH &&
-                           tmp_data.eq.param.peq10[i].type != EQFilterType.TREBLE_TILT)
+                        if(tmp_data.eq.param.peq10[i].type != EQFilterType.Custom &&
+                           tmp_data.eq.param.peq10[i].type != EQFilterType.AllPass_180 &&
+                           tmp_data.eq.param.peq10[i].type != EQFilterType.BandPass_Buttw &&
+                           tmp_data.eq.param.peq10[i].type != EQFilterType.Notch &&
+                           tmp_data.eq.param.peq10[i].type != EQFilterType.ResonantHP)
                         {
                             tmp_data.eq.param.peq10[i].gain = (ret_data[KEY + 73 + i] - 192) / 2.0f;
                         }
@@ -300,9 +300,9 @@ namespace veltaVik
 
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                     {
-                        if(tmp_data.eq.param.peq10[i].type >= EQFilterType.MAX)
+                        if(tmp_data.eq.param.peq10[i].type >= EQFilterType.LastEnum)
                         {
-                            tmp_data.eq.param.peq10[i].type = EQFilterType.PEAKING;
+                            tmp_data.eq.param.peq10[i].type = EQFilterType.Bell_Buttw;
 
                             OutDebugInvalidData(DevOpcode.EXTSERVER_ACK_INMODDATA);
                         }
@@ -416,13 +416,13 @@ namespace veltaVik
                 byte eq_type_key = (byte)((ret_data[KEY + 1] >> 5) & 0x07);
                 switch(eq_type_key)
                 {
-                    case 0: tmp_data.eqout1.param.curr_eq = EQType.GEQ; break;
-                    case 1: tmp_data.eqout1.param.curr_eq = EQType.PEQ; break;
+                    case 0: tmp_data.eqout1.param.curr_eq = EQType.GEQ30; break;
+                    case 1: tmp_data.eqout1.param.curr_eq = EQType.PEQ5p2; break;
                     case 2: tmp_data.eqout1.param.curr_eq = EQType.PEQ10; break;
-                    default: tmp_data.eqout1.param.curr_eq = EQType.NONE; break;
+                    default: tmp_data.eqout1.param.curr_eq = EQType.Unknown; break;
                 }
 
-                if(tmp_data.eqout1.param.curr_eq == EQType.GEQ)
+                if(tmp_data.eqout1.param.curr_eq == EQType.GEQ30)
                 {
                     for(int i = 0; i < CommonDef.NUMBAND_GEQ30; i++)
                     {
@@ -434,18 +434,18 @@ namespace veltaVik
                         CheckFloatData(ref tmp_data.eqout1.param.geq30[i].gain, 0, DevOpcode.EXTSERVER_ACK_OUTMODDATA);
                     }
                 }
-                else if(tmp_data.eqout1.param.curr_eq == EQType.PEQ)
+                else if(tmp_data.eqout1.param.curr_eq == EQType.PEQ5p2)
                 {
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                     {
                         tmp_data.eqout1.param.peq5[i].enable = ((ret_data[KEY + 5] >> i & 0x01) == 0x01) ? true : false;
                         tmp_data.eqout1.param.peq5[i].type = (EQFilterType)(ret_data[KEY + 39 + i] & 0x3F);
 
-                        if(tmp_data.eqout1.param.peq5[i].type != EQFilterType.LINEAR &&
-                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.ALLPASS &&
-                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.BANDPASS &&
-                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.NOTCH &&
-                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.TREBLE_TILT)
+                        if(tmp_data.eqout1.param.peq5[i].type != EQFilterType.Custom &&
+                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.AllPass_180 &&
+                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.BandPass_Buttw &&
+                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.Notch &&
+                           tmp_data.eqout1.param.peq5[i].type != EQFilterType.ResonantHP)
                         {
                             tmp_data.eqout1.param.peq5[i].gain = (float)((ret_data[KEY + 9 + i] - 192) / 2.0f);
                         }
@@ -458,9 +458,9 @@ namespace veltaVik
 
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                     {
-                        if(tmp_data.eqout1.param.peq5[i].type >= EQFilterType.MAX)
+                        if(tmp_data.eqout1.param.peq5[i].type >= EQFilterType.LastEnum)
                         {
-                            tmp_data.eqout1.param.peq5[i].type = EQFilterType.PEAKING;
+                            tmp_data.eqout1.param.peq5[i].type = EQFilterType.Bell_Buttw;
 
                             OutDebugInvalidData(DevOpcode.EXTSERVER_ACK_OUTMODDATA);
                         }
@@ -481,11 +481,11 @@ namespace veltaVik
                         tmp_data.eqout1.param.peq10[i].enable = ((ret_data[KEY + 5 + pos] >> offs & 0x01) == 0x01) ? true : false;
                         tmp_data.eqout1.param.peq10[i].type = (EQFilterType)(ret_data[KEY + 39 + i] & 0x3F);
 
-                        if(tmp_data.eqout1.param.peq10[i].type != EQFilterType.LINEAR &&
-                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.ALLPASS &&
-                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.BANDPASS &&
-                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.NOTCH &&
-                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.TREBLE_TILT)
+                        if(tmp_data.eqout1.param.peq10[i].type != EQFilterType.Custom &&
+                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.AllPass_180 &&
+                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.BandPass_Buttw &&
+                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.Notch &&
+                           tmp_data.eqout1.param.peq10[i].type != EQFilterType.ResonantHP)
                         {
                             tmp_data.eqout1.param.peq10[i].gain = (float)((ret_data[KEY + 9 + i] - 192) / 2.0f);
                         }
@@ -498,9 +498,9 @@ namespace veltaVik
 
                     for(int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                     {
-                        if(tmp_data.eqout1.param.peq10[i].type >= EQFilterType.MAX)
+                        if(tmp_data.eqout1.param.peq10[i].type >= EQFilterType.LastEnum)
                         {
-                            tmp_data.eqout1.param.peq10[i].type = EQFilterType.PEAKING;
+                            tmp_data.eqout1.param.peq10[i].type = EQFilterType.Bell_Buttw;
 
                             OutDebugInvalidData(DevOpcode.EXTSERVER_ACK_OUTMODDATA);
                         }

@@ -64,31 +64,31 @@ namespace veltaVik
                 switch (tmp_param)
                 {
                     case 0:
-                        tmp_data.eq.param.curr_eq = EQType.Ext30b;
+                        tmp_data.eq.param.curr_eq = EQType.GEQ30;
                         break;
                     case 1:
-                        tmp_data.eq.param.curr_eq = EQType.PEQ5;
+                        tmp_data.eq.param.curr_eq = EQType.PEQ5p2;
                         break;
                     case 2:
                         tmp_data.eq.param.curr_eq = EQType.PEQ10;
                         break;
                     case 3:
-                        tmp_data.eq.param.curr_eq = EQType.PTEQ;
+                        tmp_data.eq.param.curr_eq = EQType.PhEQ;
                         break;
                     default:
-                        tmp_data.eq.param.curr_eq = EQType.None;
+                        tmp_data.eq.param.curr_eq = EQType.Unknown;
                         b_something_wrong_with_the_data = true;
                         break;
                 }
 
-                if ((int)tmp_data.eq.param.curr_eq >= (int)EQType.NUM_EQTYPE)
+                if ((int)tmp_data.eq.param.curr_eq >= (int)EQType.EnumLast)
                 {
-                    tmp_data.eq.param.curr_eq = EQType.None;
+                    tmp_data.eq.param.curr_eq = EQType.Unknown;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                     b_something_wrong_with_the_data = true;
                 }
 
-                if (tmp_data.eq.param.curr_eq == EQType.Ext30b)
+                if (tmp_data.eq.param.curr_eq == EQType.GEQ30)
                 {
                     for (int band = 0; band < CommonDef.NUMBAND_GEQ30; band++)
                     {
@@ -101,7 +101,7 @@ namespace veltaVik
                         b_something_wrong_with_the_data |= CheckFloatData(ref tmp_data.eq.param.geq30[band].gain, 0, DevOpcode.INMOD_GET_DATA);
                     }
                 }
-                else if (tmp_data.eq.param.curr_eq == EQType.PEQ5)
+                else if (tmp_data.eq.param.curr_eq == EQType.PEQ5p2)
                 {
                     for (int band = 0; band < CommonDef.NUMBAND_PEQ5; band++)
                     {
@@ -109,11 +109,11 @@ namespace veltaVik
                         tmp_data.eq.param.peq5[band].enable = (((ret_data[_shift_eq + _PEQ5_BoE] >> band) & 1) == 1 ? true : false);
                         tmp_data.eq.param.peq5[band].type = (EQFilterType)(ret_data[_shift_eq + _PEQ5_Type + band] & 0x3f);
                         v = System.BitConverter.ToSingle(ret_data, _shift_eq + _PEQ5_Gain + band * 4);
-                        if (tmp_data.eq.param.peq5[band].type == EQFilterType.LPF_LR24
-                            || tmp_data.eq.param.peq5[band].type == EQFilterType.LPF_LR48
-                            || tmp_data.eq.param.peq5[band].type == EQFilterType.HPF_LR24
-                            || tmp_data.eq.param.peq5[band].type == EQFilterType.HPF_LR48
-                            || tmp_data.eq.param.peq5[band].type == EQFilterType.LPF_Bessel)
+                        if (tmp_data.eq.param.peq5[band].type == EQFilterType.LowPass_Cheb1_6dB
+                            || tmp_data.eq.param.peq5[band].type == EQFilterType.LowPass_Cheb1_12dB
+                            || tmp_data.eq.param.peq5[band].type == EQFilterType.HighPass_Cheb1_6dB
+                            || tmp_data.eq.param.peq5[band].type == EQFilterType.HighPass_Cheb1_12dB
+                            || tmp_data.eq.param.peq5[band].type == EQFilterType.Notch)
                         {
                             tmp_data.eq.param.peq5[band].ripple = (float)(20.0 * Math.Log10(v));
                         }
@@ -129,9 +129,9 @@ namespace veltaVik
 
                     for (int band = 0; band < CommonDef.NUMBAND_PEQ5; band++)
                     {
-                        if ((int)tmp_data.eq.param.peq5[band].type >= (int)EQFilterType.FILT_NUM_EQ_FILTER_TYPE)
+                        if ((int)tmp_data.eq.param.peq5[band].type >= (int)EQFilterType.LastEnum)
                         {
-                            tmp_data.eq.param.peq5[band].type = EQFilterType.THT;
+                            tmp_data.eq.param.peq5[band].type = EQFilterType.Bell_Buttw;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             b_something_wrong_with_the_data = true;
                         }
@@ -154,11 +154,11 @@ namespace veltaVik
 
                         tmp_data.eq.param.peq10[band].type = (EQFilterType)(ret_data[_shift_eq + _PEQ10_Type + band] & 0x3f);
                         v = System.BitConverter.ToSingle(ret_data, _shift_eq + _PEQ10_Gain + band * 4);
-                        if (tmp_data.eq.param.peq10[band].type == EQFilterType.LPF_LR24
-                            || tmp_data.eq.param.peq10[band].type == EQFilterType.LPF_LR48
-                            || tmp_data.eq.param.peq10[band].type == EQFilterType.HPF_LR24
-                            || tmp_data.eq.param.peq10[band].type == EQFilterType.HPF_LR48
-                            || tmp_data.eq.param.peq10[band].type == EQFilterType.LPF_Bessel)
+                        if (tmp_data.eq.param.peq10[band].type == EQFilterType.LowPass_Cheb1_6dB
+                            || tmp_data.eq.param.peq10[band].type == EQFilterType.LowPass_Cheb1_12dB
+                            || tmp_data.eq.param.peq10[band].type == EQFilterType.HighPass_Cheb1_6dB
+                            || tmp_data.eq.param.peq10[band].type == EQFilterType.HighPass_Cheb1_12dB
+                            || tmp_data.eq.param.peq10[band].type == EQFilterType.Notch)
                         {
                             tmp_data.eq.param.peq10[band].ripple = (float)(20.0 * Math.Log10(v));
                         }
@@ -174,9 +174,9 @@ namespace veltaVik
 
                     for (int band = 0; band < CommonDef.NUMBAND_PEQ10; band++)
                     {
-                        if ((int)tmp_data.eq.param.peq10[band].type >= (int)EQFilterType.FILT_NUM_EQ_FILTER_TYPE)
+                        if ((int)tmp_data.eq.param.peq10[band].type >= (int)EQFilterType.LastEnum)
                         {
-                            tmp_data.eq.param.peq10[band].type = EQFilterType.THT;
+                            tmp_data.eq.param.peq10[band].type = EQFilterType.Bell_Buttw;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             b_something_wrong_with_the_data = true;
                         }
@@ -187,7 +187,7 @@ namespace veltaVik
                         b_something_wrong_with_the_data |= CheckFloatData(ref tmp_data.eq.param.peq10[band].ripple, 0, DevOpcode.INMOD_GET_DATA);
                     }
                 }
-                else if (tmp_data.eq.param.curr_eq == EQType.PTEQ)
+                else if (tmp_data.eq.param.curr_eq == EQType.PhEQ)
                 {
                     for (int band = 0; band < CommonDef.NUMBAND_PhEQ; band++)
                     {
@@ -207,9 +207,9 @@ namespace veltaVik
 
                     for (int band = 0; band < CommonDef.NUMBAND_PhEQ; band++)
                     {
-                        if ((int)tmp_data.eq.param.pheq[band].type >= (int)EQFilterType.FILT_NUM_EQ_FILTER_TYPE)
+                        if ((int)tmp_data.eq.param.pheq[band].type >= (int)EQFilterType.LastEnum)
                         {
-                            tmp_data.eq.param.pheq[band].type = EQFilterType.THT;
+                            tmp_data.eq.param.pheq[band].type = EQFilterType.Bell_Buttw;
                             OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                             b_something_wrong_with_the_data = true;
                         }

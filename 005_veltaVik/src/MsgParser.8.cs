@@ -162,14 +162,14 @@ namespace veltaVik
                     switch ((byte)(ret_data[13] & 0x07))
                     {
                         case 0x00: tmp_data.eqout1.param.curr_eq = EQType.GEQ30; break;
-                        case 0x01: tmp_data.eqout1.param.curr_eq = EQType.PEQ5; break;
+                        case 0x01: tmp_data.eqout1.param.curr_eq = EQType.PEQ5p2; break;
                         case 0x02: tmp_data.eqout1.param.curr_eq = EQType.PEQ10; break;
                         case 0x03: tmp_data.eqout1.param.curr_eq = EQType.PhEQ; break;
-                        default: tmp_data.eqout1.param.curr_eq = EQType.INVALID; break;
+                        default: tmp_data.eqout1.param.curr_eq = EQType.Unknown; break;
                     }
-                    if (tmp_data.eqout1.param.curr_eq >= EQType.MAX)
+                    if (tmp_data.eqout1.param.curr_eq >= EQType.EnumLast)
                     {
-                        tmp_data.eqout1.param.curr_eq = EQType.INVALID;
+                        tmp_data.eqout1.param.curr_eq = EQType.Unknown;
                         OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                         have_some_err = true;
                     }
@@ -196,7 +196,7 @@ namespace veltaVik
                             have_some_err |= CheckFloatData(ref tmp_data.eqout1.param.geq30[i].gain, 0, DevOpcode.OUTMOD_GET_DATA);
                         }
                     }
-                    else if (tmp_data.eqout1.param.curr_eq == EQType.PEQ5)
+                    else if (tmp_data.eqout1.param.curr_eq == EQType.PEQ5p2)
                     {
                         for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                         {
@@ -204,11 +204,11 @@ namespace veltaVik
                             tmp_data.eqout1.param.peq5[i].type = (EQFilterType)(ret_data[18 + i] & 0x3F);
                             temp = System.BitConverter.ToSingle(ret_data, 48 + (i * 4));
 
-                            if ((tmp_data.eqout1.param.peq5[i].type == EQFilterType.HSH_N6) ||
-                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.HSH_N3) ||
-                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.LSH_N6) ||
-                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.LSH_N3) ||
-                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.HS_N3))
+                            if ((tmp_data.eqout1.param.peq5[i].type == EQFilterType.HighPass_Cheb1_12dB) ||
+                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.HighPass_Cheb1_6dB) ||
+                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.LowPass_Cheb1_12dB) ||
+                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.LowPass_Cheb1_6dB) ||
+                                (tmp_data.eqout1.param.peq5[i].type == EQFilterType.Notch))
                             {
                                 tmp_data.eqout1.param.peq5[i].ripple = (float)(20.0 * Math.Log10(temp));
                             }
@@ -223,9 +223,9 @@ namespace veltaVik
                         }
                         for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                         {
-                            if (tmp_data.eqout1.param.peq5[i].type >= EQFilterType.MAX)
+                            if (tmp_data.eqout1.param.peq5[i].type >= EQFilterType.LastEnum)
                             {
-                                tmp_data.eqout1.param.peq5[i].type = EQFilterType.PEAKING;
+                                tmp_data.eqout1.param.peq5[i].type = EQFilterType.Bell_Buttw;
                                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 have_some_err = true;
                             }
@@ -250,11 +250,11 @@ namespace veltaVik
                             tmp_data.eqout1.param.peq10[i].type = (EQFilterType)(ret_data[18 + i] & 0x3F);
                             temp = System.BitConverter.ToSingle(ret_data, 48 + (i * 4));
 
-                            if ((tmp_data.eqout1.param.peq10[i].type == EQFilterType.HSH_N6) ||
-                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.HSH_N3) ||
-                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.LSH_N6) ||
-                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.LSH_N3) ||
-                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.HS_N3))
+                            if ((tmp_data.eqout1.param.peq10[i].type == EQFilterType.HighPass_Cheb1_12dB) ||
+                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.HighPass_Cheb1_6dB) ||
+                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.LowPass_Cheb1_12dB) ||
+                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.LowPass_Cheb1_6dB) ||
+                                (tmp_data.eqout1.param.peq10[i].type == EQFilterType.Notch))
                             {
                                 tmp_data.eqout1.param.peq10[i].ripple = (float)(20.0 * Math.Log10(temp));
                             }
@@ -269,9 +269,9 @@ namespace veltaVik
                         }
                         for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                         {
-                            if (tmp_data.eqout1.param.peq10[i].type >= EQFilterType.MAX)
+                            if (tmp_data.eqout1.param.peq10[i].type >= EQFilterType.LastEnum)
                             {
-                                tmp_data.eqout1.param.peq10[i].type = EQFilterType.PEAKING;
+                                tmp_data.eqout1.param.peq10[i].type = EQFilterType.Bell_Buttw;
                                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 have_some_err = true;
                             }
@@ -296,9 +296,9 @@ namespace veltaVik
                         }
                         for (int i = 0; i < CommonDef.NUMBAND_PhEQ; i++)
                         {
-                            if (tmp_data.eqout1.param.pheq[i].type >= EQFilterType.MAX)
+                            if (tmp_data.eqout1.param.pheq[i].type >= EQFilterType.LastEnum)
                             {
-                                tmp_data.eqout1.param.pheq[i].type = EQFilterType.PEAKING;
+                                tmp_data.eqout1.param.pheq[i].type = EQFilterType.Bell_Buttw;
                                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 have_some_err = true;
                             }
@@ -314,14 +314,14 @@ namespace veltaVik
                         switch ((byte)((ret_data[13] >> 3) & 0x07))
                         {
                             case 0x00: tmp_data.eqout2.param.curr_eq = EQType.GEQ30; break;
-                            case 0x01: tmp_data.eqout2.param.curr_eq = EQType.PEQ5; break;
+                            case 0x01: tmp_data.eqout2.param.curr_eq = EQType.PEQ5p2; break;
                             case 0x02: tmp_data.eqout2.param.curr_eq = EQType.PEQ10; break;
                             case 0x03: tmp_data.eqout2.param.curr_eq = EQType.PhEQ; break;
-                            default: tmp_data.eqout2.param.curr_eq = EQType.INVALID; break;
+                            default: tmp_data.eqout2.param.curr_eq = EQType.Unknown; break;
                         }
-                        if (tmp_data.eqout2.param.curr_eq >= EQType.MAX)
+                        if (tmp_data.eqout2.param.curr_eq >= EQType.EnumLast)
                         {
-                            tmp_data.eqout2.param.curr_eq = EQType.INVALID;
+                            tmp_data.eqout2.param.curr_eq = EQType.Unknown;
                             OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                         }
                         if (tmp_data.eqout2.param.curr_eq == EQType.GEQ30)
@@ -336,7 +336,7 @@ namespace veltaVik
                                 CheckFloatData(ref tmp_data.eqout2.param.geq30[i].gain, 0, DevOpcode.OUTMOD_GET_DATA);
                             }
                         }
-                        else if (tmp_data.eqout2.param.curr_eq == EQType.PEQ5)
+                        else if (tmp_data.eqout2.param.curr_eq == EQType.PEQ5p2)
                         {
                             for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                             {
@@ -344,11 +344,11 @@ namespace veltaVik
                                 tmp_data.eqout2.param.peq5[i].type = (EQFilterType)(ret_data[412 + i] & 0x3F);
                                 temp = System.BitConverter.ToSingle(ret_data, 442 + (i * 4));
 
-                                if ((tmp_data.eqout2.param.peq5[i].type == EQFilterType.HSH_N6) ||
-                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.HSH_N3) ||
-                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.LSH_N6) ||
-                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.LSH_N3) ||
-                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.HS_N3))
+                                if ((tmp_data.eqout2.param.peq5[i].type == EQFilterType.HighPass_Cheb1_12dB) ||
+                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.HighPass_Cheb1_6dB) ||
+                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.LowPass_Cheb1_12dB) ||
+                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.LowPass_Cheb1_6dB) ||
+                                    (tmp_data.eqout2.param.peq5[i].type == EQFilterType.Notch))
                                 {
                                     tmp_data.eqout2.param.peq5[i].ripple = (float)(20.0 * Math.Log10(temp));
                                 }
@@ -364,9 +364,9 @@ namespace veltaVik
                             }
                             for (int i = 0; i < CommonDef.NUMBAND_PEQ5; i++)
                             {
-                                if (tmp_data.eqout2.param.peq5[i].type >= EQFilterType.MAX)
+                                if (tmp_data.eqout2.param.peq5[i].type >= EQFilterType.LastEnum)
                                 {
-                                    tmp_data.eqout2.param.peq5[i].type = EQFilterType.PEAKING;
+                                    tmp_data.eqout2.param.peq5[i].type = EQFilterType.Bell_Buttw;
                                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 }
                                 CheckFloatData(ref tmp_data.eqout2.param.peq5[i].gain, 0, DevOpcode.OUTMOD_GET_DATA);
@@ -390,11 +390,11 @@ namespace veltaVik
                                 tmp_data.eqout2.param.peq10[i].type = (EQFilterType)(ret_data[412 + i] & 0x3F);
                                 temp = System.BitConverter.ToSingle(ret_data, 442 + (i * 4));
 
-                                if ((tmp_data.eqout2.param.peq10[i].type == EQFilterType.HSH_N6) ||
-                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.HSH_N3) ||
-                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.LSH_N6) ||
-                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.LSH_N3) ||
-                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.HS_N3))
+                                if ((tmp_data.eqout2.param.peq10[i].type == EQFilterType.HighPass_Cheb1_12dB) ||
+                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.HighPass_Cheb1_6dB) ||
+                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.LowPass_Cheb1_12dB) ||
+                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.LowPass_Cheb1_6dB) ||
+                                    (tmp_data.eqout2.param.peq10[i].type == EQFilterType.Notch))
                                 {
                                     tmp_data.eqout2.param.peq10[i].ripple = (float)(20.0 * Math.Log10(temp));
                                 }
@@ -410,9 +410,9 @@ namespace veltaVik
                             }
                             for (int i = 0; i < CommonDef.NUMBAND_PEQ10; i++)
                             {
-                                if (tmp_data.eqout2.param.peq10[i].type >= EQFilterType.MAX)
+                                if (tmp_data.eqout2.param.peq10[i].type >= EQFilterType.LastEnum)
                                 {
-                                    tmp_data.eqout2.param.peq10[i].type = EQFilterType.PEAKING;
+                                    tmp_data.eqout2.param.peq10[i].type = EQFilterType.Bell_Buttw;
                                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 }
                                 CheckFloatData(ref tmp_data.eqout2.param.peq10[i].gain, 0, DevOpcode.OUTMOD_GET_DATA);
@@ -440,9 +440,9 @@ namespace veltaVik
                             }
                             for (int i = 0; i < CommonDef.NUMBAND_PhEQ; i++)
                             {
-                                if (tmp_data.eqout2.param.pheq[i].type >= EQFilterType.MAX)
+                                if (tmp_data.eqout2.param.pheq[i].type >= EQFilterType.LastEnum)
                                 {
-                                    tmp_data.eqout2.param.pheq[i].type = EQFilterType.PEAKING;
+                                    tmp_data.eqout2.param.pheq[i].type = EQFilterType.Bell_Buttw;
                                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                                 }
                                 CheckFloatData(ref tmp_data.eqout2.param.pheq[i].angle, 0, DevOpcode.OUTMOD_GET_DATA);

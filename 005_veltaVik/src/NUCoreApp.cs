@@ -587,7 +587,7 @@ namespace veltaVik
             network_info = new NetworkInfoMan();
 
             master = new MasterLiveParams();
-            discovery_params = new DiscoveryDevParams(DiscoveryMode.TIMED_DISCOVERY, false, 0);
+            discovery_params = new DiscoveryDevParams(DiscoveryMode.ALL, false, 0);
             initconfig_params = new InitDevParams();
 
             licence = new LicenceManager();

@@ -642,7 +642,7 @@ namespace veltaVik.ChildUI
                 BTN_discoverynew.Visibility = System.Windows.Visibility.Collapsed;
                 LBL_waitconnection.Text = app.nucore.lang.GetLabel(203);
                 PGB_connectionnew.Visibility = System.Windows.Visibility.Visible;
-                app.nucore.DiscoveryDevice(DiscoveryMode.GENERIC, null, true);
+                app.nucore.DiscoveryDevice(DiscoveryMode.ALL, null, true);
             }
             else if (CurrPage == 7)
             {
@@ -1402,7 +1402,7 @@ namespace veltaVik.ChildUI
             BTN_retryimport.IsEnabled = false;
             bUpdateFWRetry = true;
             app.nucore.ClearDevicesList(true);
-            app.nucore.DiscoveryDevice(DiscoveryMode.GENERIC, null, true);
+            app.nucore.DiscoveryDevice(DiscoveryMode.ALL, null, true);
         }
 
         /// <summary>
@@ -1504,7 +1504,7 @@ namespace veltaVik.ChildUI
         {
             App app = Application.Current as App;
 
-            app.nucore.DiscoveryDevice(DiscoveryMode.GENERIC, null, true);
+            app.nucore.DiscoveryDevice(DiscoveryMode.ALL, null, true);
 
             PGB_connectionold.Visibility = System.Windows.Visibility.Visible;
             PGB_connectionnew.Visibility = System.Windows.Visibility.Visible;

@@ -340,7 +340,7 @@ namespace veltaVik.ChildUI
 
             App app = Application.Current as App;
             Object[] op_param = new Object[] { this.DiscoveryType, this.discoveringIP_list, false, null };
-            app.nucore.DiscoveryDevice(DiscoveryMode.ONLY_SOLNEREX, op_param, refreshui: true, getdevparam_func: null);
+            app.nucore.DiscoveryDevice(DiscoveryMode.byIP, op_param, refreshui: true, getdevparam_func: null);
 
             // Saved right after the scan starts; UpdateUI reads these settings the next time.
             app.nucore.swsettings.WriteIPDisscovery(this.DiscoveryType, this.discoveringIP_list);

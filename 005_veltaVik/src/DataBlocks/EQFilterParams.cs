@@ -127,14 +127,14 @@ namespace veltaVik.DataBlocks
 
             CommonDefLibrary.EQType eqtype = this.live[lv].channel[ch1].curr_eq;
             list.Add(1);    //EQMode
-            if (eqtype == CommonDefLibrary.EQType.EQ_GEQ30)
+            if (eqtype == CommonDefLibrary.EQType.GEQ30)
             {
                 for (int i = 0; i < CommonDefLibrary.CommonDef.NUMBAND_GEQ30; i++)
                 {
                     list.Add((i << 4) + 6);    //gain
                 }
             }
-            else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+            else if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
             {
                 list.Add(5); list.Add(6);    //Hz, dB
                 for (int i = 0; i < CommonDefLibrary.CommonDef.NUMBAND_PEQ5_NOSH; i++)
@@ -148,7 +148,7 @@ namespace veltaVik.DataBlocks
                 list.Add(((CommonDefLibrary.CommonDef.NUMBAND_PEQ5_NOSH + 1) << 4) + 5);    //freq
                 list.Add(((CommonDefLibrary.CommonDef.NUMBAND_PEQ5_NOSH + 1) << 4) + 6);    //gain
             }
-            else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+            else if (eqtype == CommonDefLibrary.EQType.PEQ10)
             {
                 for (int i = 0; i < CommonDefLibrary.CommonDef.NUMBAND_PEQ10; i++)
                 {
@@ -160,7 +160,7 @@ namespace veltaVik.DataBlocks
                     list.Add((i << 4) + 8);    //angle
                 }
             }
-            else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+            else if (eqtype == CommonDefLibrary.EQType.PhEQ)
             {
                 int numband = CommonDefLibrary.CommonDef.NUMBAND_PhEQ;
                 if (device.IsSOLNEREXBass && my_tab == CommonDefLibrary.ApplicationTab.eqout1)
@@ -190,7 +190,7 @@ namespace veltaVik.DataBlocks
             int band = id >> 4;
             id &= 0xf;
             string label_band = "Band " + ((int)(band + 1)).ToString();
-            if (live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+            if (live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.PEQ5p2)
             {
                 if (band == 0)
                 {
@@ -253,7 +253,7 @@ namespace veltaVik.DataBlocks
             if (id == 4)
             {
                 List<Shared.ComboItem> list = new List<Shared.ComboItem>();
-                if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH || eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                if (eqtype == CommonDefLibrary.EQType.PEQ5p2 || eqtype == CommonDefLibrary.EQType.PEQ10)
                 {
                     Shared.ComboItem it = null;
 
@@ -375,7 +375,7 @@ namespace veltaVik.DataBlocks
                         list.Add(it21);
                     }
                 }
-                else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                 {
                     Shared.ComboItem it2 = null;
 
@@ -414,19 +414,19 @@ namespace veltaVik.DataBlocks
                 case 1:     //EQType
                     type = Shared.ToTableDataType._string_readonly;
                     string eqname = string.Empty;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_GEQ30)
+                    if (eqtype == CommonDefLibrary.EQType.GEQ30)
                     {
                         eqname = "GEQ30";
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         eqname = "PEQ5";
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         eqname = "PEQ10";
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         eqname = "PhEQ";
                     }
@@ -435,15 +435,15 @@ namespace veltaVik.DataBlocks
                 case 3:     //Band Enable
                     type = Shared.ToTableDataType._bool;
                     bool b_enable = true;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         b_enable = this.live[lv].channel[ch].peq5[band].enable;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         b_enable = this.live[lv].channel[ch].peq10[band].enable;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         b_enable = this.live[lv].channel[ch].pheq[band].enable;
                     }
@@ -451,15 +451,15 @@ namespace veltaVik.DataBlocks
                 case 4:     //EQ Type
                     type = Shared.ToTableDataType._combobox;
                     CommonDefLibrary.EQFilterType eftype = CommonDefLibrary.EQFilterType.Bell_Buttw;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         eftype = this.live[lv].channel[ch].peq5[band].type;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         eftype = this.live[lv].channel[ch].peq10[band].type;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         eftype = this.live[lv].channel[ch].pheq[band].type;
                     }
@@ -467,15 +467,15 @@ namespace veltaVik.DataBlocks
                 case 5:     //Freq
                     type = Shared.ToTableDataType._double;
                     double freq = 1000;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         freq = this.live[lv].channel[ch].peq5[band].freq;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         freq = this.live[lv].channel[ch].peq10[band].freq;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         freq = this.live[lv].channel[ch].pheq[band].freq;
                     }
@@ -483,15 +483,15 @@ namespace veltaVik.DataBlocks
                 case 6:     //Gain
                     type = Shared.ToTableDataType._double;
                     double gain = 0;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         gain = this.live[lv].channel[ch].peq5[band].gain;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         gain = this.live[lv].channel[ch].peq10[band].gain;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_GEQ30)
+                    else if (eqtype == CommonDefLibrary.EQType.GEQ30)
                     {
                         gain = this.live[lv].channel[ch].geq30[band].gain;
                     }
@@ -499,15 +499,15 @@ namespace veltaVik.DataBlocks
                 case 7:     //Q
                     type = Shared.ToTableDataType._double;
                     double q = 2;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    if (eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         q = this.live[lv].channel[ch].peq5[band].Q;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PEQ10)
+                    else if (eqtype == CommonDefLibrary.EQType.PEQ10)
                     {
                         q = this.live[lv].channel[ch].peq10[band].Q;
                     }
-                    else if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    else if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         q = this.live[lv].channel[ch].pheq[band].Q;
                     }
@@ -515,7 +515,7 @@ namespace veltaVik.DataBlocks
                 case 8:     //Angle
                     type = Shared.ToTableDataType._double;
                     double angle = 0;
-                    if (eqtype == CommonDefLibrary.EQType.EQ_PhEQ)
+                    if (eqtype == CommonDefLibrary.EQType.PhEQ)
                     {
                         angle = this.live[lv].channel[ch].pheq[band].angle;
                     }
@@ -578,45 +578,45 @@ namespace veltaVik.DataBlocks
             {
                 if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
+                    return CommonDefLibrary.EQType.PEQ5p2;
                 }
                 else
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ10;
+                    return CommonDefLibrary.EQType.PEQ10;
                 }
             }
             else if (fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_ST || fw_type == CommonDefLibrary.FWType.FW_SOLNEREX_ST_SAT)
             {
                 if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
-                    return CommonDefLibrary.EQType.EQ_PhEQ;
+                    return CommonDefLibrary.EQType.PhEQ;
                 }
                 else
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ10;
+                    return CommonDefLibrary.EQType.PEQ10;
                 }
             }
             else
             {
                 if (my_tab == CommonDefLibrary.ApplicationTab.eqout1)
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
+                    return CommonDefLibrary.EQType.PEQ5p2;
                 }
                 else if (my_tab == CommonDefLibrary.ApplicationTab.eqin2)
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ10;
+                    return CommonDefLibrary.EQType.PEQ10;
                 }
                 else if (my_tab == CommonDefLibrary.ApplicationTab.eqin1)
                 {
-                    return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
+                    return CommonDefLibrary.EQType.PEQ5p2;
                 }
                 else if (my_tab == CommonDefLibrary.ApplicationTab.eqout2)
                 {
-                    return CommonDefLibrary.EQType.EQ_PhEQ;
+                    return CommonDefLibrary.EQType.PhEQ;
                 }
                 else
                 {    //etc
-                    return CommonDefLibrary.EQType.EQ_PEQ5_NOSH;
+                    return CommonDefLibrary.EQType.PEQ5p2;
                 }
             }
         }
@@ -790,7 +790,7 @@ namespace veltaVik.DataBlocks
             XmlNode siNode = xml.CreateElement("Block");
             WriteXMLHeader(xml, siNode, "Equalizer", lv, ch);
 
-            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_GEQ30)
+            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.GEQ30)
             {
                 XmlNode eqNode = xml.CreateElement("GEQ30");
                 if (eqNode != null)
@@ -810,7 +810,7 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.PEQ5p2)
             {
                 XmlNode eqNode = xml.CreateElement("PEQ5_2");
                 if (eqNode != null)
@@ -823,7 +823,7 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_PEQ10)
+            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.PEQ10)
             {
                 XmlNode eqNode = xml.CreateElement("PEQ10");
                 if (eqNode != null)
@@ -836,7 +836,7 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_CustomEQ)
+            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.Cust15_Cascade)
             {
                 XmlNode eqNode = xml.CreateElement("CustomEQ");
                 if (eqNode != null)
@@ -849,7 +849,7 @@ namespace veltaVik.DataBlocks
                 }
             }
 
-            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.EQ_PhEQ)
+            if (this.live[lv].channel[ch].curr_eq == CommonDefLibrary.EQType.PhEQ)
             {
                 XmlNode eqNode = xml.CreateElement("PhaseEQ");
                 if (eqNode != null)
@@ -885,55 +885,55 @@ namespace veltaVik.DataBlocks
                 case CommonDefLibrary.EQFilterType.Bell_Buttw:
                     newAttr.Value = "Bell Buttw";
                     break;
-                case CommonDefLibrary.EQFilterType.Bell_Cheb:
+                case CommonDefLibrary.EQFilterType.Bell_Cheb1:
                     newAttr.Value = "Bell Cheb";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_6dB:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_6dB:
                     newAttr.Value = "ShelvingLP 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_6dB:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_6dB:
                     newAttr.Value = "ShelvingHP 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_12dB:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_12dB:
                     newAttr.Value = "ShelvingLP 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_12dB:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_12dB:
                     newAttr.Value = "ShelvingHP 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.LowPass_Buttw_6dB:
                     newAttr.Value = "LowPass Buttw 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowPass_Cheb_6dB:
+                case CommonDefLibrary.EQFilterType.LowPass_Cheb1_6dB:
                     newAttr.Value = "LowPass Cheb 6dB";
                     break;
                 case CommonDefLibrary.EQFilterType.HighPass_Buttw_6dB:
                     newAttr.Value = "HighPass Buttw 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighPass_Cheb_6dB:
+                case CommonDefLibrary.EQFilterType.HighPass_Cheb1_6dB:
                     newAttr.Value = "HighPass Cheb 6dB";
                     break;
                 case CommonDefLibrary.EQFilterType.LowPass_Buttw_12dB:
                     newAttr.Value = "LowPass Buttw 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowPass_Cheb_12dB:
+                case CommonDefLibrary.EQFilterType.LowPass_Cheb1_12dB:
                     newAttr.Value = "LowPass Cheb 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.HighPass_Buttw_12dB:
                     newAttr.Value = "HighPass Buttw 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighPass_Cheb_12dB:
+                case CommonDefLibrary.EQFilterType.HighPass_Cheb1_12dB:
                     newAttr.Value = "HighPass Cheb 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.BandPass_Buttw:
                     newAttr.Value = "BandPass Buttw";
                     break;
-                case CommonDefLibrary.EQFilterType.BandPass_Cheb:
+                case CommonDefLibrary.EQFilterType.BandPass_Cheb1:
                     newAttr.Value = "BandPass Cheb";
                     break;
-                case CommonDefLibrary.EQFilterType.Resonant_LP:
+                case CommonDefLibrary.EQFilterType.ResonantLP:
                     newAttr.Value = "Resonant LP";
                     break;
-                case CommonDefLibrary.EQFilterType.Resonant_HP:
+                case CommonDefLibrary.EQFilterType.ResonantHP:
                     newAttr.Value = "Resonant HP";
                     break;
                 case CommonDefLibrary.EQFilterType.Notch:
@@ -945,13 +945,13 @@ namespace veltaVik.DataBlocks
                 case CommonDefLibrary.EQFilterType.AllPass_180:
                     newAttr.Value = "AllPass 180°";
                     break;
-                case CommonDefLibrary.EQFilterType.BJ:
+                case CommonDefLibrary.EQFilterType.BristowJohnson:
                     newAttr.Value = "BristowJohnson";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_VariQ:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_VariQ:
                     newAttr.Value = "ShelvingLP VariQ";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_VariQ:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_VariQ:
                     newAttr.Value = "ShelvingHP VariQ";
                     break;
                 case CommonDefLibrary.EQFilterType.LinkwitzTransform:
@@ -999,55 +999,55 @@ namespace veltaVik.DataBlocks
                 case CommonDefLibrary.EQFilterType.Bell_Buttw:
                     newAttr.Value = "Bell Buttw";
                     break;
-                case CommonDefLibrary.EQFilterType.Bell_Cheb:
+                case CommonDefLibrary.EQFilterType.Bell_Cheb1:
                     newAttr.Value = "Bell Cheb";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_6dB:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_6dB:
                     newAttr.Value = "ShelvingLP 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_6dB:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_6dB:
                     newAttr.Value = "ShelvingHP 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_12dB:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_12dB:
                     newAttr.Value = "ShelvingLP 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_12dB:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_12dB:
                     newAttr.Value = "ShelvingHP 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.LowPass_Buttw_6dB:
                     newAttr.Value = "LowPass Buttw 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowPass_Cheb_6dB:
+                case CommonDefLibrary.EQFilterType.LowPass_Cheb1_6dB:
                     newAttr.Value = "LowPass Cheb 6dB";
                     break;
                 case CommonDefLibrary.EQFilterType.HighPass_Buttw_6dB:
                     newAttr.Value = "HighPass Buttw 6dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighPass_Cheb_6dB:
+                case CommonDefLibrary.EQFilterType.HighPass_Cheb1_6dB:
                     newAttr.Value = "HighPass Cheb 6dB";
                     break;
                 case CommonDefLibrary.EQFilterType.LowPass_Buttw_12dB:
                     newAttr.Value = "LowPass Buttw 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.LowPass_Cheb_12dB:
+                case CommonDefLibrary.EQFilterType.LowPass_Cheb1_12dB:
                     newAttr.Value = "LowPass Cheb 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.HighPass_Buttw_12dB:
                     newAttr.Value = "HighPass Buttw 12dB";
                     break;
-                case CommonDefLibrary.EQFilterType.HighPass_Cheb_12dB:
+                case CommonDefLibrary.EQFilterType.HighPass_Cheb1_12dB:
                     newAttr.Value = "HighPass Cheb 12dB";
                     break;
                 case CommonDefLibrary.EQFilterType.BandPass_Buttw:
                     newAttr.Value = "BandPass Buttw";
                     break;
-                case CommonDefLibrary.EQFilterType.BandPass_Cheb:
+                case CommonDefLibrary.EQFilterType.BandPass_Cheb1:
                     newAttr.Value = "BandPass Cheb";
                     break;
-                case CommonDefLibrary.EQFilterType.Resonant_LP:
+                case CommonDefLibrary.EQFilterType.ResonantLP:
                     newAttr.Value = "Resonant LP";
                     break;
-                case CommonDefLibrary.EQFilterType.Resonant_HP:
+                case CommonDefLibrary.EQFilterType.ResonantHP:
                     newAttr.Value = "Resonant HP";
                     break;
                 case CommonDefLibrary.EQFilterType.Notch:
@@ -1059,13 +1059,13 @@ namespace veltaVik.DataBlocks
                 case CommonDefLibrary.EQFilterType.AllPass_180:
                     newAttr.Value = "AllPass 180°";
                     break;
-                case CommonDefLibrary.EQFilterType.BJ:
+                case CommonDefLibrary.EQFilterType.BristowJohnson:
                     newAttr.Value = "BristowJohnson";
                     break;
-                case CommonDefLibrary.EQFilterType.LowShelving_VariQ:
+                case CommonDefLibrary.EQFilterType.ShelvingLP_VariQ:
                     newAttr.Value = "ShelvingLP VariQ";
                     break;
-                case CommonDefLibrary.EQFilterType.HighShelving_VariQ:
+                case CommonDefLibrary.EQFilterType.ShelvingHP_VariQ:
                     newAttr.Value = "ShelvingHP VariQ";
                     break;
                 case CommonDefLibrary.EQFilterType.LinkwitzTransform:
@@ -1263,10 +1263,10 @@ namespace veltaVik.DataBlocks
                 if (rev < CommonDefLibrary.RevChange.LINKWITZTRANSFORM)
                 {
                     if (device.IsFWHEDD && my_tab == CommonDefLibrary.ApplicationTab.eqin1
-                    && eqtype == CommonDefLibrary.EQType.EQ_PEQ5_NOSH)
+                    && eqtype == CommonDefLibrary.EQType.PEQ5p2)
                     {
                         //PEQ5 -> PEQ10로 Input PEQ의 타입을 변경시켜놓음.
-                        eqtype = CommonDefLibrary.EQType.EQ_PEQ10;
+                        eqtype = CommonDefLibrary.EQType.PEQ10;
                     }
                 }
                 

@@ -2615,7 +2615,7 @@ namespace veltaVik.UCCollection
                 else
                     param.peq5[peq_idx].enable = false;
 
-                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
+                Utility.DesignEqBank(EQType.PEQ5p2, param, dev.GetSampleRate(FSSRGet.RealVal));
             }
         }
         /// <summary>
@@ -2708,7 +2708,7 @@ namespace veltaVik.UCCollection
             {
                 param.peq5[peq_idx].freq = (float)val;
 
-                Utility.DesignEqBank(EQType.PEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
+                Utility.DesignEqBank(EQType.PEQ5p2, param, dev.GetSampleRate(FSSRGet.RealVal));
             }
         }
 
@@ -3054,7 +3054,7 @@ namespace veltaVik.UCCollection
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq1;
-                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
+                            Utility.DesignEqBank(EQType.PhEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
                         }
                     }
                 }
@@ -3146,7 +3146,7 @@ namespace veltaVik.UCCollection
                         if (param != null)
                         {
                             param.pheq[0].freq = (float)param_xover.bands[iBand].freq2;
-                            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
+                            Utility.DesignEqBank(EQType.PhEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
                         }
                     }
                 }
@@ -3288,7 +3288,7 @@ namespace veltaVik.UCCollection
 
             param.pheq[iBand].angle = NewVal;
 
-            Utility.DesignEqBank(EQType.PH, param, dev.GetSampleRate(FSSRGet.RealVal));
+            Utility.DesignEqBank(EQType.PhEQ, param, dev.GetSampleRate(FSSRGet.RealVal));
 
             return NewVal;
         }

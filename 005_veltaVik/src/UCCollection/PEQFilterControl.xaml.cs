@@ -111,78 +111,78 @@ namespace veltaVik.UCCollection
             RadComboBoxItem SelectedItem = new RadComboBoxItem();
 
             SelectedItem.Content = "Bell";
-            SelectedItem.Tag = EQFilterType.Bell;
+            SelectedItem.Tag = EQFilterType.Bell_Buttw;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "Res.LP";
-            SelectedItem.Tag = EQFilterType.LP1;
+            SelectedItem.Tag = EQFilterType.ResonantLP;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "Res.HP";
-            SelectedItem.Tag = EQFilterType.HP1;
+            SelectedItem.Tag = EQFilterType.ResonantHP;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "LP 6dB";
-            SelectedItem.Tag = EQFilterType.LPBWQ;
+            SelectedItem.Tag = EQFilterType.LowPass_Buttw_6dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "LP 12dB";
-            SelectedItem.Tag = EQFilterType.LPBW;
+            SelectedItem.Tag = EQFilterType.LowPass_Buttw_12dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "HP 6dB";
-            SelectedItem.Tag = EQFilterType.HPBWQ;
+            SelectedItem.Tag = EQFilterType.HighPass_Buttw_6dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "HP 12dB";
-            SelectedItem.Tag = EQFilterType.HPBW;
+            SelectedItem.Tag = EQFilterType.HighPass_Buttw_12dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "SH 6dB";
-            SelectedItem.Tag = EQFilterType.LP1Mag;
+            SelectedItem.Tag = EQFilterType.ShelvingLP_6dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "HSH 6dB";
-            SelectedItem.Tag = EQFilterType.HP1Mag;
+            SelectedItem.Tag = EQFilterType.ShelvingHP_6dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "LSH 12dB";
-            SelectedItem.Tag = EQFilterType.LPBWMag;
+            SelectedItem.Tag = EQFilterType.ShelvingLP_12dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "HSH 12dB";
-            SelectedItem.Tag = EQFilterType.HPBWMag;
+            SelectedItem.Tag = EQFilterType.ShelvingHP_12dB;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "LSH VariQ";
-            SelectedItem.Tag = EQFilterType.LP2VQ;
+            SelectedItem.Tag = EQFilterType.ShelvingLP_VariQ;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "HSH VariQ";
-            SelectedItem.Tag = EQFilterType.HP2VQ;
+            SelectedItem.Tag = EQFilterType.ShelvingHP_VariQ;
             CMB_peqtype.Items.Add(SelectedItem);
 
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "BP 6dB";
-            SelectedItem.Tag = EQFilterType.BPBW;
+            SelectedItem.Tag = EQFilterType.BandPass_Buttw;
             CMB_peqtype.Items.Add(SelectedItem);
 
             SelectedItem = new RadComboBoxItem();
             SelectedItem.Content = "Notch";
-            SelectedItem.Tag = EQFilterType.BS1;
+            SelectedItem.Tag = EQFilterType.Notch;
             CMB_peqtype.Items.Add(SelectedItem);
         }
 

@@ -131,20 +131,20 @@ namespace veltaVik.UCCollection
             }
 
             bool bFreqOnly = false;
-            if (prm.group_peq[iBand].type == EQFilterType.HighPass ||
-                prm.group_peq[iBand].type == EQFilterType.LowPass ||
-                prm.group_peq[iBand].type == EQFilterType.HighPass_BWorth ||
-                prm.group_peq[iBand].type == EQFilterType.HighShelving_BWorth ||
-                prm.group_peq[iBand].type == EQFilterType.HighPass_LinkwitzRiley ||
-                prm.group_peq[iBand].type == EQFilterType.HighShelving_LinkwitzRiley ||
-                prm.group_peq[iBand].type == EQFilterType.HighPass_48dBOct_Butterworth ||
-                prm.group_peq[iBand].type == EQFilterType.LowPass_BWorth ||
-                prm.group_peq[iBand].type == EQFilterType.LowShelving_BWorth ||
-                prm.group_peq[iBand].type == EQFilterType.LowPass_LinkwitzRiley ||
-                prm.group_peq[iBand].type == EQFilterType.LowShelving_LinkwitzRiley ||
-                prm.group_peq[iBand].type == EQFilterType.LowPass_48dBOct_Butterworth ||
-                prm.group_peq[iBand].type == EQFilterType.Allpass ||
-                prm.group_peq[iBand].type == EQFilterType.Allpass_1Pole)
+            if (prm.group_peq[iBand].type == EQFilterType.HighPass_Buttw_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.LowPass_Buttw_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.HighPass_Buttw_6dB ||
+                prm.group_peq[iBand].type == EQFilterType.HighPass_Cheb1_6dB ||
+                prm.group_peq[iBand].type == EQFilterType.HighPass_Cheb1_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.ResonantHP ||
+                prm.group_peq[iBand].type == EQFilterType.HighPass_Buttw_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.LowPass_Buttw_6dB ||
+                prm.group_peq[iBand].type == EQFilterType.LowPass_Cheb1_6dB ||
+                prm.group_peq[iBand].type == EQFilterType.LowPass_Cheb1_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.ResonantLP ||
+                prm.group_peq[iBand].type == EQFilterType.LowPass_Buttw_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.AllPass_180 ||
+                prm.group_peq[iBand].type == EQFilterType.AllPass_angle)
             {
                 bFreqOnly = true;
             }
@@ -165,13 +165,13 @@ namespace veltaVik.UCCollection
                 }
             }
 
-            if (prm.group_peq[iBand].type == EQFilterType.Peaking ||
-                prm.group_peq[iBand].type == EQFilterType.Shelving ||
-                prm.group_peq[iBand].type == EQFilterType.HighShelving ||
-                prm.group_peq[iBand].type == EQFilterType.LowShelving ||
-                prm.group_peq[iBand].type == EQFilterType.Bandpass ||
-                prm.group_peq[iBand].type == EQFilterType.DC_Blocking ||
-                prm.group_peq[iBand].type == EQFilterType.Gain ||
+            if (prm.group_peq[iBand].type == EQFilterType.Bell_Buttw ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingLP_VariQ ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingHP_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingLP_12dB ||
+                prm.group_peq[iBand].type == EQFilterType.BandPass_Buttw ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingHP_6dB ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingLP_6dB ||
                 prm.group_peq[iBand].type == EQFilterType.Notch)
             {
                 if (iBand >= 0 && iBand < prm.nPEQ)
@@ -199,10 +199,10 @@ namespace veltaVik.UCCollection
             GroupPresetParams prm = app.nucore.GetGroupParams(lv, groupID);
             if (prm == null) { return; }
             
-            if (prm.group_peq[iBand].type != EQFilterType.LowShelving &&
-                prm.group_peq[iBand].type != EQFilterType.Gain &&
-                prm.group_peq[iBand].type != EQFilterType.HighShelving &&
-                prm.group_peq[iBand].type != EQFilterType.DC_Blocking)
+            if (prm.group_peq[iBand].type != EQFilterType.ShelvingLP_12dB &&
+                prm.group_peq[iBand].type != EQFilterType.ShelvingLP_6dB &&
+                prm.group_peq[iBand].type != EQFilterType.ShelvingHP_12dB &&
+                prm.group_peq[iBand].type != EQFilterType.ShelvingHP_6dB)
             {
                 if (iBand >= 0 && iBand < prm.nPEQ)
                 {

@@ -150,7 +150,7 @@ namespace veltaVik.DataManager.StateMachine
                break;
 
             case FactoryDefaultState.NewDiscovery:
-               nucore.DiscoveryDevice(DiscoveryMode.QUICK_ONE, SN);
+               nucore.DiscoveryDevice(DiscoveryMode.bySN, SN);
                GoToNextStep();
                break;
 

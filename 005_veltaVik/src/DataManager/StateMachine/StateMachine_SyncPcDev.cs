@@ -3389,7 +3389,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] msg = null;
                             int length = 0, payload = 0;
                             PayloadVerMan status = PayloadVerMan.VER_0_0_0;
-                            if (para2.curr_eq == EQType.CUSTOM_N || para2.curr_eq == EQType.CUSTOM_M)
+                            if (para2.curr_eq == EQType.Cust15_Cascade || para2.curr_eq == EQType.Cust15_Parallel)
                             {
                                 MsgFactory.Create_SendEQCustom(device.Protocol, device.FWRevision, device.count_msg, tab, tmpsel, ch_ref, para2.customeq,
                                                                ref msg, ref length, ref payload, ref status);
