@@ -305,7 +305,7 @@ namespace CommonDefLibrary
 
     public class AsyncModeMan
     {
-        public AsyncModeMan([MarshalAs(UnmanagedType.U1)] bool _bSend, [MarshalAs(UnmanagedType.U1)] bool _bRcvd, [MarshalAs(UnmanagedType.U1)] bool _bUDPMsg) { bSend = _bSend; bRcvd = _bRcvd; bUDPMsg = _bUDPMsg; }
+        public AsyncModeMan([MarshalAs(UnmanagedType.U1)] bool _bSend, [MarshalAs(UnmanagedType.U1)] bool _bRcvd, [MarshalAs(UnmanagedType.U1)] bool _bUDPMsg = false) { bSend = _bSend; bRcvd = _bRcvd; bUDPMsg = _bUDPMsg; }
         public void CopyFrom(AsyncModeMan src) { bSend = src.bSend; bRcvd = src.bRcvd; bUDPMsg = src.bUDPMsg; }
 
         public bool bSend; // for StoreAsync
