@@ -1,4 +1,3 @@
-using veltaVik.Windows;
 using Shared;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -1,4 +1,3 @@
-using SciChart.Charting.Visuals.Annotations;
 using SciChart.Drawing.Common;
 using Shared;
 using System.IO.Compression;

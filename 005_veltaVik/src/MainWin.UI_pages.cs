@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using SciChart.Charting.Common.Helpers;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Data.Model;

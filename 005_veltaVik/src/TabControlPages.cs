@@ -1,6 +1,4 @@
-using veltaVik.Windows;
 using CommonDefLibrary;
-using CommonMsg;
 using NUCoreCommunication;
 using Shared;
 using System.Windows;

@@ -2,14 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Field = CustomControlLibrary.Field;
-using SOLNEREX_CTRL;
-using SOLNEREX_API;
-using SOLNEREX_API.Protocols;
 using Shared;
-using CommonMsg;
 using DSPComponent;
-using CommonDef;
 
 namespace veltaVik.ChildUI
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Shared;
-using CommonMsg;
 using CommonDefLibrary;
 using Telerik.Windows.Controls;
 using System.Globalization;

@@ -16,12 +16,9 @@ using System.Windows.Threading;
 using System.Windows.Ink;
 
 using Telerik.Windows.Controls;
-using Telerik.Windows.Data;
 
 
 using Microsoft.Win32;
-using CommonMsg;
-using UIComp;
 
 namespace veltaVik.ChildUI
 {

@@ -18,7 +18,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
-using NewUI;
 using CommonDefLibrary;
 
 namespace veltaVik.ChildUI

@@ -7,9 +7,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Shared;
-using CommonMsgLib;
-using NotificationUI;
-using veltaVik.ViewModel;
 
 namespace veltaVik.ChildUI
 {

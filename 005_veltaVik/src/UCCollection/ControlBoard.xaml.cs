@@ -9,7 +9,6 @@
  * and UpdateAndSendHWPreset copies panel values into the nine-slot curr_asterisk_pos array and
  * sends it to online devices.
  */
-using veltaVik.Dialogs;
 using Shared;
 using CommonDefLibrary;
 using DSPComponent;

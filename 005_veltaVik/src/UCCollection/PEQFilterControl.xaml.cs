@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Telerik.Windows.Controls;
-using Utils;
 
 namespace veltaVik.UCCollection
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Shared;
-using syvizo2.UCCollection;
 using System.Windows.Threading;
 using Shared.Model;
 using CommonDefLibrary;
