@@ -123,7 +123,17 @@ namespace CommonDefLibrary
         IDENT_PERCEPT_NUTSLIBRARY = 0x404,//1028
         IDENT_STATE_INCONSISTENT = 0x405, //1029
         IDENT_FILE_CREATE = 0x406, //1030
-        IDENT_MISSING_DEVACK = 0x407 //1031
+        IDENT_MISSING_DEVACK = 0x407, //1031
+
+        //members the callers use that the list lacked
+        SKIP = 0x5E,
+        IDENT_IR_SP_OVER = 0x5F,
+        IDENT_IR_MIC_OVER = 0x60,
+        IDENT_IR_FALSE_POLARITY = 0x61,
+        INDENT_PLANT_INDUCTANCE_NEGATIVE = 0x62,
+        INDENT_PLANT_IMPEDENCE_NEGATIVE = 0x63,
+        AppErr_OldHWPresetVer = 0x64,
+        SN_WARNING = 0x65
     };
 
     /// <summary>
@@ -148,7 +158,70 @@ namespace CommonDefLibrary
         NOSwFIRIN = 8,
         MultiFW = 1000,
         NOS_ANC = 1001, //NOS + callback msgs This enum belongs to the deprecated list! 
-        NMA_ANC = 1002 //NMA + callback msgs This enum belongs to the deprecated list! 
+        NMA_ANC = 1002, //NMA + callback msgs This enum belongs to the deprecated list! 
+
+        //firmware and product types the callers use that the list lacked
+        DEVICE = 1003,
+        FWDEMO_BD8_6CH = 1004,
+        FWTYPE_2626 = 1005,
+        FWTYPE_2727 = 1006,
+        FWTYPE_2727_42 = 1007,
+        FWTYPE_3131 = 1008,
+        AT1798 = 1009,
+        COMLIB = 1010,
+        MPD19 = 1011,
+        SOLNEREX12RS12 = 1012,
+        SOLNEREX8RS8 = 1013,
+        SOLNEREX4AS4AS = 1014,
+        HECTOR = 1015,
+        HECTOR_BGB = 1016,
+        HAKIM300 = 1017,
+        HAKIM800 = 1018,
+        SOLNEREX16_BGB = 1019,
+        SOLNEREX8_BGB = 1020,
+        RAD4 = 1021,
+        SOLNEREX16_BGBQ = 1022,
+        HEAT = 1023,
+        ARROW = 1024,
+        DPZ_FAM3 = 1025,
+        OUTPUT_STD = 1026,
+        OUTPUT_EXT = 1027,
+        OUTPUT_BMT = 1028,
+        OUTPUT_TMP = 1029,
+        BW = 1030,
+        Poly = 1031,
+        PolyBW_4 = 1032,
+        ch16usb = 1033,
+        HEDDF_FW = 1034,
+        HEDDF_FW_90 = 1035,
+        HEDDH_FW = 1036,
+        HEDDH_FW_90 = 1037,
+        MINIDRIVERHEDD = 1038,
+        MINIDRIVERHEDD_DIMITE = 1039,
+        MINIDRIVERHEDD_DIAMANTE = 1040,
+        DIAMANTE = 1041,
+        DIMITE = 1042,
+        AMPLI = 1043,
+        VCB = 1044,
+        STHAL = 1045,
+        MIXER = 1046,
+        HAEDD = 1047,
+        LOBA = 1048,
+        SOLNEREX_2AMP_SPEAKER = 1049,
+        SOLNEREX_NAMP_SPEAKER = 1050,
+        SOLNEREX_NAMPBC1_SPEAKER = 1051,
+        SOLNEREX_NAMPBC2_SPEAKER = 1052,
+        SOLNEREX_3WAY_SPEAKER = 1053,
+        SOLNEREX_DGAIN = 1054,
+        SOLNEREX_FIR = 1055,
+        SOLNEREX_DGAIN_SP = 1056,
+        _RESERVED_ = 1057,
+        SOLNEREX_2ND_AMP = 1058,
+        SOLNEREX_AMP_BAMP = 1059,
+        FW_SOLNEREX_LS = 1060,
+        FW_SOLNEREX_LS_SAT = 1061,
+        FW_SOLNEREX_ST = 1062,
+        FW_SOLNEREX_ST_SAT = 1063
     }
 
     /// <summary>
@@ -172,7 +245,12 @@ namespace CommonDefLibrary
         LP = 2,
         BP = 3,
         AP = 4,
-        LastEnum = 5
+        LastEnum = 5,
+        BS = 6,
+        INVALID = 7,
+        XO_ORD1_QUARTER_WAVE = 8,
+        XO_ORD1_HALF_WAVE = 9,
+        XO_ORD2_MEDIUM_WAVE = 10
     }
 
     /// <summary>
@@ -183,7 +261,9 @@ namespace CommonDefLibrary
         Butterworth = 1,
         Linkwitz = 2,
         Bessel = 3,
-        LastEnum = 4
+        LastEnum = 4,
+        Off = 0,
+        INVALID = 7
     }
 
     /// <summary>
@@ -216,7 +296,8 @@ namespace CommonDefLibrary
         Windowing,
         ParksMcClellan,
         IFIR,
-        Eigen
+        Eigen,
+        NOTHING
     }
 
     /// <summary>
@@ -294,7 +375,13 @@ namespace CommonDefLibrary
         MixedPhFIR = 2,
         IIRCascade = 3,
         IIRParallel = 4,
-        FIRpIIRCombo = 5
+        FIRpIIRCombo = 5,
+        Peaking = 6,
+        RS = 7,
+        RS_Passive = 8,
+        EQ69 = 9,
+        Slope = 10,
+        XLEQ = 11
     };
 
     public enum PerceptPreEqAlgoMan : int
@@ -404,7 +491,11 @@ namespace CommonDefLibrary
         Compressor = 0, //! \param AmpliId Lui si aspetta 1 = Tweeter 2 = MidWoofer 3 = BigHorn 4= Subwoofer
         Limiter = 1,    //! \param AmpliId Lui si aspetta 1 = Tweeter 2 = MidWoofer 3 = BigHorn 4= Subwoofer
         DynEQ = 3,
-        RTA = 4
+        RTA = 4,
+        GET_REFERENCE_MASTERSIGNAL = 2,
+        GET_REFERENCE_LASTCLIPPING = 5,
+        GET_REFERENCE_OTHERBLOCK_MANUALINDEX = 6,
+        CHBLOCK_8CH = 7
     };
     /// <summary>
     /// Description of ProtocolType
