@@ -15,16 +15,16 @@ namespace veltaVik
             byte[] ret_data, int len, ref int iPkg, 
             ref FIRChannelParams param_in, ref FIRChannelParams param_out, ref FIRChannelParams param_percept, string default_path)
         {
-            ErrorLog err = ErrorLog.ERR_NO_ERROR;
+            ErrorLog err = ErrorLog.SUCCESS;
             bool has_invalid = false;
             int io = 1;
             if ((ret_data[0]) != DevOpcode.IOMOD_ACK_FIRCUSTOM)
             {
-                err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                err = ErrorLog.DSPNOTSUPPORTED;
             }
             else if ((int)(ret_data[07] + CommonDef.NUMCHDSP_MAX * (int)ret_data[06]) != ch)
             {
-                err = ErrorLog.ERR_CMD_RETURNMSG_MISMATCHED;
+                err = ErrorLog.GETPARAMS_CHMISMATCH;
             }
             else
             {
@@ -41,7 +41,7 @@ namespace veltaVik
                 int dec = (ret_data[13] >> 3) & 3;
                 if (dec == 0)
                 {
-                    err = ErrorLog.ERR_FIRCUSTOM_DECIM_INVALID;
+                    err = ErrorLog.DSPINVALIDDATA;
                     goto RET;
                 }
                 bool isC1 = (dec - 1 == 1);
@@ -94,7 +94,7 @@ namespace veltaVik
 
                 if (out_datlen < 0 || ret_data.Length < 16 + (isGetAll ? 8 : out_datlen * 4))
                 {
-                    err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                    err = ErrorLog.DSPNOTSUPPORTED;
                     goto RET;
                 }
 
@@ -132,7 +132,7 @@ namespace veltaVik
                         }
                         if (!FitsTaps(param_percept.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen))
                         {
-                            err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                            err = ErrorLog.DSPNOTSUPPORTED;
                             goto RET;
                         }
                         Array.Copy(out_data, 0, param_percept.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen);
@@ -164,12 +164,12 @@ namespace veltaVik
                         }
                         if (!FitsTaps(param_in.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen))
                         {
-                            err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                            err = ErrorLog.DSPNOTSUPPORTED;
                             goto RET;
                         }
                         Array.Copy(out_data, 0, param_in.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen);
 
-                        if (param_in.system.method == FIRFilterDesign.FIRF_FIXED)
+                        if (param_in.system.method == FIRFilterDesign.Windowing)
                         {
                             Utility.DesignFIRFilter(param_in, SR);
                         }
@@ -198,12 +198,12 @@ namespace veltaVik
                         }
                         if (!FitsTaps(param_out.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen))
                         {
-                            err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                            err = ErrorLog.DSPNOTSUPPORTED;
                             goto RET;
                         }
                         Array.Copy(out_data, 0, param_out.custom.taps_loaded, iPkg * FIRPKG_FLTLEN, out_floatlen);
 
-                        if (param_out.system.method == FIRFilterDesign.FIRF_FIXED)
+                        if (param_out.system.method == FIRFilterDesign.Windowing)
                         {
                             Utility.DesignFIRFilter(param_out, SR);
                         }
@@ -215,7 +215,7 @@ namespace veltaVik
         RET:
             if (has_invalid)
             {
-                err = ErrorLog.ERR_CMD_NUMDATA_INVALID;
+                err = ErrorLog.DSPINVALIDDATA;
             }
 
             return err;
@@ -225,16 +225,16 @@ namespace veltaVik
             byte[] ret_data, int len, 
             ref FIRChannelParams param_in, ref FIRChannelParams param_out, ref bool bBypass)
         {
-            ErrorLog err = ErrorLog.ERR_NO_ERROR;
+            ErrorLog err = ErrorLog.SUCCESS;
             bool has_invalid = false;
             int io = 1;
             if ((ret_data[0]) != DevOpcode.IOMOD_ACK_FIRFILTER)
             {
-                err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                err = ErrorLog.DSPNOTSUPPORTED;
             }
             else if (ret_data[1] != ch)
             {
-                err = ErrorLog.ERR_CMD_RETURNMSG_MISMATCHED;
+                err = ErrorLog.GETPARAMS_CHMISMATCH;
             }
             else
             {
@@ -285,9 +285,9 @@ namespace veltaVik
                 }
 
                 FIRFilterWin win_info = (FIRFilterWin)(ret_data[5] & 7);
-                if (((int)win_info) >= (int)FIRFilterWin.FIRWIN_SIZE)
+                if (((int)win_info) >= (int)FIRFilterWin.LastEnum)
                 {
-                    win_info = FIRFilterWin.FIRWIN_HAMMING;
+                    win_info = FIRFilterWin.Hamming;
                     OutDebugInvalidData(DevOpcode.IOMOD_GET_FIRFILTER);
                     has_invalid = true;
                 }
@@ -296,12 +296,12 @@ namespace veltaVik
                 tmp = (ret_data[5] >> 3) & 7;
                 switch (tmp)
                 {
-                    case 0: shape_info = FilterShape.LPF; break;
-                    case 1: shape_info = FilterShape.HPF; break;
-                    case 2: shape_info = FilterShape.BPF; break;
-                    case 3: shape_info = FilterShape.BSF; break;
+                    case 0: shape_info = FilterShape.LP; break;
+                    case 1: shape_info = FilterShape.HP; break;
+                    case 2: shape_info = FilterShape.BP; break;
+                    case 3: shape_info = FilterShape.BS; break;
                     default:
-                        shape_info = FilterShape.LPF;
+                        shape_info = FilterShape.LP;
                         OutDebugInvalidData(DevOpcode.IOMOD_GET_FIRFILTER);
                         has_invalid = true;
                         break;
@@ -312,7 +312,7 @@ namespace veltaVik
                 float tF = BitConverter.ToSingle(ret_data, 6);
                 if (rev < CommonDef.GetFWRevChange(RevChange.FIRFREQ_BUGFIXING))
                 {
-                    if (shape_info == FilterShape.LPF)
+                    if (shape_info == FilterShape.LP)
                     {
                         freq2_idx = tF;
                     }
@@ -323,7 +323,7 @@ namespace veltaVik
                 tF = BitConverter.ToSingle(ret_data, 10);
                 if (rev < CommonDef.GetFWRevChange(RevChange.FIRFREQ_BUGFIXING))
                 {
-                    if (shape_info == FilterShape.LPF)
+                    if (shape_info == FilterShape.LP)
                     {
                         freq1_idx = tF;
                     }
@@ -334,8 +334,8 @@ namespace veltaVik
                 has_invalid |= CheckDoubleData(ref freq1_idx, 0d, DevOpcode.IOMOD_GET_FIRFILTER);
                 has_invalid |= CheckDoubleData(ref freq2_idx, 0d, DevOpcode.IOMOD_GET_FIRFILTER);
 
-                FIRFilterDesign design_info = FIRFilterDesign.FIRF_FIXED;
-                FIRFilterPM pm_info = FIRFilterPM.PM_FIXED;
+                FIRFilterDesign design_info = FIRFilterDesign.Windowing;
+                FIRFilterPM pm_info = FIRFilterPM.Standard;
 
                 FilterSlope fix_slope = FilterSlope._24dBoct;
                 double tBand = 2400;
@@ -354,7 +354,7 @@ namespace veltaVik
                 {
                     int idx = 14;
                     design_info = (FIRFilterDesign)(ret_data[idx] & 0xF);
-                    if ((design_info == FIRFilterDesign.FIRF_FIXED) && isC1 != null)
+                    if ((design_info == FIRFilterDesign.Windowing) && isC1 != null)
                     {
                         idx += 1;
                         for (int i = 0; i < CommonDef.DSPNAME_MAXLEN; i++)
@@ -363,7 +363,7 @@ namespace veltaVik
                             if (s[i] == 0) break;
                         }
                     }
-                    else if (design_info == FIRFilterDesign.FIRF_SEARCH)
+                    else if (design_info == FIRFilterDesign.ParksMcClellan)
                     {
                         pm_info = (FIRFilterPM)((ret_data[idx] >> 4) & 0xF); idx += 1;
                         fix_slope = (FilterSlope)(ret_data[idx] & 0xF); idx += 1;
@@ -371,7 +371,7 @@ namespace veltaVik
                         tF = BitConverter.ToSingle(ret_data, idx); idx += 4;
                         tBand = tF;
 
-                        if (pm_info == FIRFilterPM.PM_FIXED)
+                        if (pm_info == FIRFilterPM.Standard)
                         {
                             tF = BitConverter.ToSingle(ret_data, idx); idx += 4;
                             ripple_pass = tF;
@@ -390,7 +390,7 @@ namespace veltaVik
                         tmp = BitConverter.ToInt32(ret_data, idx); idx += 4;
                         if (tmp > 0) len_accurate = tmp;
                     }
-                    else if (design_info == FIRFilterDesign.FIRF_EIGEN)
+                    else if (design_info == FIRFilterDesign.IFIR)
                     {
                         idx += 1;
 
@@ -410,7 +410,7 @@ namespace veltaVik
                         tF = BitConverter.ToSingle(ret_data, idx); idx += 4;
                         ripple_stop = tF;
                     }
-                    else if (design_info == FIRFilterDesign.FIRF_ALPHA)
+                    else if (design_info == FIRFilterDesign.Eigen)
                     {
                         idx += 1;
 
@@ -458,7 +458,7 @@ namespace veltaVik
                     param_in.system.freq2_stop = Math.Min(frq2_filter_s, freq2_idx + 1);
                     param_in.system.eigen_alpha = eigen_alpha;
 
-                    if (design_info == FIRFilterDesign.FIRF_FIXED)
+                    if (design_info == FIRFilterDesign.Windowing)
                     {
                         Utility.DesignFIRFilter(param_in, SR);
                     }
@@ -497,7 +497,7 @@ namespace veltaVik
                     param_out.system.freq2_stop = Math.Min(frq2_filter_s, freq2_idx + 1);
                     param_out.system.eigen_alpha = eigen_alpha;
 
-                    if (design_info == FIRFilterDesign.FIRF_FIXED)
+                    if (design_info == FIRFilterDesign.Windowing)
                     {
                         Utility.DesignFIRFilter(param_out, SR);
                     }
@@ -506,7 +506,7 @@ namespace veltaVik
         RET:
             if (has_invalid)
             {
-                err = ErrorLog.ERR_CMD_NUMDATA_INVALID;
+                err = ErrorLog.DSPINVALIDDATA;
             }
 
             return err;
@@ -516,16 +516,16 @@ namespace veltaVik
             byte[] ret_data, int len, 
             ref EQChannelParams param_in, ref EQChannelParams param_out, ref bool bBypass)
         {
-            ErrorLog err = ErrorLog.ERR_NO_ERROR;
+            ErrorLog err = ErrorLog.SUCCESS;
             bool has_invalid = false;
             int io = 1;
             if ((ret_data[0]) == DevOpcode.IOMOD_ACK_EQCUSTOM)
             {
-                err = ErrorLog.ERR_CMD_EQCUSTOM_NOT_SUPPORT;
+                err = ErrorLog.GETPARAMS_ISEQCUSTOM;
             }
             else if ((ret_data[0]) != DevOpcode.IOMOD_ACK_EQ)
             {
-                err = ErrorLog.ERR_CMD_RETURNMSG_INVALID;
+                err = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -535,7 +535,7 @@ namespace veltaVik
                     dat_pos = 3;
                     if (ret_data[1] != ch)
                     {
-                        err = ErrorLog.ERR_CMD_RETURNMSG_MISMATCHED; goto RET;
+                        err = ErrorLog.GETPARAMS_CHMISMATCH; goto RET;
                     }
 
                     if (((ret_data[2] >> 7) & 1) == 1) io = 0;
@@ -545,12 +545,12 @@ namespace veltaVik
                 {
                     if ((int)(BitConverter.ToInt16(ret_data, 7)) != ch)
                     {
-                        err = ErrorLog.ERR_CMD_RETURNMSG_MISMATCHED; goto RET;
+                        err = ErrorLog.GETPARAMS_CHMISMATCH; goto RET;
                     }
 
                     if ((int)(ret_data[9]) != exp_lv)
                     {
-                        err = ErrorLog.ERR_CMD_RETURNMANSG_INDEX_MISMATCHED; goto RET;
+                        err = ErrorLog.GETPARAMS_LVMISMATCH; goto RET;
                     }
 
                     bBypass = ((ret_data[13] >> 3) & 1) == 1 ? false : true;
@@ -730,7 +730,7 @@ namespace veltaVik
         RET:
             if (has_invalid)
             {
-                err = ErrorLog.ERR_CMD_NUMDATA_INVALID;
+                err = ErrorLog.DSPINVALIDDATA;
             }
 
             return err;

@@ -10,13 +10,13 @@ namespace veltaVik
     {
         public static ErrorLog Parse_GetPerceptPhEQParams(UInt32 rev, int exp_lv, int ch, int dir, int iList, byte[] ret_data, int len, ref Shared.PerceptChannelParams param)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             bool bOutData = false;
-            if (ret_data[0] == DevOpcode.IOMOD_ACK_EQCUSTOM) return ErrorLog.ARCH_OPETYPERR;
-            if (ret_data[0] != DevOpcode.IOMOD_ACK_EQ) return ErrorLog.MSGERR_NOACK;
+            if (ret_data[0] == DevOpcode.IOMOD_ACK_EQCUSTOM) return ErrorLog.GETPARAMS_ISEQCUSTOM;
+            if (ret_data[0] != DevOpcode.IOMOD_ACK_EQ) return ErrorLog.DSPNOTSUPPORTED;
             int po = 13;
-            if (BitConverter.ToInt16(ret_data, 7) != ch) return ErrorLog.ARCH_CH_OUTOF_RANGE;
-            if (ret_data[9] != exp_lv) return ErrorLog.ARCH_TABERR;
+            if (BitConverter.ToInt16(ret_data, 7) != ch) return ErrorLog.GETPARAMS_CHMISMATCH;
+            if (ret_data[9] != exp_lv) return ErrorLog.GETPARAMS_LVMISMATCH;
             for (int i = 0; i < 3; i++)
             {
                 bool bEnable = (((ret_data[po + 1] >> i) & 1) == 1) ? true : false;
@@ -53,21 +53,21 @@ namespace veltaVik
                     param.std_params.pheq[i].freq = freq;
                 }
             }
-            if(bOutData) ret = ErrorLog.ARCH_OUTOFDATA;
+            if(bOutData) ret = ErrorLog.DSPINVALIDDATA;
             return ret;
         }
 
 
         public static ErrorLog Parse_GetEQParamsCustom(UInt32 rev, ApplicationTab tab, int exp_lv, int ch, byte[] ret_data, int len, Shared.PerceptChannelParams percept_param, Shared.CustomEQParams[] eq_param, ref bool bypass)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] != DevOpcode.IOMOD_ACK_EQCUSTOM) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.IOMOD_ACK_EQCUSTOM) return ErrorLog.DSPNOTSUPPORTED;
             if (rev < CommonDef.GetFWRevChange(RevChange.PERCEPTBLOCKwFIR))
             {
-                if (ret_data[1] != ch) return ErrorLog.ARCH_CH_OUTOF_RANGE;
-                if ((ret_data[2] >> 3 & 1) == 0) return ErrorLog.ARCH_CH_OUTOF_RANGE;            //byPass
-                if ((ret_data[2] >> 7 & 1) == 1) return ErrorLog.ARCH_CH_OUTOF_RANGE;            //scenedata
-                if ((byte)(ret_data[2] >> 4 & 7) != exp_lv) return ErrorLog.ARCH_TABERR;
+                if (ret_data[1] != ch) return ErrorLog.GETPARAMS_CHMISMATCH;
+                if ((ret_data[2] >> 3 & 1) == 0) return ErrorLog.GETPARAMS_CHMISMATCH;            //byPass
+                if ((ret_data[2] >> 7 & 1) == 1) return ErrorLog.GETPARAMS_CHMISMATCH;            //scenedata
+                if ((byte)(ret_data[2] >> 4 & 7) != exp_lv) return ErrorLog.GETPARAMS_LVMISMATCH;
                 bool bFIRforParallelIIR = (ret_data[2] >> 2 & 1) == 1;
                 bypass = (ret_data[2] & 1) == 1 ? false : true;
                 int nSOS = 0;
@@ -131,8 +131,8 @@ namespace veltaVik
             }
             else
             {
-                if (BitConverter.ToInt16(ret_data, 7) != ch) return ErrorLog.ARCH_CH_OUTOF_RANGE;
-                if (ret_data[9] != exp_lv) return ErrorLog.ARCH_TABERR;
+                if (BitConverter.ToInt16(ret_data, 7) != ch) return ErrorLog.GETPARAMS_CHMISMATCH;
+                if (ret_data[9] != exp_lv) return ErrorLog.GETPARAMS_LVMISMATCH;
                 int bypass_customEQread = (ret_data[10] >> 3 & 1);
                 bool bFIRforParallelIIR = ((ret_data[10] >> 6) & 1) == 1;
                 int bypass_percept = ((ret_data[10] >> 7) & 1);
@@ -141,13 +141,13 @@ namespace veltaVik
                 int bypasscomp = (tab ==ApplicationTab.eqout1 || tab ==ApplicationTab.IFIR) ? 1 : 0;
                 if (bypass_percept != bypasser )
                 {
-                    return ErrorLog.ARCH_CH_OUTOF_RANGE;
+                    return ErrorLog.GETPARAMS_CHMISMATCH;
                 }
                 if (bypass_customEQread != bypasscomp )
                 {
-                    return ErrorLog.ARCH_CH_OUTOF_RANGE;
+                    return ErrorLog.GETPARAMS_CHMISMATCH;
                 }
-                if (bFIRforParallelIIR != bFIRrefOut) return ErrorLog.ARCH_CH_OUTOF_RANGE;
+                if (bFIRforParallelIIR != bFIRrefOut) return ErrorLog.GETPARAMS_CHMISMATCH;
                 bool bFIRforParallelIIR_location = ((ret_data[13] >> 2) & 1) == 1;
                 bypass = (ret_data[13] & 1) == 1 ? false : true;
                 int nSOS = 0;
@@ -164,7 +164,7 @@ namespace veltaVik
                 if (bFIRrefOut && percept_param != null)
                 {
                     numch = nSOS;
-                    if(percept_param.type== PerceptFilterTypeMan.BPF)  nSOS--;   
+                    if(percept_param.type== PerceptFilterTypeMan.IIRParallel)  nSOS--;   
                     percept_param.nSOS = nSOS;
                 }
                 else if(!bFIRrefOut && eq_param != null)
@@ -247,8 +247,8 @@ namespace veltaVik
         //----------------
         public static ErrorLog Parse_GetLiveMemParams(UInt32 rev, FWType fwtype, byte[] ret_data, int len, ref Shared.LiveInfo info)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] != DevOpcode.LIVEMEM_ACK_DATA) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.LIVEMEM_ACK_DATA) return ErrorLog.DSPNOTSUPPORTED;
             info.preset = ret_data[1];
             info.bEmpty = (((ret_data[2] >> 0) & 1) == 1) ? true : false;
             info.bModified = (((ret_data[2] >> 1) & 1) == 1) ? true : false;
@@ -266,9 +266,9 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetGroupDataFromDSP(UInt32 rev, byte[] ret_data, int len, ref Shared.GroupPresetParams param, ref UInt32 color)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] == DevOpcode.MISC_RCVD_ACKDATAINVALID) return ErrorLog.ARCH_OUTOFDATA;
-            if (ret_data[0] != DevOpcode.GROUP_ACK_DATA) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] == DevOpcode.MISC_RCVD_ACKDATAINVALID) return ErrorLog.DSPINVALIDDATA;
+            if (ret_data[0] != DevOpcode.GROUP_ACK_DATA) return ErrorLog.DSPNOTSUPPORTED;
             int pos_plus = 12;
             float fdata;
             if(rev < CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB))   pos_plus = 0;
@@ -337,9 +337,9 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetDevicePowerStatus(UInt32 rev, byte[] ret_data, int len, ref bool bDSPReady, ref bool bStandby, ref int dspclock, ref int dsp_restart)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.MSGERR_NOACK;
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_DSPREADY) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.DSPNOTSUPPORTED;
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_DSPREADY) return ErrorLog.DSPNOTSUPPORTED;
             bDSPReady = (((ret_data[2] >> 0) & 1) == 1) ? true : false;
             bStandby = (((ret_data[2] >> 1) & 1) == 1) ? true : false;
             if (rev >= CommonDef.GetFWRevChange(RevChange.CLOCKDSPwhenREADY))
@@ -359,13 +359,13 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetLockMapFunctions(byte[] ret_data, int len, Shared.LockFeatures lockstr)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             InitFeaturesFromMemory(lockstr, ret_data, 1);
             return ret;
         }
         public static ErrorLog Parse_GetLockMapBlocks(UInt32 rev, byte[] ret_data, int len, Shared.LockStruct lock_params, Shared.LockType[] lock_block_deprecated)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (rev < CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM))
             {
                 for (int i = 0; i < 3; i++)
@@ -385,7 +385,7 @@ namespace veltaVik
         public const int MAX_MSGPARSER_LOGENTRY = 12;
         public static ErrorLog Parse_GetLogEntry(byte[] ret_data, int len, Shared.DevLogEntryInfo[] param)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             for (int i = 0; i < 12; i++)
             {
                 int idx1 = (int)(i / CommonDef.NUMCHDSP_MAX);
@@ -406,9 +406,9 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetInputHWRefLevel(UInt32 rev, byte[] ret_data, int len, double[] incodec_ref, ref int ch, Shared.CodecRefData param)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.MSGERR_NOACK;
-            if (ret_data[1] != DevOpcode.DEVINFO_ACK_INREFLVL) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.DSPNOTSUPPORTED;
+            if (ret_data[1] != DevOpcode.DEVINFO_ACK_INREFLVL) return ErrorLog.DSPNOTSUPPORTED;
             if (rev < CommonDef.GetFWRevChange(RevChange.CODEC_REFfromDEVICE))
             {
                 ch = -1;        //一律
@@ -510,9 +510,9 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetOutputHWRefLevel(UInt32 rev, byte[] ret_data, int len, double[] out_level, double[] outcodec_ref, ref int ch, Shared.CodecRefData param)
         {
-            ErrorLog ret = ErrorLog.OK;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.MSGERR_NOACK;
-            if (ret_data[1] != DevOpcode.DEVINFO_ACK_OUTREFLVL) return ErrorLog.MSGERR_NOACK;
+            ErrorLog ret = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) return ErrorLog.DSPNOTSUPPORTED;
+            if (ret_data[1] != DevOpcode.DEVINFO_ACK_OUTREFLVL) return ErrorLog.DSPNOTSUPPORTED;
             if (rev < CommonDef.GetFWRevChange(RevChange.CODEC_REFfromDEVICE))
             {
                 ch = -1;      //一律

@@ -7,16 +7,16 @@ namespace veltaVik
     {
         public static ErrorLog Parse_GetSpeakerBlockParams(uint rev, byte[] ret_data, int len, Shared.SpeakerBlockChannelParams param, ref bool bShortList)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.OUTMOD_ACK_SPKBLOCK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -62,16 +62,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetBoardStatus(uint rev, byte[] ret_data, int len, ref string bt_devname)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.DEVICE_ACK_BOARDCURRSTATUS)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -92,16 +92,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetMasterParams(byte[] ret_data, int len, Shared.MasterLiveParams param)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.MISC_ACK_LIVEMASTERGAIN)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -124,16 +124,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetZoneList(uint rev, byte[] ret_data, int len, uint[] id_list)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.ZONE_ACK_IDLIST)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -151,7 +151,7 @@ namespace veltaVik
                 int offset = BitConverter.ToInt16(ret_data, 7);
                 if (offset < 0 || offset > id_list.Length)
                 {
-                    ret = ErrorLog.ERR_RESPONSE;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     goto END;
                 }
 
@@ -168,16 +168,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetZoneParam(uint rev, byte[] ret_data, int len, ref Shared.ZoneParams param)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.ZONE_ACK_PARAMS)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -192,7 +192,7 @@ namespace veltaVik
             }
             if (!bVal)
             {
-                ret = ErrorLog.ZONE_NOUSE;
+                ret = ErrorLog.NODATA;
                 goto END;
             }
 
@@ -348,16 +348,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetZoneEQ(byte[] ret_data, int len, ref Shared.ZoneParams param)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.ZONE_ACK_EQ)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -379,13 +379,13 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetAEqIdentIR(uint rev, byte[] ret_data, int len, double[] IR, int ipkg, ref double SNR, ref double noise_lvl, ref int latency, ref int outlev, ref int irlen)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] == DevOpcode.IDENT_ACK_IRWARNING)
             {
                 if (((ret_data[1] >> 0) & 1) == 1) ret = ErrorLog.IDENT_IR_SP_OVER;
                 else if (((ret_data[1] >> 1) & 1) == 1) ret = ErrorLog.IDENT_IR_MIC_OVER;
-                else ret = ErrorLog.NOERROR;
+                else ret = ErrorLog.SUCCESS;
 
                 if (rev >= CommonDef.GetFWRevChange(RevChange.IDENT_GETIRINFO))
                 {
@@ -395,7 +395,7 @@ namespace veltaVik
             }
             else if (ret_data[0] != DevOpcode.IDENT_ACK_IR)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             SNR = (double)ret_data[1];
@@ -427,20 +427,20 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetAEqIdentIR_HL(uint rev, byte[] ret_data, int len, double[] IR, int iPkg, ref double SNR, ref double noise_lvl, ref int latency, ref int outlev, ref int irlen)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] == DevOpcode.IDENT_ACK_IRWARNING)
             {
                 if (((ret_data[13] >> 0) & 1) == 1) ret = ErrorLog.IDENT_IR_SP_OVER;
                 else if (((ret_data[13] >> 1) & 1) == 1) ret = ErrorLog.IDENT_IR_MIC_OVER;
-                else ret = ErrorLog.NOERROR;
+                else ret = ErrorLog.SUCCESS;
 
                 noise_lvl = (double)ret_data[14] - 255.0;
                 goto END;
             }
             else if (ret_data[0] != DevOpcode.IDENT_ACK_IR)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             SNR = (double)ret_data[13];
@@ -473,10 +473,10 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetWizardIdentParams(uint rev, DeviceParams dev, byte[] ret_data, int len, Shared.WizardData param)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (ret_data[0] != DevOpcode.DEPRECATED_ACK_IDENTINFO)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -586,16 +586,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetSelSources(uint rev, int lv, byte[] ret_data, int len, ZonesManager zones)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.SOURCE_ACK_SELSOURCE)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -645,16 +645,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_SendZoneParam(int lv, byte[] ret_data, int len, ZonesManager zones)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.ZONE_ACK_CREATE)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -676,11 +676,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_SetANCIdentPath(uint rev, byte[] ret_data, int len, ref double SNR, ref double noise)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.IDENT_ACK_SETANCPATH)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (rev < CommonDef.GetFWRevChange(RevChange.FWANC_UPDATEPROTOCOL))
@@ -709,16 +709,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetGPIOParams(uint rev, byte[] ret_data, int len, Shared.PinGPIOInfo param)
         {
-            ErrorLog ret = ErrorLog.NOERROR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
             if (ret_data[1] != DevOpcode.DEVICE_ACK_GPIOPARAMS)
             {
-                ret = ErrorLog.ERR_RESPONSE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto END;
             }
 
@@ -766,7 +766,7 @@ namespace veltaVik
                 int offset = BitConverter.ToInt16(ret_data, 9);
                 if (offset < 0 || offset > param.ch_list.Length)
                 {
-                    ret = ErrorLog.ERR_RESPONSE;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     goto END;
                 }
                 int ncount = Math.Min(param.ch_list.Length - offset, DEVICEINFO_FACTOR.GPIO_CH_NUM_MAX);

@@ -12,15 +12,15 @@ namespace veltaVik
         //-----------------------------------------------------------------------------------------
         public static ErrorLog Parse_GetAvailableGPIO(byte[] ret_data, int len, Shared.GPIOManager gpio)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if(ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else if(ret_data[1] != DevOpcode.DEVICE_ACK_AVAILABLEGPIO)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else // Success
             {
@@ -52,15 +52,15 @@ namespace veltaVik
         //-----------------------------------------------------------------------------------------
         public static ErrorLog Parse_GetRGBColor(byte[] ret_data, int len, ref List<Shared.RGBLedInfo> list)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
             
             if(ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else if(ret_data[1] != DevOpcode.DEVICE_ACK_RGBLEDCOLOR)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else // success
             {
@@ -88,11 +88,11 @@ namespace veltaVik
         //-----------------------------------------------------------------------------------------
         public static ErrorLog Parse_GetExternalChangeTab(UInt32 rev, int iPg, byte[] ret_data, int len, Shared.ExternalChangeTab param)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if(ret_data[0] != DevOpcode.EXTSERVER_ACK_CHANGETAB)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -163,15 +163,15 @@ namespace veltaVik
         public static ErrorLog Parse_GetInModuleExternalChange(UInt32 rev, FWType fw_type, byte[] ret_data, int len, 
                                                                ref Shared.ParseInMod_TmpData tmp_data, double[] xomixerval)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if(ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else if(ret_data[1] != DevOpcode.EXTSERVER_ACK_INMODDATA)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else // success
             {
@@ -344,13 +344,13 @@ namespace veltaVik
                     CheckDoubleData(ref xomixerval[iPg * CommonDef.NUMCHDSP_MAX + i], 0, DevOpcode.EXTSERVER_ACK_INMODDATA);
                 }
 
-                if(fw_type == FWType.SP2_PROG_2304_NOISEMASKING)
+                if(fw_type == FWType.NMA)
                 {
                     tmp_data.nmask.bUse = true;
                     tmp_data.nmask.bBypass = (((ret_data[KEY + 0] >> 7) & 0x01) == 0x01) ? false : true;
                 }
 
-                if(fw_type == FWType.SP2_PROG_2605_COMPANY9_ANC_MASTER)
+                if(fw_type == FWType.ANC)
                 {
                     tmp_data.anc.bUse = true;
                     tmp_data.anc.bBypass = (((ret_data[KEY + 0] >> 4) & 0x01) == 0x01) ? false : true;
@@ -367,7 +367,7 @@ namespace veltaVik
                     }
                 }
 
-                if(rev >= CommonDef.GetFWRevChange(RevChange.AUDIO3D_3RDPART) && fw_type == FWType.SP2_PROG_2401_AUDIO3D)
+                if(rev >= CommonDef.GetFWRevChange(RevChange.AUDIO3D_3RDPART) && fw_type == FWType.Audio3D)
                 {
                     tmp_data.audio3D.bUse = true;
                     tmp_data.audio3D.bBypass = (((ret_data[KEY + 227] >> 3) & 0x01) == 0x01) ? false : true;
@@ -385,15 +385,15 @@ namespace veltaVik
         //-----------------------------------------------------------------------------------------
         public static ErrorLog Parse_GetOutModuleExternalChange(UInt32 rev, byte[] ret_data, int len, ref Shared.ParseOutMod_TmpData tmp_data)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if(ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else if(ret_data[1] != DevOpcode.EXTSERVER_ACK_OUTMODDATA)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else // success
             {
@@ -537,15 +537,15 @@ namespace veltaVik
         //-----------------------------------------------------------------------------------------
         public static ErrorLog Parse_GetCurrSelHWPreset(byte[] ret_data, int len, Shared.ExternalHWControl info)
         {
-            ErrorLog ret = ErrorLog.ERR_NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             if(ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else if(ret_data[1] != DevOpcode.PRESETHW_ACK_CURRSEL)
             {
-                ret = ErrorLog.ERR_INVALID_MESG;
+                ret = ErrorLog.DSPNOTSUPPORTED;
             }
             else // success
             {

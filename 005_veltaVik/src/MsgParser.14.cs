@@ -11,9 +11,9 @@ namespace veltaVik
     {
         static public ErrorLog Parse_GetBlockInfoHWPreset(uint rev, byte[] ret_data, int len, ExternalHWControl info)
         {
-            ErrorLog err = ErrorLog.eSuccess;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.PRESETHW_ACK_BLOCKINFO) { err = ErrorLog.eInvalidOpcode; return err; }
+            ErrorLog err = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.PRESETHW_ACK_BLOCKINFO) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             int max_len = Math.Min(32, info.used_mask.firin.Length);
             for (int i = 0; i < max_len; i++)
@@ -78,9 +78,9 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetNoiseMaskingRealTimeCurve(byte[] ret_data, int len, double[] curve)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.INMOD_ACK_NMRTCURVE) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.INMOD_ACK_NMRTCURVE) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
             
             for (int i = 0; i < CommonDef.BARKCURVE_LEN; i++)
             {
@@ -93,14 +93,14 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetNMIdentPath(uint rev, byte[] ret_data, int len, double[] curve, ref int delay, ref double noise_lvl)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             if (ret_data[0] == DevOpcode.IDENT_ACK_IRWARNING)
             {
                 byte flag = ret_data[1];
-                if ((flag & 1) == 1) { err = ErrorLog.eIdent_noIRDetected; }
-                else if (((flag >> 1) & 1) == 1) { err = ErrorLog.eIdent_irTooLong; }
-                else { err = ErrorLog.eSuccess; }
+                if ((flag & 1) == 1) { err = ErrorLog.IDENT_INVALIDIR_MONO; }
+                else if (((flag >> 1) & 1) == 1) { err = ErrorLog.IDENT_WARNINGIR_MONO; }
+                else { err = ErrorLog.SUCCESS; }
 
                 if (rev >= CommonDef.GetFWRevChange(RevChange.IDENT_GETIRINFO))
                 {
@@ -109,7 +109,7 @@ namespace veltaVik
                 return err;
             }
 
-            if (ret_data[0] != DevOpcode.IDENT_ACK_NMPATH_DLY) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.IDENT_ACK_NMPATH_DLY) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             for (int i = 0; i < CommonDef.BARKCURVE_LEN; i++)
             {
@@ -124,9 +124,9 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetTestReport(uint rev, byte[] ret_data, int len, TestReport data)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.DEVICE_ACK_REPORTTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.DEVICE_ACK_REPORTTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             bool phase, SPDIF;
             phase = (ret_data[1] & 1) == 1;
@@ -165,10 +165,10 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetGPIOTestResult(byte[] ret_data, int len, int[] state)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_GPIOTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_GPIOTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             int ngpio = Math.Min(state.Length, 32);
             for (int i = 0; i < ngpio; i++)
@@ -181,10 +181,10 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetAmpliModeTestResul(byte[] ret_data, int len, bool[] bPassed)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_AMPLIMODETEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_AMPLIMODETEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             int namp = Math.Min(32, bPassed.Length);
             for (int i = 0; i < namp; i++)
@@ -197,10 +197,10 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetAutoPowerOnResult(byte[] ret_data, int len, int[] state)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_AUTOPOWERONTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_AUTOPOWERONTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             int ngpio = Math.Min(state.Length, 32);
             for (int i = 0; i < ngpio; i++)
@@ -214,10 +214,10 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetPeakEval(byte[] ret_data, int len, double[] pinPeak, double[] pinRMS)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_PEAKEVALTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_PEAKEVALTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             if (pinRMS != null)
             {
@@ -243,10 +243,10 @@ namespace veltaVik
                         
         static public ErrorLog Parse_GetPotentiometerState(uint rev, byte[] ret_data, int len, bool[] state, ref bool bPosError, ref byte expander_errormask)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_POTENTIOMETERTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_POTENTIOMETERTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
             int i, k, id, pid;
             int mask_len;
             k = 0;
@@ -275,9 +275,9 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetDiagnosticsRec(byte[] ret_data, int len, ref int track_idx, ref int rec_idx, ref int rec_curr_len, ref int rec_tot_len, ref bool bLast, float[] data)
         {
-            ErrorLog err = ErrorLog.eSuccess;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_DIAGNOSTICSREC) { err = ErrorLog.eInvalidOpcode; return err; }
+            ErrorLog err = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_DIAGNOSTICSREC) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             track_idx = ret_data[2] & 1;
             bLast = ((ret_data[2] >> 1) & 1) == 1;
@@ -300,10 +300,10 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetStatistics(byte[] ret_data, int len, DevStatisticsInfo param, bool bCtrlBrd)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_STATISTICS) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_STATISTICS) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             param.nPowerOn = BitConverter.ToInt32(ret_data, 2);
 
@@ -360,10 +360,10 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetDebugData(byte[] ret_data, int len, byte[] data)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_DEBUGDATA) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_DEBUGDATA) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
             Array.Copy(ret_data, 2, data, 0, data.Length);
 
             return err;
@@ -371,12 +371,12 @@ namespace veltaVik
         
         static public ErrorLog Parse_GetPerceptBlockParams(uint rev, int exp_lv, int ch, byte[] ret_data, int len, ref PerceptChannelParams param, ref bool bypass)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.IOMOD_ACK_PERCEPTBLK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != ch) { err = ErrorLog.ePerceptParam_invalidCh; return err; }
+            if (ret_data[0] != DevOpcode.IOMOD_ACK_PERCEPTBLK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != ch) { err = ErrorLog.GETPARAMS_CHMISMATCH; return err; }
 
-            if (((ret_data[2] >> 4) & 0x7) != exp_lv) { err = ErrorLog.ePerceptParam_invalidExp; return err; }
+            if (((ret_data[2] >> 4) & 0x7) != exp_lv) { err = ErrorLog.GETPARAMS_LVMISMATCH; return err; }
 
             bool bFIR = false;
             bool bInterpolation = true;
@@ -386,27 +386,27 @@ namespace veltaVik
                 bInterpolation = ((ret_data[2] >> 1) & 1) == 1;
             }
 
-            param.type = PerceptFilterTypeMan.eInvalid;
+            param.type = PerceptFilterTypeMan.NotUsed;
             int type = (ret_data[6] >> 1) & 0x7;
             switch (type)
             {
                 case 0:
                     if ((rev >= CommonDef.GetFWRevChange(RevChange.PERCEPTBLOCKwFIR)) && bFIR)
-                        param.type = PerceptFilterTypeMan.eManual_FIR;
+                        param.type = PerceptFilterTypeMan.XLEQ;
                     break;
                 case 1:
                     if ((rev >= CommonDef.GetFWRevChange(RevChange.PERCEPTBLOCKwFIR)) && bFIR && bInterpolation)
-                        param.type = PerceptFilterTypeMan.eManual_FIR;
+                        param.type = PerceptFilterTypeMan.XLEQ;
                     else
-                        param.type = PerceptFilterTypeMan.eManual_firstordermono;
+                        param.type = PerceptFilterTypeMan.Peaking;
                     break;
                 case 2:
                 case 3:
-                    param.type = PerceptFilterTypeMan.eManual_biquad;
+                    param.type = PerceptFilterTypeMan.EQ69;
                     break;
                 case 4:
                 case 5:
-                    param.type = PerceptFilterTypeMan.eManual_butter;
+                    param.type = PerceptFilterTypeMan.Slope;
                     break;
             }
 
@@ -438,10 +438,10 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetAnalogParamsTestReport(byte[] ret_data, int len, double[] retval)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_ANALOGVALTEST) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_ANALOGVALTEST) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             for (int i = 0; i < retval.Length; i++)
             {
@@ -455,13 +455,13 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetFlashMemoryRecord(int start_addr, int len_mem, byte[] ret_data, int len, ref int tot_len_mem, byte[] data_mem)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_FLASHMEMORY) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_FLASHMEMORY) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
-            if (BitConverter.ToInt32(ret_data, 7) != start_addr) { err = ErrorLog.eFlashMem_wrongAddr; return err; }
-            if (BitConverter.ToUInt16(ret_data, 11) != len_mem) { err = ErrorLog.eFlashMem_wrongLen; return err; }
+            if (BitConverter.ToInt32(ret_data, 7) != start_addr) { err = ErrorLog.GETPARAMS_IDXMISMATCH; return err; }
+            if (BitConverter.ToUInt16(ret_data, 11) != len_mem) { err = ErrorLog.GETPARAMS_LENMISMATCH; return err; }
             tot_len_mem = BitConverter.ToInt32(ret_data, 13);
             Array.Copy(ret_data, 22, data_mem, 0, 1024);
 
@@ -469,9 +469,9 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetDataMemory_forSWUse(byte[] ret_data, int len, ref int tot_len_mem, byte[] data_mem)
         {
-            ErrorLog err = ErrorLog.eSuccess;
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.DEVICE_ACK_SWMEMORY) { err = ErrorLog.eInvalidOpcode; return err; }
+            ErrorLog err = ErrorLog.SUCCESS;
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.DEVICE_ACK_SWMEMORY) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
             byte start_id = ret_data[7];
             int id_addr = BitConverter.ToInt16(ret_data, 8);
             byte curr_len = ret_data[10];
@@ -484,7 +484,7 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetManufacturerModel(byte[] ret_data, int len, ref int model)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
             int User_DataLen = 2;
             byte[] data_mem = new byte[User_DataLen];
 
@@ -496,7 +496,7 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetVirtualCB_ExtraData(byte[] ret_data, int len, ref bool bIsNeutral, ref double balance)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
             int User_DataLen = 1;
             byte[] data_mem = new byte[User_DataLen];
 
@@ -512,7 +512,7 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetVirtualCB_Flag(byte[] ret_data, int len, ref bool bSys_wXLR)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
             int User_DataLen = 1;
             byte[] data_mem = new byte[User_DataLen];
 
@@ -523,7 +523,7 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetVirtualCB_Volume(byte[] ret_data, int len, ref double vol_device, ref double vol_group)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
             int User_DataLen = 6;
             byte[] data_mem = new byte[User_DataLen];
 
@@ -573,7 +573,7 @@ namespace veltaVik
 
         static public ErrorLog Parse_GetConfigDataID(byte[] ret_data, int len, ref ushort configID)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
             int User_DataLen = 2;
             byte[] data_mem = new byte[User_DataLen];
 
@@ -584,10 +584,10 @@ namespace veltaVik
         }
         static public ErrorLog Parse_GetAsteriskPotSel(uint rev, byte[] ret_data, int len, int[] pot, ref double? vol, ref bool bAsteriskOn, int[] real_pos)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.eInvalidOpcode; return err; }
-            if (ret_data[1] != DevOpcode.PRESETHW_ACK_POTSEL) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
+            if (ret_data[1] != DevOpcode.PRESETHW_ACK_POTSEL) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             bAsteriskOn = ret_data[2 + 11] >> 7 == 1;
             bool bLibAsterisk = false;
@@ -627,14 +627,14 @@ namespace veltaVik
 
         static public ErrorLog ParseReceivedPkg(byte[] msgret, int curr_sz, int len_rcvd, int opcode_ret)
         {
-            ErrorLog err = ErrorLog.eSuccess;
+            ErrorLog err = ErrorLog.SUCCESS;
 
-            if (curr_sz <= 0) { err = ErrorLog.ePC_time_out; return err; }
-            if (msgret[0] != CommonDef.PC_ADDR) { err = ErrorLog.eInvalidPCAddr; return err; }
+            if (curr_sz <= 0) { err = ErrorLog.ACKTIMEOUT; return err; }
+            if (msgret[0] != CommonDef.PC_ADDR) { err = ErrorLog.RCVDADDR; return err; }
 
             UInt16 data_len = BitConverter.ToUInt16(msgret, 2);
             data_len += 1;
-            if (data_len != len_rcvd) { err = ErrorLog.eInvalidLen; return err; }
+            if (data_len != len_rcvd) { err = ErrorLog.INVALIDLEN; return err; }
             
             byte val_calc = 0;
             for (int i = 0; i < CommonDef.SIZEOFHEADER; i++)
@@ -642,23 +642,23 @@ namespace veltaVik
                 val_calc += (byte)(msgret[0 + i] & 15);
                 if (i < CommonDef.SIZEOFHEADER - 1) val_calc += (byte)((msgret[0 + i] >> 4) & 15);
             }
-            if ((val_calc & 15) != ((msgret[4] >> 4) & 15)) { err = ErrorLog.eChkSumFault; return err; }
+            if ((val_calc & 15) != ((msgret[4] >> 4) & 15)) { err = ErrorLog.CHECKSUM; return err; }
 
             
             byte bDev = msgret[3];
             bool bResp = ((msgret[4] >> 3) & 1) == 1;
-            if (bDev != 0 || bResp != true) { err = ErrorLog.eInvalidSender; return err; }
+            if (bDev != 0 || bResp != true) { err = ErrorLog.SENDERADDR; return err; }
 
             val_calc = 0;
             for (int i = 0; i < data_len; i++)
             {
                 val_calc += msgret[5 + i];
             }
-            if (val_calc != msgret[5 + data_len]) { err = ErrorLog.eChkSumFault; return err; }
+            if (val_calc != msgret[5 + data_len]) { err = ErrorLog.CHECKSUM; return err; }
 
-            if (bResp && msgret[5] == 0) { err = ErrorLog.eDevFail; return err; }
+            if (bResp && msgret[5] == 0) { err = ErrorLog.ACKNULL; return err; }
 
-            if (msgret[5] != opcode_ret) { err = ErrorLog.eInvalidOpcode; return err; }
+            if (msgret[5] != opcode_ret) { err = ErrorLog.DSPNOTSUPPORTED; return err; }
 
             return err;
         }

@@ -175,13 +175,13 @@ namespace veltaVik
 		#region Ethernet
         public static ErrorLog Parse_SendNewIP(bool bParsewHeader, UInt64 targetSN, byte[] msg, int len_msg, byte[] devIP, ref bool bOK)
         {
-            ErrorLog err = ErrorLog.NOERROR;
+            ErrorLog err = ErrorLog.SUCCESS;
 			int idx = 0;
 
 			if (bParsewHeader)
 			{
                 err = ParseReceivedPkg(msg, len_msg, LenRcvd.BROADCAST_ACK_ETHINFO, DevOpcode.BROADCAST_ACK_ETHINFO);
-				if (err != ErrorLog.NOERROR) goto outt;
+				if (err != ErrorLog.SUCCESS) goto outt;
 
 				idx = CommonDef.SIZEOFHEADER;
 			}
@@ -189,7 +189,7 @@ namespace veltaVik
 			UInt64 ndx=BitConverter.ToUInt64(msg, 1+idx);
 			if (ndx != targetSN)
 			{
-				err = ErrorLog.WRONG_TARGET_RECEIVE;
+				err = ErrorLog.WRONGSENDER;
 				goto outt;
 			}
 
@@ -204,7 +204,7 @@ namespace veltaVik
 				bOK = false;
 			}
 
-			err = ErrorLog.NOERROR;
+			err = ErrorLog.SUCCESS;
 
 			outt:
             return err;
@@ -213,11 +213,11 @@ namespace veltaVik
 
 		public static ErrorLog Parse_GetDeviceFWInfo(byte[] ret_data, int len, ref FirmwareInfo info)
 		{
-			ErrorLog isvalid = ErrorLog.NOERROR;
+			ErrorLog isvalid = ErrorLog.SUCCESS;
 
 			if (ret_data[0] != (byte)DevOpcode.DEVINFO_ACK_FWINFO)
 			{
-				isvalid = ErrorLog.WRONGMSG;
+				isvalid = ErrorLog.DSPNOTSUPPORTED;
 				goto outt;
 			}
 

@@ -20,14 +20,14 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDeviceBoardInfo(uint rev, byte[] ret_data, int len, ref BoardInfo info, ref ulong firstlic)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (info == null)
                 return ret_value;
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_BOARDINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -195,12 +195,12 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDeviceNameAndID(byte[] ret_data, int len, DeviceInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_IDNAME)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -229,11 +229,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDeviceIOInfo(byte[] ret_data, int len, int iPg, ref BoardInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_IOINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -318,11 +318,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDeviceIOInfo_HL(byte[] ret_data, int len, ref BoardInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_IOINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -402,11 +402,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDeviceAdvancedBoardInfo(uint rev, byte[] ret_data, int len, int page_info, DeviceInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_ADVBOARDINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -582,11 +582,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetDaughterBoardInfo(uint rev, byte[] ret_data, int len, DaughterBoardInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.DEVINFO_ACK_ADVBOARDINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else if (BitConverter.ToUInt16(ret_data, 94) != 0xffff)
             {
@@ -610,11 +610,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetPassword(byte[] ret_data, int len, byte[] pswd)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECURITY_ACK_PASSWORD)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -628,11 +628,11 @@ namespace veltaVik
         }
         public static ErrorLog Parse_GetLCDPassword(byte[] ret_data, int len, ref int pswd)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.SECURITY_ACK_LCDPASSWORD)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -646,11 +646,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetLicenceArray(byte[] ret_data, int len, ulong SN, ulong[] lic_array, int len_array)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.LICENCE_ACK_ARRAY)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -669,11 +669,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetEthernetInfo(byte[] ret_data, int len, DeviceCommInfo info)
         {
-            ErrorLog ret_value = ErrorLog.ERROR_None;
+            ErrorLog ret_value = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.MISC_ACK_ETHINFO)
             {
-                ret_value = ErrorLog.ERROR_CommMsgCheckSum;
+                ret_value = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {

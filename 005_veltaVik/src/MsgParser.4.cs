@@ -21,16 +21,16 @@
                                         ref bool bLimHWAlign,
                                         SourceGeneralSettings src)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] == DevOpcode.MISC_RCVD_ACKDATAINVALID)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD_DATAINVALID;
+                    ret = ErrorLog.DSPINVALIDDATA;
                     return ret;
                 }
                 else if (ret_data[0] != DevOpcode.DEVINFO_ACK_AUDIODATA)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -105,11 +105,11 @@
 
             static public ErrorLog Parse_GetAmplifierListInfo(byte[] ret_data, int len, AvailableAmpliList ampli)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.AMPLI_ACK_AVAILABLE)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -128,17 +128,17 @@
 
             static public ErrorLog Parse_GetDeviceMasterGain(byte[] ret_data, int len, ref float gain, ref bool bMute)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
                 if (ret_data[1] != DevOpcode.DEVICE_ACK_BOARDGAIN)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -150,11 +150,11 @@
 
             static public ErrorLog Parse_GetPinInputDataFromDSP_deprecated(uint rev, byte[] ret_data, int len, ref PinInInfo pinin, ref ADCChannelParams params_adc, ref PreMicChannelParams params_premic)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.PININ_ACK_DATA)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -262,11 +262,11 @@
 
             static public ErrorLog Parse_GetPinInputDataFromDSP(FWType fw_type, byte[] ret_data, int len, ref PinInInfo pinin, ref ADCChannelParams params_adc, ref PreMicChannelParams params_premic)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.PININ_ACK_DATA)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -350,16 +350,16 @@
 
             static public ErrorLog Parse_GetPinOutputDataFromDSP(uint rev, int ch, byte[] ret_data, int len, ref PinOutInfo pinout, ref PinAmpliConfig ampliinfo)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] == DevOpcode.MISC_RCVD_ACKDATAINVALID)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD_DATAINVALID;
+                    ret = ErrorLog.DSPINVALIDDATA;
                     return ret;
                 }
                 else if (ret_data[0] != DevOpcode.PINOUT_ACK_DATA)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -524,11 +524,11 @@
 
             static public ErrorLog Parse_GetInModuleConfFromDSP(uint rev, int iPg, byte[] ret_data, int len, GenericModuleParam[] param, MixerMap[] mixermap, MixerMap[] xomap)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.INMOD_ACK_CONF)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -579,11 +579,11 @@
 
             static public ErrorLog Parse_GetOutModuleConfigFromDSP(uint rev, int iPg, byte[] ret_data, int len, GenericModuleParam[] param, bool[] bSolo, int[][] tmp_XOoutmap)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.OUTMOD_ACK_CONF)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -631,11 +631,11 @@
 
             static public ErrorLog Parse_GetGroupList(byte[] ret_data, int len, int[] IDs, string[] Labels)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.GROUP_ACK_DEVLIST)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
@@ -662,17 +662,17 @@
 
             static public ErrorLog Parse_GetBluetoothParams(uint rev, byte[] ret_data, int len, ref BluetoothInfo param)
             {
-                ErrorLog ret = ErrorLog.OK;
+                ErrorLog ret = ErrorLog.SUCCESS;
 
                 if (ret_data[0] != DevOpcode.SECONDARY_MSG_ACK)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 
                 if (ret_data[1] != DevOpcode.SECURITY_ACK_BLUETOOTH)
                 {
-                    ret = ErrorLog.NOACKFROMBOARD;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     return ret;
                 }
 

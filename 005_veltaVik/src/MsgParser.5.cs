@@ -9,9 +9,9 @@ namespace veltaVik
         // "PRESET_GET_DATA"
         public static ErrorLog Parse_GetPresetInfo(uint rev, int iPg, int n, byte[] ret_data, int len, ref PresetInfo info)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (ret_data[(int)DevGWIdx.OPCODE] != DevOpcode.PRESET_ACK_DATA) {
-                ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto get_preset_out;
             }
 
@@ -104,21 +104,21 @@ namespace veltaVik
         // "DEV_GET_SETTINGS(SOURCE)"
         public static ErrorLog Parse_GetSourcesSettings(uint rev, byte[] ret_data, int len, bool[] flag, SourceParams[] tmp_params)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (ret_data[(int)DevGWIdx.OPCODE] != DevOpcode.SECONDARY_MSG_ACK) {
-                ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto get_src_settings_out;
             }
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ZONEEQ_SOURCEGAIN)) {
                 if (ret_data[(int)DevGWIdx.COMMAND] != 96) {
-                    ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     goto get_src_settings_out;
                 }
             }
             else {
                 if (ret_data[(int)DevGWIdx.COMMAND] != DevOpcode.SOURCE_ACK_PARAMS) {
-                    ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                    ret = ErrorLog.DSPNOTSUPPORTED;
                     goto get_src_settings_out;
                 }
             }
@@ -177,9 +177,9 @@ namespace veltaVik
         // "AMPLI_GET_CONFIG"
         public static ErrorLog Parse_GetPinAmpliConfig(uint rev, byte[] ret_data, int len, ref PinAmpliConfig param, ref int mode)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (ret_data[(int)DevGWIdx.OPCODE] != DevOpcode.PINOUT_ACK_AMPLICONFIG) {
-                ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto get_ampli_gain_out;
             }
 
@@ -317,21 +317,21 @@ namespace veltaVik
         public static ErrorLog Parse_GetInModuleDataFromDSP(uint rev, FWType fw_type, int exp_lv, 
             int ch, byte[] ret_data, int len, ref ParseInMod_TmpData tmp_data)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             bool anomalousData = false;
 
             if (ret_data[(int)DevGWIdx.OPCODE] != DevOpcode.INMOD_ACK_DATA) {
-                ret = ErrorLog.ERR_MSG_RECV_MISMATCH;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto get_inmod_out;
             }
             int get_ch = BitConverter.ToInt16(ret_data, (int)DevGWIdx.CHSTART);
             if (get_ch != ch) {
-                ret = ErrorLog.ERR_INMOD_CHANNEL;
+                ret = ErrorLog.GETPARAMS_CHMISMATCH;
                 goto get_inmod_out;
             }
             if (ret_data[(int)DevGWIdx.EXPERT] != exp_lv) {
-                ret = ErrorLog.ERR_INMOD_EXPERT_LEVEL;
+                ret = ErrorLog.GETPARAMS_LVMISMATCH;
                 goto get_inmod_out;
             }
 
@@ -410,7 +410,7 @@ namespace veltaVik
             }
 
             // FW CTRL ver._2_xx Only
-            if (fw_type == FWType._CTRL && rev >= CommonDef.GetFWRevChange(RevChange.FWANC_UPDATEPROTOCOL)) {
+            if (fw_type == FWType.ANC && rev >= CommonDef.GetFWRevChange(RevChange.FWANC_UPDATEPROTOCOL)) {
                 // iir module
                 int iirlast = (int)DevGWIdx.PARAM_iir;
                 tmp_data.iir.bUse = true;
@@ -425,22 +425,22 @@ namespace veltaVik
                     tmp_data.iir.param.prot2 = XoverProt.INVALID;
                 }
                 else if (tmpio1 == 0x00 && tmpio2 == 0x00) {
-                    tmp_data.iir.param.shape = FilterShape.IIR_LR2;
-                    tmp_data.iir.param.prot1 = XoverProt.BUTTERWORTH;
-                    tmp_data.iir.param.prot2 = XoverProt.BUTTERWORTH;
+                    tmp_data.iir.param.shape = FilterShape.NO;
+                    tmp_data.iir.param.prot1 = XoverProt.Butterworth;
+                    tmp_data.iir.param.prot2 = XoverProt.Butterworth;
                 }
                 else if (tmpio1 == 0x00) {
-                    tmp_data.iir.param.shape = FilterShape.IIR_HPF;
+                    tmp_data.iir.param.shape = FilterShape.HP;
                     tmp_data.iir.param.prot2 = (XoverProt)(tmpio2);
                     tmp_data.iir.param.prot1 = (XoverProt)(tmpio2);
                 }
                 else if (tmpio2 == 0x00) {
-                    tmp_data.iir.param.shape = FilterShape.IIR_LPF;
+                    tmp_data.iir.param.shape = FilterShape.LP;
                     tmp_data.iir.param.prot2 = (XoverProt)(tmpio1);
                     tmp_data.iir.param.prot1 = (XoverProt)(tmpio1);
                 }
                 else {
-                    tmp_data.iir.param.shape = FilterShape.IIR_BPF;
+                    tmp_data.iir.param.shape = FilterShape.BP;
                     tmp_data.iir.param.prot2 = (XoverProt)(tmpio1);
                     tmp_data.iir.param.prot1 = (XoverProt)(tmpio2);
                 }
@@ -456,15 +456,15 @@ namespace veltaVik
                 tmp_data.iir.param.freq2 = tmp_gain_param;
 
                 if ((int)tmp_data.iir.param.shape > 5) {
-                    tmp_data.iir.param.shape = FilterShape.IIR_LPF;
+                    tmp_data.iir.param.shape = FilterShape.LP;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
                 if ((int)tmp_data.iir.param.prot1 > 4) {
-                    tmp_data.iir.param.prot1 = XoverProt.BUTTERWORTH;
+                    tmp_data.iir.param.prot1 = XoverProt.Butterworth;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
                 if ((int)tmp_data.iir.param.prot2 > 4) {
-                    tmp_data.iir.param.prot2 = XoverProt.BUTTERWORTH;
+                    tmp_data.iir.param.prot2 = XoverProt.Butterworth;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
                 if ((int)tmp_data.iir.param.slope1 % 6 != 0) {
@@ -545,7 +545,7 @@ namespace veltaVik
             }
 
             get_inmod_out:
-            if (anomalousData) { ret = CommonDefLibrary.ErrorLog.ERR_DATA_CHECKING; }
+            if (anomalousData) { ret = CommonDefLibrary.ErrorLog.DSPINVALIDDATA; }
             return ret;
         }
     }

@@ -13,7 +13,7 @@ namespace veltaVik
         public static ErrorLog Parse_GetInModuleDataFromDSP_deprecated(uint rev, FWType fw_type, int exp_lv, int ch, byte[] ret_data, int len, ref ParseInMod_TmpData tmp_data, MixerMap[] xoinmap)
         {
             //-- check
-            ErrorLog err = ErrorLog.OK;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             //-- prepare
             bool b_something_wrong_with_the_data = false;
@@ -21,7 +21,7 @@ namespace veltaVik
             //-- check 1st byte
             if (ret_data[0] != DevOpcode.INMOD_ACK_DATA)
             {
-                err = ErrorLog.OPCODE;
+                err = ErrorLog.DSPNOTSUPPORTED;
                 return err;
             }
 
@@ -406,25 +406,25 @@ namespace veltaVik
                 byte _tmp_shape_2 = (byte)((ret_data[_sfiir + 1] >> 3) & 7);
                 if (_tmp_shape_1 == 0 && _tmp_shape_2 == 0)
                 {
-                    tmp_data.iir.param.shape = FilterShape.Flat;
+                    tmp_data.iir.param.shape = FilterShape.NO;
                     tmp_data.iir.param.prot2 = XoverProt.Off;
                     tmp_data.iir.param.prot1 = XoverProt.Off;
                 }
                 else if (_tmp_shape_1 == 0)
                 {
-                    tmp_data.iir.param.shape = FilterShape.LPF;
+                    tmp_data.iir.param.shape = FilterShape.LP;
                     tmp_data.iir.param.prot2 = (XoverProt)_tmp_shape_2;
                     tmp_data.iir.param.prot1 = (XoverProt)_tmp_shape_2;
                 }
                 else if (_tmp_shape_2 == 0)
                 {
-                    tmp_data.iir.param.shape = FilterShape.HPF;
+                    tmp_data.iir.param.shape = FilterShape.HP;
                     tmp_data.iir.param.prot2 = (XoverProt)_tmp_shape_1;
                     tmp_data.iir.param.prot1 = (XoverProt)_tmp_shape_1;
                 }
                 else
                 {
-                    tmp_data.iir.param.shape = FilterShape.MidRange;
+                    tmp_data.iir.param.shape = FilterShape.BP;
                     tmp_data.iir.param.prot2 = (XoverProt)_tmp_shape_1;
                     tmp_data.iir.param.prot1 = (XoverProt)_tmp_shape_2;
                 }
@@ -441,17 +441,17 @@ namespace veltaVik
                 v = (double)System.BitConverter.ToSingle(ret_data, _sfiir + 6);
                 tmp_data.iir.param.freq2 = (float)v;
 
-                if (tmp_data.iir.param.shape >= FilterShape.Num_FilterShape)
+                if (tmp_data.iir.param.shape >= FilterShape.LastEnum)
                 {
-                    tmp_data.iir.param.shape = FilterShape.HPF;
+                    tmp_data.iir.param.shape = FilterShape.HP;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
-                if (tmp_data.iir.param.prot1 >= XoverProt.Num_XoverProt)
+                if (tmp_data.iir.param.prot1 >= XoverProt.LastEnum)
                 {
                     tmp_data.iir.param.prot1 = XoverProt.Off;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
                 }
-                if (tmp_data.iir.param.prot2 >= XoverProt.Num_XoverProt)
+                if (tmp_data.iir.param.prot2 >= XoverProt.LastEnum)
                 {
                     tmp_data.iir.param.prot2 = XoverProt.Off;
                     OutDebugInvalidData(DevOpcode.INMOD_GET_DATA);
@@ -564,7 +564,7 @@ namespace veltaVik
 
             #endregion
 
-            if (b_something_wrong_with_the_data) err = ErrorLog.LOGIC;
+            if (b_something_wrong_with_the_data) err = ErrorLog.DSPINVALIDDATA;
 
             return err;
         }

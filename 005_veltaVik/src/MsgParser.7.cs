@@ -9,23 +9,23 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetInModuleMixerXoMap(uint rev, FWType fw_type, int exp_lv, int ch, byte[] ret_data, int len, ref ParseInMod_TmpData tmp_data, MixerMap[] xoinmap)
         {
-            var errCode = ErrorLog.NO_ERROR;
+            var errCode = ErrorLog.SUCCESS;
             bool isOutOfRange = false;
 
 
             if (ret_data[0] != DevOpcode.INMOD_ACK_MIXERXOMAP)
             {
-                errCode = ErrorLog.WRONG_OPCODE;
+                errCode = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
                 if (BitConverter.ToInt16(ret_data, 7) != ch)
                 {
-                    errCode = ErrorLog.WRONG_CH;
+                    errCode = ErrorLog.GETPARAMS_CHMISMATCH;
                 }
                 else if (ret_data[9] != exp_lv)
                 {
-                    errCode = ErrorLog.MSG_EXPLV_DIFFER;
+                    errCode = ErrorLog.GETPARAMS_LVMISMATCH;
                 }
                 else
                 {
@@ -72,17 +72,17 @@ namespace veltaVik
             }
 
             if (isOutOfRange == true)
-                errCode = ErrorLog.DATA_OUTOFRANGE;
+                errCode = ErrorLog.DSPINVALIDDATA;
 
             return errCode;
         }
         public static ErrorLog Parse_GetANCIdentPath(uint rev, byte[] ret_data, int len, int exp_lv, int iMic, int iSpk, int iPkg, double[] IR, ref int delay, ref double noise)
         {
-            var errCode = ErrorLog.NO_ERROR;
+            var errCode = ErrorLog.SUCCESS;
 
             if (ret_data[0] != DevOpcode.IDENT_ACK_ANCPATH && ret_data[0] != DevOpcode.IDENT_ACK_IRWARNING)
             {
-                errCode = ErrorLog.WRONG_OPCODE;
+                errCode = ErrorLog.DSPNOTSUPPORTED;
             }
             else
             {
@@ -122,22 +122,22 @@ namespace veltaVik
 
                     if (_exp_lv != exp_lv)
                     {
-                        return ErrorLog.MSG_EXPLV_DIFFER;
+                        return ErrorLog.GETPARAMS_LVMISMATCH;
                     }
 
                     if (iMic != _iMic)
                     {
-                        return ErrorLog.WRONG_CH;
+                        return ErrorLog.GETPARAMS_CHMISMATCH;
                     }
 
                     if (iSpk != _iSpk)
                     {
-                        return ErrorLog.WRONG_CH;
+                        return ErrorLog.GETPARAMS_CHMISMATCH;
                     }
 
                     if (_iPkg != iPkg)
                     {
-                        return ErrorLog.MSG_NOAPPLIED;
+                        return ErrorLog.IDXPCKGINCONSISTENT;
                     }
 
                     if (includeDelay == true)
@@ -158,10 +158,10 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetANCAdaptFilter_deprecated(byte[] ret_data, int len, ref int idxMic, ref int idxSpk, double[] filter)
         {
-            var errCode = ErrorLog.NO_ERROR;
+            var errCode = ErrorLog.SUCCESS;
 
             if (ret_data[0] != 0x31)
-                errCode = ErrorLog.WRONG_OPCODE;
+                errCode = ErrorLog.DSPNOTSUPPORTED;
             else
             {
                 idxMic = (ret_data[1] >> 0) & 0xF;

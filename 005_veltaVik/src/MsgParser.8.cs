@@ -15,7 +15,7 @@ namespace veltaVik
 			bool have_some_err = false;
 			if (ret_data[0] != DevOpcode.OUTMOD_ACK_DATA)
 			{
-				error = ErrorLog.FAIL_HD_WRONG_DEV_OPCODE;
+				error = ErrorLog.DSPNOTSUPPORTED;
 			}
             else
             {
@@ -85,25 +85,25 @@ namespace veltaVik
                 byte shape_low = (byte)((ret_data[4] >> 3) & 0x07);
                 if (shape_high == 0 && shape_low == 0)
                 {
-                    tmp_DSPxo.shape = FilterShape.ALLPASS;
-                    tmp_DSPxo.prot1 = XoverProt.SQUARE;
-                    tmp_DSPxo.prot2 = XoverProt.SQUARE;
+                    tmp_DSPxo.shape = FilterShape.AP;
+                    tmp_DSPxo.prot1 = XoverProt.Off;
+                    tmp_DSPxo.prot2 = XoverProt.Off;
                 }
                 else if (shape_high == 0)
                 {
-                    tmp_DSPxo.shape = FilterShape.LOWPASS;
+                    tmp_DSPxo.shape = FilterShape.LP;
                     tmp_DSPxo.prot1 = (XoverProt)shape_low;
                     tmp_DSPxo.prot2 = (XoverProt)shape_low;
                 }
                 else if (shape_low == 0)
                 {
-                    tmp_DSPxo.shape = FilterShape.HIGHPASS;
+                    tmp_DSPxo.shape = FilterShape.HP;
                     tmp_DSPxo.prot1 = (XoverProt)shape_high;
                     tmp_DSPxo.prot2 = (XoverProt)shape_high;
                 }
                 else
                 {
-                    tmp_DSPxo.shape = FilterShape.BANDPASS;
+                    tmp_DSPxo.shape = FilterShape.BP;
                     tmp_DSPxo.prot1 = (XoverProt)shape_low;
                     tmp_DSPxo.prot2 = (XoverProt)shape_high;
                 }
@@ -124,19 +124,19 @@ namespace veltaVik
                 // Check DSP Data
                 if ((int)tmp_DSPxo.shape > 5)
                 {
-                    tmp_DSPxo.shape = FilterShape.HIGHPASS;
+                    tmp_DSPxo.shape = FilterShape.HP;
                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                     have_some_err = true;
                 }
-                if (tmp_DSPxo.prot1 > XoverProt.BUTTERWORTH)
+                if (tmp_DSPxo.prot1 > XoverProt.Bessel)
                 {
-                    tmp_DSPxo.prot1 = XoverProt.SQUARE;
+                    tmp_DSPxo.prot1 = XoverProt.Off;
                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                     have_some_err = true;
                 }
-                if (tmp_DSPxo.prot2 > XoverProt.BUTTERWORTH)
+                if (tmp_DSPxo.prot2 > XoverProt.Bessel)
                 {
-                    tmp_DSPxo.prot2 = XoverProt.SQUARE;
+                    tmp_DSPxo.prot2 = XoverProt.Off;
                     OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                     have_some_err = true;
                 }
@@ -493,26 +493,26 @@ namespace veltaVik
 
                     temp_int = ret_data[804] & 0x07;
                     tmp_data.fir.param.system.win_type = (FIRFilterWin)temp_int;
-                    if (tmp_data.fir.param.system.win_type >= FIRFilterWin.MAX)
+                    if (tmp_data.fir.param.system.win_type >= FIRFilterWin.LastEnum)
                     {
-                        tmp_data.fir.param.system.win_type = FIRFilterWin.KAISER;
+                        tmp_data.fir.param.system.win_type = FIRFilterWin.Hamming;
                         OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                     }
 
                     temp_int = (ret_data[804] >> 3) & 0x07;
                     switch (temp_int)
                     {
-                        case 0x00: tmp_data.fir.param.system.shape = FilterShape.HIGHPASS; break;
-                        case 0x01: tmp_data.fir.param.system.shape = FilterShape.LOWPASS; break;
-                        case 0x02: tmp_data.fir.param.system.shape = FilterShape.BANDPASS; break;
-                        case 0x03: tmp_data.fir.param.system.shape = FilterShape.ALLPASS; break;
+                        case 0x00: tmp_data.fir.param.system.shape = FilterShape.HP; break;
+                        case 0x01: tmp_data.fir.param.system.shape = FilterShape.LP; break;
+                        case 0x02: tmp_data.fir.param.system.shape = FilterShape.BP; break;
+                        case 0x03: tmp_data.fir.param.system.shape = FilterShape.AP; break;
                         default:
-                            tmp_data.fir.param.system.shape = FilterShape.HIGHPASS;
+                            tmp_data.fir.param.system.shape = FilterShape.HP;
                             OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                             break;
                     }
                     temp = System.BitConverter.ToSingle(ret_data, 805);
-                    if (tmp_data.fir.param.system.shape == FilterShape.HIGHPASS)
+                    if (tmp_data.fir.param.system.shape == FilterShape.HP)
                     {
                         tmp_data.fir.param.system.freq2 = temp;
                     }
@@ -522,7 +522,7 @@ namespace veltaVik
                     }
 
                     temp = System.BitConverter.ToSingle(ret_data, 809);
-                    if (tmp_data.fir.param.system.shape == FilterShape.HIGHPASS)
+                    if (tmp_data.fir.param.system.shape == FilterShape.HP)
                     {
                         tmp_data.fir.param.system.freq1 = temp;
                     }
@@ -588,10 +588,10 @@ namespace veltaVik
 
                     switch (temp_int)
                     {
-                        case 0x03: tmp_data.eqdyn.param.sidech.shape = FilterShape.BANDPASS; break;
-                        case 0x02: tmp_data.eqdyn.param.sidech.shape = FilterShape.HIGHPASS; break;
-                        case 0x01: tmp_data.eqdyn.param.sidech.shape = FilterShape.LOWPASS; break;
-                        default: tmp_data.eqdyn.param.sidech.shape = FilterShape.ALLPASS; break;
+                        case 0x03: tmp_data.eqdyn.param.sidech.shape = FilterShape.BP; break;
+                        case 0x02: tmp_data.eqdyn.param.sidech.shape = FilterShape.HP; break;
+                        case 0x01: tmp_data.eqdyn.param.sidech.shape = FilterShape.LP; break;
+                        default: tmp_data.eqdyn.param.sidech.shape = FilterShape.AP; break;
                     }
 
                     tmp_data.eqdyn.param.sidech.type = (EQDynSideChType)((ret_data[962] >> 5) & 0x07);
@@ -688,12 +688,12 @@ namespace veltaVik
                     int temp_int = (ret_data[859] >> (2 * i)) & 0x03;
                     switch (temp_int)
                     {
-                        case 0x00: tmp_data.multilim.param.band[i].shape = FilterShape.HIGHPASS; break;
-                        case 0x01: tmp_data.multilim.param.band[i].shape = FilterShape.LOWPASS; break;
-                        case 0x02: tmp_data.multilim.param.band[i].shape = FilterShape.BANDPASS; break;
-                        case 0x03: tmp_data.multilim.param.band[i].shape = FilterShape.ALLPASS; break;
+                        case 0x00: tmp_data.multilim.param.band[i].shape = FilterShape.HP; break;
+                        case 0x01: tmp_data.multilim.param.band[i].shape = FilterShape.LP; break;
+                        case 0x02: tmp_data.multilim.param.band[i].shape = FilterShape.BP; break;
+                        case 0x03: tmp_data.multilim.param.band[i].shape = FilterShape.AP; break;
                         default:
-                            tmp_data.multilim.param.band[i].shape = FilterShape.HIGHPASS;
+                            tmp_data.multilim.param.band[i].shape = FilterShape.HP;
                             OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                             break;
                     }
@@ -776,7 +776,7 @@ namespace veltaVik
             }
             if (have_some_err == true)
             {
-                error = ErrorLog.FAIL_HD_CORRUPT_DEV_VAL_RANGE;
+                error = ErrorLog.DSPINVALIDDATA;
             }
 
             return error;

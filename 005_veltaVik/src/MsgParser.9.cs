@@ -11,22 +11,22 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetOutModuleDataFromDSP(UInt32 rev, FWType fw_type, int exp_lv, int ch, byte[] ret_data, int len, ref ParseOutMod_TmpData tmp_data, ref XOVERBandParams tmp_DSPxo, ref bool tmp_bypass_xover)
         {
-            ErrorLog ret = ErrorLog.NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
             bool isInvalidData = false;
 
             if (ret_data[0] != DevOpcode.OUTMOD_ACK_DATA)
             {
-                ret = ErrorLog.INVALID_OPCODE;
+                ret = ErrorLog.DSPNOTSUPPORTED;
                 goto RETURN;
             }
             if (BitConverter.ToInt16(ret_data, 7) != ch)
             {
-                ret = ErrorLog.INVALID_PARAM_CH;
+                ret = ErrorLog.GETPARAMS_CHMISMATCH;
                 goto RETURN;
             }
             if (ret_data[9] != exp_lv)
             {
-                ret = ErrorLog.INVALID_PARAM_REV;
+                ret = ErrorLog.GETPARAMS_LVMISMATCH;
                 goto RETURN;
             }
 
@@ -52,27 +52,27 @@ namespace veltaVik
             byte xo_type2 = (byte)((ret_data[16] >> 3) & 0x7);
             if (xo_type1 == 0 && xo_type2 == 0)
             {
-                tmp_DSPxo.shape = FilterShape.UNUSED;
-                tmp_DSPxo.prot1 = XoverProt.BUTTERWORTH;
-                tmp_DSPxo.prot2 = XoverProt.BUTTERWORTH;
+                tmp_DSPxo.shape = FilterShape.NO;
+                tmp_DSPxo.prot1 = XoverProt.Butterworth;
+                tmp_DSPxo.prot2 = XoverProt.Butterworth;
             }
             else if (xo_type1 == 0)
             {
-                tmp_DSPxo.shape = FilterShape.LPF1;
+                tmp_DSPxo.shape = FilterShape.LP;
 
                 tmp_DSPxo.prot1 = (XoverProt)xo_type2;
                 tmp_DSPxo.prot2 = (XoverProt)xo_type2;
             }
             else if (xo_type2 == 0)
             {
-                tmp_DSPxo.shape = FilterShape.HPF;
+                tmp_DSPxo.shape = FilterShape.HP;
 
                 tmp_DSPxo.prot1 = (XoverProt)xo_type1;
                 tmp_DSPxo.prot2 = (XoverProt)xo_type1;
             }
             else
             {
-                tmp_DSPxo.shape = FilterShape.LPF2;
+                tmp_DSPxo.shape = FilterShape.BP;
 
                 tmp_DSPxo.prot1 = (XoverProt)xo_type2;
                 tmp_DSPxo.prot2 = (XoverProt)xo_type1;
@@ -94,19 +94,19 @@ namespace veltaVik
 
             if ((int)tmp_DSPxo.shape > 5)
             {
-                tmp_DSPxo.shape = FilterShape.HPF;
+                tmp_DSPxo.shape = FilterShape.HP;
                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                 isInvalidData = true;
             }
             if ((int)tmp_DSPxo.prot1 > 4)
             {
-                tmp_DSPxo.prot1 = XoverProt.BUTTERWORTH;
+                tmp_DSPxo.prot1 = XoverProt.Butterworth;
                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                 isInvalidData = true;
             }
             if ((int)tmp_DSPxo.prot2 > 4)
             {
-                tmp_DSPxo.prot2 = XoverProt.BUTTERWORTH;
+                tmp_DSPxo.prot2 = XoverProt.Butterworth;
                 OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                 isInvalidData = true;
             }
@@ -171,19 +171,19 @@ namespace veltaVik
                 td = (ret_data[175] >> 3) & 0x3;
                 if (td == 3)
                 {
-                    tmp_data.eqdyn.param.sidech.shape = FilterShape.LPF2;
+                    tmp_data.eqdyn.param.sidech.shape = FilterShape.BP;
                 }
                 else if (td == 2)
                 {
-                    tmp_data.eqdyn.param.sidech.shape = FilterShape.HPF;
+                    tmp_data.eqdyn.param.sidech.shape = FilterShape.HP;
                 }
                 else if (td == 1)
                 {
-                    tmp_data.eqdyn.param.sidech.shape = FilterShape.LPF1;
+                    tmp_data.eqdyn.param.sidech.shape = FilterShape.LP;
                 }
                 else
                 {
-                    tmp_data.eqdyn.param.sidech.shape = FilterShape.UNUSED;
+                    tmp_data.eqdyn.param.sidech.shape = FilterShape.NO;
                 }
                 tmp_data.eqdyn.param.sidech.type = (EQDynSideChType)((ret_data[175] >> 5) & 0x7);
                 tmp_data.eqdyn.param.sidech.slope1 = (FilterSlope)((((ret_data[177] >> 4) & 0xF) + 1) * 6);
@@ -272,19 +272,19 @@ namespace veltaVik
                 switch ((byte)((ret_data[80] >> (2 * j)) & 3))
                 {
                     case 0:
-                        tmp_data.multilim.param.band[j].shape = FilterShape.HPF;
+                        tmp_data.multilim.param.band[j].shape = FilterShape.HP;
                         break;
                     case 1:
-                        tmp_data.multilim.param.band[j].shape = FilterShape.LPF1;
+                        tmp_data.multilim.param.band[j].shape = FilterShape.LP;
                         break;
                     case 2:
-                        tmp_data.multilim.param.band[j].shape = FilterShape.LPF2;
+                        tmp_data.multilim.param.band[j].shape = FilterShape.BP;
                         break;
                     case 3:
-                        tmp_data.multilim.param.band[j].shape = FilterShape.UNUSED;
+                        tmp_data.multilim.param.band[j].shape = FilterShape.NO;
                         break;
                     default:
-                        tmp_data.multilim.param.band[j].shape = FilterShape.HPF;
+                        tmp_data.multilim.param.band[j].shape = FilterShape.HP;
                         OutDebugInvalidData(DevOpcode.OUTMOD_GET_DATA);
                         break;
                 }
@@ -379,7 +379,7 @@ namespace veltaVik
         RETURN:
             if (isInvalidData)
             {
-                ret = ErrorLog.INVALID_DEVCODE;
+                ret = ErrorLog.DSPINVALIDDATA;
             }
             return ret;
         }
@@ -394,11 +394,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetFIRFilterCustom_deprecated(UInt32 rev, int ch, int SR, byte[] ret_data, int len, ref FIRChannelParams param_in, ref FIRChannelParams param_out, ref FIRChannelParams param_percept, string default_path)
         {
-            ErrorLog ret = ErrorLog.NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
             bool isInvalidData = false;
 
             int b = 1;
-            if (ret_data[0] != DevOpcode.IOMOD_ACK_FIRCUSTOM) { ret = ErrorLog.INVALID_OPCODE; goto RETURN; }
+            if (ret_data[0] != DevOpcode.IOMOD_ACK_FIRCUSTOM) { ret = ErrorLog.DSPNOTSUPPORTED; goto RETURN; }
 
             int l = 0;
             if (rev < CommonDef.GetFWRevChange(RevChange.HWPRESET))
@@ -410,14 +410,14 @@ namespace veltaVik
                 //New version
                 l = ret_data[1];
             }
-            if (l != ch) { ret = ErrorLog.INVALID_PARAM_CH; goto RETURN; }
+            if (l != ch) { ret = ErrorLog.GETPARAMS_CHMISMATCH; goto RETURN; }
 
             if (rev >= CommonDef.GetFWRevChange(RevChange.HWPRESET))
             {
                 if (((ret_data[3] >> 7) & 1) == 1) b = 0;
             }
             byte b_slot = (byte)((ret_data[2] >> 3) & 3);
-            if (b_slot == 0) { ret = ErrorLog.INVALID_PARAM_SLOT; goto RETURN; }
+            if (b_slot == 0) { ret = ErrorLog.DSPINVALIDDATA; goto RETURN; }
             bool b_input = b_slot - 1 == 1 ? true : false;
 
             //decimation
@@ -500,7 +500,7 @@ namespace veltaVik
         RETURN:
             if (isInvalidData == true)
             {
-                ret = ErrorLog.INVALID_DEVCODE;
+                ret = ErrorLog.DSPINVALIDDATA;
             }
             return ret;
         }

@@ -9,7 +9,7 @@ namespace veltaVik
         //----------ACK OPCODE + ERROR -------------//
         public static ErrorLog Parse_ACK_HL(byte[] ret_data, int len, ref byte opcode, ref byte sec_opcode, ref bool bAutoACK, ref bool bFromDSP)
         {
-            ErrorLog err = ErrorLog.NoError;
+            ErrorLog err = ErrorLog.SUCCESS;
             if (len >= 9 && HasPacketBytes(ret_data, 9))
             {
                 opcode = ret_data[7];
@@ -27,22 +27,22 @@ namespace veltaVik
         {
             if (len < 12 || !HasPacketBytes(ret_data, 6))
             {
-                return ErrorLog.GeneralError1;
+                return ErrorLog.MSGLEN;
             }
             idMsg = (uint)BitConverter.ToUInt32(ret_data, 2);
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Parse_WhoIsThere(byte[] ret_data, int len, DiscoverdDeviceInfoMsgMan info)
         {
-            ErrorLog err = ErrorLog.NoError;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             err = ParseReceivedPkg(ret_data, len, LenRcvd.BROADCAST_SEND_WHOISTHERE, DevOpcode.BROADCAST_ACK_WHOISTHERE);
-            if (err == ErrorLog.NoError)
+            if (err == ErrorLog.SUCCESS)
             {
                 if (!HasPacketBytes(ret_data, CommonDef.SIZEOFHEADER + 13))
                 {
-                    return ErrorLog.GeneralError1;
+                    return ErrorLog.MSGLEN;
                 }
                 info.SN = BitConverter.ToUInt64(ret_data, CommonDef.SIZEOFHEADER + 1);
                 Array.Copy(ret_data, CommonDef.SIZEOFHEADER + 9, info.address, 0, 4);
@@ -51,7 +51,7 @@ namespace veltaVik
                 {//follow 3.5.3 R.792(중간 패킷길이는 21) 
                     if (!HasPacketBytes(ret_data, CommonDef.SIZEOFHEADER + 19))
                     {
-                        return ErrorLog.GeneralError1;
+                        return ErrorLog.MSGLEN;
                     }
                     info.bBusy = (ret_data[CommonDef.SIZEOFHEADER + 13] & 0x01) == 1;
                     UInt16 rev = BitConverter.ToUInt16(ret_data, CommonDef.SIZEOFHEADER + 14);
@@ -101,7 +101,7 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, CommonDef.SIZEOFHEADER + 37))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         Array.Copy(ret_data, CommonDef.SIZEOFHEADER + 31, info.mac, 0, 6);
                     }
@@ -121,12 +121,12 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, CommonDef.SIZEOFHEADER + 39))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         rev = BitConverter.ToUInt16(ret_data, CommonDef.SIZEOFHEADER + 37);
                         info.port = rev;
                     }
-                    err = ErrorLog.NoError;
+                    err = ErrorLog.SUCCESS;
                 }
             }
             return err;
@@ -134,11 +134,11 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetStreamingStatus(uint rev, GetRTInfoMan info_type, GetRTBlockInfoMan block_ref, int ch_ref, byte[] ret_data, int len, ref RealTimeInfoMan rt_info)
         {
-            ErrorLog err = ErrorLog.NoError;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             if (rev < CommonDef.GetFWRevChange(RevChange._32CHANNEL))
             {
-                return Parse_GetStreamingStatus_rev612(rev, info_type == GetRTInfoMan.CPULOAD, block_ref, ch_ref, ret_data, len, ref rt_info);
+                return Parse_GetStreamingStatus_rev612(rev, info_type == GetRTInfoMan.CPULoad, block_ref, ch_ref, ret_data, len, ref rt_info);
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.DIGITALPRESENCE_fromCHANNEL))
             {
@@ -147,11 +147,11 @@ namespace veltaVik
 
             if (!HasPacketBytes(ret_data, 1))
             {
-                return ErrorLog.GeneralError1;
+                return ErrorLog.MSGLEN;
             }
             if (ret_data[0] == 0)
             {
-                err = ErrorLog.DSP_ERROR_COMMAND;
+                err = ErrorLog.ACKNULL;
             }
             else
             {
@@ -160,13 +160,13 @@ namespace veltaVik
                             && ret_data[0] != DevOpcode.MISC_ACK_REALTIMEVU
                             && ret_data[0] != DevOpcode.MISC_ACK_STREAMINGST)
                 {
-                    err = ErrorLog.GeneralError3;
+                    err = ErrorLog.DSPNOTSUPPORTED;
                     return err;
                 }
                 int idx = 12;
                 if (!HasPacketBytes(ret_data, idx + 8))
                 {
-                    return ErrorLog.GeneralError1;
+                    return ErrorLog.MSGLEN;
                 }
                 rt_info.bStreaming = (ret_data[idx + 1] & 0x01) == 1;
                 rt_info.bIdentify = (((ret_data[idx + 1] >> 2) & 0x01) == 1);
@@ -233,17 +233,17 @@ namespace veltaVik
                 {
                     if (ret_data[0] == DevOpcode.MISC_ACK_REALTIMEVU)
                     {
-                        if (info_type != GetRTInfoMan.VU_METER) rt_info.info_type = GetRTInfoMan.VU_METER;
+                        if (info_type != GetRTInfoMan.VUMeter) rt_info.info_type = GetRTInfoMan.VUMeter;
                         Parse_GetStreamingStatus_IOData(rev, ret_data, len, ref rt_info);
                     }
                     else if (ret_data[0] == DevOpcode.MISC_ACK_REALTIMEAMPLI)
                     {
-                        if (info_type != GetRTInfoMan.CODEC) rt_info.info_type = GetRTInfoMan.CODEC;
+                        if (info_type != GetRTInfoMan.AmpliMonitor) rt_info.info_type = GetRTInfoMan.AmpliMonitor;
                         Parse_GetStreamingStatus_AmpliData(rev, ret_data, len, ref rt_info);
                     }
                     else if (ret_data[0] == DevOpcode.MISC_ACK_REALTIMECPU)
                     {
-                        if (info_type != GetRTInfoMan.CPULOAD) rt_info.info_type = GetRTInfoMan.CPULOAD;
+                        if (info_type != GetRTInfoMan.CPULoad) rt_info.info_type = GetRTInfoMan.CPULoad;
                         Parse_GetStreamingStatus_CPULoad(rev, ret_data, len, ref rt_info);
                     }
                 }
@@ -254,16 +254,16 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetStreamingStatus_rev1064(uint rev, GetRTInfoMan info_type, GetRTBlockInfoMan block_ref, int ch_ref, byte[] ret_data, int len, ref RealTimeInfoMan rt_info)
         {
-            ErrorLog err = ErrorLog.NoError;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             if (!HasPacketBytes(ret_data, 1))
             {
-                return ErrorLog.GeneralError1;
+                return ErrorLog.MSGLEN;
             }
 
             if (ret_data[0] == 0)
             {
-                err = ErrorLog.DSP_ERROR_COMMAND;
+                err = ErrorLog.ACKNULL;
             }
             else
             {
@@ -272,12 +272,12 @@ namespace veltaVik
                             && ret_data[0] != 105
                             && ret_data[0] != 70)
                 {
-                    err = ErrorLog.GeneralError3;
+                    err = ErrorLog.DSPNOTSUPPORTED;
                     return err;
                 }
                 if (!HasPacketBytes(ret_data, 8))
                 {
-                    return ErrorLog.GeneralError1;
+                    return ErrorLog.MSGLEN;
                 }
                 rt_info.bStreaming = (ret_data[0 + 1] & 0x01) == 1;
                 rt_info.bSPDIF_datapresent = (((ret_data[0 + 1] >> 1) & 0x01) == 0);   // spdif status refers to digital presence for all solnerex fw
@@ -325,17 +325,17 @@ namespace veltaVik
                 {
                     if (ret_data[0] == 105)
                     {
-                        if (info_type != GetRTInfoMan.VU_METER) rt_info.info_type = GetRTInfoMan.VU_METER;
+                        if (info_type != GetRTInfoMan.VUMeter) rt_info.info_type = GetRTInfoMan.VUMeter;
                         Parse_GetStreamingStatus_IOData(rev, ret_data, len, ref rt_info);
                     }
                     else if (ret_data[0] == 114)
                     {
-                        if (info_type != GetRTInfoMan.CODEC) rt_info.info_type = GetRTInfoMan.CODEC;
+                        if (info_type != GetRTInfoMan.AmpliMonitor) rt_info.info_type = GetRTInfoMan.AmpliMonitor;
                         Parse_GetStreamingStatus_AmpliData(rev, ret_data, len, ref rt_info);
                     }
                     else if (ret_data[0] == 103)
                     {
-                        if (info_type != GetRTInfoMan.CPULOAD) rt_info.info_type = GetRTInfoMan.CPULOAD;
+                        if (info_type != GetRTInfoMan.CPULoad) rt_info.info_type = GetRTInfoMan.CPULoad;
                         Parse_GetStreamingStatus_CPULoad(rev, ret_data, len, ref rt_info);
                     }
                 }
@@ -345,17 +345,17 @@ namespace veltaVik
 
         public static ErrorLog Parse_GetStreamingStatus_rev612(uint rev, bool bCPULoad, GetRTBlockInfoMan block_ref, int ch_ref, byte[] ret_data, int len, ref RealTimeInfoMan rt_info)
         {
-            ErrorLog err = ErrorLog.NoError;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             if (!HasPacketBytes(ret_data, 1))
             {
-                return ErrorLog.GeneralError1;
+                return ErrorLog.MSGLEN;
             }
 
 
             if (ret_data[0] == 0)
             {
-                err = ErrorLog.DSP_ERROR_COMMAND;
+                err = ErrorLog.ACKNULL;
             }
             else
             {
@@ -363,12 +363,12 @@ namespace veltaVik
                             && ret_data[0] != 105
                             && ret_data[0] != 70)
                 {
-                    err = ErrorLog.GeneralError3;
+                    err = ErrorLog.DSPNOTSUPPORTED;
                     return err;
                 }
                 if (!HasPacketBytes(ret_data, 3))
                 {
-                    return ErrorLog.GeneralError1;
+                    return ErrorLog.MSGLEN;
                 }
                 rt_info.bStreaming = (ret_data[1] & 0x01) == 1;
                 rt_info.bSPDIF_datapresent = (((ret_data[1] >> 1) & 0x01) == 0);
@@ -385,7 +385,7 @@ namespace veltaVik
                 {
                     if (!HasPacketBytes(ret_data, 4))
                     {
-                        return ErrorLog.GeneralError1;
+                        return ErrorLog.MSGLEN;
                     }
                     rt_info.warning_delay.delay_in.bMaxOutRange = (((ret_data[3] >> 0) & 0x01) == 1);
                     rt_info.warning_delay.delay_in.bMinOutRange = (((ret_data[3] >> 1) & 0x01) == 1);
@@ -413,7 +413,7 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, 35))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         rt_info.flag3[ch_ref] = (byte)((ret_data[34] >> 5) & 0x01);
                         rt_info.flag2[ch_ref] = (byte)((ret_data[34] >> 6) & 0x01);
@@ -433,7 +433,7 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, 44))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         rt_info.bBTConnected = (((ret_data[43] >> 0) & 0x01) == 1);
                         rt_info.bBTVisible = (((ret_data[43] >> 1) & 0x01) == 1);
@@ -455,9 +455,9 @@ namespace veltaVik
 
                     if (!HasPacketBytes(ret_data, start_idx_voffset + 5))
                     {
-                        return ErrorLog.GeneralError1;
+                        return ErrorLog.MSGLEN;
                     }
-                    if (block_ref == GetRTBlockInfoMan.CHBLOCK_4CH && rev >= CommonDef.GetFWRevChange(RevChange.EQDYN))
+                    if (block_ref == GetRTBlockInfoMan.DynEQ && rev >= CommonDef.GetFWRevChange(RevChange.EQDYN))
                     {
                         for (int i = 0; i < 4; i++)
                         {
@@ -466,7 +466,7 @@ namespace veltaVik
                         }
                         if (!HasPacketBytes(ret_data, 49))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         for (int i = 0; i < 4; i++)
                         {
@@ -493,7 +493,7 @@ namespace veltaVik
 
                     if (!HasPacketBytes(ret_data, 28))
                     {
-                        return ErrorLog.GeneralError1;
+                        return ErrorLog.MSGLEN;
                     }
                     for (int i = 0; i < 8; i++)
                     {
@@ -514,7 +514,7 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, 30))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         for (int i = 0; i < 8; i++)
                         {
@@ -530,7 +530,7 @@ namespace veltaVik
                     {
                         if (!HasPacketBytes(ret_data, 43))
                         {
-                            return ErrorLog.GeneralError1;
+                            return ErrorLog.MSGLEN;
                         }
                         uint val_u32 = 0;
                         val_u32 = (uint)BitConverter.ToUInt32(ret_data, 35);
@@ -547,7 +547,7 @@ namespace veltaVik
                             {
                                 if (!HasPacketBytes(ret_data, 114))
                                 {
-                                    return ErrorLog.GeneralError1;
+                                    return ErrorLog.MSGLEN;
                                 }
                                 for (int i = 0; i < 8; i++)
                                 {
