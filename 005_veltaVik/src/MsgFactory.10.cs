@@ -23,7 +23,7 @@ namespace veltaVik
 			send_data[0x48] = 0x60;
 			send_data[0x49] = (byte)0x1;
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_StartAmpliModeTest(List<int> pin_out, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -45,7 +45,7 @@ namespace veltaVik
 				send_data[3 + i] = 0x3F;
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_StartAutoPowerOn(bool bStartTest, bool bAutoRestart, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -60,7 +60,7 @@ namespace veltaVik
 			send_data[2] = (byte)((bStartTest == true) ? 0x01 : 0x00);
 			send_data[2] += (byte)(((bAutoRestart == false) ? 0x01 : 0x00) << 1);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_StartPeakEval(bool bStart, bool bReset, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -75,7 +75,7 @@ namespace veltaVik
 			send_data[2] = (byte)((bReset == true) ? 0x01 : 0x00);
 			send_data[2] += (byte)(((bStart == true) ? 0x01 : 0x00) << 1);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_StartPotentiometerTest(bool bStartTest, bool bStopTest, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -90,13 +90,13 @@ namespace veltaVik
 			send_data[2] = (byte)((bStartTest == true) ? 0x01 : 0x00);
 			send_data[2] += (byte)(((bStopTest == true) ? 0x01 : 0x00) << 1);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SendGPOFixedState(ProtocolTypeMan protocol, int[] state, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
 			len_send = LenSend.DEVICE_SET_GPOFIXED;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 								LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 			send_data = new byte[len_send];
 
@@ -110,13 +110,13 @@ namespace veltaVik
 				send_data[2 + byte_idx] += (byte)((state[i] & 0x01) << bit_idx);
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SendSWLog(ProtocolTypeMan protocol, int logid, byte[] logdata, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
 			len_send = LenSend.DEVICE_SET_SWLOG;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 								LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
 			send_data = new byte[len_send];
@@ -132,23 +132,23 @@ namespace veltaVik
 				Array.Copy(logdata, 0, send_data, 3, num);
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_StartIODiagnostics(ProtocolTypeMan protocol, uint rev, int idMsg, bool bStart,
 			int dir1, int ch1, bool bUse2, int dir2, int ch2, int nSamples,
 			ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
 		{
-			msg_ver = PayloadVerMan.HL;
+			msg_ver = PayloadVerMan.wMsgID;
 
 			len_send = LenSend.DEVICE_SET_STARTDIAGNOSTICS;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 								LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
 			if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
 			{
 				len_send = 21;
-				msg_ver = PayloadVerMan.LL;
+				msg_ver = PayloadVerMan.Standard;
 			}
 			send_data = new byte[len_send];
 
@@ -180,7 +180,7 @@ namespace veltaVik
 				Array.Copy(BitConverter.GetBytes(nSamples), 0, send_data, 14, 4);
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetDiagnosticsRec(int track_idx, int rec_idx, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -197,7 +197,7 @@ namespace veltaVik
 
 			send_data[7] = 0x3A;
 			
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetStatistics(uint rev, int idx_ses, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -213,25 +213,25 @@ namespace veltaVik
 				Array.Copy(BitConverter.GetBytes((short)idx_ses), 0, send_data, 2, 2);
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_ResetStatistics(ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
 			len_send = LenSend.DEVICE_SET_RESETSTATISTICS;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 								LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 			send_data = new byte[len_send];
 
 			send_data[0] = DevOpcode.DEVICE_SET_RESETSTATISTICS;
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SendDebugData(ProtocolTypeMan protocol, byte[] data, ref byte[] send_data, ref int len_send, ref int len_rcvd)
 		{
 			len_send = LenSend.DEVICE_SET_DEBUGDATA;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 								LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 			send_data = new byte[len_send];
 
@@ -240,7 +240,7 @@ namespace veltaVik
 
 			Array.Copy(data, 0, send_data, 2, data.Length);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetDebugData(byte[] data, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -254,7 +254,7 @@ namespace veltaVik
 
 			Array.Copy(data, 0, send_data, 2, data.Length);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SendPerceptBlockParams(ProtocolTypeMan protocol, uint rev,
@@ -262,7 +262,7 @@ namespace veltaVik
 			out byte[] send_data, out int len_send, out int len_rcvd)
 		{
 			len_send = LenSend.IOMOD_SET_PERCEPTBLK;
-			len_rcvd = (protocol == ProtocolTypeMan.ETH) ?
+			len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ?
 							LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 			send_data = new byte[len_send];
 
@@ -344,7 +344,7 @@ namespace veltaVik
 			dTemp = (float)param.std_params.delay.delay_time;
 			Array.Copy(BitConverter.GetBytes((float)dTemp), 0, send_data, 11, 4);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetPerceptBlockParams(int lv, int ch, int dir,
@@ -359,7 +359,7 @@ namespace veltaVik
 			send_data[1] = (byte)(ch & 63);
 			send_data[2] = (byte)( ((dir == 0) ? 0x80 : 0x00) + ((lv & 7) << 4) );
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetAnalogParamsTestReport(List<int> id_list, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -380,7 +380,7 @@ namespace veltaVik
 				send_data[13 + i] = 0xFF;
 			}
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetFlashMemoryRecord(int idMsg, int start_addr, int len_mem, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -395,7 +395,7 @@ namespace veltaVik
 			Array.Copy(BitConverter.GetBytes(start_addr), 0, send_data, 7, 4);
 			Array.Copy(BitConverter.GetBytes((short)len_mem), 0, send_data, 11, 2);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SendFlashMemoryRecord(int idMsg,
@@ -418,7 +418,7 @@ namespace veltaVik
 			int len_mem = Math.Min(data_mem.Length, 128 * 8);
 			Array.Copy(data_mem, 0, send_data, 9 + 1 + 12, len_mem);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetDataMemory_forSWUse(int idMsg, Shared.MemoryTypeSWUse type, int idxStart, int mem_length, int lv,
@@ -459,7 +459,7 @@ namespace veltaVik
 			}
 			Array.Copy(BitConverter.GetBytes((short)mem_length), 0, send_data, 11, 2);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_GetManufacturerModel(int idMsg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -536,7 +536,7 @@ namespace veltaVik
 			int len_mem = Math.Min(mem_length, data_mem.Length);
 			Array.Copy(data_mem, 0, send_data, 12 + 8, len_mem);
 
-			return ErrorLog.NO_ERROR;
+			return ErrorLog.SUCCESS;
 		}
 
 		static public ErrorLog Create_SetManufacturerModel(int idMsg, short model, ref byte[] send_data, ref int len_send, ref int len_rcvd)

@@ -14,7 +14,7 @@ namespace veltaVik
             msg[0] = rcv_address;
             msg[1] = snd_address;
 
-            if(proto==ProtocolTypeMan.gen3)
+            if(proto==ProtocolTypeMan.HighLevel)
             {
                 msg[2] = (byte)((snd_size - 1) & 0xFF);
                 msg[3] = (byte)(((snd_size - 1) >> 8) & 0x07);

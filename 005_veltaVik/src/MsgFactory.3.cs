@@ -44,7 +44,7 @@ namespace veltaVik
 
             for (int i = 0; i < nCoef+1; i++) Array.Copy(BitConverter.GetBytes(param.custom.taps_dec[i]), 0, send_data, 6 + i * 4, 4);
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendFIRCustom_HL(UInt32 rev, int idMsg, bool bPerceptBlock, int dir, int iCh, int iPg, int iPkg, bool bLast, FIRChannelParams param, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -92,13 +92,13 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(coef), 0, send_data, 16 + i * 4, 4);
             }
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_SendAudioSettings(ProtocolTypeMan protocol, uint rev, bool bUnderTest, AudioDataSettings info, bool bFIRAlign, bool bLIMAlign, bool bHWLIMAlign, SourceGeneralSettings source_settings, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             // TDM & SourceSwitch
             len_send = LenSend.DEVINFO_SET_AUDIODATA;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.SOURCESnMORE)) len_send = 3;
             else if (rev < CommonDef.GetFWRevChange(RevChange.STANDBY_PARAMS)) len_send = 3 + 12;
 
@@ -145,15 +145,15 @@ namespace veltaVik
                send_data[40] = (byte)(info.standby.wakeup_thre);
             }
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendSingleLimiter(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int ch, LimiterChannelParams param, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             // Limiter v1.0.0
-            msg_ver = PayloadVerMan.V1_0;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.OUTMOD_SET_LIMITER;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ATTACKTIME))
             {
@@ -168,7 +168,7 @@ namespace veltaVik
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ADVLIMITER))   // from HW PRESET: Switch the message acoording to revision.
             {
-                msg_ver = PayloadVerMan.V0_0;
+                msg_ver = PayloadVerMan.Standard;
                 send_data[0] = 165;
                 send_data[1] = (byte)(ch & 0x0F);
                 Array.Copy(BitConverter.GetBytes((float)Math.Pow(10, param.thPeak / 20)), 0, send_data, 2, 4);
@@ -198,12 +198,12 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(unchecked((short)param.pinout_limhw)), 0, send_data, 34, 2);
             }
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_SendMultiLimiter(ProtocolTypeMan protocol, bool[] vch, int lench, int iBand, LimiterMultibandChannelParams param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.OUTMOD_SET_LIMITERMULTI;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.OUTMOD_SET_LIMITERMULTI;
             send_data[1] = 0;
@@ -218,13 +218,13 @@ namespace veltaVik
             send_data[2] += (byte)(((param.band[iBand].bEnable ? 1 : 0) & 1) << 3);
             switch (param.band[iBand].shape)
             {
-                case FilterShape.HIGH: send_data[2] += 0 << 4;
+                case FilterShape.HP: send_data[2] += 0 << 4;
                     break;
-                case FilterShape.LOW: send_data[2] += 1 << 4;
+                case FilterShape.LP: send_data[2] += 1 << 4;
                     break;
-                case FilterShape.NOTCH: send_data[2] += 2 << 4; 
+                case FilterShape.BP: send_data[2] += 2 << 4; 
                     break;
-                case FilterShape.BEL: send_data[2] += 3 << 4; 
+                case FilterShape.AP: send_data[2] += 3 << 4; 
                     break;
             }
 
@@ -235,19 +235,19 @@ namespace veltaVik
             Array.Copy(BitConverter.GetBytes((float)(param.band[iBand].Q)), 0, send_data, 19, 4);
             Array.Copy(BitConverter.GetBytes((float)(param.lookahead_time)), 0, send_data, 23, 4);
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendLimiterBypass(ProtocolTypeMan protocol, uint rev, int idMsg, int iPg, bool[] vch, bool bBypass, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             // Limiter v1.0.0
-            msg_ver = PayloadVerMan.V1_0;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.OUTMOD_SET_LIMITER_BYPASS;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = PayloadVerMan.V0_0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 7;
             }
 
@@ -286,12 +286,12 @@ namespace veltaVik
                 send_data[13] = (byte)(bBypass ? 0 : 1);
             }
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_SendIIRFilter(ProtocolTypeMan protocol, bool[] vch, int lench, IIRChannelParams param, bool bypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.INMOD_SET_IIRFILTER;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.INMOD_SET_IIRFILTER;
 
@@ -303,15 +303,15 @@ namespace veltaVik
 
             send_data[2] = (byte)((((int)param.slope2 / 6 - 1) & 15) * 16 + (((int)param.slope1 / 6 - 1) & 15));
 
-            if (param.shape == FilterShape.HIGH)
+            if (param.shape == FilterShape.HP)
             {
                 send_data[3] = (byte)((int)param.prot2 & 7);
             }
-            else if (param.shape == FilterShape.LOW)
+            else if (param.shape == FilterShape.LP)
             {
                 send_data[3] = (byte)(((int)param.prot1 & 7) << 3);
             }
-            else if (param.shape == FilterShape.NOTCH)
+            else if (param.shape == FilterShape.BP)
             {
                 send_data[3] = (byte)(((int)param.prot1 & 7) << 3);
                 send_data[3] += (byte)((int)param.prot2 & 7);
@@ -327,15 +327,15 @@ namespace veltaVik
             Array.Copy(BitConverter.GetBytes((float)param.freq1), 0, send_data, 4, 4);
             Array.Copy(BitConverter.GetBytes((float)param.freq2), 0, send_data, 8, 4);
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendInModuleEnableAndConfig(ProtocolTypeMan protocol, uint rev, int idMsg, int ch, MixerMap mixer, GenericModuleParam param, bool[] bypass, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             // Generic Module Params v1.0.0
-            msg_ver = PayloadVerMan.V1_0;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.INMOD_SET_ENABLEANDCONFIG;
-            len_rcvd = (protocol == ProtocolTypeMan.HL_ONLY) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             bool bEnhance = !bypass[0];
             bool bFIR = !bypass[1];
@@ -405,7 +405,7 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.LOG_NOERR;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace veltaVik
       out byte[] send_data, out int len_send, out int len_rcvd)
     {
       len_send = 101;
-      if (protocol == ProtocolTypeMan.HLPF) { len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL; }
+      if (protocol == ProtocolTypeMan.HighLevel) { len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL; }
       else { len_rcvd = LenRcvd.MISC_SEND_ACKOK; }
 
       if (rev < CommonDef.GetFWRevChange(RevChange._16CHANNEL)) { len_send = 10; }
@@ -163,7 +163,7 @@ namespace veltaVik
 
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_SendInModuleMixerXoMap(
@@ -174,9 +174,9 @@ namespace veltaVik
       Shared.MixerMap map,
       out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
     {
-      msg_ver = PayloadVerMan.HLIDPREHDR;
+      msg_ver = PayloadVerMan.wMsgID;
       len_send = LenSend.INMOD_SET_MIXERXOMAP;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       send_data = new byte[len_send];
@@ -207,7 +207,7 @@ namespace veltaVik
       }
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetInModuleMixerXoMap(
@@ -217,7 +217,7 @@ namespace veltaVik
      bool bXover,
      ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
     {
-      msg_ver = PayloadVerMan.HLIDPREHDR;
+      msg_ver = PayloadVerMan.wMsgID;
       len_send = LenSend.INMOD_GET_MIXERXOMAP;
       len_rcvd = LenRcvd.INMOD_ACK_MIXERXOMAP;
 
@@ -231,7 +231,7 @@ namespace veltaVik
       send_data[12] = (byte)(bXover ? 1 : 0);
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
 
@@ -242,7 +242,7 @@ namespace veltaVik
       out byte[] send_data, out int len_send, out int len_rcvd)
     {
       len_send = LenSend.INMOD_SET_CONFIG;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       if (rev < CommonDef.GetFWRevChange(RevChange._16CHANNEL)) len_send = 11;
@@ -293,7 +293,7 @@ namespace veltaVik
         }
       }
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
 
     }
 
@@ -306,12 +306,12 @@ namespace veltaVik
       ref byte[] send_data, ref int len_send, ref int len_rcvd)
     {
       len_send = LenSend.OUTMOD_SET_XOVER;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       if (ch < 0)
       {
-        return ErrorLog.CHANNEL_SPECIFICATION_FAILED;
+        return ErrorLog.INVALIDDATA;
       }
       send_data = new byte[len_send];
 
@@ -321,9 +321,9 @@ namespace veltaVik
 
       send_data[2] = (byte)(((((int)xo.slope2 / 6 - 1) & 0x0F) << 4) + (((int)xo.slope1 / 6 - 1) & 0x0F));
 
-      if (xo.shape == FilterShape.LPASS) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + ((int)xo.prot2 & 0x07));
-      else if (xo.shape == FilterShape.HPASS) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3));
-      else if (xo.shape == FilterShape.FULL) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3) + ((int)xo.prot2 & 0x07));
+      if (xo.shape == FilterShape.LP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + ((int)xo.prot2 & 0x07));
+      else if (xo.shape == FilterShape.HP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3));
+      else if (xo.shape == FilterShape.BP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3) + ((int)xo.prot2 & 0x07));
       else send_data[3] = (byte)(((xo.phase_inv ? 1 : 0) & 1) << 6);
       send_data[3] += (byte)(((xo.xolink ? 1 : 0) & 1) << 7);
       
@@ -334,7 +334,7 @@ namespace veltaVik
 
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
 
@@ -344,7 +344,7 @@ namespace veltaVik
       ref byte[] send_data, ref int len_send, ref int len_rcvd)
     {
       len_send = LenSend.INMOD_SET_NMASKING;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       send_data = new byte[len_send];
@@ -384,7 +384,7 @@ namespace veltaVik
 
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
 
 
 
@@ -399,7 +399,7 @@ namespace veltaVik
       ref byte[] send_data, ref int len_send, ref int len_rcvd)
     {
       len_send = LenSend.IDENT_SEND_NMPATH_DLY;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       send_data = new byte[len_send];
@@ -423,7 +423,7 @@ namespace veltaVik
 
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
 
     }
 
@@ -433,7 +433,7 @@ namespace veltaVik
       ref byte[] send_data, ref int len_send, ref int len_rcvd)
     {
       len_send = LenSend.INMOD_SET_VBASS;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       send_data = new byte[len_send];
@@ -458,7 +458,7 @@ namespace veltaVik
       Array.Copy(BitConverter.GetBytes((float)param.freqhigh), 0, send_data, 20, 4);
     
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
 
     }
 
@@ -468,7 +468,7 @@ namespace veltaVik
       ref byte[] send_data, ref int len_send, ref int len_rcvd)
     {
       len_send = LenSend.OUTMOD_SET_PHASEINV;
-      if (protocol == ProtocolTypeMan.HLPF) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
+      if (protocol == ProtocolTypeMan.HighLevel) len_rcvd = LenRcvd.MISC_SEND_ACKOK_HL;
       else len_rcvd = LenRcvd.MISC_SEND_ACKOK;
 
       send_data = new byte[len_send];
@@ -480,7 +480,7 @@ namespace veltaVik
       }
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
 
@@ -501,7 +501,7 @@ namespace veltaVik
 
       send_data[0] = DevOpcode.DEVINFO_GET_AUDIODATA;
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetAmplifierListInfo(
@@ -515,7 +515,7 @@ namespace veltaVik
 
       send_data[0] = DevOpcode.AMPLI_GET_AVAILABLE;
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetDeviceMasterGain(
@@ -530,7 +530,7 @@ namespace veltaVik
       send_data[0] = DevOpcode.SECONDARY_MSG_SET;
       send_data[1] = DevOpcode.DEVICE_GET_BOARDGAIN;
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetPinInputDataFromDSP(
@@ -538,24 +538,24 @@ namespace veltaVik
       int idMsg, int lv, int ch, int iCh,
       ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
     {
-      msg_ver = PayloadVerMan.HLIDPREHDR;
+      msg_ver = PayloadVerMan.wMsgID;
       len_send = LenSend.PININ_GET_DATA;
       len_rcvd = LenRcvd.PININ_ACK_DATA;
       if (rev < CommonDef.GetFWRevChange(RevChange.SOURCESnMORE))
       {
-        msg_ver = PayloadVerMan.v1;
+        msg_ver = PayloadVerMan.Standard;
         len_send = 2;
         len_rcvd = 23;
       }
       else if (rev < CommonDef.GetFWRevChange(RevChange.MATRIX_MOD))
       {
-        msg_ver = PayloadVerMan.v1;
+        msg_ver = PayloadVerMan.Standard;
         len_send = 2;
         len_rcvd = 24;
       }
       else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
       {
-        msg_ver = PayloadVerMan.v1;
+        msg_ver = PayloadVerMan.Standard;
         len_send = 2;
         len_rcvd = 65;
       }
@@ -574,7 +574,7 @@ namespace veltaVik
       }
 
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetPinOutputDataFromDSP(
@@ -584,7 +584,7 @@ namespace veltaVik
     {
       len_send = LenSend.PINOUT_GET_DATA;
       len_rcvd = LenRcvd.PINOUT_ACK_DATA;
-      msg_ver = PayloadVerMan.HLIDPREHDR;
+      msg_ver = PayloadVerMan.wMsgID;
       if (rev < CommonDef.GetFWRevChange(RevChange.ATTACKTIME))
       {
         len_send = 2;
@@ -605,7 +605,7 @@ namespace veltaVik
       send_data[0] = DevOpcode.PINOUT_GET_DATA;
       if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
       {
-        msg_ver = PayloadVerMan.v1;
+        msg_ver = PayloadVerMan.Standard;
         send_data[1] = (byte)(((lv & 7) << 4) + (iCh & 0x0f));
       }
       else
@@ -614,7 +614,7 @@ namespace veltaVik
         Array.Copy(BitConverter.GetBytes((short)ch), 0, send_data, 7, 2);
         send_data[9] = (byte)lv;
       }
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetInModuleConfFromDSP(
@@ -632,7 +632,7 @@ namespace veltaVik
       send_data[0] = DevOpcode.INMOD_GET_CONF;
       send_data[1] = (byte)((lv & 7) << 4);
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
 
     public static ErrorLog Create_GetOutModuleConfigFromDSP(
@@ -656,7 +656,7 @@ namespace veltaVik
       send_data[0] = DevOpcode.OUTMOD_GET_CONF;
       send_data[1] = (byte)((lv & 7) << 4);
 
-      return ErrorLog.NONE;
+      return ErrorLog.SUCCESS;
     }
   }
 }

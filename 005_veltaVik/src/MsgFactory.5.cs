@@ -11,17 +11,17 @@ namespace veltaVik
         public static ErrorLog Create_SendGroupParamsEnable(ProtocolTypeMan protocol, uint rev, int idMsg, bool bUDPMsg, int idx, uint color, GroupPresetParams param, out byte[] send_data,
             out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.STANDARD;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.GROUP_SET_ENABLE;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE) && !bUDPMsg)
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3; //Opcode : GROUP_ENABLE + group index + enable
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 50; 
             }
             send_data = new byte[len_send];
@@ -57,26 +57,26 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendFreezeDisplay(ProtocolTypeMan protocol, bool bFreeze, out byte[] send_data,
             out int len_send, out int len_rcvd)
         {
             len_send = LenSend.DISPLAY_SEND_FREEZE;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.DISPLAY_SEND_FREEZE;
             send_data[1] = (byte)((bFreeze == true ? 1 : 0) & 1);
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_InitSync(ProtocolTypeMan protocol, uint rev, bool[] bLiveUsed, int curr_live, ref byte[] send_data,
             ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_INITSYNC;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_INITSYNC;
             if (rev < CommonDef.GetFWRevChange(RevChange.MASTERGAIN))
@@ -90,28 +90,28 @@ namespace veltaVik
                 send_data[1] += (byte)(((bLiveUsed[i] == true ? 0 : 1) & 1) << (3 + (i - 1)));
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendInputPinSettings(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int ch, int iCh, PinInInfo pinin,
             out byte[] send_data, out int len_send, out int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.STANDARD;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.PININ_SET_DATA;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.SOURCESnMORE))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 2; //Opcode : PININ_SET + Data
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.MATRIX_MOD))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3; //Opcode : PININ_SET + Source Label + Data
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 33; //Opcode : OUTPUT_PININ_SET + Source Label + Data            
             }
             send_data = new byte[len_send];
@@ -144,14 +144,14 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((short)pinin.source_idx), 0, send_data, 16, 2);
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendPinLabel(ProtocolTypeMan protocol, int direction, int lv, int ch, char[] name, out byte[] send_data,
             out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PININ_SET_LABEL;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -171,13 +171,13 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendAllPinMute(ProtocolTypeMan protocol, uint rev, int idMsg, int iPg, int direction, bool bMute,
             ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.STANDARD;
+            msg_ver = PayloadVerMan.wMsgID;
             if (direction == 0)
             {
                 len_send = LenSend.PININ_SET_MUTE;
@@ -186,11 +186,11 @@ namespace veltaVik
             {
                 len_send = LenSend.PINOUT_SET_MUTE;
             }
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 6; //Secondary Message Opcode + Message Opcode + Mute value of 4 pins
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
             }
             send_data = new byte[len_send];
 
@@ -220,13 +220,13 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendPinMute(ProtocolTypeMan protocol, uint rev, int idMsg, int iPg, int direction, bool[] bMute,
             ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.STANDARD;
+            msg_ver = PayloadVerMan.wMsgID;
             if (direction == 0)
             {
                 len_send = LenSend.PININ_SET_MUTE;
@@ -235,11 +235,11 @@ namespace veltaVik
             {
                 len_send = LenSend.PINOUT_SET_MUTE;
             }
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 6; //Secondary Message Opcode + Message Opcode + Mute value of 4 pins
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
             }
             send_data = new byte[len_send];
 
@@ -282,14 +282,14 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendInputCodecData(ProtocolTypeMan protocol, uint rev, int lv, int ch, CodecInInfo info, bool bGainUMVolt, bool bPhGainUMVolt,
             out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PININ_SET_CODECDATA;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.CODEC_BALUNBAL))
             {
                 len_send = 10;
@@ -319,14 +319,14 @@ namespace veltaVik
                 send_data[10] = (byte)((info.bBalanced == true ? 1 : 0) & 1);
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendOutModuleSettings(ProtocolTypeMan protocol, uint rev, XoverMap[] map, bool[] mute, int iPg, out byte[] send_data,
             out int len_send, out int len_rcvd)
         {
             len_send = LenSend.OUTMOD_SET_CONFIG;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange._16CHANNEL))
             {
                 len_send = 11;
@@ -391,24 +391,24 @@ namespace veltaVik
 
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendOutputPinSettings(ProtocolTypeMan protocol, uint rev, int idMsg, int lv, int iCh, int ch, PinOutInfo pinout, PinAmpliConfig ampli_info,
             ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             len_send = LenSend.PINOUT_SET_DATA;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
-            msg_ver = PayloadVerMan.STANDARD;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.MATRIX_MOD))
             {
                 len_send = 7; //output_pin_data's struct size
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 41; //output_pin_data's struct size
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
             }
 
             send_data = new byte[len_send];
@@ -478,14 +478,14 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((short)pinout.pt_index), 0, send_data, 16, 2);
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendOutputCodecData(ProtocolTypeMan protocol, uint rev, int lv, int ch, CodecOutInfo info,
             ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.PINOUT_SET_CODECDATA;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -498,23 +498,23 @@ namespace veltaVik
             }
             Array.Copy(BitConverter.GetBytes((float)Math.Pow(10, info.gain / 20)), 0, send_data, 2, 4);
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendOutputHWLimiter(ProtocolTypeMan protocol, uint rev, int idMsg, int ch, LimiterChannelParams param,
             ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.STANDARD;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.PINOUT_SET_LIMITERHW;
-            len_rcvd = protocol == ProtocolTypeMan.PROTNHL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < CommonDef.GetFWRevChange(RevChange.ATTACKTIME))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 14;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.RMSTH_inHWLIM))
             {
-                msg_ver = PayloadVerMan.COMPATIBLE;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 18;
             }
             send_data = new byte[len_send];
@@ -549,7 +549,7 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.ERRR_OK;
+            return ErrorLog.SUCCESS;
         }        
     }
 }

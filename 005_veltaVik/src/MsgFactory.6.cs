@@ -12,10 +12,10 @@ namespace veltaVik
     {
         public static CommonDefLibrary.ErrorLog Create_SendPinAmpliConfig(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, bool bOnlyRT, bool bUnderTest, int ch, int iCh, Shared.PinAmpliConfig param, byte mode, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
         {
-            msg_ver = CommonDefLibrary.PayloadVerMan.VER_HL;
+            msg_ver = CommonDefLibrary.PayloadVerMan.wMsgID;
 
             len_send = LenSend.PINOUT_SET_AMPLICONFIG;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
             if (rev < CommonDef.GetFWRevChange(RevChange.AMPLAVAILABLELIST))
             {
                 len_send = 6;
@@ -35,7 +35,7 @@ namespace veltaVik
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = CommonDefLibrary.PayloadVerMan.VER_LL; // used for differentiate frame send to DSP for PINOUT_OUT_OBJ; latest version will use HL frame version
+                msg_ver = CommonDefLibrary.PayloadVerMan.Standard; // used for differentiate frame send to DSP for PINOUT_OUT_OBJ; latest version will use HL frame version
 
                 send_data[1] = (Byte)(iCh & 0x0F);
 
@@ -100,14 +100,14 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((short)(0.5 + (param.impedance * 10))), 0, send_data, 25, 2);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendDeviceMasterGain(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, float gain, bool bMute, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
 
             len_send = LenSend.DEVICE_SET_BOARDGAIN;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new Byte[len_send];
 
@@ -130,25 +130,25 @@ namespace veltaVik
                 send_data[3] += bMute ? (Byte)1 : (Byte)0;
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendLCDPassword(CommonDefLibrary.ProtocolTypeMan protocol, int pswd, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.SECURITY_SEND_LCDPASSWORD;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
             send_data = new Byte[len_send];
 
             send_data[0] = DevOpcode.SECURITY_SEND_LCDPASSWORD;
             Array.Copy(BitConverter.GetBytes(pswd), 0, send_data, 1, 4);
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendBluetothParams(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, Shared.BluetoothInfo param, bool? bVisible, out Byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.SECURITY_SEND_BLUETOOTH;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             if (rev < CommonDef.GetFWRevChange(RevChange.BLUETOOTHPARAMS))
             {
@@ -178,14 +178,14 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendCurrentLiveMemInfo(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int lv, Shared.LiveInfo info, out byte[] send_data, out int len_send, out int len_rcvd)
         {
 
             len_send = LenSend.LIVEMEM_SET_DATA;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new Byte[len_send];
 
@@ -198,20 +198,20 @@ namespace veltaVik
             }
             send_data[2] = (Byte)info.preset; // current preset index
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendSourceSettings(uint rev, CommonDefLibrary.ProtocolTypeMan protocol, int idMsg, int ID, Shared.SourceParams param, bool bRemove, out byte[] send_data, out int len_send, out int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
         {
-            msg_ver = CommonDefLibrary.PayloadVerMan.VER_HL;
+            msg_ver = CommonDefLibrary.PayloadVerMan.wMsgID;
 
             len_send = LenSend.SOURCE_SET_PARAMS;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             byte opcode = CommonDefLibrary.DevOpcode.SOURCE_SET_PARAMS;
             if (rev < CommonDef.GetFWRevChange(RevChange.ZONEEQ_SOURCEGAIN))
             {
-                msg_ver = CommonDefLibrary.PayloadVerMan.VER_LL;
+                msg_ver = CommonDefLibrary.PayloadVerMan.Standard;
 
                 opcode = 226;
                 len_send = 15;
@@ -276,19 +276,19 @@ namespace veltaVik
 
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendSourceParam(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, uint zone_id, Shared.ZonePresetParams param, int iPg, out Byte[] send_data, out int len_send, out int len_rcvd, ref CommonDefLibrary.PayloadVerMan msg_ver)
         {
-            msg_ver = CommonDefLibrary.PayloadVerMan.VER_HL; // used for differentiate frame send to DSP for SOURCESELECTIONS_SET; latest version will use HL frame version
+            msg_ver = CommonDefLibrary.PayloadVerMan.wMsgID; // used for differentiate frame send to DSP for SOURCESELECTIONS_SET; latest version will use HL frame version
 
             len_send = LenSend.SOURCE_SET_LIVEPARAMS;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = CommonDefLibrary.PayloadVerMan.VER_LL;
+                msg_ver = CommonDefLibrary.PayloadVerMan.Standard;
                 len_send = 65;
             }
 
@@ -347,15 +347,15 @@ namespace veltaVik
                     }
                 }
             }
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendOutModuleEnable(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, int iCh, int out_ch, bool[] bypass, bool bSolo, Shared.GenericModuleParam param, int xo_ch, int xo_band, List<int> link_list, List<bool> hidden_list, List<bool> apphidden_list, List<bool> overviewshown_list, out Byte[] send_data, out int len_send, out int len_rcvd, out CommonDefLibrary.PayloadVerMan msg_rev)
         {
             len_send = LenSend.OUTMOD_SET_ENABLE;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
-            msg_rev = CommonDefLibrary.PayloadVerMan.VER_HL; // used for differentiate frame send to DSP for OUTMOD_SET_ENABLE; latest version will use HL frame version
+            msg_rev = CommonDefLibrary.PayloadVerMan.wMsgID; // used for differentiate frame send to DSP for OUTMOD_SET_ENABLE; latest version will use HL frame version
 
             if (rev < CommonDef.GetFWRevChange(RevChange.MIXOVER))
             {
@@ -385,7 +385,7 @@ namespace veltaVik
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_rev = CommonDefLibrary.PayloadVerMan.VER_LL; ;
+                msg_rev = CommonDefLibrary.PayloadVerMan.Standard; ;
 
                 send_data[1] = (Byte)(iCh & 0x0F);
                 send_data[1] += (byte)((bINV ? 1 : 0) << 6);
@@ -518,13 +518,13 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendSwitchFWMode(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, Shared.FWSwitch fwmode, int idxfw_default, bool bStreamOff, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.MISC_SET_FWMODE;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new Byte[len_send];
 
@@ -558,7 +558,7 @@ namespace veltaVik
                     send_data[1] += (Byte)(Convert.ToInt32(bStreamOff) << 5); // [bit 5] if flag is true no audio content is streamed to the DSP, only audio playlist is (useful for audio setter)
                 }
             }
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_GetDevicePowerStatus(ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -572,13 +572,13 @@ namespace veltaVik
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_GET_DSPREADY;
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SetDeviceBoardInfo(CommonDefLibrary.ProtocolTypeMan protocol, Shared.BoardInfo info, ulong lic, ref Byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.DEVINFO_SET_BOARDINFO;
-            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.NU3000 ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == CommonDefLibrary.ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new Byte[len_send];
 
@@ -642,7 +642,7 @@ namespace veltaVik
             // uint64 licence;
             Array.Copy(BitConverter.GetBytes(LicenceManager.CryptLicence(info.SN, lic)), 0, send_data, 153, 8);  	// 8 uint64 licence;
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace veltaVik
         public static CommonDefLibrary.ErrorLog Create_SendPresetCopy(CommonDefLibrary.ProtocolTypeMan protocol, int prsrc, int prdst, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.PRESET_SEND_COPY;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -24,13 +24,13 @@ namespace veltaVik
             send_data[2] = (byte)(prsrc + 1);
             send_data[3] = (byte)(prdst + 1);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendPresetSwap(CommonDefLibrary.ProtocolTypeMan protocol, int pr1, int pr2, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.PRESET_SEND_SWAP;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -38,7 +38,7 @@ namespace veltaVik
             send_data[1] = (byte)(pr1 + 1);
             send_data[2] = (byte)(pr2 + 1);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
         #endregion
 
@@ -50,19 +50,19 @@ namespace veltaVik
         public static CommonDefLibrary.ErrorLog Create_SendIdentify(CommonDefLibrary.ProtocolTypeMan protocol, bool bStop, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_STARTIDENTIFY;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
             send_data[0] = bStop ? DevOpcode.MISC_SEND_STOPIDENTIFY : DevOpcode.MISC_SEND_STARTIDENTIFY;
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendBypassAll(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, bool[] bProtMask, bool bBypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.IOMOD_SET_BYPASSALL;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM2))
             {
@@ -110,13 +110,13 @@ namespace veltaVik
                 send_data[17] = (byte)(bBypass ? 0 : 1);
             }
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendGainInBypass(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int iCh, bool bBypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.IOMOD_SET_BYPASSALL;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM2))
             {
@@ -145,20 +145,20 @@ namespace veltaVik
             //
             send_data[17] = (byte)(bBypass ? 0 : 1);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SetPowerStateManager(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int idMsg, bool bStandBy, bool bLowRTInfo, bool bStreaming, bool bMuteHW,  
                                                                             ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.MSGVER_1;
+            msg_ver = PayloadVerMan.wMsgID;
 
             len_send= LenSend.MISC_SEND_POWERMANAGER;
-            len_rcvd= (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd= (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.POWERMANMSG_HL))
             {
-                msg_ver = PayloadVerMan.MSGVER_0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3;
             }
             
@@ -190,7 +190,7 @@ namespace veltaVik
                 send_data[13] += (byte)(bMuteHW ? 24 : 0);
             }
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_GetLogEntry(int ID, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -205,26 +205,26 @@ namespace veltaVik
             send_data[2] = (byte)((ID & 0xFF00) >> 8);
             send_data[3] = (byte)((ID & 0xFF0000) >> 16);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendClearLiveMem(CommonDefLibrary.ProtocolTypeMan protocol, int lv, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.LIVEMEM_SEND_CLEAR;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
             send_data[0] = DevOpcode.LIVEMEM_SEND_CLEAR;
             send_data[1] = (byte)(lv & 0x07);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendBTRecordFirmware(CommonDefLibrary.ProtocolTypeMan protocol, int mem_addr, byte type, byte[] data, int len_data, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = 5 + len_data;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -244,13 +244,13 @@ namespace veltaVik
                 }
             }
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_SendCopyLiveMem(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int srclv, int dstlv, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.LIVEMEM_SEND_COPY;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -262,7 +262,7 @@ namespace veltaVik
 
             send_data[1] = (byte)(((dstlv & 0x07) << 3) + (srclv & 0x07));
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_GetInputHWRefLevel(uint rev, int ch, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -284,7 +284,7 @@ namespace veltaVik
             {
                 send_data[2] = (byte)(ch & 0x3F);
             }
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_GetOutputHWRefLevel(uint rev, int ch, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -311,7 +311,7 @@ namespace veltaVik
             {
                 send_data[2] = (byte)(ch & 0x3F);
             }
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         #endregion
@@ -324,7 +324,7 @@ namespace veltaVik
         {
 
             len_send = LenSend.OUTMOD_SET_SPKBLOCK;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -364,7 +364,7 @@ namespace veltaVik
                 send_data[20] = (byte)(bShortList ? 1 : 0);
             }
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         public static CommonDefLibrary.ErrorLog Create_GetSpeakerBlockParams(int lv, int ch, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -380,7 +380,7 @@ namespace veltaVik
                 send_data[2] = (byte)(ch & 0x3F);
                 send_data[3] = (byte)((lv & 0x07) << 4);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
         #endregion
 
@@ -391,7 +391,7 @@ namespace veltaVik
         public static CommonDefLibrary.ErrorLog Create_SendSpatializerParams(CommonDefLibrary.ProtocolTypeMan protocol, int iPair, SpatializerChannelParams params_left, SpatializerChannelParams params_right, bool bEnable, bool bypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.INMOD_SET_SPATIALIZER;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -418,7 +418,7 @@ namespace veltaVik
             tempdata = BitConverter.GetBytes((float)(params_right.beta));
             Array.Copy(tempdata, 0, send_data, 24, tempdata.Length);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
 
@@ -426,7 +426,7 @@ namespace veltaVik
         public static CommonDefLibrary.ErrorLog Create_SendRaceParams(CommonDefLibrary.ProtocolTypeMan protocol, uint rev, int iPair, RaceChannelParams param, bool bEnable, bool bypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.INMOD_SET_RACE;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.AUDIO3D_RACEXO))
             {
@@ -490,13 +490,13 @@ namespace veltaVik
             }
 
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
         #endregion
         public static CommonDefLibrary.ErrorLog Create_SendUpmixerParams(CommonDefLibrary.ProtocolTypeMan protocol, int iPair, UpmixerChannelParams param, bool bEnable, bool bypass, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.INMOD_SET_UPMIXER;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -544,19 +544,19 @@ namespace veltaVik
             Array.Copy(BitConverter.GetBytes((float)(param.random.lockpos)), 0, send_data, 37, sizeof(float));
             send_data[41] = (byte)((int)param.geometry.config & 0x7);
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         #region DEVICE
         public static CommonDefLibrary.ErrorLog Create_GetBoardStatus(uint rev, int idMsg, int iPg, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.MSGVER_1;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.DEVICE_GET_BOARDCURRSTATUS;
             len_rcvd = LenRcvd.DEVICE_ACK_BOARDCURRSTATUS;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = PayloadVerMan.MSGVER_0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 2;
                 len_rcvd = 242;
             }
@@ -571,7 +571,7 @@ namespace veltaVik
                 send_data[6] = (byte)iPg;
             }
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
         #endregion
 
@@ -586,7 +586,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.MISC_GET_LIVEMASTERGAIN;
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
 
         #endregion
@@ -595,13 +595,13 @@ namespace veltaVik
         public static CommonDefLibrary.ErrorLog Create_SendRemoveAllZones(CommonDefLibrary.ProtocolTypeMan protocol, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.ZONE_SEND_REMOVEALL;
-            len_rcvd = (protocol == ProtocolTypeMan.PROT_MSGS_HL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
 
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.ZONE_SEND_REMOVEALL;
 
-            return CommonDefLibrary.ErrorLog.ELOG_OK;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
         #endregion
     }

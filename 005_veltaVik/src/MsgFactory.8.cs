@@ -101,19 +101,19 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_GetZoneList(uint rev, int idMsg, int first_idx, int lv, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             len_send = LenSend.ZONE_GET_IDLIST;
             len_rcvd = LenRcvd.ZONE_ACK_IDLIST;
-            msg_ver = PayloadVerMan.SUBMSG_HL;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 3;       // 0x04 0x41 0x0X
                 len_rcvd = 130;     // 0x04 0x42 0x0X PH ZONEID*32
-                msg_ver = PayloadVerMan.LEGACY;
+                msg_ver = PayloadVerMan.Standard;
             }
             send_data = new byte[len_send];
 
@@ -131,19 +131,19 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_GetZoneParam(uint rev, int idMsg, uint ID, int lv, int first_idx, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             len_send = LenSend.ZONE_GET_PARAMS;
             len_rcvd = LenRcvd.ZONE_ACK_PARAMS;
-            msg_ver = PayloadVerMan.SUBMSG_HL;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 7;       // 0x04 0x43 0x?0 ID*4
                 len_rcvd = 121;     // 0x04 0x44 0x?0 PH NAME*12
-                msg_ver = PayloadVerMan.LEGACY;
+                msg_ver = PayloadVerMan.Standard;
             }
             send_data = new byte[len_send];
 
@@ -161,7 +161,7 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(ID), 0, send_data, 13, 4);
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_SendZoneEQ(int idMsg, uint ID, ZoneParams param, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -186,7 +186,7 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(param.data.peq[i].freq), 0, send_data, 59 + (i * 4), 4);
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_GetZoneEQ(int idMsg, uint ID, int lv, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -203,7 +203,7 @@ namespace veltaVik
 
             send_data[11] = (byte)lv;
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         #endregion
 
@@ -214,17 +214,17 @@ namespace veltaVik
             bool bLevelCheck, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             len_send = LenSend.IDENT_SEND_AEQSTART;
-            len_rcvd = (protocol == ProtocolTypeMan.ASCII) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
-            msg_ver = PayloadVerMan.SUBMSG_HL;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.IDENT_NEWPARAM))
             {
                 len_send = 30;
-                msg_ver = PayloadVerMan.LEGACY;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 81;
-                msg_ver = PayloadVerMan.LEGACY;
+                msg_ver = PayloadVerMan.Standard;
             }
 
             send_data = new byte[len_send];
@@ -470,13 +470,13 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_SendNMIdentificationStart(ProtocolTypeMan protocol, uint rev, bool bUseXO, ZonePresetParams zone_param, Single sweep_freq_low, Single sweep_freq_high, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.IDENT_SEND_NMSTART;
-            len_rcvd = (protocol == ProtocolTypeMan.ASCII) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.IDENT_SEND_NMSTART;
 
@@ -495,7 +495,7 @@ namespace veltaVik
             Array.Copy(BitConverter.GetBytes((Single)(Math.Pow(10.0, ((double)zone_param.thNoisyEnv / 20.0)))), 0, send_data, 14, 4);
 
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_GetAEqIdentIR_deprecated(uint rev, int side, int ipkg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -511,7 +511,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.IDENT_GET_IR;
             send_data[1] = (byte)(side & 15);
             send_data[2] = (byte)ipkg;
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         //----------------------------------------------------------------------
         public static ErrorLog Create_GetAEqIdentIR(uint rev, int idMsg, int side, bool bGetSweep, int ipkg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -538,7 +538,7 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((UInt16)ipkg), 0, send_data, 11, 2);
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         //----------------------------------------------------------------------
@@ -548,12 +548,12 @@ namespace veltaVik
         public static ErrorLog Create_SendPhaseCheckStart(ProtocolTypeMan protocol, uint rev, int idMsg, bool bStart, bool bEnableEval, bool bEnableMicCheck, int mic_idx, bool bCheckNoisyEnv, double snrNoisyEnv, List<int> outlist, double gain, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
             len_send = LenSend.IDENT_SEND_PHASECHECKSTART;
-            len_rcvd = (protocol == ProtocolTypeMan.ASCII) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
-            msg_ver = PayloadVerMan.SUBMSG_HL;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 21;
-                msg_ver = PayloadVerMan.LEGACY;
+                msg_ver = PayloadVerMan.Standard;
             }
 
 
@@ -639,7 +639,7 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         //----------------------------------------------------------------------
@@ -648,7 +648,7 @@ namespace veltaVik
         public static ErrorLog Create_SendFanValue(CommonDefLibrary.ProtocolTypeMan protocol, byte[] fanval, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.DEVICE_SET_FANSPEED;
-            len_rcvd = (protocol == ProtocolTypeMan.ASCII) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
 
             send_data[0] = CommonDefLibrary.DevOpcode.SECONDARY_MSG_SET;
@@ -667,7 +667,7 @@ namespace veltaVik
             }
 
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         //----------------------------------------------------------------------
@@ -680,7 +680,7 @@ namespace veltaVik
             send_data = new byte[len_send];
 
             send_data[0] = CommonDefLibrary.DevOpcode.DEPRECATED_GET_IDENTINFO;
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
     }

@@ -10,7 +10,7 @@ namespace veltaVik
         public static ErrorLog Create_SetWizardIdentParams(ProtocolTypeMan protocol, WizardData param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.DEPRECATED_SET_IDENTINFO;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             Array.Copy(param.rawdata, send_data, Math.Min(param.rawdata.Length, send_data.Length));
             send_data[0] = DevOpcode.DEPRECATED_SET_IDENTINFO;
@@ -45,17 +45,17 @@ namespace veltaVik
                 int idx = v / 2, div = v % 2;
                 send_data[135 + idx] += (byte)(param.inmod_info_side[v] << (4 * div));
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetSelSources(uint rev, int idMsg, int lv, int first_idx_zone, int first_idx_src, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.NEW;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.SOURCE_GET_SELSOURCE;
             len_rcvd = LenRcvd.SOURCE_ACK_SELSOURCE;
             if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
-                msg_ver = PayloadVerMan.OLD;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 17;
                 len_rcvd = 130;
             }
@@ -68,15 +68,15 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((Int16)first_idx_zone), 0, send_data, 7, 2);
                 Array.Copy(BitConverter.GetBytes((Int16)first_idx_src), 0, send_data, 10, 2);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendGPIOParams(ProtocolTypeMan protocol, uint rev, int idMsg, int ch, int first_idx, PinGPIOInfo param, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             len_send = LenSend.DEVICE_SET_GPIOPARAMS;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
-            msg_ver = PayloadVerMan.NEW;
-            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 40; msg_ver = PayloadVerMan.OLD; }
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            msg_ver = PayloadVerMan.wMsgID;
+            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 40; msg_ver = PayloadVerMan.Standard; }
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_SET_GPIOPARAMS;
@@ -122,15 +122,15 @@ namespace veltaVik
                 }
                 Array.Copy(param.vect_params, 0, send_data, 21, param.vect_params.Length);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetGPIOParams(uint rev, int idMsg, int first_idx, int ch, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             len_send = LenSend.DEVICE_GET_GPIOPARAMS;
             len_rcvd = LenRcvd.DEVICE_ACK_GPIOPARAMS;
-            msg_ver = PayloadVerMan.NEW;
-            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 3; len_rcvd = 40; msg_ver = PayloadVerMan.OLD; }
+            msg_ver = PayloadVerMan.wMsgID;
+            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 3; len_rcvd = 40; msg_ver = PayloadVerMan.Standard; }
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_GET_GPIOPARAMS;
@@ -144,7 +144,7 @@ namespace veltaVik
                 send_data[7] = (byte)ch;
                 Array.Copy(BitConverter.GetBytes((Int16)first_idx), 0, send_data, 9, 2);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetAvailableGPIO(out byte[] send_data, out int len_send, out int len_rcvd)
@@ -154,7 +154,7 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_GET_AVAILABLEGPIO;
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendRGBLedColor(int idMsg, List<RGBLedInfo> list, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -171,7 +171,7 @@ namespace veltaVik
                 send_data[iP] = info.r; send_data[iP + 1] = info.g; send_data[iP + 2] = info.b;
                 iP += 3;
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_GetRGBLedColor(int idMsg, out byte[] send_data, out int len_send, out int len_rcvd)
         {
@@ -181,7 +181,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_GET_RGBLEDCOLOR;
             Array.Copy(BitConverter.GetBytes(idMsg), 0, send_data, 2, 4);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetExternalChangeTab(int lv, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -191,14 +191,14 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.EXTSERVER_GET_CHANGETAB;
             send_data[1] = (byte)(lv & 0x07);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_GetInModuleExternalChange(uint rev, int idMsg, int iPg, int ch, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             len_send = LenSend.EXTSERVER_GET_INMODDATA;
             len_rcvd = LenRcvd.EXTSERVER_ACK_INMODDATA;
-            msg_ver = PayloadVerMan.NEW;
-            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 3; len_rcvd = 242; msg_ver = PayloadVerMan.OLD; }
+            msg_ver = PayloadVerMan.wMsgID;
+            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 3; len_rcvd = 242; msg_ver = PayloadVerMan.Standard; }
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.EXTSERVER_GET_INMODDATA;
@@ -212,14 +212,14 @@ namespace veltaVik
                 send_data[6] = (byte)iPg;
                 Array.Copy(BitConverter.GetBytes((Int16)ch), 0, send_data, 7, 2);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_GetOutModuleExternalChange(uint rev, int idMsg, int ch, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.NEW;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.EXTSERVER_GET_OUTMODDATA;
             len_rcvd = LenRcvd.EXTSERVER_ACK_OUTMODDATA;
-            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { msg_ver = PayloadVerMan.OLD; len_send = 3; len_rcvd = 242; }
+            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { msg_ver = PayloadVerMan.Standard; len_send = 3; len_rcvd = 242; }
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.EXTSERVER_GET_OUTMODDATA;
@@ -232,24 +232,24 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(idMsg), 0, send_data, 2, 4);
                 Array.Copy(BitConverter.GetBytes((Int16)ch), 0, send_data, 7, 2);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendEnableCustomDeviceConf(ProtocolTypeMan protocol, bool bEnable, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.DEVICE_SET_CUSTOMDEFCONF;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_SET_CUSTOMDEFCONF;
             send_data[2] = (byte)(bEnable ? 0x01 : 0x00);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendCurrSelHWPreset(ProtocolTypeMan protocol, int[] pos, bool bTmpLoad, bool bOnlyUnmemData, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PRESETHW_SET_CURRSEL;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.PRESETHW_SET_CURRSEL;
@@ -259,7 +259,7 @@ namespace veltaVik
             }
             send_data[10] = (byte)(bTmpLoad ? 0x00 : 0x01);
             send_data[10] += (byte)((bOnlyUnmemData ? 0x01 : 0x00) << 1);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_GetCurrSelHWPreset(ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
@@ -268,7 +268,7 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.PRESETHW_GET_CURRSEL;
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_GetBlockInfoHWPreset(uint rev, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
@@ -281,12 +281,12 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.PRESETHW_GET_BLOCKINFO;
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
         public static ErrorLog Create_SendSaveHWPreset(ProtocolTypeMan protocol, uint rev, int[] pos, bool[] vch_fir, bool[] vch_eqin, bool[] vch_eqout1, bool[] vch_delayout, bool[] vch_gainin, bool[] vch_xover, bool[] vch_gainout, bool[] vch_delayin, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.PRESETHW_SAVE_CURRDATA;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if (rev < (uint)CommonDef.GetFWRevChange(RevChange.XOVER_HWPRESET))
             {
                 len_send = 33;
@@ -335,13 +335,13 @@ namespace veltaVik
                     send_data[38 + idx] += (byte)(((vch_delayin[i]) ? 1 : 0) << div);
                 }
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendConnectionFlag(ProtocolTypeMan protocol, uint rev, bool bDisconnectExt, bool bSetSync, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_CONNFLAG;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.MISC_SEND_CONNFLAG;
@@ -351,7 +351,7 @@ namespace veltaVik
                 send_data[2] += (byte)(bSetSync ? 0x02 : 0x00);
             }
 
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetNoiseMaskingRealTimeCurve(NMRealTimeCurve type, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -361,7 +361,7 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.INMOD_GET_NMRTCURVE;
             send_data[1] = (byte)((int)type & 0x07);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetNMIdentPath(int lv, int ch, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -371,16 +371,16 @@ namespace veltaVik
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.IDENT_GET_NMPATH_DLY;
             send_data[1] = (byte)(((lv & 0x07) << 4) + (ch & 0x0F));
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_StartAutoTest(ProtocolTypeMan protocol, uint rev, int idMsg, List<int> pin_in, List<int> pin_out, double? outlevel, bool bOutLvl_dB, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
         {
             len_send = LenSend.DEVICE_STARTTEST;
-            len_rcvd = protocol == ProtocolTypeMan.UDP ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
-            msg_ver = PayloadVerMan.NEW;
-            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.NEWTESTHEDD)) { len_send = 67; msg_ver = PayloadVerMan.OLD; }
-            else if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 111; msg_ver = PayloadVerMan.OLD; }
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            msg_ver = PayloadVerMan.wMsgID;
+            if (rev < (uint)CommonDef.GetFWRevChange(RevChange.NEWTESTHEDD)) { len_send = 67; msg_ver = PayloadVerMan.Standard; }
+            else if (rev < (uint)CommonDef.GetFWRevChange(RevChange.HLMSG)) { len_send = 111; msg_ver = PayloadVerMan.Standard; }
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_STARTTEST;
@@ -430,7 +430,7 @@ namespace veltaVik
                     if (bOutLvl_dB) send_data[14] += 0x20;
                 }
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetTestReport(int iPath, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -441,7 +441,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.DEVICE_GET_REPORTTEST;
             send_data[2] = (byte)(iPath & 0x3F);
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_StartGPIOTest(uint rev, List<int> pin_in, List<int> pin_out, int[] fixed_val, int fixed_time, out byte[] send_data, out int len_send, out int len_rcvd)
@@ -475,7 +475,7 @@ namespace veltaVik
                 }
                 send_data[71] = (byte)(fixed_time / 100);
             }
-            return ErrorLog.Success;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
         {
             len_send = LenSend.MISC_SET_LIVEMASTERGAIN;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new Byte[len_send];
             send_data[0] = DevOpcode.MISC_SET_LIVEMASTERGAIN;
             float gain = (float)Math.Pow( 10.0, p.gain / 20.0 );
@@ -58,7 +58,7 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
         {
             if( SN == 0 )
-                return ErrorLog.ERR_THISOPCODENOTSETTORCVER;
+                return ErrorLog.INVALIDSN;
 
             len_send = LenSend.BROADCAST_SET_ETHINFO;
             len_rcvd = LenRcvd.BROADCAST_ACK_ETHINFO;
@@ -333,7 +333,7 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
         {
             len_send = LenSend.INMOD_SET_ANC;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if ( rev < CommonDef.GetFWRevChange( RevChange.SPLITANCMUTE ) )
             {
                 len_rcvd = 16;
@@ -487,7 +487,7 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
         {
             len_send = 2050;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new Byte[len_send];
             send_data[0] = 158;
@@ -520,7 +520,7 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd )
         {
             len_send = LenSend.OUTMOD_SET_COMPRESSOR;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new Byte[len_send];
             send_data[0] = DevOpcode.OUTMOD_SET_COMPRESSOR;
 
@@ -562,14 +562,14 @@ namespace veltaVik
             ref byte[] send_data, ref Int32 len_send, ref Int32 len_rcvd,
             ref PayloadVerMan msg_ver )
         {
-            msg_ver = PayloadVerMan.V1;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.OUTMOD_SET_EQDYNAMIC;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             if ( rev < CommonDef.GetFWRevChange( RevChange.HLMSG ) )
             {
                 // V0 version
                 len_send = 149;
-                msg_ver = PayloadVerMan.V0;
+                msg_ver = PayloadVerMan.Standard;
             }
 
             send_data = new Byte[len_send];
@@ -588,15 +588,15 @@ namespace veltaVik
                 send_data[6] = (Byte)((bBypass ? 0 : 1) & 0x1);
                 send_data[6] += (Byte)((((int)param.detect) & 0x1) << 1);
                 send_data[6] += (Byte)((((int)param.trigger) & 0x1) << 2);
-                if ( param.sidech.shape == FilterShape.HPF )
+                if ( param.sidech.shape == FilterShape.HP )
                 {
                     send_data[6] += 3 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.BPF )
+                else if ( param.sidech.shape == FilterShape.BP )
                 {
                     send_data[6] += 2 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.LPF )
+                else if ( param.sidech.shape == FilterShape.LP )
                 {
                     send_data[6] += 1 << 3;
                 }
@@ -642,15 +642,15 @@ namespace veltaVik
                 send_data[14] = (Byte)((bBypass ? 0 : 1) & 0x1);
                 send_data[14] += (Byte)((((int)param.detect) & 0x1) << 1);
                 send_data[14] += (Byte)((((int)param.trigger) & 0x1) << 2);
-                if ( param.sidech.shape == FilterShape.HPF )
+                if ( param.sidech.shape == FilterShape.HP )
                 {
                     send_data[14] += 3 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.BPF )
+                else if ( param.sidech.shape == FilterShape.BP )
                 {
                     send_data[14] += 2 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.LPF )
+                else if ( param.sidech.shape == FilterShape.LP )
                 {
                     send_data[14] += 1 << 3;
                 }
@@ -703,7 +703,7 @@ namespace veltaVik
             out byte[] send_data, out Int32 len_send, out Int32 len_rcvd )
         {
             len_send = LenSend.IOMOD_SET_GAINDELAY;
-            len_rcvd = (int)protocol == (int)ProtocolTypeMan.PROTO2_HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (int)protocol == (int)ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             
             send_data = new Byte[len_send];
 

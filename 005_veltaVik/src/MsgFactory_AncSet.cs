@@ -14,12 +14,12 @@ namespace veltaVik
 
         public static ErrorLog Create_GetANCIdentPath(uint rev, int idMsg, int lv, int idxMic, int idxSpk, bool bWFilter, int iPkg, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.MSG_VER1;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.IDENT_GET_ANCPATH;
             len_rcvd = LenRcvd.IDENT_ACK_ANCPATH;
             if (rev < CommonDef.GetFWRevChange(RevChange.FWANC_UPDATEPROTOCOL))
             {
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3;
                 len_rcvd = 4102;
             }
@@ -41,7 +41,7 @@ namespace veltaVik
                 send_data[11] += (byte)(iPkg & 0x1f);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetANCAdaptFilter_deprecated(int lv, int idxMic, int idxSpk, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -55,7 +55,7 @@ namespace veltaVik
             send_data[1] = (byte)lv;
             send_data[2] = (byte)((idxMic & 0x0f) + ((idxSpk & 0x0f) << 4));
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
 
@@ -63,36 +63,36 @@ namespace veltaVik
         {
             len_send = LenSend.OUTMOD_GET_DATA;
             len_rcvd = LenRcvd.OUTMOD_ACK_DATA;
-            msg_ver = PayloadVerMan.MSG_VER1;
+            msg_ver = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.ATTACKTIME))
             {
                 len_send = 2;
                 len_rcvd = 948;
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE))
             {
                 len_send = 2;
                 len_rcvd = 952;
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.EQDYN))
             {
                 len_send = 2;
                 len_rcvd = 961;
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.ZONEDATA_onMODULE))
             {
                 len_send = 2;
                 len_rcvd = 1105;
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 2;
                 len_rcvd = 1181;
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
             }
 
             send_data = new byte[len_send];
@@ -109,7 +109,7 @@ namespace veltaVik
                 send_data[9] = (byte)lv;
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
     }

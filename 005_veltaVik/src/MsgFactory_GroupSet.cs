@@ -24,13 +24,13 @@ namespace veltaVik
             send_data[0] = DevOpcode.GROUP_GET_DEVLIST;
             send_data[1] = (byte)(((lv & 0x07) << 4) + (iCh & 0x0f));
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendGroupList(ProtocolTypeMan protocol, int ch, object[] grouplist, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_DEVLIST;
-            len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new byte[len_send];
 
@@ -56,13 +56,13 @@ namespace veltaVik
 
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendGroupLabel(ProtocolTypeMan protocol, int idx_group, string label, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_LABEL;
-            len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
 
             send_data = new byte[len_send];
 
@@ -76,13 +76,13 @@ namespace veltaVik
                 send_data[2 + i] = (byte)labelchs[i];
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendGroupEQ(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, int iBand, PEQFilterParams param, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_PEQ;
-            len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
             if (rev < CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE) && !bUDPMsg)
             {
                 len_send = 16;
@@ -117,13 +117,13 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes(a), 0, send_data, 17, 4);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendGroupGainDelay(ProtocolTypeMan protocol, uint rev, bool bUDPMsg, int idx, double val, bool bGain, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.GROUP_SET_GAINDELAY;
-            len_rcvd = (protocol == ProtocolTypeMan.HL ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK);
             if (rev < CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE) && !bUDPMsg)
             {
                 len_send = 7;
@@ -136,24 +136,24 @@ namespace veltaVik
             send_data[2] = (byte)(bGain == true ? 0x01 : 0x00);
             Array.Copy(BitConverter.GetBytes((float)val), 0, send_data, 3, 4);
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
 
         public static ErrorLog Create_GetGroupDataFromDSP(uint rev, int idMsg, int lv, int idx_group, int idx_firstband, ref byte[] send_data, ref int len_send, ref int len_rcvd, ref PayloadVerMan msg_ver)
         {
-            msg_ver = PayloadVerMan.MSG_VER1;
+            msg_ver = PayloadVerMan.wMsgID;
             len_send = LenSend.GROUP_GET_DATA;
             len_rcvd = LenRcvd.GROUP_ACK_DATA;
             if (rev < CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE))
             {
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3;
                 len_rcvd = 76;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB))
             {
-                msg_ver = PayloadVerMan.MSG_VER0;
+                msg_ver = PayloadVerMan.Standard;
                 len_send = 3;
                 len_rcvd = 80;
             }
@@ -174,7 +174,7 @@ namespace veltaVik
                 send_data[9] = (byte)idx_firstband;
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace veltaVik
                 send_data[2] += (byte)(dir == 0 ? 0x80 : 0x00);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
 
@@ -62,7 +62,7 @@ namespace veltaVik
                 send_data[12] += (byte)(bPercetpBlock == true ? 0x80 : 0x00);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetFIRFilter(uint rev, int dir, int lv, int iCh, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -80,7 +80,7 @@ namespace veltaVik
             send_data[2] = (byte)((lv & 0x07) << 4);
             send_data[2] += (byte)(dir == 0 ? 0x80 : 0x00);
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetEQParams(uint rev, int idMsg, ApplicationTab tab, bool bAPpercept, int lv, int iCh, out byte[] send_data, out int len_send, out int len_rcvd, out PayloadVerMan msg_ver)
@@ -141,7 +141,7 @@ namespace veltaVik
                 send_data[10] += (byte)((reqForEQ & 0x01) << 7);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
 
@@ -149,7 +149,7 @@ namespace veltaVik
         {
             len_send = LenSend.LIVEMEM_GET_DATA;
             len_rcvd = LenRcvd.LIVEMEM_ACK_DATA;
-            if (fw_type == FWType.NANC)
+            if (fw_type == FWType.ANC)
             {
                 len_rcvd = LenRcvd.LIVEMEM_ACK_DATA_NANC;
             }
@@ -159,7 +159,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.LIVEMEM_GET_DATA;
             send_data[1] = (byte)(lv & 0x07);
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -18,24 +18,24 @@ namespace veltaVik
         {
             len_send = LenSend.PINOUT_GET_AMPLICONFIG;
             len_rcvd = LenRcvd.PINOUT_ACK_AMPLICONFIG;
-            msg_rev = PayloadVerMan.MSG_VER1;
+            msg_rev = PayloadVerMan.wMsgID;
             if (rev < CommonDef.GetFWRevChange(RevChange.AMPLAVAILABLELIST))
             {
                 len_send = 2;
                 len_rcvd = 5;
-                msg_rev = PayloadVerMan.MSG_VER0;
+                msg_rev = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.NEW_AMPLIMANAGER))
             {
                 len_send = 2;
                 len_rcvd = 9;
-                msg_rev = PayloadVerMan.MSG_VER0;
+                msg_rev = PayloadVerMan.Standard;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 len_send = 2;
                 len_rcvd = 161;
-                msg_rev = PayloadVerMan.MSG_VER0;
+                msg_rev = PayloadVerMan.Standard;
             }
             send_data = new byte[len_send];
 
@@ -50,7 +50,7 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((Int16)ch), 0, send_data, 7, 2);
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
     }

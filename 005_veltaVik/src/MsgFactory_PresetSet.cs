@@ -25,7 +25,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.SECONDARY_MSG_SET;
             send_data[1] = DevOpcode.SECURITY_GET_BLUETOOTH;
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetPresetInfo(uint rev, int pr, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -46,7 +46,7 @@ namespace veltaVik
             send_data[0] = DevOpcode.PRESET_GET_DATA;
             send_data[1] = (byte)pr;
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
     }
 }

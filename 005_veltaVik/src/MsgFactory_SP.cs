@@ -8,7 +8,7 @@ namespace veltaVik {
                                                                             DeviceInfo info, byte[] all_data, int page_info,
                                                                                 ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.DEVINFO_SET_ADVBOARDINFO;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.DEVINFO_SET_ADVBOARDINFO;
@@ -86,7 +86,7 @@ namespace veltaVik {
         public static ErrorLog Create_SetDaughterBoardInfo(ProtocolTypeMan protocol, uint rev, DaughterBoardInfo info, byte[] all_data,
                                                             ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.DEVINFO_SET_ADVBOARDINFO;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.DEVINFO_SET_ADVBOARDINFO;
@@ -199,7 +199,7 @@ namespace veltaVik {
         public static ErrorLog Create_SendLicenceArray(ProtocolTypeMan protocol, UInt64 SN, UInt64[] lic_array, int len,
                                                         ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.LICENCE_SEND_ARRAY;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -219,7 +219,7 @@ namespace veltaVik {
         public static ErrorLog Create_SendFanctoryResetQuest(ProtocolTypeMan protocol, 
                                                                 ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.MISC_QUEST_FACTORYRESET;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -230,7 +230,7 @@ namespace veltaVik {
 
         public static ErrorLog Create_SendFanctoryReset(ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.MISC_SEND_FACTORYRESET;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -241,7 +241,7 @@ namespace veltaVik {
 
         public static ErrorLog Create_SendMemDataFanctoryReset(ProtocolTypeMan protocol, bool bCurrent, ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.MISC_SEND_CLEARPRESETS;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -261,7 +261,7 @@ namespace veltaVik {
                                                         UInt64 SN, int id, char[] name,
                                                         ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.MISC_SET_BOARDID;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
 
@@ -310,7 +310,7 @@ namespace veltaVik {
 
         public static ErrorLog Create_SendFinalize(ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.MISC_SEND_FINALIZE;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_FINALIZE;
@@ -323,7 +323,7 @@ namespace veltaVik {
          */
         public static ErrorLog Create_SendPassword(ProtocolTypeMan protocol, byte[] pswd, ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.SECURITY_SEND_PASSWORD;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECURITY_SEND_PASSWORD;
@@ -335,7 +335,7 @@ namespace veltaVik {
         public static ErrorLog Create_SendLockMapBlocks(ProtocolTypeMan protocol, uint rev, LockStruct lock_params, LockType[] lock_block_deprecated,
                                                         ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.SECURITY_SEND_LOCKBLOCK;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             if (rev < CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM)) {
                 len_send = 1 + 3;
@@ -364,7 +364,7 @@ namespace veltaVik {
         public static ErrorLog Create_SendLockMapFunctions(ProtocolTypeMan protocol, LockStruct lock_funct,
                                                             ref byte[] send_data, ref int len_send, ref int len_rcvd) {
             len_send = LenSend.SECURITY_SEND_LOCKFUNCT;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.SECURITY_SEND_LOCKFUNCT;
@@ -381,11 +381,11 @@ namespace veltaVik {
                                                             out byte[] send_data, out int len_send, out int len_rcvd) {
 
             byte generate_msg;
-            GenerateType generate_type = GenerateType.ET_NONE;
+            GenerateType generate_type = GenerateType.Silence;
             bool bIsHarmonic = false;
 
             len_send = LenSend.GENERATE_PINIO_SETDATA;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
 
             if (ch == -1) {
@@ -399,7 +399,7 @@ namespace veltaVik {
                 len_send = LenSend.GENERATE_PININ_SETDATA;
 
                 generate_type = param.type;
-                if (generate_type == GenerateType.ET_SPR_HOLD) generate_type = GenerateType.ET_NONE;
+                if (generate_type == GenerateType.ADC) generate_type = GenerateType.Silence;
 
                 bIsHarmonic = true;
             }
@@ -411,27 +411,27 @@ namespace veltaVik {
                 len_send = LenSend.GENERATE_PININ_SETDATA;
 
                 if (param.typech[ch] == GenerateChannelType.Codec) {
-                    generate_type = GenerateType.ET_SPR_HOLD;
+                    generate_type = GenerateType.ADC;
                 } else if (param.typech[ch] == GenerateChannelType.TestSign) {
                     generate_type = param.type;
                 } else {
-                    generate_type = GenerateType.ET_NONE;
+                    generate_type = GenerateType.Silence;
                 }
             } else {
                 generate_msg = DevOpcode.GENERATE_PINIO_SETDATA;
 
                 if (param.typech[ch] == GenerateChannelType.Codec) {
-                    generate_type = GenerateType.ET_SPR_HOLD;
+                    generate_type = GenerateType.ADC;
                 } else if (param.typech[ch] == GenerateChannelType.TestSign) {
                     generate_type = param.type;
                 } else {
-                    generate_type = GenerateType.ET_NONE;
+                    generate_type = GenerateType.Silence;
                 }
             }
 
             if (rev >= CommonDef.GetFWRevChange(RevChange.GENERATE_HOLDTYPE)) {
                 if (bHoldType) {
-                    generate_type = GenerateType.ET_SPR_HOLD_PLAY;
+                    generate_type = GenerateType.HoldType;
                 }
             }
 
@@ -443,7 +443,7 @@ namespace veltaVik {
                 send_data[1] += (byte)(iCh & 0x0F);
 
                 float local_float = 0.0f;
-                if (param.type == GenerateType.ET_PULSES && rev >= CommonDef.GetFWRevChange(RevChange.PHASE_CHECKENV_etALT)) {
+                if (param.type == GenerateType.Pulse && rev >= CommonDef.GetFWRevChange(RevChange.PHASE_CHECKENV_etALT)) {
                     local_float = (float)SampleRate / (float)param.pulse_len;
 
                 } else {
@@ -467,7 +467,7 @@ namespace veltaVik {
 
                 send_data[14] = (byte)(generate_type);
                 float local_float = 0.0f;
-                if (param.type == GenerateType.ET_PULSES) {
+                if (param.type == GenerateType.Pulse) {
                     local_float = (float)SampleRate / (float)param.pulse_len;
                     
                 } else {
@@ -485,7 +485,7 @@ namespace veltaVik {
         public static ErrorLog Create_SendPresetInfo(ProtocolTypeMan protocol, int pr, PresetInfo info,
                                                         out byte[] send_data, out int len_send, out int len_rcvd) {
             len_send = LenSend.PRESET_SET_DATA;
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.PRESET_SET_DATA;
@@ -514,7 +514,7 @@ namespace veltaVik {
                 len_send = LenSend.PRESET_SEND_SAVE;
             }
 
-            len_rcvd = (protocol == ProtocolTypeMan.PTM_HIGHLEVEL) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = generate_msg;

@@ -15,21 +15,21 @@ namespace veltaVik
         {
             len_send = LenSend.SOURCE_GET_PARAMS;
             len_rcvd = LenRcvd.SOURCE_ACK_PARAMS;
-            msg_rev = PayloadVerMan.MSG_VER1;
+            msg_rev = PayloadVerMan.wMsgID;
 
             byte opcode = DevOpcode.SOURCE_GET_PARAMS;
             if (rev < CommonDef.GetFWRevChange(RevChange.SOURCE_inPRESET))
             {
                 len_send = 2;
                 len_rcvd = 390;
-                msg_rev = PayloadVerMan.MSG_VER0;
+                msg_rev = PayloadVerMan.Standard;
                 opcode = 0xe3;
             }
             else if (rev < CommonDef.GetFWRevChange(RevChange.ZONEEQ_SOURCEGAIN))
             {
                 len_send = 3;
                 len_rcvd = 390;
-                msg_rev = PayloadVerMan.MSG_VER0;
+                msg_rev = PayloadVerMan.Standard;
                 opcode = 0xe3;
             }
 
@@ -51,7 +51,7 @@ namespace veltaVik
                 send_data[9] = (byte)lv;
             }
 
-            return ErrorLog.NOERROR;
+            return ErrorLog.SUCCESS;
         }
 
     }
