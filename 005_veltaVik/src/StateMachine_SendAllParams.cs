@@ -111,8 +111,8 @@ namespace veltaVik
 
         public ErrorLog Init(bool _bFromUpdaFW, Window hWnd, StateMachineReturnState _state)
         {
-            if (device.Gender == DeviceGender.Virtual) return ErrorLog.NO_ERROR;
-            if (device.Gender == DeviceGender.AdminDevice)    return ErrorLog.NO_ERROR;
+            if (device.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
+            if (device.Gender == DeviceGender.AdminDevice)    return ErrorLog.SUCCESS;
 
             Init(hWnd, _state, 254000);
 
@@ -152,7 +152,7 @@ namespace veltaVik
 
 
             Process();
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -169,7 +169,7 @@ namespace veltaVik
                     MsgFactory.Create_GetGroupList(idx_lv, tmp_modCh, ref req_payload, ref req_size, ref req_paylen);
                     if (tmp_modCh != 0) tmp_dsp = -1;
 
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, req_payload, req_size, req_paylen, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, req_payload, req_size, req_paylen, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
                                       tmp_dsp, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -613,7 +613,7 @@ namespace veltaVik
                             bSkipped = false;
                             MsgFactory.Create_SendOutputCodecData(device.Protocol, device.FWRevision, tmp_lv, tmp_ch, device.pin_output[tmp_lv][tmp_pin].codec,
                                                                   ref tmp_payload, ref tmp_payload_size, ref payload_length);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                               -1, -1, DevicePauseStreaming.Nope, 5000);
                         }
@@ -692,7 +692,7 @@ namespace veltaVik
 
                     byte[] tmp_payload_6 = null; int tmp_payload_size_6 = 0; int payload_length_6 = 0;
                     MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction, out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -789,7 +789,7 @@ namespace veltaVik
                         byte[] tmp_payload_6 = null; int tmp_payload_size_6 = 0; int payload_length_6 = 0;
                         MsgFactory.Create_SendGainDelay(device.Protocol, bUse, CommonDef.NUMCHDSP_MAX, linearGain_6, true, blkParam.direction,
                                                         out tmp_payload_6, out tmp_payload_size_6, out payload_length_6);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
@@ -828,7 +828,7 @@ namespace veltaVik
 
                         byte[] tmp_payload = null; int tmp_payload_size = 0; int payload_length = 0;
                         MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload, ref tmp_payload_size, ref payload_length);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           -1, -1, DevicePauseStreaming.Nope, 5000);
                         break;
@@ -852,7 +852,7 @@ namespace veltaVik
                         MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_7, CommonDef.NUMCHDSP_MAX, param, out tmp_payload, out tmp_payload_size, out payload_length);
 
                         if (tmp_modCh_7 != 0) tmp_dsp_7 = -1;
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload, tmp_payload_size, payload_length, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           tmp_dsp_7, -1, DevicePauseStreaming.Nope, 5000);
                         break;
@@ -890,7 +890,7 @@ namespace veltaVik
                                                        outID_9, null,
                                                        null, null, null, null, null, null,
                                                        out tmp_payload_9, out tmp_payload_size_9, out payload_length_9);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -931,7 +931,7 @@ namespace veltaVik
                     device.new_params.bFIR_onDevice = true;
                     byte[] tmp_payload_cm2 = null; int tmp_payload_size_cm2 = 0; int payload_length_cm2 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm2, ref tmp_payload_size_cm2, ref payload_length_cm2);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm2, tmp_payload_size_cm2, payload_length_cm2, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_cm2, tmp_payload_size_cm2, payload_length_cm2, device.IDaddr,
                                         new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                         -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -955,7 +955,7 @@ namespace veltaVik
                     /// Go to gain inverse bypass first
                     byte[] tmp_payload_10 = null; int tmp_payload_size_10 = 0; int payload_length_10 = 0;
                     MsgFactory.Create_SendGainInBypass(device.Protocol, device.FWRevision, idx_ch, false, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -967,7 +967,7 @@ namespace veltaVik
 
                     byte[] tmp_payload_11 = null; int tmp_payload_size_11 = 0; int payload_length_11 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -977,7 +977,7 @@ namespace veltaVik
                 {
                     byte[] tmp_payload_cm = null; int tmp_payload_size_cm = 0; int payload_length_cm = 0;
                     MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, out tmp_payload_cm, out tmp_payload_size_cm, out payload_length_cm);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm, tmp_payload_size_cm, payload_length_cm, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_cm, tmp_payload_size_cm, payload_length_cm, device.IDaddr,
                                       new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -993,7 +993,7 @@ namespace veltaVik
                                                                  idx_lv, idx_ch, tmp_modCh_9,
                                                                  device.FWType,
                                                                  ref tmp_payload_9, ref tmp_payload_size_9, ref payload_length_9, ref tmp_payload_version_9);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_9, tmp_payload_size_9, payload_length_9, device.IDaddr,
                                           new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
                                           tmp_dsp_9, -1, DevicePauseStreaming.Nope, 5000);
                         break;
@@ -1071,7 +1071,7 @@ namespace veltaVik
                         
                         bSkipSetGainIn = false;
                         if (tmp_modCh_10 != 0) tmp_dsp_10 = -1;
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           tmp_dsp_10, -1, DevicePauseStreaming.Nope, 5000);                   
                     }
@@ -1092,7 +1092,7 @@ namespace veltaVik
                                                        hwpreset_curr_sel, null,
                                                        null, null, null, outID_14, null, null, null,
                                                        out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1137,7 +1137,7 @@ namespace veltaVik
 
                     byte[] tmp_payload_cm3 = null; int tmp_payload_size_cm3 = 0; int payload_length_cm3 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm3, ref tmp_payload_size_cm3, ref payload_length_cm3);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm3, tmp_payload_size_cm3, payload_length_cm3, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_cm3, tmp_payload_size_cm3, payload_length_cm3, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
 
@@ -1208,7 +1208,7 @@ namespace veltaVik
                     int tmp_dsp  = idx_ch / CommonDef.NUMCHDSP_MAX;  int tmp_modCh = idx_ch % CommonDef.NUMCHDSP_MAX;
                     MsgFactory.Create_SendXOVERFilter(device.Protocol, tmp_modCh, tmpXOBandParams,
                                                       ref tmp_payload_6, ref tmp_payload_size_6, ref payload_length_6);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_6, tmp_payload_size_6, payload_length_6, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       tmp_dsp, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1229,7 +1229,7 @@ namespace veltaVik
                     idx_lv = device.NumLiveMem;
                     byte[] tmp_payload_10 = null; int tmp_payload_size_10 = 0; int payload_length_10 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_10, ref tmp_payload_size_10, ref payload_length_10);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_10, tmp_payload_size_10, payload_length_10, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1241,7 +1241,7 @@ namespace veltaVik
                     int tmp_dsp_11  = idx_ch / CommonDef.NUMCHDSP_MAX;  int tmp_modCh_11 = idx_ch % CommonDef.NUMCHDSP_MAX;
                     MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_ch, tmpXOBandParams,
                                                       ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       tmp_dsp_11, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1255,7 +1255,7 @@ namespace veltaVik
                                                        hwpreset_curr_sel, null,
                                                        null, null, null, null, outID_14, null, null,
                                                        out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1283,7 +1283,7 @@ namespace veltaVik
                     byte[] tmp_payload_12 = null; int tmp_payload_size_12 = 0; int payload_length_12 = 0;
                     idx_lv = nucore.CurrLiveAudio;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, idx_lv, idx_lv, ref tmp_payload_12, ref tmp_payload_size_12, ref payload_length_12);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_12, tmp_payload_size_12, payload_length_12, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_12, tmp_payload_size_12, payload_length_12, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1318,7 +1318,7 @@ namespace veltaVik
 
                     byte[] tmp_payload_13 = null; int tmp_payload_size_13 = 0; int payload_length_13 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref tmp_payload_13, ref tmp_payload_size_13, ref payload_length_13);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_13, tmp_payload_size_13, payload_length_13, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_13, tmp_payload_size_13, payload_length_13, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1338,7 +1338,7 @@ namespace veltaVik
                         MsgFactory.Create_SendFIRFilter(device.Protocol, device.FWRevision, 0, outID_14, CommonDef.NUMCHDSP_MAX, param_14, out tmp_payload_14, out tmp_payload_size_14, out payload_length_14);
 
                         if (tmp_modCh_14 != 0) tmp_dsp_14 = -1;
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                           tmp_dsp_14, -1, DevicePauseStreaming.Nope, 5000);
                         break;
@@ -1374,7 +1374,7 @@ namespace veltaVik
                                                        hwpreset_curr_sel, outID_16,
                                                        null, null, null, null, null, null, null,
                                                        out tmp_payload_16, out tmp_payload_size_16, out payload_length_16);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_16, tmp_payload_size_16, payload_length_16, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_16, tmp_payload_size_16, payload_length_16, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -1413,7 +1413,7 @@ namespace veltaVik
 
                     byte[] tmp_payload_cm4 = null; int tmp_payload_size_cm4 = 0; int payload_length_cm4 = 0;
                     MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref tmp_payload_cm4, ref tmp_payload_size_cm4, ref payload_length_cm4);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_cm4, tmp_payload_size_cm4, payload_length_cm4, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_cm4, tmp_payload_size_cm4, payload_length_cm4, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                       -1, -1, DevicePauseStreaming.Nope, 5000);
 
@@ -1433,7 +1433,7 @@ namespace veltaVik
                         ushort configID_value = Utility.ConfigID_Date2Value(device.configID_date);
                         MsgFactory.Create_SetConfigDataID(device.count_msg, configID_value,
                                                           ref tmp_payload_14, ref tmp_payload_size_14, ref payload_length_14);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.PAY_1_0, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_14, tmp_payload_size_14, payload_length_14, device.IDaddr,
                                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
                                             -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
@@ -1449,7 +1449,7 @@ namespace veltaVik
                     break;
 
                 case SendAllParamsState.EndSuccess:
-                    End(ErrorLog.NO_ERROR);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 default:
@@ -1483,7 +1483,7 @@ namespace veltaVik
                     nucore.MainWin.NeedBassWarning = false;
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
 

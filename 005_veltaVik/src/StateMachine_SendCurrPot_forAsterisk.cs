@@ -48,16 +48,16 @@ namespace veltaVik
         public ErrorLog Init(FinalizeOpEnum _op, StateMachineReturnState _state)
         {
             if (device.Gender == DeviceGender.Virtual)
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
             if (device.Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
 
             Init(null, _state, 128000);
 
             op = _op;
 
             Process();
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
 
@@ -80,7 +80,7 @@ namespace veltaVik
                                                                  device.extHWctr.volume_onCB,
                                                                  ref buf, ref buflen, ref buf_capacity);
 
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NOT_USED, buf, buflen, buf_capacity, device.IDaddr,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, buflen, buf_capacity, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1,
                                       -1, DevicePauseStreaming.Pause, 5000);
                     break;
@@ -94,7 +94,7 @@ namespace veltaVik
                         MsgFactory.Create_SetVirtualCB_Volume(device.count_msg, device.extHWctr.volume_device, device.extHWctr.volume_group,
                                                           ref buf2, ref buflen2, ref buf_capacity2);
 
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.NOT_USED, buf2, buflen2, buf_capacity2, device.IDaddr,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf2, buflen2, buf_capacity2, device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1,
                                           -1, DevicePauseStreaming.Pause, 5000);
                         break;
@@ -118,7 +118,7 @@ namespace veltaVik
                     break;
 
                 case SendCurrPot_forAsterisk.EndSuccess:
-                    End (ErrorLog.NO_ERROR);
+                    End (ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -134,7 +134,7 @@ namespace veltaVik
                 device.waitbar.StopWaitBar();
 
             base.End(err);
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
 

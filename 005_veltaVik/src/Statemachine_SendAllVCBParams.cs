@@ -23,12 +23,12 @@ namespace veltaVik
 		{
 			if (device.Gender == DeviceGender.Virtual)
 			{
-				return ErrorLog.ERROR_NONE;
+				return ErrorLog.SUCCESS;
 			}
 
 			if (device.Gender == DeviceGender.AdminDevice)
 			{
-				return ErrorLog.ERROR_NONE;
+				return ErrorLog.SUCCESS;
 			}
 
 			Init(hWnd, _state, 140000u);
@@ -36,7 +36,7 @@ namespace veltaVik
 			bSendExtraParams = _bExtra;
 			Process();
 
-			return ErrorLog.ERROR_NONE;
+			return ErrorLog.SUCCESS;
 		}
 		private enum SendAllVCBParams
 		{
@@ -68,7 +68,7 @@ namespace veltaVik
 														device.extHWctr.curr_asterisk_pos, device.extHWctr.volume_onCB,
 														ref msg, ref arraylen, ref paylen);
 
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, arraylen, paylen,
 									  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 									  -1, -1, DevicePauseStreaming.Nope, 5000u);
 					return;
@@ -83,7 +83,7 @@ namespace veltaVik
 						int paylen = 0;
 						MsgFactory.Create_SetVirtualCB_ExtraData(device.count_msg, device.extHWctr.bUserSetNeutral, device.extHWctr.subsat_balance,
 															ref msg, ref arraylen, ref paylen);
-						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
+						nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
@@ -99,7 +99,7 @@ namespace veltaVik
 						int arraylen = 0;
 						int paylen = 0;
 						MsgFactory.Create_SetVirtualCB_Flag(device.count_msg, device.extHWctr.bSys_wXLR, ref msg, ref arraylen, ref paylen);
-						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
+						nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
@@ -116,7 +116,7 @@ namespace veltaVik
 						int paylen = 0;
 						MsgFactory.Create_SetVirtualCB_Volume(device.count_msg, device.extHWctr.volume_device, device.extHWctr.volume_group,
 															ref msg, ref arraylen, ref paylen);
-						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
+						nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
@@ -132,7 +132,7 @@ namespace veltaVik
 						int arraylen = 0;
 						int paylen = 0;
 						MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(), ref msg, ref arraylen, ref paylen);
-						nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, msg, arraylen, paylen,
+						nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 						return;
@@ -159,7 +159,7 @@ namespace veltaVik
 					byte[] msg = null;
 					int arraylen = 0;
 					int paylen = 0;
-					PayloadVerMan ver = PayloadVerMan.STD_NO_VER;
+					PayloadVerMan ver = PayloadVerMan.Standard;
 
 					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, out msg, out arraylen, out paylen, out ver);
 					nucore.EnqueueMsg(device, opcode, ver, msg, arraylen, paylen,
@@ -182,7 +182,7 @@ namespace veltaVik
 														device.GetHWLimiterAlignment(),
 														device.GetSourcesGeneralSettings(),
 														out buff_msg, out buff_len, out pay_len);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.STD_NO_VER, buff_msg, buff_len, pay_len,
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buff_msg, buff_len, pay_len,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);
 					return;
@@ -222,7 +222,7 @@ namespace veltaVik
 				}
 			case SendAllVCBParams.EndSuccess:
 				{
-					End(ErrorLog.ERROR_NONE);
+					End(ErrorLog.SUCCESS);
 					break;
 				}
 			}
@@ -233,7 +233,7 @@ namespace veltaVik
 		{
 			base.End(err);
 			device.waitbar.StopWaitBar();
-			return ErrorLog.ERROR_NONE;
+			return ErrorLog.SUCCESS;
 		}
 
 	} // fine CLASS

@@ -72,7 +72,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (state != (int)GeneralBroadcastState.Init)     // this means that state machine is on-going and was never reinit
             {
-                return ErrorLog.StateMachineAlreadyExist;
+                return ErrorLog.THEREISANOTHERONE;
             }
             ref_hWnd = hWnd;
             retstate = _state;
@@ -85,7 +85,7 @@ namespace veltaVik.DataManager.StateMachine
             // virtual Process(...) must be called in child state machine after initial controls
             // because state machine may redirect Process() calls immediately
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         public virtual ErrorLog End(ErrorLog err)
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine
                 }
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         #region "watchdog"
@@ -126,7 +126,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             timer.Stop();
             timer = null;
-            End(ErrorLog.MaxPacket_SendCannotBeProcessed);
+            End(ErrorLog.STATEMACHINE_TIMEOUT);
         }
 
         #endregion

@@ -39,7 +39,7 @@ namespace veltaVik.DataManager.StateMachine
         #region PUBLIC METHODS
         public ErrorLog Init(List<DeviceParams> _dev_list, List<bool> _bDHCP, Window hWnd, StateMachineReturnState _state)
         {
-            ErrorLog e = ErrorLog.NoError;
+            ErrorLog e = ErrorLog.SUCCESS;
             dev_list = _dev_list;
             bDHCP = _bDHCP;
             bMultiCast = false;
@@ -83,7 +83,7 @@ namespace veltaVik.DataManager.StateMachine
                                         bDHCP[idx_dev],
                                         ref bAsync,
                                         ref bMultiCast,
-                                        opcode) == ErrorLog.RequestCannot_Send)
+                                        opcode) == ErrorLog.MSGNOTQUEUED)
                     {
                         GoToNextStep();
                     }
@@ -98,13 +98,13 @@ namespace veltaVik.DataManager.StateMachine
                             break;
                         }
 
-                        ErrorLog e = ErrorLog.NoError;
+                        ErrorLog e = ErrorLog.SUCCESS;
                         e = dev_list[idx_dev].DevMsg_SendNewAddress_Return(bMultiCast, rcvd, len, targetIP, false, opcode);
 
                         switch (e)
                         {
-                            case ErrorLog.BadIP_WrongSubnet:
-                            case ErrorLog.TargetIP_Conflict:
+                            case ErrorLog.NEEDTCPRESTART:
+                            case ErrorLog.CHANGEIPFAILED:
                                 break;
 
                             default:
@@ -139,7 +139,7 @@ namespace veltaVik.DataManager.StateMachine
                         idx_dev++;
                         if (idx_dev >= dev_list.Count)
                         {
-                            End(ErrorLog.NoError);
+                            End(ErrorLog.SUCCESS);
                         }
                         else
                         {
@@ -155,7 +155,7 @@ namespace veltaVik.DataManager.StateMachine
         public override ErrorLog End(ErrorLog err)
         {
 
-            if(err != ErrorLog.NoError)
+            if(err != ErrorLog.SUCCESS)
             {
                 idx_dev++;
 
@@ -165,7 +165,7 @@ namespace veltaVik.DataManager.StateMachine
                     state = (int)ChangeDHCPState.SendDHCP;
                     Process();
 
-                    return ErrorLog.NoError;
+                    return ErrorLog.SUCCESS;
                 }
             }
 
@@ -192,7 +192,7 @@ namespace veltaVik.DataManager.StateMachine
                 nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Information, MessageBoxButton.OK, strDev);
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
 

@@ -30,7 +30,7 @@ namespace veltaVik.DataManager.StateMachine
 
             this.Process();
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -50,12 +50,12 @@ namespace veltaVik.DataManager.StateMachine
 
                             MsgFactory.Create_GetCurrSelHWPreset(ref arr, ref fullLen, ref nCntMsg2);
 
-                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.Standard, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                             break;
                         }
 
                         bAsteriskOK = false;
-                        this.End(ErrorLog.None);
+                        this.End(ErrorLog.SUCCESS);
                         return;
                     }
 
@@ -72,7 +72,7 @@ namespace veltaVik.DataManager.StateMachine
                         if (device2.extHWctr.curr_pos[0] != 2)
                         {
                             bAsteriskOK = false;
-                            this.End(ErrorLog.None);
+                            this.End(ErrorLog.SUCCESS);
                             return;
                         }
 
@@ -88,7 +88,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     break;
                 case CheckAsteriskPosition.EndSuccess:
-                    this.End(ErrorLog.None);
+                    this.End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -99,7 +99,7 @@ namespace veltaVik.DataManager.StateMachine
 
             nucore.MainWin.OnCheckAsteriskEnd(bAsteriskOK);
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
     }
 }

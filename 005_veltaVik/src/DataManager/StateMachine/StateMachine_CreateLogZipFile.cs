@@ -59,7 +59,7 @@ namespace veltaVik.DataManager.StateMachine
 
             this.Process();
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         public override void Process(byte[] rcvd = null, int len = 0)
         {
@@ -135,7 +135,7 @@ namespace veltaVik.DataManager.StateMachine
                 case CreateLogZipFileState.EndSuccess:
                     {
                         // done
-                        this.End(ErrorLog.NoError);
+                        this.End(ErrorLog.SUCCESS);
                         break;
                     }
             }
@@ -146,7 +146,7 @@ namespace veltaVik.DataManager.StateMachine
             nucore.CreateLogZipFile(log_date, false, snref);
 
             base.End(err);
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         #endregion
     }

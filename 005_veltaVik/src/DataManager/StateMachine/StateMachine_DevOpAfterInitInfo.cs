@@ -60,7 +60,7 @@ namespace veltaVik.DataManager.StateMachine
                 this.Process();
             }
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -202,7 +202,7 @@ namespace veltaVik.DataManager.StateMachine
                 case CreateDefaultGroup.CreateDefaultGroup:
                     {
                         idx_ch = 0;
-                        ErrorLog ret = ErrorLog.Group;
+                        ErrorLog ret = ErrorLog.GROUPLISTFULL;
 
                         // -- Display wait
                         curr_dev.waitbar.StartWaitBar();
@@ -222,7 +222,7 @@ namespace veltaVik.DataManager.StateMachine
                             }
                         }
 
-                        if (ret != ErrorLog.None)
+                        if (ret != ErrorLog.SUCCESS)
                         {
                             this.state = (int)CreateDefaultGroup.CreateLoop_End;
                             Process();
@@ -286,7 +286,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case CreateDefaultGroup.EndSuccess:
-                    this.End(ErrorLog.None);
+                    this.End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -297,7 +297,7 @@ namespace veltaVik.DataManager.StateMachine
 
             nucore.MainWin.UpdateAllMiniEQ_Patch();
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
     }
 }

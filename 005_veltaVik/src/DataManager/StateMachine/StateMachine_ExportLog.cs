@@ -51,7 +51,7 @@ namespace veltaVik.DataManager.StateMachine
 
       public ErrorLog Init(string filename, int iStart, int iStop, DevStatisticsInfo _stat_info, Window hWnd, StateMachineReturnState _state)
       {
-         ErrorLog err = ErrorLog.NOERR;
+         ErrorLog err = ErrorLog.SUCCESS;
 
          if (device.Gender == DeviceGender.Virtual)
             return err;
@@ -62,7 +62,7 @@ namespace veltaVik.DataManager.StateMachine
          if (device.IsReal && device.FWRevision < CommonDef.GetFWRevChange(RevChange.EXPORTDSPLOG))
          {
             nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERR_GENERIC_MISSINGFWFEATURE), null);
-            return ErrorLog.ERRORCOMM;
+            return ErrorLog.ERROR;
          }
 
          Init(hWnd, _state, 10000);
@@ -110,11 +110,11 @@ namespace veltaVik.DataManager.StateMachine
                tw.WriteLine("ID man: 0x" + device.devinfo.boardInfo.manufacturer_id.ToString("X4"));
                strTmp = Utility.GetFirmwareString(device.devinfo.fwInfo.type) + " [ID 0x" + ((int)device.devinfo.fwInfo.type).ToString("X2") + "]";
                tw.WriteLine("FW ver: " + device.devinfo.fwInfo.version.Major.ToString() + "." + device.devinfo.fwInfo.version.Minor.ToString() + "." + device.devinfo.fwInfo.version.Build.ToString() + "." + device.devinfo.fwInfo.version.Revision.ToString() + "  Type: " + strTmp);
-               if (device.devinfo.fwInfo.type == FWType.NUBIND)
+               if (device.devinfo.fwInfo.type == FWType.Bootloader)
                {
                   strTmp = Utility.GetFirmwareString(device.devinfo.fwInfo.target[0].type) + " [ID 0x" + ((int)device.devinfo.fwInfo.target[0].type).ToString("X2") + "]";
                   tw.WriteLine("Target rev: " + device.devinfo.fwInfo.target[0].rev.ToString() + "  Type: " + strTmp);
-                  if (device.devinfo.fwInfo.target[1].type != FWType.NONE)
+                  if (device.devinfo.fwInfo.target[1].type != FWType.NOTDEF)
                   {
                      strTmp = Utility.GetFirmwareString(device.devinfo.fwInfo.target[1].type) + " [ID 0x" + ((int)device.devinfo.fwInfo.target[1].type).ToString("X2") + "]";
                      tw.WriteLine("Target 2 rev: " + device.devinfo.fwInfo.target[1].rev.ToString() + "  Type: " + strTmp);
@@ -240,7 +240,7 @@ namespace veltaVik.DataManager.StateMachine
             {
                nucore.logman.OutDebugString(e.Message);
             }
-            base.End(ErrorLog.ERRORCOMM);
+            base.End(ErrorLog.ERROR);
          }
 
          return err;
@@ -260,7 +260,7 @@ namespace veltaVik.DataManager.StateMachine
                      int cmdlen = 0;
                      int bytes2snd = 0;
                      MsgFactory.Create_GetStatistics(device.FWRevision, idx_session, ref cmd, ref cmdlen, ref bytes2snd);
-                     nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
+                     nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                   }
                   else
                      GoToNextStep();
@@ -306,7 +306,7 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_GetLogEntry(idx_entry, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                }
                break;
 
@@ -359,7 +359,7 @@ namespace veltaVik.DataManager.StateMachine
                break;
 
             case ExportlogState.EndSuccess:
-               End(ErrorLog.NOERR);
+               End(ErrorLog.SUCCESS);
                break;
          }
       }

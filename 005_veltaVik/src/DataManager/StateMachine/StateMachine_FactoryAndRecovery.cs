@@ -38,22 +38,22 @@ namespace veltaVik.DataManager.StateMachine
         public ErrorLog Init(StateMachineReturnState _state)
         {
             if (device.IsVirtual_or_Admin)
-                return ErrorLog.NoError;
+                return ErrorLog.SUCCESS;
 
             filename_conf0 = string.Empty;
 
             Init(null, _state, 18000);
-            ErrorLog e = ErrorLog.NoError;
+            ErrorLog e = ErrorLog.SUCCESS;
 
 
-            nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.donwload_conf0, ErrorLog.NoError);
+            nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.donwload_conf0, ErrorLog.SUCCESS);
 
             ////////////////////////////////////////////////////////////////
             /// 1. download filename_conf0
-            e = ErrorLog.NoError;
+            e = ErrorLog.SUCCESS;
             if (!nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd, true))
             {
-                e = ErrorLog.NoServerConnection;
+                e = ErrorLog.SERVERERROR;
             }
             else
             {
@@ -63,16 +63,16 @@ namespace veltaVik.DataManager.StateMachine
                 byte[] data = null;
                 object[] values = { sn_str };
                 e = nucore.PostServer(ref_hWnd, true, ServerMsgType.ThereIs_Conf0_Ext, values, ref errstr, ref data);
-                if (e != ErrorLog.NoError)
+                if (e != ErrorLog.SUCCESS)
                 {
-                    e = ErrorLog.InvalidServerData;
+                    e = ErrorLog.NODATA;
                 }
                 else
                 {
                     e = nucore.PostServer(ref_hWnd, true, ServerMsgType.GetDevice_Conf0_Ext, values, ref errstr, ref data);
-                    if (e != ErrorLog.NoError)
+                    if (e != ErrorLog.SUCCESS)
                     {
-                        e = ErrorLog.InvalidServerData;
+                        e = ErrorLog.NODATA;
                     }
                     else
                     {
@@ -96,7 +96,7 @@ namespace veltaVik.DataManager.StateMachine
                         catch (Exception ex)
                         {
                             nucore.logman.OutDebugString(ex.Message);
-                            e = ErrorLog.ImportSettings_FileError;
+                            e = ErrorLog.SAVINGFILE;
                         }
                         try
                         {
@@ -108,11 +108,11 @@ namespace veltaVik.DataManager.StateMachine
                         catch (Exception ex)
                         {
                             nucore.logman.OutDebugString(ex.Message);
-                            e = ErrorLog.ImportSettings_FileError;
+                            e = ErrorLog.SAVINGFILE;
                         }
 
                         // check SN 
-                        if (e == ErrorLog.NoError)
+                        if (e == ErrorLog.SUCCESS)
                         {
                             DeviceParams dev = new DeviceParams(nucore, DeviceGender.Virtual, 0);
                             e = nucore.LoadDeviceFromFile(
@@ -135,14 +135,14 @@ namespace veltaVik.DataManager.StateMachine
             ////////////////////////////////////////////////////////////////
             /// 2. start
             /// 
-            if (e != ErrorLog.NoError)
+            if (e != ErrorLog.SUCCESS)
             {
                 End(e);
-                return ErrorLog.NoError;
+                return ErrorLog.SUCCESS;
             }
             device.DisableKeepAlive(true, opcode);
             Process();
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         #endregion
@@ -154,7 +154,7 @@ namespace veltaVik.DataManager.StateMachine
             {
                 case FactoryAndRecoveryEnum.Factory:
                     {
-                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.factory, ErrorLog.NoError);
+                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.factory, ErrorLog.SUCCESS);
 
                         // Factory device as virgin
                         device.StateMachine_FactoryDef_Init(false, 1, ref_hWnd, ReconnectDevEnum.no, opcode, (int)FactoryAndRecoveryEnum.WaitRestart, device);
@@ -175,7 +175,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case FactoryAndRecoveryEnum.Reconnect:
                     {
-                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.reconnect, ErrorLog.NoError);
+                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.reconnect, ErrorLog.SUCCESS);
 
                         uint _opcode = opcode;
 
@@ -231,12 +231,12 @@ namespace veltaVik.DataManager.StateMachine
 
                 case FactoryAndRecoveryEnum.ImportConf:
                     {
-                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.import_conf0, ErrorLog.NoError);
+                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.import_conf0, ErrorLog.SUCCESS);
 
                         List<DeviceParams> trg_dev_list = new List<DeviceParams>();
                         trg_dev_list.Add(device);
                         ErrorLog e = nucore.LoadDeviceFromFile(filename_conf0, trg_dev_list, null, null, null, 0);
-                        if (e == ErrorLog.NoError)
+                        if (e == ErrorLog.SUCCESS)
                         {
                             GoToNextStep();
                         }
@@ -262,14 +262,14 @@ namespace veltaVik.DataManager.StateMachine
 
                 case FactoryAndRecoveryEnum.Finalize:
                     {
-                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.finalize, ErrorLog.NoError);
+                        nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.finalize, ErrorLog.SUCCESS);
 
                         device.StateMachine_Finalize_Init(false, false, false, false, false, ref_hWnd, opcode, (int)FactoryAndRecoveryEnum.EndSuccess, null);
                     }
                     break;
 
                 case FactoryAndRecoveryEnum.EndSuccess:
-                    End(ErrorLog.NoError);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -291,7 +291,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             base.End(err);
 
-            if(err == ErrorLog.NoError)
+            if(err == ErrorLog.SUCCESS)
             {
                 nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.resync, err);
                 device.StateMachine_GetInitInfo_Init(false, false, false, 0, 0, 0);
@@ -301,7 +301,7 @@ namespace veltaVik.DataManager.StateMachine
                 nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.done, err);
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         #endregion
@@ -319,7 +319,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             else
             {
-                End(ErrorLog.DevNot_Reconnected);
+                End(ErrorLog.RECONNECTFAILED);
             }
         }
         

@@ -39,7 +39,7 @@ namespace veltaVik.DataManager.StateMachine
 
       public ErrorLog Init(bool _bFromUI, int _memID, ReconnectDevEnum _reconnect, Window hWnd, StateMachineReturnState _state)
       {
-         ErrorLog err = ErrorLog.NOERR;
+         ErrorLog err = ErrorLog.SUCCESS;
 
          if (device.IsVirtual_or_Admin)
             return err;
@@ -82,7 +82,7 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_SendFanctoryResetQuest(device.Protocol, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, MAX_WAIT_RETURN);
                }
                else
                   GoToNextStep();
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                   else
                      MsgFactory.Create_SendMemDataFanctoryReset(device.Protocol, memID == 1, ref cmd, ref cmdlen, ref bytes2snd);
 
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 60000);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 60000);
                }
                break;
 
@@ -155,7 +155,7 @@ namespace veltaVik.DataManager.StateMachine
                break;
 
             case FactoryDefaultState.EndSuccess:
-               End(ErrorLog.NOERR);
+               End(ErrorLog.SUCCESS);
                break;
          }
       }
@@ -166,7 +166,7 @@ namespace veltaVik.DataManager.StateMachine
 
          if (this.bFromUI)
          {
-            if (err == ErrorLog.NOERR)
+            if (err == ErrorLog.SUCCESS)
                nucore.MainWin.UpdateMainGUI(true, false);
 
             if (base.retstate.opcode == 0)
@@ -177,12 +177,12 @@ namespace veltaVik.DataManager.StateMachine
 
                nucore.MainWin.UpdateUI_PerceptStandAlone_onSystemHighOpEnd();
 
-               if (err != ErrorLog.NOERR)
+               if (err != ErrorLog.SUCCESS)
                   nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, (Utility.GetGenericErrorString(device.SN, CommonCmd.MSG_FACTORYRESET, (int)err)), null);
             }
          }
 
-         return ErrorLog.NOERR;
+         return ErrorLog.SUCCESS;
       }
 
       private void TimerRestart_Tick(object sender, EventArgs e)
@@ -194,7 +194,7 @@ namespace veltaVik.DataManager.StateMachine
          if (state == (short)FactoryDefaultState.WaitRestart)
             GoToNextStep();
          else
-            End(ErrorLog.ERROR_CONNAMEALREADYEXISTS);
+            End(ErrorLog.RECONNECTFAILED);
       }
    }
 }

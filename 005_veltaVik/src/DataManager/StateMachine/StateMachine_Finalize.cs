@@ -27,7 +27,7 @@ namespace veltaVik.DataManager.StateMachine
 
       public ErrorLog Init(bool _bShowMsg, bool _bRemoveAtEnd, bool _bOnClosing, bool _bUseAutoSaveFinalize, bool _bUplodaFile, Window hWnd, StateMachineReturnState _state)
       {
-         ErrorLog err = ErrorLog.NOERR;
+         ErrorLog err = ErrorLog.SUCCESS;
 
          if (device.Gender == DeviceGender.Virtual)
             return err;
@@ -43,7 +43,7 @@ namespace veltaVik.DataManager.StateMachine
          device.SetUnfinalized(true);
 
          if (device.IsInRescueMode)
-            End(ErrorLog.NOERR);
+            End(ErrorLog.SUCCESS);
          else
          {
             this.state++;
@@ -64,18 +64,18 @@ namespace veltaVik.DataManager.StateMachine
                   int cmdlen = 0;
                   int bytes2snd = 0;
                   MsgFactory.Create_SendFinalize(device.Protocol, ref cmd, ref cmdlen, ref bytes2snd);
-                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.NONE, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 30000);
+                  nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, cmd, cmdlen, bytes2snd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 30000);
                }
                break;
             case FinalizeState.EndSuccess:
-               End(ErrorLog.NOERR);
+               End(ErrorLog.SUCCESS);
                break;
          }
       }
 
       public override ErrorLog End(ErrorLog err)
       {
-         if (err == ErrorLog.NOERR)
+         if (err == ErrorLog.SUCCESS)
             device.SetUnfinalized(true);
 
          base.End(err);
@@ -83,7 +83,7 @@ namespace veltaVik.DataManager.StateMachine
          if (retstate.opcode == 0)
             device.waitbar.StopWaitBar();
 
-         if (err == ErrorLog.NOERR)
+         if (err == ErrorLog.SUCCESS)
          {
             if (bShowMsg && bOnClosing == false)
                nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Question, MessageBoxButton.OK, nucore.lang.GetLabel(LabelID.FINALIZE_MSG), null);
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                nucore.MainWin.Close();
          }
 
-         return ErrorLog.NOERR;
+         return ErrorLog.SUCCESS;
       }
    }
 }

@@ -169,7 +169,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public ErrorLog Init(bool bInit, bool bShowInEventView, bool bShortPath, int mockid, StateMachineReturnState _state)
         {
-            var err = ErrorLog.AOK;
+            var err = ErrorLog.SUCCESS;
             Init(null, _state, 138000);
 
             // Sleep
@@ -237,7 +237,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetDeviceFWInfo(ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
                     }
                     break;
                 case GetInitInfoState.ReturnFWInfo:
@@ -253,7 +253,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetDeviceBoardInfo(device.FWRevision, nucore.SWRevision, nucore.man.ID_Whole, nucore.SWLevel, NativeUtility.GetNTPTimeStamp_Wrapper(), ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
                     }
                     break;
                 case GetInitInfoState.ReturnBoardInfo:
@@ -296,7 +296,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         if (Utility.IsDeviceIDCompatible(device.FWType, device.devinfo.boardInfo.manufacturer_id, nucore.man.ID_Whole, false) == false)
                         {
-                            End(ErrorLog.ID_MISMATCH);
+                            End(ErrorLog.MANUFACTURERID);
                             return;
                         }
 
@@ -304,7 +304,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             if (init_data.SN != device.devinfo.boardInfo.SN)
                             {
-                                End(ErrorLog.SN_MISMATCH);
+                                End(ErrorLog.INVALIDSN);
                                 return;
                             }
 
@@ -328,7 +328,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetDeviceNameAndID(ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
                     }
                     break;
                 case GetInitInfoState.ReturnNameID:
@@ -349,7 +349,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetManufacturerModel(device.count_msg, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, 
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS, 
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -384,7 +384,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetVirtualCB_ExtraData(device.count_msg, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -419,7 +419,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetVirtualCB_Flag(device.count_msg, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -452,7 +452,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetVirtualCB_Volume(device.count_msg, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -485,7 +485,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetConfigDataID(device.count_msg, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, CommonDef.DEV_BROADCAST_ADDRESS,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -531,7 +531,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                         }
                         else
                         {
@@ -556,7 +556,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                         }
                         else
                         {
@@ -587,7 +587,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetEthernetInfo(ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, Shared.DevicePauseStreaming.Nope, 10000);
                     }
                     break;
                 case GetInitInfoState.ReturnEthernetInfo:
@@ -621,9 +621,9 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         // Exit from the process of getting device's information
                         // and then end insofar as the device is in Bootloader state
-                        if (device.FWType == FWType.UNKNOWN)
+                        if (device.FWType == FWType.Unknown)
                         {
-                            End(ErrorLog.AOK);
+                            End(ErrorLog.SUCCESS);
                             Process();
                             return;
                         }
@@ -652,7 +652,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetAudioDataInfo(device.FWRevision, ref data, ref data_len, ref _len);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                     }
                     break;
                 case GetInitInfoState.ReturnAudioData:
@@ -674,7 +674,7 @@ namespace veltaVik.DataManager.StateMachine
                         int idx_lv = 0, idx_ch = 0;
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                        PayloadVerMan verPayload = PayloadVerMan.Standard;
                         MsgFactory.Create_GetOutModuleExternalChange(device.FWRevision, device.count_msg, idx_ch, out data, out data_len, out _len, out verPayload);
                         nucore.EnqueueMsg(device, opcode, verPayload, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), idx_lv);
                     }
@@ -703,7 +703,7 @@ namespace veltaVik.DataManager.StateMachine
                         var sub_ch = idx_ch % CommonDef.NUMCHDSP_MAX;
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                        PayloadVerMan verPayload = PayloadVerMan.Standard;
                         MsgFactory.Create_GetPinOutputDataFromDSP(device.FWRevision, device.count_msg, idx_lv, idx_ch, sub_ch, ref data, ref data_len, ref _len, ref verPayload);
                         if (sub_ch != 0)
                             ch = -1;
@@ -745,12 +745,12 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.SetAsteriskPos:
                     {
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB) &&
-                            device.FWType != FWType.UNKNOWN)
+                            device.FWType != FWType.Unknown)
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_SetAsteriskCBPos(device.count_msg, true, ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                         }
                         else
                         {
@@ -761,13 +761,13 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.ReqAsteriskPos:
                     {
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB) &&
-                            device.FWType != FWType.UNKNOWN)
+                            device.FWType != FWType.Unknown)
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetAsteriskPotSel(device.FWRevision, device.count_msg, false, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr,
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr,
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -799,7 +799,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetDeviceMasterGain(ref data, ref data_len, ref _len);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                         }
                         else
                         {
@@ -835,7 +835,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
-                            PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                            PayloadVerMan verPayload = PayloadVerMan.Standard;
                             MsgFactory.Create_GetEQParams(device.FWRevision, device.count_msg, ApplicationTab.eqin1, false, idx_lv, idx_ch, out data, out data_len, out _len, out verPayload);
                             nucore.EnqueueMsg(
                                 device, opcode, verPayload, data, data_len, _len, device.IDaddr,
@@ -881,7 +881,7 @@ namespace veltaVik.DataManager.StateMachine
                         int sub_ch = idx_ch % CommonDef.NUMCHDSP_MAX;
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                        PayloadVerMan verPayload = PayloadVerMan.Standard;
                         MsgFactory.Create_GetInModuleDataFromDSP(device.FWRevision, device.count_msg, idx_lv, idx_ch, sub_ch, device.FWType, ref data, ref data_len, ref _len, ref verPayload);
                         nucore.EnqueueMsg(
                             device, opcode, verPayload, data, data_len, _len, device.IDaddr,
@@ -966,7 +966,7 @@ namespace veltaVik.DataManager.StateMachine
                         var sub_ch = idx_ch % CommonDef.NUMCHDSP_MAX;
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                        PayloadVerMan verPayload = PayloadVerMan.Standard;
                         MsgFactory.Create_GetInModuleMixerXoMap(device.FWRevision, device.count_msg, idx_lv, idx_ch, (int)MixerMapState.normal, false, ref data, ref data_len, ref _len, ref verPayload);
                         nucore.EnqueueMsg(device, opcode, verPayload, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                     }
@@ -1019,7 +1019,7 @@ namespace veltaVik.DataManager.StateMachine
                             var sub_ch = idx_ch % CommonDef.NUMCHDSP_MAX;
                             byte[] data = null;
                             int data_len = 0, _len = 0;
-                            PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                            PayloadVerMan verPayload = PayloadVerMan.Standard;
                             MsgFactory.Create_GetOutModuleDataFromDSP(device.FWRevision, device.count_msg, idx_lv, idx_ch, sub_ch, device.FWType, ref data, ref data_len, ref _len, ref verPayload);
                             nucore.EnqueueMsg(
                                 device, opcode, verPayload, data, data_len, _len, device.IDaddr, 
@@ -1081,7 +1081,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetOutModuleConfigFromDSP(device.FWRevision, idx_lv, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, 
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, 
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg), 
                                 idx_pg,
                                 timeout_ms: 5000);
@@ -1117,7 +1117,7 @@ namespace veltaVik.DataManager.StateMachine
                         MsgFactory.Create_GetGroupList(idx_lv, sub_ch, ref data, ref data_len, ref _len);
                         if(sub_ch != 0)
                             ch = -1;
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), ch);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), ch);
                     }
                     break;
                 case GetInitInfoState.ReturnGroupList:
@@ -1222,7 +1222,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] data = null;
                         int data_len = 0, _len = 0;
-                        PayloadVerMan verPayload = PayloadVerMan.eVer_Polymorphism;
+                        PayloadVerMan verPayload = PayloadVerMan.Standard;
                         MsgFactory.Create_GetGroupDataFromDSP(device.FWRevision, device.count_msg, idx_lv, group_IDs[idx_i], idx_j, ref data, ref data_len, ref _len, ref verPayload);
                         nucore.EnqueueMsg(device, opcode, verPayload, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                     }
@@ -1306,13 +1306,13 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         // #HLMSG: Note that here 'curr_preset_id' is retrieved from a device
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.HWPRESET) &&
-                            device.FWType != FWType.UNKNOWN)
+                            device.FWType != FWType.Unknown)
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetCurrSelHWPreset(ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, 
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, 
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 10000);
                         }
@@ -1336,13 +1336,13 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.ReqHWPresetBlockInfo:
                     {
                         if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.HWPRESET) &&
-                            device.FWType != FWType.UNKNOWN)
+                            device.FWType != FWType.Unknown)
                         {
                             byte[] data = null;
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_GetBlockInfoHWPreset(device.FWRevision, ref data, ref data_len, ref _len);
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, 
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, 
                                 new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 10000);
                         }
@@ -1393,7 +1393,7 @@ namespace veltaVik.DataManager.StateMachine
                             int data_len = 0, _len = 0;
                             MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref data, ref data_len, ref _len);  // #small_packet
                             nucore.EnqueueMsg(
-                                device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, 
+                                device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, 
                                 new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                 timeout_ms: 5000);
                         }
@@ -1404,7 +1404,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, hwpreset_curr_sel, true, false, out data, out data_len, out _len);  // #small_packet
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg));
                     }
                     break;
                 case GetInitInfoState.HWPreset_ReqFIRIn:
@@ -1416,7 +1416,7 @@ namespace veltaVik.DataManager.StateMachine
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_GetFIRFilter(device.FWRevision, (int)FIRGroup.Normal, idx_lv, sub_ch, ref data, ref data_len, ref _len);
                         nucore.EnqueueMsg(
-                            device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr,
+                            device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr,
                             new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             ch,
                             timeout_ms: 5000);
@@ -1466,13 +1466,13 @@ namespace veltaVik.DataManager.StateMachine
                             ErrorLog ret = device.DevMsg_GetFIRFIlterCustom_Return(ApplicationTab.firin, opcode, idx_lv, idx_ch, rcvd, len, ref idx_pkg, ref firin_param, ref firin_param);      // need to do this in a single msg communication
                             switch (ret)
                             {
-                                case ErrorLog.MORE_PKG_EXPECTED:
+                                case ErrorLog.FIRCUSTOM_NEEDNEXTPKG:
                                     idx_pkg++;
                                     bReqNext = true;
                                     break;
-                                case ErrorLog.AOK:
-                                case ErrorLog.CRC_MISMATCH:     // then last pkt is a part of latter params in general logic of FW
-                                case ErrorLog.INDEX_MISMATCH:   // then last pkt is a part of latter params in general logic of FW
+                                case ErrorLog.SUCCESS:
+                                case ErrorLog.CHECKSUM:     // then last pkt is a part of latter params in general logic of FW
+                                case ErrorLog.GETPARAMS_IDXMISMATCH:   // then last pkt is a part of latter params in general logic of FW
                                     // Check value
                                     if (firin_param != null && firin_param.custom.len >= (int)ConstValueFIR.NORM_MIN_SAMPLES &&
                                         Math.Abs(firin_param.custom.taps_dec[0]) == 1 && firin_param.custom.taps_dec[1] == 0)
@@ -1542,7 +1542,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] data = null;
                         int data_len = 0, _len = 0;
                         MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref data, ref data_len, ref _len);    // #small_packet
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.eVer_Polymorphism, data, data_len, _len, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg));
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, data, data_len, _len, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg));
                     }
                     break;
                 case GetInitInfoState.HWPreset_LastEntry:
@@ -1550,7 +1550,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case GetInitInfoState.EndSuccess:
-                    End(ErrorLog.AOK);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -1562,7 +1562,7 @@ namespace veltaVik.DataManager.StateMachine
             if (bStopWaitBar)
                 device.waitbar.StopWaitBar();
 
-            if (err == ErrorLog.AOK || err == ErrorLog.DEVICE_AMP_ID)
+            if (err == ErrorLog.SUCCESS || err == ErrorLog.INVALIDMODEL)
             {
                 if (bStartKeepAlive)
                 {
@@ -1576,7 +1576,7 @@ namespace veltaVik.DataManager.StateMachine
                     nucore.SetCurrentDevice(device);
                 }
 
-                if (retstate.opcode == 0 && err == ErrorLog.AOK)
+                if (retstate.opcode == 0 && err == ErrorLog.SUCCESS)
                 {
                     if (nucore.MainWin.WizardBoardSwapUI_IsVisible == false)
                         device.devinfo.IsSync = true;
@@ -1587,10 +1587,10 @@ namespace veltaVik.DataManager.StateMachine
 
             switch (err)
             {
-                case ErrorLog.AOK:
+                case ErrorLog.SUCCESS:
                 case ErrorLog.SN_WARNING:               // just warning
                     break;
-                case ErrorLog.ID_MISMATCH:
+                case ErrorLog.MANUFACTURERID:
                     {
                         string str = string.Empty;
                         Utility.CreateSNString(device.SN, ref str);
@@ -1628,7 +1628,7 @@ namespace veltaVik.DataManager.StateMachine
 
             // update GUI
             nucore.MainWin.RestoreDeviceUIState(RestoreDeviceState.done, err);
-            if(err == ErrorLog.AOK)
+            if(err == ErrorLog.SUCCESS)
             {
                 if(device.IsInRescueMode == true)
                     nucore.MainWin.UpdateGUI_onCheckNewFW(device);
@@ -1651,7 +1651,7 @@ namespace veltaVik.DataManager.StateMachine
                 }
             }
 
-            return ErrorLog.AOK;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             Init(null, _state, 6000);
             Process();
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         #endregion
@@ -73,7 +73,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case GoToStandby.EndSuccess:
-                    End(ErrorLog.NoError);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
 
@@ -84,7 +84,7 @@ namespace veltaVik.DataManager.StateMachine
             base.End(err);
 
             device.waitbar.StopWaitBar();
-            if (err == ErrorLog.NoError)
+            if (err == ErrorLog.SUCCESS)
             {
                 uint target_opcode = (40960 + DevOpcode.DEVICE_SET_AUTOPOWERONTEST);
                 device.DisableKeepAlive(true, target_opcode);
@@ -113,7 +113,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                 }
             }
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
 
         #endregion

@@ -34,7 +34,7 @@ namespace veltaVik.DataManager.StateMachine {
                     if(err_imp == ErrorLog.SUCCESS) {
                         state = (int)ImportAndSync.Sync;
                         Process();
-                    } else if(err_imp == ErrorLog.DEVICE_NOT_CORRECT) {
+                    } else if(err_imp == ErrorLog.INVALIDMODEL) {
                         GoToNextStep();
                     } else {
                         End(err_imp);
@@ -49,7 +49,7 @@ namespace veltaVik.DataManager.StateMachine {
                     break;
 
                 case ImportAndSync.SwitchToTarget:
-                    if(device.FWType == FWType.UNKNOWN) {
+                    if(device.FWType == FWType.Unknown) {
                         device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd, true, true, false, false, false, true, opcode, (int)ImportAndSync.ReqPowerStatus);
                     } else {
                         GoToNextStep();

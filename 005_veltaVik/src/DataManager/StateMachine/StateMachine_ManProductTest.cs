@@ -77,7 +77,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public ErrorLog Init(ManTestType _type,object _info,WaitingParamsInterface _waitbar, Window hWnd, StateMachineReturnState _state)
         {
-            ErrorLog ret = ErrorLog.NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (device.Gender == DeviceGender.Virtual)
                 return ret;
             if (device.Gender == DeviceGender.AdminDevice)
@@ -142,7 +142,7 @@ namespace veltaVik.DataManager.StateMachine
                         Process();
                     }
                     else
-                        End(ErrorLog.COMMAND_NOT_SUPPORTED);
+                        End(ErrorLog.OPCODENOTIMPLEMENTED);
                     break;
 
                 case ManProductTest.LED_Init:
@@ -152,14 +152,14 @@ namespace veltaVik.DataManager.StateMachine
                         int len_payload = 0;
                         int idx_payload = 0;
                         MsgFactory.Create_StartLEDwGPIOTest(LED_WAITBLINK_TIME, ref payload, ref len_payload, ref idx_payload);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_A,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                 payload, len_payload, idx_payload,
                                 device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                     }
                     else
                     {
                         nucore.ShowMessageBox(ref_hWnd,MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
-                        End(ErrorLog.COMMAND_NOT_SUPPORTED);
+                        End(ErrorLog.OPCODENOTIMPLEMENTED);
                     }
                     break;
 
@@ -169,7 +169,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProductTest.LED_End:
-                    End(ErrorLog.NONE);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 case ManProductTest.Finalize_Init:
@@ -181,7 +181,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProductTest.Finalzie_End:
-                    End(ErrorLog.NONE);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 case ManProductTest.Standby_Init:
@@ -195,7 +195,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len_payload = 0;
                         int idx_payload = 0;
                         MsgFactory.Create_StartAutoPowerOn(true, false, ref payload, ref len_payload, ref idx_payload);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_A,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                 payload, len_payload, idx_payload,
                                 device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 
                                 5000);
@@ -203,7 +203,7 @@ namespace veltaVik.DataManager.StateMachine
                     else
                     {
                         nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg((Shared.MsgID.MID_NOT_SUPPORTED_FEATURE)));
-                        End(ErrorLog.COMMAND_NOT_SUPPORTED);
+                        End(ErrorLog.OPCODENOTIMPLEMENTED);
                     }
                     break;
 
@@ -224,7 +224,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case ManProductTest.Standby_End:
                     device.DisableKeepAlive(false, opcode);
-                    End(ErrorLog.NONE);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 case ManProductTest.AirLeakage_Init:
@@ -248,7 +248,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case ManProductTest.AirLeakage_End:
                     device.DisableKeepAlive(false, opcode);
-                    End(ErrorLog.NONE);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 case ManProductTest.Update_Init:
@@ -311,11 +311,11 @@ namespace veltaVik.DataManager.StateMachine
                     ErrorLog ret_udpfw = device.StateMachine_UpdateFirmware_Init(updfw_flag, file_info.path_fw, null,opcode,
                         (int)ManProductTest.Update_UpdateFW_End, device);
 
-                    if (ret_udpfw == ErrorLog.COMMAND_NOT_SUPPORTED)
+                    if (ret_udpfw == ErrorLog.SKIP)
                     {
                         GoToNextStep();
                     }
-                    else if (ret_udpfw != ErrorLog.NONE)
+                    else if (ret_udpfw != ErrorLog.SUCCESS)
                     {
                         End(ret_udpfw);
                         break;
@@ -349,7 +349,7 @@ namespace veltaVik.DataManager.StateMachine
                         waitbar.IsMarquee = true;
                         waitbar.StartWaitBar();
                     }
-                    if (device.FWType == FWType.NONE)
+                    if (device.FWType == FWType.Bootloader)
                     {
                         device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoTarget, ref_hWnd, true,
                             true, false, false, false, false, opcode, (int)ManProductTest.Update_ReqPowerStatus, device);
@@ -366,7 +366,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case ManProductTest.Update_ManufacturerModel:
                     ErrorLog ret = device.StateMachine_SetManufacturerModel_Init((int)file_info.model, opcode, (int)ManProductTest.Update_ImportDevConf, device);
-                    if (ret != ErrorLog.NONE)
+                    if (ret != ErrorLog.SUCCESS)
                         GoToNextStep();
                     else
                         break;
@@ -381,7 +381,7 @@ namespace veltaVik.DataManager.StateMachine
                         ErrorLog ret_conf = nucore.LoadDeviceFromFile(file_info.path_conf, list, null, null, null, 0, false);
                         SOLNEREXModel model = device.SetSOLNEREXModel(true);
                         device.devinfo.man_prodID = (int)model;
-                        if (ret_conf == ErrorLog.NONE)
+                        if (ret_conf == ErrorLog.SUCCESS)
                             GoToNextStep();
                         else
                             End(ret_conf);
@@ -426,7 +426,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProductTest.EndSuccess:
-                    End(ErrorLog.NONE);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
 
@@ -439,18 +439,18 @@ namespace veltaVik.DataManager.StateMachine
                 reconnect_time = STANDBY_RESUME_TIME_NEXT;
                 state = (int)ManProductTest.Standby_WaitTarget;
                 Process();
-                return ErrorLog.NONE;
+                return ErrorLog.SUCCESS;
             }
             if (state == (int)ManProductTest.AirLeakage_Connect)
             {
                 reconnect_time = AIRLEAKAGETEST_RESUME_TIME_NEXT;
                 state = (int)ManProductTest.AirLeakage_WaitTarget;
                 Process();
-                return ErrorLog.NONE;
+                return ErrorLog.SUCCESS;
             }
 
             string conf_to_save = string.Empty;
-            if (err != ErrorLog.NONE && state >= (int)ManProductTest.Update_Init)
+            if (err != ErrorLog.SUCCESS && state >= (int)ManProductTest.Update_Init)
                 conf_to_save = file_info.path_conf;
             base.End(err);
 
@@ -463,7 +463,7 @@ namespace veltaVik.DataManager.StateMachine
                 nucore.UpdateFirmware_EndOperations(device, err);
             }
 
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
 
         public void TryReconnect(ManTestType type)

@@ -27,15 +27,15 @@ namespace veltaVik.DataManager.StateMachine
 
             if (device.IsVirtual_or_Admin)
             {
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
             }
 
             base.Init(null, _state);
 
             if (device.IsInRescueMode)
             {
-                End(ErrorLog.NO_ERROR);
-                return ErrorLog.NO_ERROR;
+                End(ErrorLog.SUCCESS);
+                return ErrorLog.SUCCESS;
             }
             this.waitbar = _waitbar;
             if (this.waitbar != null)
@@ -45,7 +45,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             Process();
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -59,7 +59,7 @@ namespace veltaVik.DataManager.StateMachine
                     int outfilterSize_RemoveAllGroup = 0;
                     MsgFactory.Create_SendGroupList(device.Protocol, (int)TxRx.SEND, null, ref pOut_RemoveAllGroup, ref len_RemoveAllGroup, ref outfilterSize_RemoveAllGroup);
                  
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.SHORT_6, pOut_RemoveAllGroup, 
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_RemoveAllGroup, 
                         len_RemoveAllGroup, outfilterSize_RemoveAllGroup, 
                         device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                         timeout: 5000);
@@ -72,7 +72,7 @@ namespace veltaVik.DataManager.StateMachine
                         int outfilterSize_ExtraData = 0;
                         MsgFactory.Create_SetVirtualCB_ExtraData(device.count_msg, false, 0.0, ref pOut_ExtraData, ref len_ExtraData, ref outfilterSize_ExtraData);
 
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.SHORT_6, pOut_ExtraData,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_ExtraData,
                             len_ExtraData, outfilterSize_ExtraData,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             timeout: 5000);
@@ -90,7 +90,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len_CleanFlag = 0;
                         int outfilterSize_CleanFlag = 0;
                         MsgFactory.Create_SetVirtualCB_Flag(device.count_msg, false, ref pOut_CleanFlag, ref len_CleanFlag, ref outfilterSize_CleanFlag);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.SHORT_6, pOut_CleanFlag,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_CleanFlag,
                             len_CleanFlag, outfilterSize_CleanFlag,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             timeout: 5000);
@@ -107,7 +107,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len_CleanVol = 0;
                         int outfilterSize_CleanVol = 0;
                         MsgFactory.Create_SetVirtualCB_Volume(device.count_msg, 0, 0, ref pOut_CleanVol, ref len_CleanVol, ref outfilterSize_CleanVol);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.SHORT_6, pOut_CleanVol,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_CleanVol,
                             len_CleanVol, outfilterSize_CleanVol,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             timeout: 5000);
@@ -123,7 +123,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProduct_CleanSOLNEREX.EndSuccess:
-                    End(ErrorLog.NO_ERROR);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -135,7 +135,7 @@ namespace veltaVik.DataManager.StateMachine
                 waitbar.StopWaitBar();
             }
             base.End(err);
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
   
     }

@@ -37,7 +37,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public ErrorLog Init(bool? _bDoInitConfig, StateMachineReturnState _state )
         {
-            ErrorLog ret = ErrorLog.NONE;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             bDoInitConfig = _bDoInitConfig;
 
@@ -129,7 +129,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len_payload = 0;
                         int idx_payload = 0;
                         MsgFactory.Create_GetDeviceNameAndID(ref payload, ref len_payload, ref idx_payload);
-                        nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.VER_A,
+                        nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.Standard,
                         payload, len_payload, idx_payload,
                          CommonDef.DEV_BROADCAST_ADDRESS,
                          new AsyncModeMan(false, curr_dev.devinfo.async.bMultiPkg, false),-1,-1,DevicePauseStreaming.Nope, 10000);
@@ -154,7 +154,7 @@ namespace veltaVik.DataManager.StateMachine
                         int idx_payload = 0;
                         MsgFactory.Create_SendBoardIDName(curr_dev.Protocol, curr_dev.SN, newID,
                             curr_dev.devinfo.Name.ToCharArray(), ref payload, ref len_payload, ref idx_payload);
-                        nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.VER_A,
+                        nucore.EnqueueMsg(curr_dev, opcode, PayloadVerMan.Standard,
                            payload, len_payload, idx_payload,
                             curr_dev.IDaddr,
                             new AsyncModeMan(curr_dev.devinfo.async.bAllMsg, curr_dev.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
@@ -178,7 +178,7 @@ namespace veltaVik.DataManager.StateMachine
                     idx_dev++;
                     newID = -1;
                     if (idx_dev >= nucore.devices_list.Count)
-                        End(ErrorLog.NONE);
+                        End(ErrorLog.SUCCESS);
                     else
                     {
                         state = (int)ResolvesConflictsState.FirstEntryDevLoop;
@@ -194,7 +194,7 @@ namespace veltaVik.DataManager.StateMachine
             base.End(err);
             if (bDoInitConfig != null)
                 nucore.DiscoveryDevice_UpdateList_Part2(bDoInitConfig.Value);
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -38,7 +38,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public CommonDefLibrary.ErrorLog Init(CommonDefLibrary.ProtocolTypeMan _protocol, ApplicationTab _tab, int lv, bool[] _vch, bool _bOnlyCustom, Shared.FIRChannelParams _param, StateMachineReturnState _state)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.eNONE;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             Init(null, _state, 16000u);
 
@@ -68,7 +68,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (device.Gender == DeviceGender.Virtual || device.Gender == DeviceGender.AdminDevice)
             {
-                End(CommonDefLibrary.ErrorLog.eNONE);
+                End(CommonDefLibrary.ErrorLog.SUCCESS);
                 return err;
             }
 
@@ -115,7 +115,7 @@ namespace veltaVik.DataManager.StateMachine
                             int len, size;
 
                             MsgFactory.Create_SendFIRCustom(device.FWRevision, device.GetDirectionFromTab(tab, false), idx_ch_lay, param, out ret, out len, out size);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, stream_op, 5000u);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, stream_op, 5000u);
                             old_iPg = idx_lay;
                         }
                         else
@@ -156,7 +156,7 @@ namespace veltaVik.DataManager.StateMachine
                             int len, size;
 
                             MsgFactory.Create_SendFIRCustom_HL(device.FWRevision, device.count_msg, (tab == ApplicationTab.perceptout || tab == ApplicationTab.perceptin), device.GetDirectionFromTab(tab, false), idx_ch_lay, idx_lay, idx_pkg, (idx_pkg == nPkg-1), param, out ret, out len, out size);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.v1, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, idx_lv, DevicePauseStreaming.Nope, 5000u);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, idx_lv, DevicePauseStreaming.Nope, 5000u);
                             old_iPg = idx_lay;
                         }
                         else
@@ -200,7 +200,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len, size;
 
                         MsgFactory.Create_SendFIRFilter(device.Protocol ,device.FWRevision, device.GetDirectionFromTab(tab, false), ch, CommonDef.NUMCHDSP_MAX, param, out ret, out len, out size);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, DevicePauseStreaming.Nope, 5000u);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), (idx_lay == old_iPg) ? -1 : idx_lay, idx_lv, DevicePauseStreaming.Nope, 5000u);
                         old_iPg = idx_lay;
                     }
                     else
@@ -223,7 +223,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SendFIRCustom.EndSuccess:
-                    End(CommonDefLibrary.ErrorLog.eNONE);
+                    End(CommonDefLibrary.ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -242,11 +242,11 @@ namespace veltaVik.DataManager.StateMachine
             }
             device.SetUnfinalized(false);
 
-            if (err == CommonDefLibrary.ErrorLog.eNONE)
+            if (err == CommonDefLibrary.ErrorLog.SUCCESS)
             {
                 nucore.MainWin.UpdateUI_onSendFIRCustomDone(vch);
             }
-            return CommonDefLibrary.ErrorLog.eNONE;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
     }
 }

@@ -60,7 +60,7 @@ namespace veltaVik.DataManager.StateMachine
                             StateMachineReturnState _state)
         {
             if (device.IsVirtual_or_Admin)
-                return ErrorLog.None;
+                return ErrorLog.SUCCESS;
 
             this.Init(null, _state, 32000);
 
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine
 
             this.Process();
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -143,7 +143,7 @@ namespace veltaVik.DataManager.StateMachine
                                                        ref msglen,
                                                        ref name_cnt);
 
-                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
+                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
                     break;
                 case SendGroupsData.InitLoop_InModule:
                     idx_ch = init_data.idx_mod;
@@ -158,7 +158,7 @@ namespace veltaVik.DataManager.StateMachine
                         device.CreateGroupList(idx_lv, idx_ch, p_arr, init_data.GroupsList);
 
                         DevicePauseStreaming pause = DevicePauseStreaming.Nope;
-                        if (device.FWType == FWType._ESC_TYPE)
+                        if (device.FWType == FWType.FWDEMO_BD8_6CH)
                             pause = DevicePauseStreaming.Pause;
 
                         int idx_ch2 = idx_ch / CommonDef.NUMCHDSP_MAX;
@@ -170,7 +170,7 @@ namespace veltaVik.DataManager.StateMachine
                         //GROUPLIST package 31:Actuator/Tweeter,32:HP/LF,27:Limiter,33:Down Limiter,34:Down HPF
                         MsgFactory.Create_SendGroupList(this.device.Protocol, idm, p_arr, ref arr, ref len2, ref cnt2);
 
-                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), idx_ch2, -1, pause);
+                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), idx_ch2, -1, pause);
                     }
                     break;
                 case SendGroupsData.EndLoop_InModule:
@@ -251,7 +251,7 @@ namespace veltaVik.DataManager.StateMachine
 	                    int cnt2 = 0;
                         MsgFactory.Create_SendGroupLabel(this.device.Protocol, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].label, out arr, out len2, out cnt2);
 
-                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
+                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
                     break;
                 case SendGroupsData.SendEnable:
@@ -261,7 +261,7 @@ namespace veltaVik.DataManager.StateMachine
 	                    byte[] arr = null;
 	                    int len2 = 0;
 	                    int cnt2 = 0;
-                        PayloadVerMan payload_ver = PayloadVerMan.None;
+                        PayloadVerMan payload_ver = PayloadVerMan.Standard;
 
 	                    MsgFactory.Create_SendGroupParamsEnable(device.Protocol, device.FWRevision, device.count_msg, false, init_data.GroupsList[idx_gr].ID, init_data.GroupsList[idx_gr].color, curr_params, out arr, out len2, out cnt2, out payload_ver);
                         nucore.EnqueueMsg(device, opcode, payload_ver, arr, len2, cnt2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false));
@@ -274,7 +274,7 @@ namespace veltaVik.DataManager.StateMachine
                         int cnt2 = 0;
                         MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, curr_params.group_delay.delay_time, false, out arr, out len2, out cnt2);
 
-                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
+                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
                     break;
                 case SendGroupsData.SendGain:
@@ -292,7 +292,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_SendGroupGainDelay(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, gain, true, out arr, out len2, out cnt2);
 
-                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
+                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
                     break;
                 case SendGroupsData.SendPEQ:
@@ -301,7 +301,7 @@ namespace veltaVik.DataManager.StateMachine
                         int len2 = 0;
                         int cnt2 = 0;
                         MsgFactory.Create_SendGroupEQ(this.device.Protocol, this.device.FWRevision, false, init_data.GroupsList[idx_gr].ID, idx_iBand, curr_params.group_peq[idx_iBand], out arr, out len2, out cnt2);
-                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
+                        this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, len2, cnt2, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false));
                     }
                     break;
                 case SendGroupsData.SendPEQ_Return:
@@ -362,7 +362,7 @@ namespace veltaVik.DataManager.StateMachine
                     GoToNextStep();
                     break;
                 case SendGroupsData.EndSuccess:
-                    this.End(ErrorLog.None);
+                    this.End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -372,7 +372,7 @@ namespace veltaVik.DataManager.StateMachine
             if (this.retstate.opcode == 0)
                 this.device.waitbar.StopWaitBar();
             
-            if (err == ErrorLog.None)
+            if (err == ErrorLog.SUCCESS)
             {
                 if( bRestartKeepAlive )
                     this.device.DisableKeepAlive(false, this.opcode);
@@ -388,7 +388,7 @@ namespace veltaVik.DataManager.StateMachine
             if (this.retstate.opcode == 0)
                 this.nucore.MainWin.UpdateMainGUI();
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public CommonDefLibrary.ErrorLog Init(int lv, bool[] _vch, bool _bStopStreaming, bool _bOnlyEnables, bool _bMixer, bool _bXover, StateMachineReturnState _state)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.eNONE;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
             if (device.IsVirtual_or_Admin) {
                 return err;
             }
@@ -75,7 +75,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] ret;
                         int len, size;
                         MsgFactory.Create_SetStopStreaming(device.Protocol, out ret, out len, out size);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.v0, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, ret, len, size, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000u);
                         return;
                     }
                     else {
@@ -248,7 +248,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SendInModuleMixerAndEnable.EndSuccess:
-                    End(CommonDefLibrary.ErrorLog.eNONE);
+                    End(CommonDefLibrary.ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -256,7 +256,7 @@ namespace veltaVik.DataManager.StateMachine
         public override ErrorLog End(ErrorLog err)
         {
             base.End(err);
-            return CommonDefLibrary.ErrorLog.eNONE;
+            return CommonDefLibrary.ErrorLog.SUCCESS;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace veltaVik.DataManager.StateMachine
         public ErrorLog Init(AmpliConfigInfo[] ampli_idx_matrix, bool _bOnlyParam, System.Windows.Window hWnd, StateMachineReturnState _state)
         {
             if (device.Gender == DeviceGender.Virtual)
-                return ErrorLog.NoError;
+                return ErrorLog.SUCCESS;
 
             Init(hWnd, _state, 174000u);
             bRestartKeepAlive = false;
@@ -45,10 +45,10 @@ namespace veltaVik.DataManager.StateMachine
             idx_pg = 0;
             idx_ch = 0;
 
-            ErrorLog retcode = ErrorLog.NoError;
+            ErrorLog retcode = ErrorLog.SUCCESS;
             if (!device.IsAdminDevice && this.retstate.opcode == 0x00 && !nucore.CheckforFinalizeDSP(this.device) )
             {
-                retcode = ErrorLog.DSPProject_NoFinalize;
+                retcode = ErrorLog.INTERRUPTEDBYTHEUSER;
             }
             else
             {
@@ -56,7 +56,7 @@ namespace veltaVik.DataManager.StateMachine
                     device.devinfo.boardInfo.pin_aux_in == null ||
                     device.devinfo.boardInfo.pin_aux_ad == null)
                 {
-                    retcode = ErrorLog.NoAvailableSpace;
+                    retcode = ErrorLog.NULLPOINTER;
                     End(retcode);
                     return retcode;
                 }
@@ -189,13 +189,13 @@ namespace veltaVik.DataManager.StateMachine
                     }
                 }
             }
-            if (retcode == ErrorLog.NoError)
+            if (retcode == ErrorLog.SUCCESS)
             {
                 device.waitbar.StartWaitBar();
                 bRestartKeepAlive = device.DisableKeepAlive(true, this.opcode);
 
                 if (device.IsAdminDevice || device.IsDemoDevice)
-                    End(ErrorLog.NoError);
+                    End(ErrorLog.SUCCESS);
                 else
                 { 
                     Process();
@@ -282,7 +282,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SetAmpliConfig.EndSuccess:
-                    End(ErrorLog.NoError);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
 
@@ -297,7 +297,7 @@ namespace veltaVik.DataManager.StateMachine
             if(bRestartKeepAlive)
                 device.DisableKeepAlive(false, this.opcode);
 
-            if (err == ErrorLog.NoError)
+            if (err == ErrorLog.SUCCESS)
             {
                 if (device.IsAdminDevice || device.IsDemoDevice)
                 {
@@ -316,7 +316,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                 }
             }
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
     }
 }

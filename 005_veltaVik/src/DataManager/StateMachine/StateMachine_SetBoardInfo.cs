@@ -28,9 +28,9 @@ namespace veltaVik.DataManager.StateMachine
         public ErrorLog Init(SetBoardInfoEnum _op, bool bIOInfo, bool bShowDone, bool bUpdateAtEnd, ulong[] new_licarray, Window hWnd, StateMachineReturnState _state)
         {
             if (device.IsVirtual_or_Admin)
-                return ErrorLog.kError_NoError;
+                return ErrorLog.SUCCESS;
             if (device.IsDemoDevice)
-                return ErrorLog.kError_NoError;
+                return ErrorLog.SUCCESS;
 
             Init(hWnd, _state, 54000u);
 
@@ -53,7 +53,7 @@ namespace veltaVik.DataManager.StateMachine
             if (init_data.op == SetBoardInfoEnum.None)
                 state = (int)SetBoardInfoState.EndSuccess;
             Process();
-            return ErrorLog.kError_NoError;
+            return ErrorLog.SUCCESS;
         }
 
         enum SetBoardInfoState
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                     byte[] msg_payload = null; int len_payload = 0; int num_vec = 0;
                     MsgFactory.Create_SetDeviceBoardInfo(device.Protocol, device.devinfo.boardInfo, device.devinfo.lic_array[0],
                         ref msg_payload, ref len_payload, ref num_vec);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload, len_payload, num_vec,
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, num_vec,
                         device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                         -1, -1, DevicePauseStreaming.Nope, 5000u);
                     break;
@@ -108,7 +108,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
                                 device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                 -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -121,7 +121,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload0 = null; int len_payload0 = 0; int num_vec0 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 0,
                             ref msg_payload0, ref len_payload0, ref num_vec0);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload0, len_payload0, num_vec0,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload0, len_payload0, num_vec0,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -140,7 +140,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -153,7 +153,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 1,
                             ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -165,7 +165,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload2 = null; int len_payload2 = 0; int num_vec2 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload2, ref len_payload2, ref num_vec2);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload2, len_payload2, num_vec2,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, num_vec2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -178,7 +178,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload2 = null; int len_payload2 = 0; int num_vec2 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 2,
                             ref msg_payload2, ref len_payload2, ref num_vec2);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload2, len_payload2, num_vec2,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, num_vec2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -192,7 +192,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload3 = null; int len_payload3 = 0; int num_vec3 = 0;
                         MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload3, ref len_payload3, ref num_vec3);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload3, len_payload3, num_vec3,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload3, len_payload3, num_vec3,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -206,7 +206,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload4 = null; int len_payload4 = 0; int num_vec4 = 0;
                         MsgFactory.Create_SetDaughterBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo.daughterInfo, rcvd,
                             ref msg_payload4, ref len_payload4, ref num_vec4);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload4, len_payload4, num_vec4,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload4, len_payload4, num_vec4,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -226,11 +226,11 @@ namespace veltaVik.DataManager.StateMachine
                         && (device.devinfo.boardInfo.num_HW_in > CommonDef.NUMCHDSP_MAX || device.devinfo.boardInfo.num_HW_out > CommonDef.NUMCHDSP_MAX))
                     {
                         byte[] msg_payload5 = null; int len_payload5 = 0; int num_vec5 = 0;
-                        if (device.Protocol == ProtocolTypeMan.kProtocolUDP_HL)
+                        if (device.Protocol == ProtocolTypeMan.HighLevel)
                         {
                             MsgFactory.Create_SetDeviceIOInfo_HL(device.count_msg, device.devinfo.boardInfo, idx_pg,
                             ref msg_payload5, ref len_payload5, ref num_vec5);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_HeadLine, msg_payload5, len_payload5, num_vec5,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload5, len_payload5, num_vec5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                         }
@@ -238,7 +238,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             MsgFactory.Create_SetDeviceIOInfo(device.devinfo.boardInfo, idx_pg,
                             ref msg_payload5, ref len_payload5, ref num_vec5);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload5, len_payload5, num_vec5,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload5, len_payload5, num_vec5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg,
                             -1, DevicePauseStreaming.Nope, 5000u);
                         }
@@ -275,7 +275,7 @@ namespace veltaVik.DataManager.StateMachine
                         Array.Copy(device.devinfo.lic_array, 1, dm, 0, 12);
                         MsgFactory.Create_SendLicenceArray(device.Protocol, device.SN, dm, 12,
                             ref msg_payload6, ref len_payload6, ref num_vec6);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload6, len_payload6, num_vec6,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload6, len_payload6, num_vec6,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -288,12 +288,12 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetDeviceBoardInfo(device.FWRevision, nucore.SWRevision, nucore.man.ID_Whole, nucore.SWLevel, NativeUtility.GetNTPTimeStamp_Wrapper(),
                             ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
                     else
-                        End(ErrorLog.kError_NoError);
+                        End(ErrorLog.SUCCESS);
                     break;
                 case SetBoardInfoState.ReturnBoardInfo:
                     if (rcvd != null && len > 0)
@@ -308,7 +308,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         if (!Shared.Utility.IsDeviceIDCompatible(device.FWType, device.devinfo.boardInfo.manufacturer_id, nucore.man.ID_Whole, false))
                         {
-                            End(ErrorLog.kError_DevSwRevIncompatibility);
+                            End(ErrorLog.MANUFACTURERID);
                             break;
                         }
                     }
@@ -320,18 +320,18 @@ namespace veltaVik.DataManager.StateMachine
                         && (device.devinfo.boardInfo.num_HW_in > 8 || device.devinfo.boardInfo.num_HW_out > 8))
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        if (device.Protocol == ProtocolTypeMan.kProtocolUDP_HL)
+                        if (device.Protocol == ProtocolTypeMan.HighLevel)
                         {
                             MsgFactory.Create_GetDeviceIOInfo_HL(device.count_msg, idx_pg,
                               ref msg_payload7, ref len_payload7, ref num_vec7);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_HeadLine, msg_payload7, len_payload7, num_vec7,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload7, len_payload7, num_vec7,
                              device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                         }
                         else
                         {
                             MsgFactory.Create_GetDeviceIOInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), idx_pg,
                             -1, DevicePauseStreaming.Nope, 10000u);
                         }
@@ -344,7 +344,7 @@ namespace veltaVik.DataManager.StateMachine
                         bool next = true;
                         if (rcvd != null && len != 0)
                         {
-                            if (device.Protocol == ProtocolTypeMan.kProtocolUDP_HL)
+                            if (device.Protocol == ProtocolTypeMan.HighLevel)
                                 MsgParser.Parse_GetDeviceIOInfo_HL(rcvd, len, ref device.devinfo.boardInfo);
                             else
                                 MsgParser.Parse_GetDeviceIOInfo(rcvd, len, idx_pg, ref device.devinfo.boardInfo);
@@ -367,7 +367,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                               device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                               -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -386,7 +386,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -405,7 +405,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -427,7 +427,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -453,7 +453,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
                         MsgFactory.Create_GetLicenceArray(ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload7, len_payload7, num_vec7,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -470,7 +470,7 @@ namespace veltaVik.DataManager.StateMachine
                     GoToNextStep();
                     break;
                 case SetBoardInfoState.EndSuccess:
-                    End(ErrorLog.kError_NoError);
+                    End(ErrorLog.SUCCESS);
                     break;
                 default:
                     break;
@@ -482,9 +482,9 @@ namespace veltaVik.DataManager.StateMachine
             base.End(err);
             if (init_data.bUpdateAtEnd)
                 nucore.MainWin.UpdateGUI_onBoardSettingsChanged();
-            if (init_data.bShowDone && err == ErrorLog.kError_NoError)
+            if (init_data.bShowDone && err == ErrorLog.SUCCESS)
                 nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Information, MessageBoxButton.OK, "Done");
-            return ErrorLog.kError_NoError;
+            return ErrorLog.SUCCESS;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.devinfo.boardInfo.HWFix_Revision = (int)new_val.Value;
 
             if (device.Gender == DeviceGender.Virtual)
-                return ErrorLog.kError_NoError;
+                return ErrorLog.SUCCESS;
             
             Init(hWnd, _state, 182000u);
 
@@ -31,21 +31,21 @@ namespace veltaVik.DataManager.StateMachine
             this.switchToTarget = _switchToTarget;
 
             bRestartKeepAlive = false;
-            ErrorLog ret = ErrorLog.kError_NoError;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (!device.IsAdminDevice && retstate.opcode == 0)
             {
                 if (!nucore.CheckforFinalizeDSP(device))
                 {
-                    ret = ErrorLog.kError_FinalizeDSP;
+                    ret = ErrorLog.INTERRUPTEDBYTHEUSER;
                 }
             }
-            if (ret == ErrorLog.kError_NoError)
+            if (ret == ErrorLog.SUCCESS)
             {
                 device.waitbar.StartWaitBar();
                 bRestartKeepAlive = device.DisableKeepAlive(true, opcode);
                 if (device.IsAdminDevice || device.IsDemoDevice)
                 {
-                    End(ErrorLog.kError_NoError);
+                    End(ErrorLog.SUCCESS);
                     return ret;
                 }
 
@@ -85,7 +85,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] msg_payload = null; int len_payload = 0; int num_vec = 0;
                         MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload, ref len_payload, ref num_vec);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload, len_payload, num_vec,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, num_vec,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 1,
                             ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.kPayldVer_Standard, msg_payload1, len_payload1, num_vec1,
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -116,7 +116,7 @@ namespace veltaVik.DataManager.StateMachine
                         GoToNextStep();
                     break;
                 case SetHWFixRevision.EndSuccess:
-                    End(ErrorLog.kError_NoError);
+                    End(ErrorLog.SUCCESS);
                     break;
                 default:
                     break;
@@ -128,7 +128,7 @@ namespace veltaVik.DataManager.StateMachine
             base.End(err);
             nucore.MainWin.ManProdTestUI_NotifySetHWFix(device.SN, false);
             nucore.MainWin.UpdateGUI_onHWFixRevisionChanged();
-            return ErrorLog.kError_NoError;
+            return ErrorLog.SUCCESS;
         }
     }
 }

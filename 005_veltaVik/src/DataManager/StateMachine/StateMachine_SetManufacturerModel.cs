@@ -28,7 +28,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             this.Init(null, _state, 136000);
 
-            ErrorLog err = ErrorLog.None;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             this.device.devinfo.man_prodID = new_val;
 
@@ -37,12 +37,12 @@ namespace veltaVik.DataManager.StateMachine
 
             // 현재 Gender가 Invalid 라면 아직 어떤 정보도 받지 못한 상태이기 때문에 현재 장비가 Hardware 장비인지 모릅니다.
             if (device.Gender == DeviceGender.Fake)
-                return ErrorLog.HWDevSpec;
+                return ErrorLog.OPCODENOTIMPLEMENTED;
 
             // Custom product layout and test mode do not supports this mode.
             if (this.device.IsInRescueMode)
             {
-                return ErrorLog.HWDevSpec;
+                return ErrorLog.OPCODENOTIMPLEMENTED;
             }
 
             // FW Rev 4.02 and 4.04 does not support this feature.
@@ -65,7 +65,7 @@ namespace veltaVik.DataManager.StateMachine
                         device.InitHWPreset();
                     }
                 }
-                return ErrorLog.HWDevSpec;
+                return ErrorLog.OPCODENOTIMPLEMENTED;
             }
 
             // host firmware 를 Factory HEDD모드로 설정하는 명령어를 보냅니다.
@@ -87,7 +87,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_SetManufacturerModel(device.count_msg, (short)device.devinfo.man_prodID, ref arr, ref fullLen, ref nCntMsg2);
 
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false));
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false));
                     }
                     break;
                 case SetManufacturerModel.ReqHWPresetSel:
@@ -98,12 +98,12 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetCurrSelHWPreset(ref arr, ref fullLen, ref nCntMsg2);
 
-                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
+                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, fullLen, nCntMsg2, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
 
                         break;
                     }
 
-                    End(ErrorLog.None); // -- 2016/06/02
+                    End(ErrorLog.SUCCESS); // -- 2016/06/02
                     break;
                 case SetManufacturerModel.ReturnHWPresetSel:
                     if (rcvd != null && len != 0)
@@ -120,7 +120,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetBlockInfoHWPreset(this.device.FWRevision, ref arr, ref fullLen, ref nCntMsg2);
 
-	                    this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
+	                    this.nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
 	                    break;
                     }
                 case SetManufacturerModel.ReturnHWPresetBlockInfo:
@@ -145,7 +145,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_GetAsteriskPotSel(device.FWRevision, device.count_msg, false, ref arr, ref fullLen, ref nCntMsg2);
 
-                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.None, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
+                        nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, arr, fullLen, nCntMsg2, this.device.IDaddr, new AsyncModeMan(false, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 10000);
                         break;
                     }
                     
@@ -160,7 +160,7 @@ namespace veltaVik.DataManager.StateMachine
                     GoToNextStep();
                     break;
                 case SetManufacturerModel.EndSuccess:
-                    End(ErrorLog.None);
+                    End(ErrorLog.SUCCESS);
                     break;
             }
         }
@@ -168,7 +168,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             base.End(err);
 
-            return ErrorLog.None;
+            return ErrorLog.SUCCESS;
         }
     }
 }

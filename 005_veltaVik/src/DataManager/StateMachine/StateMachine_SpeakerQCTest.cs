@@ -59,7 +59,7 @@ namespace veltaVik.DataManager.StateMachine {
                     }
                     byte[] payload = null;
                     int offset = 0, count = 0;
-                    PayloadVerMan ver = PayloadVerMan.NONE;
+                    PayloadVerMan ver = PayloadVerMan.Standard;
                     MsgFactory.Create_SendPinMute(device.Protocol, device.FWRevision, device.count_msg, 0, 1, isMuted, ref payload, ref offset, ref count, ref ver);
                     nucore.EnqueueMsg(device, opcode, ver, payload, offset, count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     break;
@@ -69,7 +69,7 @@ namespace veltaVik.DataManager.StateMachine {
                     byte[] payload3 = null;
                     int pay3_offset, pay3_count;
                     MsgFactory.Create_SendCurrSelHWPreset(device.Protocol, device.extHWctr.curr_pos, false, true, out payload3, out pay3_offset, out pay3_count);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload3, pay3_offset, pay3_count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 5000);
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, payload3, pay3_offset, pay3_count, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, 5000);
                     break;
 
                 case SpeakerQCTest.GetBackPanelSh:
@@ -95,7 +95,7 @@ namespace veltaVik.DataManager.StateMachine {
                         byte[] payload5;
                         int offset5, count3;
                         MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqout1, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
                     } else {
                         GoToNextStep();
                     }
@@ -111,7 +111,7 @@ namespace veltaVik.DataManager.StateMachine {
                         byte[] payload5;
                         int offset5, count3;
                         MsgFactory.Create_SendMultiEQFilter(device.Protocol, device.FWRevision, isChSelected, isChSelected.Length, isBandSelected, CommonDef.NUMBAND_EQDSP, ApplicationTab.eqout1, param_eq.curr_eq, param_eq, out payload5, out offset5, out count3);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, payload5, offset5, count3, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, -1);
                     } else {
                         GoToNextStep();
                     }
@@ -120,7 +120,7 @@ namespace veltaVik.DataManager.StateMachine {
                 case SpeakerQCTest.SendGenerate:
                     int mod_id = idx_ch / CommonDef.NUMCHDSP_MAX, ch_id = idx_ch % CommonDef.NUMCHDSP_MAX;
                     GenerateParams gp = new GenerateParams(device.NumPinIn);
-                    gp.type = GenerateType.PINK;
+                    gp.type = GenerateType.PinkNoise;
                     gp.gain = -20;
                     if(ref_ch < 0) {
                         gp.typech[0] = GenerateChannelType.Codec;
@@ -137,7 +137,7 @@ namespace veltaVik.DataManager.StateMachine {
                     int payloadOffset4, payloadCount4;
                     MsgFactory.Create_SendGenerateParams(device.Protocol, device.FWRevision, device.count_msg, 0, ch_id, idx_ch, gp, 0, false, device.GetSampleRate(FSSRGet.RealVal), out payload4, out payloadOffset4, out payloadCount4);
                     idx_pg = (idx_ch == 0) ? mod_id : -1;
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.NONE, payload4, payloadOffset4, payloadCount4, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg, -1, DevicePauseStreaming.Nope, 5000);
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, payload4, payloadOffset4, payloadCount4, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg, -1, DevicePauseStreaming.Nope, 5000);
                     break;
 
                 case SpeakerQCTest.SendGenerate_EndLoop:
@@ -175,7 +175,7 @@ namespace veltaVik.DataManager.StateMachine {
                         }
                         byte[] payload2 = null;
                         int offset2 = 0, count2 = 0;
-                        PayloadVerMan ver2 = PayloadVerMan.NONE;
+                        PayloadVerMan ver2 = PayloadVerMan.Standard;
                         MsgFactory.Create_SendPinMute(device.Protocol, device.FWRevision, device.count_msg, 0, 1, isMuted_, ref payload2, ref offset2, ref count2, ref ver2);
                         nucore.EnqueueMsg(device, opcode, ver2, payload2, offset2, count2, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), -1, nucore.CurrLiveMem, DevicePauseStreaming.Nope, 5000);
                     } else {

@@ -61,7 +61,7 @@ namespace veltaVik.DataManager.StateMachine
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.RESTARTDEVICE))
 				{
 					nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
-					return ErrorLog.DEVICEFW_INCOMPATIBLE;
+					return ErrorLog.OPCODENOTIMPLEMENTED;
 				}
 			}
 			#region AcivationAppli.R.MultiFW
@@ -71,7 +71,7 @@ namespace veltaVik.DataManager.StateMachine
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.MULTIFW))
 				{
 					nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
-					return ErrorLog.DEVICEFW_INCOMPATIBLE;
+					return ErrorLog.OPCODENOTIMPLEMENTED;
 				}
 			}
 			Init(hWnd, _state, (uint)Opcodes.SwitchFirmware);
@@ -104,7 +104,7 @@ namespace veltaVik.DataManager.StateMachine
 				res = nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.YesNoCancel, nucore.lang.GetMsg(MsgID.MSGBOX_DEVICE_NOTFINALIZED_FW), null);
 				if (res == MessageBoxResult.Yes) { bSaveConfFirst = true; }
 				else if (res == MessageBoxResult.No)  {  }
-				else  { return ErrorLog.DEVICEFW_INCOMPATIBLE; }
+				else  { return ErrorLog.OPCODENOTIMPLEMENTED; }
 			}
 			
 			if (retstate.opcode == (uint)Opcodes.NOOPCODE)
@@ -136,7 +136,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceFWInfo(ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.CsDspFlt, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout: 10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout: 10000);
 				}
 				break;
 
@@ -173,7 +173,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_SendSwitchFWMode(device.Protocol, device.FWRevision, init_data.mode, 0, init_data.bStreamOff, ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.CsDspFlt, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:5000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:5000);
 				}
 				break;
 
@@ -218,7 +218,7 @@ namespace veltaVik.DataManager.StateMachine
 							nucore.DevMsg_ConnectDevice(device.SN, device.devinfo.comm_info.Address, device.devinfo.comm_info.port, device.devinfo.Name, tryconnect, device, opcode: opcode, bFromUser: false, bCheckFWType: true, bEnable: true);
 						}
 						else
-							End(ErrorLog.DEVICE_NOT_FOUND);
+							End(ErrorLog.RECONNECTFAILED);
 					}
 					
 				}
@@ -230,7 +230,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceFWInfo(ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.CsDspFlt, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
 				}
 				break;
 
@@ -284,7 +284,7 @@ namespace veltaVik.DataManager.StateMachine
 					else
 					{						
 						state = (int)SwicthFWState.SwicthMode;
-						End(ErrorLog.DEVICEFW_IMGVERIFY_FAIL);				
+						End(ErrorLog.UPDATEFW_FAILED);				
 					}
 				}
 				break;
@@ -295,7 +295,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceBoardInfo(device.FWRevision, nucore.SWRevision, nucore.man.ID_Whole, nucore.SWLevel, NativeUtility.GetNTPTimeStamp_Wrapper(), ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.CsDspFlt, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
 				}
 				break;
 
@@ -316,11 +316,11 @@ namespace veltaVik.DataManager.StateMachine
 					#endregion
 					if(!Shared.Utility.IsDeviceIDCompatible(device.FWType, device.devinfo.boardInfo.manufacturer_id, nucore.man.ID_Whole))
 					{
-						End(ErrorLog.SWID_MISMATCH);
+						End(ErrorLog.MANUFACTURERID);
 						return;
 					}
 
-					if (init_data.SN > 0 && init_data.SN != device.devinfo.boardInfo.SN) { End(ErrorLog.DEVICE_NOT_FOUND); }
+					if (init_data.SN > 0 && init_data.SN != device.devinfo.boardInfo.SN) { End(ErrorLog.RECONNECTFAILED); }
 					else
 					{
 						tStart_powerstatus = NativeUtility.GetMicroSec_Wrapper();
@@ -371,7 +371,7 @@ namespace veltaVik.DataManager.StateMachine
 				Process();
 			}
 			else
-				End(ErrorLog.DSPFW_NOT_READY);
+				End(ErrorLog.STATEMACHINE_TIMEOUT);
 			
 		}
 
@@ -386,9 +386,9 @@ namespace veltaVik.DataManager.StateMachine
 				if (attempt > maxattempt)
 				{
 					if (bConnected)
-						err = ErrorLog.DEVICEFW_IMGVERIFY_FAIL;
+						err = ErrorLog.UPDATEFW_FAILED;
 					else
-						err = ErrorLog.DEVICE_NOT_FOUND;
+						err = ErrorLog.RECONNECTFAILED;
 				}
 				else
 				{

@@ -43,7 +43,7 @@ namespace veltaVik.DataManager.StateMachine {
                     if(bServerON) {
                         object[] data_param = { snString };
                         ErrorLog loge = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.ThereIs_ConfLast_Ext, data_param, ref pathc, out responses);
-                        if(loge == ErrorLog.SUCCESS || loge == ErrorLog.SERVER_NOT_READY) {
+                        if(loge == ErrorLog.SUCCESS || loge == ErrorLog.NODATA) {
                             bool bServerConfNewer = false;
                             if(loge == ErrorLog.SUCCESS) {
                                 pathc = string.Empty;
@@ -84,7 +84,7 @@ namespace veltaVik.DataManager.StateMachine {
                         byte[] responses;
                         string fc_t = string.Empty;
                         ErrorLog errc = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetStatusHistory_Ext, data_param, ref fc_t, out responses);
-                        if(errc == ErrorLog.SERVER_NOT_READY) {
+                        if(errc == ErrorLog.NODATA) {
                             data_param[0] = sn;
                             data_param[1] = (int)Utility.ConfigID_Date2Value(device.configID_date);
                             nucore.UploadFileServer(ref_hWnd, ServerMsgType.UploadFile_Conf0_Ext, tmpfilename, data_param);

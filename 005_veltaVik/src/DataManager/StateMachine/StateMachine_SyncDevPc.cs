@@ -890,10 +890,10 @@ namespace veltaVik.DataManager.StateMachine
             }
             else
             {
-                End(ErrorLog.PASS);
+                End(ErrorLog.SUCCESS);
             }
 
-            return ErrorLog.PASS;
+            return ErrorLog.SUCCESS;
         }
 
         /// <summary>
@@ -915,7 +915,7 @@ namespace veltaVik.DataManager.StateMachine
             }
 
             nucore.initconfig_params.dev_tosync.Remove(device.SN);
-            device.devinfo.rcxn_flag.bLastReconnectionFailed = err != ErrorLog.PASS;
+            device.devinfo.rcxn_flag.bLastReconnectionFailed = err != ErrorLog.SUCCESS;
 
             if (init_data.bShowInEventView)
             {
@@ -928,7 +928,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.DevMsg_StartStreaming(opcode);
             }
 
-            if (err == ErrorLog.PASS)
+            if (err == ErrorLog.SUCCESS)
             {
                 if (init_data.mode != SyncDevPCMode.mode_OnlyConfig)
                 {
@@ -964,7 +964,7 @@ namespace veltaVik.DataManager.StateMachine
                     device.devinfo.Gender = DeviceGender.Inconsistent;
                     device.devinfo.Inconsistent = InconsistentState.InconsistentState_IncompatibleHWPresetVer;
                 }
-                else if (err != ErrorLog.AppErr_SyncAbort)
+                else if (err != ErrorLog.INTERRUPTEDBYTHEUSER)
                 {
                     // Then is incompatible
                     device.devinfo.Gender = DeviceGender.Inconsistent;
@@ -980,7 +980,7 @@ namespace veltaVik.DataManager.StateMachine
 
             base.End(err);
 
-            return ErrorLog.PASS;
+            return ErrorLog.SUCCESS;
         }
 
         public void AllocData()
@@ -1110,7 +1110,7 @@ namespace veltaVik.DataManager.StateMachine
                     out ini_byte_indx,
                     out num_byte_tx);
 
-                nucore.EnqueueMsg(device, opcode, PayloadVerMan.OP_NULL, udp_packet, ini_byte_indx,
+                nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, udp_packet, ini_byte_indx,
                         num_byte_tx, device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false),
                         -1, -1, DevicePauseStreaming.Nope, 5000u);
             }

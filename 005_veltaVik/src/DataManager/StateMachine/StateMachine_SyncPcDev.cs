@@ -238,7 +238,7 @@ namespace veltaVik.DataManager.StateMachine
         public ErrorLog Init(SyncDevPCMode mode, int swlv, int dsplv, int start_iCh, int stop_iCh, List<GroupParams> group_list, bool bShowInEventView, StateMachineReturnState _state)
         {
             if (device.IsVirtual_or_Admin)
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
 
             Init(null, _state, 344000u);
 
@@ -256,7 +256,7 @@ namespace veltaVik.DataManager.StateMachine
             init_data.stopCh = stop_iCh;
 
             if (init_data.stopCh < init_data.startCh)
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
 
             if (swlv == CommonDef.CURR_LIVE)
             {
@@ -270,7 +270,7 @@ namespace veltaVik.DataManager.StateMachine
             }
 
             if (init_data.stopLive < init_data.startLive)
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
 
             if (group_list == null)
                 init_data.group_list = nucore.GroupsList;
@@ -299,7 +299,7 @@ namespace veltaVik.DataManager.StateMachine
 
             Process();
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         private int InitIdxChannel()
@@ -320,7 +320,7 @@ namespace veltaVik.DataManager.StateMachine
         private void Timer_mock_Tick(object sender, EventArgs e)
         {
             timer_mock.Stop();
-            End(ErrorLog.NO_ERROR);
+            End(ErrorLog.SUCCESS);
         }
 
         public override void Process(byte[] rcvd = null, int len = 0)
@@ -363,7 +363,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.FreezeDisplay:
                     {
-                        if (device.DevMsg_SendFreezeDisplay(true, opcode) == ErrorLog.ERR_QUEUE_PUSH_FAILED)
+                        if (device.DevMsg_SendFreezeDisplay(true, opcode) == ErrorLog.MSGNOTQUEUED)
                         {
                             GoToNextStep();
                         }
@@ -454,7 +454,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.EnableAsyncComm:
                     {
-                        if (device.DevMsg_EnableAsyncComm(true, opcode) == ErrorLog.ERR_QUEUE_PUSH_FAILED)
+                        if (device.DevMsg_EnableAsyncComm(true, opcode) == ErrorLog.MSGNOTQUEUED)
                         {
                             GoToNextStep();
                         }
@@ -514,7 +514,7 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
                             int ichsrc = idx_ch;
                             SourceParams sp = device.sources.GetParams(idx_lv, ichsrc);
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
                             int ch_ref = -1;
                             if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.ZONEEQ_SOURCEGAIN))
                             {
@@ -630,7 +630,7 @@ namespace veltaVik.DataManager.StateMachine
                             MsgFactory.Create_SendZoneEQ(device.count_msg, ch_ref, device.zones.ZonesList[idx_ch],
                                                              out msg, out length, out payload);
 
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_1_0_0,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -667,7 +667,7 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
 
                         MsgFactory.Create_SendInputPinSettings(device.Protocol, device.FWRevision, device.count_msg,
                                                                swlv, ch, dsp_addr, device.pin_input[swlv][ch],
@@ -842,7 +842,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
                             int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                             int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                             MsgFactory.Create_SendInModuleEnableAndConfig_deprecated(device.Protocol, device.FWRevision, ch, device.GetMixerMap(swlv, ch), mapfromto, device.module_input[swlv][ch],
@@ -940,7 +940,7 @@ namespace veltaVik.DataManager.StateMachine
                         int ch = idx_ch;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
                         MsgFactory.Create_SendOutputPinSettings(device.Protocol, device.FWRevision, device.count_msg,
                                                                 swlv, dsp_addr, ch, device.pin_output[swlv][ch], device.pin_amplifier[ch],
                                                                 ref msg, ref length, ref payload, ref status);
@@ -1007,7 +1007,7 @@ namespace veltaVik.DataManager.StateMachine
                         int ch = idx_ch;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
                         MsgFactory.Create_SendOutputHWLimiter(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.pin_output[swlv][ch].ampl.limiter,
                                                               ref msg, ref length, ref payload, ref status);
 
@@ -1069,7 +1069,7 @@ namespace veltaVik.DataManager.StateMachine
                             ref_addr = idx_ch / CommonDef.NUMCHDSP_MAX;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
                         byte amp_mode = (byte)device.devinfo.boardInfo.pin_amplifier[idx_ch].mode;
                         MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg,
                                                                false, false, ch, dsp_addr, device.pin_amplifier[ch],
@@ -1146,7 +1146,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.ManufacturerModel:
                     {
-                        if (device.StateMachine_SetManufacturerModel_Init(device.devinfo.man_prodID, opcode, (int)SyncPCDevState.VCB_ExtraData, device) != ErrorLog.NO_ERROR)
+                        if (device.StateMachine_SetManufacturerModel_Init(device.devinfo.man_prodID, opcode, (int)SyncPCDevState.VCB_ExtraData, device) != ErrorLog.SUCCESS)
                             GoToNextStep();
 
                         break;
@@ -1320,7 +1320,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
                             MsgFactory.Create_SendGPIOParams(device.Protocol, device.FWRevision, device.count_msg, idx_ch, idx_i, device.gpio.pin[idx_ch],
                                                             out msg, out length, out payload, out status);
 
@@ -1502,7 +1502,7 @@ namespace veltaVik.DataManager.StateMachine
                             int swlv = idx_lv;
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
 
                             MsgFactory.Create_SendSourceParam(device.Protocol, device.FWRevision, device.count_msg,
                                                               device.zones.ZonesList[ch].ID, device.zones.ZonesList[ch].data, idx_i,
@@ -1585,7 +1585,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
                             int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                             int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                             MsgFactory.Create_SendInModuleEnableAndConfig_deprecated(device.Protocol, device.FWRevision, ch, device.GetMixerMap(swlv, ch), mapfromto, device.module_input[swlv][ch],
@@ -1640,7 +1640,7 @@ namespace veltaVik.DataManager.StateMachine
 
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
 
                         int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
@@ -1752,7 +1752,7 @@ namespace veltaVik.DataManager.StateMachine
                             else
                                 last_pg = pg;
 
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -2240,7 +2240,7 @@ namespace veltaVik.DataManager.StateMachine
                                                                                out msg, out length, out payload);
 
                                         bNotFound = false;
-                                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                                           msg, length, payload,
                                                           device.IDaddr,
                                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -2287,7 +2287,7 @@ namespace veltaVik.DataManager.StateMachine
                                                                   out msg, out length, out payload);
 
                                 bNotSent = false;
-                                nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                                nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                                   msg, length, payload,
                                                   device.IDaddr,
                                                   new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -2389,7 +2389,7 @@ namespace veltaVik.DataManager.StateMachine
                                     int ref_addr = 4 * (idx_ch / CommonDef.NUMCHDSP_MAX_HL);
                                     MsgFactory.Create_SendPerceptBlockParams(device.Protocol, device.FWRevision, ch_pr, 0, device.devinfo.fwInfo.available_perceptblock.HasAdvanced, tmppercept_param, is_ph_eq_bypassed, out msg, out length, out payload);
                                     bNotSent = false;
-                                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                                         msg, length, payload,
                                                         device.IDaddr,
                                                         new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -2431,7 +2431,7 @@ namespace veltaVik.DataManager.StateMachine
                                                               idx_iBand, ApplicationTab.perceptin, tmppercept_minparam_idx, tmppercept_param,
                                                               out msg, out length, out payload);
 
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -2676,7 +2676,7 @@ namespace veltaVik.DataManager.StateMachine
                             if (dsp_addr != 0)
                                 ch_ref = -1;
 
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_0_0_0,
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -3320,7 +3320,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.DisableAsyncComm:
                     {
-                        if (device.DevMsg_EnableAsyncComm(false, opcode) == ErrorLog.ERR_QUEUE_PUSH_FAILED)
+                        if (device.DevMsg_EnableAsyncComm(false, opcode) == ErrorLog.MSGNOTQUEUED)
                         {
                             GoToNextStep();
                         }
@@ -3352,7 +3352,7 @@ namespace veltaVik.DataManager.StateMachine
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                                   -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
                         }
-                        End(ErrorLog.NO_ERROR);
+                        End(ErrorLog.SUCCESS);
                         break;
                     }
             }
@@ -3388,7 +3388,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                            PayloadVerMan status = PayloadVerMan.Standard;
                             if (para2.curr_eq == EQType.Cust15_Cascade || para2.curr_eq == EQType.Cust15_Parallel)
                             {
                                 MsgFactory.Create_SendEQCustom(device.Protocol, device.FWRevision, device.count_msg, tab, tmpsel, ch_ref, para2.customeq,
@@ -3516,7 +3516,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.VER_0_0_0;
+                        PayloadVerMan status = PayloadVerMan.Standard;
                         LimiterChannelParams para2 = (LimiterChannelParams)((LimiterParams)para).GetParams(swlv, ch);
                         if (para2 != null)
                         {
@@ -3694,7 +3694,7 @@ namespace veltaVik.DataManager.StateMachine
             if (retstate.opcode == 0)
                 device.waitbar.StopWaitBar();
 
-            device.devinfo.rcxn_flag.bLastReconnectionFailed = (err != ErrorLog.NO_ERROR);
+            device.devinfo.rcxn_flag.bLastReconnectionFailed = (err != ErrorLog.SUCCESS);
             if (init_data.mode != SyncDevPCMode.mode_OnlyConfig)
             {   //for speedup, no needed connection data is updated
                 device.devinfo.IsSync = true;
@@ -3721,7 +3721,7 @@ namespace veltaVik.DataManager.StateMachine
             nucore.MainWin.WizardIdent_SendSyncEnd();
 
             base.End(err);
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         private bool HWPreset_UpdateIndex(ApplicationTab tab)

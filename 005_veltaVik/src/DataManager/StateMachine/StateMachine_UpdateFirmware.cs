@@ -161,11 +161,11 @@ namespace veltaVik.DataManager.StateMachine
                 //go memreset step
                 state = (int)UpdateFirmwareState.AfterMemReset_FirstEntry;
                 Process();
-                return ErrorLog.OK;
+                return ErrorLog.SUCCESS;
             }
 
             // insert update fw in progress (used also during reconnect when target fw maintained)
-            if (device.IsInRescueMode && (device.devinfo.fwInfo.target[0].rev == 0 || device.devinfo.fwInfo.target[0].type == FWType.UNKNOWN_FW))
+            if (device.IsInRescueMode && (device.devinfo.fwInfo.target[0].rev == 0 || device.devinfo.fwInfo.target[0].type == FWType.Unknown))
             {
                 RecoveyPrevTmpUpdateFWFile(device);
             }
@@ -175,11 +175,11 @@ namespace veltaVik.DataManager.StateMachine
             }
 
             //begin function
-            ErrorLog ret_val = ErrorLog.UpdateFW_WrongBootloader;
+            ErrorLog ret_val = ErrorLog.UPDATEFW_FAILED;
             FileStream fswrite = null;
             try { fswrite = new FileStream(filename, FileMode.Open, FileAccess.Read); }
             catch { }
-            if (fswrite == null) { ret_val = ErrorLog.UpdateFW_cantOpenFile; return ret_val; }
+            if (fswrite == null) { ret_val = ErrorLog.LOADINGFILE; return ret_val; }
             init_data.filename = filename;
             init_data.flag = flag;
             if (init_data.flag.hWaitBar == null) init_data.flag.hWaitBar = device.waitbar;
@@ -205,32 +205,32 @@ namespace veltaVik.DataManager.StateMachine
                 bSame = Enumerable.SequenceEqual(c, "NUCROEMSPEAKER_FWFILEv2".ToCharArray());
                 bUpdate_wARM = true;
             }
-            if (!bSame) { br.Close(); fswrite.Close(); ret_val = ErrorLog.UpdateFW_cantOpenFile; goto done; }
+            if (!bSame) { br.Close(); fswrite.Close(); ret_val = ErrorLog.LOADINGFILE; goto done; }
             int filelen = (int)fswrite.Length; filelen -= size;
             byte[] tmp_bytes = new byte[filelen];
             tmp_bytes = br.ReadBytes(filelen);
             br.Close(); fswrite.Close();
             filelen = tmp_bytes.Length;
-            if (filelen < 4) { ret_val = ErrorLog.UpdateFW_BadCRC; goto done; }
+            if (filelen < 4) { ret_val = ErrorLog.OPENFILE_CHECKSUM; goto done; }
 
             //check CRC
             int add_data = 0;
             for (int i = 4; i < filelen; i++) { add_data += tmp_bytes[i]; }
             int pktsum = 0; pktsum = BitConverter.ToInt32(tmp_bytes, 0);
-            if (add_data != pktsum) { ret_val = ErrorLog.UpdateFW_BadCRC; goto done; }
+            if (add_data != pktsum) { ret_val = ErrorLog.OPENFILE_CHECKSUM; goto done; }
             pos += 4;
 
             int version = BitConverter.ToInt32(tmp_bytes, pos); pos += 4;
-            if (version < RevChange.UPDATEFIRMWARE) { ret_val = ErrorLog.UpdateFW_FileVrsMismatch; goto done; }
+            if (version < RevChange.UPDATEFIRMWARE) { ret_val = ErrorLog.OPENFILE_VERSION; goto done; }
             //check compatibility
             if (version >= RevChange.UPDFW_COMPATIBILITYREV)
             {
                 int min_rev = BitConverter.ToInt32(tmp_bytes, pos); pos += 4;
-                if (min_rev > nucore.SWRevision) { ret_val = ErrorLog.UpdateFW_FileVrsMismatch; goto done; }
+                if (min_rev > nucore.SWRevision) { ret_val = ErrorLog.OPENFILE_VERSION; goto done; }
             }
             else
             {
-                if (version > nucore.SWRevision) { ret_val = ErrorLog.UpdateFW_FileVrsMismatch; goto done; }
+                if (version > nucore.SWRevision) { ret_val = ErrorLog.OPENFILE_VERSION; goto done; }
             }
 
             bool bReset = false;
@@ -323,7 +323,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         if (target_fw[i] != device.devinfo.fwInfo.target[i].type) { isCustomized = true; }
                     }
-                    else if (device.devinfo.fwInfo.target[i].type != FWType.UNKNOWN_FW && target_fw[i] != device.devinfo.fwInfo.target[i].type)
+                    else if (device.devinfo.fwInfo.target[i].type != FWType.Unknown && target_fw[i] != device.devinfo.fwInfo.target[i].type)
                     {
                         isCustomized = true;
                     }
@@ -348,7 +348,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (init_data.flag.bExit_ifChangeFWType && target_fw[0] != device.devinfo.fwInfo.target[0].type && !nucore.admin.IsManAdminON)
             {
-                ret_val = ErrorLog.UpdateFW_ChangeFW; goto done;
+                ret_val = ErrorLog.UPDATEFW_NEEDCHANGEFW; goto done;
             }
             if (init_data.flag.bExit_ifChangeFWType && init_data.flag.model_ref != (SOLNEREXModel)(-1))
             {
@@ -361,7 +361,7 @@ namespace veltaVik.DataManager.StateMachine
                     init_data.flag.model_ref == SOLNEREXModel.SOLNEREX608 ||
                     init_data.flag.model_ref == SOLNEREXModel.SOLNEREX610)
                     {
-                        ret_val = ErrorLog.UpdateFW_ChangeFW; goto done;
+                        ret_val = ErrorLog.UPDATEFW_NEEDCHANGEFW; goto done;
                     }
                 }
                 if (target_fw[0] == FWType.HEDDH_FW || target_fw[0] == FWType.HEDDH_FW_90)
@@ -369,13 +369,13 @@ namespace veltaVik.DataManager.StateMachine
                     if (init_data.flag.model_ref == SOLNEREXModel.SOLNEREX800 ||
                     init_data.flag.model_ref == SOLNEREXModel.SOLNEREX600)
                     {
-                        ret_val = ErrorLog.UpdateFW_ChangeFW; goto done;
+                        ret_val = ErrorLog.UPDATEFW_NEEDCHANGEFW; goto done;
                     }
                 }
             }
             if (init_data.flag.bExit_ifReset && isCustomized)
             {
-                ret_val = ErrorLog.UpdateFW_ResetOnFW; goto done;
+                ret_val = ErrorLog.UPDATEFW_NEEDRESET; goto done;
             }
 
 
@@ -384,11 +384,11 @@ namespace veltaVik.DataManager.StateMachine
             {
                 if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.OnlyUpgrade && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev >= vers.Revision)
                 {
-                    ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
+                    ret_val = ErrorLog.SKIP; goto done;
                 }
                 if (init_data.flag.bOnlyUpgrade == UpdateFW_UpgradeRuleEnum.ifVerDifferent && !device.IsInRescueMode && device.devinfo.fwInfo.target[0].rev == vers.Revision)
                 {
-                    ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
+                    ret_val = ErrorLog.SKIP; goto done;
                 }
             }
 
@@ -400,7 +400,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         // move ahead with the specific procedure
                         device.StateMachine_UpdateFirmware_wExport_Init(init_data.flag, init_data.filename, ref_hWnd, retstate.opcode, retstate.state, retstate.dev);
-                        ret_val = ErrorLog.UpdateFW_WrongBootloader;
+                        ret_val = ErrorLog.SKIP;
                         goto done;
                     }
                     else if (init_data.flag.autoExportImport == 2) // export import for rescue
@@ -412,7 +412,7 @@ namespace veltaVik.DataManager.StateMachine
                 {
                     if (nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Warning, MessageBoxButton.OKCancel, nucore.lang.GetMsg(MsgID.UPDATE_fw_warn1), null, DontShowEnum.NONE, null) != MessageBoxResult.OK)
                     {
-                        ret_val = ErrorLog.UpdateFW_WrongBootloader; goto done;
+                        ret_val = ErrorLog.INTERRUPTEDBYTHEUSER; goto done;
                     }
                 }
                 if (flag != null) flag.bShowWarning = false;
@@ -452,7 +452,7 @@ namespace veltaVik.DataManager.StateMachine
             int boardinfo_size = 4096;
             if (version < RevChange._16CHANNEL) boardinfo_size = 500;
             else if (version < RevChange.AMPLI_PINAUX) boardinfo_size = 1000;
-            if ((long)pos + boardinfo_size > filelen) { ret_val = ErrorLog.UpdateFW_cantOpenFile; goto done; }
+            if ((long)pos + boardinfo_size > filelen) { ret_val = ErrorLog.LOADINGFILE; goto done; }
             Utility.ForwardBytes(tmp_bytes, pos, boardinfo_size);
             Utility.ForwardBits(tmp_bytes, pos, boardinfo_size);
 
@@ -512,10 +512,10 @@ namespace veltaVik.DataManager.StateMachine
             long end_pos = pos;
             for (int i = 0; i < 2; i++)
             {
-                if (init_data.dsp_len[i] < 0 || init_data.micro_len[i] < 0) { ret_val = ErrorLog.UpdateFW_cantOpenFile; goto done; }
+                if (init_data.dsp_len[i] < 0 || init_data.micro_len[i] < 0) { ret_val = ErrorLog.LOADINGFILE; goto done; }
                 end_pos += (long)init_data.dsp_len[i] + init_data.micro_len[i];
             }
-            if (end_pos > filelen) { ret_val = ErrorLog.UpdateFW_cantOpenFile; goto done; }
+            if (end_pos > filelen) { ret_val = ErrorLog.LOADINGFILE; goto done; }
             int init_pos = pos;
             for (int i = 0; i < 2; i++)
             {
@@ -547,7 +547,7 @@ namespace veltaVik.DataManager.StateMachine
                 if (flag.bOnlyExtractAdminDev) { goto done; }
 
                 custom_data.device = new DeviceParams(nucore, DeviceGender.Virtual, 0);
-                if (nucore.LoadDeviceFromFile(admindev_fname, null, custom_data.device, null, null, 0, true) != ErrorLog.OK) { bCustFW = false; }
+                if (nucore.LoadDeviceFromFile(admindev_fname, null, custom_data.device, null, null, 0, true) != ErrorLog.SUCCESS) { bCustFW = false; }
                 try { if (File.Exists(admindev_fname)) { File.Delete(admindev_fname); } }
                 catch (Exception excp) { nucore.logman.OutDebugString(excp.Message, false); }
                 device.devinfo.boardInfo.model_name = custom_data.device.devinfo.boardInfo.model_name;
@@ -588,10 +588,10 @@ namespace veltaVik.DataManager.StateMachine
             device.DisableKeepAlive(true, opcode);
             if (device.IsDemoDevice) { Process_Demo(0); }
             else { Process(); }
-            return ErrorLog.OK;
+            return ErrorLog.SUCCESS;
 
         done:
-            if (ret_val != ErrorLog.OK && init_data.flag != null)
+            if (ret_val != ErrorLog.SUCCESS && init_data.flag != null)
             {
                 init_data.flag.hWaitBar.StopWaitBar();
             }
@@ -606,7 +606,7 @@ namespace veltaVik.DataManager.StateMachine
             switch (nextstate)
             {
                 case UpdateFirmwareState.SendLogDev: //send log to device
-                    if (device.IsReal && device.FWType != FWType.PREBOOTLOADER &&
+                    if (device.IsReal && device.FWType != FWType.Bootloader &&
                         device.FWRevision >= GetFWRevChange(RevChange.SWLOGonDEVICE))
                     {
                         byte[] params2 = new byte[8];
@@ -616,7 +616,7 @@ namespace veltaVik.DataManager.StateMachine
                         int pktlen = 0;
                         int pktlen_notesc = 0;
                         MsgFactory.Create_SendSWLog(device.Protocol, (Int32)GlobalMsgID.FWLOGDEV_LOGFILE, params2, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
                     {
@@ -642,7 +642,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             //manual park (the command is sent in SwitchFw)
                             ErrorLog err_log = device.StateMachine_SwitchFirmware_Init(FWSwitch.gotoBootloader, ref_hWnd, true, true, false, true, false, bprev, opcode, (int)UpdateFirmwareState.GoneInBootloader, null);
-                            if (err_log != ErrorLog.OK) { End(err_log); break; }
+                            if (err_log != ErrorLog.SUCCESS) { End(err_log); break; }
                         }
                         else { GoToNextStep(null, 0); }
                     }
@@ -687,7 +687,7 @@ namespace veltaVik.DataManager.StateMachine
                         ulong[] licencearray = new ulong[12];
                         Array.Copy(device.devinfo.lic_array, 1, licencearray, 0, 12);
                         MsgFactory.Create_SendLicenceArray(device.Protocol, device.SN, licencearray, 12, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else { GoToNextStep(null, 0); }
                     break;
@@ -722,7 +722,7 @@ namespace veltaVik.DataManager.StateMachine
                             bStopWaitBar = true;
                         }
                         ErrorLog err = ParseAndSendFirmwareData(init_data.all_data, init_data.micro_offset[loop_fw.iFW], init_data.micro_len[loop_fw.iFW], device, false, loop_fw.tmp_idxFW, ref curr_record_list);
-                        if (err != ErrorLog.OK) { End(err); break; }
+                        if (err != ErrorLog.SUCCESS) { End(err); break; }
                         sendrecord_exitstate = (int)UpdateFirmwareState.SendDSP;
                         state = (int)UpdateFirmwareState.ReqSendRecords;
                         Process();
@@ -745,7 +745,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         ErrorLog err = ParseAndSendFirmwareData(init_data.all_data, init_data.dsp_offset[loop_fw.iFW], init_data.dsp_len[loop_fw.iFW], device, true, loop_fw.tmp_idxFW, ref curr_record_list);
 
-                        if (err != ErrorLog.OK) { End(err); break; }
+                        if (err != ErrorLog.SUCCESS) { End(err); break; }
                         sendrecord_exitstate = (int)UpdateFirmwareState.MultiFW_EndLoop;
                         state = (int)UpdateFirmwareState.ReqSendRecords;
                         Process();
@@ -829,7 +829,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
-                            End(ErrorLog.UpdateFW_MMmodified);
+                            End(ErrorLog.FACTORYPRESET_NOTPRESENT);
                         }
                     }
                     else { state = (int)UpdateFirmwareState.CustomFW_End; Process(); }
@@ -844,7 +844,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] pktorigin = null;
                         int pktlen = 0; int pktlen_notesc = 0;
                         MsgFactory.Create_SendEnableCustomDeviceConf(device.Protocol, true, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                         break;
                     }
 
@@ -862,7 +862,7 @@ namespace veltaVik.DataManager.StateMachine
                         byte[] pktorigin = null;
                         int pktlen = 0; int pktlen_notesc = 0;
                         MsgFactory.Create_SendEnableCustomDeviceConf(device.Protocol, false, ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                     }
                     break;
 
@@ -902,7 +902,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] pktorigin = null;
                         int pktlen = 0; int pktlen_notesc = 0;
-                        PayloadVerMan subver = PayloadVerMan.VER_001;
+                        PayloadVerMan subver = PayloadVerMan.Standard;
 
                         //mute
                         int num_out = 1; bool remute = true;
@@ -942,9 +942,9 @@ namespace veltaVik.DataManager.StateMachine
                                 byte[] server_def_data = null;
 
                                 object[] search_obj = { SN_string };
-                                if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.ThereIs_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
+                                if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.ThereIs_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.SUCCESS)
                                 {
-                                    if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.GetDevice_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.OK)
+                                    if (nucore.PostServer(ref_hWnd, b_server_avail, ServerMsgType.GetDevice_ConfLast_Ext, search_obj, ref server_def_str, ref server_def_data) == ErrorLog.SUCCESS)
                                     {
                                         FileStream fs = null;
                                         BinaryWriter bw = null;
@@ -1022,7 +1022,7 @@ namespace veltaVik.DataManager.StateMachine
                         //reset flag by modify the name
                         device.devinfo.Name = device.devinfo.Name.Trim(new char[] { '*' });
                         MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(), ref pktorigin, ref pktlen, ref pktlen_notesc);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.VER_001, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     break;
 
@@ -1031,17 +1031,17 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case UpdateFirmwareState.AfterMemReset_End:
-                    End(ErrorLog.OK);
+                    End(ErrorLog.SUCCESS);
                     break;
 
                 case UpdateFirmwareState.BootloaderMismatch:
                     if (bStopWaitBar) init_data.flag.hWaitBar.StopWaitBar();
                     nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.UPDATE_fw_bootloader_mismatch));
-                    End(ErrorLog.UpdateFW_WrongBootloader);
+                    End(ErrorLog.UPDATEFW_FAILED);
                     break;
 
                 case UpdateFirmwareState.EndSuccess:
-                    End(ErrorLog.OK);
+                    End(ErrorLog.SUCCESS);
                     break;
 
             }
@@ -1064,7 +1064,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (init_data.flag.man_info != null)
             {
-                if (err == ErrorLog.OK)
+                if (err == ErrorLog.SUCCESS)
                 {
                     init_data.flag.man_info.Status = OpManagerState.COMPLETED;
                     init_data.flag.man_info.SetFWInfo(device.devinfo.fwInfo);
@@ -1073,7 +1073,7 @@ namespace veltaVik.DataManager.StateMachine
             }
 
             //remove temporary update file
-            if (err == ErrorLog.OK)
+            if (err == ErrorLog.SUCCESS)
             {
                 RemoveTmpUpdateFWFile(device);
 
@@ -1090,14 +1090,14 @@ namespace veltaVik.DataManager.StateMachine
             nucore.UpdateFirmware_EndOperations(device, err, init_data.flag, init_data.bHasMicro, (retstate.opcode != 0xe031));
 
             base.End(err);
-            return ErrorLog.OK;
+            return ErrorLog.SUCCESS;
         }
 
         void Process_Demo(int step)
         {
             if (step == 0)
             {
-                device.devinfo.fwInfo.type = FWType.PREBOOTLOADER;
+                device.devinfo.fwInfo.type = FWType.Bootloader;
                 device.devinfo.Gender = DeviceGender.Inconsistent;
                 device.devinfo.Inconsistent = InconsistentState.RescueMode;
 
@@ -1128,7 +1128,7 @@ namespace veltaVik.DataManager.StateMachine
                 init_data.flag.bRemoveDevice = false;
                 device.devinfo.Gender = DeviceGender.DemoDev;
                 device.devinfo.Inconsistent = InconsistentState.IsCompatible;
-                End(ErrorLog.OK);
+                End(ErrorLog.SUCCESS);
             }
         }
         void Demodev_timer_Tick(object sender, EventArgs e)
@@ -1184,7 +1184,7 @@ namespace veltaVik.DataManager.StateMachine
 
         ErrorLog ParseAndSendFirmwareData(byte[] data, int offset, int len, DeviceParams device, bool bDSP, int idxFW, ref List<FWRecordMan> record_list)
         {
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             // original data are forwarded in case of 24 bit data word because Target_Firmware_Update start from most significant byte (wrong)
             Utility.ForwardBytes(data, offset, len);
@@ -1225,7 +1225,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     FWRecordMan record = new FWRecordMan();
                                     record.len = Hex2Byte(c, 1);
-                                    if (nc < record.len * 2 + 11 || record.len > record.data.Length) { ret = ErrorLog.UpdateFW_Checksum_Record; break; }
+                                    if (nc < record.len * 2 + 11 || record.len > record.data.Length) { ret = ErrorLog.OPENFILE_CHECKSUM; break; }
                                     record.address = Hex2Short(c, 3);
                                     record.type = Hex2Byte(c, 7);
                                     record.checksum = Hex2Byte(c, nc - 3);
@@ -1239,15 +1239,15 @@ namespace veltaVik.DataManager.StateMachine
                                     }
                                     cksum = (~cksum) + 1;
                                     if ((cksum & 0xFF) == record.checksum) { record_list.Add(record); }
-                                    else { ret = ErrorLog.UpdateFW_Checksum_Record; }
+                                    else { ret = ErrorLog.OPENFILE_CHECKSUM; }
                                 }
                                 nc = 0; n++;
-                                if (ret != ErrorLog.OK) break;
+                                if (ret != ErrorLog.SUCCESS) break;
                             }
                             else
                             {
                                 nc += n_read;
-                                if (nc >= c.Length) { ret = ErrorLog.UpdateFW_Checksum_Record; break; }
+                                if (nc >= c.Length) { ret = ErrorLog.OPENFILE_CHECKSUM; break; }
                             }
                         }
                     }

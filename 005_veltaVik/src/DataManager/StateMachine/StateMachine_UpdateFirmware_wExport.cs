@@ -46,7 +46,7 @@ namespace veltaVik.DataManager.StateMachine
 
             this.Process();
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         public override void Process(byte[] rcvd = null, int len = 0)
         {
@@ -118,9 +118,9 @@ namespace veltaVik.DataManager.StateMachine
                                     object[] data = new object[1];
                                     data[0] = snstr;
                                     ErrorLog err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.ThereIs_ConfLast_Ext, data, ref errmsg, ref params_buffer);
-                                    if (err == ErrorLog.NoError)
+                                    if (err == ErrorLog.SUCCESS)
                                         err = nucore.PostServer(ref_hWnd, bok, ServerMsgType.GetDevice_ConfLast_Ext, data, ref errmsg, ref params_buffer);
-                                    if (err == ErrorLog.NoError)
+                                    if (err == ErrorLog.SUCCESS)
                                     {
                                         FileStream fout = null;
                                         BinaryWriter writer = null;
@@ -157,7 +157,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     // failed
                                     nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.EXPORT_FAILED));
-                                    this.End(ErrorLog.SNError);
+                                    this.End(ErrorLog.SAVINGFILE);
                                 }
                             }
                         }
@@ -191,7 +191,7 @@ namespace veltaVik.DataManager.StateMachine
                             int msg_src = 0;
                             MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
                                                               ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         }
                         else
                         {
@@ -203,13 +203,13 @@ namespace veltaVik.DataManager.StateMachine
                 case UpdateFirmware_wExport.UpdateFW:
                     {
                         // update firmware
-                        ErrorLog err = ErrorLog.NoError;
+                        ErrorLog err = ErrorLog.SUCCESS;
                         this.device.waitbar.StopWaitBar();
                         this.flag.autoExportImport = 2;// disable filename
                         err = nucore.StateMachine_UpdateFirmware_Init(this.device, this.flag, this.filename, this.hWnd, this.updfw_retstate.opcode, this.updfw_retstate.state, this.updfw_retstate.dev);
-                        if (err == ErrorLog.NoError || err == ErrorLog.SKIP)
+                        if (err == ErrorLog.SUCCESS || err == ErrorLog.SKIP)
                         {
-                            this.End(ErrorLog.NoError);
+                            this.End(ErrorLog.SUCCESS);
                         }
                         else
                         {
@@ -226,13 +226,13 @@ namespace veltaVik.DataManager.StateMachine
                         this.device.devinfo.Name = this.device.devinfo.Name.Trim(new char[] { '*' });
                         MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
                                                           ref msg, ref msg_len, ref msg_src);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.None, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
                 case UpdateFirmware_wExport.EndSuccess:
                     {
                         // done
-                        this.End(ErrorLog.NoError);
+                        this.End(ErrorLog.SUCCESS);
                         break;
                     }
             }
@@ -241,7 +241,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             switch (err)
             {
-                case ErrorLog.NoError:
+                case ErrorLog.SUCCESS:
                     break;
                 case ErrorLog.SKIP:
                     break;
@@ -252,7 +252,7 @@ namespace veltaVik.DataManager.StateMachine
             }
             base.End(err);
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         #endregion
     }

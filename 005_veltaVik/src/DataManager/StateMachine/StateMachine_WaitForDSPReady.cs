@@ -58,14 +58,14 @@ namespace veltaVik.DataManager.StateMachine
 
             if (device.IsVirtual_or_Admin || device.IsDemoDevice || !device.devinfo.bBoardInfoDone)
             { 
-                End(ErrorLog.NoError);
+                End(ErrorLog.SUCCESS);
             }
             else
             {
                 this.Process();
             }
 
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         public override void Process(byte[] rcvd = null, int len = 0)
         {
@@ -74,7 +74,7 @@ namespace veltaVik.DataManager.StateMachine
             { 
                 case WaitForDSPReady.ReqPowerStatus:
                     {
-                        if (device.FWType == FWType.Null)
+                        if (device.FWType == FWType.Bootloader)
                         {
                             this.GoToNextStep();
                         }
@@ -89,7 +89,7 @@ namespace veltaVik.DataManager.StateMachine
                             int msg_len = 0;
                             int msg_src = 0;
                             MsgFactory.Create_GetDevicePowerStatus(ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.None, msg, msg_len, msg_src, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
+                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                         }
                         break;
                     }
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine
                                 if ((NativeUtility.GetMicroSec_Wrapper() - tStart_powerstatus) / 1000 > 120000)
                                 {
                                     // timeout
-                                    this.End(ErrorLog.TimeoutError);
+                                    this.End(ErrorLog.STATEMACHINE_TIMEOUT);
                                 }
                                 else
                                 {
@@ -139,7 +139,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                 case WaitForDSPReady.EndSuccess:
                     {
-                        this.End(ErrorLog.NoError);
+                        this.End(ErrorLog.SUCCESS);
                     }
                     break;
             }
@@ -150,10 +150,10 @@ namespace veltaVik.DataManager.StateMachine
 
             switch (err)
             {
-                case ErrorLog.NoError:
+                case ErrorLog.SUCCESS:
                     break;
-                case ErrorLog.TimeoutError:
-                case ErrorLog.BusyDevice:
+                case ErrorLog.STATEMACHINE_TIMEOUT:
+                case ErrorLog.ACKBUSY:
                     {
                         if (this.retstate.opcode == 0 && !nucore.MainWin.ProductionTestUI_IsVisible)
                         {
@@ -162,7 +162,7 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     break;
             }
-            return ErrorLog.NoError;
+            return ErrorLog.SUCCESS;
         }
         #endregion
         #region TIMER
@@ -170,7 +170,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             if (this.timer_restart == null)
             {
-                this.End(ErrorLog.TimeoutError);
+                this.End(ErrorLog.STATEMACHINE_TIMEOUT);
             }
             else
             {
@@ -185,14 +185,14 @@ namespace veltaVik.DataManager.StateMachine
             }
             else
             { 
-                this.End(ErrorLog.TimeoutError);
+                this.End(ErrorLog.STATEMACHINE_TIMEOUT);
             }
         }
         private void TimerSleep_Tick(object sender, EventArgs e)
         {
             if (this.timer_sleep == null)
             {
-                this.End(ErrorLog.TimeoutError);
+                this.End(ErrorLog.STATEMACHINE_TIMEOUT);
             }
             this.timer_sleep.Stop();
             this.state = (int)WaitForDSPReady.ReqPowerStatus;
