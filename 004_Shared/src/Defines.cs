@@ -595,7 +595,7 @@ namespace Shared
 
         //GENERATE SOURCE
         public const double GENERATE_GAINDEFAULT = -60d;
-        public const CommonDefLibrary.GenerateType GENERATE_SIGNTYPEDEFAULT = CommonDefLibrary.GenerateType.WNOISE;
+        public const CommonDefLibrary.GenerateType GENERATE_SIGNTYPEDEFAULT = CommonDefLibrary.GenerateType.WhiteNoise;
         public const double GENERATE_FREQDEFAULT = 1000d;
         public const double GENERATE_GAIN_MINVAL = -72;
         public const double GENERATE_GAIN_MAXVAL = 0;

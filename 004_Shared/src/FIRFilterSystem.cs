@@ -60,7 +60,7 @@ namespace Shared
 
 			// Initialize variables
 
-			method = FIRFilterDesign.FIR_SWITCHING;
+			method = FIRFilterDesign.Windowing;
 			taps_dec = new float[CommonDef.FIR_SWMAXLEN_DEC];
 
             int cutoff_freq_index = Math.Min(ch, cutoff_freq_list.Length - 2);
@@ -75,7 +75,7 @@ namespace Shared
 
 			len          = FIRFilterLen._512;
 			len_accurate = (int) len;
-			shape		 = FilterShape.AllPass;
+			shape		 = FilterShape.AP;
 			decf         = FIRFilterDec._1;
 
 			max_len		 = CommonDef.FIR_SWMAXLEN_DEC;
@@ -89,9 +89,9 @@ namespace Shared
             IFIR_Lfact = 0;
 
 			win_type = FIRFilterWin.Blackman;	//	window type
-			pm_type = FIRFilterPM.REMEZ;
+			pm_type = FIRFilterPM.Standard;
 			
-			error    = FIRFilterError.NONE;
+			error    = FIRFilterError.Success;
 		}
 		
 		public bool SetLimits()
@@ -237,7 +237,7 @@ namespace Shared
 			system.Copy(src.system);
 			custom.Copy(src.custom, limitVal);
 
-			if (system.method == FIRFilterDesign.FIR_SWITCHING)
+			if (system.method == FIRFilterDesign.Windowing)
 				Utility.DesignFIRFilter(this, SR);
 		}
 	}
@@ -396,7 +396,7 @@ namespace Shared
 
         public PerceptChannelParams(int dir)
         {
-            type = PerceptFilterTypeMan.Inactive;
+            type = PerceptFilterTypeMan.NotUsed;
             bFilterBypass = false;
 
             std_params = new PerceptChannelMinimalParams();
@@ -725,7 +725,7 @@ namespace Shared
 			// Frequency Curve is specified by netural curve
 			double[]	freq_arr	= { 100,    300,    1500,    4000  };
 			double[]	Q_arr		= { 1,      1,      1,       1     };
-			FilterShape[]	shape_arr	= { FilterShape.LowPass, FilterShape.SP,	FilterShape.SP, 	FilterShape.HighPass  };
+			FilterShape[]	shape_arr	= { FilterShape.LP, FilterShape.BP,	FilterShape.BP, 	FilterShape.HP  };
 
 			bEnable				= (iBand == 0);
 			threshold			= -1.0;
@@ -874,9 +874,9 @@ namespace Shared
 
 			// Initialize variables
 
-			prot1		= XoverProt.LinkwitzRiley;
-			prot2		= XoverProt.LinkwitzRiley;
-			shape		= FilterShape.LowPass;
+			prot1		= XoverProt.Linkwitz;
+			prot2		= XoverProt.Linkwitz;
+			shape		= FilterShape.LP;
 			slope1 = FilterSlope._12dBoct;
 			slope2 = FilterSlope._12dBoct;
 			phase_inv	= false;
@@ -897,16 +897,16 @@ namespace Shared
 			FilterShape shape;
 			if ((type & (ZoneSideType)0x0F) == ZoneSideType.SubMono)
 			{
-				shape = FilterShape.LowPass;
+				shape = FilterShape.LP;
 				freq = 120;
 			}
 			else if (xotype == ZoneXoverType.BASS_MANAGEMENT)
 			{
-				shape = freq > 0.0 ? FilterShape.LowPass : FilterShape.Inactive;
+				shape = freq > 0.0 ? FilterShape.LP : FilterShape.NO;
 			}
 			else
 			{
-				shape = freq > 0.0 ? FilterShape.HighPass : FilterShape.AllPass;
+				shape = freq > 0.0 ? FilterShape.HP : FilterShape.AP;
 			}
 			this.shape = shape;
 
@@ -917,13 +917,13 @@ namespace Shared
 			{
 				freq1 = 80;
 				freq2 = 80;
-				if (this.shape != FilterShape.AllPass && this.shape != FilterShape.Inactive)
-					this.shape = FilterShape.AllPass;
+				if (this.shape != FilterShape.AP && this.shape != FilterShape.NO)
+					this.shape = FilterShape.AP;
 			}
 
 			// Set protoType
-			prot1 = XoverProt.LinkwitzRiley;
-			prot2 = XoverProt.LinkwitzRiley;
+			prot1 = XoverProt.Linkwitz;
+			prot2 = XoverProt.Linkwitz;
 
 			// Set slope
 			slope1 = FilterSlope._24dBoct;

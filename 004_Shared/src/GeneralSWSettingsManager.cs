@@ -314,8 +314,8 @@ namespace Shared
             #region default percept settings
             //percept
             perpcet_predelay = 5;
-            percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.StdSineLinTimeXover600MB_Margin;
-            percept_phmodel = CommonDefLibrary.PerceptPhEqTypeMan.PHEQ_ALGO2_60_ON_2_120;
+            percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.TimePart1;
+            percept_phmodel = CommonDefLibrary.PerceptPhEqTypeMan.PhaseDelay;
             percept_gainmax = 24.0d;
             percept_freqmin = 30.0d;
             percept_freqmax = 18000.0d;
@@ -349,7 +349,7 @@ namespace Shared
                 }
                 if (bPerceptModel_IsInitializedNow == true)
                 {
-                    percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.StdSineLinTimeXover600MB_Margin;
+                    percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.TimePart1;
                 }
             }
             else if (manID == (int)CommonDefLibrary.MANID.SOLNEREX)

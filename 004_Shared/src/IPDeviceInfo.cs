@@ -50,7 +50,7 @@ namespace Shared
             SN = 0;
             bBusy = false;
             fw_rev = 0;
-            fw_type = FWType.EMPTY;
+            fw_type = FWType.NOTDEF;
             multifw = 0;
             man_id = 0;
         }

@@ -35,7 +35,7 @@ namespace Shared
 
             repetition_list = new List<int>();
             gain = 0.0;
-            customxo_shape = FilterShape.LR;
+            customxo_shape = FilterShape.BP;
             customxo_slope1 = FilterSlope._12dBoct;
             customxo_slope2 = FilterSlope._12dBoct;
             customxo_freq1 = 100;
@@ -839,7 +839,7 @@ namespace Shared
 
         public GenerateParams(int numch)
         {
-            type = GenerateType.Cont;
+            type = GenerateType.PureTone;
             gain = -60.0;
             freq_tone = 1000.0;
             pulse_len = 8192;

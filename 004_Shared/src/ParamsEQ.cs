@@ -707,7 +707,7 @@ namespace Shared
         {
             this.type = EQDynSideChType.ModOUT;
             this.ch = 0;
-            this.shape = FilterShape.Linkwitz;
+            this.shape = FilterShape.BP;
             this.freq1 = 100;
             this.freq2 = 5000;
             this.slope1 = FilterSlope._6dBoct;

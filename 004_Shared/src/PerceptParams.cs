@@ -77,7 +77,7 @@ namespace Shared
                 FIR[i] = new double[percept_firlen];
             }
 
-            postfiltering_shape = FilterShape.NONE;
+            postfiltering_shape = FilterShape.NO;
             postfiltering_freq_low = mod_freq_low;
             postfiltering_freq_high = mod_freq_high;
             postfiltering_gain = 0.0;

@@ -94,7 +94,7 @@ namespace Shared
                 for (int i = 0; i < l; i++)
                     idx_probe[i] = _idx_probe[i];
             }
-            op = WizardIROp.NonTCG;
+            op = WizardIROp.Unknown;
 
         }
         public override void SaveInFile(BinaryWriter bw, int manid)
@@ -139,7 +139,7 @@ namespace Shared
         public ErrorLog err;
         public PostServerReturn()
         {
-            err = ErrorLog.UNDEFINEDERROR;
+            err = ErrorLog.ERROR;
             vect = null;
             stringa = null;
         }

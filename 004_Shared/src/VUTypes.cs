@@ -29,10 +29,10 @@ namespace Shared
             this.phase_inv = false;
             this.slope1 = FilterSlope._12dBoct;
             this.slope2 = FilterSlope._12dBoct;
-            this.prot1 = XoverProt.LINKWITZ_RILEY;
-            this.prot2 = XoverProt.LINKWITZ_RILEY;
+            this.prot1 = XoverProt.Linkwitz;
+            this.prot2 = XoverProt.Linkwitz;
             this.xolink = false;
-            this.shape = FilterShape.LINKWITZ_RILEY;
+            this.shape = FilterShape.BP;
             this.nSez = 0;
             this.taps = new float[6 * CommonDef.XOVER_MAXSEZ];
         }
@@ -81,23 +81,23 @@ namespace Shared
             this.phase_inv = false;
             this.slope1 = FilterSlope._12dBoct;
             this.slope2 = FilterSlope._12dBoct;
-            this.prot1 = XoverProt.LINKWITZ_RILEY;
-            this.prot2 = XoverProt.LINKWITZ_RILEY;
+            this.prot1 = XoverProt.Linkwitz;
+            this.prot2 = XoverProt.Linkwitz;
             this.xolink = false;
             Int32 tmpSez;
             if (iBand == 0)
             {
-                this.shape = FilterShape.HIGHPASS;
+                this.shape = FilterShape.HP;
                 tmpSez = (Int32)this.slope2 / 6;
             }
             else if (iBand == nBand - 1)
             {
-                this.shape = FilterShape.LOWPASS;
+                this.shape = FilterShape.LP;
                 tmpSez = (Int32)this.slope1 / 6;
             }
             else
             {
-                this.shape = FilterShape.LINKWITZ_RILEY;
+                this.shape = FilterShape.BP;
                 tmpSez = (Int32)this.slope1 / 6 + (Int32)this.slope2 / 6;
             }
 
@@ -152,7 +152,7 @@ namespace Shared
         public void CopyFromDefaultXo(XOVERBandParams src)
         {
             this.shape = src.shape;
-            if (this.shape == FilterShape.HIGHPASS)
+            if (this.shape == FilterShape.HP)
             {
                 this.freq1 = Math.Max(10, src.freq1 - 1);
                 this.freq2 = src.freq1;
@@ -192,7 +192,7 @@ namespace Shared
             if (src.shape == this.shape)
             {
                 if (
-                    (src.shape == FilterShape.LOWPASS || src.shape == FilterShape.LINKWITZ_RILEY || src.shape == FilterShape.HIGHPASS ) &&
+                    (src.shape == FilterShape.LP || src.shape == FilterShape.BP || src.shape == FilterShape.HP ) &&
                     (Math.Abs(src.freq1-this.freq1) > 0.001 ||
                     src.slope1 != this.slope1 ||
                     src.prot1 != this.prot1)
@@ -200,7 +200,7 @@ namespace Shared
                 {
                     return false;
                 }
-                if (src.shape == FilterShape.LINKWITZ_RILEY &&
+                if (src.shape == FilterShape.BP &&
                     (Math.Abs(src.freq2-this.freq2) > 0.001 ||
                     src.slope2 != this.slope2 ||
                     src.prot2 != this.prot2)
@@ -216,14 +216,14 @@ namespace Shared
         {
             if (src.shape == this.shape)
             {
-                if (src.shape == FilterShape.HIGHPASS &&
+                if (src.shape == FilterShape.HP &&
                     (Math.Abs(src.freq2-this.freq1) > 0.001 ||
                     src.slope2 != this.slope1 ||
                     src.prot2 != this.prot1))
                 {
                     return false;
                 }
-                if ((src.shape == FilterShape.LOWPASS || src.shape == FilterShape.LINKWITZ_RILEY) &&
+                if ((src.shape == FilterShape.LP || src.shape == FilterShape.BP) &&
                     (Math.Abs(src.freq1-this.freq1) > 0.001 ||
                     src.slope1 != this.slope1 ||
                     src.prot1 != this.prot1)
@@ -231,7 +231,7 @@ namespace Shared
                 {
                     return false;
                 }
-                if (src.shape == FilterShape.LINKWITZ_RILEY &&
+                if (src.shape == FilterShape.BP &&
                     (Math.Abs(src.freq2-this.freq2) > 0.001 ||
                     src.slope2 != this.slope2 ||
                     src.prot2 != this.prot2)
@@ -311,16 +311,16 @@ namespace Shared
         {
             if (iBand > 0 & bPrev) // iBand != 0 && bPrev
             {
-                if (this.bands[iBand - 1].shape == FilterShape.LOWPASS ||
-                    this.bands[iBand].shape == FilterShape.HIGHPASS)
+                if (this.bands[iBand - 1].shape == FilterShape.LP ||
+                    this.bands[iBand].shape == FilterShape.HP)
                 {
                     return true;
                 }
             }
             else if (iBand < bands.Length && !bPrev)
             {
-                if (this.bands[iBand].shape == FilterShape.LOWPASS ||
-                    this.bands[iBand + 1].shape == FilterShape.HIGHPASS)
+                if (this.bands[iBand].shape == FilterShape.LP ||
+                    this.bands[iBand + 1].shape == FilterShape.HP)
                 {
                     return true;
                 }
@@ -376,7 +376,7 @@ namespace Shared
             this.xo.bUpdate = true;
             this.xo.freq1 = 250f;
             this.xo.freq2 = 5000f;
-            this.xo.shape = FilterShape.LINKWITZ_RILEY;
+            this.xo.shape = FilterShape.BP;
             this.xo.nSez = (Int32)this.xo.slope1/6 + (Int32)this.xo.slope2/6;
             this.xo.taps = new float[6 * CommonDef.XOVER_MAXSEZ];// xo filter only mono
             DSPWrapper.DesignXOVERFilter_Wrapper(

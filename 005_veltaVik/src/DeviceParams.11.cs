@@ -64,7 +64,7 @@ namespace veltaVik
 
         public  CommonDefLibrary.ErrorLog DevMsg_SendMasterParams(Shared.MasterLiveParams param, bool bSlowlyUpdate, bool bShowIncompWarning, uint sm_opcode=0)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.S2S_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.MSGNOTQUEUED;
 
             // Don't manage msg for DM064/DM128
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
@@ -79,13 +79,13 @@ namespace veltaVik
                 int totalbyte_msg = 0;
                 int npkgs = 0;
                 MsgFactory.Create_SendMasterParams(Protocol, nucore.master, bSlowlyUpdate, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
-                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
-                err = CommonDefLibrary.ErrorLog.NO_ERR;
+                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+                err = CommonDefLibrary.ErrorLog.SUCCESS;
             }
             else if (IsReal && bShowIncompWarning)
             {
                 nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.INCOMPATIBLE_S2S));
-                return CommonDefLibrary.ErrorLog.TIMEOUT_ERR;
+                return CommonDefLibrary.ErrorLog.ACKTIMEOUT;
             }
 
             return err;
@@ -96,11 +96,11 @@ namespace veltaVik
         public CommonDefLibrary.ErrorLog DevMsg_InitSync(LiveMemParams[] livemem, int curr_live)
         {
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
-                return CommonDefLibrary.ErrorLog.NO_ERR;
+                return CommonDefLibrary.ErrorLog.SUCCESS;
             if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
-                return CommonDefLibrary.ErrorLog.NO_ERR;
+                return CommonDefLibrary.ErrorLog.SUCCESS;
 
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             bool bRestartStreaming = false;
             if (IsStreaming)
@@ -114,7 +114,7 @@ namespace veltaVik
             int totalbyte_msg = 0;
             int npkgs = 0;
             MsgFactory.Create_InitSync(Protocol, this.FWRevision, b_send_message, nucore.CurrLiveMem, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
 
             // Re-Start Streaming, if previously streaming was active
@@ -131,7 +131,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_InitAsyncMessage(uint sm_opcode=0)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
            
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
@@ -139,10 +139,10 @@ namespace veltaVik
                 return err;
 
             if (nucore.admin.DisableAsync)
-                return CommonDefLibrary.ErrorLog.S2S_ERR;
+                return CommonDefLibrary.ErrorLog.MSGNOTQUEUED;
 
             if (FWRevision < CommonDef.GetFWRevChange(RevChange.NEWASYNCMANAGEMENT))
-                return CommonDefLibrary.ErrorLog.S2S_ERR;
+                return CommonDefLibrary.ErrorLog.MSGNOTQUEUED;
             
             devinfo.async.bChangePage = true;
             devinfo.async.bMultiPkg = true;
@@ -153,7 +153,7 @@ namespace veltaVik
             int totalbyte_msg = 0;
             int npkgs = 0;
             MsgFactory.Create_EnableAsyncComm(Protocol, FWRevision, devinfo.async, out arrMsgFin, out totalbyte_msg, out npkgs);
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(false, false, false));
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(false, false, false));
             
             return err;
         }
@@ -196,7 +196,7 @@ namespace veltaVik
 
 
             bMultiCast = false;
-            if (err == CommonDefLibrary.ErrorLog.NO_ERR)
+            if (err == CommonDefLibrary.ErrorLog.SUCCESS)
             {
                 bMultiCast = true;
                 uint opcode = sm_opcode == 0 ? DevOpcode.BROADCAST_SET_ETHINFO : sm_opcode;
@@ -208,7 +208,7 @@ namespace veltaVik
                     nucore.EnqueueMulticastMsg(GetHashCode(), opcode, null, arrMsg, lenMsg, npkg);
             }
             else
-                err = CommonDefLibrary.ErrorLog.S2S_ERR;
+                err = CommonDefLibrary.ErrorLog.MSGNOTQUEUED;
 
 
             return err;
@@ -220,7 +220,7 @@ namespace veltaVik
             bool bDHCP = false;
             bShowMessageBox_onRestartTCP = bShowMessageBox;
 
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.TIMEOUT_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.ACKTIMEOUT;
 
             // Ignore response about exit of the aggregator
             if ((len > 1) && (msg[0] == 0x00) && (msg[1] == 0x00))  
@@ -231,24 +231,24 @@ namespace veltaVik
                     nucore.MainWin.GenericChildUI_NotifyEndOperation();
                 }
 
-                err = CommonDefLibrary.ErrorLog.NO_ERR;
+                err = CommonDefLibrary.ErrorLog.SUCCESS;
                 return err;
             }
             err = (CommonDefLibrary.ErrorLog)MsgParser.Parse_SendNewIP(bMulticast, devinfo.boardInfo.SN, msg, len, newip, ref bDHCP);
 
             ulong newSN = BitConverter.ToUInt64(msg, (bMulticast == true) ? 6 : 1);
             if (newSN != devinfo.boardInfo.SN)
-                return (CommonDefLibrary.ErrorLog)CommonDefLibrary.ErrorLog.WRONGSN_ERR;
+                return (CommonDefLibrary.ErrorLog)CommonDefLibrary.ErrorLog.WRONGSENDER;
 
             bool bRestart = false;
-            if (err == CommonDefLibrary.ErrorLog.NO_ERR)
+            if (err == CommonDefLibrary.ErrorLog.SUCCESS)
             {
                 int dhcpOK = 1;
 
                 if ((currIP[0] != newip[0]) || (currIP[1] != newip[1]) || (currIP[2] != newip[2]) || (currIP[3] != newip[3]))
                 {
                     if (!bChangeOnlyDHCP)
-                        err = CommonDefLibrary.ErrorLog.IPCHANGED_ERR;
+                        err = CommonDefLibrary.ErrorLog.CHANGEIPFAILED;
 
                     bRestart = true;
                 }
@@ -266,15 +266,15 @@ namespace veltaVik
                         DisableKeepAlive(true, (uint)CommonDefLibrary.DevOpcode.BROADCAST_SET_ETHINFO);  // Don't response to any Keep Alive
                         bRestart = true;
                         RestartTCP(sm_opcode == 0 ? 0xE023 : sm_opcode);
-                        err = CommonDefLibrary.ErrorLog.RESTARTING_ERR;
+                        err = CommonDefLibrary.ErrorLog.NEEDTCPRESTART;
                     }
                 }
 
                 if (dhcpOK == 0)
-                    err = CommonDefLibrary.ErrorLog.DHCPWRONG_ERR;
+                    err = CommonDefLibrary.ErrorLog.CHANGEIPFAILED;
             }
-            else if (err == CommonDefLibrary.ErrorLog.TIMEOUT_ERR)
-                err = CommonDefLibrary.ErrorLog.NO_ERR;
+            else if (err == CommonDefLibrary.ErrorLog.ACKTIMEOUT)
+                err = CommonDefLibrary.ErrorLog.SUCCESS;
             
             if (bRestart == false)
             {
@@ -325,7 +325,7 @@ namespace veltaVik
 
           
             bool bWarning = false;
-            if (ret == CommonDefLibrary.ErrorLog.NO_ERR)
+            if (ret == CommonDefLibrary.ErrorLog.SUCCESS)
             {
                 nucore.SetUnsaved();
                 nucore.FindConflicts(null, (IsFast == true ? 0 : ulong.MaxValue));
@@ -335,13 +335,13 @@ namespace veltaVik
 
             if ((bWarning == true) && (bShowMessageBox_onRestartTCP == true))
             {
-                if ((ret == CommonDefLibrary.ErrorLog.IPCHANGED_ERR) && (devinfo.comm_info.bUseDHCP == true))
+                if ((ret == CommonDefLibrary.ErrorLog.CHANGEIPFAILED) && (devinfo.comm_info.bUseDHCP == true))
                     nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.DHCPWRONG_ERR));
                 else
                     nucore.ShowMessageBox(MessageBoxType.Warning, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.S2S_ERROR), new int[] { (int)ret });
             }
 
-            if (ret == CommonDefLibrary.ErrorLog.NO_ERR)
+            if (ret == CommonDefLibrary.ErrorLog.SUCCESS)
             {
                 if ((IsIncompatible == true) && (Inconsistent == InconsistentState.MODEL_MISMATCH))
                 {
@@ -361,7 +361,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_SetOffline(uint sm_opcode = 0)
         {
-            ErrorLog err = ErrorLog.NO_ERR;
+            ErrorLog err = ErrorLog.SUCCESS;
 
             devinfo.IsSync = false;
            devinfo.bFirstChangeLive = false;
@@ -373,7 +373,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_StartStreaming(uint sm_opcode = 0)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
@@ -393,14 +393,14 @@ namespace veltaVik
             byte[] arrMsgFin = null;
             int lenMsg = 0, npkg = 0;
             MsgFactory.Create_SetStartStreaming(Protocol, ref arrMsgFin, ref lenMsg, ref npkg);
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, lenMsg, npkg, IDaddr, async);
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.Standard, arrMsgFin, lenMsg, npkg, IDaddr, async);
 
             return err;
         }
 
         public CommonDefLibrary.ErrorLog DevMsg_StopStreaming(uint sm_opcode = 0)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
                 return err;
@@ -420,7 +420,7 @@ namespace veltaVik
             byte[] arrMsgFin = null;
             int lenMsg = 0, npkg = 0;
             MsgFactory.Create_SetStopStreaming(Protocol, out arrMsgFin, out lenMsg, out npkg);
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsgFin, lenMsg, npkg, IDaddr, async);
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.Standard, arrMsgFin, lenMsg, npkg, IDaddr, async);
             return err;
         }
 
@@ -431,7 +431,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_Disconnect(bool bPostEvent = false, bool bCleraARP = false)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             if (devinfo == null)
                 return err;
@@ -461,9 +461,9 @@ namespace veltaVik
         public CommonDefLibrary.ErrorLog DevMsg_GetFIRFIlterCustom_Req(CommonDefLibrary.ApplicationTab tab, int lv, int ch, int iPkg, uint sm_opcode)
         {
             if (devinfo.Gender == Shared.DeviceGender.Virtual)
-                return CommonDefLibrary.ErrorLog.NO_ERR;
+                return CommonDefLibrary.ErrorLog.SUCCESS;
             if (devinfo.Gender == Shared.DeviceGender.AdminDevice)
-                return CommonDefLibrary.ErrorLog.NO_ERR;
+                return CommonDefLibrary.ErrorLog.SUCCESS;
 
             int lvMod = 0, chMod = ch;
             if (FWRevision < CommonDef.GetFWRevChange(RevChange.HWPRESET))
@@ -479,20 +479,20 @@ namespace veltaVik
             if (FWRevision >= CommonDef.GetFWRevChange(RevChange.HLMSG))
             {
                 MsgFactory.Create_GetFIRFIlterCustom_HL(FWRevision, count_msg, false, (tab == ApplicationTab.firin ? 0 : 1), lv, chMod, lvMod, iPkg, ref arrMsg, ref lenMsg, ref npkg);
-                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.HL, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), -1, -1, default(DevicePauseStreaming), 10000);
+                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.wMsgID, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), -1, -1, default(DevicePauseStreaming), 10000);
             }
             else
             {
                 MsgFactory.Create_GetFIRFIlterCustom(FWRevision, (tab == ApplicationTab.firin ? 0 : 1), lv, chMod, ref arrMsg, ref lenMsg, ref npkg);
-                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.DEFAULT, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), lvMod, -1, default(DevicePauseStreaming), 10000);
+                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.Standard, arrMsg, lenMsg, npkg, IDaddr, new AsyncModeMan(false, devinfo.async.bMultiPkg, false), lvMod, -1, default(DevicePauseStreaming), 10000);
             }
 
-            return ErrorLog.NO_ERR;
+            return ErrorLog.SUCCESS;
         }
 
         public CommonDefLibrary.ErrorLog DevMsg_GetFIRFIlterCustom_Return(CommonDefLibrary.ApplicationTab tab, uint sm_opcode, int lv, int ch, byte[] msg, int len, ref int iPkg, ref FIRChannelParams param_ext, ref FIRChannelParams param_percept)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             int sample_rate = GetSampleRate((FSSRGet)((int)FSSRGet.RealVal));
             
@@ -523,7 +523,7 @@ namespace veltaVik
                 iPkg = 0;
                 err = MsgParser.Parse_GetFIRFilterCustom(FWRevision, chMod, sample_rate, msg, len, ref iPkg, ref firstagefir, ref firsecondagefir, ref param_percept, nucore.lang.GetLabel(LabelID.SP2HGG1_CUTOFF));
                 if (iPkg >= 0)
-                    return ErrorLog.MULTIPACKET_INCOMPLETE_ERR;
+                    return ErrorLog.FIRCUSTOM_NEEDNEXTPKG;
             }
             else
                 err = MsgParser.Parse_GetFIRFilterCustom_deprecated(FWRevision, chMod, sample_rate, msg, len, ref firstagefir, ref firsecondagefir, ref param_percept, nucore.lang.GetLabel(LabelID.SP2HGG1_CUTOFF));
@@ -557,7 +557,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_SendChannelGain(int lv, bool[] vch, Shared.GainChannelParams val, CommonDefLibrary.ApplicationTab tab)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             if (this.sm_SyncDevPC.state != 0)
                 return err;
@@ -615,7 +615,7 @@ namespace veltaVik
                                 int totalbyte_msg = 0;
                                 int npkgs = 0;
                                 err = MsgFactory.Create_SendSpeakerBlockParams(Protocol, this.FWRevision, b_send_message, b_send_message.Length, temp, shortlist, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
-                                nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
+                                nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                             }
 
                         }
@@ -630,7 +630,7 @@ namespace veltaVik
                         int totalbyte_msg = 0;
                         int npkgs = 0;
                         MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)myVal, true, tab == ApplicationTab.gainin ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
-                        nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
+                        nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }
             }
@@ -645,7 +645,7 @@ namespace veltaVik
 
         public CommonDefLibrary.ErrorLog DevMsg_SendChannelDelay(int lv, bool[] vch, double val, CommonDefLibrary.ApplicationTab tab)
         {
-            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.NO_ERR;
+            CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 
             bool copyLiveOff = false;
 
@@ -696,7 +696,7 @@ namespace veltaVik
                                 int totalbyte_msg = 0;
                                 int npkgs = 0;
                                 MsgFactory.Create_SendSpeakerBlockParams(Protocol, this.FWRevision, b_send_message, b_send_message.Length, temp, shortlist, ref arrMsgFin, ref totalbyte_msg, ref npkgs);
-                                nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
+                                nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                             }
 
                         }
@@ -707,7 +707,7 @@ namespace veltaVik
                         int totalbyte_msg = 0;
                         int npkgs = 0;
                         MsgFactory.Create_SendGainDelay(Protocol, b_send_message, CommonDefLibrary.CommonDef.NUMCHDSP_MAX, (double)val, false, tab == ApplicationTab.delayin ? 0 : 1, out arrMsgFin, out totalbyte_msg, out npkgs);
-                        nucore.EnqueueMsg(this, 0, PayloadVerMan.DEFAULT, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
+                        nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, arrMsgFin, totalbyte_msg, npkgs, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), i, lv);
                     }
                 }
             }

@@ -15,7 +15,7 @@ namespace veltaVik
 
 		public ErrorLog DevMsg_SendAudioSettings(bool bRestartStreaming, uint sm_opcode = 0)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -28,7 +28,7 @@ namespace veltaVik
             MsgFactory.Create_SendAudioSettings(Protocol, FWRevision,
                 false, devinfo.audio_settings, genparams.bFIRAlign, genparams.bLimAlign, genparams.bLimHWAlign, genparams.source,
                 out dst, out dstoffset, out dstsize);
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                 -1, lv, bRestartStreaming ? DevicePauseStreaming.Pause : DevicePauseStreaming.Nope);
             nucore.logman.Log(32800u, SN, 0, 0, 0, 0, GetSampleRate(FSSRGet.RealVal), GetFrameSize(FSSRGet.RealVal));
 
@@ -39,7 +39,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendSWLog(int logid, int err, int wParam)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -53,13 +53,13 @@ namespace veltaVik
             Utility.CreateSWLogData_forDSP(logid, err, wParam, log);
             byte[] dst = null; int dstoffset = 0, dstsize = 0;
             MsgFactory.Create_SendSWLog(Protocol, logid, log, ref dst, ref dstoffset, ref dstsize);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
             return ret;
         }
 
         public ErrorLog DevMsg_SendPerceptPhEQ(int lv, bool[] vch, int iBand, ApplicationTab tab, bool forLFE, PerceptChannelParams param)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -69,7 +69,7 @@ namespace veltaVik
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.WIZARDATMOS_phase2))
             {
                 nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
-                return ErrorLog.CMD_NOT_SUPPORTED;
+                return ErrorLog.OPCODENOTIMPLEMENTED;
             }
 
             bool isSent = false;
@@ -97,7 +97,7 @@ namespace veltaVik
                         vch_put, CommonDef.NUMCHDSP_MAX, iBand, tab, forLFE ? 1 : 0, param,
                         out dst, out dstoffset, out dstsize);
                     isSent = true;
-                    nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+                    nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                         dsp, lv);
                 }
             }
@@ -110,7 +110,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendEQFilter(int lv, bool[] vch, int iBand, ApplicationTab tab, EQChannelParams param)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
 
             bool copyOnHW = false;
             if (nucore.MainWin.IsHWPresetAutoSave)
@@ -125,7 +125,7 @@ namespace veltaVik
             if (IsReal && tab == ApplicationTab.eqin2 && FWRevision < CommonDef.GetFWRevChange(RevChange.EQIN2))
             {
                 nucore.ShowMessageBox(MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.CMD_NOT_SUPPORTED));
-                return ErrorLog.CMD_NOT_SUPPORTED;
+                return ErrorLog.OPCODENOTIMPLEMENTED;
             }
 
             bool isSent = false;
@@ -163,7 +163,7 @@ namespace veltaVik
                         vch_put, CommonDef.NUMCHDSP_MAX, iBand, tab, GetEQType(lv, ch, tab), param,
                         out dst, out dstoffset, out dstsize);
                     isSent = true;
-                    nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+                    nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                         dsp, lv);
                 }
 
@@ -182,7 +182,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendInModuleMixerAndEnable_deprecated(int lv, int ch, MixerChannelParams param, bool[] bypass, uint sm_opcode = 0)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -215,7 +215,7 @@ namespace veltaVik
             GetHiddenBlocks(0, ref hidden_blocks);
 
             byte[] dst; int dstoffset, dstsize;
-            PayloadVerMan psver = PayloadVerMan.NEW;
+            PayloadVerMan psver = PayloadVerMan.wMsgID;
             MsgFactory.Create_SendInModuleEnableAndConfig_deprecated(
                Protocol, FWRevision,
                i, param.map, xo_inmap, module_input[lv][ch], bypass, link_blocks, hidden_blocks,
@@ -230,7 +230,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendInModuleMixerVal(int lv, int ch, MixerMap map)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -258,7 +258,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendCurrentInModuleSettings(int lv, int ch, uint sm_opcode = 0)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -266,7 +266,7 @@ namespace veltaVik
                 return ret;
 
             if (mixer == null)
-                return ErrorLog.INVALID_PARAMETERS;
+                return ErrorLog.NULLPOINTER;
 
 
             int num_split = (int)Math.Ceiling((double)NumModIn / CommonDef.NUMCHDSP_MAX);
@@ -302,7 +302,7 @@ namespace veltaVik
                     dsp, maps, module_input[lv],
                     out dst, out dstoffset, out dstsize);
 
-                nucore.EnqueueMsg(this, (dsp == end - 1) ? sm_opcode : 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+                nucore.EnqueueMsg(this, (dsp == end - 1) ? sm_opcode : 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                     dsp, lv);
 
                 SetUnfinalized(false);
@@ -313,12 +313,12 @@ namespace veltaVik
         public ErrorLog DevMsg_SendXoverOutMap(int lv, int ch, int out_ch, int curr_band, bool bCreate, uint sm_opcode = 0)
         {
             if (xover == null)
-                return ErrorLog.INVALID_PARAMETERS;
+                return ErrorLog.NULLPOINTER;
 
 
             XoverMap map = xover.GetOutMap(lv, ch);
             if (map == null)
-                return ErrorLog.INVALID_PARAMETERS;
+                return ErrorLog.NULLPOINTER;
 
             map.output[out_ch] = bCreate;
             if (bCreate)
@@ -337,12 +337,12 @@ namespace veltaVik
         private ErrorLog DevMsg_SendCurrentOutModuleSettings(int lv, bool bPauseStreaming, uint sm_opcode = 0)
         {
             if (Gender == DeviceGender.Virtual)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             if (Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             int numMod = GetNumModuleFromTab(ApplicationTab.xover);
             XoverMap[] maps = new XoverMap[numMod];
             for (int ch = 0; ch < numMod; ch++)
@@ -367,9 +367,9 @@ namespace veltaVik
                 ret = MsgFactory.Create_SendOutModuleSettings(Protocol,
                     FWRevision, maps, mute, dsp,
                     out dst, out dstoffset, out dstsize);
-                if (ret == ErrorLog.NOERR)
+                if (ret == ErrorLog.SUCCESS)
                 {
-                    nucore.EnqueueMsg(this, (dsp == num_split - 1) ? sm_opcode : 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+                    nucore.EnqueueMsg(this, (dsp == num_split - 1) ? sm_opcode : 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                         dsp, lv, bPauseStreaming ? DevicePauseStreaming.Pause : DevicePauseStreaming.Nope);
                     SetUnfinalized(false);
                 }
@@ -381,7 +381,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_EnableAsyncComm(bool bEnableAsync, uint sm_opcode = 0)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -389,13 +389,13 @@ namespace veltaVik
                 return ret;
 
             if (devinfo.fwInfo.version.Revision < CommonDef.GetFWRevChange(RevChange.ASYNCMSG))
-                return ErrorLog.FW_NOT_SUPPORTED;
+                return ErrorLog.MSGNOTQUEUED;
 
             if (devinfo.@async.bAllMsg == bEnableAsync)
-                return ErrorLog.FW_NOT_SUPPORTED;
+                return ErrorLog.MSGNOTQUEUED;
 
             if (nucore.admin.DisableAsync)
-                return ErrorLog.FW_NOT_SUPPORTED;
+                return ErrorLog.MSGNOTQUEUED;
 
             devinfo.@async.bAllMsg = bEnableAsync;
 
@@ -405,14 +405,14 @@ namespace veltaVik
                 devinfo.@async,
                 out dst, out dstoffset, out dstsize);
             
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(false, false, false));
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(false, false, false));
             return ret;
         }
 
 
         public ErrorLog DevMsg_SendGroupLabel(int idx_group, string label)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -424,7 +424,7 @@ namespace veltaVik
             MsgFactory.Create_SendGroupLabel(Protocol,
                 idx_group, label,
                 out dst, out dstoffset, out dstsize);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, asm);
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, asm);
 
             SetUnfinalized(false);
 
@@ -433,7 +433,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendGroupEQ(int lv, int idx_group, int iBand, PEQFilterParams param)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -445,7 +445,7 @@ namespace veltaVik
             MsgFactory.Create_SendGroupEQ(Protocol, FWRevision, false,
                 idx_group, iBand, param,
                 out dst, out dstoffset, out dstsize);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, asm,
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, asm,
                 -1, lv);
 
             SetUnfinalized(false);
@@ -455,7 +455,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendGroupGain(int lv, int idx_group, GainChannelParams param)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -470,7 +470,7 @@ namespace veltaVik
             MsgFactory.Create_SendGroupGainDelay(Protocol, FWRevision, false,
                 idx_group, val, true,
                 out dst, out dstoffset, out dstsize);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, asm,
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, asm,
                 -1, lv);
 
             SetUnfinalized(false);
@@ -480,7 +480,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendGroupDelay(int lv, int idx_group, double val)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -492,7 +492,7 @@ namespace veltaVik
             MsgFactory.Create_SendGroupGainDelay(Protocol, FWRevision, false,
                 idx_group, val, false,
                 out dst, out dstoffset, out dstsize);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, asm,
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, asm,
                 -1, lv);
 
             SetUnfinalized(false);
@@ -502,7 +502,7 @@ namespace veltaVik
 
         public ErrorLog DevMsg_SendGroupParamsEnable(int lv, int idx_group, GroupPresetParams param)
         {
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (Gender == DeviceGender.Virtual)
                 return ret;
 
@@ -527,12 +527,12 @@ namespace veltaVik
         public ErrorLog DevMsg_SendGroupSettings(int swlv, int dsplv, int ch, List<GroupParams> group_paramslist, uint sm_opcode = 0, int sm_retstate = 0)
         {
             if (Gender == DeviceGender.Virtual)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             if (Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             object[] obj = new object[CommonDef.NUMDEVGROUP_MAX];
             CreateGroupList(swlv, ch, obj, (group_paramslist == null) ? nucore.GroupsList : group_paramslist);
 
@@ -544,7 +544,7 @@ namespace veltaVik
             byte[] dst = null; int dstoffset = 0, dstsize = 0;
             MsgFactory.Create_SendGroupList(Protocol, i, obj,
                 ref dst, ref dstoffset, ref dstsize);
-            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
+            nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false),
                 dsp, dsplv, pause);
             devinfo.rcxn_flag.bGroupChanged = false;
             SetUnfinalized(false);
@@ -555,22 +555,22 @@ namespace veltaVik
         public ErrorLog DevMsg_SendFreezeDisplay(bool bFreeze, uint sm_opcode = 0)
         {
             if (Gender == DeviceGender.Virtual)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             if (Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.NOERR;
+            ErrorLog ret = ErrorLog.SUCCESS;
             if (devinfo.fwInfo.version.Revision >= CommonDef.GetFWRevChange(RevChange.FREEZEDISPLAY))
             {
                 byte[] dst;
                 int dstoffset;
                 int dstsize;
                 MsgFactory.Create_SendFreezeDisplay(Protocol, bFreeze, out dst, out dstoffset, out dstsize);
-                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
+                nucore.EnqueueMsg(this, sm_opcode, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
             }
             else
-                ret = ErrorLog.FW_NOT_SUPPORTED;
+                ret = ErrorLog.MSGNOTQUEUED;
             return ret;
 		}
 
@@ -583,38 +583,38 @@ namespace veltaVik
             }
             
             if (Gender == DeviceGender.Virtual)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             if (Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
             byte[] dst;
             int dstoffset;
             int dstsize;
 
             MsgFactory.Create_SendCurrSelHWPreset(Protocol, param.curr_pos, false, bOnlyUnmemData, out dst, out dstoffset, out dstsize);
-            return nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
+            return nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
 		}
 
 		public ErrorLog DevMsg_SendPresetInfo(int pr, uint? ID, string label)
         {
             if (label == null)
-                return ErrorLog.INVALID_PARAMETERS;
+                return ErrorLog.NULLPOINTER;
             
             devinfo.preset_info[pr].label = label.Truncate(CommonDef.DSPNAME_MAXLEN);
             if (ID != null)
                 devinfo.preset_info[pr].id = (uint)ID;
             
             if (Gender == DeviceGender.Virtual)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             if (Gender == DeviceGender.AdminDevice)
-                return ErrorLog.NOERR;
+                return ErrorLog.SUCCESS;
 
             byte[] dst; int dstoffset, dstsize;
             MsgFactory.Create_SendPresetInfo(Protocol, pr + 1,
                devinfo.preset_info[pr],
                 out dst, out dstoffset, out dstsize);
-            return nucore.EnqueueMsg(this, 0, PayloadVerMan.NEW, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
+            return nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, dst, dstoffset, dstsize, IDaddr, new AsyncModeMan(devinfo.@async.bAllMsg, devinfo.@async.bMultiPkg, false));
         }
         #endregion
     }

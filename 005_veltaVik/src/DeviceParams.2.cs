@@ -198,13 +198,13 @@ namespace veltaVik
 
                 // xover filters of 3 channels
                 ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).freq2 = Defines.HEDDBASS_DEFAULT_CUTOFF;
-                ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).shape = FilterShape.LOWPASS;
+                ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).shape = FilterShape.LP;
                 ((xover.GetParams(lv, 0) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
                 ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).freq1 = Defines.HEDDBASS_DEFAULT_CUTOFF;
-                ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).shape = FilterShape.HIGHPASS;
+                ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).shape = FilterShape.HP;
                 ((xover.GetParams(lv, 1) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
                 ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).freq1 = Defines.HEDDBASS_DEFAULT_CUTOFF;
-                ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).shape = FilterShape.HIGHPASS;
+                ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).shape = FilterShape.HP;
                 ((xover.GetParams(lv, 2) as XOVERChannelParams).bands[0]).DesignFilter(GetSampleRate(FSSRGet.RealVal));
 
                 pin_output[lv][0].outmod = 0;

@@ -265,10 +265,10 @@ namespace veltaVik
         {
             get
             {
-                if (devinfo == null) return ProtocolTypeMan.SYVIZO_PROTOCOL;
+                if (devinfo == null) return ProtocolTypeMan.Standard;
                 if (devinfo.fwInfo.available_HLProtocol)
-                    return ProtocolTypeMan.BENCHMARK_HL_PROTOCOL;
-                return ProtocolTypeMan.SYVIZO_PROTOCOL;
+                    return ProtocolTypeMan.HighLevel;
+                return ProtocolTypeMan.Standard;
             }
         }
 
@@ -420,7 +420,7 @@ namespace veltaVik
             get
             {
                 if (Gender != DeviceGender.Inconsistent || Inconsistent != InconsistentState.RescueMode)
-                    if (FWType != FWType.FWTYPE_NULL)
+                    if (FWType != FWType.Bootloader)
                         return false;
                 return true;
             }

@@ -569,8 +569,8 @@ namespace veltaVik
         public ErrorLog RemoveModuleFromGroup(int lv, int idxmod, int idxgr, bool bSend = true)
         {
             if (this.mixer == null)
-                return ErrorLog.ERR;
-            var result = ErrorLog.OK;
+                return ErrorLog.ERROR;
+            var result = ErrorLog.SUCCESS;
 
             int start_mod = idxmod;
             int end_mod = idxmod + 1;
@@ -611,7 +611,7 @@ namespace veltaVik
                         result = this.nucore.DSPSendCommand(level_idx: 0, bIsGrMsg: false, opcode: 65321, lev: idx_lv,
                             val1: (object)0, val2: idx_mod, val3: (object)0, this);
 
-                        if ((result != ErrorLog.OK) && (result != ErrorLog.LOCK_RTA_EVENT))
+                        if ((result != ErrorLog.SUCCESS) && (result != ErrorLog.ACKMEMLOCKED))
                         {
                             break;
                         }
@@ -639,12 +639,12 @@ namespace veltaVik
         public ErrorLog SetModuleOnGroup(int lv, int idxmod, GroupParams group, uint sm_opcode = 0, int sm_retstate = 0)
         {
             if (this.mixer == null)
-                return ErrorLog.ERR;
+                return ErrorLog.ERROR;
             int[] gr_list = this.mixer.GetGroupList(lv, idxmod);
             if (gr_list == null)
-                return ErrorLog.ERR;
+                return ErrorLog.ERROR;
 
-            ErrorLog result = ErrorLog.OK;
+            ErrorLog result = ErrorLog.SUCCESS;
 
             if (group.label == "VCB_DefGrp")
                 gr_list[0] = group.ID;

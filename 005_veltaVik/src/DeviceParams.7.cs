@@ -32,9 +32,9 @@ namespace veltaVik
                             PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptout) as PerceptChannelParams;
                             if (perceptParameter is not null)
                             {
-                                if (perceptParameter.type == PerceptFilterTypeMan.BLOCK)
+                                if (perceptParameter.type == PerceptFilterTypeMan.IIRCascade)
                                     break;
-                                else if (perceptParameter.type == PerceptFilterTypeMan.INFINITE)
+                                else if (perceptParameter.type == PerceptFilterTypeMan.IIRParallel)
                                     return;
                             }
                         }
@@ -44,9 +44,9 @@ namespace veltaVik
                             PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptin) as PerceptChannelParams;
                             if (perceptParameter is not null)
                             {
-                                if (perceptParameter.type == PerceptFilterTypeMan.BLOCK)
+                                if (perceptParameter.type == PerceptFilterTypeMan.IIRCascade)
                                     break;
-                                else if (perceptParameter.type == PerceptFilterTypeMan.INFINITE)
+                                else if (perceptParameter.type == PerceptFilterTypeMan.IIRParallel)
                                     return;
                             }
                         }
@@ -68,9 +68,9 @@ namespace veltaVik
                         PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptout) as PerceptChannelParams;
                         if (perceptParameter is not null)
                         {
-                            if (perceptParameter.type == PerceptFilterTypeMan.PEQ24 || perceptParameter.type == PerceptFilterTypeMan.PEQ31)
+                            if (perceptParameter.type == PerceptFilterTypeMan.LinPhFIR || perceptParameter.type == PerceptFilterTypeMan.MinPhFIR)
                                 break;
-                            else if (perceptParameter.type == PerceptFilterTypeMan.SHAPE)
+                            else if (perceptParameter.type == PerceptFilterTypeMan.MixedPhFIR)
                                 return;
                         }
                     }
@@ -81,9 +81,9 @@ namespace veltaVik
                         PerceptChannelParams perceptParameter = GetCurrentParams(dstlv, dstch, ApplicationTab.perceptin) as PerceptChannelParams;
                         if (perceptParameter is not null)
                         {
-                            if (perceptParameter.type == PerceptFilterTypeMan.PEQ24 || perceptParameter.type == PerceptFilterTypeMan.PEQ31)
+                            if (perceptParameter.type == PerceptFilterTypeMan.LinPhFIR || perceptParameter.type == PerceptFilterTypeMan.MinPhFIR)
                                 break;
-                            else if (perceptParameter.type == PerceptFilterTypeMan.SHAPE)
+                            else if (perceptParameter.type == PerceptFilterTypeMan.MixedPhFIR)
                                 return;
                         }
                     }

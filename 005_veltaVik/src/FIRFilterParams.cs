@@ -113,8 +113,8 @@ namespace veltaVik
                         if (device.GetBypass(ApplicationTab.perceptout, lv, ch) == false)
                         {
                             PerceptFilterTypeMan ptype = ptrPercept.type;
-                            if (ptype == PerceptFilterTypeMan.LOW_PASS || ptype == PerceptFilterTypeMan.HIGH_PASS ||
-                                ptype == PerceptFilterTypeMan.BAND_PASS)
+                            if (ptype == PerceptFilterTypeMan.LinPhFIR || ptype == PerceptFilterTypeMan.MinPhFIR ||
+                                ptype == PerceptFilterTypeMan.MixedPhFIR)
                             {
                                 return pList;
                             }
@@ -130,8 +130,8 @@ namespace veltaVik
                         if (device.GetBypass(ApplicationTab.perceptin, lv, ch) == false)
                         {
                             PerceptFilterTypeMan ptype = ptrPercept.type;
-                            if (ptype == PerceptFilterTypeMan.LOW_PASS || ptype == PerceptFilterTypeMan.HIGH_PASS ||
-                                ptype == PerceptFilterTypeMan.BAND_PASS)
+                            if (ptype == PerceptFilterTypeMan.LinPhFIR || ptype == PerceptFilterTypeMan.MinPhFIR ||
+                                ptype == PerceptFilterTypeMan.MixedPhFIR)
                             {
                                 return pList;
                             }

@@ -120,7 +120,7 @@ namespace veltaVik
         {
             int idx_live = nucore.CurrLiveMem;
             string modname = Utility.CreateTreeViewItemName(dev.devinfo.Name, idxmod);
-            ErrorLog result = ErrorLog.NoError;
+            ErrorLog result = ErrorLog.SUCCESS;
             if (bSendDSP)
             {
                 foreach (GroupParams a in GroupsList)

@@ -850,7 +850,7 @@ namespace veltaVik
                 RestoreDeviceUI elemtoupd = elem as RestoreDeviceUI;
                 if (elemtoupd != null)
                 {
-                    if (err == ErrorLog.ERR_NOERROR)
+                    if (err == ErrorLog.SUCCESS)
                         elemtoupd.SetState(state);
                     else
                         elemtoupd.SetError(err);

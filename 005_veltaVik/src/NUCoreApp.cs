@@ -98,7 +98,7 @@ namespace veltaVik
 				// code is never examined.
 				if (!ret_str.Contains("Problems"))
 				{
-					retdata.err = ErrorLog.NONE;
+					retdata.err = ErrorLog.SUCCESS;
 				}
 
 				// This log entry is written for every reply that arrives, whether err was cleared
@@ -226,22 +226,22 @@ namespace veltaVik
                 case FWType.NMA:
                     dbtype = "NMA";
                     break;
-                case FWType.NANC:
+                case FWType.ANC:
                     dbtype = "NANC";
                     break;
-                case FWType.NOSBT:
+                case FWType.BTAudio:
                     dbtype = "NOSBT";
                     break;
-				case FWType.NA3D:
+				case FWType.Audio3D:
 					dbtype = "NA3D";
 					break;
-                case FWType.NHDLS:
+                case FWType.SOLNEREX_Spk:
                     dbtype = "NHDLS";
                     break;
-				case FWType.NHDSB:
+				case FWType.SOLNEREX_Sub:
 					dbtype = "NHDSB";
 					break;
-				case FWType.NINFI:
+				case FWType.NOSwFIRIN:
 					dbtype = "NINFI";
 					break;
 				case FWType.NOS_ANC:
@@ -355,9 +355,9 @@ namespace veltaVik
             string calsavo_id = string.Empty;
             // The id returned in calsavo_id is used only to decide whether to continue; its value
             // is not read afterwards.
-            if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.Test_Ext, RQspeaker2, ref calsavo_id, ref bytes))
+            if (ErrorLog.SUCCESS == PostServer(ref_hwnd, ServerON, ServerMsgType.Test_Ext, RQspeaker2, ref calsavo_id, ref bytes))
             {
-                if (ErrorLog.NONE == PostServer(ref_hwnd, ServerON, ServerMsgType.GetItemData_Ext, RQspeaker2, ref resp_data, ref bytes))
+                if (ErrorLog.SUCCESS == PostServer(ref_hwnd, ServerON, ServerMsgType.GetItemData_Ext, RQspeaker2, ref resp_data, ref bytes))
                 {
                     // example format: {hwfix][01111111][fw][NOSMPC30BT_FW_v3_4][fwver][5610178827][original_type][4][actual_type][4][loudspeaker][30]
                     // notice: '[' and ']' (square brackets) are the 'container' of the value BMS field (see below)
@@ -821,15 +821,15 @@ namespace veltaVik
         {
             if (dev == null)
             {
-                return ErrorLog.NONE;
+                return ErrorLog.SUCCESS;
             }
             if (dev.devinfo == null)
             {
-                return ErrorLog.NONE;
+                return ErrorLog.SUCCESS;
             }
             if (dev.IsVirtual_or_Admin)
             {
-                return ErrorLog.NONE;
+                return ErrorLog.SUCCESS;
             }
 
             KeepAliveMessageParams msg = new KeepAliveMessageParams();
@@ -851,7 +851,7 @@ namespace veltaVik
             }
 
             nucom.Post(msg);
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
 
         /// <summary>
@@ -888,7 +888,7 @@ namespace veltaVik
             msg.record_list = record_list;
             
             nucom.Post(msg);
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
 
         /// <summary>
@@ -901,7 +901,7 @@ namespace veltaVik
         {
 			if (OfflineSystem)
             {
-                return ErrorLog.INVALID_CONFIG;
+                return ErrorLog.DSPOFFLINE;
             }
             
             // The opcode in byte 0 becomes the code reference. For secondary set messages, byte 1
@@ -936,7 +936,7 @@ namespace veltaVik
             rcvdmsg.msg.len = len_rcvd;
             BlockingMessage newmsg = new BlockingMessage(GUIEventTypeEnum.Request_SendMsg, sndmsg, rcvdmsg);
             nucom.Post(newmsg);
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
 
         /// <summary>
@@ -986,7 +986,7 @@ namespace veltaVik
             }
 
             nucom.Post(newmsg);
-            return ErrorLog.NONE;
+            return ErrorLog.SUCCESS;
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace veltaVik
         }
         public void SetFWInfo(FirmwareInfo info)
         {
-            if (info.type == FWType.UNKNOWN)
+            if (info.type == FWType.Unknown)
             {
                 FWVerString = LanguageManager.Instance.GetLabel(LabelID.NOT_AVAILABLE);
             }
@@ -188,8 +188,8 @@ namespace veltaVik
             // application label.
             switch(info.type)
             {
-                case FWType.UNKNOWN: fwtype = LanguageManager.Instance.GetLabel(LabelID.NOT_AVAILABLE); break;
-                case FWType.BOOT: fwtype = LanguageManager.Instance.GetLabel(LabelID.BOOTLOADER); break;
+                case FWType.Unknown: fwtype = LanguageManager.Instance.GetLabel(LabelID.NOT_AVAILABLE); break;
+                case FWType.Bootloader: fwtype = LanguageManager.Instance.GetLabel(LabelID.BOOTLOADER); break;
                 case FWType.COMLIB: fwtype = LanguageManager.Instance.GetLabel(LabelID.COMLIB); break;
                 default: fwtype = LanguageManager.Instance.GetLabel(LabelID.APPLICATION); break;
             }

@@ -533,7 +533,7 @@ namespace veltaVik.ChildUI
                     byte[] answer_buffer = null;
                     object[] vpars = { app.nucore.CurrentDevice.HEDDdevModel, curr_speakerSN };
                     bool isOnline = app.nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, Window.GetWindow(this));
-                    ErrorLog err = ErrorLog.GENERIC_ERROR;
+                    ErrorLog err = ErrorLog.ERROR;
                     // With no speaker serial the request is skipped and err stays GENERIC_ERROR,
                     // which leads to the manual request text below.
                     if (curr_speakerSN != String.Empty)
@@ -698,26 +698,26 @@ namespace veltaVik.ChildUI
                     // WOOFER.
                     target_type = app.nucore.CurrentDevice.devinfo.fwInfo.target[0].type;
 
-                    if (target_type != FWType.TWEETER && target_type != FWType.WOOFER)
+                    if (target_type != FWType.SOLNEREX_Spk && target_type != FWType.SOLNEREX_Sub)
                     {
                         if (app.nucore.CurrentDevice.Name.Contains("SOLNEREX-T"))
-                            target_type = FWType.TWEETER;
+                            target_type = FWType.SOLNEREX_Spk;
                         else if (app.nucore.CurrentDevice.Name.Contains("SOLNEREX-BASS"))
-                            target_type = FWType.WOOFER;
+                            target_type = FWType.SOLNEREX_Sub;
                     }
                     
                 }
 
-                ErrorLog err = ErrorLog.GENERIC_ERROR;
+                ErrorLog err = ErrorLog.ERROR;
                 byte[] answer_buffer = null;
                 // Only woofer and tweeter firmware is requested, with argument 2 for woofer and 1
                 // for tweeter; any other type leaves err at GENERIC_ERROR.
-                if (target_type == FWType.WOOFER || target_type == FWType.TWEETER)
+                if (target_type == FWType.SOLNEREX_Sub || target_type == FWType.SOLNEREX_Spk)
                 {
                     string answer = String.Empty;
                     object[] vpars =
                     {
-                            target_type == FWType.WOOFER? 2 : 1
+                            target_type == FWType.SOLNEREX_Sub? 2 : 1
                         };
 
                     err = app.nucore.PostServer(ServerOpcode_VerManager.GetLastFW, vpars[0], ref answer, ref answer_buffer);
@@ -742,7 +742,7 @@ namespace veltaVik.ChildUI
                     // otherwise the user is asked to pick a firmware file.
                     if (bRecoveryFromRescue)
                     {
-                        EndUpdateFW(app.nucore.CurrentDevice, ErrorLog.GENERIC_ERROR, String.Empty);
+                        EndUpdateFW(app.nucore.CurrentDevice, ErrorLog.ERROR, String.Empty);
                     }
                     else
                     {
@@ -1470,7 +1470,7 @@ namespace veltaVik.ChildUI
                 ErrorLog ris2 = app.nucore.LoadDeviceFromFile(str, par, vdevice);
                 // A factory configuration is rejected with PRODTEST_ERROR even when it loaded.
                 if (vdevice.IsInFactory())      //no scenari test
-                    ris2 = ErrorLog.PRODTEST_ERROR;
+                    ris2 = ErrorLog.PRESETDEFAULT;
                 
                 if (ris2 == ErrorLog.SUCCESS)
                 {

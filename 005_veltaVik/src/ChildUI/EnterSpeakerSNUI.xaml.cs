@@ -215,7 +215,7 @@ namespace veltaVik.ChildUI
 
                             arParam = new object[] { strSN };
 
-                            if (curApp.nucore.PostServer(null, true, ServerMsgType.GetLastStatus_Ext, arParam, ref strStatus, ref bytLot) == ErrorLog.NoError)
+                            if (curApp.nucore.PostServer(null, true, ServerMsgType.GetLastStatus_Ext, arParam, ref strStatus, ref bytLot) == ErrorLog.SUCCESS)
                             {
                                 int SOLNEREXStatus = 0;
 

@@ -650,7 +650,7 @@ namespace veltaVik.ChildUI
 				this.EnableControl(true);
 				// After a successful flash the status is not set directly: an only-check version
 				// query runs and its result reaches the row through UpdateGUI_onCheckNewFW.
-				if (err == CommonDefLibrary.ErrorLog.noerr) thisApp.nucore.CheckNewFWVersion(dev, true, false);
+				if (err == CommonDefLibrary.ErrorLog.SUCCESS) thisApp.nucore.CheckNewFWVersion(dev, true, false);
 				else row.UpdateStringStatus(UpdFwElemInfo.StatusStringEnum.error);
 			}
 		}

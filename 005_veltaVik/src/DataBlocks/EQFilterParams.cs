@@ -99,7 +99,7 @@ namespace veltaVik.DataBlocks
                 {
                     if (!device.GetBypass(CommonDefLibrary.ApplicationTab.perceptin, lv, ch))
                     {
-                        if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.RIAA || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IEC)
+                        if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IIRCascade || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IIRParallel)
                         {
                             return list;
                         }
@@ -114,7 +114,7 @@ namespace veltaVik.DataBlocks
                 {
                     if (!device.GetBypass(CommonDefLibrary.ApplicationTab.perceptout, lv, ch))
                     {
-                        if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.RIAA || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IEC)
+                        if (ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IIRCascade || ppctch.type == CommonDefLibrary.PerceptFilterTypeMan.IIRParallel)
                         {
                             return list;
                         }

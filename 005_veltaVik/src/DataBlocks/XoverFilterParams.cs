@@ -182,21 +182,21 @@ namespace veltaVik.DataBlocks
                 case 8:
                     List<ComboItem> list_shape = new List<ComboItem>();
                     ComboItem lp = new ComboItem();
-                    lp.label = nucore.lang.GetLabel(LabelID.LPass); lp.tag = (int)FilterShape.LPass;
+                    lp.label = nucore.lang.GetLabel(LabelID.LPass); lp.tag = (int)FilterShape.LP;
                     list_shape.Add(lp);
                     if (!device.IsSOLNEREXBass)
                     {
                         ComboItem hp = new ComboItem();
-                        hp.label = nucore.lang.GetLabel(LabelID.HPass); hp.tag = (int)FilterShape.HPass;
+                        hp.label = nucore.lang.GetLabel(LabelID.HPass); hp.tag = (int)FilterShape.HP;
                         list_shape.Add(hp);
                     }
                     ComboItem bp = new ComboItem();
-                    bp.label = nucore.lang.GetLabel(LabelID.BPass); bp.tag = (int)FilterShape.BPass;
+                    bp.label = nucore.lang.GetLabel(LabelID.BPass); bp.tag = (int)FilterShape.BP;
                     list_shape.Add(bp);
                     if (!device.IsSOLNEREXBass)
                     {
                         ComboItem ap = new ComboItem();
-                        ap.label = nucore.lang.GetLabel(LabelID.AllPass); ap.tag = (int)FilterShape.AllPass;
+                        ap.label = nucore.lang.GetLabel(LabelID.AllPass); ap.tag = (int)FilterShape.AP;
                         list_shape.Add(ap);
                     }
 
@@ -416,8 +416,8 @@ namespace veltaVik.DataBlocks
                 if (live[lv].channel[ch].out_map.band_outch[i] >= 0
                   && live[lv].channel[ch].out_map.band_outch[i + 1] >= 0
                   && live[lv].channel[ch].bands[i].freq2 == live[lv].channel[ch].bands[i + 1].freq1
-                  && (live[lv].channel[ch].bands[i].shape == FilterShape.LPass || live[lv].channel[ch].bands[i].shape == FilterShape.BPass)
-                  && (live[lv].channel[ch].bands[i + 1].shape == FilterShape.HPass || live[lv].channel[ch].bands[i + 1].shape == FilterShape.BPass))
+                  && (live[lv].channel[ch].bands[i].shape == FilterShape.LP || live[lv].channel[ch].bands[i].shape == FilterShape.BP)
+                  && (live[lv].channel[ch].bands[i + 1].shape == FilterShape.HP || live[lv].channel[ch].bands[i + 1].shape == FilterShape.BP))
                     live[lv].channel[ch].bands[i].xolink = true;
             }
 
@@ -467,10 +467,10 @@ namespace veltaVik.DataBlocks
             attr = xml.CreateAttribute("Shape");
             switch (xo.shape)
             {
-                case FilterShape.HPass: attr.Value = "HP"; break;
-                case FilterShape.LPass: attr.Value = "LP"; break;
-                case FilterShape.BPass: attr.Value = "BP"; break;
-                case FilterShape.AllPass: attr.Value = "AP"; break;
+                case FilterShape.HP: attr.Value = "HP"; break;
+                case FilterShape.LP: attr.Value = "LP"; break;
+                case FilterShape.BP: attr.Value = "BP"; break;
+                case FilterShape.AP: attr.Value = "AP"; break;
             }
             node.Attributes.Append(attr);
             attr = xml.CreateAttribute("Freq1");
@@ -842,8 +842,8 @@ namespace veltaVik.DataBlocks
                 if (hwpreset.channel[ch][hwpr].out_map.band_outch[i] >= 0
                     && hwpreset.channel[ch][hwpr].out_map.band_outch[i + 1] >= 0
                     && hwpreset.channel[ch][hwpr].bands[i].freq2 == hwpreset.channel[ch][hwpr].bands[i + 1].freq1
-                    && (hwpreset.channel[ch][hwpr].bands[i].shape == FilterShape.LPass || hwpreset.channel[ch][hwpr].bands[i].shape == FilterShape.BPass)
-                    && (hwpreset.channel[ch][hwpr].bands[i + 1].shape == FilterShape.HPass || hwpreset.channel[ch][hwpr].bands[i + 1].shape == FilterShape.BPass))
+                    && (hwpreset.channel[ch][hwpr].bands[i].shape == FilterShape.LP || hwpreset.channel[ch][hwpr].bands[i].shape == FilterShape.BP)
+                    && (hwpreset.channel[ch][hwpr].bands[i + 1].shape == FilterShape.HP || hwpreset.channel[ch][hwpr].bands[i + 1].shape == FilterShape.BP))
                     hwpreset.channel[ch][hwpr].bands[i].xolink = true;
             }
         }
@@ -877,8 +877,8 @@ namespace veltaVik.DataBlocks
                     if (live[lv].channel[v].out_map.band_outch[i] >= 0
                         && live[lv].channel[v].out_map.band_outch[i + 1] >= 0
                         && live[lv].channel[v].bands[i].freq2 == live[lv].channel[v].bands[i + 1].freq1
-                        && (live[lv].channel[v].bands[i].shape == FilterShape.LPass || live[lv].channel[v].bands[i].shape == FilterShape.BPass)
-                        && (live[lv].channel[v].bands[i + 1].shape == FilterShape.HPass || live[lv].channel[v].bands[i + 1].shape == FilterShape.BPass))
+                        && (live[lv].channel[v].bands[i].shape == FilterShape.LP || live[lv].channel[v].bands[i].shape == FilterShape.BP)
+                        && (live[lv].channel[v].bands[i + 1].shape == FilterShape.HP || live[lv].channel[v].bands[i + 1].shape == FilterShape.BP))
                         live[lv].channel[v].bands[i].xolink = true;
                 }
             }

@@ -2977,9 +2977,9 @@ namespace veltaVik.UCCollection
             //solnerex limit
             double up_limit_freq = Math.Min(param_xover.bands[iBand].freq2, dev.GetSampleRate(FSSRGet.RealVal) / 2.0);
 
-            if (dev.FWType == FWType.SOLNEREX_Bass || dev.FWType == FWType.SOLNEREX_Bass_iOS)
+            if (dev.FWType == FWType.SOLNEREX_Sub || dev.FWType == FWType.SOLNEREX_Sub_Adv)
             {
-                if (param_xover.bands[iBand].shape == FilterShape.SEPARATE)
+                if (param_xover.bands[iBand].shape == FilterShape.BP)
                 {
                     up_limit_freq = 39;
                 }
@@ -3007,7 +3007,7 @@ namespace veltaVik.UCCollection
 
                 // In a separate band the lower edge may not pass the upper edge, so the upper edge
                 // is raised to the same value without an immediate redesign.
-                if (param_xover.bands[iBand].shape == FilterShape.SEPARATE &&
+                if (param_xover.bands[iBand].shape == FilterShape.BP &&
                    param_xover.bands[iBand].freq1 > param_xover.bands[iBand].freq2)
                 {
                     SetXoverFreq2Val(dev, ch, iBand, NewVal, false);//ch = 0
@@ -3024,7 +3024,7 @@ namespace veltaVik.UCCollection
                 // other channels, as the upper edge of high-pass bands and the lower edge of
                 // low-pass ones. It is also copied to the frequency of phase EQ band 0, so the
                 // crossover and the phase stay aligned.
-                if (dev.FWType == FWType.SOLNEREX_Bass || dev.FWType == FWType.SOLNEREX_Bass_iOS)
+                if (dev.FWType == FWType.SOLNEREX_Sub || dev.FWType == FWType.SOLNEREX_Sub_Adv)
                 {
                     if (param_xover.bands[iBand].shape == FilterShape.LP)
                     {
@@ -3102,7 +3102,7 @@ namespace veltaVik.UCCollection
 
                 // In a separate band, an upper edge that falls below the lower edge pulls the
                 // lower edge down to match.
-                if (param_xover.bands[iBand].shape == FilterShape.SEPARATE &&
+                if (param_xover.bands[iBand].shape == FilterShape.BP &&
                    param_xover.bands[iBand].freq2 < param_xover.bands[iBand].freq1)
                 {
                     SetXoverFreq1Val(dev, ch, iBand, NewVal, false);//ch = 0
@@ -3116,9 +3116,9 @@ namespace veltaVik.UCCollection
 
                 // On bass firmware, high-pass and separate upper edges are mirrored to the other
                 // channels and to phase EQ band 0, as in the low-pass case of SetXoverFreq1Val.
-                if (dev.FWType == FWType.SOLNEREX_Bass || dev.FWType == FWType.SOLNEREX_Bass_iOS)
+                if (dev.FWType == FWType.SOLNEREX_Sub || dev.FWType == FWType.SOLNEREX_Sub_Adv)
                 {
-                    if (param_xover.bands[iBand].shape == FilterShape.HP || param_xover.bands[iBand].shape == FilterShape.SEPARATE)
+                    if (param_xover.bands[iBand].shape == FilterShape.HP || param_xover.bands[iBand].shape == FilterShape.BP)
                     {
                         int totalch = dev.GetBlockNumCh(ApplicationTab.xover);
                         for (int i = 0; i < totalch; ++i)
