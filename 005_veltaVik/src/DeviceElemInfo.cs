@@ -264,7 +264,7 @@ namespace veltaVik
         private string fwtype;
 
         public void SetFWInfo(FirmwareInfo info) {
-            if (info.type == CommonDefLibrary.FWType.UNKNOWN ) {
+            if (info.type == CommonDefLibrary.FWType.Unknown ) {
                 FWVerString = Shared.LanguageManager.Instance.GetLabel(Shared.LabelID.UNKNOWN_TYPE);
                 StateIcon = 5;
             } else {
@@ -275,10 +275,10 @@ namespace veltaVik
             string type = string.Empty;
 
             switch (info.type) {
-                case CommonDefLibrary.FWType.UNKNOWN:
+                case CommonDefLibrary.FWType.Unknown:
                     type = Shared.LanguageManager.Instance.GetLabel(Shared.LabelID.UNKNOWN_TYPE);
                     break;
-                case CommonDefLibrary.FWType.AT915:
+                case CommonDefLibrary.FWType.NOS:
                     type = Shared.LanguageManager.Instance.GetLabel(Shared.LabelID.NORMAL_FW);
                     break;
                 case CommonDefLibrary.FWType.AT1798:

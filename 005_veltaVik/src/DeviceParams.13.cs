@@ -18,7 +18,7 @@ namespace veltaVik
     {
         public ErrorLog DevMsg_SendName(string txt)
         {
-            if (txt == null) return ErrorLog.INVALID_DATA;
+            if (txt == null) return ErrorLog.INVALIDDATA;
 
             devinfo.Name = txt;
             if (txt.Length > CommonDef.DSPNAME_MAXLEN)
@@ -28,18 +28,18 @@ namespace veltaVik
             nucore.MainWin.UpdateDataTable(this, ApplicationTab.other, -1, false);
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             byte[] msgArray = null;
             int msgSize = 0;
             int res_size = 0;
 
             MsgFactory.Create_SendBoardIDName(Protocol, SN, IDaddr, devinfo.Name.ToCharArray(), ref msgArray, ref msgSize, ref res_size);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.VER0, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
             return ret;
         }
@@ -49,10 +49,10 @@ namespace veltaVik
             devinfo.man_prodID = model;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
       
             return StateMachine_SetManufacturerModel_Init(devinfo.man_prodID, 0, 0, null);
             
@@ -64,18 +64,18 @@ namespace veltaVik
             extHWctr.subsat_balance = balance;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             byte[] msgArray = null;
             int msgSize = 0;
             int res_size = 0;
 
             MsgFactory.Create_SetVirtualCB_ExtraData(count_msg, bIsNeutral, balance, ref msgArray, ref msgSize, ref res_size);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.VER1, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
             return ret;
         }
@@ -84,18 +84,18 @@ namespace veltaVik
         {
             extHWctr.bSys_wXLR = bSys_wXLR;
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             byte[] msgArray = null;
             int msgSize = 0;
             int res_size = 0;
 
             MsgFactory.Create_SetVirtualCB_Flag(count_msg, bSys_wXLR, ref msgArray, ref msgSize, ref res_size);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.VER1, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
             return ret;
         }
@@ -106,38 +106,38 @@ namespace veltaVik
             extHWctr.volume_group = vol_group;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.OK;
+            ErrorLog ret = ErrorLog.SUCCESS;
             byte[] msgArray = null;
             int msgSize = 0;
             int res_size = 0;
 
             MsgFactory.Create_SetVirtualCB_Volume(count_msg, vol_device, vol_group, ref msgArray, ref msgSize, ref res_size);
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.VER1, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.wMsgID, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
             return ret;
         }
 
         public ErrorLog DevMsg_SendEnableXOVER(int lv, int xo_ch, uint sm_opcode = 0)
         {
-            if (xo_ch < 0) return ErrorLog.INVALID_CHANNEL;
+            if (xo_ch < 0) return ErrorLog.INVALIDDATA;
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
             if (devinfo.Gender == DeviceGender.Virtual)
-                return ErrorLog.OK;
+                return ErrorLog.SUCCESS;
 
-            ErrorLog ret = ErrorLog.HIGH_LEDEL_SECTION;
+            ErrorLog ret = ErrorLog.NODATA;
 
             // check channel
             XoverMap xo_map = GetXoOutMap(lv, xo_ch);
-            if (xo_map == null) return ErrorLog.INVALID_CHANNEL;
+            if (xo_map == null) return ErrorLog.INVALIDDATA;
 
             for (int m = 0; m < NumModOut; m++)
             {
@@ -174,16 +174,16 @@ namespace veltaVik
                 // send message
                 byte[] msgArray = null;
                 int msgSize = 0, res_size = 0;
-                PayloadVerMan ver = PayloadVerMan.VER0;
+                PayloadVerMan ver = PayloadVerMan.Standard;
                 ret = MsgFactory.Create_SendOutModuleEnable(Protocol, FWRevision, count_msg, m_ch, m, bBlockBypass, bUseSolo, module_output[lv][m], xo_ch, xo_band
                     , out_link, out_hidden, out_hidden_inApp, out_shown_overview
                     , out msgArray, out msgSize, out res_size, out ver);
                 nucore.EnqueueMsg(this, sm_opcode, ver, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false), dsp_idx, lv);
 
-                if (ret != ErrorLog.OK) return ret;
+                if (ret != ErrorLog.SUCCESS) return ret;
             }
 
-            if (ret == ErrorLog.OK)
+            if (ret == ErrorLog.SUCCESS)
                 SetUnfinalized(false);
 
             return ret;
@@ -196,16 +196,16 @@ namespace veltaVik
             nucore.MainWin.UpdateGUI_onDeviceMasterGainChange();
 
             // Simulator case
-            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.OK;
+            if (devinfo.Gender == DeviceGender.Virtual) return ErrorLog.SUCCESS;
 
             // Offline device
             if (devinfo.Gender == DeviceGender.Virtual)
-                return ErrorLog.OK;
+                return ErrorLog.SUCCESS;
 
             if (IsReal && FWRevision < CommonDef.GetFWRevChange(RevChange.DEVICEGAIN))
             {
                 nucore.ShowMessageBox(MessageBoxType.Information, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.ERROR_MSG_DEVICEGAIN_FW));
-                return ErrorLog.UNSUPPORTED_MSGCODE;   // not supported
+                return ErrorLog.OPCODENOTIMPLEMENTED;   // not supported
             }
 
             byte[] msgArray = null;
@@ -214,7 +214,7 @@ namespace veltaVik
 
             ErrorLog ret = MsgFactory.Create_SendDeviceMasterGain(Protocol, FWRevision, gain, bMute, out msgArray, out msgSize, out res_size);
 
-            nucore.EnqueueMsg(this, 0, PayloadVerMan.VER0, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
+            nucore.EnqueueMsg(this, 0, PayloadVerMan.Standard, msgArray, msgSize, res_size, IDaddr, new AsyncModeMan(devinfo.async.bAllMsg, devinfo.async.bMultiPkg, false));
 
             return ret;
         }
@@ -337,7 +337,7 @@ namespace veltaVik
                         solnerex_model = SOLNEREXModel.Type40;
                 }
             }
-            else if ((devinfo.boardInfo.manufacturer_id & 0xff00) == MANID.SOLNEREX && (devinfo.fwInfo.type == FWType.UNKNOWN))   // simluation && offline case
+            else if ((devinfo.boardInfo.manufacturer_id & 0xff00) == MANID.SOLNEREX && (devinfo.fwInfo.type == FWType.Unknown))   // simluation && offline case
             {
                 if (devinfo.boardInfo.pin_amplifier[0].IDtype == (int)AmplifierIdType.HWTYPE_SOLNEREX30A)
                 {
@@ -420,7 +420,7 @@ namespace veltaVik
 
                 fir.bUseCustom = true;
                 fir.custom.original_decf = FIRFilterDec._1;
-                fir.system.method = FIRFilterDesign.STANDARD;
+                fir.system.method = FIRFilterDesign.Windowing;
                 fir.custom.file_name = filter_name;
                 fir.custom.filter_name = filter_name;
                 fir.custom.len = 8;
@@ -431,8 +431,8 @@ namespace veltaVik
             else
             {
                 fir.bUseCustom = false;
-                fir.system.method = FIRFilterDesign.STANDARD;
-                fir.system.shape = FilterShape.ALLPASS;
+                fir.system.method = FIRFilterDesign.Windowing;
+                fir.system.shape = FilterShape.AP;
                 fir.system.len = FIRFilterLen._512;
                 Utility.DesignFIRFilter(fir, fs);
             }

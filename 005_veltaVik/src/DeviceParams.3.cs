@@ -246,14 +246,14 @@ namespace veltaVik
         {
             get
             {
-                return FWType == FWType.XMOD_SYSTEM_B || FWType == FWType.XMOD_SYSTEM_B_EXPERIMENTAL;
+                return FWType == FWType.SOLNEREX_Spk || FWType == FWType.SOLNEREX_Spk_Adv;
             }
         }
         public bool IsSOLNEREXBass
         {
             get
             {
-                return FWType == FWType.XMOD_SYSTEM_C || FWType == FWType.XMOD_SYSTEM_C_EXPERIMENTAL;
+                return FWType == FWType.SOLNEREX_Sub || FWType == FWType.SOLNEREX_Sub_Adv;
             }
         }
         public bool IsHEDDT40Model
@@ -271,7 +271,7 @@ namespace veltaVik
                 {
                     return false;
                 }
-                return devinfo.fwInfo.type == FWType.XMOD_SYSTEM_B && devinfo.man_prodID == 6;
+                return devinfo.fwInfo.type == FWType.SOLNEREX_Spk && devinfo.man_prodID == 6;
             }
         }
         public bool IsANCorNMAfw
@@ -282,15 +282,15 @@ namespace veltaVik
                 {
                     return false;
                 }
-                if (this.FWType == FWType.ALTECH_A || 
-                    this.FWType == FWType.MIXED_REDUCED_DELAY || 
-                    this.FWType == FWType.MIXED)
+                if (this.FWType == FWType.ANC || 
+                    this.FWType == FWType.NMA_ANC || 
+                    this.FWType == FWType.NMA)
                 {
                     return true;
                 }
-                if (this.FWType == FWType.MULTI_FW)
+                if (this.FWType == FWType.MultiFW)
                 {
-                    if (devinfo.fwInfo.target[devinfo.fwInfo.multifw.fw_current].type == FWType.ALTECH_A)
+                    if (devinfo.fwInfo.target[devinfo.fwInfo.multifw.fw_current].type == FWType.ANC)
                     {
                         return true;
                     }
@@ -304,7 +304,7 @@ namespace veltaVik
             {
                 if (devinfo == null)
                 {
-                    return FWType.UNDEFINED;
+                    return FWType.NOTDEF;
                 }
                 return devinfo.fwInfo.type;
             }

@@ -885,7 +885,7 @@ namespace veltaVik
 
         public bool HasOutModuleANCZone(int lv, int iMod)
         {
-            if (this.FWType != FWType.SOLNEREX)
+            if (this.FWType != FWType.ANC)
                 return false;
             if (iMod >= this.NumModOut)
                 return false;

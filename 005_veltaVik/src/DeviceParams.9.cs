@@ -249,14 +249,14 @@ namespace veltaVik
             bool bRcvOK = false;
             bool bSMResp;
 
-            if ( msg.rcvmsg.protocol_type == ProtocolTypeMan.PROTOCOL_MAN &&
-                 msg.sndmsg.payload_ver == PayloadVerMan.PAYLOAD_MAN)
+            if ( msg.rcvmsg.protocol_type == ProtocolTypeMan.HighLevel &&
+                 msg.sndmsg.payload_ver == PayloadVerMan.wMsgID)
             {
-                ErrorLog err_msg_response = ErrorLog.NO_ERROR, err_response_check = ErrorLog.NO_ERROR;
+                ErrorLog err_msg_response = ErrorLog.SUCCESS, err_response_check = ErrorLog.SUCCESS;
                 uint id_msg_response = uint.MaxValue, id_response_check = uint.MaxValue;
                 err_response_check = MsgParser.Parse_GetIDMsg(msg.sndmsg.msg.data, msg.sndmsg.msg.len, ref id_response_check);
                 err_msg_response = MsgParser.Parse_GetIDMsg(msg.rcvmsg.msg.data, msg.rcvmsg.msg.len, ref id_msg_response);
-                if (err_response_check == ErrorLog.NO_ERROR && err_msg_response == ErrorLog.NO_ERROR)
+                if (err_response_check == ErrorLog.SUCCESS && err_msg_response == ErrorLog.SUCCESS)
                 {
                     if (id_msg_response != id_response_check)
                     {
@@ -266,19 +266,19 @@ namespace veltaVik
                 }
             }
 
-            if (msg.rcvmsg.err != (int)ErrorLog.NO_ERROR)
+            if (msg.rcvmsg.err != (int)ErrorLog.SUCCESS)
             {
-                if (msg.rcvmsg.err != (int)ErrorLog.DEVICE_ACK_TIMEOUT &&
-                    msg.rcvmsg.err != (int)ErrorLog.ETH_CONNECTION_LOST &&
+                if (msg.rcvmsg.err != (int)ErrorLog.ACKTIMEOUT &&
+                    msg.rcvmsg.err != (int)ErrorLog.DSPDISCONNECTED &&
                     msg.rcvmsg.msg.data != null &&
                     msg.rcvmsg.msg.data.Length > 0 &&
                     msg.rcvmsg.msg.data[0] == 0)
                 {
-                    msg.rcvmsg.err = (int)ErrorLog.INVALID_ACK_MSG_RCV;
+                    msg.rcvmsg.err = (int)ErrorLog.ACKNULL;
                 }
                 else
                 {
-                    if (msg.rcvmsg.protocol_type == ProtocolTypeMan.PROTOCOL_MAN)
+                    if (msg.rcvmsg.protocol_type == ProtocolTypeMan.HighLevel)
                     {
                         byte msg_type = 0, ackerr = 0;
                         bool warning = false, unstable = false;
@@ -287,7 +287,7 @@ namespace veltaVik
                     }
                 }
 
-                if (msg.rcvmsg.err == (int)ErrorLog.DEVICE_STREAMING_BITRATE_ERROR)
+                if (msg.rcvmsg.err == (int)ErrorLog.ACKWARNINGSTREAM)
                 {
                     nucore.MainWin.ShowStreamingParamsWarning();
                     bRcvOK = false;
@@ -304,7 +304,7 @@ namespace veltaVik
 
                 if (msg.rcvmsg.msg.data[0] == DevOpcode.MISC_RCVD_ACKERR_ASYNC)
                 {
-                    msg.rcvmsg.err = (int)ErrorLog.DEVICE_SERVER_FULL;
+                    msg.rcvmsg.err = (int)ErrorLog.ACKERROR_ASYNC;
                 }
             }
 
@@ -313,7 +313,7 @@ namespace veltaVik
             {
                 stm = msg.sndmsg.msg.data[1];
             }
-            else if (bRcvOK && msg.rcvmsg.protocol_type == ProtocolTypeMan.PROTOCOL_MAN && msg.rcvmsg.msg.len >= 9)
+            else if (bRcvOK && msg.rcvmsg.protocol_type == ProtocolTypeMan.HighLevel && msg.rcvmsg.msg.len >= 9)
             {                
                 stm = msg.rcvmsg.msg.data[9];
             }
@@ -405,10 +405,10 @@ namespace veltaVik
             if (bRcvOK)
             {
                 InconsistentState inconsistentState = InconsistentState.IsCompatible;
-                if (msg.rcvmsg.err == (int)ErrorLog.DEVICERECV_FRAGMENTATION ||
-                    msg.rcvmsg.err == (int)ErrorLog.DEVICE_SERVER_FULL ||
-                    msg.rcvmsg.err == (int)ErrorLog.DEVICERECV_CRC_ERROR ||
-                    msg.rcvmsg.err == (int)ErrorLog.DEVICERECV_TIMEOUT)
+                if (msg.rcvmsg.err == (int)ErrorLog.ACKOVERLOAD ||
+                    msg.rcvmsg.err == (int)ErrorLog.ACKERROR_ASYNC ||
+                    msg.rcvmsg.err == (int)ErrorLog.ACKERROR ||
+                    msg.rcvmsg.err == (int)ErrorLog.SENDPKG_FAILED)
                 {
                     if (msg.sndmsg.msg.data != null)
                     {
@@ -476,7 +476,7 @@ namespace veltaVik
                 return info.err;
             }
 
-            if (info.err == (int)ErrorLog.DEVICE_OPERATION_IN_PROGRESS)
+            if (info.err == (int)ErrorLog.ACKBUSY)
             {
                 return 0;
             }
@@ -489,13 +489,13 @@ namespace veltaVik
             WarningDelayFlagMan _pre_warning_delay;
             UnstableFilterFlagMan _warning_unstable;
 
-            if (info.err != (int)ErrorLog.NO_ERROR)
+            if (info.err != (int)ErrorLog.SUCCESS)
             {
                 KeepAliveErrorManagerRet ret = keepalive.NewAttempt();
                 if (ret == KeepAliveErrorManagerRet.Error)
                 {
                     if (bCurrent == true ||
-                        info.err != (int)ErrorLog.CURRENT_DEVICE_IN_STDBY)
+                        info.err != (int)ErrorLog.DSPSTANDBY)
                     {
                         if (IsConnectionLost == false)
                         {
@@ -526,7 +526,7 @@ namespace veltaVik
             if (keepalive.DisableAll)
             {
                 ResetKeepAliveFlag();
-                return (int)ErrorLog.NO_ERROR;
+                return (int)ErrorLog.SUCCESS;
             }
 
             v_bt = new bool[2] { devinfo.state.bBTConnected , devinfo.state.bBTVisible };
@@ -630,7 +630,7 @@ namespace veltaVik
             {
                 nucore.SPDIFDataPresent_State = info.bSPDIF_datapresent ? 1 : 0;
 
-                if (devinfo.state.info_type == GetRTInfoMan.GET_RTINFO_SPECIAL)
+                if (devinfo.state.info_type == GetRTInfoMan.KeepAlive)
                 {
                     if (v_bt[0] != devinfo.state.bBTConnected || v_bt[1] != devinfo.state.bBTVisible)
                     {
@@ -721,7 +721,7 @@ namespace veltaVik
         public ErrorLog StateMachine_Finalize_Init(bool bShowMsg, bool bRemoveAtEnd,
                                                    bool bOnClosing, bool bUseAutoSaveFinalize, bool bUploadFile, Window hWnd, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_Finalize.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_Finalize.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_Finalize.Init(bShowMsg,	bRemoveAtEnd, 
                                     bOnClosing,	bUseAutoSaveFinalize, bUploadFile, 
@@ -736,7 +736,7 @@ namespace veltaVik
         }
         public ErrorLog StateMachine_WaitForDSPReady_Init( uint timeout, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_WaitForDSPReady.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_WaitForDSPReady.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_WaitForDSPReady.Init(timeout, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }
@@ -744,21 +744,21 @@ namespace veltaVik
                                                           bool bDoInitDevConf = true, bool bFromRMA = false, bool bCheckFinalize = true,
                                                           uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_SwitchFW.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_SwitchFW.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_SwitchFW.Init(mode, bUpdateInfo, bReconnect, bStreamOff, bDoInitDevConf, bFromRMA, bCheckFinalize, hWnd, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }
         public ErrorLog StateMachine_FactoryDef_Init(bool bFromUI, int memID, Window hWnd, ReconnectDevEnum reconnect,
                                                      uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_FactoryDef.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_FactoryDef.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_FactoryDef.Init(bFromUI, memID, reconnect, hWnd, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }
         public ErrorLog StateMachine_SetBoardInfo_Init(SetBoardInfoEnum op_type, bool bIOInfo, bool bShowDone, bool bUpdateAtEnd, ulong[] new_licarray,
                                                        Window hWnd = null, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_SetBrdInfo.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_SetBrdInfo.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_SetBrdInfo.Init(op_type, bIOInfo, bShowDone, bUpdateAtEnd, new_licarray, hWnd,
                                       new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
@@ -771,13 +771,13 @@ namespace veltaVik
             }
             else
             {
-                sm_SwitchFW.End(ErrorLog.DEVICE_HAS_BEEN_RESTORED);
+                sm_SwitchFW.End(ErrorLog.RECONNECTFAILED);
             }
         }
         public ErrorLog StateMachine_UpdateFirmware_Init(UpdateFWFunctionFlagInterface flag, string filename, Window hWnd = null,
                                                         uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
-            if (sm_UpdateFW.state != 0) return ErrorLog.CURRENT_DEVICE_OPERATION;
+            if (sm_UpdateFW.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
             return sm_UpdateFW.Init(flag, filename, (hWnd == null ? nucore.MainWin : hWnd), new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }

@@ -567,7 +567,7 @@ namespace veltaVik
             // target[0] then takes whatever FWType reports.
             devinfo.fwInfo.type = (FWType)(-99);
             if (IsFake == false)
-                devinfo.fwInfo.type = FWType.TST;
+                devinfo.fwInfo.type = FWType.NOS;
             devinfo.fwInfo.target[0].type = FWType;
             devinfo.security.LCDpswd = -1;
             // Delay limits are converted from 100 m for inputs and 10 m for outputs into samples.

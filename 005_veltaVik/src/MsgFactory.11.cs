@@ -17,7 +17,7 @@ namespace veltaVik
             send_data[7] = 16;
             send_data[13] |= (byte)((bON == true) ? 0x80 : 0x00);
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendAsteriskPotSel(uint rev, int idMsg, int[] pos, double? vol, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -41,7 +41,7 @@ namespace veltaVik
                 Array.Copy(BitConverter.GetBytes((float)Math.Pow(10,(double)vol/20)), 0, send_data, 64, 4);
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetAsteriskPotSel(uint rev, int idMsg, bool bGetRealPos, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -61,7 +61,7 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_WhoIsThere(ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -79,13 +79,13 @@ namespace veltaVik
             // O Port
             Array.Copy(BitConverter.GetBytes((ushort)CommonDef.DEFAULT_SWPORT_DISC), 0, send_data, 5, 2);
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendCurrLiveMem(ProtocolTypeMan protocol, uint rev, int lv_audio, int lv_data, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.LIVEMEM_SET_CURRENT;
-            len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.LIVEMEM_SET_CURRENT;
@@ -109,13 +109,13 @@ namespace veltaVik
                 send_data[1] += (byte)((lv_data & 0x07) << 4);
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_EnableAsyncComm(ProtocolTypeMan protocol, uint rev, AsyncFlagMan flag, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.MISC_SET_ASYNCMSG;
-            len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SET_ASYNCMSG;
@@ -125,23 +125,23 @@ namespace veltaVik
                 send_data[1] += (byte)((((flag.bMultiPkg==true)?1:0) <<1) + ((((flag.bChangePage ==true)?1:0))<<2));
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SendRecordFirmware(ProtocolTypeMan protocol, int idxFW, int mem_addr, SendRecordType rec_type, byte type, bool bClearFlash, byte[] data, int len_data, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = 4 + len_data;
-            len_rcvd = (protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
 
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_RECORDFW;
             Array.Copy(BitConverter.GetBytes(mem_addr), 0, send_data, 1, 2);
             send_data[3] = (byte)((((bClearFlash == true) ? 1 : 0) << 4) + (type & 0x07));
-            if (rec_type == SendRecordType.RECORD_CH0)
+            if (rec_type == SendRecordType.for_DSP)
             {
                 send_data[3] += (0x08);         // x-over
             }
-            else if(rec_type == SendRecordType.RECORD_AREA_SETUP)
+            else if(rec_type == SendRecordType.for_BMP)
             {
                 send_data[3] += (0x20);         // Area
             }
@@ -152,38 +152,38 @@ namespace veltaVik
                 Array.Copy(data, 0, send_data, 4, len_data);
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SetChannelPage(ProtocolTypeMan protocol, int page, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_CURRPAGE;
-            len_rcvd = (protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = (protocol == ProtocolTypeMan.HighLevel) ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_CURRPAGE;
             send_data[1] = (byte)(page & 0x0f);
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SetStartStreaming(ProtocolTypeMan protocol, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_STARTSTREAMING;
-            len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_STARTSTREAMING;
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_SetStopStreaming(ProtocolTypeMan protocol, out byte[] send_data, out int len_send, out int len_rcvd)
         {
             len_send = LenSend.MISC_SEND_STOPSTREAMING;
-            len_rcvd = protocol == ProtocolTypeMan.UDPIP_PROTOCOL_TYPE ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
+            len_rcvd = protocol == ProtocolTypeMan.HighLevel ? LenRcvd.MISC_SEND_ACKOK_HL : LenRcvd.MISC_SEND_ACKOK;
             send_data = new byte[len_send];
             send_data[0] = DevOpcode.MISC_SEND_STOPSTREAMING;
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetStreamingStatus(uint rev, uint idMsg, GetRTInfoMan info_type, KeepAliveParamsMan param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -208,20 +208,20 @@ namespace veltaVik
                 len_send = LenSend.MISC_GET_REALTIMEINFO;
 
                 len_rcvd = LenRcvd.MISC_ACK_REALTIMEVU;
-                if (info_type == GetRTInfoMan.GET_INFO_STATUS)
+                if (info_type == GetRTInfoMan.KeepAlive)
                 {
                     len_rcvd = LenRcvd.MISC_ACK_STREAMINGST;
                 }
-                else if (info_type == GetRTInfoMan.GET_INFO_VUMETER)
+                else if (info_type == GetRTInfoMan.VUMeter)
                 {
                     len_rcvd = LenRcvd.MISC_ACK_REALTIMEVU;
                 }
-                else if (info_type == GetRTInfoMan.GET_INFO_CPU)
+                else if (info_type == GetRTInfoMan.CPULoad)
                 {
                     len_rcvd = LenRcvd.MISC_ACK_REALTIMECPU;
                     iCh = param.ch0_cpu;
                 }
-                else if (info_type == GetRTInfoMan.GET_INFO_AMPLI)
+                else if (info_type == GetRTInfoMan.AmpliMonitor)
                 {
                     len_rcvd = LenRcvd.MISC_ACK_REALTIMEAMPLI;
                 }
@@ -248,10 +248,10 @@ namespace veltaVik
                     send_data[17] += (byte)(((param.rta_pin2.bRMS == true) ? 0x01 : 0) << 3);
                     send_data[17] += (byte)((param.rta_pin1.direction & 0x01) << 4);
                     send_data[17] += (byte)((param.rta_pin2.direction & 0x01) << 5);
-                    send_data[17] += (byte)((info_type == GetRTInfoMan.GET_INFO_STATUS) ? 0x80 : 0x00);
+                    send_data[17] += (byte)((info_type == GetRTInfoMan.KeepAlive) ? 0x80 : 0x00);
                 }
 
-                return ErrorLog.NO_ERROR;
+                return ErrorLog.SUCCESS;
             }
         }
 
@@ -261,7 +261,7 @@ namespace veltaVik
             len_send = len_rcvd = 0;
             bool bIsAnalog = false;
 
-            if (info_type == GetRTInfoMan.GET_INFO_CPU)
+            if (info_type == GetRTInfoMan.CPULoad)
             {
                 cmd = 231;
                 len_send = 16;
@@ -284,7 +284,7 @@ namespace veltaVik
                 }
                 bIsAnalog = true;
             }
-            else if (info_type == GetRTInfoMan.GET_INFO_VUMETER)
+            else if (info_type == GetRTInfoMan.VUMeter)
             {
                 cmd = 231;
                 len_send = 16;
@@ -306,7 +306,7 @@ namespace veltaVik
                     len_rcvd = 38;
                 }
             }
-            else if (info_type == GetRTInfoMan.GET_INFO_AMPLI)
+            else if (info_type == GetRTInfoMan.AmpliMonitor)
             {
                 cmd = 231;
                 len_send = 16;
@@ -350,7 +350,7 @@ namespace veltaVik
                         send_data[1] += (byte)(((param.bPeak == true) ? 1 : 0) << 6);
                     }
 
-                    if (info_type == GetRTInfoMan.GET_INFO_AMPLI)
+                    if (info_type == GetRTInfoMan.AmpliMonitor)
                         send_data[2] = 0x80;
                     else
                         send_data[2] = (byte)((iRef) << 6);
@@ -359,12 +359,12 @@ namespace veltaVik
                     send_data[3] = 0;
                     if (rev >= CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM))
                     {
-                        send_data[3] += (byte)((info_type == GetRTInfoMan.GET_INFO_AMPLI) ? 0x40 : 0);
+                        send_data[3] += (byte)((info_type == GetRTInfoMan.AmpliMonitor) ? 0x40 : 0);
                         send_data[4] = (byte)(param.ch0_cpu & 63);
                     }
                 }
             }
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         public static ErrorLog Create_GetStreamingStatus_rev1064(uint rev, GetRTInfoMan info_type, KeepAliveParamsMan param, ref byte[] send_data, ref int len_send, ref int len_rcvd)
@@ -372,7 +372,7 @@ namespace veltaVik
             int cmd = 0;
             len_send = len_rcvd = 0;
 
-            if (info_type == GetRTInfoMan.GET_INFO_STATUS)
+            if (info_type == GetRTInfoMan.KeepAlive)
             {
                 cmd = 229;
                 len_send = 1;
@@ -383,15 +383,15 @@ namespace veltaVik
                 cmd = 231;
                 len_send = 16;
                 len_rcvd = 241;
-                if (info_type == GetRTInfoMan.GET_INFO_VUMETER)
+                if (info_type == GetRTInfoMan.VUMeter)
                 {
                     len_rcvd = 241;
                 }
-                else if (info_type == GetRTInfoMan.GET_INFO_CPU)
+                else if (info_type == GetRTInfoMan.CPULoad)
                 {
                     len_rcvd = 241;
                 }
-                else if (info_type == GetRTInfoMan.GET_INFO_AMPLI)
+                else if (info_type == GetRTInfoMan.AmpliMonitor)
                 {
                     len_rcvd = 241;
                 }
@@ -422,7 +422,7 @@ namespace veltaVik
                 }
             }
 
-            return ErrorLog.NO_ERROR;
+            return ErrorLog.SUCCESS;
         }
 
         private static void ExtractDataFromEqStrucutre(Shared.EQChannelParams eq, EQType eqtype, int iBand,
