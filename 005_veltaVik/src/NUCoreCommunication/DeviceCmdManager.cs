@@ -24,6 +24,7 @@ namespace NUCoreCommunication
         public const int CONNECT_TIMEOUT = 3000;    // ms for one connection attempt
         public const int KEEPALIVE_TIMEOUT = 1000;  // ms for a keepalive reply
         public const int KEEPALIVE_TICK = 10;       // ms per unit of KeepAliveMessageParams.timer
+        public const int WAIT_SLICE = 100;          // ms
 
         private NUCoreCommClass owner;
         private int handle;
@@ -36,6 +37,7 @@ namespace NUCoreCommunication
         private DateTime next_keepalive;
         private int keepalive_count;
         private uint id_msg;
+        private volatile bool bStop;
 
         public DeviceCmdManager(NUCoreCommClass _owner, int _handle)
         {
@@ -54,6 +56,7 @@ namespace NUCoreCommunication
 
         public void Stop()
         {
+            bStop = true;
             GUIMessage msg = new GUIMessage();
             msg.type = GUIEventTypeEnum.ThreadDeath;
             Post(msg);
@@ -279,24 +282,19 @@ namespace NUCoreCommunication
             return ErrorLog.SUCCESS;
         }
 
+        // Waits in slices of WAIT_SLICE ms, so that Stop is not held up by a long or infinite timeout.
         private bool Read(byte[] buf, uint timeout, Stopwatch sw)
         {
             int off = 0;
             while (off < buf.Length)
             {
-                int wait = -1;
-                if (timeout != CommonDef.INFINITE_TIMEOUT)
-                {
-                    long left = timeout - sw.ElapsedMilliseconds;
-                    if (left <= 0)
-                    {
-                        return false;
-                    }
-                    wait = (int)Math.Min(left * 1000, int.MaxValue);
-                }
-                if (!socket.Poll(wait, SelectMode.SelectRead))
+                if (bStop || (timeout != CommonDef.INFINITE_TIMEOUT && sw.ElapsedMilliseconds >= timeout))
                 {
                     return false;
+                }
+                if (!socket.Poll(WAIT_SLICE * 1000, SelectMode.SelectRead))
+                {
+                    continue;
                 }
                 int n = socket.Receive(buf, off, buf.Length - off, SocketFlags.None);
                 if (n <= 0)
