@@ -339,13 +339,18 @@ namespace NUCoreCommunication
         {
             byte[] frame = null;
             int size = MsgFactory.CreateCompleteMessagePacket((byte)CommonDef.DEV_BROADCAST_ADDRESS, (byte)CommonDef.PC_ADDR, payload, len, 0, true, ProtocolTypeMan.Standard, ref frame);
+            UdpClient client = udp;
+            if (client == null)
+            {
+                return;
+            }
             foreach (IPAddress ip in targets)
             {
                 try
                 {
-                    udp.Send(frame, size, new IPEndPoint(ip, CommonDef.DEFAULT_DEVPORT_COMM));
+                    client.Send(frame, size, new IPEndPoint(ip, CommonDef.DEFAULT_DEVPORT_COMM));
                 }
-                catch (SocketException ex)
+                catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
                 {
                     Raise(new CoreDebugStringMan(ip + ": " + ex.Message));
                 }
