@@ -436,7 +436,7 @@ namespace veltaVik
                     gain = (float)Math.Pow(10, (double)eq.geq30[iBand].gain / 20.0);
                     freq = Shared.Defines.freqC[iBand];
                     q = 0;
-                    type = (int)Shared.Defines.BiquadType.PEAKINGEQ;
+                    type = (int)EQFilterType.Bell_Buttw;
                 }
                 else
                 {
@@ -459,15 +459,15 @@ namespace veltaVik
                     freq = eq.peq5[iBand].freq;
                     q = eq.peq5[iBand].Q;
                     type = (int)eq.peq5[iBand].type;
-                    if ((type == (int)Shared.Defines.BiquadType.SHINGEQ)
-                        || (type == (int)Shared.Defines.BiquadType.LINKWITSRILEYLP)
-                        || (type == (int)Shared.Defines.BiquadType.LINKWITSRILEYHP)
-                        || (type == (int)Shared.Defines.BiquadType.BESSELLP)
-                        || (type == (int)Shared.Defines.BiquadType.BESSELHP))
+                    if ((type == (int)EQFilterType.Notch)
+                        || (type == (int)EQFilterType.LowPass_Cheb1_6dB)
+                        || (type == (int)EQFilterType.HighPass_Cheb1_6dB)
+                        || (type == (int)EQFilterType.LowPass_Cheb1_12dB)
+                        || (type == (int)EQFilterType.HighPass_Cheb1_12dB))
                     {
                         gain = (float)Math.Pow(10, (double)eq.peq5[iBand].ripple / 20);
                     }
-                    else if (type == (int)Shared.Defines.BiquadType.LOWSHELFSP)
+                    else if (type == (int)EQFilterType.LinkwitzTransform)
                     {
                         gain = eq.speaker_freq;
                     }
@@ -497,15 +497,15 @@ namespace veltaVik
                     freq = eq.peq10[iBand].freq;
                     q = eq.peq10[iBand].Q;
                     type = (int)eq.peq10[iBand].type;
-                    if ((type == (int)Shared.Defines.BiquadType.SHINGEQ)
-                        || (type == (int)Shared.Defines.BiquadType.LINKWITSRILEYLP)
-                        || (type == (int)Shared.Defines.BiquadType.LINKWITSRILEYHP)
-                        || (type == (int)Shared.Defines.BiquadType.BESSELLP)
-                        || (type == (int)Shared.Defines.BiquadType.BESSELHP))
+                    if ((type == (int)EQFilterType.Notch)
+                        || (type == (int)EQFilterType.LowPass_Cheb1_6dB)
+                        || (type == (int)EQFilterType.HighPass_Cheb1_6dB)
+                        || (type == (int)EQFilterType.LowPass_Cheb1_12dB)
+                        || (type == (int)EQFilterType.HighPass_Cheb1_12dB))
                     {
                         gain = (float)Math.Pow(10, (double)eq.peq10[iBand].ripple / 20);
                     }
-                    else if (type == (int)Shared.Defines.BiquadType.LOWSHELFSP)
+                    else if (type == (int)EQFilterType.LinkwitzTransform)
                     {
                         gain = eq.speaker_freq;
                     }
