@@ -746,7 +746,7 @@ namespace veltaVik
                     int idx2 = i % 8;
                     param.ch_list[i] = ((ret_data[7 + idx1] >> idx2) & 1) == 1;
                 }
-                Array.Copy(ret_data, 7 + 4, param.vect_params, 0, Shared.PinGPIOInfo.NUM_VECTPARAMS);
+                Array.Copy(ret_data, 7 + 4, param.vect_params, 0, param.vect_params.Length);
             }
             else
             {
@@ -776,7 +776,7 @@ namespace veltaVik
                     int idx2 = i % 8;
                     param.ch_list[offset + i] = ((ret_data[17 + idx1] >> idx2) & 1) == 1;
                 }
-                Array.Copy(ret_data, 17 + 4, param.vect_params, 0, Shared.PinGPIOInfo.NUM_VECTPARAMS);
+                Array.Copy(ret_data, 17 + 4, param.vect_params, 0, param.vect_params.Length);
             }
         END:
             return ret;
