@@ -260,9 +260,11 @@ namespace veltaVik
             // Created once and kept in child_list for the window's lifetime, so routing code can
             // reach these windows even while they are hidden.
             fwmanUI = new FirmawareManagerUI();
+            fwmanUI.HideOnClose = true;
             child_list.Add(fwmanUI);
 
             textlogUI = new TextLogUI();
+            textlogUI.HideOnClose = true;
             child_list.Add(textlogUI);
 
 
@@ -732,7 +734,7 @@ namespace veltaVik
                 return;
 
             if (app.nucore.OfflineSystem == true)
-                app.nucore.RemoveGroup(-1);
+                app.nucore.groups_manager.RemoveGroup(-1);
 
             SetMainOffline(false);
             Notify_AsteriskPosChange(0, false);
@@ -1347,7 +1349,7 @@ namespace veltaVik
                     if (devpar == null)
                         continue;
 
-                    if (devpar.GetGroupList(imem).Contains(elem.ID) == true)
+                    if (devpar.GetGroupList(imem, 0).Contains(elem.ID) == true)
                         numdev++;
                 }
                 if (numdev < numMod)
@@ -1894,7 +1896,7 @@ namespace veltaVik
                     {
                         if (elem.device != null && elem.IsSelectable == true)
                         {
-                            foreach (int grID in elem.device.GetGroupList(imem))
+                            foreach (int grID in elem.device.GetGroupList(imem, 0))
                             {
                                 if (grID == group.ID)
                                 {
@@ -1950,7 +1952,10 @@ namespace veltaVik
             UpdateGroupBtn();
         }
 
-        public void UpdateGUI_onCheckNewFW(DeviceParams dev, bool? bUpdAvailable)
+        /// <summary>
+        /// Without a result (a device found in rescue mode) an update is due.
+        /// </summary>
+        public void UpdateGUI_onCheckNewFW(DeviceParams dev, bool? bUpdAvailable = true)
         {
             fwmanUI.UpdateGUI_onCheckNewFW(dev, bUpdAvailable);
         }
@@ -2994,7 +2999,7 @@ namespace veltaVik
 
             RadMenuItem selmenu = sender as RadMenuItem;
             DeviceElemInfo selecteddev = (DeviceElemInfo)selmenu.Tag;
-            selecteddev.device.CopySOLNEREXGroupData(device_menu.device);
+            selecteddev.device.CopySOLNEREXGroupData(device_menu.device, true, false);
             selecteddev.IsNotFound = false;
             selecteddev.device.devinfo.IsSync = false;
 
@@ -3189,7 +3194,7 @@ namespace veltaVik
 
             gr.EditingName_Event = false;
             if (bSuppressNotifications == false)            
-                app.nucore.RenameGroup(gr.ID, text.Value);
+                app.nucore.groups_manager.RenameGroup(gr.ID, text.Value);
             e.Handled = true;
         }
 
@@ -3229,7 +3234,7 @@ namespace veltaVik
 
             foreach (DeviceParams dev in app.nucore.devices_list)
             {
-                if (dev.GetGroupList(iMem).Contains(gr.ID) == true)
+                if (dev.GetGroupList(iMem, 0).Contains(gr.ID) == true)
                 {
                     if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
                     {
@@ -3404,7 +3409,7 @@ namespace veltaVik
 
             foreach (DeviceParams dev in app.nucore.devices_list)
             {
-                if (dev.GetGroupList(iMem).Contains(group_menu.ID) == true)
+                if (dev.GetGroupList(iMem, 0).Contains(group_menu.ID) == true)
                 {
                     if (dev.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, Window.GetWindow(this), 0, 0, null) == true)
                     {

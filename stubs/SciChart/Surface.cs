@@ -144,7 +144,10 @@ namespace SciChart.Charting.Visuals
         public static readonly DependencyProperty YAxisProperty = DependencyProperty.Register("YAxis", typeof(NumericAxis), typeof(SciChartSurface),
             new PropertyMetadata(null, OnAxisChanged));
 
-        private readonly ObservableCollection<IRenderableSeries> renderableSeries = new ObservableCollection<IRenderableSeries>();
+        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register("RenderableSeries", typeof(ObservableCollection<IRenderableSeries>), typeof(SciChartSurface),
+            new PropertyMetadata(null, OnRenderableSeriesChanged));
+
+        private ObservableCollection<IRenderableSeries> renderableSeries = new ObservableCollection<IRenderableSeries>();
 
         public SciChartSurface()
         {
@@ -163,9 +166,23 @@ namespace SciChart.Charting.Visuals
             set { SetValue(YAxisProperty, value); }
         }
 
+        /// <summary>
+        /// The series drawn; a bound collection takes the place of the surface's own.
+        /// </summary>
         public ObservableCollection<IRenderableSeries> RenderableSeries
         {
             get { return renderableSeries; }
+            set { SetValue(RenderableSeriesProperty, value); }
+        }
+
+        private static void OnRenderableSeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            SciChartSurface surface = (SciChartSurface)d;
+            surface.renderableSeries.CollectionChanged -= surface.OnSeriesChanged;
+            surface.OnSeriesChanged(surface, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new List<IRenderableSeries>(surface.renderableSeries), 0));
+            surface.renderableSeries = (ObservableCollection<IRenderableSeries>)e.NewValue ?? new ObservableCollection<IRenderableSeries>();
+            surface.renderableSeries.CollectionChanged += surface.OnSeriesChanged;
+            surface.OnSeriesChanged(surface, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<IRenderableSeries>(surface.renderableSeries), 0));
         }
 
         protected override IEnumerator LogicalChildren
@@ -198,7 +215,9 @@ namespace SciChart.Charting.Visuals
             if (e.NewItems != null)
                 foreach (IRenderableSeries series in e.NewItems)
                 {
-                    AddLogicalChild(series);
+                    // A series still held by another surface stays that surface's child.
+                    if (((FrameworkElement)series).Parent == null)
+                        AddLogicalChild(series);
                     GiveAxes(series);
                 }
         }

@@ -1204,9 +1204,9 @@ namespace veltaVik.ChildUI
                             // Utility.ConfigID_Date2Value, and the same value goes with both
                             // uploads of the same file. Factory configurations are not uploaded.
                             vpars = new object[] { evalsn, (int)Utility.ConfigID_Date2Value(confid) };
-                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.UploadFile_ConfLast_Ext, path_conf, vpars);
+                            _ = app.nucore.UploadFileServerAsync(ServerMsgType.UploadFile_ConfLast_Ext, path_conf, vpars);
                             vpars = new object[] { evalsn, (int)Utility.ConfigID_Date2Value(confid) };
-                            app.nucore.UploadFileServer(Window.GetWindow(this), ServerMsgType.UploadFile_Conf0_Ext, path_conf, vpars);
+                            _ = app.nucore.UploadFileServerAsync(ServerMsgType.UploadFile_Conf0_Ext, path_conf, vpars);
                         }
                     }
 

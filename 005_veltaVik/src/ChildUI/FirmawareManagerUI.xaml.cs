@@ -696,7 +696,7 @@ namespace veltaVik.ChildUI
 
 			// Outside rescue mode binFile stays null and the state machine runs without a firmware
 			// file.
-			thisApp.nucore.StateMachine_UpdateFirmware_Init(dev, custom_flags, binFile, null, 0, 0, null);
+			dev.StateMachine_UpdateFirmware_Init(custom_flags, binFile, null, 0, 0, null);
 		}
 	}
 

@@ -96,7 +96,7 @@ namespace veltaVik.ChildUI
                 AllSpeakerList.Add(info);
                 if (groupID >= 0)
                 {
-                    if (item.device.GetGroupList(mem).Contains(groupID))
+                    if (item.device.GetGroupList(mem, 0).Contains(groupID))
                     {
                         bFound21state = item.device.extHWctr.bSys_wXLR;
                         info = new ElemListInfo(item.SN, item.Description);
@@ -610,7 +610,7 @@ namespace veltaVik.ChildUI
                     DeviceParams dev = _app.nucore.GetDeviceFromSN(all_item.SN);
                     if (dev == null) continue;
 
-                    var glist = dev.GetGroupList(_mem);
+                    var glist = dev.GetGroupList(_mem, 0);
                     foreach (var gr_item in glist)
                     {
                         if (gr_item == groupID)
@@ -641,7 +641,7 @@ namespace veltaVik.ChildUI
                     DeviceParams dev = _app.nucore.GetDeviceFromSN(grp_item.SN);
                     if (dev == null) continue;
 
-                    var glist = dev.GetGroupList(_mem);
+                    var glist = dev.GetGroupList(_mem, 0);
                     foreach (var gr_item in glist)
                     {
                         if (gr_item == groupID)
@@ -704,7 +704,7 @@ namespace veltaVik.ChildUI
                 }
                 if (!bFoundGr)
                 {
-                    _app.nucore.AddCurrModuleOnGroup(dev, 0, groupID, true);
+                    _app.nucore.groups_manager.AddCurrModuleOnGroup(dev, 0, groupID, true);
                 }
 
 

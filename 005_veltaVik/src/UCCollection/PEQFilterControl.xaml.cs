@@ -373,7 +373,7 @@ namespace veltaVik.UCCollection
         {
 
             App? CurrApp = Application.Current as App;
-            Device CurrDevice = CurrApp.nucore.CurrentDevice;
+            DeviceParams CurrDevice = CurrApp.nucore.CurrentDevice;
             int CurrMem = CurrApp.nucore.CurrLiveMem;
 
             ApplicationTab apptype = MyTab;
@@ -669,7 +669,7 @@ namespace veltaVik.UCCollection
             MainWindow MyWin = CurrApp.nucore.MainWin;
             int CurrLiveMem = CurrApp.nucore.CurrLiveMem;
             ApplicationTab apptype = MyTab;
-            FXDirection dir = (FXDirection)MyDirection;
+            Direction dir = (Direction)MyDirection;
 
             double min = Defines.EQ_QFACTOR_MINVAL;
             double max = Defines.EQ_QFACTOR_MAXVAL;

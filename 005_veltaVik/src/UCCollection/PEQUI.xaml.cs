@@ -182,7 +182,7 @@ namespace veltaVik.UCCollection
                         {
                             if (filctrl.CurrBand == iBand)
                             {
-                                filctrl.SetGainVal(ref yval);
+                                filctrl.SetGainVal(ref yval, true);
                                 break;
                             }
                         }
@@ -212,7 +212,7 @@ namespace veltaVik.UCCollection
                         {
                             if (filctrl.CurrBand == iBand)
                             {
-                                filctrl.SetQVal(ref zval);
+                                filctrl.SetQVal(ref zval, true);
                                 break;
                             }
                         }
