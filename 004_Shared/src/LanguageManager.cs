@@ -56,6 +56,17 @@ namespace Shared
             return id.ToString();
         }
 
+        // ids given as numbers (BoardSwapWizardUI)
+        public string GetLabel(int id)
+        {
+            return GetLabel((LabelID)id);
+        }
+
+        public string GetMsg(int id)
+        {
+            return GetMsg((MsgID)id);
+        }
+
         public string GetHelp(MsgHelpID id)
         {
             return id.ToString();
