@@ -1,6 +1,5 @@
 using veltaVik.DataManager.StateMachine;
 using CommonDefLibrary;
-using CommonMsg;
 using NUCoreCommunication;
 using Shared;
 using System.Windows;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 
-using Telerik.Windows.Input;
 using Telerik.Windows.Controls;
 
 using Shared;

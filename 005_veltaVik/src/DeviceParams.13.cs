@@ -7,7 +7,6 @@ using System.ComponentModel;
 using Shared;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
-using CommonMsg;
 using System.Windows.Media.TextFormatting;
 
 using CommonDefLibrary;

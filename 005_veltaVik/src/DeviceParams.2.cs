@@ -477,7 +477,7 @@ namespace veltaVik
             {
                 if (lockappstabarr.Contains(blockgen.my_tab))
                 {
-                    blockgen.SetLockUI(bLock: true);
+                    blockgen.SetLockUI(-1, -1, _lock: true);
                 }
             }
             

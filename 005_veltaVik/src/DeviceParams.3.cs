@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using CommonDefLibrary;
 using Shared;
 using veltaVik.DataBlocks;
-using nanocore;
 
 namespace veltaVik
 {

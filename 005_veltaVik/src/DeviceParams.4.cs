@@ -7,7 +7,6 @@ using NUCoreCommunication;
 using System.ComponentModel;
 using Shared;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Navigation;
 using DSPComponent;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Model.DataSeries;
@@ -15,7 +14,6 @@ using System.Windows.Media.Media3D;
 using CommonDefLibrary;
 using Telerik.Windows.Controls.GridView;
 using System.Linq;
-using CommonMsg;
 
 namespace veltaVik
 {

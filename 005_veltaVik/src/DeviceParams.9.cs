@@ -1,12 +1,10 @@
 using Shared;
-using CommonMsg;
 using CommonDefLibrary;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using veltaVik.DataManager.StateMachine;
 using System.ComponentModel;
-using SciChart.Charting.Visuals.Annotations;
 using System.Windows.Controls;
 using System.Security.Policy;
 using System.Windows.Documents;
@@ -787,6 +785,165 @@ namespace veltaVik
             if (sm_SyncPcDev.state != 0) return;
 
             sm_SyncPcDev.Init(mode, swlv, dsplv, start_iCh, stop_iCh, group_list, bShowInEventView, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SyncDevPC_Init(SyncDevPCMode mode, bool oldInitDeviceConfig, int swlv, int dsplv, bool bRestoreLive, bool bDoneInitSync, bool bUpdateGUI, bool bShowInEventView,
+                                                    uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SyncDevPC.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SyncDevPC.Init(mode, oldInitDeviceConfig, swlv, dsplv, bRestoreLive, bDoneInitSync, bUpdateGUI, bShowInEventView, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SendInModuleMixerAndEnable_Init(int lv, bool bStopStreaming, bool[] vch, bool bMixer, bool bXover,
+                                                                     uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendInModuleMixerAndEnable.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendInModuleMixerAndEnable.Init(lv, vch, bStopStreaming, false, bMixer, bXover, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SendFIRCustom_Init(ProtocolTypeMan protocol, ApplicationTab tab, int lv, bool[] vch, bool bOnlyCustom, FIRChannelParams param,
+                                                        uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendFIRCustom.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendFIRCustom.Init(protocol, tab, lv, vch, bOnlyCustom, param, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_ExportLog_Init(string filename, int iStart, int iStop, DevStatisticsInfo stat_info, Window hWnd,
+                                                    uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_ExportLog.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_ExportLog.Init(filename, iStart, iStop, stat_info, hWnd, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_UpdateFirmware_wExport_Init(UpdateFWFunctionFlagInterface flag, string filename, Window hWnd = null,
+                                                                 uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_UpdateFW_wExport.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_UpdateFW_wExport.Init(flag, filename, (hWnd == null ? nucore.MainWin : hWnd), new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SetAmpliConfig_Init(AmpliConfigInfo[] ampli_idx_matrix, bool bOnlyParam, Window hWnd = null,
+                                                         uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SetAmpliConfig.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SetAmpliConfig.Init(ampli_idx_matrix, bOnlyParam, (hWnd == null ? nucore.MainWin : hWnd), new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SetHWFixRevision_Init(uint? new_val, bool bReconnect, bool bSwitchToTarget, Window hWnd = null,
+                                                           uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SetHWFixRevision.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SetHWFixRevision.Init(new_val, bReconnect, bSwitchToTarget, (hWnd == null ? nucore.MainWin : hWnd), new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        // true when the test is started: callers mark the device as identifying only then
+        public bool StateMachine_ManProductTest_Init(ManTestType type, object info, WaitingParamsInterface waitbar, Window hWnd,
+                                                     uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_ManProductTest.state != 0) return false;
+
+            return sm_ManProductTest.Init(type, info, waitbar, hWnd, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev)) == ErrorLog.SUCCESS;
+        }
+        public ErrorLog StateMachine_SendGroupData_Init(int swlv, int dsplv, int idx_mod, int idx_group, List<GroupParams> group_list,
+                                                        uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendGroupData.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendGroupData.Init(swlv, dsplv, idx_mod, idx_group, group_list, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SetManufacturerModel_Init(int new_val, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SetManufacturerModel.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SetManufacturerModel.Init(new_val, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum op, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendCurrPot_forAsterisk.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendCurrPot_forAsterisk.Init(op, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_ManProduct_CleanSOLNEREX_Init(WaitingParamsInterface waitbar, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_ManProduct_CleanSOLNEREX.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_ManProduct_CleanSOLNEREX.Init(waitbar, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SendAllParams_Init(bool bFromUpdaFW, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendAllParams.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendAllParams.Init(bFromUpdaFW, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SyncAndExport_Init(string filename, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SyncAndExport.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SyncAndExport.Init(filename, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SyncAndUpload_Init(uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SyncAndUpload.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SyncAndUpload.Init(nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SpeakerQCTest_Init(int iCh, bool ledtest, Window hWnd, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SpeakerQCTest.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SpeakerQCTest.Init(iCh, ledtest, hWnd, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SendAllVCBParams_Init(bool bFinalizeAtEnd, bool bExtra, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SendAllVCBParams.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SendAllVCBParams.Init(bFinalizeAtEnd, bExtra, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        // the machine is built for a list of devices: this device alone changes its DHCP mode
+        public ErrorLog StateMachine_ChangeDHCP_Init(bool bDHCP, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_ChangeDHCP.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_ChangeDHCP.Init(new List<DeviceParams> { this }, new List<bool> { bDHCP }, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_GoToStandby_Init(uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_GoToStandby.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_GoToStandby.Init(new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SetStandby_Init(bool bStandBy, bool bHighPowerState, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SetStandby.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SetStandby.Init(bStandBy, bHighPowerState, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_SavePreset_Init(int lv, int pr, uint? ID, string label, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_SavePreset.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_SavePreset.Init(lv, pr, ID, label, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_ReconnectDevice_Init(bool bFromUser, bool bCheckFWType, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_ReconnectDevice.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_ReconnectDevice.Init(bFromUser, bCheckFWType, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        public ErrorLog StateMachine_FastDiscovery_Init(uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
+        {
+            if (sm_FastDiscovery.state != 0) return ErrorLog.STATEMACHINEBUSY;
+
+            return sm_FastDiscovery.Init(new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+        }
+        // hooks of running machines: the power status read while waiting for the DSP and the
+        // end of a diagnostics recording reported by the keepalive
+        public void StateMachine_IOTest_SetValue(int lockoutreason)
+        {
+            if (sm_IOTest.state != 0) sm_IOTest.SetValue(lockoutreason);
+        }
+        public void StateMachine_IODiagnostics_RecEnd()
+        {
+            if (sm_IODiagnostics.state != 0) sm_IODiagnostics.GoToNextStep(null, 0);
         }
 
     }//DeviceParams

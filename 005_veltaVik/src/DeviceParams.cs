@@ -12,10 +12,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
-using CommonMsgTable;
 using CommonDefLibrary;
 using Shared;
-using veltaVik.MainWin.Amplifier;
 using veltaVik.DataManager.StateMachine;
 using veltaVik.DataBlocks;
 using veltaVik.DataManager;
@@ -100,6 +98,12 @@ namespace veltaVik
         public StateMachine_ChangeDHCP sm_ChangeDHCP;
         private StateMachine_GoToStandby sm_GoToStandby;
         private StateMachine_FactoryAndRecovery sm_FactoryAndRecovery;
+        private StateMachine_SetStandby sm_SetStandby;
+        private StateMachine_SavePreset sm_SavePreset;
+        private StateMachine_ReconnectDevice sm_ReconnectDevice;
+        private StateMachine_FastDiscovery sm_FastDiscovery;
+        private StateMachine_IOTest sm_IOTest;
+        private StateMachine_IODiagnostics sm_IODiagnostics;
         private DelayParams delayin;
         private DelayParams delayout;
         private GainParams gainin;
@@ -661,6 +665,18 @@ namespace veltaVik
 
             sm_FactoryAndRecovery = new StateMachine_FactoryAndRecovery(obj, this, 0xE04E);
             sm_list.Add((StateMachineManager)sm_FactoryAndRecovery);
+            sm_SetStandby = new StateMachine_SetStandby(obj, this, 0xE011);
+            sm_list.Add((StateMachineManager)sm_SetStandby);
+            sm_SavePreset = new StateMachine_SavePreset(obj, this, 0xE00C);
+            sm_list.Add((StateMachineManager)sm_SavePreset);
+            sm_ReconnectDevice = new StateMachine_ReconnectDevice(obj, this, 0xE018);
+            sm_list.Add((StateMachineManager)sm_ReconnectDevice);
+            sm_FastDiscovery = new StateMachine_FastDiscovery(obj, this, 0xE019);
+            sm_list.Add((StateMachineManager)sm_FastDiscovery);
+            sm_IOTest = new StateMachine_IOTest(obj, this, 0xE025);
+            sm_list.Add((StateMachineManager)sm_IOTest);
+            sm_IODiagnostics = new StateMachine_IODiagnostics(obj, this, 0xE02C);
+            sm_list.Add((StateMachineManager)sm_IODiagnostics);
 
             // The shared resolver is added last and is reached by opcode like the device's own
             // machines.

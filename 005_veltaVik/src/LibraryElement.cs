@@ -26,7 +26,7 @@ namespace veltaVik
         {
             int flag_ch = -1;
 
-            bool? val = XMLUtility.GetXMLBool(pNodeMap, node);
+            bool? val = XMLUtility.GetXMLBool(pNodeMap, node, null);
             if (val == null)
             {
                 if (ref_ch == -1)
@@ -75,7 +75,7 @@ namespace veltaVik
         public void ReadArrayFloatParams(XmlNode pNodeMap, string node, int ch, FloatParams param, FloatParams chref)
         {
             double[] val = null;
-            int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, out val);
+            int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, ref val);
             if (val == null || ct == 0)
             {
                 if (chref.flag == -1)
@@ -103,7 +103,7 @@ namespace veltaVik
             {
                 double[] val = null;
 
-                if (XMLUtility.GetXMLDoubleArray(pNodeMap, node, out val) >= 2)
+                if (XMLUtility.GetXMLDoubleArray(pNodeMap, node, ref val) >= 2)
                 {
                     if (val != null)
                     {
@@ -126,7 +126,7 @@ namespace veltaVik
             if (chref == ch)
             {
                 double[] val = null;
-                int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, out val);
+                int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, ref val);
 
                 if (ct >= 1)
                     if (val != null)
@@ -155,7 +155,7 @@ namespace veltaVik
             if (chref == ch)
             {
                 double[] val = null;
-                int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, out val);
+                int ct = XMLUtility.GetXMLDoubleArray(pNodeMap, node, ref val);
 
                 if (ct >= 0)
                     if (val != null)
@@ -188,7 +188,7 @@ namespace veltaVik
             {
                 ID = XMLUtility.GetXMLInt(pObjNode, "ID", 0);
 
-                XMLUtility.GetXMLStr(pObjNode, "Name", out name);
+                XMLUtility.GetXMLStr(pObjNode, "Name", ref name);
             }
 
             return bRet;
@@ -240,7 +240,7 @@ namespace veltaVik
         {
             CodecChType type_e = CodecChType.Analog;
             string str = "Analog";
-            XMLUtility.GetXMLStr(pNodeMap, "Type", out str);
+            XMLUtility.GetXMLStr(pNodeMap, node, ref str);
 
             if (String.Compare(str, "Analog") == 0)
             {

@@ -1,6 +1,4 @@
-using veltaVik.Windows;
 using CommonDefLibrary;
-using CommonMsg;
 using NUCoreCommunication;
 using Shared;
 using System.Windows;
@@ -8,10 +6,8 @@ using System.Windows.Controls;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Wizard;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using CommonViewer;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace veltaVik {

@@ -1,7 +1,6 @@
 using System.IO;
 using CommonDefLibrary;
 using Shared;
-using CommonMsg;
 
 namespace veltaVik
 {

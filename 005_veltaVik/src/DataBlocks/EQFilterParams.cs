@@ -65,7 +65,7 @@ namespace veltaVik.DataBlocks
         private EQHWPresetParams hwpreset;
 
         #region FUNCTION
-        public EQFilterParams(NuCoreControl.NUCoreApp obj, DeviceParams dev, CommonDefLibrary.ApplicationTab _my_tab, int _dir)
+        public EQFilterParams(NUCoreApp obj, DeviceParams dev, CommonDefLibrary.ApplicationTab _my_tab, int _dir)
             : base(obj, dev, _my_tab, _dir)
         {
             this.hwpreset = null;

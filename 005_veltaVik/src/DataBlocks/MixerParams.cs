@@ -34,7 +34,7 @@ namespace veltaVik.DataBlocks
 				live[i] = new MixerPresetParams(NumMod, dev.NumPinIn);
 				InitAllMixerMaps(i);
 			}
-			SetHidden_inApp(-1, -1, bVal: true);
+			SetHidden_inApp(-1, -1, _hidden: true);
 		}
 
 		public override List<int> GetParamsToTableList(int lv, int ch)
@@ -143,7 +143,7 @@ namespace veltaVik.DataBlocks
 
 		public override void SetBypass(int lv, int ch, bool _bypass)
 		{
-			base.SetBypass(lv, ch, bVal: false);
+			base.SetBypass(lv, ch, _bypass: false);
 		}
 
 		public override object GetParams(int lv, int ch)
