@@ -213,5 +213,34 @@ namespace veltaVik.Tests
             Assert.True(dst.DataCompare(src, ref err), err);
             Assert.Equal(LockType.FullLocked, dst.app_connection);
         }
+        [Fact]
+        public void EqBankDesignedFromTheChannelBands()
+        {
+            EQChannelParams eq = new EQChannelParams(48000, EQType.GEQ30);
+            Assert.True(eq.bFlat);
+            Assert.Equal(CommonDef.NUMBAND_GEQ30, eq.nSez);
+
+            EQChannelParams src = new EQChannelParams(48000, EQType.GEQ30);
+            src.geq30[16].gain = 6.0f;   // 1 kHz
+            eq.Copy(src, 48000, EQType.GEQ30);
+            Assert.False(eq.bFlat);
+            for (int i = 0; i < CommonDef.NUMBAND_GEQ30; i++)
+            {
+                double[] sos = eq.taps.Skip(6 * i).Take(6).ToArray();
+                if (i == 16)
+                    Assert.NotEqual(new double[] { 1, 0, 0, 1, 0, 0 }, sos);
+                else
+                    Assert.Equal(new double[] { 1, 0, 0, 1, 0, 0 }, sos);
+            }
+        }
+
+        [Fact]
+        public void FirFilterDesignedForTheChannel()
+        {
+            FIRChannelParams fir = new FIRChannelParams(3, 48000);
+            Assert.Equal(FIRFilterError.Success, fir.system.error);
+            Assert.True(fir.system.len_accurate > 0);
+            Assert.Contains(fir.system.taps_dec, t => t != 0.0f);
+        }
     }
 }
