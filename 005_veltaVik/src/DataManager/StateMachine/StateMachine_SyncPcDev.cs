@@ -626,7 +626,7 @@ namespace veltaVik.DataManager.StateMachine
                             byte[] msg = null;
                             int length = 0, payload = 0;
 
-                            int ch_ref = device.zones.ZonesList[idx_ch].ID;
+                            uint ch_ref = device.zones.ZonesList[idx_ch].ID;
                             MsgFactory.Create_SendZoneEQ(device.count_msg, ch_ref, device.zones.ZonesList[idx_ch],
                                                              out msg, out length, out payload);
 
