@@ -52,7 +52,7 @@ namespace veltaVik
 
         static public int GetNumPEQ(int manid)
         {
-            return (manid == MANID.SOLNEREX) ? Defines.NUMBAND_PEQGROUP_SOLNEREX : Defines.NUMBAND_PEQGROUP_DEFAULT;
+            return ((manid & 0xFF00) == MANID.SOLNEREX) ? Defines.NUMBAND_PEQGROUP_SOLNEREX : Defines.NUMBAND_PEQGROUP_DEFAULT;
         }
 
         public List<int> GetParamsToTableList()
@@ -133,32 +133,32 @@ namespace veltaVik
                     {
                         List<ComboItem> combolist = new List<ComboItem>();
                         ComboItem ci; ;
-                        ci = new ComboItem(); ci.label = "Bell Buttw"; ci.tag = (int)FilterType.II_EQ; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "Bell Cheb"; ci.tag = (int)FilterType.III_EQ; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "Res.LP"; ci.tag = (int)FilterType.IV_Resonant_LP; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "Res.HP"; ci.tag = (int)FilterType.V_Resonant_HP; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "Bell Buttw"; ci.tag = (int)EQFilterType.Bell_Buttw; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "Bell Cheb"; ci.tag = (int)EQFilterType.Bell_Cheb1; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "Res.LP"; ci.tag = (int)EQFilterType.ResonantLP; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "Res.HP"; ci.tag = (int)EQFilterType.ResonantHP; combolist.Add(ci);
 
-                        ci = new ComboItem(); ci.label = "LP 6dB Butt"; ci.tag = (int)FilterType.VI_LP6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "LP 12dB Butt"; ci.tag = (int)FilterType.X_LP12; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "LP 6dB Cheb"; ci.tag = (int)FilterType.VII_LP6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "LP 12dB Cheb"; ci.tag = (int)FilterType.XI_LP12; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LP 6dB Butt"; ci.tag = (int)EQFilterType.LowPass_Buttw_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LP 12dB Butt"; ci.tag = (int)EQFilterType.LowPass_Buttw_12dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LP 6dB Cheb"; ci.tag = (int)EQFilterType.LowPass_Cheb1_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LP 12dB Cheb"; ci.tag = (int)EQFilterType.LowPass_Cheb1_12dB; combolist.Add(ci);
 
-                        ci = new ComboItem(); ci.label = "HP 6dB Buttw"; ci.tag = (int)FilterType.VIII_HP6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HP 12dB Buttw"; ci.tag = (int)FilterType.XII_HP12; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HP 6dB Cheb"; ci.tag = (int)FilterType.IX_HP6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HP 12dB Cheb"; ci.tag = (int)FilterType.XIII_HP12; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HP 6dB Buttw"; ci.tag = (int)EQFilterType.HighPass_Buttw_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HP 12dB Buttw"; ci.tag = (int)EQFilterType.HighPass_Buttw_12dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HP 6dB Cheb"; ci.tag = (int)EQFilterType.HighPass_Cheb1_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HP 12dB Cheb"; ci.tag = (int)EQFilterType.HighPass_Cheb1_12dB; combolist.Add(ci);
 
-                        ci = new ComboItem(); ci.label = "LSH 6dB"; ci.tag = (int)FilterType.I_LS6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HSH 6dB"; ci.tag = (int)FilterType.II_HS6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "LSH 12dB"; ci.tag = (int)FilterType.III_LS12; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HSH 12dB"; ci.tag = (int)FilterType.IV_HS12; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "LSH VariQ"; ci.tag = (int)FilterType.XVI_LV1_LS; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "HSH VariQ"; ci.tag = (int)FilterType.XVII_LV1_HS; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LSH 6dB"; ci.tag = (int)EQFilterType.ShelvingLP_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HSH 6dB"; ci.tag = (int)EQFilterType.ShelvingHP_6dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LSH 12dB"; ci.tag = (int)EQFilterType.ShelvingLP_12dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HSH 12dB"; ci.tag = (int)EQFilterType.ShelvingHP_12dB; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "LSH VariQ"; ci.tag = (int)EQFilterType.ShelvingLP_VariQ; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "HSH VariQ"; ci.tag = (int)EQFilterType.ShelvingHP_VariQ; combolist.Add(ci);
 
-                        ci = new ComboItem(); ci.label = "BP 6dB Buttw"; ci.tag = (int)FilterType.XIV_BP6; combolist.Add(ci);
-                        ci = new ComboItem(); ci.label = "BP 6dB Cheb"; ci.tag = (int)FilterType.XV_BP6; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "BP 6dB Buttw"; ci.tag = (int)EQFilterType.BandPass_Buttw; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "BP 6dB Cheb"; ci.tag = (int)EQFilterType.BandPass_Cheb1; combolist.Add(ci);
 
-                        ci = new ComboItem(); ci.label = "Notch"; ci.tag = (int)FilterType.XIX_Notch; combolist.Add(ci);
+                        ci = new ComboItem(); ci.label = "Notch"; ci.tag = (int)EQFilterType.Notch; combolist.Add(ci);
 
                         return combolist;
                     }
