@@ -49,6 +49,10 @@ namespace Shared
         WRN_RESET_FAILED,
         Win_MaxNumberOfProbeArithmReached,
         msg_error_impossible_update_firmware,
-        msg_resetting_device_wrn
+        msg_resetting_device_wrn,
+        FUNCTION_LOCKED,
+        NEW_SW_AVAILABLE,
+        LOGZIP_CREATED,
+        AUTOSAVE_RESTORE
     }
 }
