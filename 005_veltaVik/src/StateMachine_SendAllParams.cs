@@ -145,10 +145,10 @@ namespace veltaVik
                         tmp_groups_color[i][j] = 0xFF2D9948;
                     }
                 }
-                state = (uint)SendAllParamsState.ReqGroupList;
+                state = (int)SendAllParamsState.ReqGroupList;
             }
             else
-                state = (uint)SendAllParamsState.SendAllParams_FirstEntry;
+                state = (int)SendAllParamsState.SendAllParams_FirstEntry;
 
 
             Process();
@@ -193,17 +193,17 @@ namespace veltaVik
                     idx_i  = 0;
                     if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB))
                     {
-                        state = (uint)SendAllParamsState.GroupParams_LastEntry;
+                        state = (int)SendAllParamsState.GroupParams_LastEntry;
                         Process(); return;
                     }
 
                     if (bOK)
                     {
-                        state = (uint)SendAllParamsState.InitGroupParamsLoop;
+                        state = (int)SendAllParamsState.InitGroupParamsLoop;
                         Process(); return;
                     }
 
-                    state = (uint)SendAllParamsState.GroupParams_LastEntry;
+                    state = (int)SendAllParamsState.GroupParams_LastEntry;
                     Process(); return;
                 }
 
@@ -237,15 +237,15 @@ namespace veltaVik
                         }
                         if (bSkipState)
                         {
-                            state = (uint)SendAllParamsState.SendGroupData;
+                            state = (int)SendAllParamsState.SendGroupData;
                             Process(); return;
                         }
 
-                        state = (uint)SendAllParamsState.ReqGroupData;
+                        state = (int)SendAllParamsState.ReqGroupData;
                         Process(); return;
                     }
                     
-                    state = (uint)SendAllParamsState.EndGroupParamsLoop;
+                    state = (int)SendAllParamsState.EndGroupParamsLoop;
                     state++; // GroupParams_LastEntry
                     Process();
                     break;
@@ -296,28 +296,28 @@ namespace veltaVik
 
                     idx_j += 5;
                     if (idx_j < numeq)
-                        state = (uint)SendAllParamsState.ReqGroupData;
+                        state = (int)SendAllParamsState.ReqGroupData;
                     else
-                        state = (uint)SendAllParamsState.EndGroupParamsLoop;
+                        state = (int)SendAllParamsState.EndGroupParamsLoop;
                     Process();
                     break;
                 }
 
                 case SendAllParamsState.SendGroupData:
-                    device.StateMachine_SendGroupData_Init(idx_lv, idx_lv, idx_ch, group_IDs[idx_i], nucore.GroupsList, opcode, (uint)SendAllParamsState.EndGroupParamsLoop, device);
+                    device.StateMachine_SendGroupData_Init(idx_lv, idx_lv, idx_ch, group_IDs[idx_i], nucore.GroupsList, opcode, (int)SendAllParamsState.EndGroupParamsLoop, device);
                     break;
 
                 case SendAllParamsState.EndGroupParamsLoop:
                     idx_i++;
                     if (idx_i < CommonDef.NUMDEVGROUP_MAX)
                     {
-                        state = (uint)SendAllParamsState.InitGroupParamsLoop;
+                        state = (int)SendAllParamsState.InitGroupParamsLoop;
                         Process(); return;
                     }
                     idx_i = 0; idx_ch ++;
                     if (idx_ch < device.NumModIn)
                     {
-                        state = (uint)SendAllParamsState.InitGroupParamsLoop;
+                        state = (int)SendAllParamsState.InitGroupParamsLoop;
                         Process(); return;
                     }
                     idx_ch = 0;
@@ -338,7 +338,7 @@ namespace veltaVik
                     if (device.new_HWFixValue.HasValue && device.new_HWFixValue.Value != device.devinfo.boardInfo.HWFix_Revision)
                     {
                         bOK = false;
-                        device.StateMachine_SetHWFixRevision_Init(device.new_HWFixValue, true, true, ref_hWnd, opcode, (uint)SendAllParamsState.MuteUnused_SetMute, device);
+                        device.StateMachine_SetHWFixRevision_Init(device.new_HWFixValue, true, true, ref_hWnd, opcode, (int)SendAllParamsState.MuteUnused_SetMute, device);
                         device.new_HWFixValue = null;
                     }
                     if (bOK) GoToNextStep();
@@ -348,7 +348,7 @@ namespace veltaVik
                 case SendAllParamsState.MuteUnused_SetMute:
                 {
                     bool bSendMsg = false;
-                    bool[] bMute = new bool[device.NumModOut];
+                    bool[] bMute = new bool[Math.Max(device.NumModOut, 4)];
 
                     if (device.FWType == FWType.STHAL)
                     {
@@ -404,7 +404,7 @@ namespace veltaVik
                         int value_forFix = GetConfigID_forAllPreviousFix(device.HEDDdevModel);
                         if (value_device >= value_forFix)
                         {
-                            state = (uint)SendAllParamsState.LinPolaraty_FirstEntry;
+                            state = (int)SendAllParamsState.LinPolaraty_FirstEntry;
                             Process(); return;
                         }
                         device.SetUnfinalized(false);
@@ -412,7 +412,7 @@ namespace veltaVik
                         break;
                     }
 
-                    state = (uint)SendAllParamsState.SendFinalize;
+                    state = (int)SendAllParamsState.SendFinalize;
                     Process();
                     break;
                 }
@@ -486,7 +486,7 @@ namespace veltaVik
                     
                     if (bSkipThis)
                     {
-                        state = (uint)SendAllParamsState.SendLimiter_EndLoop;
+                        state = (int)SendAllParamsState.SendLimiter_EndLoop;
                         Process(); break;
                     }
                     break;
@@ -563,7 +563,7 @@ namespace veltaVik
                     idx_ch ++;
                     if (idx_ch < device.NumModOut)
                     {
-                        state = (uint)SendAllParamsState.SendLimiter_HWBypass;
+                        state = (int)SendAllParamsState.SendLimiter_HWBypass;
                         Process(); break;
                     }
                     GoToNextStep();
@@ -581,7 +581,7 @@ namespace veltaVik
                     }
                     else 
                     {
-                        state = (uint)SendAllParamsState.OutCodec_LastEntry;
+                        state = (int)SendAllParamsState.OutCodec_LastEntry;
                         Process();
                     }
                     break;
@@ -621,7 +621,7 @@ namespace veltaVik
                     
                     if (bSkipped)
                     {
-                        state = (uint)SendAllParamsState.OutCodec_EndLoopCodec;
+                        state = (int)SendAllParamsState.OutCodec_EndLoopCodec;
                         Process(); break;
                     }
                     break;
@@ -631,7 +631,7 @@ namespace veltaVik
                     idx_ch ++;
                     if (idx_ch < device.NumPinOut)
                     {
-                        state = (uint)SendAllParamsState.OutCodec_SetCodecGain;
+                        state = (int)SendAllParamsState.OutCodec_SetCodecGain;
                         Process(); break;
                     }
                     idx_ch = 0;
@@ -654,7 +654,7 @@ namespace veltaVik
                     }
                     else
                     {
-                        state = (uint)SendAllParamsState.OutCodec_EndLoopModule;
+                        state = (int)SendAllParamsState.OutCodec_EndLoopModule;
                         Process();
                     }
                     break;
@@ -702,7 +702,7 @@ namespace veltaVik
                     idx_ch ++;
                     if (idx_ch < device.NumModOut)
                     {
-                        state = (uint)SendAllParamsState.OutCodec_GetOutModuleGain;
+                        state = (int)SendAllParamsState.OutCodec_GetOutModuleGain;
                         Process(); break;
                     }
 
@@ -722,7 +722,7 @@ namespace veltaVik
                     }
                     else
                     {
-                        state = (uint)SendAllParamsState.OutCodecSat_LastEntry;
+                        state = (int)SendAllParamsState.OutCodecSat_LastEntry;
                         Process();
                     }
                     break;
@@ -743,7 +743,7 @@ namespace veltaVik
                     }
                     else
                     {
-                        state = (uint)SendAllParamsState.OutCodecSat_EndLoopModule;
+                        state = (int)SendAllParamsState.OutCodecSat_EndLoopModule;
                         Process();
                     }
                     break;
@@ -802,7 +802,7 @@ namespace veltaVik
                     idx_ch ++;
                     if (idx_ch < device.NumModOut)
                     {
-                        state = (uint)SendAllParamsState.OutCodecSat_GetOutModuleGain;
+                        state = (int)SendAllParamsState.OutCodecSat_GetOutModuleGain;
                         Process(); break;
                     }
 
@@ -834,7 +834,7 @@ namespace veltaVik
                         break;
                     }
 
-                    state = (uint)SendAllParamsState.HWPresetFIR_LastEntry;
+                    state = (int)SendAllParamsState.HWPresetFIR_LastEntry;
                     Process();
                     break;
 
@@ -872,7 +872,7 @@ namespace veltaVik
                     if (param_8 != null && param_8.bUseCustom.HasValue && param_8.custom.len > 0)
                     {
                         bool[] outID_8 = new bool[(tmp_ch_8 + 1)];    outID_8[tmp_ch_8] = true;
-                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_8, true, param_8, opcode, (uint)SendAllParamsState.HWPresetFIR_Preset_Save, device);
+                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_8, true, param_8, opcode, (int)SendAllParamsState.HWPresetFIR_Preset_Save, device);
                         break;
                     }
 
@@ -911,7 +911,7 @@ namespace veltaVik
                     }
                     if (bDone == true)
                     {
-                        state = (uint)SendAllParamsState.HWPresetFIR_SendFIRIn;
+                        state = (int)SendAllParamsState.HWPresetFIR_SendFIRIn;
                         Process(); break;
                     }
 
@@ -944,7 +944,7 @@ namespace veltaVik
                         device.devinfo.fwInfo.bLiveDataPreset == false ||
                         device.extHWctr.IsValid == false)
                     {
-                        state = (uint)SendAllParamsState.HWPresetGainIn_LastEntry;
+                        state = (int)SendAllParamsState.HWPresetGainIn_LastEntry;
                         Process(); break;
                     }
 
@@ -1041,7 +1041,7 @@ namespace veltaVik
                     {
                         GoToNextStep(); break;
                     }
-                    state = (uint)SendAllParamsState.HWPresetGainIn_Preset_EndLoop;
+                    state = (int)SendAllParamsState.HWPresetGainIn_Preset_EndLoop;
                     Process(); break;
                 }
 
@@ -1078,7 +1078,7 @@ namespace veltaVik
 
                     if (bSkipSetGainIn)
                     {
-                        state = (uint)SendAllParamsState.HWPresetGainIn_Preset_EndLoop;
+                        state = (int)SendAllParamsState.HWPresetGainIn_Preset_EndLoop;
                         Process(); break;
                     }
                     break;
@@ -1118,7 +1118,7 @@ namespace veltaVik
                     }
                     if (bDone == true)
                     {
-                        state = (uint)SendAllParamsState.HWPresetGainIn_InitLoop;
+                        state = (int)SendAllParamsState.HWPresetGainIn_InitLoop;
                         Process(); break;
                     }
 
@@ -1157,7 +1157,7 @@ namespace veltaVik
                     bool? eqTargetPolarity = GetTargetXoverIversion(device.HEDDdevModel, idx_ch);
                     if (eqTargetPolarity.HasValue == false)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
+                        state = (int)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
                         Process(); break;
                     }
 
@@ -1198,7 +1198,7 @@ namespace veltaVik
                         GoToNextStep();  break;
                     }
 
-                    state = (uint)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
+                    state = (int)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
                     Process(); break;
                 }
 
@@ -1220,7 +1220,7 @@ namespace veltaVik
                         device.devinfo.fwInfo.bLiveDataPreset == false ||
                         device.extHWctr.IsValid == false)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
+                        state = (int)SendAllParamsState.LinPolaraty_XoverPolarity_EndLoop;
                         Process(); break;
                     }
 
@@ -1274,7 +1274,7 @@ namespace veltaVik
                     }
                     if (bDone_7 == true)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_SetXoverPolarity_HWPreset_Set;
+                        state = (int)SendAllParamsState.LinPolaraty_SetXoverPolarity_HWPreset_Set;
                         Process(); break;
                     }
 
@@ -1293,7 +1293,7 @@ namespace veltaVik
                     idx_ch ++;
                     if (idx_ch < device.NumModOut)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_ReqXoverPolarity;
+                        state = (int)SendAllParamsState.LinPolaraty_ReqXoverPolarity;
                         Process(); break;
                     }
                     GoToNextStep();
@@ -1306,7 +1306,7 @@ namespace veltaVik
                         device.devinfo.fwInfo.bLiveDataPreset == false                 ||
                         device.extHWctr.IsValid == false)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_HWPresetFIR_LastEntry;
+                        state = (int)SendAllParamsState.LinPolaraty_HWPresetFIR_LastEntry;
                         Process(); break;
                     }
 
@@ -1358,7 +1358,7 @@ namespace veltaVik
                     if (param_15 != null && param_15.bUseCustom.HasValue && param_15.custom.len > 0)
                     {
                         bool[] outID_15 = new bool[(tmp_ch_15 + 1)];    outID_15[tmp_ch_15] = true;
-                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_15, true, param_15, opcode, (uint)SendAllParamsState.LinPolaraty_HWPresetFIR_Preset_Save, device);
+                        device.StateMachine_SendFIRCustom_Init(device.Protocol, ApplicationTab.firin, -1, outID_15, true, param_15, opcode, (int)SendAllParamsState.LinPolaraty_HWPresetFIR_Preset_Save, device);
                         break;
                     }
 
@@ -1394,7 +1394,7 @@ namespace veltaVik
                     }
                     if (bDone_17 == true)
                     {
-                        state = (uint)SendAllParamsState.LinPolaraty_HWPresetFIR_SendFIRIn;
+                        state = (int)SendAllParamsState.LinPolaraty_HWPresetFIR_SendFIRIn;
                         Process(); break;
                     }
 
@@ -1443,7 +1443,7 @@ namespace veltaVik
 
                 case SendAllParamsState.SendFinalize:
                     if (bFromUpdaFW)
-                        device.StateMachine_Finalize_Init(false, false, false, false, false, ref_hWnd, opcode, (uint)SendAllParamsState.EndSuccess, device);
+                        device.StateMachine_Finalize_Init(false, false, false, false, false, ref_hWnd, opcode, (int)SendAllParamsState.EndSuccess, device);
                     else
                         GoToNextStep();
                     break;

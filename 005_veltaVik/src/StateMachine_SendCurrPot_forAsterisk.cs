@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using Shared;
 using CommonDefLibrary;
-using syvizo_Databinding;
+using veltaVik.DataManager.StateMachine;
 using veltaVik.DataManager;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.RenderableSeries;

@@ -22,6 +22,15 @@ namespace veltaVik.DataManager.StateMachine
     }
     public class StateMachineManager
     {
+        // statemachineref of the requests whose replies go to NUCoreApp's machines
+        public const uint SM_CHECK_ASTERISKPOSITION = 0xE03E;
+        public const uint SM_DEVOP_AFTERINITINFO = 0xE048;
+        public const uint SM_CHANGEPASSWORD = 0xE0FE;
+
+        // reply timeouts (ms) of the long reads (logs, factory reset) and of the sync requests
+        protected const uint MAX_WAIT_RETURN = 10000;
+        protected const uint DropDebugTime = 5000;
+
         public NUCoreApp nucore;
         public DeviceParams device;
 
@@ -120,10 +129,32 @@ namespace veltaVik.DataManager.StateMachine
             timer = new DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, 0, 0, (int)whatchdog_timeout);
             timer.Tick += Timer_Tick;
+            timer.Start();
+        }
+
+        /// <summary>
+        /// A reply or progress came: the watchdog counts again from now.
+        /// </summary>
+        public void KickWatchDog()
+        {
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Start();
+            }
         }
 
         private void Timer_Tick(object sender, EventArgs e)
         {
+            // a machine that waits for one it started is not stuck
+            foreach (DeviceParams dev in nucore.devices_list)
+            {
+                foreach (StateMachineManager sm in dev.sm_list)
+                {
+                    if (sm != this && sm.bProcess && sm.retstate.opcode == opcode && (device == null || (sm.retstate.dev ?? sm.device) == device))
+                        return;
+                }
+            }
             timer.Stop();
             timer = null;
             End(ErrorLog.STATEMACHINE_TIMEOUT);
@@ -152,6 +183,7 @@ namespace veltaVik.DataManager.StateMachine
 
         public void GoToNextStep(byte[] rcvd = null, int len = 0)
         {
+            KickWatchDog();
             state++;
             Process(rcvd, len);
         }

@@ -91,7 +91,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case ChangeDHCPState.RetrurnDHCP:
                     {
-                        if (rcvd[0] == 0 && rcvd[1] == 0 && rcvd[2] == 0)
+                        if (rcvd == null || (rcvd[0] == 0 && rcvd[1] == 0 && rcvd[2] == 0))
                         {
                             state = (int)ChangeDHCPState.EndLoop;
                             Process(null, 1);
@@ -99,7 +99,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
 
                         ErrorLog e = ErrorLog.SUCCESS;
-                        e = dev_list[idx_dev].DevMsg_SendNewAddress_Return(bMultiCast, rcvd, len, targetIP, false, opcode);
+                        e = dev_list[idx_dev].DevMsg_SendNewAddress_Return(bMultiCast, rcvd, len, targetIP, false, opcode, false);
 
                         switch (e)
                         {
@@ -158,10 +158,10 @@ namespace veltaVik.DataManager.StateMachine
             if(err != ErrorLog.SUCCESS)
             {
                 idx_dev++;
+                device_witherror.Add(idx_dev - 1);
 
                 if (idx_dev < dev_list.Count)
                 {
-                    device_witherror.Add(idx_dev - 1);
                     state = (int)ChangeDHCPState.SendDHCP;
                     Process();
 

@@ -69,7 +69,7 @@ namespace veltaVik.DataManager.StateMachine
                             MsgParser.Parse_GetCurrSelHWPreset(rcvd, len, device2.extHWctr);
                         }
 
-                        if (device2.extHWctr.curr_pos[0] != 2)
+                        if (device2.IsReal && device2.extHWctr.curr_pos[0] != 2)
                         {
                             bAsteriskOK = false;
                             this.End(ErrorLog.SUCCESS);

@@ -98,7 +98,7 @@ namespace veltaVik.DataManager.StateMachine
                             stat_info = new DevStatisticsInfo();
                             string filename = "fwlog_" + snstr + "_[" + log_date.ToString("yyyy_MM_dd_HH_mm_ss") + "].log";
                             filename = Path.Combine(nucore.logman.TmpLogPath, filename);
-                            nucore.devices_list[idx_i].StateMachine_ExportLog_Init(filename, -1, -1, stat_info, ref_hWnd, (uint)MsgID.TESTSERVER_FAILED_TO_GET_DEV_STATISTICS, 2);
+                            nucore.devices_list[idx_i].StateMachine_ExportLog_Init(filename, -1, -1, stat_info, ref_hWnd, opcode, 2);
                         }
                         else
                         {

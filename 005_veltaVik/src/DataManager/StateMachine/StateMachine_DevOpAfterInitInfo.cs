@@ -265,7 +265,7 @@ namespace veltaVik.DataManager.StateMachine
                     curr_dev = nucore.devices_list[idx_dev];
                     if (curr_dev != null && curr_dev.IsReal)
                     {
-                        curr_dev.StateMachine_SyncAndUpload_Init(0, EStateMachine_SyncOption_Mask.None, null);
+                        curr_dev.StateMachine_SyncAndUpload_Init(0, 0, null);
                     }
 
                     GoToNextStep();

@@ -117,7 +117,7 @@ namespace veltaVik.DataManager.StateMachine
                   this.SN = device.SN;
 
                   bool bRemapped = device.devinfo.boardInfo.MCUModel > 0;
-                  nucore.DSPSendCommand(0, false, CommonCmd.MSG_REMOVEDEVICE, 0, 0, 0, 0, device);
+                  nucore.DSPSendCommand(0, false, (int)Opcode.DEVICE_REMOVE, 0, 0, 0, 0, device);
                   string strTmp = nucore.lang.GetMsg(MsgID.ASKFOR_RESTARTAPP);
                   if (bRemapped)
                      strTmp = nucore.lang.GetMsg(MsgID.FACTORYDEFAULT_RESTARTREMAP);
@@ -178,7 +178,7 @@ namespace veltaVik.DataManager.StateMachine
                nucore.MainWin.UpdateUI_PerceptStandAlone_onSystemHighOpEnd();
 
                if (err != ErrorLog.SUCCESS)
-                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, (Utility.GetGenericErrorString(device.SN, CommonCmd.MSG_FACTORYRESET, (int)err)), null);
+                  nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, (Utility.GetGenericErrorString(device.SN, (int)Opcode.MISC_SEND_MEMDATAFACTORYRESET, (int)err)), null);
             }
          }
 

@@ -88,7 +88,7 @@ namespace veltaVik.DataManager.StateMachine
             if (bShowMsg && bOnClosing == false)
                nucore.ShowMessageBox(this.ref_hWnd, MessageBoxType.Question, MessageBoxButton.OK, nucore.lang.GetLabel(LabelID.FINALIZE_MSG), null);
             if (bRemoveAtEnd)
-               nucore.DSPSendCommand(0, false, CommonCmd.MSG_REMOVEDEVICE, 0, 1, 0, 0, device);
+               nucore.DSPSendCommand(0, false, (int)Opcode.DEVICE_REMOVE, 0, 1, 0, 0, device);
          }
 
          if (this.bOnClosing)

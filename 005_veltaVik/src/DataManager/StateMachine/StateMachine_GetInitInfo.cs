@@ -920,7 +920,7 @@ namespace veltaVik.DataManager.StateMachine
                                 tmp.mixer.bUse)
                             {
                                 mixer_param.SetBypass(idx_lv, idx_ch, tmp.mixer.bBypass);
-                                mixer_param.LoadParams(idx_lv, idx_ch, (int)MixerCSVColHeaders.Gain__dB, tmp.mixer.param);
+                                mixer_param.LoadParams(idx_lv, idx_ch, (int)MixerCSVColHeaders.Gain__dB, tmp.mixer.param, false);
                             }
 
                             // 3. Update data of Delay
@@ -929,7 +929,7 @@ namespace veltaVik.DataManager.StateMachine
                                 tmp.delay.bUse)
                             {
                                 delay_param.SetBypass(idx_lv, idx_ch, tmp.delay.bBypass);
-                                delay_param.LoadParams(idx_lv, idx_ch, (int)DelayCSVColHeaders.Delay__ms, tmp.delay.param);
+                                delay_param.LoadParams(idx_lv, idx_ch, (int)DelayCSVColHeaders.Delay__ms, tmp.delay.param, false);
                             }
                         }
 
@@ -1002,7 +1002,7 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             var curr_mixer_param = (device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.mixer) as MixerChannelParams);
                             Array.Copy(curr_mixer_param.group_list, tmp.mixer.param.group_list, curr_mixer_param.group_list.Length);
-                            mixer_param.LoadParams(idx_lv, idx_ch, 0, tmp.mixer.param);
+                            mixer_param.LoadParams(idx_lv, idx_ch, 0, tmp.mixer.param, false);
                         }
 
                         idx_ch = 0;
@@ -1053,10 +1053,10 @@ namespace veltaVik.DataManager.StateMachine
                         // 1. Update data of Gain, Delay and Limiter
                         if (device.IsSOLNEREXBass)
                         {
-                            device.SetBypass(ApplicationTab.gainout, idx_lv, idx_ch, tmp.gain.bBypass);
-                            device.SetBypass(ApplicationTab.delayout, idx_lv, idx_ch, tmp.delay.bBypass);
-                            device.SetBypass(ApplicationTab.limiter, idx_lv, idx_ch, tmp.limiter.bBypass);
-                            device.SetBypass(ApplicationTab.xover, idx_lv, idx_ch, bUseExtXO);
+                            device.SetBypass(ApplicationTab.gainout, idx_lv, idx_ch, tmp.gain.bBypass, false, false, false);
+                            device.SetBypass(ApplicationTab.delayout, idx_lv, idx_ch, tmp.delay.bBypass, false, false, false);
+                            device.SetBypass(ApplicationTab.limiter, idx_lv, idx_ch, tmp.limiter.bBypass, false, false, false);
+                            device.SetBypass(ApplicationTab.xover, idx_lv, idx_ch, bUseExtXO, false, false, false);
                         }
 
                         idx_ch++;
@@ -1613,7 +1613,7 @@ namespace veltaVik.DataManager.StateMachine
             var sn = device.SN;
             var fw_rev = device.FWRevision;
             var ip = BitConverter.ToUInt32(device.devinfo.comm_info.Address, 0);
-            nucore.logman.Log((uint)LogId.LOG_DEVICE_INIT, device.SN, (uint)err, 0, (int)ip, (int)fw_rev, (int)(sn >> 32), device.IDaddr, device.Name);
+            nucore.logman.Log((uint)Opcode.SW_CONNECTDEVICE, device.SN, (uint)err, 0, (int)ip, (int)fw_rev, (int)(sn >> 32), device.IDaddr, device.Name);
 
             string log = "0x" + device.SN.ToString("X8") + " GetInfo Exit with 0x" + ((int)err).ToString("X2")
                             + " -> " + device.Gender.ToString() + "-" + device.Inconsistent.ToString() ;
@@ -1621,7 +1621,7 @@ namespace veltaVik.DataManager.StateMachine
 
             if (init_data.bShowInEventView)
             {
-                nucore.logman.Log((uint)LogId.LOG_Get_Device_Information, device.SN, (uint)err, 0, (int)ip, 0, 0, device.IDaddr, device.devinfo.Name);
+                nucore.logman.Log((uint)Opcode.SW_DEVICEEVENT, device.SN, (uint)err, 0, (int)ip, 0, 0, device.IDaddr, device.devinfo.Name);
             }
 
             base.End(err);
@@ -1648,6 +1648,16 @@ namespace veltaVik.DataManager.StateMachine
                         // Wrap-up
                         nucore.StateMachine_DevOpAfterInitInfo_Init();
                     }
+                }
+            }
+            else
+            {
+                // a device that could not be identified does not hold back the others' wrap-up
+                nucore.DiscoveryParams_SNList.Remove(device.SN);
+                nucore.MainWin.UpdateDeviceList();
+                if (nucore.DiscoveryParams_SNList.Count == 0 && nucore.admin.IsManAdminON_regardlessSuperAdmin == false)
+                {
+                    nucore.StateMachine_DevOpAfterInitInfo_Init();
                 }
             }
 

@@ -277,7 +277,7 @@ namespace veltaVik.DataManager.StateMachine
                     if (to_change_ampli)
                     {
                         AmpliConfigInfo[] ampli_conf=null;
-                        device.InitSOLNEREXAmpliModel(file_info.model, out ampli_conf);
+                        device.InitSOLNEREXAmpliModel(file_info.model, ref ampli_conf);
                         device.StateMachine_SetAmpliConfig_Init(ampli_conf,false, ref_hWnd, opcode,
                             (int)ManProductTest.Update_UpdateFW, device);
                     }
@@ -335,7 +335,7 @@ namespace veltaVik.DataManager.StateMachine
                             Utility.CreateSNString(device.SN, ref sn_str, true);
                             string filename = string.Empty;
                             object[] @object = { sn_str, FinalizationStep.CONSISTENTID, filename};
-                            current_app.nucore.PostServer(ref_hWnd, server_conn, Shared.ServerMsgType.SetTestStatus, @object, out str, out pic);
+                            current_app.nucore.PostServer(ref_hWnd, server_conn, Shared.ServerMsgType.SetTestStatus, @object, ref str, ref pic);
                         }
                     }
                     if (waitbar != null)

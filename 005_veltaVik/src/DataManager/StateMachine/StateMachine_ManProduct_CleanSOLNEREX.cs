@@ -30,7 +30,7 @@ namespace veltaVik.DataManager.StateMachine
                 return ErrorLog.SUCCESS;
             }
 
-            base.Init(null, _state);
+            base.Init(null, _state, 30000);
 
             if (device.IsInRescueMode)
             {
@@ -62,7 +62,7 @@ namespace veltaVik.DataManager.StateMachine
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_RemoveAllGroup, 
                         len_RemoveAllGroup, outfilterSize_RemoveAllGroup, 
                         device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                        timeout: 5000);
+                        timeout_ms: 5000);
                     break;
                 case ManProduct_CleanSOLNEREX.CleanVB_ExtraData:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SOLNEREX_VCB_phase3) && device.IsFWHEDD)
@@ -75,7 +75,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_ExtraData,
                             len_ExtraData, outfilterSize_ExtraData,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            timeout: 5000);
+                            timeout_ms: 5000);
                     }
                     else
                     {
@@ -93,7 +93,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_CleanFlag,
                             len_CleanFlag, outfilterSize_CleanFlag,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            timeout: 5000);
+                            timeout_ms: 5000);
                     }
                     else
                     {
@@ -110,7 +110,7 @@ namespace veltaVik.DataManager.StateMachine
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pOut_CleanVol,
                             len_CleanVol, outfilterSize_CleanVol,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
-                            timeout: 5000);
+                            timeout_ms: 5000);
                     }
                     else
                     {

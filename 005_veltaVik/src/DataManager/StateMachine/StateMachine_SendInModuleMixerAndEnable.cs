@@ -86,20 +86,20 @@ namespace veltaVik.DataManager.StateMachine
                 case SendInModuleMixerAndEnable.SendEnable:
                     if (vch[idx_ch])
                     {
-                        bool[] bMatrixBypass;
-                        device.GetInModuleBlockBypass(idx_lv, idx_ch, out bMatrixBypass);
+                        bool[] bMatrixBypass = null;
+                        device.GetInModuleBlockBypass(idx_lv, idx_ch, ref bMatrixBypass);
 
                         List<int> linkBlocks = new List<int>();
-                        device.GetLinkBlocks(idx_lv, idx_ch, 0, out linkBlocks);
+                        device.GetLinkBlocks(idx_lv, idx_ch, 0, ref linkBlocks);
 
                         List<bool> hiddenBlocks = new List<bool>();
-                        device.GetHiddenBlocks((int)ApplicationTab.config, out hiddenBlocks);
+                        device.GetHiddenBlocks((int)ApplicationTab.config, ref hiddenBlocks);
 
                         List<bool> hiddenBlocks_inApp = new List<bool>();
-                        device.GetHiddenBlocks_inApp((int)ApplicationTab.config, idx_ch, out hiddenBlocks_inApp);
+                        device.GetHiddenBlocks_inApp((int)ApplicationTab.config, idx_ch, ref hiddenBlocks_inApp);
 
                         List<bool> hiddenBlocks_inOverview = new List<bool>();
-                        device.GetShownBlocks_inOverview((int)ApplicationTab.config, idx_ch, out hiddenBlocks_inOverview);
+                        device.GetShownBlocks_inOverview((int)ApplicationTab.config, idx_ch, ref hiddenBlocks_inOverview);
 
                         byte[] ret;
                         int len, size;

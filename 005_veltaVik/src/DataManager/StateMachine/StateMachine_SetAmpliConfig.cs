@@ -1,7 +1,5 @@
-using CommonMsg;
 using CommonDefLibrary;
 using Shared;
-using Telerik.Windows.Controls.Docking;
 using Telerik.Windows.Controls;
 using Telerik;
 using System.Windows;
@@ -213,11 +211,11 @@ namespace veltaVik.DataManager.StateMachine
                     if (this.device.IsReal && !this.device.IsInRescueMode && this.device.FWRevision >= CommonDef.GetFWRevChange(RevChange.SWLOGonDEVICE))
                     {
                         byte[] payload = new byte[8];
-                        Utility.CreateSWLogData_forDSP(SWLogID.LOG_AMPLIREFRESH, 0, (int)((this.retstate.opcode == 0) ? this.opcode : this.retstate.opcode), payload);
+                        Utility.CreateSWLogData_forDSP((int)Opcode.SW_AMPLIFIERCHANGING, 0, (int)((this.retstate.opcode == 0) ? this.opcode : this.retstate.opcode), payload);
                         byte[] msg = null;
                         int len_msg = 0;
                         int ncount_msg = 0;
-                        MsgFactory.Create_SendSWLog(this.device.Protocol, SWLogID.LOG_AMPLIREFRESH, payload, ref msg, ref len_msg, ref ncount_msg);
+                        MsgFactory.Create_SendSWLog(this.device.Protocol, (int)Opcode.SW_AMPLIFIERCHANGING, payload, ref msg, ref len_msg, ref ncount_msg);
                         this.nucore.EnqueueMsg(this.device, this.opcode, 0, msg, len_msg, ncount_msg, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg));
                     }
                     else
@@ -290,7 +288,7 @@ namespace veltaVik.DataManager.StateMachine
         public override ErrorLog End(ErrorLog err)
         {
             base.End(err);
-            nucore.logman.Log((uint)SWLogID.LOG_AMPLIREFRESH, device.SN, (uint)err, 0x00, 0, 0, 0, 0, device.devinfo.Name, null);
+            nucore.logman.Log((uint)Opcode.SW_AMPLIFIERCHANGING, device.SN, (uint)err, 0x00, 0, 0, 0, 0, device.devinfo.Name, null);
             if (retstate.opcode == 0x00)
                 device.waitbar.StopWaitBar();
 

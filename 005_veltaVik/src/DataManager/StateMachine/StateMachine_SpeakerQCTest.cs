@@ -1,5 +1,4 @@
 using CommonDefLibrary;
-using CommonMsg;
 using NUCoreCommunication;
 using Shared;
 using System.Windows;

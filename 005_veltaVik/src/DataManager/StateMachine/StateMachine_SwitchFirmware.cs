@@ -74,7 +74,7 @@ namespace veltaVik.DataManager.StateMachine
 					return ErrorLog.OPCODENOTIMPLEMENTED;
 				}
 			}
-			Init(hWnd, _state, (uint)Opcodes.SwitchFirmware);
+			Init(hWnd, _state, 60000);
 
 			init_data = new InitData();
 			init_data.mode = mode;
@@ -107,7 +107,7 @@ namespace veltaVik.DataManager.StateMachine
 				else  { return ErrorLog.OPCODENOTIMPLEMENTED; }
 			}
 			
-			if (retstate.opcode == (uint)Opcodes.NOOPCODE)
+			if (retstate.opcode == (uint)Opcode.OP_NULL)
 			{
 				device.waitbar.StartWaitBar();
 				bStopWaitBar = true;
@@ -136,7 +136,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceFWInfo(ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout: 10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
 				}
 				break;
 
@@ -173,7 +173,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_SendSwitchFWMode(device.Protocol, device.FWRevision, init_data.mode, 0, init_data.bStreamOff, ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:5000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 5000);
 				}
 				break;
 
@@ -230,7 +230,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceFWInfo(ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
 				}
 				break;
 
@@ -295,7 +295,7 @@ namespace veltaVik.DataManager.StateMachine
 					byte[]  buf = null;
 					int     off = 0, bufsize = 0;
 					MsgFactory.Create_GetDeviceBoardInfo(device.FWRevision, nucore.SWRevision, nucore.man.ID_Whole, nucore.SWLevel, NativeUtility.GetNTPTimeStamp_Wrapper(), ref buf, ref off, ref bufsize);
-					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout:10000);
+					nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, buf, off, bufsize, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), timeout_ms: 10000);
 				}
 				break;
 
@@ -307,7 +307,7 @@ namespace veltaVik.DataManager.StateMachine
 					if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.FRAMESIZE))
 					{
 						if (device.devinfo.boardInfo.clock == 2)
-							device.devinfo.fwInfo.availableSR[(int)SamplingRateIndex.RATEINDEX_48K] = true;
+							device.devinfo.fwInfo.availableSR[(int)SampleRateEnum._48000] = true;
 					}
 
 					#region Bug Fix : SC-644 : Should update num_pinin & out
@@ -402,7 +402,7 @@ namespace veltaVik.DataManager.StateMachine
 			}
 			else
 			{
-				if (retstate.opcode == (uint)Opcodes.DM_InitDevConf)
+				if (retstate.opcode == (uint)Opcode.STATEMACHINE_INITDEVICECONFIG)
 				{
 					device.DevMsg_SetOffline(opcode);
 
@@ -456,7 +456,7 @@ namespace veltaVik.DataManager.StateMachine
 					}
 				
 					nucore.DiscoveryParams_SNList.Remove(device.SN);
-					if (nucore.DiscoveryParams_SNList.Count == 0 && retstate.opcode == (uint)Opcodes.NOOPCODE)
+					if (nucore.DiscoveryParams_SNList.Count == 0 && retstate.opcode == (uint)Opcode.OP_NULL)
 					{
 						nucore.DiscoveryDevice_UpdateList(false);
 					}

@@ -1,5 +1,4 @@
 using CommonDefLibrary;
-using CommonMsg;
 using NUCoreCommunication;
 using Shared;
 using System;
@@ -36,18 +35,18 @@ namespace veltaVik.DataManager.StateMachine {
                     bool isUpToDate = true;
                     string snString = string.Empty;
                     string pathc = string.Empty;
-                    byte[] responses;
+                    byte[] responses = null;
 
                     Utility.CreateSNString(device.SN, ref snString);
                     bServerON = nucore.CheckServerConnection(DatabaseEnum.Talrotor_forSOLNEREX_External, ref_hWnd);
                     if(bServerON) {
                         object[] data_param = { snString };
-                        ErrorLog loge = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.ThereIs_ConfLast_Ext, data_param, ref pathc, out responses);
+                        ErrorLog loge = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.ThereIs_ConfLast_Ext, data_param, ref pathc, ref responses);
                         if(loge == ErrorLog.SUCCESS || loge == ErrorLog.NODATA) {
                             bool bServerConfNewer = false;
                             if(loge == ErrorLog.SUCCESS) {
                                 pathc = string.Empty;
-                                nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetConfigID_ConfLast_Ext, data_param, ref pathc, out responses);
+                                nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetConfigID_ConfLast_Ext, data_param, ref pathc, ref responses);
                                 if(!string.IsNullOrEmpty(pathc)) {
                                     int date_curr = (int)Utility.ConfigID_Date2Value(device.configID_date);
                                     int date_v = 0;
@@ -81,9 +80,9 @@ namespace veltaVik.DataManager.StateMachine {
                         object[] data_param = { sn, (int)Utility.ConfigID_Date2Value(device.configID_date) };
                         nucore.UploadFileServer(ref_hWnd, ServerMsgType.UploadFile_ConfLast_Ext, tmpfilename, data_param);
 
-                        byte[] responses;
+                        responses = null;
                         string fc_t = string.Empty;
-                        ErrorLog errc = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetStatusHistory_Ext, data_param, ref fc_t, out responses);
+                        ErrorLog errc = nucore.PostServer(ref_hWnd, bServerON, ServerMsgType.GetStatusHistory_Ext, data_param, ref fc_t, ref responses);
                         if(errc == ErrorLog.NODATA) {
                             data_param[0] = sn;
                             data_param[1] = (int)Utility.ConfigID_Date2Value(device.configID_date);

@@ -256,7 +256,7 @@ namespace veltaVik.DataManager.StateMachine
             init_data.stopCh = stop_iCh;
 
             if (init_data.stopCh < init_data.startCh)
-                return ErrorLog.SUCCESS;
+                return End(ErrorLog.SUCCESS);
 
             if (swlv == CommonDef.CURR_LIVE)
             {
@@ -270,7 +270,7 @@ namespace veltaVik.DataManager.StateMachine
             }
 
             if (init_data.stopLive < init_data.startLive)
-                return ErrorLog.SUCCESS;
+                return End(ErrorLog.SUCCESS);
 
             if (group_list == null)
                 init_data.group_list = nucore.GroupsList;
@@ -558,7 +558,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         idx_ch = InitIdxChannel();
 
-                        if (retstate.opcode == (uint)OpCodeDspProtocol.SET_ZONE)
+                        if (retstate.opcode == DevOpcode.ZONE_SET_PARAMS)
                         {   //return from error
                             idx_ch = device.NumModMax;
                             state = (int)SyncPCDevState.SetZoneParams_EndLoop;
@@ -813,7 +813,7 @@ namespace veltaVik.DataManager.StateMachine
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         {
                             bool[] is_mod_byp = null;
-                            device.GetInModuleBlockBypass(swlv, ch, out is_mod_byp);
+                            device.GetInModuleBlockBypass(swlv, ch, ref is_mod_byp);
 
                             MixerMap mapfromto = new MixerMap(device.NumModOut);
                             for (int i = 0; i < mapfromto.input.Length; i++)
@@ -838,7 +838,7 @@ namespace veltaVik.DataManager.StateMachine
                             device.GetLinkBlocks(swlv, ch, 0, ref linkblocks);
 
                             List<bool> hiddenblocks = new List<bool>();
-                            device.GetHiddenBlocks(0, out hiddenblocks);
+                            device.GetHiddenBlocks(0, ref hiddenblocks);
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -1316,7 +1316,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncPCDevState.SetGPIO:
                     {
-                        if (device.devinfo.boardInfo.pin_gpio[idx_ch] != GPIOMode.NONE && idx_ch < 32)
+                        if (device.devinfo.boardInfo.pin_gpio[idx_ch] != GPIOType.None && idx_ch < 32)
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -1557,7 +1557,7 @@ namespace veltaVik.DataManager.StateMachine
                         if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.HLMSG))
                         {
                             bool[] is_mod_byp = null;
-                            device.GetInModuleBlockBypass(swlv, ch, out is_mod_byp);
+                            device.GetInModuleBlockBypass(swlv, ch, ref is_mod_byp);
 
                             MixerMap mapfromto = new MixerMap(device.NumModOut);
                             for (int i = 0; i < mapfromto.input.Length; i++)
@@ -1581,7 +1581,7 @@ namespace veltaVik.DataManager.StateMachine
                             device.GetLinkBlocks(swlv, ch, 0, ref linkblocks);
 
                             List<bool> hiddenblocks = new List<bool>();
-                            device.GetHiddenBlocks(0, out hiddenblocks);
+                            device.GetHiddenBlocks(0, ref hiddenblocks);
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
@@ -1632,11 +1632,11 @@ namespace veltaVik.DataManager.StateMachine
                         int swlv = idx_lv;
 
                         bool[] is_mod_byp = null;
-                        device.GetOutModuleBlockBypass(swlv, ch, out is_mod_byp);
+                        device.GetOutModuleBlockBypass(swlv, ch, ref is_mod_byp);
 
                         int maskban = -1;
                         int maskchmode = -1;
-                        device.GetXoOutChBand(swlv, ch, out maskban, out maskchmode);
+                        device.GetXoOutChBand(swlv, ch, ref maskban, ref maskchmode);
 
                         byte[] msg = null;
                         int length = 0, payload = 0;
@@ -1656,13 +1656,13 @@ namespace veltaVik.DataManager.StateMachine
                         device.GetLinkBlocks(swlv, ch, 1, ref linkblocks);
 
                         List<bool> hiddenblocks = new List<bool>();
-                        device.GetHiddenBlocks(1, out hiddenblocks);
+                        device.GetHiddenBlocks(1, ref hiddenblocks);
 
                         List<bool> hiddenblocks_inInstance = new List<bool>();
-                        device.GetHiddenBlocks_inApp(1, ch, out hiddenblocks_inInstance);
+                        device.GetHiddenBlocks_inApp(1, ch, ref hiddenblocks_inInstance);
 
                         List<bool> shownblocks_inOverview = new List<bool>();
-                        device.GetShownBlocks_inOverview(1, ch, out shownblocks_inOverview);
+                        device.GetShownBlocks_inOverview(1, ch, ref shownblocks_inOverview);
 
                         MsgFactory.Create_SendOutModuleEnable(device.Protocol, device.FWRevision, device.count_msg, dsp_addr, ch,
                                                               is_mod_byp, solo, device.module_output[swlv][ch],
@@ -1733,7 +1733,7 @@ namespace veltaVik.DataManager.StateMachine
                         int ch = idx_ch;
                         int swlv = idx_lv;
                         int maskxo_band = -1, maskxo_mode = -1;
-                        device.GetXoOutChBand(swlv, ch, out maskxo_band, out maskxo_mode);
+                        device.GetXoOutChBand(swlv, ch, ref maskxo_band, ref maskxo_mode);
                         byte[] msg = null;
                         int length = 0, payload = 0;
                         int pg = ch / CommonDef.NUMCHDSP_MAX;
@@ -3705,14 +3705,14 @@ namespace veltaVik.DataManager.StateMachine
                     device.devinfo.Inconsistent = InconsistentState.IsCompatible;
                 }
             }
-            device.DevMsg_SendSWLog((uint)SyncLog.END_SYNC, (int)err, (int)((retstate.opcode == 0) ? opcode : retstate.opcode));
+            device.DevMsg_SendSWLog((int)Opcode.SW_SYNCDEVEVENT_END, (int)err, (int)((retstate.opcode == 0) ? opcode : retstate.opcode));
             device.DevMsg_SendFreezeDisplay(false, 0);
             if (bRestartKeepAlive)
                 device.DisableKeepAlive(false, opcode); //enable it again
             if (init_data.bShowInEventView)
             {
                 uint u32addr = BitConverter.ToUInt32(device.devinfo.comm_info.Address, 0);
-                nucore.logman.Log((uint)SyncLog.END_SYNC, device.SN, (uint)err, (byte)0, (int)u32addr, 0, 0, device.IDaddr, device.devinfo.Name, null);
+                nucore.logman.Log((uint)Opcode.SW_SYNCDEVEVENT_END, device.SN, (uint)err, (byte)0, (int)u32addr, 0, 0, device.IDaddr, device.devinfo.Name, null);
             }
 
             if (device.IsCurrent)

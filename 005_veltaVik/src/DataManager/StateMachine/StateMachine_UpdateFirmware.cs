@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CommonDefLibrary;
-using CommunicationLibrary;
 using Shared;
 using System.Windows;
 
@@ -610,12 +609,12 @@ namespace veltaVik.DataManager.StateMachine
                         device.FWRevision >= GetFWRevChange(RevChange.SWLOGonDEVICE))
                     {
                         byte[] params2 = new byte[8];
-                        CreateSWLogData_forDSP((UInt32)GlobalMsgID.FWLOGDEV_LOGFILE, 0, (int)(retstate.opcode == 0 ? opcode : retstate.opcode), params2);
+                        CreateSWLogData_forDSP((int)Opcode.SW_UPDATEFW_START, 0, (int)(retstate.opcode == 0 ? opcode : retstate.opcode), params2);
 
                         byte[] pktorigin = null;
                         int pktlen = 0;
                         int pktlen_notesc = 0;
-                        MsgFactory.Create_SendSWLog(device.Protocol, (Int32)GlobalMsgID.FWLOGDEV_LOGFILE, params2, ref pktorigin, ref pktlen, ref pktlen_notesc);
+                        MsgFactory.Create_SendSWLog(device.Protocol, (Int32)Opcode.SW_UPDATEFW_START, params2, ref pktorigin, ref pktlen, ref pktlen_notesc);
                         nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, pktorigin, pktlen, pktlen_notesc, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                     }
                     else
@@ -1285,6 +1284,15 @@ namespace veltaVik.DataManager.StateMachine
             bw.Write(dev.devinfo.fwInfo.target[1].rev);
             bw.Write(dev.devinfo.fwInfo.target[1].memmap_rev);
             bw.Close(); fs.Close();
+        }
+        // two (four) hex digits of an Intel HEX record from idx
+        static byte Hex2Byte(char[] c, int idx)
+        {
+            return Convert.ToByte(new string(c, idx, 2), 16);
+        }
+        static ushort Hex2Short(char[] c, int idx)
+        {
+            return Convert.ToUInt16(new string(c, idx, 4), 16);
         }
         void RemoveTmpUpdateFWFile(DeviceParams dev)
         {

@@ -4,7 +4,6 @@ using System.Windows;
 
 using Shared;
 using CommonDefLibrary;
-using CommonMsg;
 
 namespace veltaVik.DataManager.StateMachine
 {

@@ -3,7 +3,6 @@ using System.Windows.Threading;
 
 using Shared;
 using CommonDefLibrary;
-using CommonMsg;
 
 namespace veltaVik.DataManager.StateMachine
 {
@@ -111,6 +110,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     // timeout
                                     this.End(ErrorLog.STATEMACHINE_TIMEOUT);
+                                    return;
                                 }
                                 else
                                 {
@@ -157,7 +157,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         if (this.retstate.opcode == 0 && !nucore.MainWin.ProductionTestUI_IsVisible)
                         {
-                            nucore.DSPSendCommand((uint)DSPCmdLockMan.LOCK.DEVICE_IDANDNAME, true, (int)Opcode.DEVICE_CONNECTIONERROR, (uint)0, 0, (int)device.Inconsistent, null, device);
+                            nucore.DSPSendCommand(0, true, (int)Opcode.DEVICE_CONNECTIONERROR, (uint)0, 0, (int)device.Inconsistent, null, device);
                         }
                     }
                     break;
@@ -193,6 +193,7 @@ namespace veltaVik.DataManager.StateMachine
             if (this.timer_sleep == null)
             {
                 this.End(ErrorLog.STATEMACHINE_TIMEOUT);
+                return;
             }
             this.timer_sleep.Stop();
             this.state = (int)WaitForDSPReady.ReqPowerStatus;
