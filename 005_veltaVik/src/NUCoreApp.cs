@@ -1467,7 +1467,8 @@ namespace veltaVik
             if (err == ErrorLog.SUCCESS)
             {
                 dev.devinfo.comm_info.handle = info.handle_ret;
-                Array.Copy(info.dstIP, dev.devinfo.comm_info.Address, 4);
+                if (!info.dstIP.SequenceEqual(dev.devinfo.comm_info.Address))
+                    dev.devinfo.comm_info.Address = (byte[])info.dstIP.Clone();
             }
 
             if (info.sm_opcode == (uint)Opcode.STATEMACHINE_SWITCHFW)
