@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using CommonDefLibrary;
+using NUCoreCommunication;
+using Shared;
+using Xunit;
+
+namespace veltaVik.Tests
+{
+    // The device stand-in (stubs/DeviceStandIn), started once for the tests of the communication layer:
+    // TCP on a port the system chooses, discovery on its default UDP port, both on 127.0.0.1.
+    public class StandInFixture : IDisposable
+    {
+        public const ulong SN = 20240917;
+        public const string NAME = "STANDIN7";
+        public readonly int port;
+        private readonly Process proc;
+
+        public StandInFixture()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
+            string args = "--sn " + SN + " --name " + NAME + " --tcp 0";
+            ProcessStartInfo psi = (Type.GetType("Mono.Runtime") != null) ? new ProcessStartInfo("mono", "\"" + exe + "\" " + args) : new ProcessStartInfo(exe, args);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardInput = true;
+            psi.RedirectStandardOutput = true;
+            proc = Process.Start(psi);
+            string ready = proc.StandardOutput.ReadLine();     // "ready tcp=<port> udp=<port>"
+            port = int.Parse(ready.Split(' ')[1].Substring("tcp=".Length));
+        }
+
+        public void Dispose()
+        {
+            proc.StandardInput.Close();
+            if (!proc.WaitForExit(5000))
+            {
+                proc.Kill();
+            }
+        }
+    }
+
+    public class CommTests : IClassFixture<StandInFixture>, IDisposable
+    {
+        const int HREF = 4711;
+        const uint SM_REF = 0xE001;
+        static readonly byte[] LOOPBACK = { 127, 0, 0, 1 };
+
+        readonly StandInFixture standin;
+        readonly NUCoreCommClass comm = new NUCoreCommClass();
+        readonly BlockingCollection<GUIMessage> events = new BlockingCollection<GUIMessage>();
+
+        public CommTests(StandInFixture fixture)
+        {
+            standin = fixture;
+            comm.CoreEvent += events.Add;
+            comm.Start();
+        }
+
+        public void Dispose()
+        {
+            comm.Stop();
+        }
+
+        T WaitFor<T>(GUIEventTypeEnum type) where T : GUIMessage
+        {
+            GUIMessage msg;
+            while (events.TryTake(out msg, 10000))
+            {
+                if (msg.type == type) return (T)msg;
+            }
+            throw new TimeoutException(type.ToString());
+        }
+
+        void Connect(int port)
+        {
+            ConnectionInfoMessage con = new ConnectionInfoMessage(GUIEventTypeEnum.Request_Connect_toIP, HREF);
+            con.dstIP = LOOPBACK;
+            con.port = port;
+            con.nAttempt = 1;
+            comm.Post(con);
+            ConnectionInfoMessage ret = WaitFor<ConnectionInfoMessage>(GUIEventTypeEnum.Return_Connect_toIP);
+            Assert.Equal((int)ErrorLog.SUCCESS, ret.err);
+            Assert.NotEqual(UIntPtr.Zero, ret.handle_ret);
+        }
+
+        // As NUCoreApp.EnqueueMsg posts a request; the result comes back with the request's ids.
+        BlockingMessage Request(byte[] data, int len_send, int len_rcvd, uint timeout = 5000)
+        {
+            SendMsg sndmsg = new SendMsg();
+            sndmsg.msg.data = data;
+            sndmsg.msg.len = len_send;
+            sndmsg.href = HREF;
+            sndmsg.statemachineref = SM_REF;
+            sndmsg.timeout = timeout;
+            sndmsg.addr = (byte)CommonDef.DEV_BROADCAST_ADDRESS;
+            RcvdMsg rcvmsg = new RcvdMsg();
+            rcvmsg.msg.data = new byte[len_rcvd];
+            rcvmsg.msg.len = len_rcvd;
+            comm.Post(new BlockingMessage(GUIEventTypeEnum.Request_SendMsg, sndmsg, rcvmsg));
+            BlockingMessage ret = WaitFor<BlockingMessage>(GUIEventTypeEnum.Return_SendMsg);
+            Assert.Equal(HREF, ret.sndmsg.href);
+            Assert.Equal(SM_REF, ret.sndmsg.statemachineref);
+            return ret;
+        }
+
+        [Fact]
+        public void DiscoveryByIPFindsTheDeviceWithItsIdentityAndPort()
+        {
+            comm.Post(new DiscoveryMessage(DiscoveryMode.byIP, MANID.SOLNEREX, LOOPBACK, LOOPBACK, false, false, false));
+
+            WaitFor<GUIMessage>(GUIEventTypeEnum.NTF_DiscoveryStart);
+            DiscoverdDeviceInfoMsgMan dev = WaitFor<DiscoveredIPMessage>(GUIEventTypeEnum.NTF_DiscoveryIPList).list.Single();
+            Assert.Equal(StandInFixture.SN, dev.SN);
+            Assert.Equal(StandInFixture.NAME, dev.name);
+            Assert.Equal(LOOPBACK, dev.address);
+            Assert.True(dev.isSWMock);
+            Assert.Equal(standin.port, dev.port);
+            Assert.Equal(MANID.SOLNEREX, dev.man_id);
+            Assert.True(typeof(RevChange).GetFields().All(f => dev.fw_rev >= CommonDef.GetFWRevChange((int)f.GetValue(null))));
+            WaitFor<GUIMessage>(GUIEventTypeEnum.NTF_DiscoveryStopped);
+        }
+
+        [Fact]
+        public void RequestGetsTheReplyTheParserAccepts()
+        {
+            Connect(standin.port);
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_GetDeviceFWInfo(ref data, ref len_send, ref len_rcvd);
+
+            BlockingMessage ret = Request(data, len_send, len_rcvd);
+
+            Assert.Equal((int)ErrorLog.SUCCESS, ret.rcvmsg.err);
+            Assert.Equal(LenRcvd.DEVINFO_ACK_FWINFO, ret.rcvmsg.msg.len);
+            FirmwareInfo info = new FirmwareInfo();
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceFWInfo(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info));
+            Assert.Equal(CommonDef.GetFWRevChange(RevChange.DIGITALPRESENCE_fromCHANNEL), (int)info.version.Revision);
+        }
+
+        // The software memory write (276 bytes) and read (278) each take two packets.
+        [Fact]
+        public void SetThenGetReturnsTheValueSet()
+        {
+            Connect(standin.port);
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_SetManufacturerModel(1, 5, ref data, ref len_send, ref len_rcvd);
+            Assert.Equal((int)ErrorLog.SUCCESS, Request(data, len_send, len_rcvd).rcvmsg.err);
+
+            MsgFactory.Create_GetManufacturerModel(2, ref data, ref len_send, ref len_rcvd);
+            BlockingMessage ret = Request(data, len_send, len_rcvd);
+
+            int model = -1;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetManufacturerModel(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref model));
+            Assert.Equal(5, model);
+        }
+
+        // Nothing but the layer's answer ends a waiting state machine: a silent device gives the timeout
+        // error, no connection the disconnected one, each with the request's ids.
+        [Fact]
+        public void RequestToASilentDeviceEndsWithTheTimeoutError()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                Connect(((IPEndPoint)silent.LocalEndpoint).Port);
+                byte[] data = null;
+                int len_send = 0, len_rcvd = 0;
+                MsgFactory.Create_GetDeviceFWInfo(ref data, ref len_send, ref len_rcvd);
+
+                Assert.Equal((int)ErrorLog.ACKTIMEOUT, Request(data, len_send, len_rcvd, 300).rcvmsg.err);
+
+                comm.Post(new DeviceCmdMananagerInfoMan(GUIEventTypeEnum.Request_DisconnectDevice, HREF));
+                Assert.Equal((int)ErrorLog.DSPDISCONNECTED, Request(data, len_send, len_rcvd, 300).rcvmsg.err);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
+        public void KeepAliveReportsRealTimeInfo()
+        {
+            Connect(standin.port);
+            KeepAliveMessageParams ka = new KeepAliveMessageParams();
+            ka.hRef = HREF;
+            ka.timer = 5;
+            ka.FWrev = (uint)CommonDef.GetFWRevChange(RevChange.DIGITALPRESENCE_fromCHANNEL);
+            ka.uiparams.bShortInfo = true;
+            comm.Post(ka);
+
+            RealTimeInfoMessage rt = WaitFor<RealTimeInfoMessage>(GUIEventTypeEnum.KeepAlive_ReturnParams);
+            Assert.Equal((int)ErrorLog.SUCCESS, rt.info.err);
+            Assert.Equal((uint)HREF, rt.info.hRef);
+            Assert.Equal(35, rt.info.curr_temp);
+        }
+
+        [Fact]
+        public void FirmwareRecordsAreSentWithProgress()
+        {
+            Connect(standin.port);
+            UpdateFWParamsMessage fw = new UpdateFWParamsMessage(GUIEventTypeEnum.Request_UpdateFW, HREF, SM_REF);
+            for (int i = 0; i < 4; i++)
+            {
+                FWRecordMan record = new FWRecordMan();
+                record.len = 16;
+                record.address = (ushort)(i * 16);
+                fw.record_list.Add(record);
+            }
+            comm.Post(fw);
+
+            List<double> progress = new List<double>();
+            GUIMessage msg;
+            while (events.TryTake(out msg, 10000) && msg.type != GUIEventTypeEnum.Return_UpdateFW)
+            {
+                if (msg.type == GUIEventTypeEnum.NTF_ProcEvent) progress.Add(((ProcEventMessage)msg).value);
+            }
+            Assert.Equal(GUIEventTypeEnum.Return_UpdateFW, msg.type);
+            Assert.Equal((int)ErrorLog.SUCCESS, ((UpdateFWParamsMessage)msg).err);
+            Assert.Equal(SM_REF, ((UpdateFWParamsMessage)msg).statemachineref);
+            Assert.Equal(new double[] { 25, 50, 75, 100 }, progress);
+        }
+
+        // Each address is reported in turn, by itself when it answered, as 0.0.0.0 when not.
+        [Fact]
+        public void PingOfAListReportsWhichAddressesAnswered()
+        {
+            PingIPsMessage ping = new PingIPsMessage(GUIEventTypeEnum.Request_PingIPs_Start);
+            ping.IPlist.Add(LOOPBACK);
+            ping.IPlist.Add(new byte[] { 0, 0, 0, 1 });
+            comm.Post(ping);
+
+            PingIPsMessage first = WaitFor<PingIPsMessage>(GUIEventTypeEnum.NTF_PingIPs);
+            PingIPsMessage second = WaitFor<PingIPsMessage>(GUIEventTypeEnum.NTF_PingIPs);
+            Assert.Equal(LOOPBACK, first.curr_IP);
+            Assert.Equal(0.5, first.waitbarval);
+            Assert.Equal(new byte[4], second.curr_IP);
+            Assert.Equal(1.0, second.waitbarval);
+        }
+    }
+}
