@@ -1667,7 +1667,29 @@ namespace veltaVik
                     return d.DevMsg_SendMasterParams(master, false, false);
                 case DevOpcode.DEVINFO_SET_AUDIODATA:
                 case (int)Opcode.SOURCE_SEND_GENSETTINGS:
+                case (int)Opcode.SOURCE_SENDSETTINGS:
                     return d.DevMsg_SendAudioSettings(false);
+                case (int)Opcode.STATEMACHINE_GOTOSTANDBY:
+                    return d.StateMachine_GoToStandby_Init();
+
+                // input pin: its source (val2 index, val3 side) and settings
+                case (int)Opcode.PININ_SET_SOURCE:
+                    {
+                        int pin = Convert.ToInt32(val1);
+                        if (pin < 0 || pin >= d.NumPinIn)
+                            return ErrorLog.INVALIDDATA;
+                        d.pin_input[lv][pin].source_idx = val2;
+                        if (val3 is ZoneSideType)
+                            d.pin_input[lv][pin].source_side = (ZoneSideType)val3;
+                        if (d.IsVirtual_or_Admin)
+                            return ErrorLog.SUCCESS;
+                        byte[] msg; int len, len_rcvd;
+                        PayloadVerMan ver = PayloadVerMan.Standard;
+                        int dsp_addr = pin % CommonDef.NUMCHDSP_MAX;
+                        MsgFactory.Create_SendInputPinSettings(d.Protocol, d.FWRevision, d.count_msg, lv, pin, dsp_addr, d.pin_input[lv][pin], out msg, out len, out len_rcvd, ref ver);
+                        return EnqueueMsg(d, 0, ver, msg, len, len_rcvd, d.IDaddr, new AsyncModeMan(d.devinfo.async.bAllMsg, d.devinfo.async.bMultiPkg, false),
+                                          (dsp_addr != 0) ? -1 : pin / CommonDef.NUMCHDSP_MAX, lv);
+                    }
 
                 // channels
                 case (int)Opcode.IOMOD_SET_GAIN:
