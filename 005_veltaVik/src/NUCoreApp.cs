@@ -1232,10 +1232,11 @@ namespace veltaVik
             while (devices_list.Count > 0)
             {
                 DeviceParams dev = devices_list[devices_list.Count - 1];
+                ulong sn = dev.SN;
                 dev.Dispose();
                 devices_list.RemoveAt(devices_list.Count - 1);
                 if (MainWin != null)
-                    MainWin.RemoveDevice(dev.SN);
+                    MainWin.RemoveDevice(sn);
             }
             discovery_snlist.Clear();
             discovery_prelist.Clear();
@@ -1253,13 +1254,13 @@ namespace veltaVik
         {
             if (dev == null || devices_list.Contains(dev) == false)
                 return;
-            bool bWasCurrent = dev.IsCurrent;
+            if (dev.IsCurrent)
+                SetCurrentDevice(devices_list.FirstOrDefault(d => d != dev && d.IsSelectable));
+            ulong sn = dev.SN;
             dev.Dispose();
             devices_list.Remove(dev);
             if (MainWin != null)
-                MainWin.RemoveDevice(dev.SN);
-            if (bWasCurrent)
-                SetCurrentDevice(devices_list.FirstOrDefault(d => d.IsSelectable));
+                MainWin.RemoveDevice(sn);
             if (MainWin != null)
                 MainWin.UpdateDeviceList();
         }
