@@ -1,6 +1,6 @@
 /*
  * The factory-reset window of the Device menu. Shown, it starts the device's factory-and-recovery
- * machine, which downloads the factory configuration, resets the device, reconnects, imports the
+ * machine (unless it is already running), which downloads the factory configuration, resets the device, reconnects, imports the
  * configuration, finalises and resyncs. The machine reports each step through
  * MainWindow.RestoreDeviceUIState, which calls SetState, or SetError when a step fails. The
  * window can be closed once the machine is done or has failed.
@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Threading;
 using CommonDefLibrary;
 using Shared;
+using veltaVik.DataManager.StateMachine;
 
 namespace veltaVik.ChildUI
 {
@@ -34,9 +35,16 @@ namespace veltaVik.ChildUI
             base.ShowWnd();
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
-                ErrorLog err = CurrDevice.StateMachine_FactoryAndRecovery_Init();
-                if (err != ErrorLog.SUCCESS)
-                    SetError(err);
+                foreach (StateMachineManager sm in CurrDevice.sm_list)
+                {
+                    StateMachine_FactoryAndRecovery factory = sm as StateMachine_FactoryAndRecovery;
+                    if (factory == null)
+                        continue;
+                    ErrorLog err = factory.bProcess ? ErrorLog.STATEMACHINEBUSY : factory.Init(new StateMachineReturnState(0, 0, null));
+                    if (err != ErrorLog.SUCCESS)
+                        SetError(err);
+                    break;
+                }
             }));
         }
 
