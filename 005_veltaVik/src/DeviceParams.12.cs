@@ -292,7 +292,7 @@ namespace veltaVik
                     int idx = dsp * CommonDef.NUMCHDSP_MAX + i;
                     MixerMap map = mixer.GetMap(lv, idx);
                     if (map != null)
-                        maps[i].Copy(map);
+                        maps[i].Copy(map, false);
                 }
 
 

@@ -144,7 +144,7 @@ namespace veltaVik
 
                 // Get enable bypass command based on current setting (active / inactive)
                 bool[] bBlockBypass = null;
-                GetOutModuleBlockBypass(lv, m, out bBlockBypass);
+                GetOutModuleBlockBypass(lv, m, ref bBlockBypass);
 
                 int dsp_idx = m / CommonDef.NUMCHDSP_MAX;
                 int m_ch = m % CommonDef.NUMCHDSP_MAX;

@@ -241,7 +241,7 @@ namespace veltaVik
             devinfo.Name = sn;
             devinfo.Gender = DeviceGender.Inconsistent;
             devinfo.Inconsistent = InconsistentState.TCPFailed;
-            if (sm_opcode == (uint)SM_Opcode.SM_DISCOVERY)
+            if (sm_opcode == NUCoreApp.SM_DISCOVERY)
             {
                 nucore.DiscoveryParams_SNList.Remove(SN);
                 if (nucore.DiscoveryParams_SNList.Count == 0)
@@ -570,7 +570,7 @@ namespace veltaVik
                 bHWLimiterAlignment = enable;
                 if (bSendDSP == true)
                 {
-                    nucore.DSPSendCommand(SN, Broadcast: false, (int)DevOpcode.DEVINFO_SET_AUDIODATA, 0, 0, 0, 0);
+                    nucore.DSPSendCommand(SN, bIsGrMsg: false, (int)DevOpcode.DEVINFO_SET_AUDIODATA, 0, 0, 0, 0);
                 }
             }
         } // end of function SetHWLimiterAlignment

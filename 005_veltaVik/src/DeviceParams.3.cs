@@ -550,7 +550,7 @@ namespace veltaVik
             }
             return false;
         }
-        public bool SetBypass(ApplicationTab tab, int lv, int ch, bool bypass, bool bSendDSP, bool bUpdateUI, bool bCheckSpkBlk)
+        public bool SetBypass(ApplicationTab tab, int lv, int ch, bool bypass, bool bSendDSP = false, bool bUpdateUI = false, bool bCheckSpkBlk = false)
         {
             bool bSetfirin = false;
             if (tab == ApplicationTab.APP_SPKBLK_DELAY || tab == ApplicationTab.APP_SPKBLK_GAIN)

@@ -204,8 +204,8 @@ namespace veltaVik
         #region ex-deviceReadWriteParams.cs
         public void CopyCommInfoFrom(DeviceParams src, bool bResetSrc = false)
         {
-            DSP_Dev_t dsp_src = src.devinfo;
-            DSP_Dev_t dsp_des = this.devinfo;
+            DeviceInfo dsp_src = src.devinfo;
+            DeviceInfo dsp_des = this.devinfo;
             dsp_des.comm_info.CopyFrom(dsp_src.comm_info);
             dsp_des.async.bAllMsg = dsp_src.async.bAllMsg;
             dsp_des.async.bMultiPkg = dsp_src.async.bMultiPkg;
@@ -421,9 +421,9 @@ namespace veltaVik
 
                 bool? isInValid = null;
                 if (tab== ApplicationTab.allinput)
-                    isInValid = (b.direction == (int)DeviceDirection.INPUT);
+                    isInValid = (b.direction == (int)HWBlockDirection.HW_DIRECTION_IN);
                 else if (tab == ApplicationTab.alloutput)
-                    isInValid = (b.direction == (int)DeviceDirection.OUTPUT);
+                    isInValid = (b.direction == (int)HWBlockDirection.HW_DIRECTION_OUT);
 
                 bool bValid = false;
 
@@ -494,7 +494,7 @@ namespace veltaVik
                 nucore.EnqueueDeviceKeepAlivePaused(this.GetHashCode(), flag);
 
                 if (sm_opcode != null)
-                    nucore.logman.Log(NetworkKeepAliveLogType, SN, (uint)(flag ? 1 : 0), (byte)OPResult.OK, 0, 0, 0, (int)sm_opcode.Value);
+                    nucore.logman.Log(NetworkKeepAliveLogType, SN, (uint)(flag ? 1 : 0), (byte)ErrorLog.SUCCESS, 0, 0, 0, (int)sm_opcode.Value);
 
                 changed = true;
             }
@@ -686,7 +686,7 @@ namespace veltaVik
                     if(!bSendDSP)
                         break;
 
-                    if(GetDirectionFromTab(tab, false) == (int)DeviceDirection.INPUT)
+                    if(GetDirectionFromTab(tab, false) == (int)HWBlockDirection.HW_DIRECTION_IN)
                         this.nucore.DSPSendCommand(SN, false, InModuleSetOnOffOpcode, this.nucore.CurrLiveMem, ch, 0, 0, null);        
                     else
                         this.nucore.DSPSendCommand(SN, false, (int)DevOpcode.OUTMOD_SET_ENABLE, this.nucore.CurrLiveMem, ch, 0, 0, null);
@@ -757,7 +757,7 @@ namespace veltaVik
                     if (!bSendDSP)
                         break;
 
-                    if (GetDirectionFromTab(tab, false) == (int)DeviceDirection.INPUT)
+                    if (GetDirectionFromTab(tab, false) == (int)HWBlockDirection.HW_DIRECTION_IN)
                         this.nucore.DSPSendCommand(SN, false, InModuleSetOnOffOpcode, this.nucore.CurrLiveMem, ch, 0, 0, null);
                     else
                         this.nucore.DSPSendCommand(SN, false, (int)DevOpcode.OUTMOD_SET_ENABLE, this.nucore.CurrLiveMem, ch, 0, 0, null);

@@ -678,7 +678,7 @@ namespace veltaVik
             else if (Inconsistent == InconsistentState.WRONG_HW || Inconsistent == InconsistentState.WRONG_BOOT)
             {
                 if (nucore.ShowMessageBox(MessageBoxType.Question, MessageBoxButton.YesNo, nucore.lang.GetMsg(MsgID.STANDBY_EXITQUESTION)) == MessageBoxResult.Yes)
-                    nucore.DSPSendCommand(0, false, (int)ControlCommands.GOTO_STANDBY_MODE, 0, 0, 2, 0, this);
+                    nucore.DSPSendCommand(0, false, (int)Opcode.STATEMACHINE_GOTOSTANDBY, 0, 0, 2, 0, this);
                 return true;
             }
             return false;
@@ -887,7 +887,7 @@ namespace veltaVik
                         MixerMap mx1 = srcdev.GetMixerMap(live, ch);
                         MixerMap mx2 = mixer.GetMap(live, ch);
                         if (mx1 != null && mx2 != null)
-                            mx2.Copy(mx1);
+                            mx2.Copy(mx1, false);
 
                         int[] gi1 = srcdev.mixer.GetGroupList(live, ch);
                         int[] gi2 = mixer.GetGroupList(live, ch);
@@ -904,7 +904,7 @@ namespace veltaVik
                         MixerMap mx1 = srcdev.GetXoInMap(live, ch);
                         MixerMap mx2 = xover.GetInMap(live, ch);
                         if (mx1 != null && mx2 != null)
-                            mx2.Copy(mx1);
+                            mx2.Copy(mx1, false);
 
                         XoverMap xo1 = srcdev.GetXoOutMap(live, ch);
                         XoverMap xo2 = xover.GetOutMap(live, ch);

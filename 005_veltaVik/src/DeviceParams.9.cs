@@ -142,7 +142,7 @@ namespace veltaVik
         {
             int dir = GetDirectionFromTab(tab);
 
-            if (FWType != FirmwareType.FW_TYPE_CLASSIC)
+            if (FWType != FWType.NOS)
             {
                 return true;
             }
@@ -229,7 +229,7 @@ namespace veltaVik
             bpass = 0;
             if (!bAllLiveInfo)
                 bpass = devinfo.live_info[dstlv].preset;
-            devinfo.live_info[srclv].Copy(devinfo.live_info[dstlv]);
+            devinfo.live_info[dstlv].Copy(devinfo.live_info[srclv]);
             if (!bAllLiveInfo)
             {
                 devinfo.live_info[dstlv].preset = bpass;
@@ -237,7 +237,7 @@ namespace veltaVik
             }
             for (int ch = 0; ch < NumModMax; ch++)
             {
-                CopyParams(this, srclv, ch, ApplicationTab.all, dstlv, ch, ApplicationTab.all);
+                CopyParams(this, srclv, ch, ApplicationTab.all, dstlv, ch, ApplicationTab.all, false);
             }
         }
        
@@ -460,7 +460,7 @@ namespace veltaVik
 
         private void OnNotifyKeepAliveRestored()
         {
-            nucore.logman.Log(ACKNOWLEDGE_LOG.RESTORED_RESTORED, SN, 1, (byte)keepalive.DIV_FACTOR);
+            nucore.logman.Log((uint)Opcode.SW_KEEPALIVE_ERRORMAN, SN, 1, (byte)keepalive.DIV_FACTOR);
             nucore.EnqueueMessageKeepAlive(this, nucore.keepalive_params);
             nucore.MainWin.UpdateGUI_onDSPInfoUIChanged(null);
         }
@@ -497,7 +497,7 @@ namespace veltaVik
                     {
                         if (IsConnectionLost == false)
                         {
-                            nucore.logman.Log(ACKNOWLEDGE_LOG.COMM_RTINFO_ERR, SN, (uint)info.err, (byte)keepalive.Attempt);
+                            nucore.logman.Log(DevOpcode.MISC_GET_REALTIMEINFO, SN, (uint)info.err, (byte)keepalive.Attempt);
 
                             if (nucore.MainWin.ProductionTestUI_IsVisible == false)
                             {
@@ -514,7 +514,7 @@ namespace veltaVik
                 }
                 else if (ret == KeepAliveErrorManagerRet.ChangeInterval)
                 {
-                    nucore.logman.Log(ACKNOWLEDGE_LOG.RESTORED_RESTORED, SN, 0, (byte)keepalive.DIV_FACTOR);
+                    nucore.logman.Log((uint)Opcode.SW_KEEPALIVE_ERRORMAN, SN, 0, (byte)keepalive.DIV_FACTOR);
                     nucore.EnqueueMessageKeepAlive(this, nucore.keepalive_params);
                     nucore.MainWin.UpdateGUI_onDSPInfoUIChanged(null);
                 }
@@ -546,7 +546,7 @@ namespace veltaVik
             if (devinfo.IsExtConnected != info.bExtConnected)
             {
                 devinfo.IsExtConnected = info.bExtConnected;
-                nucore.logman.Log(ACKNOWLEDGE_LOG.RTINFO_EXTCHANGE, (uint)SN, 0, 0, (devinfo.IsExtConnected ? 1 : 0), 0, (int)(SN >> 32), (int)SN, devinfo.Name);
+                nucore.logman.Log((uint)Opcode.SW_EXTERNALCONNECTION, (uint)(devinfo.IsExtConnected ? 1 : 0), 0, 0, 0, 0, (int)(SN >> 32), (int)SN, devinfo.Name);
             }
 
             if (devinfo.state.bIdentEnd_DSPNotify)

@@ -393,7 +393,7 @@ namespace veltaVik
                     // The default cutoff is written into band 0 of EQ1 module 0 just before
                     // DesignEqBank receives the same channel params. The LR2 bank is designed at
                     // fs_value.
-                    Utility.DesignEqBank(EQType.PhEQ, (eqin1.GetParams(i2, 0) as EQChannelParams), fs_value);
+                    Utility.DesignEqBank(EQType.PhEQ, (eqin1.GetParams(i2, 0) as EQChannelParams), (int)fs_value);
 
                     pin_input[i2][0].enable = true; //Analog - PAIR 1
                     pin_input[i2][1].enable = true; //Analog - PAIR 1

@@ -303,7 +303,7 @@ namespace veltaVik
                     // 4 and 5.
                     for (int i = 0; i < allcurve[iData].len_curve; i++)
                     {
-                        ChartPoint chartpoint = new ChartPoint();
+                        Point chartpoint = new Point();
                         chartpoint.X = (double)allcurve[iData].points[2 * i + 0];
                         chartpoint.Y = (double)allcurve[iData].points[2 * i + 1];
 

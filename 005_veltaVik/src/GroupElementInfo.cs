@@ -67,7 +67,7 @@ namespace veltaVik
             String str = String.Empty;
             foreach ( DeviceParams dev in a.nucore.devices_list ) {
                 if (dev.IsReal_or_Virtual) {
-                    List<int> list = dev.GetGroupList(livemem, 0);
+                    int[] list = dev.GetGroupList(livemem, 0);
                     foreach (int gi in list) {
                         if (gi == this.ID) {
                             if (!String.IsNullOrEmpty(str)) {

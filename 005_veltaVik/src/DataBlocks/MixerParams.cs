@@ -220,7 +220,7 @@ namespace veltaVik.DataBlocks
 				live[lv].channel[ch].SetDefaultMixerVal();
 				if (bSendDSP && ch < NumMod)
 				{
-					nucore.DSPSendCommand(device.SN, sch: false, 65293, lv, ch, 0, live[lv].channel[ch]);
+					nucore.DSPSendCommand(device.SN, bIsGrMsg: false, 65293, lv, ch, 0, live[lv].channel[ch]);
 				}
 				return;
 			}
@@ -231,7 +231,7 @@ namespace veltaVik.DataBlocks
 					live[lv].channel[channelSel].SetDefaultMixerVal();
 					if (bSendDSP && ch < NumMod)
 					{
-						nucore.DSPSendCommand(device.SN, sch: false, 65293, lv, channelSel, 0, live[lv].channel[channelSel]);
+						nucore.DSPSendCommand(device.SN, bIsGrMsg: false, 65293, lv, channelSel, 0, live[lv].channel[channelSel]);
 					}
 				}
 			}
@@ -266,14 +266,14 @@ namespace veltaVik.DataBlocks
 			{
 				return;
 			}
-			nucore.DSPSendCommand(device.SN, sch: false, 65293, lv, ch, 0, live[lv].channel[ch]);
+			nucore.DSPSendCommand(device.SN, bIsGrMsg: false, 65293, lv, ch, 0, live[lv].channel[ch]);
 			if (flag)
 			{
 				return;
 			}
 			for (int i = 0; i < device.NumPinIn; i++)
 			{
-				nucore.DSPSendCommand(device.SN, sch: false, 65295, lv, ch, i, live[lv].channel[ch].map.input[i]);
+				nucore.DSPSendCommand(device.SN, bIsGrMsg: false, 65295, lv, ch, i, live[lv].channel[ch].map.input[i]);
 			}
 		}
 
