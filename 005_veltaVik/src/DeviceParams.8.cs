@@ -6,6 +6,7 @@ namespace veltaVik {
 		int live_mem_num = br.ReadInt32();
 		if(rev < CommonDefLibrary.RevChange.M22COMPATIBILITY) live_mem_num = 6;
 		devinfo.fwInfo.num_livemem = live_mem_num;
+		if(pin_input.Length != live_mem_num) bNUMCHSW_MAX_default = true;
 		int num_pin_input = System.Math.Min(32,maxch_legacy);
 		int num_pin_output = System.Math.Min(32,maxch_legacy);
 		int num_inmod = System.Math.Min(32,maxch_legacy);

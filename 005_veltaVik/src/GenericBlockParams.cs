@@ -212,6 +212,7 @@ namespace veltaVik
         {
             XmlAttribute attr1 = xml.CreateAttribute("tabID");
             attr1.Value = my_tab.ToString();
+            pBlockNode.Attributes.Append(attr1);
 
             attr1 = xml.CreateAttribute("Name");
             attr1.Value = blockname;

@@ -14,6 +14,24 @@ namespace veltaVik
         {
             LedList = new List<RGBLedInfo>();
             nucore = _nucore;
+            // one entry per LED GetLedDescription names, in the colours of GetLedDefaultColor;
+            // Copy, LoadFromFile and UpdateColor change the entries of the same type
+            AddLed(RGBLedType.PowerOn, 0, 0xFF, 0);
+            AddLed(RGBLedType.Valid, 0xFF, 0, 0);
+            AddLed(RGBLedType.Mute, 0xFF, 0x80, 0);
+            AddLed(RGBLedType.Clip, 0xFF, 0xFF, 0);
+            AddLed(RGBLedType.Alert, 0, 0, 0xFF);
+            AddLed(RGBLedType.Delay, 0xFF, 0xFF, 0xFF);
+        }
+
+        private void AddLed(RGBLedType type, byte r, byte g, byte b)
+        {
+            RGBLedInfo led = new RGBLedInfo();
+            led.type = type;
+            led.r = r;
+            led.g = g;
+            led.b = b;
+            LedList.Add(led);
         }
 
         public void Copy(LedRGBManager src)

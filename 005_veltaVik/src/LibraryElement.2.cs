@@ -672,10 +672,10 @@ namespace veltaVik
 			var strPath = string.Empty;
 			var strFullPath = string.Empty;
 
-			strPath = Assembly.GetEntryAssembly().Location;
+			strPath = Assembly.GetEntryAssembly()?.Location;
 			
 			//try to find lib inside exercutable
-			strFullPath = Path.Combine(Path.GetDirectoryName(strPath),"NUCore.lib");
+			strFullPath = string.IsNullOrEmpty(strPath) ? string.Empty : Path.Combine(Path.GetDirectoryName(strPath),"NUCore.lib");
 			if (File.Exists(strFullPath))
 			{
 				byte[] pBuffer = null;

@@ -287,7 +287,7 @@ namespace veltaVik
 							int ch_id = br.ReadInt32();
 							tmp_ch_list.Add(ch_id);
 						}
-						if (gr < nGr)
+						if (lv < nLv && gr < nGr)
 						{
 							grouplink[lv, gr].Clear();
 							foreach (int _ch in tmp_ch_list)
@@ -296,7 +296,7 @@ namespace veltaVik
 							}
 						}
 					}
-					for (int gr = gr_count; gr < nGr; gr++)
+					for (int gr = gr_count; lv < nLv && gr < nGr; gr++)
 					{
 						grouplink[lv, gr].Clear();
 					}

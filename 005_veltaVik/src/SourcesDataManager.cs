@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using CommonDefLibrary;
 using Shared;
@@ -10,6 +11,9 @@ namespace veltaVik
 
         private NUCoreApp nucore;
         private DeviceParams device;
+        // one source per input pin and live memory, found by live memory and ID
+        private List<SourceParams> sources_list;
+        private SourceGeneralSettings general;
 
         #endregion
 
@@ -18,32 +22,43 @@ namespace veltaVik
         {
             nucore = _nucore;
             device = _device;
+            sources_list = new List<SourceParams>();
+            general = new SourceGeneralSettings();
         }
         #endregion
 
         #region functions
 
         public void InitParams()
-        {}
+        {
+            general = new SourceGeneralSettings();
+            sources_list.Clear();
+            for (int lv = 0; lv < device.NumLiveMem; lv++)
+                for (int i = 0; i < device.NumPinIn; i++)
+                    sources_list.Add(new SourceParams(lv, i));
+        }
 
         public SourceGeneralSettings GeneralSettings
         {
             get
             {
-                return null;
+                return general;
             }
         }
 
         public void SaveInFile(System.IO.BinaryWriter bw, int manid)
         {
-            int numpar = 0;
+            int numpar = sources_list.Count;
 
             bw.Write(numpar);
 
-            SourceGeneralSettings generalSettings = new SourceGeneralSettings();
+            SourceGeneralSettings generalSettings = general;
             bw.Write(generalSettings.attack);
             bw.Write(generalSettings.release);
             bw.Write(generalSettings.threshold);
+
+            foreach (SourceParams src in sources_list)
+                src.SaveInFile(bw, manid);
         }
 
         public void LoadFromFile(BinaryReader br, int rev, int manid)
@@ -82,6 +97,15 @@ namespace veltaVik
                 generalSettings.attack = br.ReadDouble();
                 generalSettings.release = br.ReadDouble();
                 generalSettings.threshold = br.ReadDouble();
+                general = generalSettings;
+
+                sources_list.Clear();
+                for (int i = 0; i < numpar; i++)
+                {
+                    SourceParams src = new SourceParams(0, i);
+                    src.LoadFromFile(br, rev, manid);
+                    sources_list.Add(src);
+                }
             }
             else
             {
@@ -93,7 +117,7 @@ namespace veltaVik
 
         public SourceParams GetParams(int lv, int ID)
         {
-            return null;
+            return sources_list.Find(s => s.live == lv && s.ID == ID);
         }
 
         #endregion

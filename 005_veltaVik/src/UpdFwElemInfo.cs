@@ -182,7 +182,7 @@ namespace veltaVik
             else
                 FWVerString = info.version.Major.ToString() + "." + info.version.Minor.ToString()+"."+ info.version.Build.ToString() + "." + info.version.Revision.ToString();
 
-            fwtype = string.Empty;
+            string fwtype = string.Empty;
 
             // BOOT and COMLIB get their own labels, and every other non-UNKNOWN type falls to the
             // application label.

@@ -341,6 +341,10 @@ namespace veltaVik.DataBlocks
 			}
 			if (num == num2 && NumMod == 0)
 			{
+				if (rev >= RevChange.NUMCHSW_MAX_OPT)
+				{
+					fp.ReadInt32();	// the input count Save writes also for a block with no modules
+				}
 				return true;
 			}
 			int num3 = NumChMax;

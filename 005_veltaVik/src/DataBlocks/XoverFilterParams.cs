@@ -570,7 +570,8 @@ namespace veltaVik.DataBlocks
                         end = Math.Max(device.NumModIn, device.NumModOut);
                 }
             }
-            if (start == end && NumMod == 0) return true;
+            // Save writes both counts also for a block with no modules
+            if (start == end && NumMod == 0) { if (rev >= RevChange.NUMCHSW_MAX_OPT) { fp.ReadInt32(); fp.ReadInt32(); } return true; }
 
             int max;
             int numins = NumChMax;
