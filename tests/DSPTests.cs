@@ -105,7 +105,7 @@ namespace veltaVik.Tests
 
             DSPWrapper.DesignXOVERFilter_Wrapper(FilterShape.LP, 1000, XoverProt.Linkwitz, 24, 0, XoverProt.Linkwitz, 24, false, ref nSez, lp, SR);
             int nHp = 0;
-            DSPWrapper.DesignXOVERFilter_Wrapper(FilterShape.HP, 1000, XoverProt.Linkwitz, 24, 0, XoverProt.Linkwitz, 24, false, ref nHp, hp, SR);
+            DSPWrapper.DesignXOVERFilter_Wrapper(FilterShape.HP, 0, XoverProt.Bessel, 6, 1000, XoverProt.Linkwitz, 24, false, ref nHp, hp, SR);
             Assert.Equal(2, nSez);
             Assert.Equal(-6.02, GainDb(lp, nSez, 1000), 1);
             Assert.Equal(-6.02, GainDb(hp, nHp, 1000), 1);

@@ -329,6 +329,17 @@ namespace veltaVik.Tests
             Assert.Equal(2000.0, got.freq2, 3);
             Assert.True(got.phase_inv);
             Assert.NotEqual(ErrorLog.SUCCESS, MsgParser.Parse_GetOutModuleDataFromDSP(REV, FWType.NOS, 0, 1, r, r.Length, ref tmp, ref got, ref bypass));
+
+            // a low-pass and a high-pass read back as they were sent, each with its own prototype
+            foreach (FilterShape shape in new[] { FilterShape.LP, FilterShape.HP })
+            {
+                xo.shape = shape;
+                MsgFactory.Create_SendXOVERFilter(ProtocolTypeMan.Standard, 2, xo, ref req, ref len_send, ref len_rcvd);
+                Array.Copy(req, 2, r, 15, 10);
+                MsgParser.Parse_GetOutModuleDataFromDSP(REV, FWType.NOS, 0, 2, r, r.Length, ref tmp, ref got, ref bypass);
+                Assert.Equal(shape, got.shape);
+                Assert.Equal(shape == FilterShape.LP ? xo.prot1 : xo.prot2, got.prot1);
+            }
         }
 
         [Fact]

@@ -241,6 +241,22 @@ namespace veltaVik.Tests
             Assert.Equal(FIRFilterError.Success, fir.system.error);
             Assert.True(fir.system.len_accurate > 0);
             Assert.Contains(fir.system.taps_dec, t => t != 0.0f);
+
+            // a band-pass passes freq1 to freq2 and stops below
+            fir.system.shape = FilterShape.BP; fir.system.freq1 = 500; fir.system.freq2 = 4000;
+            Utility.DesignFIRFilter(fir, 48000);
+            Func<double, double> mag = f =>
+            {
+                double re = 0, im = 0;
+                for (int n = 0; n < fir.system.len_accurate; n++)
+                {
+                    re += fir.system.taps_dec[n] * Math.Cos(2 * Math.PI * f * n / 48000);
+                    im += fir.system.taps_dec[n] * Math.Sin(2 * Math.PI * f * n / 48000);
+                }
+                return Math.Sqrt(re * re + im * im);
+            };
+            Assert.Equal(1.0, mag(1500), 1);
+            Assert.True(mag(50) < 0.05);
         }
     }
 }

@@ -1135,8 +1135,8 @@ namespace DSPComponent
 		// of taps: a design needing more sections than taps holds keeps the first ones.
 
 		/// <summary>
-		/// Crossover band design. shape HP or LP puts one edge at _freq1 with _slope1 (dB/oct,
-		/// 6 per order, up to 48) and _prot1 (Butterworth: -3 dB at the edge; Linkwitz: the
+		/// Crossover band design. shape LP puts its edge at _freq1 with _slope1 (dB/oct, 6 per
+		/// order, up to 48) and _prot1, HP at _freq2 with _slope2 and _prot2 (Butterworth: -3 dB at the edge; Linkwitz: the
 		/// Butterworth of half the order squared, -6 dB at the edge; Bessel: -3 dB at the edge);
 		/// BP puts the high-pass edge at _freq1 (_slope1, _prot1) and the low-pass edge at _freq2
 		/// (_slope2, _prot2); AP is the all-pass the crossover at _freq1 sums to; NO passes the

@@ -126,8 +126,10 @@ namespace DSPComponent
         }
 
         /// <summary>
-        /// Crossover and IIR band design. HP and LP put one edge at freq1 with slope1 and prot1
-        /// (freq2 is not used for them); BP puts the high-pass edge at freq1 (slope1, prot1) and
+        /// Crossover and IIR band design. LP puts its edge at freq1 with slope1 and prot1, HP at
+        /// freq2 with slope2 and prot2, as the bands hold them (an HP band counts its sections from
+        /// slope2, the device messages carry an LP's prot1 and an HP's prot2); BP puts the
+        /// high-pass edge at freq1 (slope1, prot1) and
         /// the low-pass edge at freq2 (slope2, prot2); AP is the all-pass the crossover at freq1
         /// sums to (for Linkwitz-Riley the Butterworth of half the order, otherwise the prototype's
         /// own poles); NO passes the signal and Mute silences it with one section. phase_inv
@@ -139,7 +141,7 @@ namespace DSPComponent
             switch (shape)
             {
                 case FilterShape.HP:
-                    n = Edge(sos, n, true, freq1, prot1, slope1, SR);
+                    n = Edge(sos, n, true, freq2, prot2, slope2, SR);
                     break;
                 case FilterShape.LP:
                     n = Edge(sos, n, false, freq1, prot1, slope1, SR);

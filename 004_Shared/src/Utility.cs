@@ -614,7 +614,9 @@ namespace Shared
             }
         }
 
-        // the system FIR of a channel (not the custom one): taps, decimation, length and error
+        // the system FIR of a channel (not the custom one): taps, decimation, length and error;
+        // a low-pass cuts at freq2 (stop edge freq2_stop), a high-pass at freq1 (freq1_stop), a
+        // band-pass passes freq1 to freq2
         public static void DesignFIRFilter(FIRChannelParams fir, int SR)
         {
             if (fir.bUseCustom == true)
@@ -624,7 +626,7 @@ namespace Shared
             bool bLP = sys.shape == FilterShape.LP;
             ProcessingDesignFIRImpl handle = DSPWrapper.CreateDesignFIRProcessing();
             DSPWrapper.DesignFIRProcessing_Wrapper(handle, sys.shape, sys.len_accurate, sys.max_len,
-                bLP ? sys.freq2 : sys.freq1, bLP ? sys.freq2_stop : sys.freq1_stop, sys.eigen_alpha, SR);
+                bLP ? sys.freq2 : sys.freq1, bLP ? sys.freq2_stop : (sys.shape == FilterShape.BP ? sys.freq2 : sys.freq1_stop), sys.eigen_alpha, SR);
 
             int err = 0, decf = 1, len = sys.len_accurate;
             DateTime end = DateTime.Now.AddSeconds(10);

@@ -321,8 +321,8 @@ namespace veltaVik
 
       send_data[2] = (byte)(((((int)xo.slope2 / 6 - 1) & 0x0F) << 4) + (((int)xo.slope1 / 6 - 1) & 0x0F));
 
-      if (xo.shape == FilterShape.LP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + ((int)xo.prot2 & 0x07));
-      else if (xo.shape == FilterShape.HP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3));
+      if (xo.shape == FilterShape.HP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + ((int)xo.prot2 & 0x07));
+      else if (xo.shape == FilterShape.LP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3));
       else if (xo.shape == FilterShape.BP) send_data[3] = (byte)((((xo.phase_inv ? 1 : 0) & 1) << 6) + (((int)xo.prot1 & 0x07) << 3) + ((int)xo.prot2 & 0x07));
       else send_data[3] = (byte)(((xo.phase_inv ? 1 : 0) & 1) << 6);
       send_data[3] += (byte)(((xo.xolink ? 1 : 0) & 1) << 7);
