@@ -15,7 +15,8 @@ using static System.Windows.Forms.VisualStyles.VisualStyleElement.ListView;
 
 namespace veltaVik {
     /*
-     * The file jobs of the core. Every file starts with its header (Defines.*_HEADER, as chars),
+     * The file jobs of the core. Every file starts with its header (Defines.*_HEADER, two bytes a
+     * char as NUCoreApp.CheckFileHeader reads it),
      * the revision of the software that wrote it and the manufacturer id:
      *   .dev device file:  the devices' system setup (DeviceParams.SaveSystemSetup), the data of
      *                      every live memory and channel, the hardware presets, the link blocks,
@@ -40,7 +41,9 @@ namespace veltaVik {
         #region headers
         private void WriteFileHeader(BinaryWriter bw, string header)
         {
-            bw.Write(header.ToCharArray());
+            char[] head = null;
+            Utility.String2TCHAR(header, header.Length, ref head);
+            bw.Write(head);
             bw.Write(FileRevision);
             bw.Write(man.ID_Whole);
         }
@@ -51,8 +54,9 @@ namespace veltaVik {
         private ErrorLog ReadFileHeader(BinaryReader br, string header, CompVersion comp, out int rev)
         {
             rev = 0;
-            char[] head = br.ReadChars(header.Length);
-            if (new string(head) != header)
+            string head = string.Empty;
+            Utility.TCHAR2String(br.ReadChars(2 * header.Length), header.Length, ref head);
+            if (head != header)
                 return ErrorLog.OPENFILE_HEADER;
             rev = br.ReadInt32();
             int manid = br.ReadInt32();
@@ -184,11 +188,14 @@ namespace veltaVik {
 
                         SOLNEREXModel model_before = dst.IsReal ? dst.HEDDdevModel : SOLNEREXModel.Unknown;
                         ulong dst_sn = dst.devinfo.boardInfo.SN;
+                        DeviceCommInfo dst_comm = new DeviceCommInfo();
+                        dst_comm.CopyFrom(dst.devinfo.comm_info);
                         LoadDevice(br, rev, dst);
                         if (dst.IsReal)
                         {
-                            // the board keeps its own serial number, the configuration follows the file
+                            // the board keeps its own serial number and address, the configuration follows the file
                             dst.devinfo.boardInfo.SN = dst_sn;
+                            dst.devinfo.comm_info.CopyFrom(dst_comm);
                             if (model_before != SOLNEREXModel.Unknown && dst.SetSOLNEREXModel(false) != model_before)
                                 ret = ErrorLog.INVALIDMODEL;
                         }
