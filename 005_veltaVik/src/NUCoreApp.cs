@@ -888,6 +888,7 @@ namespace veltaVik
             msg.idxFW = idxFW;
             msg.bAsync = bAsync;
             msg.record_list = record_list;
+            msg.protocol_type = dev.Protocol;
             
             nucom.Post(msg);
             return ErrorLog.SUCCESS;
@@ -3012,16 +3013,21 @@ namespace veltaVik
         }
 
         /// <summary>
-        /// A device left in the bootloader or with the file of an interrupted update: the windows
-        /// offer to complete it. Returns true when the device is complete.
+        /// A device left in the bootloader or with the configuration an interrupted update exported:
+        /// the firmware manager marks it and, when the firmware (rescue) or the configuration
+        /// (after the update) is at hand, completes it. Returns true when the device is complete.
         /// </summary>
         public bool CheckforIncompleteUpdate(DeviceParams dev)
         {
             if (dev == null || dev.devinfo == null)
                 return true;
-            bool bIncomplete = dev.IsInRescueMode || (dev.IsReal && File.Exists(dev.GetTmpBinaryFWFileName()));
+            bool bIncomplete = !updfw_list.Contains(dev) && (dev.IsInRescueMode || (dev.IsReal && File.Exists(dev.GetTmpExportFileName())));
             if (bIncomplete && MainWin != null)
+            {
                 MainWin.UpdateGUI_onIncompleteStatus(dev);
+                if (File.Exists(dev.IsInRescueMode ? dev.GetTmpBinaryFWFileName() : dev.GetTmpExportFileName()))
+                    MainWin.ShowUpdateFirmwareManager(dev, true);
+            }
             return !bIncomplete;
         }
 

@@ -77,7 +77,7 @@ namespace veltaVik.DataManager.StateMachine
         {
             nucore.logman.Log(32826,
                             (ulong)(device != null ? device.SN : 0), 0,
-                            (byte)0, 0, (int)0, state, (int)opcode);
+                            (byte)0, 0, (int)0, state, opcode);
 
             if (state != (int)GeneralBroadcastState.Init)     // this means that state machine is on-going and was never reinit
             {
@@ -102,7 +102,7 @@ namespace veltaVik.DataManager.StateMachine
 
             Stop();
 
-            nucore.logman.Log(32827, (ulong)(device != null ? device.SN : 0), (uint)err, (byte)0, 0, (int)0, 0, (int)opcode);
+            nucore.logman.Log(32827, (ulong)(device != null ? device.SN : 0), (uint)err, (byte)0, 0, (int)0, 0, opcode);
 
             // jump to the return state when one is required
             if (retstate.opcode > 0)

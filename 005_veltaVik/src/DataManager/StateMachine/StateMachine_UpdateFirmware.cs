@@ -583,6 +583,9 @@ namespace veltaVik.DataManager.StateMachine
 
             //going to start
             if (init_data.flag.man_info != null) { init_data.flag.man_info.Status = OpManagerState.RUN; }
+            // the firmware stays beside the update in progress until it ends well (recovery from rescue)
+            try { if (Path.GetFullPath(filename) != Path.GetFullPath(device.GetTmpBinaryFWFileName())) { File.Copy(filename, device.GetTmpBinaryFWFileName(), true); } }
+            catch (Exception excp) { nucore.logman.OutDebugString(excp.Message); }
             nucore.updfw_list.Add(device);
             device.DisableKeepAlive(true, opcode);
             if (device.IsDemoDevice) { Process_Demo(0); }
