@@ -942,7 +942,7 @@ namespace Shared
                 }
                 else if (val is double)
                 {
-                    paramAtr.Value = ((double)val).ToString();
+                    paramAtr.Value = ((double)val).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else if (val is byte[])
                 {
