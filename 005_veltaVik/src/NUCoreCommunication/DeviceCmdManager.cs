@@ -23,7 +23,7 @@ namespace NUCoreCommunication
         public const int PKG_MAXLEN = 256;          // payload bytes in one Standard packet (8-bit length)
         public const int CONNECT_TIMEOUT = 3000;    // ms for one connection attempt
         public const int KEEPALIVE_TIMEOUT = 1000;  // ms for a keepalive reply
-        public const int KEEPALIVE_TICK = 10;       // ms per unit of KeepAliveMessageParams.timer
+        public const int KEEPALIVE_TICK = 10;       // ms between two looks at the queue and the keepalive
         public const int WAIT_SLICE = 100;          // ms
 
         private NUCoreCommClass owner;
@@ -335,15 +335,16 @@ namespace NUCoreCommunication
             }
         }
 
-        // Every timer x KEEPALIVE_TICK ms: the status alone (short info), or for the device on view the
-        // VU meters, every amplimonitor_freq-th time the amplifier and every cpumonitor_freq-th the CPU load.
+        // Every timer ms (the device page shows 20 ms for the device on view): the status alone (short
+        // info), or for the device on view the VU meters, every amplimonitor_freq-th time the amplifier
+        // and every cpumonitor_freq-th the CPU load.
         private void KeepAlive()
         {
             if (keepalive == null || bKeepAlivePaused || DateTime.UtcNow < next_keepalive)
             {
                 return;
             }
-            next_keepalive = DateTime.UtcNow.AddMilliseconds(keepalive.timer * KEEPALIVE_TICK);
+            next_keepalive = DateTime.UtcNow.AddMilliseconds(keepalive.timer);
 
             KeepAliveParamsMan param = keepalive.uiparams;
             GetRTInfoMan info_type = GetRTInfoMan.KeepAlive;

@@ -27,6 +27,7 @@ namespace veltaVik.DataManager.StateMachine
             this.Init(null, _state, 126000);
 
             this.idx_dev = 0;
+            this.bAsteriskOK = true;
 
             this.Process();
 

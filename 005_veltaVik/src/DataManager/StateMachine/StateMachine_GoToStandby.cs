@@ -90,7 +90,7 @@ namespace veltaVik.DataManager.StateMachine
                 device.DisableKeepAlive(true, target_opcode);
                 device.DevMsg_Disconnect(true, false);
                 device.DevMsg_SetOffline(target_opcode);
-                device.devinfo.Gender = DeviceGender.Fake;
+                device.devinfo.Gender = DeviceGender.Inconsistent;
                 device.devinfo.Inconsistent = InconsistentState.StandBy;
                 nucore.MainWin.UpdateUI_OnDeviceStandby(device);
 
