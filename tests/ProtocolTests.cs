@@ -389,6 +389,33 @@ namespace veltaVik.Tests
         }
 
         [Fact]
+        public void AdvancedBoardInfoIsWrittenOverThePageRead()
+        {
+            // the hardware-fix revision is set on the page read from the device: what the set
+            // does not write stays as the device sent it
+            byte[] r = new byte[LenRcvd.DEVINFO_ACK_ADVBOARDINFO];
+            r[0] = DevOpcode.DEVINFO_ACK_ADVBOARDINFO;
+            r[1] = 1;
+            r[146] = 0x5A;
+            Array.Copy(BitConverter.GetBytes(3), 0, r, 154, 4);
+            Array.Copy(BitConverter.GetBytes((ushort)REV), 0, r, r.Length - 2, 2);
+            DeviceInfo info = new DeviceInfo();
+            info.boardInfo.num_HW_in = info.boardInfo.num_HW_out = 2;
+            info.boardInfo.InitAllocVect();
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceAdvancedBoardInfo(REV, r, r.Length, 1, info));
+            Assert.Equal(3, info.boardInfo.HWFix_Revision);
+
+            info.boardInfo.HWFix_Revision = 5;
+            byte[] req = null; int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_SetDeviceAdvancedBoardInfo(ProtocolTypeMan.Standard, REV, info, r, 1, ref req, ref len_send, ref len_rcvd);
+            Assert.Equal(DevOpcode.DEVINFO_SET_ADVBOARDINFO, req[0]);
+            Assert.Equal(1, req[1]);
+            Assert.Equal(0x5A, req[146]);
+            Assert.Equal(5, BitConverter.ToInt32(req, 154));
+            Assert.Equal(0x5A, r[146]);
+        }
+
+        [Fact]
         public void LicenceWordIsKeyedBySerialNumber()
         {
             ulong sn = 0x00A1B2C3D4E5F607UL;

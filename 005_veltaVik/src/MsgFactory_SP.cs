@@ -14,7 +14,7 @@ namespace veltaVik {
             send_data[0] = DevOpcode.DEVINFO_SET_ADVBOARDINFO;
             send_data[1] = (byte)(page_info & 0x7);
 
-            if (all_data != null) Array.Copy(send_data, 2, all_data, 2, (len_send - 2));
+            if (all_data != null) Array.Copy(all_data, 2, send_data, 2, (len_send - 2));
 
             if (page_info == 0) {
                 Array.Copy(BitConverter.GetBytes((ushort)rev), 0, send_data, (len_send - 2), 2);
@@ -92,7 +92,7 @@ namespace veltaVik {
             send_data[0] = DevOpcode.DEVINFO_SET_ADVBOARDINFO;
             send_data[1] = (byte)(0x80);
 
-            if (all_data != null) Array.Copy(send_data, 2, all_data, 2, (len_send - 2));
+            if (all_data != null) Array.Copy(all_data, 2, send_data, 2, (len_send - 2));
 
             Array.Copy(BitConverter.GetBytes((ushort)rev), 0, send_data, 94, 2);
             send_data[2] = info.BoardVer;

@@ -119,7 +119,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProduct_CleanSOLNEREX.Finalize:
-                    device.StateMachine_Finalize_Init(false,false,false,false,false, ref_hWnd, opcode);
+                    device.StateMachine_Finalize_Init(false,false,false,false,false, ref_hWnd, opcode, (int)ManProduct_CleanSOLNEREX.EndSuccess);
                     break;
 
                 case ManProduct_CleanSOLNEREX.EndSuccess:

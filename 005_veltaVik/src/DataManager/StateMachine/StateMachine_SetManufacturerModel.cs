@@ -26,8 +26,6 @@ namespace veltaVik.DataManager.StateMachine
 
         public ErrorLog Init(int new_val, StateMachineReturnState _state)
         {
-            this.Init(null, _state, 136000);
-
             ErrorLog err = ErrorLog.SUCCESS;
 
             this.device.devinfo.man_prodID = new_val;
@@ -68,6 +66,8 @@ namespace veltaVik.DataManager.StateMachine
                 return ErrorLog.OPCODENOTIMPLEMENTED;
             }
 
+            // started only here: the early returns above leave no machine running for the watchdog to end
+            this.Init(null, _state, 136000);
             // host firmware 를 Factory HEDD모드로 설정하는 명령어를 보냅니다.
             Process();
 

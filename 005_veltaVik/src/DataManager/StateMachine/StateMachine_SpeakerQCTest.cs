@@ -190,7 +190,8 @@ namespace veltaVik.DataManager.StateMachine {
 
         public override ErrorLog End(ErrorLog err) {
             base.End(err);
-            if(bTestLED) device.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, ref_hWnd, opcode, 8);
+            // the LED test returns here once (state 8 ends again): it is started only the first time
+            if(bTestLED) { bTestLED = false; device.StateMachine_ManProductTest_Init(ManTestType.LED, null, null, ref_hWnd, opcode, 8); }
             return ErrorLog.SUCCESS;
         }
     }
