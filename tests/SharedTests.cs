@@ -125,6 +125,29 @@ namespace veltaVik.Tests
         }
 
         [Fact]
+        public void LogRecordFillsItsSlotAndReadsBack()
+        {
+            // the log file is read back record by record at the stride Log writes them
+            // (LogManager itself holds the WPF log views, so its record class is used alone)
+            Type t = typeof(LogManager).GetNestedType("LogData", BindingFlags.NonPublic);
+            object rec = Activator.CreateInstance(t, true);
+            t.GetField("opcode").SetValue(rec, 0x8002u);
+            "C:\\log".ToCharArray().CopyTo((char[])t.GetField("path").GetValue(rec), 0);
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            t.GetMethod("WriteInFile").Invoke(rec, new object[] { bw });
+            t.GetMethod("WriteInFile").Invoke(rec, new object[] { bw });
+            bw.Flush();
+            Assert.Equal(2L * (uint)t.GetField("StructSize").GetValue(null), ms.Length);
+
+            ms.Position = (uint)t.GetField("StructSize").GetValue(null);
+            object got = Activator.CreateInstance(t, true);
+            t.GetMethod("ReadFromFile").Invoke(got, new object[] { new BinaryReader(ms) });
+            Assert.Equal(0x8002u, t.GetField("opcode").GetValue(got));
+            Assert.StartsWith("C:\\log\0", new string((char[])t.GetField("path").GetValue(got)));
+        }
+
+        [Fact]
         public void GroupEqSavedAndLoaded()
         {
             GroupPresetParams src = new GroupPresetParams(8);

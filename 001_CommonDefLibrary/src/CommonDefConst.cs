@@ -18,7 +18,7 @@ namespace CommonDefLibrary
         public const int SIZEOFHEADER               = 5;
         public const int FIRPKG_LEN                 = 128;
         public const int DANTE_CMD_MAXLEN           = 256;
-        public const int LOGDATA_MAXDATALEN         = 256;
+        public const int LOGDATA_MAXDATALEN         = 98;       // a log record fills its 400-byte slot (LogManager.LogData.StructSize)
 
         // Channels
         public const int NUMCHDSP_MAX               = 8;        // channels of one page (8-bit masks)
