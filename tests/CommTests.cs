@@ -230,6 +230,83 @@ namespace veltaVik.Tests
             Assert.Equal(new double[] { 25, 50, 75, 100 }, progress);
         }
 
+        // Identify: the LED test the identify machine sends is answered as it waits for.
+        [Fact]
+        public void IdentifyRequestIsAnswered()
+        {
+            Connect(standin.port);
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_StartLEDwGPIOTest(3000, ref data, ref len_send, ref len_rcvd);
+
+            BlockingMessage ret = Request(data, len_send, len_rcvd);
+
+            Assert.Equal((int)ErrorLog.SUCCESS, ret.rcvmsg.err);
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetGPIOTestResult(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, new int[32]));
+        }
+
+        // The control board positions and volume sent are those the device reports back.
+        [Fact]
+        public void ControlBoardPositionsSentAreReadBack()
+        {
+            Connect(standin.port);
+            uint rev = (uint)CommonDef.GetFWRevChange(RevChange.HEDDVOLUME_FLOAT);
+            int[] pos = { 13, 2, 1, 5, 7, 3, 2, 1, 4 };
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_SendAsteriskPotSel(rev, 1, pos, -6.0, ref data, ref len_send, ref len_rcvd);
+            Assert.Equal((int)ErrorLog.SUCCESS, Request(data, len_send, len_rcvd).rcvmsg.err);
+
+            MsgFactory.Create_GetAsteriskPotSel(rev, 2, false, ref data, ref len_send, ref len_rcvd);
+            BlockingMessage ret = Request(data, len_send, len_rcvd);
+
+            int[] pot = new int[9];
+            double? vol = null;
+            bool bAsteriskOn = false;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetAsteriskPotSel(rev, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, pot, ref vol, ref bAsteriskOn, null));
+            Assert.Equal(pos.Skip(1), pot.Skip(1));
+            Assert.Equal(-6.0, vol.Value, 3);
+        }
+
+        // A change of address goes by UDP to the device of that serial, which answers with its address;
+        // one no device answers comes back with the request's reply buffer zeroed (read as no answer).
+        [Fact]
+        public void ChangeOfAddressIsAnsweredByTheDeviceOfThatSerial()
+        {
+            BlockingMessage ret = SendNewIP(StandInFixture.SN, 5000);
+            Assert.Equal((int)ErrorLog.SUCCESS, ret.rcvmsg.err);
+            byte[] ip = new byte[4];
+            bool bOK = false;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_SendNewIP(true, StandInFixture.SN, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ip, ref bOK));
+            Assert.Equal(LOOPBACK, ip);
+            Assert.True(bOK);
+
+            ret = SendNewIP(StandInFixture.SN + 1, 500);
+            Assert.Equal((int)ErrorLog.ACKTIMEOUT, ret.rcvmsg.err);
+            Assert.Equal(CommonDef.SIZEOFHEADER + LenRcvd.BROADCAST_ACK_ETHINFO + 1, ret.rcvmsg.msg.len);
+            Assert.All(ret.rcvmsg.msg.data, b => Assert.Equal(0, b));
+        }
+
+        // As NUCoreApp.EnqueueMulticastMsg posts a blocking request to one address.
+        BlockingMessage SendNewIP(ulong sn, uint timeout)
+        {
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            MsgFactory.Create_SendNewIP(sn, LOOPBACK, new byte[] { 255, 0, 0, 0 }, new byte[4], false, false, ref data, ref len_send, ref len_rcvd);
+            SendMsg sndmsg = new SendMsg();
+            sndmsg.msg.data = data;
+            sndmsg.msg.len = len_send;
+            sndmsg.href = HREF;
+            sndmsg.unicast_addr = BitConverter.ToUInt32(LOOPBACK, 0);
+            sndmsg.coderef = DevOpcode.BROADCAST_SET_ETHINFO;
+            sndmsg.timeout = timeout;
+            RcvdMsg rcvmsg = new RcvdMsg();
+            rcvmsg.msg.len = CommonDef.SIZEOFHEADER + len_rcvd + 1;
+            rcvmsg.msg.data = new byte[rcvmsg.msg.len];
+            comm.Post(new BlockingMessage(GUIEventTypeEnum.Request_SendMulticastBlockingMsg, sndmsg, rcvmsg));
+            return WaitFor<BlockingMessage>(GUIEventTypeEnum.Return_SendMulticastBlockingMsg);
+        }
+
         // Each address is reported in turn, by itself when it answered, as 0.0.0.0 when not.
         [Fact]
         public void PingOfAListReportsWhichAddressesAnswered()

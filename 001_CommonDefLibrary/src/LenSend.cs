@@ -31,7 +31,7 @@ namespace CommonDefLibrary
         public const int DEVICE_SET_FANSPEED          = 11;
         public const int DEVICE_SET_FLASHMEMORY       = 1046;
         public const int DEVICE_SET_GPIOPARAMS        = 25;
-        public const int DEVICE_SET_GPIOTEST          = 72;
+        public const int DEVICE_SET_GPIOTEST          = 74;
         public const int DEVICE_SET_GPOFIXED          = 6;
         public const int DEVICE_SET_PEAKEVALTEST      = 3;
         public const int DEVICE_SET_POTENTIOMETERTEST = 3;

@@ -898,12 +898,13 @@ namespace veltaVik
 
             return sm_SendAllVCBParams.Init(bFinalizeAtEnd, bExtra, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }
-        // the machine is built for a list of devices: this device alone changes its DHCP mode
+        // the machine is built for a list of devices (and without one): this device alone changes
+        // its DHCP mode and is the one its parent goes on with
         public ErrorLog StateMachine_ChangeDHCP_Init(bool bDHCP, uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {
             if (sm_ChangeDHCP.state != 0) return ErrorLog.STATEMACHINEBUSY;
 
-            return sm_ChangeDHCP.Init(new List<DeviceParams> { this }, new List<bool> { bDHCP }, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
+            return sm_ChangeDHCP.Init(new List<DeviceParams> { this }, new List<bool> { bDHCP }, nucore.MainWin, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev ?? this));
         }
         public ErrorLog StateMachine_GoToStandby_Init(uint _parent_opcode = 0, int _parent_retstate = 0, DeviceParams _parent_dev = null)
         {

@@ -3194,7 +3194,7 @@ namespace veltaVik
 
             gr.EditingName_Event = false;
             if (bSuppressNotifications == false)            
-                app.nucore.groups_manager.RenameGroup(gr.ID, text.Value);
+                app.nucore.RenameGroup(gr.ID, text.Value);
             e.Handled = true;
         }
 

@@ -1452,8 +1452,8 @@ namespace veltaVik
         /// <summary>
         /// A connection asked by DevMsg_ConnectDevice has ended. The firmware switch has its own
         /// return; a machine that asked it goes on (or ends with the error); a reconnection asked
-        /// by the user, a TCP restart or a DHCP change ends in RestartTCP_Return; a device found by
-        /// the discovery is identified next.
+        /// by the user or a TCP restart ends in RestartTCP_Return (a DHCP change goes on in its
+        /// machine); a device found by the discovery is identified next.
         /// </summary>
         private void OnConnectionResult(ConnectionInfoMessage info)
         {
@@ -1494,7 +1494,7 @@ namespace veltaVik
                 else
                     dev.SetNotConnected(err, info.dstIP, info.sm_opcode);
             }
-            else if (info.sm_opcode == 0 || info.sm_opcode == (uint)Opcode.STATEMACHINE_RESTARTTCP || info.sm_opcode == (uint)Opcode.STATEMACHINE_CHANGEDHCP)
+            else if (info.sm_opcode == 0 || info.sm_opcode == (uint)Opcode.STATEMACHINE_RESTARTTCP)
             {
                 if (info.sm_opcode == 0 && err != ErrorLog.SUCCESS)
                 {
@@ -2253,7 +2253,7 @@ namespace veltaVik
             {
                 SetUnsaved();
                 if (MainWin != null)
-                    MainWin.UpdateGUI_onGroupNameChanged(id);
+                    MainWin.UpdateGroupList();
             }
             return ret;
         }
@@ -2346,7 +2346,8 @@ namespace veltaVik
 
         /// <summary>
         /// The group's PEQ response (dB over 20 Hz..20 kHz, log spaced) in allcurve[iData]; band
-        /// -1 takes every band, another value only that band.
+        /// -1 takes every band and the group gain when that is on (the editor's points stand on
+        /// it), another value only that band.
         /// </summary>
         public void CalcCurveForDisplayGroup(int lv, DeviceParams dev, int groupID, int ch, int iData, int plot_style, int band, ref DSPComponent.ProcessingChain.OutputCurveDataMan[] allcurve)
         {
@@ -2365,7 +2366,7 @@ namespace veltaVik
             {
                 double f = 20.0 * Math.Pow(1000.0, (double)i / (npoints - 1));
                 double w = 2.0 * Math.PI * f / SR;
-                double db = 0;
+                double db = (band < 0 && gp.bEnableGAIN) ? gp.group_gain.gain : 0;
                 for (int b = 0; b < gp.nPEQ; b++)
                 {
                     if ((band >= 0 && b != band) || !gp.group_peq[b].enable)

@@ -356,6 +356,12 @@ namespace DeviceStandIn
                     r[2] = 0x01;    // ready, not in standby
                     r[3] = r[4] = r[5] = 0;
                     break;
+                case "PRESETHW_ACK_POTSEL":
+                    if (held.TryGetValue(ack, out set))
+                    {
+                        Array.Copy(set, 55, r, 46, len - 46);   // the set carries positions and volume 9 bytes further on
+                    }
+                    break;
                 case "DEVICE_ACK_SWMEMORY":
                     int addr = BitConverter.ToUInt16(p, 8), n = Math.Min(BitConverter.ToInt16(p, 11), len - 22);
                     r[10] = (byte)n;

@@ -704,7 +704,7 @@ namespace veltaVik.ChildUI
                 }
                 if (!bFoundGr)
                 {
-                    _app.nucore.groups_manager.AddCurrModuleOnGroup(dev, 0, groupID, true);
+                    _app.nucore.AddCurrModuleOnGroup(dev, 0, groupID, true);
                 }
 
 

@@ -454,8 +454,7 @@ namespace NUCoreCommunication
                 }
                 else
                 {
-                    msg.rcvmsg.msg.data = new byte[0];
-                    msg.rcvmsg.msg.len = 0;
+                    // the request's zeroed reply buffer comes back: the callers read no answer in it
                     msg.rcvmsg.err = (int)ErrorLog.ACKTIMEOUT;
                 }
                 multicast_replies = null;

@@ -2296,7 +2296,7 @@ namespace veltaVik.UCCollection
             // Offline devices keep the new slot values in memory only.
             if (dev.IsOnline)
             {
-                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
+                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo, 0, 0, null);
             }
         }
 
@@ -2373,7 +2373,7 @@ namespace veltaVik.UCCollection
         private void SetDeviceCoPT40SubVal(DeviceParams dev, int NewVal)
         {
             dev.extHWctr.curr_asterisk_pos[8] = NewVal + 1;
-            dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
+            dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo, 0, 0, null);
             ((App)Application.Current).nucore.SetUnsaved();
         }
 
@@ -2955,7 +2955,7 @@ namespace veltaVik.UCCollection
                 else
                     dev.extHWctr.curr_asterisk_pos[5] = 3;
 
-                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
+                dev.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo, 0, 0, null);
             }
         }
 
@@ -3355,7 +3355,7 @@ namespace veltaVik.UCCollection
                         dev.device.extHWctr.volume_onCB = dev.device.extHWctr.volume_device + dev.device.extHWctr.volume_group;
                     }
 
-                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo_onClosing, 0, 0, null);
+                    dev.device.StateMachine_SendCurrPot_forAsterisk_Init(FinalizeOpEnum.todo, 0, 0, null);
                 }
             }
 

@@ -146,7 +146,7 @@ namespace veltaVik.DataManager.StateMachine
                     nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
                     break;
                 case SendGroupsData.InitLoop_InModule:
-                    idx_ch = init_data.idx_mod;
+                    idx_ch = (init_data.idx_mod == -1) ? 0 : init_data.idx_mod;
 
                     GoToNextStep();
                     break;
@@ -177,7 +177,7 @@ namespace veltaVik.DataManager.StateMachine
                     idx_ch++;
                     if ((idx_ch < device.NumModIn) && init_data.idx_mod == -1)
                     {
-                        this.state = (int)SendGroupsData.InitLoop_InModule;
+                        this.state = (int)SendGroupsData.SendGroupData;
                         Process();
                         return;
                     }
