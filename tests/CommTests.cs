@@ -204,6 +204,102 @@ namespace veltaVik.Tests
             Assert.Equal(35, rt.info.curr_temp);
         }
 
+        // A device that stops answering: its keepalive reports the error with its handle, which
+        // counts the attempts before the connection is given up as lost.
+        [Fact]
+        public void KeepAliveOfASilentDeviceReportsTheError()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                Connect(((IPEndPoint)silent.LocalEndpoint).Port);
+                KeepAliveMessageParams ka = new KeepAliveMessageParams();
+                ka.hRef = HREF;
+                ka.timer = 20;
+                ka.uiparams.bShortInfo = true;
+                comm.Post(ka);
+
+                RealTimeInfoMessage rt = WaitFor<RealTimeInfoMessage>(GUIEventTypeEnum.KeepAlive_ReturnParams);
+                Assert.Equal((int)ErrorLog.ACKTIMEOUT, rt.info.err);
+                Assert.Equal((uint)HREF, rt.info.hRef);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        delegate ErrorLog CreateRead(ref byte[] data, ref int len_send, ref int len_rcvd);
+
+        BlockingMessage Read(CreateRead create)
+        {
+            byte[] data = null;
+            int len_send = 0, len_rcvd = 0;
+            create(ref data, ref len_send, ref len_rcvd);
+            BlockingMessage ret = Request(data, len_send, len_rcvd);
+            Assert.Equal((int)ErrorLog.SUCCESS, ret.rcvmsg.err);
+            return ret;
+        }
+
+        // The reads of StateMachine_GetInitInfo, in its order, for a device just found: each is answered
+        // (an error would end the machine), the board has the serial found, there are pins and modules
+        // (it reads the first of each) and no group yet.
+        [Fact]
+        public void InitInfoReadsOfAFoundDeviceAreAnswered()
+        {
+            Connect(standin.port);
+            DeviceInfo info = new DeviceInfo();
+            BlockingMessage ret = Read(MsgFactory.Create_GetDeviceFWInfo);
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceFWInfo(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info.fwInfo));
+            uint rev = info.fwInfo.version.Revision;
+            Assert.InRange(info.fwInfo.num_pinout, 1, 8);
+            Assert.InRange(info.fwInfo.num_inmod, 1, 8);
+
+            // as Create_GetDeviceBoardInfo builds it (it reads the admin file, which needs an entry assembly)
+            ret = Read((ref byte[] d, ref int ls, ref int lr) => { ls = LenSend.DEVINFO_GET_BOARDINFO; lr = LenRcvd.DEVINFO_ACK_BOARDINFO; d = new byte[ls]; d[0] = DevOpcode.DEVINFO_GET_BOARDINFO; return ErrorLog.SUCCESS; });
+            ulong lic = 0;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceBoardInfo(rev, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info.boardInfo, ref lic));
+            Assert.Equal(StandInFixture.SN, info.boardInfo.SN);
+
+            Read(MsgFactory.Create_GetDeviceNameAndID);
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetManufacturerModel(1, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetVirtualCB_ExtraData(2, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetVirtualCB_Flag(3, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetVirtualCB_Volume(4, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetConfigDataID(5, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref d, ref ls, ref lr));
+            Read(MsgFactory.Create_GetEthernetInfo);
+
+            ret = Read(MsgFactory.Create_GetDevicePowerStatus);
+            bool bReady = false, bShutdown = true;
+            int clock = 0, lockout = 0;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDevicePowerStatus(rev, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref bReady, ref bShutdown, ref clock, ref lockout));
+            Assert.True(bReady);
+
+            PayloadVerMan ver;
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetAudioDataInfo(rev, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetOutModuleExternalChange(rev, 6, 0, out d, out ls, out lr, out ver));
+            for (int ch = 0; ch < info.fwInfo.num_pinout; ch++)
+                Read((ref byte[] d, ref int ls, ref int lr) => { ver = PayloadVerMan.Standard; return MsgFactory.Create_GetPinOutputDataFromDSP(rev, 7, 0, ch, ch, ref d, ref ls, ref lr, ref ver); });
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_SetAsteriskCBPos(8, true, ref d, ref ls, ref lr));
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetAsteriskPotSel(rev, 9, false, ref d, ref ls, ref lr));
+            Read(MsgFactory.Create_GetDeviceMasterGain);
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetEQParams(rev, 10, ApplicationTab.eqin1, false, 0, 0, out d, out ls, out lr, out ver));
+            for (int ch = 0; ch < info.fwInfo.num_inmod; ch++)
+                Read((ref byte[] d, ref int ls, ref int lr) => { ver = PayloadVerMan.Standard; return MsgFactory.Create_GetInModuleDataFromDSP(rev, 11, 0, ch, ch, info.fwInfo.type, ref d, ref ls, ref lr, ref ver); });
+            Read((ref byte[] d, ref int ls, ref int lr) => { ver = PayloadVerMan.Standard; return MsgFactory.Create_GetInModuleMixerXoMap(rev, 12, 0, 0, 0, false, ref d, ref ls, ref lr, ref ver); });
+
+            ret = Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetGroupList(0, 0, ref d, ref ls, ref lr));
+            int[] ids = new int[CommonDef.NUMDEVGROUP_MAX];
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetGroupList(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ids, new string[CommonDef.NUMDEVGROUP_MAX]));
+            Assert.All(ids, id => Assert.Equal(-1, id));
+
+            Read(MsgFactory.Create_GetCurrSelHWPreset);
+            Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetBlockInfoHWPreset(rev, ref d, ref ls, ref lr));
+        }
+
         [Fact]
         public void FirmwareRecordsAreSentWithProgress()
         {

@@ -16,6 +16,7 @@ namespace DeviceStandIn
     {
         public const int PKG_MAXLEN = 256;      // payload bytes in one packet (8-bit length field)
         public const byte FW_TYPE = 1;          // firmware type code of the discovery reply and of FWINFO
+        public const byte NUM_CH = 2;           // input and output pins, input and output modules
 
         // Request opcodes that travel in byte [1] after SECONDARY_MSG_SET (DevOpcode's second space).
         static readonly string[] SECONDARY = {
@@ -337,8 +338,11 @@ namespace DeviceStandIn
                     r[3] = 1;       // build
                     r[7] = 1;       // major
                     r[9] = FW_TYPE;
+                    r[14] = r[15] = NUM_CH;     // input and output modules
+                    r[31] = r[32] = NUM_CH;     // input and output pins
                     break;
                 case "DEVINFO_ACK_BOARDINFO":
+                    r[3] = r[4] = NUM_CH;       // hardware inputs and outputs
                     Array.Copy(BitConverter.GetBytes(sn), 0, r, 11, 8);
                     Array.Clear(r, 153, 8);     // no licence word
                     break;
@@ -346,6 +350,13 @@ namespace DeviceStandIn
                     r[9] = id;
                     byte[] text = Encoding.ASCII.GetBytes(name);
                     Array.Copy(text, 0, r, 10, Math.Min(text.Length, CommonDef.DSPNAME_MAXLEN));
+                    break;
+                case "GROUP_ACK_DEVLIST":
+                    // the set carries the module in [1], its ids and labels one byte further on; none at first
+                    for (int i = 1; i < len; i++)
+                    {
+                        r[i] = (set != null && i + 1 < set.Length) ? set[i + 1] : (byte)(i <= CommonDef.NUMDEVGROUP_MAX ? 0xFF : 0);
+                    }
                     break;
                 case "MISC_ACK_ETHINFO":
                     Array.Copy(ip, 0, r, 1, 4);
