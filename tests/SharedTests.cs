@@ -148,6 +148,22 @@ namespace veltaVik.Tests
         }
 
         [Fact]
+        public void OemProfilesAreFoundByTheirIds()
+        {
+            // the program takes the first profile whose id is the one chosen: one profile per id,
+            // each unlocking devices with its own password
+            var list = ManufacturerList.Instance.list;
+            Assert.Equal(list.Count, list.Select(m => m.ID_Whole).Distinct().Count());
+            foreach (int id in new[] { MANID.SOLNEREX, MANID.AUTOINIT, MANID.WIZARDPERCEPT, MANID.NORBERIA, MANID.TALROTOR, MANID.DEMO })
+                Assert.Single(list, m => m.ID_Whole == id);
+            Manufacturer auto = list.First(m => m.ID_Whole == MANID.AUTOINIT);
+            Assert.True(auto.IsAutoInit && !auto.IsPerceptSW && auto.ID_Family == MANID.SOLNEREX);
+            Assert.True(list.First(m => m.ID_Whole == MANID.WIZARDPERCEPT).IsPerceptSW);
+            Assert.Equal(list.Count, list.Select(m => new string(m.PSWDUnlockDev)).Distinct().Count());
+            Assert.Equal(MANID.GetManufacturerPswd(MANID.NORBERIA), new string(list.First(m => m.ID_Whole == MANID.NORBERIA).PSWDUnlockDev));
+        }
+
+        [Fact]
         public void GroupEqSavedAndLoaded()
         {
             GroupPresetParams src = new GroupPresetParams(8);
