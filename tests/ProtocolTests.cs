@@ -340,6 +340,18 @@ namespace veltaVik.Tests
                 Assert.Equal(shape, got.shape);
                 Assert.Equal(shape == FilterShape.LP ? xo.prot1 : xo.prot2, got.prot1);
             }
+
+            // so does the dynamic EQ's side-chain filter, from the flags byte of its set message
+            EQDynamicChannelParams eqdyn = new EQDynamicChannelParams(48000);
+            PayloadVerMan ver = PayloadVerMan.Standard;
+            foreach (FilterShape shape in new[] { FilterShape.LP, FilterShape.HP, FilterShape.BP })
+            {
+                eqdyn.sidech.shape = shape;
+                MsgFactory.Create_SendEQDynamic(ProtocolTypeMan.Standard, REV, 1, 0, new bool[8], false, eqdyn, ref req, ref len_send, ref len_rcvd, ref ver);
+                r[175] = req[14];
+                MsgParser.Parse_GetOutModuleDataFromDSP(REV, FWType.NOS, 0, 2, r, r.Length, ref tmp, ref got, ref bypass);
+                Assert.Equal(shape, tmp.eqdyn.param.sidech.shape);
+            }
         }
 
         [Fact]

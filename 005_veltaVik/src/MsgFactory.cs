@@ -588,11 +588,11 @@ namespace veltaVik
                 send_data[6] = (Byte)((bBypass ? 0 : 1) & 0x1);
                 send_data[6] += (Byte)((((int)param.detect) & 0x1) << 1);
                 send_data[6] += (Byte)((((int)param.trigger) & 0x1) << 2);
-                if ( param.sidech.shape == FilterShape.HP )
+                if ( param.sidech.shape == FilterShape.BP )
                 {
                     send_data[6] += 3 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.BP )
+                else if ( param.sidech.shape == FilterShape.HP )
                 {
                     send_data[6] += 2 << 3;
                 }
@@ -642,11 +642,11 @@ namespace veltaVik
                 send_data[14] = (Byte)((bBypass ? 0 : 1) & 0x1);
                 send_data[14] += (Byte)((((int)param.detect) & 0x1) << 1);
                 send_data[14] += (Byte)((((int)param.trigger) & 0x1) << 2);
-                if ( param.sidech.shape == FilterShape.HP )
+                if ( param.sidech.shape == FilterShape.BP )
                 {
                     send_data[14] += 3 << 3;
                 }
-                else if ( param.sidech.shape == FilterShape.BP )
+                else if ( param.sidech.shape == FilterShape.HP )
                 {
                     send_data[14] += 2 << 3;
                 }
