@@ -2,6 +2,7 @@ using System.IO;
 using CommonDefLibrary;
 using Shared;
 using Xunit;
+using static veltaVik.Tests.SavedFile;
 
 namespace veltaVik.Tests
 {
@@ -9,19 +10,6 @@ namespace veltaVik.Tests
     // WPF-free records they are made of, written at the revision the files carry.
     public class CoreTests
     {
-        // the lowest revision the device and preset files are written with
-        static readonly int FileRev = SWCompVersion.GetSWRevChange(CompVersion.FILEDEVICE, MANID.NORBERIA);
-
-        static MemoryStream Saved(System.Action<BinaryWriter> save)
-        {
-            MemoryStream ms = new MemoryStream();
-            BinaryWriter bw = new BinaryWriter(ms);
-            save(bw);
-            bw.Flush();
-            ms.Position = 0;
-            return ms;
-        }
-
         // A preset (.solnerex) keeps each device's control board state and standby parameters.
         [Fact]
         public void PresetControlBoardStateSavedAndLoaded()

@@ -5,6 +5,7 @@ using System.Linq;
 using CommonDefLibrary;
 using Shared;
 using Xunit;
+using static veltaVik.Tests.SavedFile;
 
 namespace veltaVik.Tests
 {
@@ -14,18 +15,6 @@ namespace veltaVik.Tests
     // DeviceParams are not.
     public class DataModelTests
     {
-        static readonly int FileRev = SWCompVersion.GetSWRevChange(CompVersion.FILEDEVICE, MANID.NORBERIA);
-
-        static MemoryStream Saved(Action<BinaryWriter> save)
-        {
-            MemoryStream ms = new MemoryStream();
-            BinaryWriter bw = new BinaryWriter(ms);
-            save(bw);
-            bw.Flush();
-            ms.Position = 0;
-            return ms;
-        }
-
         // Channel links per live memory are saved and loaded back; a file with more live memories
         // or groups than the manager keeps what fits and skips the rest.
         [Fact]

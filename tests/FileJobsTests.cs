@@ -5,6 +5,7 @@ using System.Xml;
 using CommonDefLibrary;
 using Shared;
 using Xunit;
+using static veltaVik.Tests.SavedFile;
 
 namespace veltaVik.Tests
 {
@@ -14,18 +15,6 @@ namespace veltaVik.Tests
     // Those callers are WPF-bound; these are the WPF-free records and readers under them.
     public class FileJobsTests
     {
-        static readonly int FileRev = SWCompVersion.GetSWRevChange(CompVersion.FILEDEVICE, MANID.NORBERIA);
-
-        static MemoryStream Saved(Action<BinaryWriter> save)
-        {
-            MemoryStream ms = new MemoryStream();
-            BinaryWriter bw = new BinaryWriter(ms);
-            save(bw);
-            bw.Flush();
-            ms.Position = 0;
-            return ms;
-        }
-
         // The setup records a device file carries, in the order SaveSystemSetup writes them, are
         // read back whole and in the same sizes by LoadSystemSetup's readers.
         [Fact]
