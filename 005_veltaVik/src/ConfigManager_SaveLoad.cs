@@ -117,6 +117,29 @@ namespace veltaVik {
         }
 
         /// <summary>
+        /// Reads the groups that follow the devices: into group_list when given, else into the
+        /// group list (a group of the same id takes the file's live memories).
+        /// </summary>
+        private void LoadGroups(BinaryReader br, int rev, List<GroupParams> group_list)
+        {
+            int ngroups = br.ReadInt32();
+            for (int g = 0; g < ngroups; g++)
+            {
+                GroupParams a = new GroupParams(man.ID_Whole);
+                a.LoadFromFile(br, rev);
+                if (group_list != null)
+                    group_list.Add(a);
+                else
+                {
+                    CreateGroup(a.ID, a.label, a.color);
+                    GroupParams b = GroupsList.First(x => x.ID == a.ID);
+                    for (int l = 0; l < a.live.Length && l < b.live.Length; l++)
+                        b.CopyFrom(l, a.live[l]);
+                }
+            }
+        }
+
+        /// <summary>
         /// Exports the device with this serial number (.dev). False when it is not in the list or
         /// the file cannot be written.
         /// </summary>
@@ -200,21 +223,7 @@ namespace veltaVik {
                                 ret = ErrorLog.INVALIDMODEL;
                         }
                     }
-                    int ngroups = br.ReadInt32();
-                    for (int g = 0; g < ngroups; g++)
-                    {
-                        GroupParams a = new GroupParams(man.ID_Whole);
-                        a.LoadFromFile(br, rev);
-                        if (group_list != null)
-                            group_list.Add(a);
-                        else
-                        {
-                            CreateGroup(a.ID, a.label, a.color);
-                            GroupParams b = GroupsList.First(x => x.ID == a.ID);
-                            for (int l = 0; l < a.live.Length && l < b.live.Length; l++)
-                                b.CopyFrom(l, a.live[l]);
-                        }
-                    }
+                    LoadGroups(br, rev, group_list);
                 }
             }
             catch (Exception e)
@@ -357,16 +366,7 @@ namespace veltaVik {
                         dev.devinfo.IsSync = false;
                         devices_list.Add(dev);
                     }
-                    int ngroups = br.ReadInt32();
-                    for (int g = 0; g < ngroups; g++)
-                    {
-                        GroupParams a = new GroupParams(man.ID_Whole);
-                        a.LoadFromFile(br, rev);
-                        CreateGroup(a.ID, a.label, a.color);
-                        GroupParams b = GroupsList.First(x => x.ID == a.ID);
-                        for (int l = 0; l < a.live.Length && l < b.live.Length; l++)
-                            b.CopyFrom(l, a.live[l]);
-                    }
+                    LoadGroups(br, rev, null);
                 }
             }
             catch (Exception e)
