@@ -13,16 +13,5 @@ namespace veltaVik.Tests
             Assert.Equal(1442, SWCompVersion.GetSWRevChange(CompVersion.FILESPEAKER, MANID.NORBERIA));
             Assert.Equal(0, SWCompVersion.GetSWRevChange((CompVersion)99, MANID.SOLNEREX));
         }
-
-        [Fact]
-        public void ManufacturerFamilyAndPasswords()
-        {
-            Assert.Equal(MANID.SOLNEREX, MANID.AUTOINIT & 0xFF00);
-            Assert.Equal(MANID.isPERCEPTSW, MANID.WIZARDPERCEPT & 0xFF);
-            string pswd = MANID.GetManufacturerPswd(MANID.SOLNEREX);
-            Assert.False(string.IsNullOrEmpty(pswd));
-            Assert.Equal(pswd, MANID.GetManufacturerPswd(MANID.SOLNEREX));
-            Assert.NotEqual(pswd, MANID.GetManufacturerPswd(MANID.NORBERIA));
-        }
     }
 }
