@@ -15,7 +15,8 @@ using Xunit;
 namespace veltaVik.Tests
 {
     // The device stand-in (stubs/DeviceStandIn), started once for the tests of the communication layer:
-    // TCP on a port the system chooses, discovery on its default UDP port, both on 127.0.0.1.
+    // TCP on 127.0.0.1 on a port the system chooses, discovery on its default UDP port. A test starts
+    // another device beside it with its own arguments.
     public class StandInFixture : IDisposable
     {
         public const ulong SN = 20240917;
@@ -23,10 +24,13 @@ namespace veltaVik.Tests
         public readonly int port;
         private readonly Process proc;
 
-        public StandInFixture()
+        public StandInFixture() : this("--sn " + SN + " --name " + NAME + " --tcp 0")
+        {
+        }
+
+        internal StandInFixture(string args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe");
-            string args = "--sn " + SN + " --name " + NAME + " --tcp 0";
             ProcessStartInfo psi = (Type.GetType("Mono.Runtime") != null) ? new ProcessStartInfo("mono", "\"" + exe + "\" " + args) : new ProcessStartInfo(exe, args);
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = true;
@@ -256,8 +260,7 @@ namespace veltaVik.Tests
             Assert.InRange(info.fwInfo.num_pinout, 1, 8);
             Assert.InRange(info.fwInfo.num_inmod, 1, 8);
 
-            // as Create_GetDeviceBoardInfo builds it (it reads the admin file, which needs an entry assembly)
-            ret = Read((ref byte[] d, ref int ls, ref int lr) => { ls = LenSend.DEVINFO_GET_BOARDINFO; lr = LenRcvd.DEVINFO_ACK_BOARDINFO; d = new byte[ls]; d[0] = DevOpcode.DEVINFO_GET_BOARDINFO; return ErrorLog.SUCCESS; });
+            ret = Read(CreateGetBoardInfo);
             ulong lic = 0;
             Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceBoardInfo(rev, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info.boardInfo, ref lic));
             Assert.Equal(StandInFixture.SN, info.boardInfo.SN);
@@ -298,6 +301,63 @@ namespace veltaVik.Tests
 
             Read(MsgFactory.Create_GetCurrSelHWPreset);
             Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetBlockInfoHWPreset(rev, ref d, ref ls, ref lr));
+        }
+
+        // As Create_GetDeviceBoardInfo builds it (it reads the admin file, which needs an entry assembly).
+        static ErrorLog CreateGetBoardInfo(ref byte[] d, ref int ls, ref int lr)
+        {
+            ls = LenSend.DEVINFO_GET_BOARDINFO;
+            lr = LenRcvd.DEVINFO_ACK_BOARDINFO;
+            d = new byte[ls];
+            d[0] = DevOpcode.DEVINFO_GET_BOARDINFO;
+            return ErrorLog.SUCCESS;
+        }
+
+        // The board info carries the manufacturer StateMachine_GetInitInfo checks against the program's:
+        // a device of the program's manufacturer passes, one of another is refused.
+        [Fact]
+        public void BoardInfoCarriesTheManufacturerTheInitInfoChecks()
+        {
+            using (StandInFixture other = new StandInFixture("--sn 7 --man " + MANID.NORBERIA + " --tcp 0 --udp 0"))
+            {
+                Assert.True(BoardOfManufacturerPasses(standin.port, MANID.SOLNEREX));
+                Assert.False(BoardOfManufacturerPasses(other.port, MANID.NORBERIA));
+            }
+        }
+
+        bool BoardOfManufacturerPasses(int port, int man_id)
+        {
+            Connect(port);
+            DeviceInfo info = new DeviceInfo();
+            BlockingMessage ret = Read(MsgFactory.Create_GetDeviceFWInfo);
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceFWInfo(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info.fwInfo));
+            ret = Read(CreateGetBoardInfo);
+            ulong lic = 0;
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceBoardInfo(info.fwInfo.version.Revision, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info.boardInfo, ref lic));
+            Assert.Equal(man_id, info.boardInfo.manufacturer_id);
+            return Shared.Utility.IsDeviceIDCompatible(info.fwInfo.type, info.boardInfo.manufacturer_id, MANID.SOLNEREX, false);
+        }
+
+        // A switch to the bootloader, as StateMachine_SwitchFirmware sends it, is read back as the
+        // bootloader type it waits for; the switch back as the firmware's own type again.
+        [Fact]
+        public void SwitchToTheBootloaderIsReadBackAsTheBootloaderType()
+        {
+            Connect(standin.port);
+            FWType SwitchAndRead(FWSwitch mode)
+            {
+                byte[] data = null;
+                int len_send = 0, len_rcvd = 0;
+                MsgFactory.Create_SendSwitchFWMode(ProtocolTypeMan.Standard, (uint)CommonDef.GetFWRevChange(RevChange.MULTIFW), mode, 0, false, ref data, ref len_send, ref len_rcvd);
+                Assert.Equal((int)ErrorLog.SUCCESS, Request(data, len_send, len_rcvd).rcvmsg.err);
+                FirmwareInfo info = new FirmwareInfo();
+                BlockingMessage ret = Read(MsgFactory.Create_GetDeviceFWInfo);
+                Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceFWInfo(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref info));
+                return info.type;
+            }
+
+            Assert.Equal(CommonDef.INVALID_FWTYPE, SwitchAndRead(FWSwitch.gotoBootloader));
+            Assert.NotEqual(CommonDef.INVALID_FWTYPE, SwitchAndRead(FWSwitch.gotoTarget));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace DeviceStandIn
     {
         public const int PKG_MAXLEN = 256;      // payload bytes in one packet (8-bit length field)
         public const byte FW_TYPE = 1;          // firmware type code of the discovery reply and of FWINFO
-        public const byte NUM_CH = 2;           // input and output pins, input and output modules
+        public const byte FW_TYPE_BOOT = 0x3F;  // the same in the bootloader (Utility.GetFirmwareType)
 
         // Request opcodes that travel in byte [1] after SECONDARY_MSG_SET (DevOpcode's second space).
         static readonly string[] SECONDARY = {
@@ -42,10 +42,11 @@ namespace DeviceStandIn
         public string name = "STANDIN";
         public int man_id = MANID.SOLNEREX;
         public int tcp_port;
+        public byte num_ch = 2;                 // input and output pins, input and output modules (--ch)
         byte id = 1;
         readonly byte[] ip = { 127, 0, 0, 1 }, mask = { 255, 0, 0, 0 };
         readonly ushort revision = (ushort)typeof(RevChange).GetFields().Max(f => (int)f.GetValue(null));
-        bool bStreaming, bIdentify;
+        bool bStreaming, bIdentify, bBootloader;
         int connections;
         readonly Dictionary<string, byte[]> held = new Dictionary<string, byte[]>();
         readonly Dictionary<int, byte[]> swmemory = new Dictionary<int, byte[]>();
@@ -248,7 +249,7 @@ namespace DeviceStandIn
             Array.Copy(ip, 0, r, 9, 4);
             r[13] = (byte)(0x80 | (connections > 0 ? 0x03 : 0));   // software mock; busy, by this machine
             Array.Copy(BitConverter.GetBytes(revision), 0, r, 14, 2);
-            r[16] = FW_TYPE;
+            r[16] = bBootloader ? FW_TYPE_BOOT : FW_TYPE;
             Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 17, 2);
             byte[] text = Encoding.ASCII.GetBytes(name);
             Array.Copy(text, 0, r, 19, Math.Min(text.Length, CommonDef.DSPNAME_MAXLEN));
@@ -272,6 +273,7 @@ namespace DeviceStandIn
                 case "MISC_SEND_STOPSTREAMING": bStreaming = false; break;
                 case "MISC_SEND_STARTIDENTIFY": bIdentify = true; break;
                 case "MISC_SEND_STOPIDENTIFY": bIdentify = false; break;
+                case "MISC_SET_FWMODE": bBootloader = (p[1] & 0x07) == 0x06; break;    // mode 6 goes to the bootloader, the others to the firmware
                 case "MISC_SET_BOARDID":
                     sn = BitConverter.ToUInt64(p, 1);
                     id = p[9];
@@ -337,13 +339,14 @@ namespace DeviceStandIn
                     Array.Copy(BitConverter.GetBytes(revision), 0, r, 1, 2);
                     r[3] = 1;       // build
                     r[7] = 1;       // major
-                    r[9] = FW_TYPE;
-                    r[14] = r[15] = NUM_CH;     // input and output modules
-                    r[31] = r[32] = NUM_CH;     // input and output pins
+                    r[9] = bBootloader ? FW_TYPE_BOOT : FW_TYPE;
+                    r[14] = r[15] = num_ch;     // input and output modules
+                    r[31] = r[32] = num_ch;     // input and output pins
                     break;
                 case "DEVINFO_ACK_BOARDINFO":
-                    r[3] = r[4] = NUM_CH;       // hardware inputs and outputs
+                    r[3] = r[4] = num_ch;       // hardware inputs and outputs
                     Array.Copy(BitConverter.GetBytes(sn), 0, r, 11, 8);
+                    Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 19, 2);   // as the discovery reply
                     Array.Clear(r, 153, 8);     // no licence word
                     break;
                 case "DEVINFO_ACK_IDNAME":
@@ -366,6 +369,13 @@ namespace DeviceStandIn
                 case "DEVICE_ACK_DSPREADY":
                     r[2] = 0x01;    // ready, not in standby
                     r[3] = r[4] = r[5] = 0;
+                    break;
+                case "PRESETHW_ACK_CURRSEL":
+                    // [2..9] count the positions of each selector, [10..17] hold the current ones: one
+                    // selector of three, in position 2 (the asterisk check's) until a set ([2]) moves it
+                    Array.Clear(r, 2, len - 2);
+                    r[2] = 3;
+                    r[10] = (set != null) ? set[2] : (byte)2;
                     break;
                 case "PRESETHW_ACK_POTSEL":
                     if (held.TryGetValue(ack, out set))

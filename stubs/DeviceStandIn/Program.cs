@@ -1,16 +1,21 @@
 /*
  * Stand-in for the amplifier on the network (the device itself is not rebuilt here): a console program
- * that listens on 127.0.0.1 only and speaks the program's device protocol with the tables of
- * CommonDefLibrary (DevOpcode, LenRcvd, RevChange).
+ * that speaks the program's device protocol with the tables of CommonDefLibrary (DevOpcode, LenRcvd,
+ * RevChange), over TCP on 127.0.0.1 only and over UDP on all of this machine's addresses (so that a
+ * broadcast discovery reaches it too).
  *  - UDP: answers the discovery request with its identity (serial, name, MAC, manufacturer id,
- *    firmware type, a revision at or above every RevChange threshold) and, as a software mock, its TCP
- *    port in bytes 37-38; answers the set-address request for its serial (it stays on 127.0.0.1).
+ *    firmware type, a revision at or above every RevChange threshold), its address 127.0.0.1 and, as a
+ *    software mock, its TCP port in bytes 37-38; answers the set-address request for its serial (it
+ *    stays on 127.0.0.1).
  *  - TCP: answers each read with its acknowledge opcode and exactly the LenRcvd bytes, acknowledges each
  *    set and keeps what it is sent (one value per kind of message, the software memory by address),
- *    answers reads with what it holds, answers keepalive with real-time info, accepts firmware records.
- *    It holds no licence words.
- * Usage: DeviceStandIn.exe [--sn N] [--name NAME] [--man ID] [--tcp PORT] [--udp PORT]
- *   (under Mono: mono DeviceStandIn.exe ...). Both ports default to CommonDef.DEFAULT_DEVPORT_COMM;
+ *    answers reads with what it holds, answers keepalive with real-time info, accepts firmware records,
+ *    switches to its bootloader and back as asked (its firmware type tells which runs). Its board info
+ *    carries its manufacturer id, its hardware selector starts in the asterisk position. It holds no
+ *    licence words.
+ * Usage: DeviceStandIn.exe [--sn N] [--name NAME] [--man ID] [--ch N] [--tcp PORT] [--udp PORT]
+ *   (under Mono: mono DeviceStandIn.exe ...). --ch sets its input and output pins and modules (2 each
+ *   by default). Both ports default to CommonDef.DEFAULT_DEVPORT_COMM;
  *   --tcp 0 lets the system choose. Once listening it prints "ready tcp=<port> udp=<port>"; it ends
  *   when its standard input ends (Ctrl+D).
  */
@@ -35,6 +40,7 @@ namespace DeviceStandIn
                     case "--sn": dev.sn = ulong.Parse(args[i + 1]); break;
                     case "--name": dev.name = args[i + 1]; break;
                     case "--man": dev.man_id = int.Parse(args[i + 1]); break;
+                    case "--ch": dev.num_ch = byte.Parse(args[i + 1]); break;
                     case "--tcp": tcp_port = int.Parse(args[i + 1]); break;
                     case "--udp": udp_port = int.Parse(args[i + 1]); break;
                 }
@@ -43,7 +49,7 @@ namespace DeviceStandIn
             TcpListener listener = new TcpListener(IPAddress.Loopback, tcp_port);
             listener.Start();
             dev.tcp_port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, udp_port));
+            UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Any, udp_port));
 
             Run(() => dev.ServeUdp(udp));
             Run(() =>

@@ -1,7 +1,8 @@
 /*
  * Stand-in for SciChart WPF: data series, renderable series, hit testing and palette providers.
  * A data series keeps and returns its points; a renderable series holds its data series, axes,
- * colours and point marker; nothing is drawn.
+ * colours and point marker; the surface that holds a series draws it (a plain line) and draws it
+ * again when its points or colour change.
  */
 using System;
 using System.Collections;
@@ -28,6 +29,7 @@ namespace SciChart.Charting.Model.DataSeries
         IList YValues { get; }
         IList<IPointMetadata> Metadata { get; }
         void InvalidateParentSurface(RangeMode rangeMode, bool invalidate);
+        event EventHandler DataSeriesChanged;
     }
 
     /// <summary>
@@ -40,6 +42,11 @@ namespace SciChart.Charting.Model.DataSeries
         private readonly List<IPointMetadata> metadata = new List<IPointMetadata>();
 
         public bool AcceptsUnsortedData { get; set; }
+
+        /// <summary>
+        /// Raised when points are appended or cleared and when a redraw is asked.
+        /// </summary>
+        public event EventHandler DataSeriesChanged;
 
         public IList<TX> XValues { get { return xValues; } }
         public IList<TY> YValues { get { return yValues; } }
@@ -71,6 +78,7 @@ namespace SciChart.Charting.Model.DataSeries
             xValues.Add(x);
             yValues.Add(y);
             metadata.Add(pointMetadata);
+            InvalidateParentSurface(RangeMode.None, true);
         }
 
         public void Clear()
@@ -78,12 +86,17 @@ namespace SciChart.Charting.Model.DataSeries
             xValues.Clear();
             yValues.Clear();
             metadata.Clear();
+            InvalidateParentSurface(RangeMode.None, true);
         }
 
         /// <summary>
-        /// Asks the chart to redraw the series; this stand-in draws nothing, so there is nothing to do.
+        /// Asks the chart to redraw the series: the renderable series that show it pass it on to their surface.
         /// </summary>
-        public void InvalidateParentSurface(RangeMode rangeMode, bool invalidate) { }
+        public void InvalidateParentSurface(RangeMode rangeMode, bool invalidate)
+        {
+            if (DataSeriesChanged != null)
+                DataSeriesChanged(this, EventArgs.Empty);
+        }
     }
 }
 
@@ -177,10 +190,11 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     /// </summary>
     public class BaseRenderableSeries : FrameworkElement, IRenderableSeries
     {
-        public static readonly DependencyProperty DataSeriesProperty = DependencyProperty.Register("DataSeries", typeof(IDataSeries), typeof(BaseRenderableSeries));
+        public static readonly DependencyProperty DataSeriesProperty = DependencyProperty.Register("DataSeries", typeof(IDataSeries), typeof(BaseRenderableSeries),
+            new PropertyMetadata(null, OnDataSeriesChanged));
         public static readonly DependencyProperty PaletteProviderProperty = DependencyProperty.Register("PaletteProvider", typeof(object), typeof(BaseRenderableSeries));
         public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Color), typeof(BaseRenderableSeries),
-            new PropertyMetadata(Colors.White));
+            new PropertyMetadata(Colors.White, (d, e) => ((BaseRenderableSeries)d).InvalidateSurface(d, EventArgs.Empty)));
 
         public BaseRenderableSeries()
         {
@@ -212,6 +226,26 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         public IPointMarker GetPointMarker()
         {
             return PointMarker;
+        }
+
+        private static void OnDataSeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            BaseRenderableSeries series = (BaseRenderableSeries)d;
+            if (e.OldValue != null)
+                ((IDataSeries)e.OldValue).DataSeriesChanged -= series.InvalidateSurface;
+            if (e.NewValue != null)
+                ((IDataSeries)e.NewValue).DataSeriesChanged += series.InvalidateSurface;
+            series.InvalidateSurface(series, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The surface that holds the series (its logical parent) draws it again.
+        /// </summary>
+        private void InvalidateSurface(object sender, EventArgs e)
+        {
+            UIElement surface = Parent as UIElement;
+            if (surface != null)
+                surface.InvalidateVisual();
         }
     }
 

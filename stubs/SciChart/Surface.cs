@@ -1,6 +1,7 @@
 /*
  * Stand-in for SciChart WPF: the chart surface, its axes, DoubleRange and ThemeManager. It holds
- * what it is given and draws nothing beyond what its WPF base draws.
+ * what it is given; the surface paints its background (so that it takes the mouse) and each of its
+ * series as a plain line through its points.
  */
 using System;
 using System.Collections;
@@ -10,6 +11,8 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Media;
+using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
 
@@ -135,7 +138,9 @@ namespace SciChart.Charting.Visuals
 {
     /// <summary>
     /// The chart: it holds its axes and series, hands its axes to its series and makes both its
-    /// logical children so that they take its DataContext.
+    /// logical children so that they take its DataContext. It paints its Background (transparent
+    /// when none is set, so that the mouse finds it) and each visible series as a line through its
+    /// points, through its own axes; it draws again when its series, their points or colours change.
     /// </summary>
     public class SciChartSurface : Control
     {
@@ -205,6 +210,7 @@ namespace SciChart.Charting.Visuals
                 ((NumericAxis)e.NewValue).IsXAxis = e.Property == XAxisProperty;
             foreach (IRenderableSeries series in surface.renderableSeries)
                 surface.GiveAxes(series);
+            surface.InvalidateVisual();
         }
 
         private void OnSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -220,6 +226,35 @@ namespace SciChart.Charting.Visuals
                         AddLogicalChild(series);
                     GiveAxes(series);
                 }
+            InvalidateVisual();
+        }
+
+        protected override void OnRender(DrawingContext dc)
+        {
+            dc.DrawRectangle(Background ?? Brushes.Transparent, null, new Rect(RenderSize));
+            if (XAxis == null || YAxis == null)
+                return;
+            var xCalc = XAxis.GetCurrentCoordinateCalculator();
+            var yCalc = YAxis.GetCurrentCoordinateCalculator();
+            foreach (IRenderableSeries series in renderableSeries)
+            {
+                IDataSeries data = series.DataSeries;
+                if (data == null || !series.IsVisible || series.StrokeThickness <= 0 || data.XValues.Count < 2)
+                    continue;
+                StreamGeometry line = new StreamGeometry();
+                using (StreamGeometryContext ctx = line.Open())
+                    for (int i = 0; i < data.XValues.Count; i++)
+                    {
+                        Point p = new Point(xCalc.GetCoordinate(Convert.ToDouble(data.XValues[i])), yCalc.GetCoordinate(Convert.ToDouble(data.YValues[i])));
+                        if (i == 0)
+                            ctx.BeginFigure(p, false, false);
+                        else
+                            ctx.LineTo(p, true, false);
+                    }
+                dc.PushOpacity(series.Opacity);
+                dc.DrawGeometry(null, new Pen(new SolidColorBrush(series.Stroke), series.StrokeThickness), line);
+                dc.Pop();
+            }
         }
 
         private void GiveAxes(IRenderableSeries series)
