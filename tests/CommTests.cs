@@ -338,6 +338,34 @@ namespace veltaVik.Tests
             return Shared.Utility.IsDeviceIDCompatible(info.fwInfo.type, info.boardInfo.manufacturer_id, MANID.SOLNEREX, false);
         }
 
+        // Two devices on one bus ID: StateMachine_ResolvesConflicts sends the later one a free ID with its
+        // serial and name, which it reports from then on; the first keeps its own.
+        [Fact]
+        public void BusIDClashIsResolvedOnTheLaterDevice()
+        {
+            using (StandInFixture later = new StandInFixture("--sn 7 --tcp 0 --udp 0"))
+            {
+                int id = ReadBusID(standin.port);
+                Assert.Equal(id, ReadBusID(later.port));
+                byte[] data = null;
+                int len_send = 0, len_rcvd = 0;
+                MsgFactory.Create_SendBoardIDName(ProtocolTypeMan.Standard, 7, id + 1, "LATER".ToCharArray(), ref data, ref len_send, ref len_rcvd);
+                Assert.Equal((int)ErrorLog.SUCCESS, Request(data, len_send, len_rcvd).rcvmsg.err);
+
+                Assert.Equal(id + 1, ReadBusID(later.port));
+                Assert.Equal(id, ReadBusID(standin.port));
+            }
+        }
+
+        int ReadBusID(int port)
+        {
+            Connect(port);
+            DeviceInfo info = new DeviceInfo();
+            BlockingMessage ret = Read(MsgFactory.Create_GetDeviceNameAndID);
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetDeviceNameAndID(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, info));
+            return info.comm_info.ID;
+        }
+
         // A switch to the bootloader, as StateMachine_SwitchFirmware sends it, is read back as the
         // bootloader type it waits for; the switch back as the firmware's own type again.
         [Fact]

@@ -1502,14 +1502,15 @@ namespace veltaVik
                         MainWin.OnConnectionError(dev);
                     return;
                 }
+                // the request hands the keepalive back, also after an address change paused it
+                if (err == ErrorLog.SUCCESS && info.ret_info[1] == 1)
+                    dev.DisableKeepAlive(false, null);
                 if (info.sm_opcode == 0)
                 {
                     // the user reconnected a lost device: it is back, then identified again or
                     // given the job asked with the connection
                     dev.devinfo.Gender = dev.devinfo.comm_info.isSWMock ? DeviceGender.DemoDev : DeviceGender.Real;
                     dev.devinfo.Inconsistent = InconsistentState.IsCompatible;
-                    if (info.ret_info[1] == 1)
-                        dev.DisableKeepAlive(false, null);
                     if (DoConnectAndThen(dev))
                         return;
                     if (info.ret_info[0] == 1)
@@ -2123,7 +2124,8 @@ namespace veltaVik
         }
 
         /// <summary>
-        /// A device whose bus ID another one uses gets a new one (ResolvesConflicts); dev, when
+        /// A device whose bus ID another one uses gets a new one (ResolvesConflicts): of the two, the
+        /// later in the list is marked Inconsistent/ID, the mark the machine acts on; dev, when
         /// given, is the only one checked. Returns true when a conflict was found.
         /// </summary>
         public bool FindConflicts(DeviceParams dev, ulong sn_filter)
@@ -2133,10 +2135,12 @@ namespace veltaVik
             {
                 if (!d.IsReal || (dev != null && d != dev) || (sn_filter != ulong.MaxValue && d.SN != sn_filter && sn_filter != 0))
                     continue;
-                if (devices_list.Any(o => o != d && o.IsReal && o.IDaddr == d.IDaddr))
+                foreach (DeviceParams o in devices_list.Where(o => o != d && o.IsReal && o.IDaddr == d.IDaddr).ToList())
                 {
+                    DeviceParams later = (devices_list.IndexOf(o) > devices_list.IndexOf(d)) ? o : d;
+                    later.devinfo.Gender = DeviceGender.Inconsistent;
+                    later.devinfo.Inconsistent = InconsistentState.ID;
                     bConflict = true;
-                    break;
                 }
             }
             if (bConflict && !sm_ResolvesConflicts.bProcess)
@@ -2153,7 +2157,8 @@ namespace veltaVik
 
         #region standby reconnection
         /// <summary>
-        /// The devices just sent to standby are looked for again every 500 ms until they answer.
+        /// The devices just sent to standby are looked for again every 500 ms until they answer; the
+        /// timer waits while a standby request is under way (a device is StandBy only once it ends).
         /// </summary>
         public void StartAutoReconnectStandby()
         {
@@ -2169,13 +2174,14 @@ namespace veltaVik
                 return;
             }
             List<DeviceParams> standby = devices_list.Where(d => d.IsInStandBy).ToList();
-            if (standby.Count == 0 || !bTryReconnectStandby)
+            bool bGoingToStandby = devices_list.Any(d => d.sm_list.Any(sm => sm.opcode == (uint)Opcode.STATEMACHINE_GOTOSTANDBY && sm.bProcess));
+            if ((standby.Count == 0 && !bGoingToStandby) || !bTryReconnectStandby)
             {
                 bTryReconnectStandby = false;
                 timer_reconnectstandby.Stop();
                 return;
             }
-            if (bDoingDiscovery)
+            if (bDoingDiscovery || standby.Count == 0)
                 return;
             List<byte[]> ips = standby.Select(d => d.devinfo.comm_info.Address).ToList();
             DiscoveryDevice(DiscoveryMode.byIP, new object[] { DiscoveryByIPEnum.List, ips, false, null }, false);

@@ -122,13 +122,15 @@ namespace veltaVik.ChildUI
 
      
 
-            if (CurrDevice.devinfo.comm_info.Address[0] != newIP[0] ||
+            bool bNewIP = CurrDevice.devinfo.comm_info.Address[0] != newIP[0] ||
                 CurrDevice.devinfo.comm_info.Address[1] != newIP[1] ||
                 CurrDevice.devinfo.comm_info.Address[2] != newIP[2] ||
-                CurrDevice.devinfo.comm_info.Address[3] != newIP[3])
+                CurrDevice.devinfo.comm_info.Address[3] != newIP[3];
+            // a change between static and automatic (DHCP) alone is sent too
+            if (bNewIP || IsAutoIP != CurrDevice.devinfo.comm_info.bUseDHCP)
             {
-                //Ping address to see if it is not being used
-                if (NUCoreCommunication.NUCoreCommClass.PingIP_wrapper(newIP, true))
+                //Ping a new address to see if it is not being used (the current one is the device's own)
+                if (bNewIP && NUCoreCommunication.NUCoreCommClass.PingIP_wrapper(newIP, true))
                 {
                     app.nucore.ShowMessageBox(Window.GetWindow(this), Shared.MessageBoxType.Error, 
                          MessageBoxButton.OK, app.nucore.lang.GetMsg(MsgID.MSG_0213_IP_ALREADY_IN_USE), null, DontShowEnum.NONE, null);

@@ -1596,7 +1596,7 @@ namespace veltaVik.DataManager.StateMachine
                         Utility.CreateSNString(device.SN, ref str);
                         device.devinfo.Name = str;
                         device.devinfo.Gender = DeviceGender.Inconsistent;
-                        device.devinfo.Inconsistent = InconsistentState.ID;
+                        device.devinfo.Inconsistent = InconsistentState.Manufacturer;
                     }
                     break;
                 default:
