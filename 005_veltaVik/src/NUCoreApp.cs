@@ -2673,10 +2673,12 @@ namespace veltaVik
             return model.ToString();
         }
 
-        // speaker serial number families (the prefix the serial entry writes before the number)
-        private static readonly string[] speakersn_prefix = { "B08-", "B12-", "05-", "07-", "20-", "30-", "40S-", "40-", "HD-TST" };
+        // speaker serial number families (the prefix the serial entry and the board-swap wizard
+        // write before the number)
+        private static readonly string[] speakersn_prefix = { "B08-", "B12-", "05-", "07-", "20-", "30-", "40S-", "40-", "ST10-", "ST12-", "T2100-", "T3100-", "T-", "BASS-", "HD-TST" };
         private static readonly SOLNEREXModel[] speakersn_model = { SOLNEREXModel.SOLNEREX_350, SOLNEREXModel.SOLNEREX_370, SOLNEREXModel.SOLNEREX_430,
-            SOLNEREXModel.SOLNEREX_450, SOLNEREXModel.SOLNEREX_M20, SOLNEREXModel.SOLNEREX_370S, SOLNEREXModel.SOLNEREX_350S, SOLNEREXModel.SOLNEREX_430S, SOLNEREXModel.Unknown };
+            SOLNEREXModel.SOLNEREX_450, SOLNEREXModel.SOLNEREX_M20, SOLNEREXModel.SOLNEREX_370S, SOLNEREXModel.SOLNEREX_350S, SOLNEREXModel.SOLNEREX_430S,
+            SOLNEREXModel.NSUB_ST10, SOLNEREXModel.NSUB_ST12, SOLNEREXModel.NSUB_true2100, SOLNEREXModel.NSUB_true3100, SOLNEREXModel.SOLNEREX_T, SOLNEREXModel.SOLNEREX_BASS, SOLNEREXModel.Unknown };
 
         public SOLNEREXModel GetModelFromSpeakerSN(string speakersn)
         {

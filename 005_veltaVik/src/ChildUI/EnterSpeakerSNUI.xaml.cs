@@ -353,6 +353,30 @@ namespace veltaVik.ChildUI
                 {
                     strFamilyID = "40S-";
                 }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.NSUB_ST10)
+                {
+                    strFamilyID = "ST10-";
+                }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.NSUB_ST12)
+                {
+                    strFamilyID = "ST12-";
+                }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.NSUB_true2100)
+                {
+                    strFamilyID = "T2100-";
+                }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.NSUB_true3100)
+                {
+                    strFamilyID = "T3100-";
+                }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.SOLNEREX_T)
+                {
+                    strFamilyID = "T-";
+                }
+                else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.SOLNEREX_BASS)
+                {
+                    strFamilyID = "BASS-";
+                }
                 else if ((SOLNEREXModel)model.Tag == SOLNEREXModel.Unknown)
                 {
                     strFamilyID = "HD-TST";
