@@ -484,6 +484,7 @@ namespace veltaVik {
                             dev.devinfo.Name = name;
                             dev.devinfo.man_prodID = model;
                             dev.extHWctr.bUnsaved = true;
+                            dev.devinfo.IsSync = false;
                         }
                     }
                 }
@@ -502,6 +503,7 @@ namespace veltaVik {
             SetUnsaved();
             if (MainWin != null)
             {
+                MainWin.SetMainOffline(true);
                 MainWin.UpdateDeviceList();
                 MainWin.UpdateGroupList();
                 MainWin.UpdateControlBoard();
