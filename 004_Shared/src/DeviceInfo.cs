@@ -212,6 +212,30 @@ namespace Shared
             get { return workspace_posy; }
             set { if (workspace_posy != value) { workspace_posy = value; OnPropertyChanged(new PropertyChangedEventArgs("PositionTop")); } }
         }
+
+        /// <summary>
+        /// Copies what the board itself is from src: gender, state and sync flag, firmware and
+        /// board info, connection, lock and password state, licence words. A real device that
+        /// loads a configuration (device file, NUCoreApp.CopyDevice) keeps them through the load.
+        /// </summary>
+        public void CopyIdentityFrom(DeviceInfo src)
+        {
+            Gender = src.Gender;
+            Inconsistent = src.Inconsistent;
+            IsSync = src.IsSync;
+            fwInfo.Copy(src.fwInfo);
+            boardInfo.Copy(src.boardInfo);
+            comm_info.CopyFrom(src.comm_info);
+            comm_info.Mode = src.comm_info.Mode;
+            comm_info.handle = src.comm_info.handle;
+            comm_info.bUseDHCP = src.comm_info.bUseDHCP;
+            security.Password = (char[])src.security.Password.Clone();
+            security.IsLocked = src.security.IsLocked;
+            security.LCDpswd = src.security.LCDpswd;
+            security.lock_functions_pswdlvl.CopyFrom(src.security.lock_functions_pswdlvl);
+            security.lock_functions_manlvl.CopyFrom(src.security.lock_functions_manlvl);
+            System.Array.Copy(src.lic_array, lic_array, lic_array.Length);
+        }
 		
 		/// <summary>
 		/// Chooses the icon and colour in order of precedence: the Inconsistent gender first, then

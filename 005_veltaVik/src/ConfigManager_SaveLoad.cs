@@ -209,16 +209,17 @@ namespace veltaVik {
                         if (dst == null)
                             dst = new DeviceParams(this, DeviceGender.Virtual, sn);
 
-                        SOLNEREXModel model_before = dst.IsReal ? dst.HEDDdevModel : SOLNEREXModel.Unknown;
-                        ulong dst_sn = dst.devinfo.boardInfo.SN;
-                        DeviceCommInfo dst_comm = new DeviceCommInfo();
-                        dst_comm.CopyFrom(dst.devinfo.comm_info);
+                        bool bReal = dst.IsReal;
+                        SOLNEREXModel model_before = bReal ? dst.HEDDdevModel : SOLNEREXModel.Unknown;
+                        DeviceInfo own = new DeviceInfo();
+                        if (bReal)
+                            own.CopyIdentityFrom(dst.devinfo);
                         LoadDevice(br, rev, dst);
-                        if (dst.IsReal)
+                        if (bReal)
                         {
-                            // the board keeps its own serial number and address, the configuration follows the file
-                            dst.devinfo.boardInfo.SN = dst_sn;
-                            dst.devinfo.comm_info.CopyFrom(dst_comm);
+                            // the board keeps its own identity (serial number, address, gender, firmware,
+                            // licence, locks), the configuration follows the file
+                            dst.devinfo.CopyIdentityFrom(own);
                             if (model_before != SOLNEREXModel.Unknown && dst.SetSOLNEREXModel(false) != model_before)
                                 ret = ErrorLog.INVALIDMODEL;
                         }

@@ -2619,10 +2619,15 @@ namespace veltaVik
 
         /// <summary>
         /// Copies the configuration of src into dst (the data of live memory lv, the system setup,
-        /// the groups), through the device file format.
+        /// the groups), through the device file format. A real dst keeps its own identity (serial
+        /// number, gender, connection, firmware and board info), as when it imports a device file.
         /// </summary>
         public void CopyDevice(DeviceParams src, DeviceParams dst, int lv, bool bSendDSP, bool bOnlyPrData, bool bGroups)
         {
+            bool bReal = dst.IsReal;
+            DeviceInfo own = new DeviceInfo();
+            if (bReal)
+                own.CopyIdentityFrom(dst.devinfo);
             using (MemoryStream ms = new MemoryStream())
             {
                 BinaryWriter bw = new BinaryWriter(ms);
@@ -2636,6 +2641,8 @@ namespace veltaVik
                 for (int ch = 0; ch < src.NumModMax; ch++)
                     dst.LoadLiveMemDataFromFile(FileRevision, man.ID_Whole, br, lv, ch, src.NumModMax);
             }
+            if (bReal)
+                dst.devinfo.CopyIdentityFrom(own);
             if (bSendDSP && dst.IsReal)
                 dst.StateMachine_SyncPCDev_Init(SyncDevPCMode.mode_All, lv, lv, -1, -1, bGroups ? GroupsList : null, false);
         }
