@@ -198,7 +198,7 @@ namespace veltaVik.ChildUI
 			{
 				// Offline devices are connected first and the matching update action is run after
 				// the connection.
-				thisApp.nucore.ConnectAndThen(this.CurrDevice, bRes ? ConnectAndThenEnum.SendParams : ConnectAndThenEnum.UpdateFW_Offline);
+				thisApp.nucore.ConnectAndThen(this.CurrDevice, bRes ? ConnectAndThenEnum.SendParams : ConnectAndThenEnum.UpdateFW_Online);
 			}
 		}
 
