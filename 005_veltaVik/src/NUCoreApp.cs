@@ -2986,7 +2986,11 @@ namespace veltaVik
             }
             if (MainWin != null)
                 MainWin.UpdateGUI_onUpdateFirmwareStart(dev);
-            return StateMachine_UpdateFirmware_Init(dev, flag, filename, hWnd, 0, 0, null);
+            ErrorLog err = StateMachine_UpdateFirmware_Init(dev, flag, filename, hWnd, 0, 0, null);
+            // refused before it started (SKIP: another machine goes on): the row is given back
+            if (err != ErrorLog.SUCCESS && err != ErrorLog.SKIP && MainWin != null)
+                MainWin.UpdateGUI_onUpdateFirmwareEnd(dev, err);
+            return err;
         }
 
         public ErrorLog StateMachine_UpdateFirmware_Init(DeviceParams dev, UpdateFWFunctionFlagInterface flag, string filename, Window hWnd, uint parent_opcode, int parent_state, DeviceParams parent_dev)
