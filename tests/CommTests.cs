@@ -303,6 +303,31 @@ namespace veltaVik.Tests
             Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetBlockInfoHWPreset(rev, ref d, ref ls, ref lr));
         }
 
+        // The device -> PC sync (StateMachine_SyncDevPc) takes an input module's gain from its module
+        // data: the gain set on one module is read back there for that module, the other stays at unity.
+        [Fact]
+        public void InputModuleGainIsReadBackAsTheSyncReadsIt()
+        {
+            Connect(standin.port);
+            uint rev = (uint)CommonDef.GetFWRevChange(RevChange.DIGITALPRESENCE_fromCHANNEL);
+            byte[] data;
+            int len_send, len_rcvd;
+            MsgFactory.Create_SendGainDelay(ProtocolTypeMan.Standard, new[] { false, true }, 2, 0.5, true, 0, out data, out len_send, out len_rcvd);
+            Assert.Equal((int)ErrorLog.SUCCESS, Request(data, len_send, len_rcvd).rcvmsg.err);
+
+            double[] gain = new double[2];
+            for (int ch = 0; ch < 2; ch++)
+            {
+                PayloadVerMan ver = PayloadVerMan.Standard;
+                BlockingMessage ret = Read((ref byte[] d, ref int ls, ref int lr) => MsgFactory.Create_GetInModuleDataFromDSP(rev, 13, 0, ch, ch, FWType.NOS, ref d, ref ls, ref lr, ref ver));
+                ParseInMod_TmpData tmp = new ParseInMod_TmpData(48000, 2, 2);
+                Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetInModuleDataFromDSP(rev, FWType.NOS, 0, ch, ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, ref tmp));
+                gain[ch] = tmp.gain.param.gain;
+            }
+            Assert.Equal(0.0, gain[0], 3);
+            Assert.Equal(20 * Math.Log10(0.5), gain[1], 3);
+        }
+
         // As Create_GetDeviceBoardInfo builds it (it reads the admin file, which needs an entry assembly).
         static ErrorLog CreateGetBoardInfo(ref byte[] d, ref int ls, ref int lr)
         {

@@ -17,6 +17,7 @@ namespace DeviceStandIn
         public const int PKG_MAXLEN = 256;      // payload bytes in one packet (8-bit length field)
         public const byte FW_TYPE = 1;          // firmware type code of the discovery reply and of FWINFO
         public const byte FW_TYPE_BOOT = 0x3F;  // the same in the bootloader (Utility.GetFirmwareType)
+        public const byte FWINFO_TYPE = (byte)FWType.NOS;   // FWINFO's firmware type, of FWType (the discovery code is another table)
 
         // Request opcodes that travel in byte [1] after SECONDARY_MSG_SET (DevOpcode's second space).
         static readonly string[] SECONDARY = {
@@ -50,6 +51,7 @@ namespace DeviceStandIn
         int connections;
         readonly Dictionary<string, byte[]> held = new Dictionary<string, byte[]>();
         readonly Dictionary<int, byte[]> swmemory = new Dictionary<int, byte[]>();
+        readonly Dictionary<int, float> gain_in = new Dictionary<int, float>();    // linear gain of each input module
         readonly object sync = new object();
 
         static byte Opcode(string name)
@@ -279,6 +281,13 @@ namespace DeviceStandIn
                     id = p[9];
                     name = Encoding.ASCII.GetString(p, 10, CommonDef.DSPNAME_MAXLEN).TrimEnd('\0');
                     break;
+                case "INMOD_SET_GAINDELAY":
+                    // [1] the modules, [2] bit 0 gain (else delay), [3..6] the value
+                    for (int i = 0; i < 8 && (p[2] & 1) == 1; i++)
+                    {
+                        if (((p[1] >> i) & 1) == 1) gain_in[i] = BitConverter.ToSingle(p, 3);
+                    }
+                    break;
                 case "DEVICE_SET_SWMEMORY":
                     int n = Math.Min(BitConverter.ToInt16(p, 11), p.Length - 20);
                     Array.Copy(p, 20, Memory(p[7]), BitConverter.ToUInt16(p, 8), Math.Max(0, n));
@@ -339,7 +348,7 @@ namespace DeviceStandIn
                     Array.Copy(BitConverter.GetBytes(revision), 0, r, 1, 2);
                     r[3] = 1;       // build
                     r[7] = 1;       // major
-                    r[9] = bBootloader ? FW_TYPE_BOOT : FW_TYPE;
+                    r[9] = bBootloader ? FW_TYPE_BOOT : FWINFO_TYPE;
                     r[14] = r[15] = num_ch;     // input and output modules
                     r[31] = r[32] = num_ch;     // input and output pins
                     break;
@@ -382,6 +391,14 @@ namespace DeviceStandIn
                     {
                         Array.Copy(set, 55, r, 46, len - 46);   // the set carries positions and volume 9 bytes further on
                     }
+                    break;
+                case "INMOD_ACK_DATA":
+                    // the module's gain where the parser reads it: as set, else unity
+                    float gain;
+                    Array.Copy(BitConverter.GetBytes(gain_in.TryGetValue((p.Length > 8) ? BitConverter.ToInt16(p, 7) : p[1] & 0x0F, out gain) ? gain : 1f), 0, r, 13, 4);
+                    break;
+                case "IOMOD_ACK_FIRFILTER":
+                    r[1] = p[1];    // the channel asked
                     break;
                 case "DEVICE_ACK_SWMEMORY":
                     int addr = BitConverter.ToUInt16(p, 8), n = Math.Min(BitConverter.ToInt16(p, 11), len - 22);

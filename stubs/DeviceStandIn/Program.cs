@@ -8,7 +8,8 @@
  *    software mock, its TCP port in bytes 37-38; answers the set-address request for its serial (it
  *    stays on 127.0.0.1).
  *  - TCP: answers each read with its acknowledge opcode and exactly the LenRcvd bytes, acknowledges each
- *    set and keeps what it is sent (one value per kind of message, the software memory by address),
+ *    set and keeps what it is sent (one value per kind of message, the software memory by address,
+ *    the gain of each input module, read back in the module's data),
  *    answers reads with what it holds, answers keepalive with real-time info, accepts firmware records,
  *    switches to its bootloader and back as asked (its firmware type tells which runs). Its board info
  *    carries its manufacturer id, its hardware selector starts in the asterisk position. It holds no

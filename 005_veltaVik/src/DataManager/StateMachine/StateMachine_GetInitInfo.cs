@@ -1581,6 +1581,8 @@ namespace veltaVik.DataManager.StateMachine
                     if (nucore.MainWin.WizardBoardSwapUI_IsVisible == false)
                         device.devinfo.IsSync = true;
 
+                    // the identification is over: the read of the device (SyncDevPC) that the list starts may begin
+                    Stop();
                     nucore.DiscoveryDevice_UpdateList(true);
                 }
             }
