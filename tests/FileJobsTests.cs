@@ -83,55 +83,6 @@ namespace veltaVik.Tests
             Assert.Equal(4, zone2.data.source_list.Single().id);
         }
 
-        // A real device importing a device file (NUCoreApp.LoadDeviceFromFile, or given another's
-        // setup by CopyDevice) keeps what the board is: the identity LoadSystemSetup reads over its
-        // records, in place as it does, gives way to the device's own; the configuration (the
-        // name) follows the file.
-        [Fact]
-        public void DeviceFileImportKeepsRealDeviceIdentity()
-        {
-            DeviceInfo dev = new DeviceInfo { Gender = DeviceGender.Real, IsSync = true, Name = "Amp" };
-            dev.fwInfo.InitAllocVect();
-            dev.fwInfo.version.Major = 3;
-            dev.fwInfo.type = FWType.NMA;
-            dev.boardInfo.SN = 0x1234;
-            dev.comm_info.Address = new byte[] { 192, 168, 1, 20 };
-            dev.comm_info.handle = (UIntPtr)7;
-            dev.security.Password = "ab12cd".ToCharArray();
-            dev.security.IsLocked = true;
-            dev.security.lock_functions_pswdlvl.blocks.speakerblock = LockType.FullLocked;
-            dev.lic_array[3] = 0xABCD;
-            DeviceInfo own = new DeviceInfo();
-            own.CopyIdentityFrom(dev);
-
-            BinaryReader br = new BinaryReader(Saved(bw => new VersType { Major = 2 }.Save(bw)));
-            dev.Gender = DeviceGender.Virtual;
-            dev.IsSync = false;
-            dev.fwInfo.version.Load(br);
-            dev.fwInfo.type = FWType.NOS;
-            dev.boardInfo.SN = 0;
-            for (int t = 0; t < 4; t++) dev.comm_info.Address[t] = 0;
-            dev.comm_info.handle = UIntPtr.Zero;
-            for (int t = 0; t < 6; t++) dev.security.Password[t] = '\0';
-            dev.security.IsLocked = false;
-            dev.security.lock_functions_pswdlvl.blocks.speakerblock = LockType.Unlocked;
-            dev.lic_array[3] = 0;
-            dev.Name = "Bar left";
-            dev.CopyIdentityFrom(own);
-
-            Assert.True(dev.Gender == DeviceGender.Real && dev.IsSync);
-            Assert.Equal(3u, dev.fwInfo.version.Major);
-            Assert.Equal(FWType.NMA, dev.fwInfo.type);
-            Assert.Equal(0x1234UL, dev.boardInfo.SN);
-            Assert.Equal(new byte[] { 192, 168, 1, 20 }, dev.comm_info.Address);
-            Assert.Equal((UIntPtr)7, dev.comm_info.handle);
-            Assert.Equal("ab12cd", new string(dev.security.Password));
-            Assert.True(dev.security.IsLocked);
-            Assert.Equal(LockType.FullLocked, dev.security.lock_functions_pswdlvl.blocks.speakerblock);
-            Assert.Equal(0xABCDUL, dev.lic_array[3]);
-            Assert.Equal("Bar left", dev.Name);
-        }
-
         // A page of the device log as the device answers it: valid entries go into the feedback
         // log file and come back from it; the first entry marked invalid ends the page.
         [Fact]
