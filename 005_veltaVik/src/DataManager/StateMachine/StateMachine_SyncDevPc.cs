@@ -1047,12 +1047,7 @@ namespace veltaVik.DataManager.StateMachine
 
                 case SyncDevPCState.SendRestoreLive:
                     if (init_data.bRestoreLive)
-                    {
-                        byte[] data = null;
-                        int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref data, ref data_len, ref _len);
-                        Request(data, data_len, _len);
-                    }
+                        RequestCurrLiveMem(nucore.CurrLiveMem);
                     else
                         GoToNextStep();
                     break;
@@ -1199,20 +1194,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SyncDevPCState.FirstEntryLoopLv_Config:
-                    idx_ch = 0;
-                    idx_pg = 0;
-                    if (nucore.IsLiveMemEmpty(idx_lv))
-                    {
-                        state = (int)SyncDevPCState.EndLoopLv_Config;
-                        Process();
-                    }
-                    else
-                    {
-                        byte[] data = null;
-                        int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, DspLv, ref data, ref data_len, ref _len);
-                        Request(data, data_len, _len);
-                    }
+                    FirstEntryLoopLv(SyncDevPCState.EndLoopLv_Config);
                     break;
 
                 case SyncDevPCState.ReqPinInput:
@@ -1581,21 +1563,7 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case SyncDevPCState.FirstEntryLoopLv_Data:
-                    idx_ch = 0;
-                    idx_pg = 0;
-                    idx_i = 0;
-                    if (nucore.IsLiveMemEmpty(idx_lv))
-                    {
-                        state = (int)SyncDevPCState.EndLoopLv_Data;
-                        Process();
-                    }
-                    else
-                    {
-                        byte[] data = null;
-                        int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, DspLv, ref data, ref data_len, ref _len);
-                        Request(data, data_len, _len);
-                    }
+                    FirstEntryLoopLv(SyncDevPCState.EndLoopLv_Data);
                     break;
 
                 case SyncDevPCState.ReqLiveMemInfo:
@@ -2227,11 +2195,7 @@ namespace veltaVik.DataManager.StateMachine
                         idx_i = 0;
                         idx_j = 0;
                         idx_lv = device.NumLiveMem;
-
-                        byte[] data = null;
-                        int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, idx_lv, ref data, ref data_len, ref _len);
-                        Request(data, data_len, _len);
+                        RequestCurrLiveMem(idx_lv);
                     }
                     break;
 
@@ -2408,10 +2372,7 @@ namespace veltaVik.DataManager.StateMachine
                         idx_i = 0;
                         idx_pg = 0;
                         idx_lv = nucore.CurrLiveMem;
-                        byte[] data = null;
-                        int data_len = 0, _len = 0;
-                        MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, nucore.CurrLiveMem, ref data, ref data_len, ref _len);
-                        Request(data, data_len, _len);
+                        RequestCurrLiveMem(nucore.CurrLiveMem);
                     }
                     break;
 
@@ -2441,6 +2402,35 @@ namespace veltaVik.DataManager.StateMachine
         {
             nucore.EnqueueMsg(device, opcode, ver, data, data_len, _len, device.IDaddr,
                               new AsyncModeMan(false, device.devinfo.async.bMultiPkg), -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
+        }
+
+        /// <summary>
+        /// The device works on live memory lv (audio stays on the current one)
+        /// </summary>
+        void RequestCurrLiveMem(int lv)
+        {
+            byte[] data = null;
+            int data_len = 0, _len = 0;
+            MsgFactory.Create_SendCurrLiveMem(device.Protocol, device.FWRevision, nucore.CurrLiveAudio, lv, ref data, ref data_len, ref _len);
+            Request(data, data_len, _len);
+        }
+
+        /// <summary>
+        /// Each live memory in use is read from its first module, on the device switched to it; an
+        /// empty one goes to the loop's end
+        /// </summary>
+        void FirstEntryLoopLv(SyncDevPCState end_loop)
+        {
+            idx_ch = 0;
+            idx_pg = 0;
+            idx_i = 0;
+            if (nucore.IsLiveMemEmpty(idx_lv))
+            {
+                state = (int)end_loop;
+                Process();
+            }
+            else
+                RequestCurrLiveMem(DspLv);
         }
 
         /// <summary>
