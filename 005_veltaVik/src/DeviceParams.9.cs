@@ -706,6 +706,10 @@ namespace veltaVik
 
             sm_GetInfo.Init(bInit, bShowInEventView, bShortPath, mockid, new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev));
         }
+        public bool StateMachine_GetInitInfo_IsActive
+        {
+            get { return sm_GetInfo.state != 0; }
+        }
         public bool StateMachine_AnySyncData_IsActive
         {
             get

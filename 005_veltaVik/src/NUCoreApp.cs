@@ -1498,6 +1498,9 @@ namespace veltaVik
             {
                 if (info.sm_opcode == 0 && err != ErrorLog.SUCCESS)
                 {
+                    // the job asked with this connection (ConnectAndThen) is dropped with it
+                    if (connect_and_then_dev == dev)
+                        connect_and_then = ConnectAndThenEnum.Nothing;
                     if (MainWin != null)
                         MainWin.OnConnectionError(dev);
                     return;
@@ -1999,6 +2002,7 @@ namespace veltaVik
                 DiscoveryDevice_UpdateList_Part2(bReset);
                 return;
             }
+            MarkConflicts(null, ulong.MaxValue);
             sm_ResolvesConflicts.Init(bReset, new DataManager.StateMachine.StateMachineReturnState(0, 0));
         }
 
@@ -2124,18 +2128,30 @@ namespace veltaVik
         }
 
         /// <summary>
-        /// A device whose bus ID another one uses gets a new one (ResolvesConflicts): of the two, the
-        /// later in the list is marked Inconsistent/ID, the mark the machine acts on; dev, when
-        /// given, is the only one checked. Returns true when a conflict was found.
+        /// A device whose bus ID another one uses gets a new one (ResolvesConflicts), started here
+        /// when a conflict is found (MarkConflicts). Returns true when a conflict was found.
         /// </summary>
         public bool FindConflicts(DeviceParams dev, ulong sn_filter)
+        {
+            bool bConflict = MarkConflicts(dev, sn_filter);
+            if (bConflict && !sm_ResolvesConflicts.bProcess)
+                sm_ResolvesConflicts.Init(null, new DataManager.StateMachine.StateMachineReturnState(0, 0));
+            return bConflict;
+        }
+
+        /// <summary>
+        /// Of two identified real devices on one bus ID, the later in the list is marked
+        /// Inconsistent/ID, the mark ResolvesConflicts acts on; a device still being identified is
+        /// not counted; dev, when given, is the only one checked. Returns true when one is marked.
+        /// </summary>
+        private bool MarkConflicts(DeviceParams dev, ulong sn_filter)
         {
             bool bConflict = false;
             foreach (DeviceParams d in devices_list)
             {
-                if (!d.IsReal || (dev != null && d != dev) || (sn_filter != ulong.MaxValue && d.SN != sn_filter && sn_filter != 0))
+                if (!d.IsReal || d.StateMachine_GetInitInfo_IsActive || (dev != null && d != dev) || (sn_filter != ulong.MaxValue && d.SN != sn_filter && sn_filter != 0))
                     continue;
-                foreach (DeviceParams o in devices_list.Where(o => o != d && o.IsReal && o.IDaddr == d.IDaddr).ToList())
+                foreach (DeviceParams o in devices_list.Where(o => o != d && o.IsReal && !o.StateMachine_GetInitInfo_IsActive && o.IDaddr == d.IDaddr).ToList())
                 {
                     DeviceParams later = (devices_list.IndexOf(o) > devices_list.IndexOf(d)) ? o : d;
                     later.devinfo.Gender = DeviceGender.Inconsistent;
@@ -2143,8 +2159,6 @@ namespace veltaVik
                     bConflict = true;
                 }
             }
-            if (bConflict && !sm_ResolvesConflicts.bProcess)
-                sm_ResolvesConflicts.Init(null, new DataManager.StateMachine.StateMachineReturnState(0, 0));
             return bConflict;
         }
 
@@ -2995,8 +3009,9 @@ namespace veltaVik
             if (MainWin != null)
                 MainWin.UpdateGUI_onUpdateFirmwareStart(dev);
             ErrorLog err = StateMachine_UpdateFirmware_Init(dev, flag, filename, hWnd, 0, 0, null);
-            // refused before it started (SKIP: another machine goes on): the row is given back
-            if (err != ErrorLog.SUCCESS && err != ErrorLog.SKIP && MainWin != null)
+            // refused before it started (SKIP: another machine goes on; STATEMACHINEBUSY: the update
+            // already runs and ends the row itself): the row is given back
+            if (err != ErrorLog.SUCCESS && err != ErrorLog.SKIP && err != ErrorLog.STATEMACHINEBUSY && MainWin != null)
                 MainWin.UpdateGUI_onUpdateFirmwareEnd(dev, err);
             return err;
         }
