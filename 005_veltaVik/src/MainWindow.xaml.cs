@@ -972,13 +972,14 @@ namespace veltaVik
             }
         }
         /// <summary>
-        /// Sends the working settings to every real device. Online devices start the asterisk state
+        /// Sends the working settings to every real device. The window first switches back to
+        /// online, so that every request is sent. Online devices start the asterisk state
         /// machine with FOP_EXPORTPRESET. Devices that are not online are marked synced and sent
-        /// all control-board parameters. The first of those also switches the window back to
-        /// online; later calls change nothing, because SetMainOffline acts only on a change.
+        /// all control-board parameters.
         /// </summary>
         private void BTN_upload_Click(object sender, RoutedEventArgs e)
         {
+            SetMainOffline(false);
             foreach (DeviceElemInfo dev in DevList)
             {
                 if (dev.device.IsReal == false)
@@ -990,7 +991,6 @@ namespace veltaVik
                 }
                 else
                 {
-                    SetMainOffline(false);
                     dev.device.devinfo.IsSync = true;
                     dev.device.StateMachine_SendAllVCBParams_Init(true, true, 0);
                 }
