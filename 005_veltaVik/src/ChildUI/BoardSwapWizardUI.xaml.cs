@@ -756,8 +756,9 @@ namespace veltaVik.ChildUI
                 // Each driver button's Tag is the channel index passed to the speaker QC test, and
                 // hidden buttons get -1. The LED button is always -1, which BTN_qualitycheck_Click
                 // takes as the LED test. For a NSUB_true2100, woofer is 0, mid 1 and tweeter 2.
+                // The model is the one of the configuration flashed (vdevice), as UpdateDevice takes it.
                 BTN_qcheck_led.Tag = -1;
-                var model = app.nucore.CurrentDevice.SetSOLNEREXModel();
+                var model = vdevice.SetSOLNEREXModel();
                 if (model == SOLNEREXModel.NSUB_ST10 || model == SOLNEREXModel.NSUB_ST12)
                 {
                     BTN_qcheck_sub.Visibility = Visibility.Collapsed;
