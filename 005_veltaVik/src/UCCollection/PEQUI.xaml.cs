@@ -166,6 +166,7 @@ namespace veltaVik.UCCollection
 
             if (prm.group_peq[iBand].type == EQFilterType.Bell_Buttw ||
                 prm.group_peq[iBand].type == EQFilterType.ShelvingLP_VariQ ||
+                prm.group_peq[iBand].type == EQFilterType.ShelvingHP_VariQ ||
                 prm.group_peq[iBand].type == EQFilterType.ShelvingHP_12dB ||
                 prm.group_peq[iBand].type == EQFilterType.ShelvingLP_12dB ||
                 prm.group_peq[iBand].type == EQFilterType.BandPass_Buttw ||
