@@ -482,7 +482,7 @@ namespace veltaVik.Tests
         [Fact]
         public void ChangeOfAddressIsAnsweredByTheDeviceOfThatSerial()
         {
-            BlockingMessage ret = SendNewIP(StandInFixture.SN, 5000);
+            BlockingMessage ret = SendNewIP(StandInFixture.SN, false, 5000);
             Assert.Equal((int)ErrorLog.SUCCESS, ret.rcvmsg.err);
             byte[] ip = new byte[4];
             bool bOK = false;
@@ -490,18 +490,34 @@ namespace veltaVik.Tests
             Assert.Equal(LOOPBACK, ip);
             Assert.True(bOK);
 
-            ret = SendNewIP(StandInFixture.SN + 1, 500);
+            ret = SendNewIP(StandInFixture.SN + 1, false, 500);
             Assert.Equal((int)ErrorLog.ACKTIMEOUT, ret.rcvmsg.err);
             Assert.Equal(CommonDef.SIZEOFHEADER + LenRcvd.BROADCAST_ACK_ETHINFO + 1, ret.rcvmsg.msg.len);
             Assert.All(ret.rcvmsg.msg.data, b => Assert.Equal(0, b));
         }
 
+        // The address dialog switches a device to DHCP with its address unchanged: the identification
+        // after the reconnection reads the choice in the device's Ethernet info, static once switched back.
+        [Fact]
+        public void DHCPChoiceSentIsReadBackInTheEthernetInfo()
+        {
+            Connect(standin.port);
+            foreach (bool bDHCP in new[] { true, false })
+            {
+                Assert.Equal((int)ErrorLog.SUCCESS, SendNewIP(StandInFixture.SN, bDHCP, 5000).rcvmsg.err);
+                BlockingMessage ret = Read(MsgFactory.Create_GetEthernetInfo);
+                DeviceCommInfo info = new DeviceCommInfo();
+                Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetEthernetInfo(ret.rcvmsg.msg.data, ret.rcvmsg.msg.len, info));
+                Assert.Equal(bDHCP, info.bUseDHCP);
+            }
+        }
+
         // As NUCoreApp.EnqueueMulticastMsg posts a blocking request to one address.
-        BlockingMessage SendNewIP(ulong sn, uint timeout)
+        BlockingMessage SendNewIP(ulong sn, bool bDHCP, uint timeout)
         {
             byte[] data = null;
             int len_send = 0, len_rcvd = 0;
-            MsgFactory.Create_SendNewIP(sn, LOOPBACK, new byte[] { 255, 0, 0, 0 }, new byte[4], false, false, ref data, ref len_send, ref len_rcvd);
+            MsgFactory.Create_SendNewIP(sn, LOOPBACK, new byte[] { 255, 0, 0, 0 }, new byte[4], bDHCP, false, ref data, ref len_send, ref len_rcvd);
             SendMsg sndmsg = new SendMsg();
             sndmsg.msg.data = data;
             sndmsg.msg.len = len_send;

@@ -47,7 +47,7 @@ namespace DeviceStandIn
         byte id = 1;
         readonly byte[] ip = { 127, 0, 0, 1 }, mask = { 255, 0, 0, 0 };
         readonly ushort revision = (ushort)typeof(RevChange).GetFields().Max(f => (int)f.GetValue(null));
-        bool bStreaming, bIdentify, bBootloader;
+        bool bStreaming, bIdentify, bBootloader, bDHCP;
         int connections;
         readonly Dictionary<string, byte[]> held = new Dictionary<string, byte[]>();
         readonly Dictionary<int, byte[]> swmemory = new Dictionary<int, byte[]>();
@@ -125,6 +125,7 @@ namespace DeviceStandIn
                         Array.Copy(ip, 0, reply, 9, 4);
                         reply[13] = (byte)((p[9] == ip[0] && p[10] == ip[1] && p[11] == ip[2] && p[12] == ip[3]) ? 1 : 0);
                         port = BitConverter.ToUInt16(p, 26);
+                        bDHCP = (p[21] & 0x01) == 1;     // kept and reported; it stays on 127.0.0.1
                     }
                 }
                 if (reply != null)
@@ -249,7 +250,7 @@ namespace DeviceStandIn
             r[0] = DevOpcode.BROADCAST_ACK_WHOISTHERE;
             Array.Copy(BitConverter.GetBytes(sn), 0, r, 1, 8);
             Array.Copy(ip, 0, r, 9, 4);
-            r[13] = (byte)(0x80 | (connections > 0 ? 0x03 : 0));   // software mock; busy, by this machine
+            r[13] = (byte)(0x80 | (connections > 0 ? 0x03 : 0) | (bDHCP ? 0x04 : 0));   // software mock; busy, by this machine; DHCP
             Array.Copy(BitConverter.GetBytes(revision), 0, r, 14, 2);
             r[16] = bBootloader ? FW_TYPE_BOOT : FW_TYPE;
             Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 17, 2);
@@ -374,6 +375,7 @@ namespace DeviceStandIn
                     Array.Copy(ip, 0, r, 1, 4);
                     Array.Copy(mask, 0, r, 5, 4);
                     Array.Copy(Mac(), 0, r, 13, 6);
+                    r[21] = (byte)(bDHCP ? 1 : 0);
                     break;
                 case "DEVICE_ACK_DSPREADY":
                     r[2] = 0x01;    // ready, not in standby

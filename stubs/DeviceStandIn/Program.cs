@@ -6,7 +6,8 @@
  *  - UDP: answers the discovery request with its identity (serial, name, MAC, manufacturer id,
  *    firmware type, a revision at or above every RevChange threshold), its address 127.0.0.1 and, as a
  *    software mock, its TCP port in bytes 37-38; answers the set-address request for its serial (it
- *    stays on 127.0.0.1).
+ *    stays on 127.0.0.1) and keeps the DHCP choice it carries, reported in the discovery reply and
+ *    the Ethernet info.
  *  - TCP: answers each read with its acknowledge opcode and exactly the LenRcvd bytes, acknowledges each
  *    set and keeps what it is sent (one value per kind of message, the software memory by address,
  *    the gain of each input module, read back in the module's data),
