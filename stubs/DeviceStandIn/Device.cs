@@ -44,6 +44,7 @@ namespace DeviceStandIn
         public int man_id = MANID.SOLNEREX;
         public int tcp_port;
         public byte num_ch = 2;                 // input and output pins, input and output modules (--ch)
+        public byte mcu = 1;                    // its microcontroller's model in the board info, 0 for none (--mcu)
         byte id = 1;
         readonly byte[] ip = { 127, 0, 0, 1 }, mask = { 255, 0, 0, 0 };
         readonly ushort revision = (ushort)typeof(RevChange).GetFields().Max(f => (int)f.GetValue(null));
@@ -358,6 +359,7 @@ namespace DeviceStandIn
                     Array.Copy(BitConverter.GetBytes(sn), 0, r, 11, 8);
                     Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 19, 2);   // as the discovery reply
                     Array.Clear(r, 153, 8);     // no licence word
+                    if (set == null) r[6] = mcu;    // its microcontroller until a board info set names one
                     break;
                 case "DEVINFO_ACK_IDNAME":
                     r[9] = id;

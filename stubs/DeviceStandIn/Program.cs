@@ -13,11 +13,12 @@
  *    the gain of each input module, read back in the module's data),
  *    answers reads with what it holds, answers keepalive with real-time info, accepts firmware records,
  *    switches to its bootloader and back as asked (its firmware type tells which runs). Its board info
- *    carries its manufacturer id, its hardware selector starts in the asterisk position. It holds no
- *    licence words.
- * Usage: DeviceStandIn.exe [--sn N] [--name NAME] [--man ID] [--ch N] [--tcp PORT] [--udp PORT]
+ *    carries its manufacturer id and a microcontroller, its hardware selector starts in the asterisk
+ *    position. It holds no licence words.
+ * Usage: DeviceStandIn.exe [--sn N] [--name NAME] [--man ID] [--ch N] [--mcu N] [--tcp PORT] [--udp PORT]
  *   (under Mono: mono DeviceStandIn.exe ...). --ch sets its input and output pins and modules (2 each
- *   by default). Both ports default to CommonDef.DEFAULT_DEVPORT_COMM;
+ *   by default), --mcu its microcontroller's model (1 by default, 0 for a board without one). Both
+ *   ports default to CommonDef.DEFAULT_DEVPORT_COMM;
  *   --tcp 0 lets the system choose. Once listening it prints "ready tcp=<port> udp=<port>"; it ends
  *   when its standard input ends (Ctrl+D).
  */
@@ -43,6 +44,7 @@ namespace DeviceStandIn
                     case "--name": dev.name = args[i + 1]; break;
                     case "--man": dev.man_id = int.Parse(args[i + 1]); break;
                     case "--ch": dev.num_ch = byte.Parse(args[i + 1]); break;
+                    case "--mcu": dev.mcu = byte.Parse(args[i + 1]); break;
                     case "--tcp": tcp_port = int.Parse(args[i + 1]); break;
                     case "--udp": udp_port = int.Parse(args[i + 1]); break;
                 }
