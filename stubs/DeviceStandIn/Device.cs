@@ -251,7 +251,8 @@ namespace DeviceStandIn
             r[0] = DevOpcode.BROADCAST_ACK_WHOISTHERE;
             Array.Copy(BitConverter.GetBytes(sn), 0, r, 1, 8);
             Array.Copy(ip, 0, r, 9, 4);
-            r[13] = (byte)(0x80 | (connections > 0 ? 0x03 : 0) | (bDHCP ? 0x04 : 0));   // software mock; busy, by this machine; DHCP
+            // a software mock (port in [37]) only off the default port: the program simulates a mock's update
+            r[13] = (byte)((tcp_port != CommonDef.DEFAULT_DEVPORT_COMM ? 0x80 : 0) | (connections > 0 ? 0x03 : 0) | (bDHCP ? 0x04 : 0));   // busy, by this machine; DHCP
             Array.Copy(BitConverter.GetBytes(revision), 0, r, 14, 2);
             r[16] = bBootloader ? FW_TYPE_BOOT : FW_TYPE;
             Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 17, 2);

@@ -5,7 +5,8 @@
  * broadcast discovery reaches it too).
  *  - UDP: answers the discovery request with its identity (serial, name, MAC, manufacturer id,
  *    firmware type, a revision at or above every RevChange threshold), its address 127.0.0.1 and, as a
- *    software mock, its TCP port in bytes 37-38; answers the set-address request for its serial (it
+ *    software mock when its TCP port is not the default, that port in bytes 37-38 (the program takes a
+ *    mock for a demo device, whose jobs it simulates); answers the set-address request for its serial (it
  *    stays on 127.0.0.1) and keeps the DHCP choice it carries, reported in the discovery reply and
  *    the Ethernet info.
  *  - TCP: answers each read with its acknowledge opcode and exactly the LenRcvd bytes, acknowledges each
