@@ -710,6 +710,14 @@ namespace veltaVik
         {
             get { return sm_GetInfo.state != 0; }
         }
+        public bool StateMachine_UpdateFirmware_IsActive
+        {
+            get { return sm_UpdateFW.state != 0; }
+        }
+        public bool StateMachine_ManProductTest_IsActive
+        {
+            get { return sm_ManProductTest.state != 0; }
+        }
         public bool StateMachine_AnySyncData_IsActive
         {
             get

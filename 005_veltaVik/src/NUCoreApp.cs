@@ -2008,7 +2008,9 @@ namespace veltaVik
 
         /// <summary>
         /// The list, the groups and the windows are updated; with bDoInitConfig every device still
-        /// waiting for its first read is read from the device (SyncDevPC).
+        /// waiting for its first read is read from the device (SyncDevPC). A device that a firmware
+        /// update or a production test still runs on is left to it (its own sync ends the wait), and
+        /// the board-swap wizard hears of the discovery only when no production test runs.
         /// </summary>
         public void DiscoveryDevice_UpdateList_Part2(bool bDoInitConfig)
         {
@@ -2023,6 +2025,7 @@ namespace veltaVik
                 foreach (DeviceParams dev in devices_list)
                 {
                     if (dev.IsReal && dev.devinfo.bWaitFirstSync && !dev.StateMachine_AnySyncData_IsActive &&
+                        !dev.StateMachine_UpdateFirmware_IsActive && !dev.StateMachine_ManProductTest_IsActive &&
                         !initconfig_params.dev_tosync.Contains(dev.SN))
                     {
                         initconfig_params.dev_tosync.Add(dev.SN);
@@ -2035,7 +2038,8 @@ namespace veltaVik
             {
                 MainWin.UpdateDeviceList();
                 MainWin.UpdateGroupList();
-                MainWin.UpdateBoardSwapUI_onDiscovery();
+                if (!devices_list.Any(d => d.StateMachine_ManProductTest_IsActive))
+                    MainWin.UpdateBoardSwapUI_onDiscovery();
             }
         }
 
@@ -2141,17 +2145,18 @@ namespace veltaVik
 
         /// <summary>
         /// Of two identified real devices on one bus ID, the later in the list is marked
-        /// Inconsistent/ID, the mark ResolvesConflicts acts on; a device still being identified is
-        /// not counted; dev, when given, is the only one checked. Returns true when one is marked.
+        /// Inconsistent/ID, the mark ResolvesConflicts acts on; a device whose identification has not
+        /// ended is not counted; dev, when given, is the only one checked. Returns true when one is marked.
         /// </summary>
-        private bool MarkConflicts(DeviceParams dev, ulong sn_filter)
+        public bool MarkConflicts(DeviceParams dev, ulong sn_filter)
         {
             bool bConflict = false;
+            Func<DeviceParams, bool> identified = x => x.IsReal && x.devinfo.bBoardInfoDone && !x.StateMachine_GetInitInfo_IsActive;
             foreach (DeviceParams d in devices_list)
             {
-                if (!d.IsReal || d.StateMachine_GetInitInfo_IsActive || (dev != null && d != dev) || (sn_filter != ulong.MaxValue && d.SN != sn_filter && sn_filter != 0))
+                if (!identified(d) || (dev != null && d != dev) || (sn_filter != ulong.MaxValue && d.SN != sn_filter && sn_filter != 0))
                     continue;
-                foreach (DeviceParams o in devices_list.Where(o => o != d && o.IsReal && !o.StateMachine_GetInitInfo_IsActive && o.IDaddr == d.IDaddr).ToList())
+                foreach (DeviceParams o in devices_list.Where(o => o != d && identified(o) && o.IDaddr == d.IDaddr).ToList())
                 {
                     DeviceParams later = (devices_list.IndexOf(o) > devices_list.IndexOf(d)) ? o : d;
                     later.devinfo.Gender = DeviceGender.Inconsistent;

@@ -192,7 +192,10 @@ namespace veltaVik.DataManager.StateMachine
         public override ErrorLog End(ErrorLog err)
         {
             base.End(err);
-            if (bDoInitConfig != null)
+            // a device identified while the machine ran may share a bus ID still: the machine runs once more
+            if (err == ErrorLog.SUCCESS && nucore.MarkConflicts(null, ulong.MaxValue))
+                Init(bDoInitConfig, new StateMachineReturnState(0, 0));
+            else if (bDoInitConfig != null)
                 nucore.DiscoveryDevice_UpdateList_Part2(bDoInitConfig.Value);
             return ErrorLog.SUCCESS;
         }
