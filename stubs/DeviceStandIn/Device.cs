@@ -360,7 +360,11 @@ namespace DeviceStandIn
                     Array.Copy(BitConverter.GetBytes(sn), 0, r, 11, 8);
                     Array.Copy(BitConverter.GetBytes((ushort)man_id), 0, r, 19, 2);   // as the discovery reply
                     Array.Clear(r, 153, 8);     // no licence word
-                    if (set == null) r[6] = mcu;    // its microcontroller until a board info set names one
+                    if (set == null)
+                    {
+                        r[6] = mcu;     // its microcontroller and Ethernet (interfaces, bit 2) until a board info set names others
+                        r[9] = 4;
+                    }
                     break;
                 case "DEVINFO_ACK_IDNAME":
                     r[9] = id;

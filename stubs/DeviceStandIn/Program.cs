@@ -14,7 +14,7 @@
  *    the gain of each input module, read back in the module's data),
  *    answers reads with what it holds, answers keepalive with real-time info, accepts firmware records,
  *    switches to its bootloader and back as asked (its firmware type tells which runs). Its board info
- *    carries its manufacturer id and a microcontroller, its hardware selector starts in the asterisk
+ *    carries its manufacturer id, a microcontroller and Ethernet, its hardware selector starts in the asterisk
  *    position. It holds no licence words.
  * Usage: DeviceStandIn.exe [--sn N] [--name NAME] [--man ID] [--ch N] [--mcu N] [--tcp PORT] [--udp PORT]
  *   (under Mono: mono DeviceStandIn.exe ...). --ch sets its input and output pins and modules (2 each
