@@ -247,6 +247,8 @@ namespace veltaVik
                 if (nucore.DiscoveryParams_SNList.Count == 0)
                 {
                     nucore.DiscoveryDevice_UpdateList(bReset: true);
+                    if (nucore.admin.IsManAdminON_regardlessSuperAdmin == false)
+                        nucore.StateMachine_DevOpAfterInitInfo_Init();
                 }
             }
         } // End of function SetNotConnected

@@ -635,6 +635,8 @@ namespace veltaVik
                 nucore.MainWin.NotifyWaitBar(this, w);
                 nucore.DiscoveryDevice(DiscoveryMode.bySN, SN, false/*SyncGUI*/);
             }
+            else
+                ResolveInconsistentDev();
         }
 
         public bool ResolveInconsistentDev()
