@@ -710,6 +710,17 @@ namespace veltaVik
         {
             get { return sm_GetInfo.state != 0; }
         }
+        /// <summary>
+        /// A parent that must wait for the identification running without one (the switch back after
+        /// a flash starts it) goes on at its state once it has ended; false when none runs so.
+        /// </summary>
+        public bool StateMachine_GetInitInfo_ThenGoTo(uint _parent_opcode, int _parent_retstate, DeviceParams _parent_dev = null)
+        {
+            if (sm_GetInfo.state == 0 || sm_GetInfo.retstate.opcode != 0) return false;
+
+            sm_GetInfo.retstate = new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev);
+            return true;
+        }
         public bool StateMachine_UpdateFirmware_IsActive
         {
             get { return sm_UpdateFW.state != 0; }

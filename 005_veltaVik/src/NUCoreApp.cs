@@ -2009,8 +2009,10 @@ namespace veltaVik
         /// <summary>
         /// The list, the groups and the windows are updated; with bDoInitConfig every device still
         /// waiting for its first read is read from the device (SyncDevPC). A device that a firmware
-        /// update or a production test still runs on is left to it (its own sync ends the wait), and
-        /// the board-swap wizard hears of the discovery only when no production test runs.
+        /// update or a production test still runs on is left to it (its own sync ends the wait), so
+        /// is one that the recovery of an interrupted update takes (rescue mode, or its exported
+        /// configuration left), and none is read while the board-swap wizard, whose syncs read the
+        /// boards, is open; the wizard hears of the discovery only when no production test runs.
         /// </summary>
         public void DiscoveryDevice_UpdateList_Part2(bool bDoInitConfig)
         {
@@ -2020,12 +2022,13 @@ namespace veltaVik
                 if (MainWin != null)
                     MainWin.ShowDiscoveryProgressBar(false);
             }
-            if (bDoInitConfig)
+            if (bDoInitConfig && (MainWin == null || !MainWin.WizardBoardSwapUI_IsVisible))
             {
                 foreach (DeviceParams dev in devices_list)
                 {
                     if (dev.IsReal && dev.devinfo.bWaitFirstSync && !dev.StateMachine_AnySyncData_IsActive &&
                         !dev.StateMachine_UpdateFirmware_IsActive && !dev.StateMachine_ManProductTest_IsActive &&
+                        !dev.IsInRescueMode && !File.Exists(dev.GetTmpExportFileName()) &&
                         !initconfig_params.dev_tosync.Contains(dev.SN))
                     {
                         initconfig_params.dev_tosync.Add(dev.SN);

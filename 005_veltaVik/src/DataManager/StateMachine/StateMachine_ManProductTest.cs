@@ -373,6 +373,9 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProductTest.Update_ImportDevConf:
+                    // the re-identification of the switch back rebuilds the model: the file goes into the rebuilt one
+                    if (file_info.path_conf != String.Empty && device.StateMachine_GetInitInfo_ThenGoTo(opcode, state, device))
+                        break;
                     if (file_info.path_conf != String.Empty)
                     {
                         device.devinfo.IsSync = true;

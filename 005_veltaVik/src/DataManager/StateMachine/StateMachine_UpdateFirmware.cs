@@ -989,6 +989,9 @@ namespace veltaVik.DataManager.StateMachine
                                 state = (int)UpdateFirmwareState.AfterMemReset_ResetOPFlag;
                                 Process();
                             }
+                            // the re-identification of the switch back rebuilds the model: the file goes into the rebuilt one
+                            else if (device.StateMachine_GetInitInfo_ThenGoTo(opcode, state))
+                                break;
                             else
                             {
                                 device.devinfo.IsSync = true;
