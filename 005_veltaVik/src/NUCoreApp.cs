@@ -2028,7 +2028,7 @@ namespace veltaVik
                 {
                     if (dev.IsReal && dev.devinfo.bWaitFirstSync && !dev.StateMachine_AnySyncData_IsActive &&
                         !dev.StateMachine_UpdateFirmware_IsActive && !dev.StateMachine_ManProductTest_IsActive &&
-                        !dev.IsInRescueMode && !File.Exists(dev.GetTmpExportFileName()) &&
+                        !IsUpdateIncomplete(dev) &&
                         !initconfig_params.dev_tosync.Contains(dev.SN))
                     {
                         initconfig_params.dev_tosync.Add(dev.SN);
@@ -3064,7 +3064,7 @@ namespace veltaVik
         {
             if (dev == null || dev.devinfo == null)
                 return true;
-            bool bIncomplete = !updfw_list.Contains(dev) && (dev.IsInRescueMode || (dev.IsReal && File.Exists(dev.GetTmpExportFileName())));
+            bool bIncomplete = IsUpdateIncomplete(dev);
             if (bIncomplete && MainWin != null)
             {
                 MainWin.UpdateGUI_onIncompleteStatus(dev);
@@ -3072,6 +3072,15 @@ namespace veltaVik
                     MainWin.ShowUpdateFirmwareManager(dev, true);
             }
             return !bIncomplete;
+        }
+
+        /// <summary>
+        /// No update runs on the device, yet it is in the bootloader or holds the configuration an
+        /// update exported: the recovery takes it.
+        /// </summary>
+        private bool IsUpdateIncomplete(DeviceParams dev)
+        {
+            return !updfw_list.Contains(dev) && (dev.IsInRescueMode || (dev.IsReal && File.Exists(dev.GetTmpExportFileName())));
         }
 
         /// <summary>

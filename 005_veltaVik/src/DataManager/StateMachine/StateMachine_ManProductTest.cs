@@ -373,11 +373,11 @@ namespace veltaVik.DataManager.StateMachine
                     break;
 
                 case ManProductTest.Update_ImportDevConf:
-                    // the re-identification of the switch back rebuilds the model: the file goes into the rebuilt one
-                    if (file_info.path_conf != String.Empty && device.StateMachine_GetInitInfo_ThenGoTo(opcode, state, device))
-                        break;
                     if (file_info.path_conf != String.Empty)
                     {
+                        // the re-identification of the switch back rebuilds the model: the file goes into the rebuilt one
+                        if (device.StateMachine_GetInitInfo_ThenGoTo(opcode, state, device))
+                            break;
                         device.devinfo.IsSync = true;
                         List<DeviceParams> list = new List<DeviceParams>();
                         list.Add(device);
