@@ -716,7 +716,7 @@ namespace veltaVik
         /// </summary>
         public bool StateMachine_GetInitInfo_ThenGoTo(uint _parent_opcode, int _parent_retstate, DeviceParams _parent_dev = null)
         {
-            if (sm_GetInfo.state == 0 || sm_GetInfo.retstate.opcode != 0) return false;
+            if (!sm_GetInfo.bProcess || sm_GetInfo.retstate.opcode != 0) return false;
 
             sm_GetInfo.retstate = new StateMachineReturnState(_parent_opcode, _parent_retstate, _parent_dev);
             return true;

@@ -57,6 +57,8 @@ namespace veltaVik.DataManager.StateMachine
             device.waitbar.StopWaitBar();
             if (err != ErrorLog.SUCCESS)
                 nucore.ShowMessageBox(MessageBoxType.Warning, System.Windows.MessageBoxButton.OK, Utility.GetGenericErrorString(device.SN, (int)Opcode.STATEMACHINE_FASTDISCOVERY, (int)err));
+            else
+                nucore.DiscoveryDevice_UpdateList(true);   // the device is read, as after an identification without parent
             nucore.MainWin.UpdateDeviceList();
             return ErrorLog.SUCCESS;
         }

@@ -641,6 +641,8 @@ namespace veltaVik.DataManager.StateMachine
                 case GetInitInfoState.ReturnPowerStatus:
                     {
                         device.InitAllocParams((init_data.bInit == false));
+                        // the rebuilt model holds defaults: the device waits for its read (list update)
+                        device.devinfo.bWaitFirstSync = true;
 
                         GoToNextStep();
                     }
