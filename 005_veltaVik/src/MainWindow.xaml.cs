@@ -2045,6 +2045,7 @@ namespace veltaVik
 
             ui.ShowDialog();
             CloseChild(ui, bShow);            
+            app.nucore.DiscoveryDevice_UpdateList(true);   // reads the boards held back while the wizard was open
         }
 
         /// <summary>

@@ -258,8 +258,10 @@ namespace veltaVik.ChildUI
 					{
 						DeviceParams dev = thisApp.nucore.GetDeviceFromSN(iter, null);
 						// Restarts the initial information state machine for each device whose
-						// firmware was touched, so its parameters are read again after the update.
-						dev.StateMachine_GetInitInfo_Init(false, false, false, 0, 0, 0, null);
+						// firmware was touched, so its parameters are read again after the update;
+						// one still identified or read after its update is already read again.
+						if (!dev.ThereIsAtLeastOneActiveStateMachine())
+							dev.StateMachine_GetInitInfo_Init(false, false, false, 0, 0, 0, null);
 					}
 				}
 				Close();

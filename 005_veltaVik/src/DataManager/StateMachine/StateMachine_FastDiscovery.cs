@@ -58,7 +58,12 @@ namespace veltaVik.DataManager.StateMachine
             if (err != ErrorLog.SUCCESS)
                 nucore.ShowMessageBox(MessageBoxType.Warning, System.Windows.MessageBoxButton.OK, Utility.GetGenericErrorString(device.SN, (int)Opcode.STATEMACHINE_FASTDISCOVERY, (int)err));
             else
-                nucore.DiscoveryDevice_UpdateList(true);   // the device is read, as after an identification without parent
+            {
+                // the device is marked in sync and read, as after an identification without parent
+                if (nucore.MainWin.WizardBoardSwapUI_IsVisible == false)
+                    device.devinfo.IsSync = true;
+                nucore.DiscoveryDevice_UpdateList(true);
+            }
             nucore.MainWin.UpdateDeviceList();
             return ErrorLog.SUCCESS;
         }
