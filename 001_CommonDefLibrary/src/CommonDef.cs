@@ -205,6 +205,7 @@ namespace CommonDefLibrary
       bSpeakerPhase = src.bSpeakerPhase;
       bSpeakerPhase_Error = src.bSpeakerPhase_Error;
       bDeviceEvent.Copy(src.bDeviceEvent);
+      bVoltRefChange.Copy(src.bVoltRefChange);
       input_ref = src.input_ref;
       output_ref = src.output_ref;
       bDiagnosticsRecEnd = src.bDiagnosticsRecEnd;
