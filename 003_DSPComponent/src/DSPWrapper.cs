@@ -945,7 +945,7 @@ namespace DSPComponent
 			SpecialModuleDSPComponent.jr(ir, _len, taps, _nSez);
 			for (int i = 0; i < _len; i++)
 			{
-				_ir[i] = (float)ir[i];
+				_ir[i] = ir[i];
 			}
 			SpecialModuleDSPComponent.kv(ir);
 			SpecialModuleDSPComponent.kv(taps);
