@@ -288,6 +288,7 @@ namespace Shared
         {
             string path = string.Empty;
             isLoaded = false;
+            selDriver = 0;
 
             // try to find in plug in unit
             if (USBUnitMask != 0)
