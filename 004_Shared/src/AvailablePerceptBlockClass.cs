@@ -97,6 +97,8 @@ namespace Shared
 						break;
 					case 99:
 						SetAdvOutput(false);
+						bAvailableInput = true;
+						bAdvancedInput = true;
 						break;
 				}
 			}
