@@ -645,7 +645,7 @@ namespace Shared {
 				idx += 4;
 			}
 			int j2 = 16;
-			pin_aux_in = new PinAuxInfo[32];
+			pin_aux_in = new PinAuxInfo[j2];
 			for (n = 0; n < 16; n++) {
 				pin_aux_in[n] = new PinAuxInfo();
 				
@@ -729,7 +729,9 @@ namespace Shared {
 			model_name = new string(name);
 			model_name = model_name.Trim('\0');
 			idx += 4;
+			pin_amplifier = new LibraryElemInfo[16];
 			for (n=0;n<16;n++) {
+					pin_amplifier[n] = new LibraryElemInfo();
 					pin_amplifier[n].IDtype = BitConverter.ToInt32(data, idx);
 					idx += 4;
 					pin_amplifier[n].idx = BitConverter.ToInt32(data, idx);
@@ -739,7 +741,9 @@ namespace Shared {
 					pin_amplifier[n].mode = BitConverter.ToInt32(data, idx);
 					idx += 4;
 			}
+			pin_adc = new LibraryElemInfo[16];
 			for (n=0;n<16;n++) {
+				pin_adc[n] = new LibraryElemInfo();
 				pin_adc[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_adc[n].idx = BitConverter.ToInt32(data, idx);
@@ -749,7 +753,9 @@ namespace Shared {
 				pin_adc[n].mode = BitConverter.ToInt32(data, idx);
 				idx += 4;
 			}
+			pin_dac = new LibraryElemInfo[16];
 			for (n=0;n<16;n++) {
+				pin_dac[n] = new LibraryElemInfo();
 				pin_dac[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_dac[n].idx = BitConverter.ToInt32(data, idx);
@@ -759,7 +765,9 @@ namespace Shared {
 				pin_dac[n].mode = BitConverter.ToInt32(data, idx);
 				idx += 4;
 			}
+			pin_premic = new LibraryElemInfo[16];
 			for (n=0;n<16;n++) {
+				pin_premic[n] = new LibraryElemInfo();
 				pin_premic[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_premic[n].idx = BitConverter.ToInt32(data, idx);
@@ -769,19 +777,25 @@ namespace Shared {
 				pin_premic[n].mode = BitConverter.ToInt32(data, idx);
 				idx += 4;
 			}
+			pin_aux_in = new PinAuxInfo[16];
 			for (n=0;n<16;n++) {
+				pin_aux_in[n] = new PinAuxInfo();
 				pin_aux_in[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_aux_in[n].ch = BitConverter.ToInt32(data, idx);
 				idx += 4;
 			}
+			pin_aux_out = new PinAuxInfo[16];
 			for (n=0;n<16;n++) {
+				pin_aux_out[n] = new PinAuxInfo();
 				pin_aux_out[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_aux_out[n].ch = BitConverter.ToInt32(data, idx);
 				idx += 4;
 			}
+			pin_aux_ad = new PinAuxInfo[16];
 			for (n=0;n<16;n++) {
+				pin_aux_ad[n] = new PinAuxInfo();
 				pin_aux_ad[n].IDtype = BitConverter.ToInt32(data, idx);
 				idx += 4;
 				pin_aux_ad[n].ch = BitConverter.ToInt32(data, idx);
@@ -1108,7 +1122,7 @@ namespace Shared {
 			manufacturer_id = BitConverter.ToInt32(data, idx);
 			idx += 4;
 			char[] name = new char[21];
-			for (n = 0; n < 20; n++) {
+			for (n = 0; n < 21; n++) {
 				name[n] = (char)data[idx++];
 			}
 			model_name = new string(name);
