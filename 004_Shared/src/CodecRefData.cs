@@ -207,12 +207,12 @@ namespace Shared
                 errstr += MemberInfoGetting.GetMemberName(() => this.bGainUseList);
                 return false;
             }
-            // Only indices below the shorter count are checked. For example, with lists [3, 6] and
-            // [3, 6, 9], indices 0 and 1 match and the loop finds no difference.
-            int nVal = Math.Min(this.gain_list.Count, src.gain_list.Count);
+            // Every index below the longer count is checked, and an index missing from one list
+            // counts as a difference. For example, with lists [3, 6] and [3, 6, 9], index 2 differs.
+            int nVal = Math.Max(this.gain_list.Count, src.gain_list.Count);
             for (int i = 0; i < nVal; i++)
             {
-                if (gain_list[i] != src.gain_list[i])
+                if (i >= gain_list.Count || i >= src.gain_list.Count || gain_list[i] != src.gain_list[i])
                 {
                     errstr += "CodecRefData: ";
                     errstr += MemberInfoGetting.GetMemberName(() => this.gain_list);
@@ -250,12 +250,12 @@ namespace Shared
                 errstr += MemberInfoGetting.GetMemberName(() => this.bGainPhUseList);
                 return false;
             }
-            // nVal is reused for the phantom lists, with the same shorter-count rule as the gain
+            // nVal is reused for the phantom lists, with the same longer-count rule as the gain
             // lists.
-            nVal = Math.Min(this.gainPh_list.Count, src.gainPh_list.Count);
+            nVal = Math.Max(this.gainPh_list.Count, src.gainPh_list.Count);
             for (int i = 0; i < nVal; i++)
             {
-                if (gainPh_list[i] != src.gainPh_list[i])
+                if (i >= gainPh_list.Count || i >= src.gainPh_list.Count || gainPh_list[i] != src.gainPh_list[i])
                 {
                     errstr += "CodecRefData: ";
                     errstr += MemberInfoGetting.GetMemberName(() => this.gainPh_list);
