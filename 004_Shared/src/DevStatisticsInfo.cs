@@ -145,19 +145,20 @@ namespace Shared
             {
                 //detail statistics
                 this.nWakeUp = br.ReadInt32();
-                this.nSes = br.ReadInt32();
-                if (this.nSes < 0)
+                int nSesRead = br.ReadInt32();
+                if (nSesRead < 0)
                     throw new InvalidDataException("Invalid session count in statistics data.");
                 // Sessions are collected in a list, and the session array is replaced only after
                 // every record has been read.
                 List<DevStatisticsSessionInfo> sessions = new List<DevStatisticsSessionInfo>();
-                for (int i = 0; i < this.nSes; i++)
+                for (int i = 0; i < nSesRead; i++)
                 {
                     DevStatisticsSessionInfo ses = new DevStatisticsSessionInfo();
                     ses.LoadFromFile(rev, br);
                     sessions.Add(ses);
                 }
                 this.session = sessions.ToArray();
+                this.nSes = nSesRead;
                 for (int i = 0; i < 9; i++)
                     solnerex_pot[i] = br.ReadInt32();
             }
