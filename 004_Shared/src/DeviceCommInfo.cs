@@ -144,7 +144,7 @@ namespace Shared
 
         /// <summary>
         /// AddressString stays null here, because UpdateAdressString runs only when Address is
-        /// assigned.
+        /// assigned or Reset or CopyFrom runs.
         /// </summary>
         public DeviceCommInfo()
         {
@@ -166,6 +166,8 @@ namespace Shared
             // The arrays are zeroed in place, so code holding a reference to them sees the zeros,
             // and the Address setter is not called.
             Array.Clear(Address, 0, 4);
+            OnPropertyChanged(new PropertyChangedEventArgs("Address"));
+            UpdateAdressString();
             Array.Clear(subnetmask, 0, 4);
             Array.Clear(gateway, 0, 4);
             Array.Clear(macaddress, 0, 6);
@@ -187,6 +189,8 @@ namespace Shared
             // values. The copy length comes from the destination arrays, so each source array must
             // be at least as long, and a null src throws.
             Array.Copy(src.address, address, address.Length);
+            OnPropertyChanged(new PropertyChangedEventArgs("Address"));
+            UpdateAdressString();
             Array.Copy(src.subnetmask, subnetmask, subnetmask.Length);
             Array.Copy(src.gateway, gateway, gateway.Length);
             Array.Copy(src.macaddress, macaddress, macaddress.Length);
