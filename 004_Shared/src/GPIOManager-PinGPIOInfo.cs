@@ -276,7 +276,11 @@ namespace Shared
             {
                 for (int i = 0; i < 32; i++)
                 {
-                    this.ch_list[i] = br.ReadBoolean();
+                    bool b = br.ReadBoolean();
+                    if (i < ch_list.Length)
+                    {
+                        this.ch_list[i] = b;
+                    }
                 }
             }
             else
