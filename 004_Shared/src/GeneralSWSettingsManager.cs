@@ -356,7 +356,7 @@ namespace Shared
             {
                 if (bRTAEnable_IsInitializedNow == true)
                 {
-                    rta_enable = false;
+                    RTAenable = false;
                 }
 
             }
@@ -1164,6 +1164,8 @@ namespace Shared
         private void WriterXoSettings(string nodestr, XOVERBandParams xo)
         {
             // <DefaultFullRange Shape="AP" Freq1="500" Freq2="5000" Slope1="24" Slope2="24" Proto1="0" Proto2="0"/>
+            if (bSuppressXMLWrite == true)
+                return;
             if (File.Exists(settings_file) == false)
                 return;
             XmlDocument doc = new XmlDocument();
