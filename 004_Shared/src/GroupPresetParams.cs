@@ -359,6 +359,11 @@ namespace Shared
                     Array.Copy(tmp, 0, taps, 6 * i, 6);
                 }
             }//i peq
+            for (int i = loop_len; i < nPEQ_saved; i++)
+            {
+                PEQFilterParams skipped = new PEQFilterParams(false, EQFilterType.Bell_Buttw, GetDefaultFreq(i));
+                skipped.LoadFromFile(rev, br);
+            }//i extra saved peq
         }//func. LoadFromFile
     }
 }
