@@ -293,7 +293,7 @@ namespace Shared
 
             if (path != null)
             {
-                path.Trim((char)0);
+                path = path.Trim((char)0);
                 char[] chars        = path.ToCharArray();
                 int len             = Math.Min(chars.Length, log.path.Length);
                 Array.Copy(chars, log.path, len);
@@ -327,13 +327,13 @@ namespace Shared
                             log.WriteInFile(_writer);
                             _writer.Close();
                             this.row_count++;
+                            bResult = true;
                         }
                         catch
                         {
                         }
 
                         _stream.Close();
-                        bResult = true;
                     }
                 }
             }
@@ -630,6 +630,9 @@ namespace Shared
             {
                 return;
             }
+
+            if (System.Windows.Application.Current == null)
+                return;
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
             {
