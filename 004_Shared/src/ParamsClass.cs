@@ -629,6 +629,7 @@ namespace Shared
                         input.priority = ctr++;
                         source_list.Add(input);
                         sources.Remove(input);
+                        i--; // check again for other sources with the same priority
                         break;
                     }
                 }
