@@ -48,6 +48,7 @@ namespace Shared
 		}
 		public void Copy(ExternalHWControl src)
 		{
+			Array.Copy(src.num_pos, num_pos, num_pos.Length);
 			Array.Copy(src.curr_pos, curr_pos, curr_pos.Length);
 			Array.Copy(src.curr_asterisk_pos, curr_asterisk_pos, curr_asterisk_pos.Length);
 
