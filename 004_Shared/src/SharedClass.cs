@@ -468,7 +468,7 @@ namespace Shared
             //bottom : bottom of the Bitmap pin on the Splash screen
             alignment = 2;	  //Alignment specifications for devices version portion	
             //DT_LEFT (Left justify), DT_CENTER (Align centered), DT_RIGHT (Right justify)
-            font_name = "Verdena";//Version font name to be used
+            font_name = "Verdana";//Version font name to be used
         }
     }	     //Additional structures for manufacturer resources
 
