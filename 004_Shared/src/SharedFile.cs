@@ -148,6 +148,7 @@ namespace Shared
             this.limiter.Reset();
             this.limiter.thPeak = 7;
             this.limiter.thRMS = 3.5;
+            this.bLimiterEnable = false;
         }
         public void Copy(UInt32 rev, PinAmpliParams src)
         {
