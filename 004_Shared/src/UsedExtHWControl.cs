@@ -74,18 +74,18 @@ namespace Shared
         {
             if (rev < CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)
             {
-                for (int i = 0; i < 32; i++) { this.firin[i] = br.ReadByte(); }
-                for (int i = 0; i < 32; i++) { this.eqin[i] = br.ReadByte(); }
-                for (int i = 0; i < 32; i++) { this.eqout1[i] = br.ReadByte(); }
-                for (int i = 0; i < 32; i++) { this.delayout[i] = br.ReadByte(); }
+                for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.firin.Length) { this.firin[i] = b; } }
+                for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.eqin.Length) { this.eqin[i] = b; } }
+                for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.eqout1.Length) { this.eqout1[i] = b; } }
+                for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.delayout.Length) { this.delayout[i] = b; } }
                 if (rev >= CommonDefLibrary.RevChange.GAININ_HWPRESET)
                 {
-                    for (int i = 0; i < 32; i++) { this.gainin[i] = br.ReadByte(); }
+                    for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.gainin.Length) { this.gainin[i] = b; } }
                 }
 
                 if (rev >= CommonDefLibrary.RevChange.XOVER_HWPRESET)
                 {
-                    for (int i = 0; i < 32; i++) { this.xover[i] = br.ReadByte(); }
+                    for (int i = 0; i < 32; i++) { byte b = br.ReadByte(); if (i < this.xover.Length) { this.xover[i] = b; } }
                 }
             }
             else
