@@ -113,6 +113,7 @@ namespace Shared
                 ref tmpSez,
                 this.taps,
                 (float)SR);
+            this.nSez = tmpSez;
         }
 
         public Boolean SetLimits()
@@ -317,7 +318,7 @@ namespace Shared
                     return true;
                 }
             }
-            else if (iBand < bands.Length && !bPrev)
+            else if (iBand < bands.Length - 1 && !bPrev)
             {
                 if (this.bands[iBand].shape == FilterShape.LP ||
                     this.bands[iBand + 1].shape == FilterShape.HP)
