@@ -214,6 +214,8 @@ namespace Shared
 
             foreach (XmlNode node in InfoListNode.ChildNodes)
             {
+                if (node.NodeType != XmlNodeType.Element)
+                    continue;
                 ComboItem item = new ComboItem();
                 string s = node.Attributes["String"]?.InnerText;
                 if (s != null)
