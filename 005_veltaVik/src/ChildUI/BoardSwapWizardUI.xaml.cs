@@ -58,7 +58,7 @@ namespace veltaVik.ChildUI
         /// <summary>
         /// Set once the current device is seen in rescue mode. Continue then goes to the firmware
         /// page, the firmware type comes from the device, and EndUpdateFW takes its rescue branch.
-        /// Nothing in this class clears it.
+        /// A successful rescue update clears it.
         /// </summary>
         private bool bRecoveryFromRescue;
         /// <summary>
@@ -1131,6 +1131,7 @@ namespace veltaVik.ChildUI
                 // normal board.
                 if (err == ErrorLog.SUCCESS)
                 {
+                    bRecoveryFromRescue = false;
                     MLT_next.IsEnabled = true;
                     CurrPage = 1;
                     UpdateUI();
