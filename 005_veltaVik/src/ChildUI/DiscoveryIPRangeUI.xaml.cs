@@ -307,19 +307,14 @@ namespace veltaVik.ChildUI
             }
             else if (this.DiscoveryType == DiscoveryByIPEnum.Range)
             {
-                for (int ip1 = this.ipstart.IP[0]; ip1 <= this.ipstop.IP[0]; ++ip1)
+                byte[] start_ip = this.ipstart.IP;
+                byte[] stop_ip = this.ipstop.IP;
+                long start_num = ((long)start_ip[0] << 24) | ((long)start_ip[1] << 16) | ((long)start_ip[2] << 8) | (long)start_ip[3];
+                long stop_num = ((long)stop_ip[0] << 24) | ((long)stop_ip[1] << 16) | ((long)stop_ip[2] << 8) | (long)stop_ip[3];
+                for (long ipn = start_num; ipn <= stop_num; ++ipn)
                 {
-                    for (int ip2 = this.ipstart.IP[1]; ip2 <= this.ipstop.IP[1]; ++ip2)
-                    {
-                        for (int ip3 = this.ipstart.IP[2]; ip3 <= this.ipstop.IP[2]; ++ip3)
-                        {
-                            for (int ip4 = this.ipstart.IP[3]; ip4 <= this.ipstop.IP[3]; ++ip4)
-                            {
-                                byte[] tmp_ip = new byte[4] { (byte)ip1, (byte)ip2, (byte)ip3, (byte)ip4 };
-                                discoveringIP_list.Add(tmp_ip);
-                            }
-                        }
-                    }
+                    byte[] tmp_ip = new byte[4] { (byte)((ipn >> 24) & 0xFF), (byte)((ipn >> 16) & 0xFF), (byte)((ipn >> 8) & 0xFF), (byte)(ipn & 0xFF) };
+                    discoveringIP_list.Add(tmp_ip);
                 }
             }
             else if (this.DiscoveryType == DiscoveryByIPEnum.List)
