@@ -185,7 +185,8 @@ namespace veltaVik.ChildUI
                                       
             if (netadptOld != app.nucore.swsettings.NetAdapter ||
                 app.nucore.swsettings.AdapterUseDHCP != UseDHCP ||
-                (ipadptOld != null && (ipadptOld[0] != app.nucore.swsettings.IPAdapter[0] ||
+                (ipadptOld != null && (app.nucore.swsettings.IPAdapter == null ||
+                                     ipadptOld[0] != app.nucore.swsettings.IPAdapter[0] ||
                                      ipadptOld[1] != app.nucore.swsettings.IPAdapter[1] ||
                                      ipadptOld[2] != app.nucore.swsettings.IPAdapter[2] ||
                                      ipadptOld[3] != app.nucore.swsettings.IPAdapter[3])))
