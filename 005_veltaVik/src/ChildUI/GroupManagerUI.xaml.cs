@@ -406,13 +406,15 @@ namespace veltaVik.ChildUI
         /// </summary>
         private void LIST_AllSpeakerList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LIST_GroupSpeakerList.SelectedItems.Clear();
+            if (e.AddedItems.Count > 0)
+                LIST_GroupSpeakerList.SelectedItems.Clear();
             UpdateBtnState();
         }
 
         private void LIST_GroupSpeakerList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LIST_AllSpeakerList.SelectedItems.Clear();
+            if (e.AddedItems.Count > 0)
+                LIST_AllSpeakerList.SelectedItems.Clear();
             UpdateBtnState();
         }
 
