@@ -202,9 +202,9 @@ namespace veltaVik.DataBlocks
 
                 if (bSendDSP)
                 {
-                    if (ch < NumMod)
+                    if (ch < NumMod && ch_sel.Any(c => c != -1))
                     {
-                        nucore.DSPSendCommand(device.SN, false, CMD_REQ_BLOCKPARAMS, lv, ch_list, (int)my_tab, live[lv].channel[ch_sel[0]].delay_time, null);
+                        nucore.DSPSendCommand(device.SN, false, CMD_REQ_BLOCKPARAMS, lv, ch_list, (int)my_tab, live[lv].channel[ch_sel.First(c => c != -1)].delay_time, null);
                     }
                 }
             }
@@ -317,7 +317,7 @@ namespace veltaVik.DataBlocks
                     if (lv >= 0 && i < NumMod)
                         LoadParams(lv, i, 0, tmp, false);
                 }
-                else
+                else if (lv >= 0)
                 {
                     SetDefaultParams(lv, i, false);
                 }
@@ -363,6 +363,20 @@ namespace veltaVik.DataBlocks
                 }
 
                 Array.Copy(_used, hwpreset.preset_used[j], _used.Length);
+
+                if (_len == null)
+                {
+                    hwpreset.channel[j] = null;
+                }
+                else if (hwpreset.channel[j] == null)
+                {
+                    hwpreset.channel[j] = new DelayChannelParams[_len.Value];
+
+                    for (int i = 0; i < _len.Value; i++)
+                    {
+                        hwpreset.channel[j][i] = new DelayChannelParams();
+                    }
+                }
 
                 if (hwpreset.channel[j] != null && _len != null)
                 {
