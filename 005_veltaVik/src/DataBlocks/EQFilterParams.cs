@@ -1386,6 +1386,14 @@ namespace veltaVik.DataBlocks
                         }
                     }
                 }
+                else if (hwpr.HasValue)
+                {
+                    this.hwpreset.channel[i] = new Shared.EQChannelParams[hwpr.Value];
+                    for (int j = 0; j < hwpr.Value; j++)
+                    {
+                        this.hwpreset.channel[i][j] = new Shared.EQChannelParams(sampleRate, eqtype);
+                    }
+                }
             }
         }
         public override object GetHWPreset(int ch, int[] curr_sel)
