@@ -318,6 +318,12 @@ namespace veltaVik.DataBlocks
 					}
 				}
 				Array.Copy(used,hwpreset.preset_used[ch],used.Length);
+				if (hwpreset.channel[ch] == null && preset_num != null)
+				{
+					hwpreset.channel[ch] = new GainChannelParams[(int)preset_num];
+					for (int i=0;i<preset_num;i++)
+						hwpreset.channel[ch][i] = new GainChannelParams(direction);
+				}
 				//
 				if (hwpreset.channel[ch] != null && preset_num != null)
 				{
@@ -791,7 +797,7 @@ namespace veltaVik.DataBlocks
 						tmp.pinout_limhw = fp.ReadInt32();
 					}
 					if (lv >= 0 && i < NumMod)
-						LoadParams(lv,i,0,tmp,false);
+						LoadParams(lv,i,-1,tmp,false);
 				}
 				else
 					SetDefaultParams(lv,i,false);
