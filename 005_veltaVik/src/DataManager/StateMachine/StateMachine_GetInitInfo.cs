@@ -1135,7 +1135,7 @@ namespace veltaVik.DataManager.StateMachine
                         bool bAdded = false;
                         for(int i=0;i<device.NumModIn;i++)
                         {
-                            bAdded |= nucore.AddGroups(device, idx_ch, tmp_IDs[i], tmp_groups_label[idx_ch], tmp_groups_color[idx_ch]);
+                            bAdded |= nucore.AddGroups(device, i, tmp_IDs[i], tmp_groups_label[i], tmp_groups_color[i]);
                         }
 
                         idx_pg = 0;
@@ -1169,7 +1169,7 @@ namespace veltaVik.DataManager.StateMachine
                         idx_j = 0;
 
                         // Skip -1
-                        while (group_IDs != null && group_IDs[idx_i] < 0)
+                        while (group_IDs == null || group_IDs[idx_i] < 0)
                         {
                             idx_i++;
                             if (idx_i >= CommonDef.NUMDEVGROUP_MAX)
