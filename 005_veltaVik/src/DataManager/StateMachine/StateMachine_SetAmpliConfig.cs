@@ -78,7 +78,7 @@ namespace veltaVik.DataManager.StateMachine
                     if(ampli_idx_matrix[i].model <= 0)
                         break;
                     int idx = (int)ampli_idx_matrix[i].pin_out;
-                    if(idx >= 0)
+                    if(idx >= 0 && idx < device.devinfo.boardInfo.pin_amplifier.Length)
                     { 
                         device.devinfo.boardInfo.pin_amplifier[idx].IDtype = ampli_idx_matrix[i].model;
                         device.devinfo.boardInfo.pin_amplifier[idx].idx = ampli_idx_matrix[i].idx;
