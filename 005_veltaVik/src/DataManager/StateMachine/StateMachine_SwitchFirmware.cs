@@ -60,7 +60,7 @@ namespace veltaVik.DataManager.StateMachine
 			{
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.RESTARTDEVICE))
 				{
-					nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
+					nucore.ShowMessageBox(hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
 					return ErrorLog.OPCODENOTIMPLEMENTED;
 				}
 			}
@@ -283,6 +283,7 @@ namespace veltaVik.DataManager.StateMachine
 						GoToNextStep();
 					else
 					{						
+						bConnected = true;
 						state = (int)SwicthFWState.SwicthMode;
 						End(ErrorLog.UPDATEFW_FAILED);				
 					}
