@@ -261,7 +261,7 @@ namespace veltaVik.DataManager.StateMachine
             if (swlv == CommonDef.CURR_LIVE)
             {
                 init_data.startLive = 0;
-                init_data.stopLive = device.NumLiveMem - 1;
+                init_data.stopLive = device.NumLiveMem;
             }
             else
             {
@@ -533,7 +533,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
-                            state = (int)SyncPCDevState.InitLoopLv_Config;
+                            state = (int)SyncPCDevState.RemoveAllZone;
                             Process();
                         }
 
@@ -1329,6 +1329,12 @@ namespace veltaVik.DataManager.StateMachine
                                               device.IDaddr,
                                               new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                                               -1, -1, DevicePauseStreaming.Nope, DropDebugTime);
+                        }
+                        else if (idx_ch < 31)
+                        {
+                            idx_i = 0;
+                            idx_ch++;
+                            Process();
                         }
                         else
                         {
@@ -3187,7 +3193,7 @@ namespace veltaVik.DataManager.StateMachine
                                     MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_out_ch, xpar.bands[idx_iBand],
                                                                       ref msg, ref length, ref payload);
 
-                                    if (idx_out_ch != 0)
+                                    if (idx_out_ch % CommonDef.NUMCHDSP_MAX != 0)
                                         ch_ref = -1;
                                     nucore.EnqueueMsg(device, opcode, 0,
                                                       msg, length, payload,
