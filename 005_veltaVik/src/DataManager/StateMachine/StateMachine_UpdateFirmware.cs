@@ -549,20 +549,23 @@ namespace veltaVik.DataManager.StateMachine
                 if (nucore.LoadDeviceFromFile(admindev_fname, null, custom_data.device, null, null, 0, true) != ErrorLog.SUCCESS) { bCustFW = false; }
                 try { if (File.Exists(admindev_fname)) { File.Delete(admindev_fname); } }
                 catch (Exception excp) { nucore.logman.OutDebugString(excp.Message, false); }
-                device.devinfo.boardInfo.model_name = custom_data.device.devinfo.boardInfo.model_name;
+                if (bCustFW)
+                {
+                    device.devinfo.boardInfo.model_name = custom_data.device.devinfo.boardInfo.model_name;
 
-                int num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_ad.Length, custom_data.device.devinfo.boardInfo.pin_aux_ad.Length);
-                for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_ad[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_ad[i]); }
-                num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_in.Length, custom_data.device.devinfo.boardInfo.pin_aux_in.Length);
-                for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_in[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_in[i]); }
-                num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_out.Length, custom_data.device.devinfo.boardInfo.pin_aux_out.Length);
-                for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_out[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_out[i]); }
-                num_pins = Math.Min(device.devinfo.boardInfo.pin_amplifier.Length, custom_data.device.devinfo.boardInfo.pin_amplifier.Length);
-                for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_amplifier[i].Copy(custom_data.device.devinfo.boardInfo.pin_amplifier[i]); }
+                    int num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_ad.Length, custom_data.device.devinfo.boardInfo.pin_aux_ad.Length);
+                    for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_ad[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_ad[i]); }
+                    num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_in.Length, custom_data.device.devinfo.boardInfo.pin_aux_in.Length);
+                    for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_in[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_in[i]); }
+                    num_pins = Math.Min(device.devinfo.boardInfo.pin_aux_out.Length, custom_data.device.devinfo.boardInfo.pin_aux_out.Length);
+                    for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_aux_out[i].Copy(custom_data.device.devinfo.boardInfo.pin_aux_out[i]); }
+                    num_pins = Math.Min(device.devinfo.boardInfo.pin_amplifier.Length, custom_data.device.devinfo.boardInfo.pin_amplifier.Length);
+                    for (int i = 0; i < num_pins; i++) { device.devinfo.boardInfo.pin_amplifier[i].Copy(custom_data.device.devinfo.boardInfo.pin_amplifier[i]); }
 
-                //lock functions
-                device.devinfo.security.lock_functions_manlvl.CopyFrom(custom_data.device.devinfo.security.lock_functions_pswdlvl);
-                device.devinfo.security.lock_functions_pswdlvl = new LockStruct();
+                    //lock functions
+                    device.devinfo.security.lock_functions_manlvl.CopyFrom(custom_data.device.devinfo.security.lock_functions_pswdlvl);
+                    device.devinfo.security.lock_functions_pswdlvl = new LockStruct();
+                }
             }
 
 
