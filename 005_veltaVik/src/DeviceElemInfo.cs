@@ -55,6 +55,7 @@ namespace veltaVik
             waitbar = new WaitingParams();
             fwver = string.Empty;
             fwtype = string.Empty;
+            this.SetFWInfo(dev.devinfo.fwInfo);
 		}
 
         public void SetDevice(DeviceParams dev) {
