@@ -183,7 +183,7 @@ namespace veltaVik
                 mixer.GetMap(lv, 2).mixer_val[0] = 0;
                 mixer.GetMap(lv, 2).mixer_val[1] = 100;
                 mixer.GetMap(lv, 2).input[2] = true;
-                mixer.GetMap(lv, 1).mixer_val[2] = 0;
+                mixer.GetMap(lv, 2).mixer_val[2] = 0;
                 mixer.GetMap(lv, 2).mixer_val[3] = 0;
 
                 xover.GetInMap(lv, 0).input[0] = true;
