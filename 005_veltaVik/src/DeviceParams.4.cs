@@ -891,7 +891,7 @@ namespace veltaVik
             if (this.module_output[lv][iMod].zone_id == ZoneIdANC)
                 return true;
 
-            int xoch = 1;
+            int xoch = -1;
             int xoband = -1;
             this.GetXoOutChBand(lv, iMod, ref xoch, ref xoband);
             if (xoch >= 0)
