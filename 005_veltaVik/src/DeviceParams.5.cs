@@ -124,6 +124,7 @@ namespace veltaVik
         {
             get
             {
+                if (devinfo == null) return false;
                 if (devinfo.boardInfo.BTModel > 0 &&
                     devinfo.boardInfo.comm_interface.bBluetooth != null && devinfo.boardInfo.comm_interface.bBluetooth == true)
                     return true;
@@ -406,7 +407,7 @@ namespace veltaVik
             {
                 return Gender == DeviceGender.Virtual ||
                         Gender == DeviceGender.AdminDevice ||
-                        devinfo.IsSync;
+                        (devinfo != null && devinfo.IsSync);
             }
         }
 
