@@ -517,25 +517,14 @@ namespace veltaVik {
 				court = br.ReadInt32();
 				court = (int)br.ReadUInt32();	// prs_id
 				int presize = br.ReadInt32();
-				presize = System.Math.Min(presize,devinfo.preset_info[pres].map_size);
 				for(int nmap=0; nmap<presize; nmap ++) {
-					for (int ich=0; ich<maxch_legacy; ich++)
+					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
 						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
+					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
 						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
+					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
 						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
-						court = br.ReadInt32();
-				}
-				for(int nmap=presize; nmap<devinfo.preset_info[pres].map_size; nmap ++) {
-					for (int ich=0; ich<maxch_legacy; ich++)
-						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
-						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
-						court = br.ReadInt32();
-					for (int ich=0; ich<maxch_legacy; ich++)
+					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
 						court = br.ReadInt32();
 				}
 			}
