@@ -627,7 +627,15 @@ namespace veltaVik
 
                     int SR = device.GetSampleRate(FSSRGet.RealVal);
 
-                    if (hwpreset.channel[ch] != null && num_pos_all != null)
+                    if (hwpreset.channel[ch] == null && num_pos_all != null)
+                    {
+                        hwpreset.channel[ch] = new FIRChannelParams[(int)num_pos_all];
+                        for (int p = 0; p < num_pos_all; ++p)
+                        {
+                            hwpreset.channel[ch][p] = new FIRChannelParams(ch, SR);
+                        }
+                    }
+                    else if (hwpreset.channel[ch] != null && num_pos_all != null)
                     {
                         if (num_pos_all != hwpreset.channel[ch].Length)
                         {
@@ -750,7 +758,7 @@ namespace veltaVik
                     return;
                 }
 
-                if (hwpreset.channel[ch] == null)
+                if (ch >= 0 && hwpreset.channel[ch] == null)
                 {
                     return;
                 }
@@ -775,7 +783,7 @@ namespace veltaVik
                             continue;
                         }
 
-                        if (hwpr < hwpreset.channel[chsellist[i]].Length)
+                        if (hwpreset.channel[chsellist[i]] != null && hwpr < hwpreset.channel[chsellist[i]].Length)
                         {
                             hwpreset.channel[chsellist[i]][hwpr] = new FIRChannelParams(chsellist[i], device.GetSampleRate(FSSRGet.RealVal));
                             bSendCHArrays[chsellist[i]] = true;
@@ -866,7 +874,7 @@ namespace veltaVik
                     if (param != null)
                     {
                         live[lv].channel[i].Copy(param, SR, limit_val);
-                        Utility.DesignFIRFilter(param, SR);
+                        Utility.DesignFIRFilter(live[lv].channel[i], SR);
                     }
                 }
             }
@@ -922,7 +930,10 @@ namespace veltaVik
                     for (int i = 0; i < len; ++i)
                     {
                         FIRChannelParams tmp = new FIRChannelParams(c, device.GetSampleRate(FSSRGet.RealVal));
-                        LoadFromFile(rev, fp, tmp);
+                        if (LoadFromFile(rev, fp, tmp) == false)
+                        {
+                            return false;
+                        }
 
                         if (hwpreset != null)
                         {
