@@ -132,7 +132,8 @@ namespace veltaVik
                     }
                 }
                 result = nucore.DSPSendCommand(dev.SN, false, 65302, idx_live, idxmod, selected_group);
-                result = nucore.DSPSendCommand(selected_group + 131072, false, (int)DevOpcode.GROUP_SET_ENABLE, idx_live, selected_group, (int)0, 0);
+                if (result == ErrorLog.SUCCESS)
+                    result = nucore.DSPSendCommand(selected_group + 131072, false, (int)DevOpcode.GROUP_SET_ENABLE, idx_live, selected_group, (int)0, 0);
             }
             return result;
         }
