@@ -84,7 +84,7 @@ namespace veltaVik {
             log.wParam = wParam;
             log.lParam = lParam == null ? 0 : lParam;
             if (path != null) {
-                path.Trim(new char[] { '\0' });
+                path = path.Trim(new char[] { '\0' });
                 char[] p = path.ToCharArray();
                 int len = Math.Min(p.Length, log.path.Length);
 
