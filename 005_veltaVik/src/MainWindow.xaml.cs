@@ -1126,7 +1126,7 @@ namespace veltaVik
 
         /// <summary>
         /// OverrideCursor applies to the whole application until RestoreCursor runs. RestoreCursor
-        /// sets the arrow explicitly instead of clearing the override.
+        /// clears the override so each control shows its own cursor again.
         /// </summary>
         public void SetWaitCursor()
         {
@@ -1134,7 +1134,7 @@ namespace veltaVik
         }
         public void RestoreCursor()
         {
-            System.Windows.Input.Mouse.OverrideCursor = Cursors.Arrow;
+            System.Windows.Input.Mouse.OverrideCursor = null;
         }
 
         // ***************
