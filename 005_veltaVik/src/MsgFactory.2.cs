@@ -8,8 +8,8 @@ lench_bydev=0;toffset=0;nUsed=b;for(int j=0;j<4;j++){send_data[2+j]=0;lench_byde
 nUsed-=lench_bydev;toffset+=lench_bydev;}
 send_data[5]+=(byte)((bRight&0x1)<<7);switch(eqtype){case EQType.GEQ30:send_data[6]=0;break;case EQType.PEQ5p2:send_data[6]=0x1;break;case EQType.PEQ10:send_data[6]=0x2;break;case EQType.PhEQ:send_data[6]=0x3;break;}
 toffset=LenSend.IOMOD_SET_EQMULTI_HEADER;if(rev<CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE)){toffset=7;}
-if(rev<CommonDef.GetFWRevChange(RevChange.LINKWITZTRANSFORM)){toffset=11;}else if(rev<CommonDef.GetFWRevChange(RevChange.EQIN2)){toffset=31;}
-ExtractDataFromEqStrucutre(eq,eqtype,0,ref enable,ref angle,ref BW,ref F,ref method,ref ratio,ref rip,ref ripcc);if(rev>=CommonDef.GetFWRevChange(RevChange.LINKWITZTRANSFORM)){System.Array.Copy(BitConverter.GetBytes(ratio),0,send_data,7,4);}
+else if(rev<CommonDef.GetFWRevChange(RevChange.LINKWITZTRANSFORM)){toffset=11;}else if(rev<CommonDef.GetFWRevChange(RevChange.EQIN2)){toffset=31;}
+ExtractDataFromEqStrucutre(eq,eqtype,0,ref enable,ref angle,ref BW,ref F,ref method,ref ratio,ref rip,ref ripcc);if(rev>=CommonDef.GetFWRevChange(RevChange.PROTnRIPPLE)){System.Array.Copy(BitConverter.GetBytes(ratio),0,send_data,7,4);}
 if(rev>=CommonDef.GetFWRevChange(RevChange.LINKWITZTRANSFORM)){System.Array.Copy(BitConverter.GetBytes(rip),0,send_data,11,4);System.Array.Copy(BitConverter.GetBytes(ripcc),0,send_data,15,4);}
 if(rev>=CommonDef.GetFWRevChange(RevChange.EQIN2)&&refstate==0){send_data[6]+=0x80;}
 nUsed=0;for(int i=0;i<b;i++){if(vBand[i]){ExtractDataFromEqStrucutre(eq,eqtype,i,ref enable,ref angle,ref BW,ref F,ref method,ref ratio,ref rip,ref ripcc);send_data[toffset+nUsed*nTapPerPkt]=(byte)(((enable?1:0)<<6)+(method&0x3F));System.Array.Copy(BitConverter.GetBytes(angle),0,send_data,toffset+1+nUsed*nTapPerPkt,4);System.Array.Copy(BitConverter.GetBytes(F),0,send_data,toffset+5+nUsed*nTapPerPkt,4);System.Array.Copy(BitConverter.GetBytes(BW),0,send_data,toffset+9+nUsed*nTapPerPkt,4);nUsed++;}}
