@@ -113,14 +113,14 @@ namespace veltaVik
 
       if (rev >= CommonDef.GetFWRevChange(RevChange.MIXER_SUBTRACT_andMORE))
       {
-        int max = Math.Min(nMIXIN_NUM_Mixer, mixer.mixer_sub.Length);
+        int max = mixer != null ? Math.Min(nMIXIN_NUM_Mixer, mixer.mixer_sub.Length) : 0;
         for (int i = 0; i < max; i++)
         {
           int p = i / 8;
           int q = i % 8;
           send_data[80 + p] += (byte)(((mixer.mixer_sub[i] ? 1 : 0)) << q);
         }
-        max = Math.Min(nMIXIN_NUM_Mixer, xoverin.mixer_sub.Length);
+        max = xoverin != null ? Math.Min(nMIXIN_NUM_Mixer, xoverin.mixer_sub.Length) : 0;
         for (int i = 0; i < max; i++)
         {
           int p = i / 8;
