@@ -138,12 +138,18 @@ namespace veltaVik
             //
             // --- Event
             //
-            send_data[14] = 4;
+            if (rev >= CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM2))
+            {
+                send_data[14] = 4;
+            }
 
             //
             // --- Bypass
             //
-            send_data[17] = (byte)(bBypass ? 0 : 1);
+            if (rev >= CommonDef.GetFWRevChange(RevChange.ARCHCUSTOM2))
+            {
+                send_data[17] = (byte)(bBypass ? 0 : 1);
+            }
 
             return CommonDefLibrary.ErrorLog.SUCCESS;
         }
