@@ -431,7 +431,7 @@ namespace veltaVik
                         Array.Copy(BitConverter.GetBytes((Int16)(opp.pin_idx)), 0, send_data, idx, sizeof(Int16));
                         foreach (int rep in opp.repetition_list)
                         {
-                            group = Utility.GetPerceptSide(opp.type, opp.xotype, true);
+                            group = Utility.GetPerceptSide(opp.type, opp.xotype, false);
                             if (group == 5)
                             {
                                 idx = 357 + 2 * num5;
