@@ -43,7 +43,7 @@ namespace veltaVik
             for (int v = 0; v < 16; v++)
             {
                 int idx = v / 2, div = v % 2;
-                send_data[135 + idx] += (byte)(param.inmod_info_side[v] << (4 * div));
+                send_data[135 + idx] = (byte)((div == 0 ? 0 : send_data[135 + idx]) + (param.inmod_info_side[v] << (4 * div)));
             }
             return ErrorLog.SUCCESS;
         }
