@@ -113,13 +113,13 @@ namespace veltaVik
 
             if (tab == ApplicationTab.perceptin)
             {
-                reqForAP = bAPpercept == true ? 0x01 : 0x20;
+                reqForAP = bAPpercept == true ? 0x01 : 0x02;
                 reqForEQ = 0;
                 eqScope = 0;
             }
             else if (tab == ApplicationTab.perceptout)
             {
-                reqForAP = bAPpercept == true ? 0x01 : 0x20;
+                reqForAP = bAPpercept == true ? 0x01 : 0x02;
                 reqForEQ = 1;
                 eqScope = 0;
             }
