@@ -210,7 +210,7 @@ namespace veltaVik
                     }
                 }
 
-                if ((iPkg * CommonDef.FIRPKG_LEN + out_datlen) >= clen || isGetAll) iPkg = -1;
+                if ((iPkg * CommonDef.FIRPKG_LEN + out_datlen) >= clen_custom || isGetAll) iPkg = -1;
             }
         RET:
             if (has_invalid)
