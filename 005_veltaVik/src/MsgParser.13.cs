@@ -323,7 +323,7 @@ namespace veltaVik
                     max_matrix = 8;
                 }
                 
-                if(rev < CommonDef.GetFWRevChange(RevChange._32CHANNEL))
+                else if(rev < CommonDef.GetFWRevChange(RevChange._32CHANNEL))
                 {
                     max_matrix = 16;
                 }
