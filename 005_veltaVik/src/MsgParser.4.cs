@@ -547,7 +547,7 @@
                     {
                         chLen = 16;
                     }
-                    int iLen = Math.Min(chLen, mixermap[ii].input.Length);
+                    int iLen = (mixermap[ii] != null) ? Math.Min(chLen, mixermap[ii].input.Length) : 0;
                     for (int j = 0; j < iLen; j++)
                     {
                         int block = j / CommonDef.NUMCHDSP_MAX;
