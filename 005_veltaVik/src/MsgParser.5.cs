@@ -89,7 +89,7 @@ namespace veltaVik
 
                             if (rev >= CommonDef.GetFWRevChange(RevChange.MATRIX_MOD)) {
                                 if (ch < info.map.Length)
-                                    info.map[ch].pinout_split = ret_data[90 + ch] & 0x3F;
+                                    info.map[ch].pinout_split = ret_data[90 + xo_ch] & 0x3F;
                             }
                         }
                     }
