@@ -231,7 +231,7 @@ namespace veltaVik
             tmp_data.mixer.bUse = true;
             int s = CommonDef.NUMCH_SOLNEREX_MAX;
             if (rev < CommonDef.GetFWRevChange(RevChange._16CHANNEL)) s = 8; 
-            if (rev < CommonDef.GetFWRevChange(RevChange._32CHANNEL)) s = 16;
+            else if (rev < CommonDef.GetFWRevChange(RevChange._32CHANNEL)) s = 16;
 
             int _nmask_ch_sf = _STD_NMASK_CH;
             if (fw_type == FWType.HEAT) _nmask_ch_sf = _STD_NMASK_CH + CommonDef.NUMCH_HEAT;
