@@ -483,7 +483,7 @@ namespace veltaVik
                     temp_int = ret_data[802];
                     temp_int += ((ret_data[803] & 0x07) << 8);
                     temp_int += 1;
-                    temp_int += 1;
+                    if (rev >= CommonDef.GetFWRevChange(RevChange._16CHANNEL)) temp_int += 1;
                     tmp_data.fir.param.system.len = (FIRFilterLen)((uint)temp_int * (uint)tmp_data.fir.param.system.decf);
                     if ((int)tmp_data.fir.param.system.len % 64 != 0)
                     {
