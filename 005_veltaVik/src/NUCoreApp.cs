@@ -81,17 +81,20 @@ namespace veltaVik
 				}
 			}
 
-			HttpClient client = new HttpClient();
+			using (HttpClient client = new HttpClient())
+			{
 			client.DefaultRequestHeaders.UserAgent.ParseAdd(CreateUserAgent());
 
 			try {
 				var fileByteArray = File.ReadAllBytes(filename);
-				var multiForm = new MultipartFormDataContent();
+				using (var multiForm = new MultipartFormDataContent())
+				{
 				var fileContent = new ByteArrayContent(fileByteArray);
 				// The single part is named "POST" and carries the full local path as its file
 				// name.
 				multiForm.Add(fileContent, "POST", filename);
-				var response = await client.PostAsync(url, multiForm);
+				using (var response = await client.PostAsync(url, multiForm))
+				{
 
 				ret_str = await response.Content.ReadAsStringAsync();
 				// The reply is judged only by the absence of the word "Problems"; the HTTP status
@@ -113,14 +116,19 @@ namespace veltaVik
 					// PostAsync buffers the response by default, so the body can be read again as
 					// bytes after the string read above.
 					var content = await response.Content.ReadAsByteArrayAsync();
-					FileStream fileoutput = new FileStream(filepdf, FileMode.Create, FileAccess.Write);
+					using (FileStream fileoutput = new FileStream(filepdf, FileMode.Create, FileAccess.Write))
+					{
 					BinaryWriter writer = new BinaryWriter(fileoutput);
 					writer.Write(content);
 					writer.Close();
 					fileoutput.Close();
+					}
+				}
+				}
 				}
 			}
 			catch { }
+			}
 
 			// The raw reply text is returned even when err was not cleared, so callers can show or
 			// parse it.
