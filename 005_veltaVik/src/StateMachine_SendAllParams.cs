@@ -1239,7 +1239,7 @@ namespace veltaVik
                 {
                     byte[] tmp_payload_11 = null; int tmp_payload_size_11 = 0; int payload_length_11 = 0;
                     int tmp_dsp_11  = idx_ch / CommonDef.NUMCHDSP_MAX;  int tmp_modCh_11 = idx_ch % CommonDef.NUMCHDSP_MAX;
-                    MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_ch, tmpXOBandParams,
+                    MsgFactory.Create_SendXOVERFilter(device.Protocol, tmp_modCh_11, tmpXOBandParams,
                                                       ref tmp_payload_11, ref tmp_payload_size_11, ref payload_length_11);
                     nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, tmp_payload_11, tmp_payload_size_11, payload_length_11, device.IDaddr,
                                       new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
