@@ -1821,7 +1821,7 @@ namespace veltaVik.UCCollection
         public ObservableCollection<T40SubElem> T40SubList
         {
             get { return t40sub_list; }
-            set { t40sub_list = value; OnPropertyChanged(new PropertyChangedEventArgs("T40SubElem")); }
+            set { t40sub_list = value; OnPropertyChanged(new PropertyChangedEventArgs("T40SubList")); }
         }
 
         #endregion
@@ -1852,7 +1852,7 @@ namespace veltaVik.UCCollection
             balance_labels.Add("-6 dB Sub");
             balance_labels.Add("-5 dB Sub");
             balance_labels.Add("-4 dB Sub");
-            balance_labels.Add("-2 dB Sub");
+            balance_labels.Add("-3 dB Sub");
             balance_labels.Add("-2 dB Sub");
             balance_labels.Add("-1 dB Sub");
             balance_labels.Add("0 dB");
