@@ -662,6 +662,10 @@ namespace veltaVik
                             }                            
                         }
                     }
+                    else if (num_pos_all == null)
+                    {
+                        hwpreset.channel[ch] = null;
+                    }
                 }
             }
             public override object GetHWPreset(int ch, int[] curr_sel)

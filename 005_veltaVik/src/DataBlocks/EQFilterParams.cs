@@ -1394,6 +1394,10 @@ namespace veltaVik.DataBlocks
                         this.hwpreset.channel[i][j] = new Shared.EQChannelParams(sampleRate, eqtype);
                     }
                 }
+                else
+                {
+                    this.hwpreset.channel[i] = null;
+                }
             }
         }
         public override object GetHWPreset(int ch, int[] curr_sel)

@@ -324,6 +324,8 @@ namespace veltaVik.DataBlocks
 					for (int i=0;i<preset_num;i++)
 						hwpreset.channel[ch][i] = new GainChannelParams(direction);
 				}
+				else if (preset_num == null)
+					hwpreset.channel[ch] = null;
 				//
 				if (hwpreset.channel[ch] != null && preset_num != null)
 				{

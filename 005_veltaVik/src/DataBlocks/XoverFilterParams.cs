@@ -718,11 +718,14 @@ namespace veltaVik.DataBlocks
                 Array.Copy(pu, hwpreset.preset_used[ch], pu.Length);
 
                 int SR = device.GetSampleRate(FSSRGet.RealVal);
-                if (hwpreset.channel[ch] != null
-                    && numpr != hwpreset.channel[ch].Length
-                    && numpr != null)
+                if (numpr == null)
                 {
-                    int old_num = hwpreset.channel[ch].Length;
+                    hwpreset.channel[ch] = null;
+                }
+                else if (hwpreset.channel[ch] == null
+                    || numpr != hwpreset.channel[ch].Length)
+                {
+                    int old_num = (hwpreset.channel[ch] == null) ? 0 : hwpreset.channel[ch].Length;
                     XOVERChannelParams[] old_p = new XOVERChannelParams[old_num];
 
                     for (int j = 0; j < old_num; j++)
