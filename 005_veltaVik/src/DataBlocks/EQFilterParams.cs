@@ -1278,7 +1278,7 @@ namespace veltaVik.DataBlocks
                             LoadParams(lv, i, (int)eqtype, tmp, false);
                     }
                 }
-                else
+                else if (lv >= 0)
                 {    //이전 버전에는 ChMax 4였는데(EQ는) 일반화 과정에서 12로 변경되었음.. 그대로 저장/로드 코드는 유지하고, 버전 비교시에만 12 넘어가면 default 로드하도록 동작하도록 수정
                     SetDefaultParams(lv, i, false);
                 }

@@ -278,7 +278,7 @@ namespace veltaVik.DataBlocks
 					if (lv >= 0 && i < NumMod)
 						LoadParams(lv,i,0,tmp,false);
 				}
-				else
+				else if (lv >= 0)
 					SetDefaultParams(lv,i,false);
 			}
 			return true;
@@ -801,7 +801,7 @@ namespace veltaVik.DataBlocks
 					if (lv >= 0 && i < NumMod)
 						LoadParams(lv,i,-1,tmp,false);
 				}
-				else
+				else if (lv >= 0)
 					SetDefaultParams(lv,i,false);
 			}
 			if (rev >= RevChange.SPLITLIMITERnCOMPR)

@@ -402,7 +402,7 @@ namespace veltaVik.DataBlocks
 						LoadParams(lv, i, 0, mixerChannelParams, bSendDSP: false);
 					}
 				}
-				else
+				else if (lv >= 0)
 				{
 					SetDefaultParams(lv, i, bSendDSP: false);
 				}

@@ -645,7 +645,7 @@ namespace veltaVik.DataBlocks
                         if (i < NumMod) LoadParams(lv, i, -1, xcp, false);
                     }
                 }
-                else
+                else if (lv >= 0)
                 {
                     SetDefaultParams(lv, i, false);
                 }
