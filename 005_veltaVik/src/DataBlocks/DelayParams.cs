@@ -490,7 +490,7 @@ namespace veltaVik.DataBlocks
             if (ch >= NumMod)
                 return;
 
-            if (hwpreset.channel[ch] == null)
+            if (ch >= 0 && hwpreset.channel[ch] == null)
                 return;
 
             bool[] ch_list = new bool[NumMod];
@@ -510,7 +510,7 @@ namespace veltaVik.DataBlocks
                 {
                     if (chsel != -1)
                     {
-                        if (hwpr < hwpreset.channel[chsel].Length)
+                        if (hwpreset.channel[chsel] != null && hwpr < hwpreset.channel[chsel].Length)
                         {
                             hwpreset.channel[chsel][hwpr] = new DelayChannelParams();
                             ch_list[chsel] = true;

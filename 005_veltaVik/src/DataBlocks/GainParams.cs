@@ -407,7 +407,7 @@ namespace veltaVik.DataBlocks
 		public override void SetDefaultHWPreset(int ch, int hwpr)
 		{
 			if (ch >= NumMod) return;
-			if (hwpreset.channel[ch] == null) return;
+			if (ch >= 0 && hwpreset.channel[ch] == null) return;
 			//
 			var b = new bool[NumMod];
 			if (ch >= 0)
@@ -419,7 +419,7 @@ namespace veltaVik.DataBlocks
 			{
 				foreach (int i in nucore.ChannelSelList)
 				{
-					if (i != -1 && hwpr < hwpreset.channel[i].Length)
+					if (i != -1 && hwpreset.channel[i] != null && hwpr < hwpreset.channel[i].Length)
 					{
 						hwpreset.channel[i][hwpr] = new GainChannelParams(direction);
 						b[i] = true;
