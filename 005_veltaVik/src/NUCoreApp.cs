@@ -1738,8 +1738,8 @@ namespace veltaVik
                             return ErrorLog.NULLPOINTER;
                         byte[] msg = null;
                         int len = 0, len_rcvd = 0;
-                        MsgFactory.Create_SendXOVERFilter(d.Protocol, val2, xo, ref msg, ref len, ref len_rcvd);
-                        return EnqueueMsg(d, 0, PayloadVerMan.Standard, msg, len, len_rcvd, d.IDaddr, new AsyncModeMan(d.devinfo.async.bAllMsg, d.devinfo.async.bMultiPkg, false), -1, lv);
+                        MsgFactory.Create_SendXOVERFilter(d.Protocol, val2 % CommonDef.NUMCHDSP_MAX, xo, ref msg, ref len, ref len_rcvd);
+                        return EnqueueMsg(d, 0, PayloadVerMan.Standard, msg, len, len_rcvd, d.IDaddr, new AsyncModeMan(d.devinfo.async.bAllMsg, d.devinfo.async.bMultiPkg, false), val2 / CommonDef.NUMCHDSP_MAX, lv);
                     }
                 case DevOpcode.OUTMOD_SET_LIMITER:
                     {

@@ -3190,7 +3190,7 @@ namespace veltaVik.DataManager.StateMachine
                                 {
                                     byte[] msg = null;
                                     int length = 0, payload = 0;
-                                    MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_out_ch, xpar.bands[idx_iBand],
+                                    MsgFactory.Create_SendXOVERFilter(device.Protocol, idx_out_ch % CommonDef.NUMCHDSP_MAX, xpar.bands[idx_iBand],
                                                                       ref msg, ref length, ref payload);
 
                                     if (idx_out_ch % CommonDef.NUMCHDSP_MAX != 0)
