@@ -187,7 +187,7 @@ namespace veltaVik
 
                     bool bOK = false;
                     for (int j = 0; j < device.NumModIn; j++) 
-                        bOK |= nucore.AddGroups(device, tmp_ch, tmp_IDs[j], tmp_groups_label[tmp_ch], tmp_groups_color[tmp_ch]);
+                        bOK |= nucore.AddGroups(device, j, tmp_IDs[j], tmp_groups_label[j], tmp_groups_color[j]);
                     
                     idx_pg = 0; idx_ch = 0;
                     idx_i  = 0;
@@ -211,7 +211,7 @@ namespace veltaVik
                 {
                     group_IDs = device.GetGroupList(idx_lv, idx_ch);
                     bool bSkipState = true; idx_j = 0;
-                    while (group_IDs != null && group_IDs[idx_i] < 0)
+                    while (group_IDs == null || group_IDs[idx_i] < 0)
                     {
                         idx_i++;
                         if (idx_i >= CommonDef.NUMDEVGROUP_MAX)
