@@ -70,7 +70,7 @@ namespace veltaVik.DataManager.StateMachine
 			{
 				if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.MULTIFW))
 				{
-					nucore.ShowMessageBox(ref_hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
+					nucore.ShowMessageBox(hWnd, MessageBoxType.Error, MessageBoxButton.OK, nucore.lang.GetMsg(MsgID.MSGBOX_FUNCT_EXECUTION), null);
 					return ErrorLog.OPCODENOTIMPLEMENTED;
 				}
 			}
