@@ -145,7 +145,7 @@ namespace veltaVik.ChildUI
             set
             {
                 ip_list = value;
-                OnPropertyChanged(new PropertyChangedEventArgs("IPElemInfo"));
+                OnPropertyChanged(new PropertyChangedEventArgs("IPList"));
             }
         }
 
