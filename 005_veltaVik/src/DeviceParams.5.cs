@@ -504,7 +504,7 @@ namespace veltaVik
         {
             get
             {
-                return IsVirtual_or_Admin || devinfo.bFinalized;
+                return IsVirtual_or_Admin || (devinfo != null && devinfo.bFinalized);
             }
         }
 
