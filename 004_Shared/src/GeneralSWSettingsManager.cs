@@ -349,7 +349,7 @@ namespace Shared
                 }
                 if (bPerceptModel_IsInitializedNow == true)
                 {
-                    percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.TimePart1;
+                    Percept_Model = CommonDefLibrary.PerceptPreEqAlgoMan.TimePart1;
                 }
             }
             else if (manID == (int)CommonDefLibrary.MANID.SOLNEREX)
