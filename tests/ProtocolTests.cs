@@ -234,6 +234,20 @@ namespace veltaVik.Tests
             Assert.True(tmp.mixer.param.map.mixer_sub[1]);
 
             Assert.NotEqual(ErrorLog.SUCCESS, MsgParser.Parse_GetInModuleMixerXoMap(REV, FWType.NOS, 0, 4, r, r.Length, ref tmp, new MixerMap[0]));
+
+            // firmware before the 16-channel change answers the input module with 8 mixer values
+            uint rev8 = RevChange._16CHANNEL - 1;
+            int len8 = 0;
+            MsgFactory.Create_GetInModuleDataFromDSP(rev8, 0, 0, 3, 1, FWType.NOS, ref req, ref len_send, ref len8, ref ver);
+            r = new byte[len8];
+            for (int i = 0; i < len8; i++) r[i] = 2;
+            r[0] = DevOpcode.INMOD_ACK_DATA;
+            r[len8 - 1] = 50;
+            tmp = new ParseInMod_TmpData(48000, 16, 16);
+            MixerMap[] xo = new MixerMap[16];
+            for (int i = 0; i < xo.Length; i++) xo[i] = new MixerMap(16);
+            MsgParser.Parse_GetInModuleDataFromDSP_deprecated(rev8, FWType.NOS, 0, 3, r, r.Length, ref tmp, xo);
+            Assert.Equal(25, tmp.mixer.param.map.mixer_val[7]);
         }
 
         [Fact]
@@ -291,6 +305,38 @@ namespace veltaVik.Tests
             Assert.Equal(Math.Pow(10, 6 / 20.0), BitConverter.ToSingle(req, pos + 1), 4);
             Assert.Equal(1.4, BitConverter.ToSingle(req, pos + 5), 4);
             Assert.Equal(1000.0, BitConverter.ToSingle(req, pos + 9), 2);
+
+            // before the ripple change the bands follow a 7-byte header
+            MsgFactory.Create_SendMultiEQFilter(ProtocolTypeMan.Standard, RevChange.PROTnRIPPLE - 1, vch, vch.Length, vBand, vBand.Length, ApplicationTab.eqin1, EQType.PEQ5p2, eq_in, out req, out len_send, out len_rcvd);
+            Assert.Equal(7 + LenSend.IOMOD_SET_EQMULTI_TAPS, len_send);
+            Assert.Equal(1000.0, BitConverter.ToSingle(req, 7 + 9), 2);
+
+            // the percept EQ is asked for apart from the plain EQ
+            MsgFactory.Create_GetEQParams(REV, 9, ApplicationTab.perceptin, false, 1, 3, out req, out len_send, out len_rcvd, out ver);
+            Assert.Equal(0x40, req[10]);
+        }
+
+        [Fact]
+        public void OutputModuleFirLengthReadAsSent()
+        {
+            // firmware before the hardware presets reports the FIR length of an output in its module data
+            foreach (uint rev in new uint[] { RevChange._16CHANNEL - 1, RevChange.HWPRESET - 1 })
+            {
+                FIRChannelParams fir = new FIRChannelParams(0, 48000);
+                fir.system.len = FIRFilterLen._512;
+                byte[] req; int len_send, len_rcvd;
+                MsgFactory.Create_SendFIRFilter(ProtocolTypeMan.Standard, rev, 1, new bool[8], 8, fir, out req, out len_send, out len_rcvd);
+                byte[] r = new byte[1024];
+                for (int i = 0; i < r.Length; i++) r[i] = 1;
+                r[0] = DevOpcode.OUTMOD_ACK_DATA;
+                r[802] = req[2];
+                r[803] = req[3];
+                ParseOutMod_TmpData tmp = new ParseOutMod_TmpData(48000);
+                XOVERBandParams xo = new XOVERBandParams();
+                bool bypass = false;
+                MsgParser.Parse_GetOutModuleDataFromDSP_deprecated(rev, FWType.NOS, 0, 0, r, r.Length, ref tmp, ref xo, ref bypass);
+                Assert.Equal(FIRFilterLen._512, tmp.fir.param.system.len);
+            }
         }
 
         [Fact]

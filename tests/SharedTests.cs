@@ -102,6 +102,27 @@ namespace veltaVik.Tests
         }
 
         [Fact]
+        public void BoardInfoOfOlderFirmwareIsRead()
+        {
+            // the 24-byte model name ends at 52, where the first amplifier pin starts
+            byte[] data = new byte[4096];
+            BitConverter.GetBytes(7).CopyTo(data, 52);
+            BoardInfo r613 = new BoardInfo();
+            r613.FromBytes_r613(data, 0);
+            Assert.Equal(7, r613.pin_amplifier[0].IDtype);
+            BoardInfo r545 = new BoardInfo();
+            r545.FromBytes_r545(data, 0);
+            Assert.Equal(7, r545.pin_amplifier[0].IDtype);
+
+            // the firmware update copies the board info it read
+            new BoardInfo().ToBytes_r955(data, 0);
+            BoardInfo r955 = new BoardInfo();
+            r955.FromBytes_r955(RevChange.BOARD_FAMILY, data, 0);
+            new BoardInfo().Copy(r955);
+            Assert.Equal(16, r955.pin_aux_in.Length);
+        }
+
+        [Fact]
         public void AdminFileWithoutKeyIsRefused()
         {
             // the constructor looks beside the entry assembly, which the test host does not have:
@@ -213,6 +234,16 @@ namespace veltaVik.Tests
             Assert.True(dst.customxo_phase);
             Assert.Equal(77u, dst.spkpreset_idx);
             Assert.Equal(1, dst.spkpreset_wayidx);
+        }
+
+        [Fact]
+        public void ZoneSourcesOfOnePriorityAllLoaded()
+        {
+            ZonePresetParams src = new ZonePresetParams(0), dst = new ZonePresetParams(0);
+            src.source_list.Add(new SourceZonePresetParams { id = 1, priority = 0 });
+            src.source_list.Add(new SourceZonePresetParams { id = 2, priority = 0 });
+            SaveLoad(bw => src.SaveInFile(bw, MANID.NORBERIA), br => dst.LoadFromFile(br, CurrentRev, MANID.NORBERIA));
+            Assert.Equal(new[] { 1, 2 }, dst.source_list.Select(s => s.id));
         }
 
         [Fact]
