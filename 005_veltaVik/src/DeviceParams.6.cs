@@ -617,7 +617,7 @@ namespace veltaVik
                         }
 
 
-                        result = this.nucore.DSPSendCommand(level_idx: 131072 + idxgr, bIsGrMsg: false, opcode: (int)DevOpcode.GROUP_SET_ENABLE, lev: idx_lv,
+                        result = this.nucore.DSPSendCommand(level_idx: Defines.GROUPID_BASEIDX + idxgr, bIsGrMsg: false, opcode: (int)DevOpcode.GROUP_SET_ENABLE, lev: idx_lv,
                             val1: (object)(int)idxgr, val2: 0, val3: (object)0, null);
 
                         // clear the VCB volume data by group remove

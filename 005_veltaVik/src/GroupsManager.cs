@@ -61,7 +61,7 @@ namespace veltaVik
                 if (a.ID == idx)
                 {
                     a.label = new_name;
-                    nucore.DSPSendCommand(idx + 131072, false, (int)DevOpcode.GROUP_SET_LABEL, 0, idx, 0, a.label, null);
+                    nucore.DSPSendCommand(idx + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_LABEL, 0, idx, 0, a.label, null);
                     return true;
                 }
             }
@@ -131,9 +131,9 @@ namespace veltaVik
                         break;
                     }
                 }
-                result = nucore.DSPSendCommand(dev.SN, false, 65302, idx_live, idxmod, selected_group);
+                result = nucore.DSPSendCommand(dev.SN, false, (int)Opcode.GROUP_INSERTON, idx_live, idxmod, selected_group);
                 if (result == ErrorLog.SUCCESS)
-                    result = nucore.DSPSendCommand(selected_group + 131072, false, (int)DevOpcode.GROUP_SET_ENABLE, idx_live, selected_group, (int)0, 0);
+                    result = nucore.DSPSendCommand(selected_group + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_ENABLE, idx_live, selected_group, (int)0, 0);
             }
             return result;
         }

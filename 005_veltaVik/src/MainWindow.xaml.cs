@@ -1264,9 +1264,9 @@ namespace veltaVik
                 if (gppar != null && gppar.bMute != mymute)
                 {                 
                     gppar.bMute = mymute;                    
-                    // The command key is the group ID plus 0x20000, the same form
+                    // The command key is the group ID plus GROUPID_BASEIDX, the same form
                     // GroupMuteSoloManager and the clear-missing handler use.
-                    app.nucore.DSPSendCommand(grp_id + 0x20000, true, (int)DevOpcode.GROUP_SET_ENABLE, imem, grp_id, 0, gppar);
+                    app.nucore.DSPSendCommand(grp_id + Defines.GROUPID_BASEIDX, true, (int)DevOpcode.GROUP_SET_ENABLE, imem, grp_id, 0, gppar);
                 }
             }
         }
@@ -1316,7 +1316,7 @@ namespace veltaVik
                 if (gppar != null && gppar.bMute != mymute)
                 {
                     gppar.bMute = mymute;
-                    app.nucore.DSPSendCommand(gr.ID + 0x20000, true, (int)DevOpcode.GROUP_SET_ENABLE, imem, gr.ID, 0, gppar);
+                    app.nucore.DSPSendCommand(gr.ID + Defines.GROUPID_BASEIDX, true, (int)DevOpcode.GROUP_SET_ENABLE, imem, gr.ID, 0, gppar);
                 }
             }
         }
@@ -3389,7 +3389,7 @@ namespace veltaVik
                 {
                     app.nucore.GroupList_DecreaseNumMod(iMem, group_menu.ID);
                 }
-                app.nucore.DSPSendCommand(group_menu.ID + 0x20000, false, (int)DevOpcode.GROUP_SET_ENABLE, iMem, group_menu.ID, 0, 0);
+                app.nucore.DSPSendCommand(group_menu.ID + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_ENABLE, iMem, group_menu.ID, 0, 0);
                 UpdateDeviceList();
                 CheckDeviceAndGroup();
             }

@@ -544,7 +544,7 @@ namespace veltaVik
             try
             {
                 string documents_path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                logman.Log(32770u, 0, 0, documents_path);
+                logman.Log((uint)Opcode.SW_USER, 0, 0, documents_path);
             }
             catch { }
 

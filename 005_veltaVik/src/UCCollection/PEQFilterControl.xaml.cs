@@ -648,9 +648,7 @@ namespace veltaVik.UCCollection
 
             if (bUpdate)
             {
-                // The first argument is the group ID offset by 0x20000, computed as a long and
-                // cast back to int.
-                CurrApp.nucore.DSPSendCommand((int)(CurrGroupID + 0x20000L), false, (int)DevOpcode.GROUP_SET_PEQ, CurrLiveMem, CurrGroupID, CurrBand, currparams.group_peq[CurrBand], null);
+                CurrApp.nucore.DSPSendCommand(CurrGroupID + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_PEQ, CurrLiveMem, CurrGroupID, CurrBand, currparams.group_peq[CurrBand], null);
                 CurrApp.nucore.MainWin.UpdateDisplay();
                 CurrApp.nucore.SetUnsaved();
             }
@@ -740,7 +738,7 @@ namespace veltaVik.UCCollection
             currparams.group_peq[CurrBand].enable = bOn;
             Utility.DesignEqBank(currparams);
 
-            CurrApp.nucore.DSPSendCommand((int)(tch + 0x20000L), false, (int)DevOpcode.GROUP_SET_PEQ, CurrLiveMem, tch, CurrBand, currparams.group_peq[CurrBand], null);
+            CurrApp.nucore.DSPSendCommand(tch + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_PEQ, CurrLiveMem, tch, CurrBand, currparams.group_peq[CurrBand], null);
 
 
             ResetFlat();

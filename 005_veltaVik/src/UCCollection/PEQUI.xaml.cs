@@ -260,7 +260,7 @@ namespace veltaVik.UCCollection
                     pnt.UpdateDSPValue();
 
                     GroupPresetParams prm = app.nucore.GetGroupParams(lv, groupID);
-                    app.nucore.DSPSendCommand(groupID + 0x20000, false, (int)DevOpcode.GROUP_SET_PEQ, lv, groupID, pnt.CurrBand, prm.group_peq[pnt.CurrBand]);
+                    app.nucore.DSPSendCommand(groupID + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_PEQ, lv, groupID, pnt.CurrBand, prm.group_peq[pnt.CurrBand]);
                 }
             }
         }
@@ -284,7 +284,7 @@ namespace veltaVik.UCCollection
             if (prm == null) { return; }
 
             prm.bEnableEQ = !Bypass;
-            app.nucore.DSPSendCommand(groupID + 0x20000, false, (int)DevOpcode.GROUP_SET_ENABLE, lv, groupID, 0, prm);
+            app.nucore.DSPSendCommand(groupID + Defines.GROUPID_BASEIDX, false, (int)DevOpcode.GROUP_SET_ENABLE, lv, groupID, 0, prm);
             app.nucore.MainWin.UpdateDisplay();
 
             app.nucore.SetUnsaved();
