@@ -37,7 +37,7 @@ namespace CommonDefLibrary
         public const int NUMBAND_PEQ5_NOSH          = 5;
         public const int NUMBAND_PEQ10              = 10;
         public const int NUMBAND_PhEQ               = 5;
-        public const int NUMBAND_EQDSP              = 30;       // 30 types, gains, Qs, freqs (MsgParser.10.cs)
+        public const int NUMBAND_EQDSP              = 30;       // 30 types, gains, Qs, freqs (MsgParser.FIRAndEQ.cs)
         public const int NUMBAND_EQDYN              = 7;        // gains at 37, Qs at 65 (MsgFactory.cs)
         public const int NUMBAND_LIMITER            = 4;        // 2 shape bits each in one byte
         public const int NUMBAND_CustomEQ           = 15;       // EQType.Cust15_*

@@ -121,8 +121,8 @@ namespace CommonDefLibrary
         public const byte MISC_ACK_REALTIMEVU          = 0x69;
         public const byte MISC_ACK_STREAMINGST         = 0x46;   // with the three above: the older keepalive replies 70/103/105/114 (MsgParser.cs)
         public const byte MISC_GET_ETHINFO             = 0x8B;
-        public const byte MISC_GET_REALTIMEINFO        = 0xE7;   // literal of the older keepalive (MsgFactory.11.cs)
-        public const byte MISC_GET_STREAMINGST         = 0xE5;   // literal of the older keepalive (MsgFactory.11.cs)
+        public const byte MISC_GET_REALTIMEINFO        = 0xE7;   // literal of the older keepalive (MsgFactory.SessionAndFirmware.cs)
+        public const byte MISC_GET_STREAMINGST         = 0xE5;   // literal of the older keepalive (MsgFactory.SessionAndFirmware.cs)
         public const byte MISC_QUEST_FACTORYRESET      = 0x8C;
         public const byte MISC_RCVD_ACKBUSY            = 0x8D;
         public const byte MISC_RCVD_ACKDATAINVALID     = 0x8E;
@@ -182,7 +182,7 @@ namespace CommonDefLibrary
         public const byte PRESET_SEND_SWAP             = 0xC9;
         public const byte PRESET_SET_DATA              = 0xCA;
         public const byte SECONDARY_MSG_ACK            = 0xCB;
-        public const byte SECONDARY_MSG_SET            = 0x04;   // 0x04 in MsgFactory.8.cs:114-145
+        public const byte SECONDARY_MSG_SET            = 0x04;   // 0x04 in MsgFactory.Zones.cs
         public const byte SECURITY_ACK_LCDPASSWORD     = 0xCC;
         public const byte SECURITY_ACK_LOCKBLOCK       = 0xCD;
         public const byte SECURITY_ACK_LOCKFUNCT       = 0xCE;
@@ -285,7 +285,7 @@ namespace CommonDefLibrary
         public const byte ZONE_ACK_CREATE              = 0x60;
         public const byte ZONE_ACK_EQ                  = 0x61;
         public const byte ZONE_GET_EQ                  = 0x62;
-        public const byte ZONE_GET_IDLIST              = 0x41;   // 0x41..0x44 in MsgFactory.8.cs:114-145
+        public const byte ZONE_GET_IDLIST              = 0x41;   // 0x41..0x44 in MsgFactory.Zones.cs
         public const byte ZONE_GET_PARAMS              = 0x43;
         public const byte ZONE_SEND_REMOVEALL          = 0x63;
         public const byte ZONE_SET_EQ                  = 0x64;
