@@ -2,7 +2,7 @@ namespace veltaVik {
 	public partial class DeviceParams : System.ComponentModel.INotifyPropertyChanged {
 	public void LoadSystemSetup(System.IO.BinaryReader br, int rev, int manid, int maxch_legacy,
 		bool bOnlyPrData = false) {
-		int court;
+		int tmp_int;
 		int live_mem_num = br.ReadInt32();
 		if(rev < CommonDefLibrary.RevChange.M22COMPATIBILITY) live_mem_num = 6;
 		devinfo.fwInfo.num_livemem = live_mem_num;
@@ -51,7 +51,7 @@ namespace veltaVik {
 				else pin_input[ind_livemem][ind_pinin].solo = false;
 				pin_input[ind_livemem][ind_pinin].codec.gain = br.ReadDouble();
 				pin_input[ind_livemem][ind_pinin].codec.bLineBoost = br.ReadInt32() == 1;
-				if (rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) court = br.ReadInt32();	// bypass
+				if (rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) tmp_int = br.ReadInt32();	// bypass
 				Shared.Utility.LoadStringFromFile(br, ref pin_input[ind_livemem][ind_pinin].label, CommonDefLibrary.CommonDef.DSPNAME_MAXLEN, false);
 				if (rev >= CommonDefLibrary.RevChange.SOURCESnMORE)
 					pin_input[ind_livemem][ind_pinin].source_idx = br.ReadInt32();
@@ -72,7 +72,7 @@ namespace veltaVik {
 				}
 				if (rev < CommonDefLibrary.RevChange.AMPLIENABLE_osLV)
 					pin_amplifier[ind_pinout].powermute = br.ReadInt32() == 1;
-				if (rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) court = br.ReadInt32();	// bypass
+				if (rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) tmp_int = br.ReadInt32();	// bypass
 				Shared.Utility.LoadStringFromFile(br, ref pin_output[ind_livemem][ind_pinout].label, CommonDefLibrary.CommonDef.DSPNAME_MAXLEN, false);
 				pin_output[ind_livemem][ind_pinout].ampl.bLimiterEnable = br.ReadInt32() == 1;
 				pin_output[ind_livemem][ind_pinout].ampl.limiter.thPeak = br.ReadDouble();
@@ -162,10 +162,10 @@ namespace veltaVik {
 			}
 			if(rev >= CommonDefLibrary.RevChange.SPLITLIMITERnCOMPR && rev < CommonDefLibrary.RevChange.MULTILIMITER) {
 				for (int inch=0;inch<maxch_legacy;inch++){
-					court = br.ReadInt32();
+					tmp_int = br.ReadInt32();
 				}
 				for (int outch=0;outch<maxch_legacy;outch++){
-					court = br.ReadInt32();
+					tmp_int = br.ReadInt32();
 				}
 			}
 		}
@@ -190,7 +190,7 @@ namespace veltaVik {
 					if(rev >= CommonDefLibrary.RevChange.AMPLAVAILABLELIST)
 						pin_amplifier[p].maxvolt = br.ReadDouble();
 					if (rev >= CommonDefLibrary.RevChange.LOADSAVE_BUGFIXING) {
-						court = br.ReadInt32();
+						tmp_int = br.ReadInt32();
 						pin_amplifier[p].resistance = br.ReadInt32();
 					}
 					if (rev >= CommonDefLibrary.RevChange.AMPLI_InIMPEDENCE)
@@ -295,10 +295,10 @@ namespace veltaVik {
 				}
 			}
 			if(rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) {
-				court = br.ReadInt32();	// pinonly
-				court = br.ReadInt32();	// pinlevel
-				court = br.ReadInt32();	// virtinput
-				court = br.ReadInt32();	// virtoutput
+				tmp_int = br.ReadInt32();	// pinonly
+				tmp_int = br.ReadInt32();	// pinlevel
+				tmp_int = br.ReadInt32();	// virtinput
+				tmp_int = br.ReadInt32();	// virtoutput
 			}
 			if ((manid & 0xFF00) != CommonDefLibrary.MANID.SOLNEREX && rev >= CommonDefLibrary.RevChange.ZONEEQ_SOURCEGAIN)
 				devinfo.fwInfo.available_zoneeq = br.ReadBoolean();
@@ -326,8 +326,8 @@ namespace veltaVik {
 			if(rev >= CommonDefLibrary.RevChange.MASTERMUTE)
 				devinfo.master_mute = br.ReadInt32() == 1;
 			if(rev < CommonDefLibrary.RevChange.ALLDATAINPRESET) {
-				court = br.ReadInt32();	// DSP clock
-				court = br.ReadInt32();	// samplerate
+				tmp_int = br.ReadInt32();	// DSP clock
+				tmp_int = br.ReadInt32();	// samplerate
 			}
 			if (rev >= CommonDefLibrary.RevChange.ALLDATAINPRESET) {
 				devinfo.boardInfo.DSPModel = br.ReadByte();
@@ -383,9 +383,9 @@ namespace veltaVik {
 				devinfo.audio_settings.amplistandby.LoadFromFile(br, rev);
 			if(rev >= CommonDefLibrary.RevChange.AMPLICONFIGURATION && rev < CommonDefLibrary.RevChange.NEW_AMPLIMANAGER) {
 				for (int ou=0;ou<maxch_legacy; ou++) {
-					court = br.ReadInt32(); // bStandByDeviceHeatDissip; // amplifier stand-by control of device vs base power
-					court = br.ReadInt32(); // bStandByBasePower; // amplifier stand-by control of base power vs heat dissipation
-					court = br.ReadInt32();	// bAmplifierStandByAuto; // amplifier automatic actuation of the stand-by features
+					tmp_int = br.ReadInt32(); // bStandByDeviceHeatDissip; // amplifier stand-by control of device vs base power
+					tmp_int = br.ReadInt32(); // bStandByBasePower; // amplifier stand-by control of base power vs heat dissipation
+					tmp_int = br.ReadInt32();	// bAmplifierStandByAuto; // amplifier automatic actuation of the stand-by features
 				}
 			}
 			if(rev >= CommonDefLibrary.RevChange.FRAMESIZE) {
@@ -454,58 +454,58 @@ namespace veltaVik {
 					int presize = devinfo.preset_info[pres].map_size;
 					if(rev >= CommonDefLibrary.RevChange.REMOVEZONES) presize = br.ReadInt32();
 					for(int nmap=0; nmap<presize; nmap ++) {
-						bool bllalow = (nmap < devinfo.preset_info[pres].map_size);
+						bool bAllow = (nmap < devinfo.preset_info[pres].map_size);
 						long nch, nchmin;
 						nch = maxch_legacy;
 						if(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)
 							nch = br.ReadInt32();
-						nchmin = bllalow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].mixer.input.Length) : 0;
+						nchmin = bAllow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].mixer.input.Length) : 0;
 						for (int ich=0; ich<nchmin; ich++)
 							devinfo.preset_info[pres].map[nmap].mixer.input[ich] = br.ReadInt32() == 1;
 						for (int ich=(int)nchmin; ich<nch; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						
 						nch = maxch_legacy;
 						if(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)
 							nch = br.ReadInt32();
-						nchmin = bllalow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_out.band_outch.Length) : 0;
+						nchmin = bAllow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_out.band_outch.Length) : 0;
 						for (int ich=0; ich<nchmin; ich++)
 							devinfo.preset_info[pres].map[nmap].xo_out.band_outch[ich] = br.ReadInt32();
 						for (int ich=(int)nchmin; ich<nch; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						
 						nch = maxch_legacy;
 						if(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)
 							nch = br.ReadInt32();
-						nchmin = bllalow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_out.output.Length) : 0;
+						nchmin = bAllow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_out.output.Length) : 0;
 						for (int ich=0; ich<nchmin; ich++)
 							devinfo.preset_info[pres].map[nmap].xo_out.output[ich] = br.ReadInt32() == 1;
 						for (int ich=(int)nchmin; ich<nch; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						
 						if(rev >= CommonDefLibrary.RevChange.MIXOVER)
 						{
 							nch = maxch_legacy;
 							if(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)
 								nch = br.ReadInt32();
-							nchmin = bllalow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_in.input.Length) : 0;
+							nchmin = bAllow? System.Math.Min(nch, devinfo.preset_info[pres].map[nmap].xo_in.input.Length) : 0;
 							for (int ich=0; ich<nchmin; ich++)
 								devinfo.preset_info[pres].map[nmap].xo_in.input[ich] = br.ReadInt32() == 1;
 							for (int ich=(int)nchmin; ich<nch; ich++)
-								court = br.ReadInt32();
+								tmp_int = br.ReadInt32();
 						}
 					}
 					if(rev < CommonDefLibrary.RevChange.PRESETINFO_MEMOPT2) {
 						for(int nmap=devinfo.preset_info[pres].map_size; nmap<maxch_legacy; nmap ++) {
 							for (int ich=0; ich<maxch_legacy; ich++)
-								court = br.ReadInt32();
+								tmp_int = br.ReadInt32();
 							for (int ich=0; ich<maxch_legacy; ich++)
-								court = br.ReadInt32();
+								tmp_int = br.ReadInt32();
 							for (int ich=0; ich<maxch_legacy; ich++)
-								court = br.ReadInt32();
+								tmp_int = br.ReadInt32();
 							if(rev >= CommonDefLibrary.RevChange.MIXOVER) {
 								for (int ich=0; ich<maxch_legacy; ich++)
-									court = br.ReadInt32();
+									tmp_int = br.ReadInt32();
 							}
 						}
 					}
@@ -514,38 +514,38 @@ namespace veltaVik {
 			else {
 				string tmpname = string.Empty;
 				Shared.Utility.LoadStringFromFile(br, ref tmpname, CommonDefLibrary.CommonDef.DSPNAME_MAXLEN, false);
-				court = br.ReadInt32();
-				court = (int)br.ReadUInt32();	// prs_id
+				tmp_int = br.ReadInt32();
+				tmp_int = (int)br.ReadUInt32();	// prs_id
 				int presize = br.ReadInt32();
 				for(int nmap=0; nmap<presize; nmap ++) {
 					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
-						court = br.ReadInt32();
+						tmp_int = br.ReadInt32();
 					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
-						court = br.ReadInt32();
+						tmp_int = br.ReadInt32();
 					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
-						court = br.ReadInt32();
+						tmp_int = br.ReadInt32();
 					for (int ich=0, nv=(rev >= CommonDefLibrary.RevChange.NUMCHSW_MAX_OPT)? br.ReadInt32() : maxch_legacy; ich<nv; ich++)
-						court = br.ReadInt32();
+						tmp_int = br.ReadInt32();
 				}
 			}
 		}
 		// deprecated restore of preset info
 		if(rev < CommonDefLibrary.RevChange.PRESETINFO_MEMOPT1) {
 			for (int pres=devinfo.fwInfo.num_preset;pres<50; pres++) {
-				court = br.ReadChars(CommonDefLibrary.CommonDef.DSPNAME_MAXLEN).Length;
-				court = br.ReadInt32();
+				tmp_int = br.ReadChars(CommonDefLibrary.CommonDef.DSPNAME_MAXLEN).Length;
+				tmp_int = br.ReadInt32();
 				if(rev >= CommonDefLibrary.RevChange.ALLDATAINPRESET) {
-					court = (int)br.ReadUInt32();
+					tmp_int = (int)br.ReadUInt32();
 					for(int nmap=0; nmap<maxch_legacy; nmap ++) {
 						for (int ich=0; ich<maxch_legacy; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						for (int ich=0; ich<maxch_legacy; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						for (int ich=0; ich<maxch_legacy; ich++)
-							court = br.ReadInt32();
+							tmp_int = br.ReadInt32();
 						if(rev >= CommonDefLibrary.RevChange.MIXOVER) {
 							for (int ich=0; ich<maxch_legacy; ich++)
-								court = br.ReadInt32();
+								tmp_int = br.ReadInt32();
 						}
 					}
 				}
@@ -556,11 +556,11 @@ namespace veltaVik {
 			devinfo.live_info[ind_livemem].bModified = br.ReadInt32() == 1;
 			devinfo.live_info[ind_livemem].bEmpty = br.ReadInt32() == 1;
 			if (rev < CommonDefLibrary.RevChange.HWPRESET)
-				court = br.ReadInt32(); // lock
+				tmp_int = br.ReadInt32(); // lock
 		}
 		if (!bOnlyPrData) {
-			court = br.ReadInt32();
-			devinfo.comm_info.Mode = (Shared.CommunicationMode)court;
+			tmp_int = br.ReadInt32();
+			devinfo.comm_info.Mode = (Shared.CommunicationMode)tmp_int;
 			devinfo.comm_info.handle = (System.UIntPtr)br.ReadUInt32();
 			for(int t=0;t<4;t++) devinfo.comm_info.Address[t] = (byte)br.ReadUInt32();
 			devinfo.comm_info.subnetmask = br.ReadBytes(4);
@@ -604,15 +604,15 @@ namespace veltaVik {
 				bluetooth.bAutoVisible = br.ReadInt32() == 1;
 			if (rev >= CommonDefLibrary.RevChange.RTINFOLOWPOWER)
 				devinfo.state.bRTInfo_LowPower = br.ReadInt32() == 1;
-			court = br.ReadInt32();	// TMPcoreLog_statusFailure
-			court = br.ReadInt32();	// TMPcoreLog_limH
-			court = br.ReadInt32();	// TMPcoreLog_peakH
-			court = br.ReadInt32();	// TMPcoreLog_comH
-			court = br.ReadInt32();	// TMPcoreLog_dlay
-			court = br.ReadInt32();	// TMPcoreLog_outG
+			tmp_int = br.ReadInt32();	// TMPcoreLog_statusFailure
+			tmp_int = br.ReadInt32();	// TMPcoreLog_limH
+			tmp_int = br.ReadInt32();	// TMPcoreLog_peakH
+			tmp_int = br.ReadInt32();	// TMPcoreLog_comH
+			tmp_int = br.ReadInt32();	// TMPcoreLog_dlay
+			tmp_int = br.ReadInt32();	// TMPcoreLog_outG
 			if(rev >= CommonDefLibrary.RevChange.NEWINFO_STRSTS) {
-				court = br.ReadInt32();	// DSPout_StatusStrings
-				court = br.ReadInt32();	// FWout_StatusSTrings
+				tmp_int = br.ReadInt32();	// DSPout_StatusStrings
+				tmp_int = br.ReadInt32();	// FWout_StatusSTrings
 			}
 			if (rev >= CommonDefLibrary.RevChange.LICENCE) {
 				for(int t=0;t<13;t++) devinfo.lic_array[t] = br.ReadUInt64();
