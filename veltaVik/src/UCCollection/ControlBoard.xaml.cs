@@ -2175,7 +2175,7 @@ namespace veltaVik.UCCollection
                 int group_idx = info.GetDefaultGroupIdx();
                 GroupPresetParams group = app.nucore.GetGroupParams(mem, group_idx);
                 group.bEnableEQ = true;
-                app.nucore.DSPSendCommand(((int)group_idx + Defines.GROUPID_BASEIDX), false,//sendtoHW
+                app.nucore.DSPSendCommand(group_idx + Defines.GROUPID_BASEIDX, false,//sendtoHW
                     (int)DevOpcode.GROUP_SET_ENABLE, mem, group_idx, 0, group, null);
 
                 // Each of the group's nPEQ bands gets type 0 and gain 0 and is sent separately;
@@ -2184,7 +2184,7 @@ namespace veltaVik.UCCollection
                 {
                     group.group_peq[band_id].type = 0;
                     group.group_peq[band_id].gain = 0;
-                    app.nucore.DSPSendCommand(((int)group_idx + Defines.GROUPID_BASEIDX), false,//sendtoHW
+                    app.nucore.DSPSendCommand(group_idx + Defines.GROUPID_BASEIDX, false,//sendtoHW
                         (int)DevOpcode.GROUP_SET_PEQ, mem, group_idx, band_id, group.group_peq[band_id], null);
                 }
 
