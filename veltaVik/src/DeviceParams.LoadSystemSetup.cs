@@ -671,8 +671,8 @@ namespace veltaVik {
 				foreach (GenericBlockParams block in block_list) {
 					for (int ind_livemem=0;ind_livemem<live_mem_num;ind_livemem ++)
 						for (int mod=0;mod<bypcolnum;mod ++) {
-							bool hid = br.ReadInt32() == 1;
-							block.SetLockUI(ind_livemem, mod, hid);
+							bool bLock = br.ReadInt32() == 1;
+							block.SetLockUI(ind_livemem, mod, bLock);
 						}
 					block_count++;
 				}
@@ -683,8 +683,8 @@ namespace veltaVik {
 			foreach (GenericBlockParams block in block_list) {
 				for (int ind_livemem=0;ind_livemem<live_mem_num;ind_livemem ++)
 					for (int mod=0;mod<bypcolnum;mod ++) {
-						bool bSho = br.ReadInt32() == 1;
-						block.SetShown_inOverview(ind_livemem, mod, bSho);
+						bool bShown = br.ReadInt32() == 1;
+						block.SetShown_inOverview(ind_livemem, mod, bShown);
 					}
 				block_count++;
 			}

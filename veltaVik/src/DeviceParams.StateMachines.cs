@@ -278,10 +278,10 @@ namespace veltaVik
                 {
                     if (msg.rcvmsg.protocol_type == ProtocolTypeMan.HighLevel)
                     {
-                        byte msg_type = 0, ackerr = 0;
-                        bool warning = false, unstable = false;
+                        byte msg_type = 0, sec_opcode = 0;
+                        bool bAutoACK = false, bFromDSP = false;
 
-                        MsgParser.Parse_ACK_HL(msg.rcvmsg.msg.data, msg.rcvmsg.msg.len, ref msg_type, ref ackerr, ref warning, ref unstable);
+                        MsgParser.Parse_ACK_HL(msg.rcvmsg.msg.data, msg.rcvmsg.msg.len, ref msg_type, ref sec_opcode, ref bAutoACK, ref bFromDSP);
                     }
                 }
 

@@ -393,7 +393,7 @@ namespace veltaVik
 				base.GetXMLInfo(pObjNode);
 
 				int chref_spdif = -1;
-				int chref_limtier = -1;
+				int chref_lineboost = -1;
 				int chref_phantom = -1;
 				int chref_phred = -1;
 				int chref_balunbal = -1;
@@ -409,7 +409,7 @@ namespace veltaVik
 					if (node.Name == "Mode")
 					{
 						chref_spdif = -1;
-						chref_limtier = -1;
+						chref_lineboost = -1;
 						chref_phantom = -1;
 						chref_phred = -1;
 						chref_balunbal = -1;
@@ -426,7 +426,7 @@ namespace veltaVik
 							{
 								var ch = new Shared.ADCChannelParams();
 								GetChannelParams(channel, ch,
-									ref chref_spdif, ref chref_limtier, ref chref_phantom, ref chref_phred, ref chref_balunbal, chref_phgain, chref_gain);
+									ref chref_spdif, ref chref_lineboost, ref chref_phantom, ref chref_phred, ref chref_balunbal, chref_phgain, chref_gain);
 								ucMode.channel.Add(ch);
 							}
 						}
@@ -437,7 +437,7 @@ namespace veltaVik
 					{
 						var ch = new Shared.ADCChannelParams();
 						GetChannelParams(node, ch,
-							ref chref_spdif, ref chref_limtier, ref chref_phantom, ref chref_phred, ref chref_balunbal, chref_phgain, chref_gain);
+							ref chref_spdif, ref chref_lineboost, ref chref_phantom, ref chref_phred, ref chref_balunbal, chref_phgain, chref_gain);
 						dModeDef.channel.Add(ch);
 						bDefModeSet = true;
 					}
@@ -454,7 +454,7 @@ namespace veltaVik
 
 		private void GetChannelParams(XmlNode pElemNode, Shared.ADCChannelParams param,
 			ref int chref_spdif,
-			ref int chref_limtier,
+			ref int chref_lineboost,
 			ref int chref_phantom,
 			ref int chref_phred,
 			ref int chref_balunbal,
@@ -469,7 +469,7 @@ namespace veltaVik
 			//spdif//----------------------------------------------------------------------------------------
 			param.spdif = ReadBooleanParams(pElemNode, "SPDIFSwitch", param.ch, ref chref_spdif);
 
-			param.lineboost = ReadBooleanParams(pElemNode, "LineBoost", param.ch, ref chref_limtier);
+			param.lineboost = ReadBooleanParams(pElemNode, "LineBoost", param.ch, ref chref_lineboost);
 
 			param.balunbal = ReadBooleanParams(pElemNode, "BalUnbalSwitch", param.ch, ref chref_balunbal);
 

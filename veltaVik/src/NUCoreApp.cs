@@ -1800,8 +1800,8 @@ namespace veltaVik
                 return ErrorLog.SUCCESS;
             bool[] bypass_st = null;
             d.GetInModuleBlockBypass(lv, ch, ref bypass_st);
-            List<int> enable_list = new List<int>();
-            d.GetLinkBlocks(lv, ch, 0, ref enable_list);
+            List<int> link_list = new List<int>();
+            d.GetLinkBlocks(lv, ch, 0, ref link_list);
             List<bool> hidden_list = new List<bool>();
             d.GetHiddenBlocks(0, ref hidden_list);
             List<bool> inApp_list = new List<bool>();
@@ -1809,7 +1809,7 @@ namespace veltaVik
             List<bool> overview_list = new List<bool>();
             d.GetShownBlocks_inOverview(0, ch, ref overview_list);
             byte[] msg; int len, len_rcvd; PayloadVerMan ver;
-            MsgFactory.Create_SendInModuleEnableAndConfig(d.Protocol, d.FWRevision, d.count_msg, ch, d.GetMixerMap(lv, ch), d.module_input[lv][ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, out msg, out len, out len_rcvd, out ver);
+            MsgFactory.Create_SendInModuleEnableAndConfig(d.Protocol, d.FWRevision, d.count_msg, ch, d.GetMixerMap(lv, ch), d.module_input[lv][ch], bypass_st, link_list, hidden_list, inApp_list, overview_list, out msg, out len, out len_rcvd, out ver);
             return EnqueueMsg(d, 0, ver, msg, len, len_rcvd, d.IDaddr, new AsyncModeMan(d.devinfo.async.bAllMsg, d.devinfo.async.bMultiPkg, false), -1, lv);
         }
 

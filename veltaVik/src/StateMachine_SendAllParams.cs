@@ -518,13 +518,13 @@ namespace veltaVik
                         int    tmp_payload_size_4 = 0; int payload_length_4 = 0;
                         PayloadVerMan tmp_payload_version_4 = 0;
 
-                        PinAmpliConfig cfg = new PinAmpliConfig(); int load = 0;
-                        MsgParser.Parse_GetPinAmpliConfig(device.FWRevision, rcvd, len, ref cfg, ref load);
+                        PinAmpliConfig cfg = new PinAmpliConfig(); int mode = 0;
+                        MsgParser.Parse_GetPinAmpliConfig(device.FWRevision, rcvd, len, ref cfg, ref mode);
 
                         int tmp_resistance = 0;
                         GetHWLimiterParams(model, idx_ch, out tmp_resistance);
                         cfg.resistance = tmp_resistance;
-                        MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg, false, false, idx_ch, tmp_ch_4, cfg, (byte)load,
+                        MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg, false, false, idx_ch, tmp_ch_4, cfg, (byte)mode,
                                                                           ref tmp_payload_4, ref tmp_payload_size_4, ref payload_length_4, ref tmp_payload_version_4);
 
                         nucore.EnqueueMsg(device, opcode, tmp_payload_version_4, tmp_payload_4, tmp_payload_size_4, payload_length_4, device.IDaddr, 

@@ -148,8 +148,8 @@ namespace veltaVik
 					idx_ch = 0;
 					bool[] bypass_st = null;
 					device.GetInModuleBlockBypass(idx_lv, idx_ch, ref bypass_st);
-					List<int> enable_list = new List<int>();
-					device.GetLinkBlocks(idx_lv, idx_ch, 0, ref enable_list);
+					List<int> link_list = new List<int>();
+					device.GetLinkBlocks(idx_lv, idx_ch, 0, ref link_list);
 					List<bool> hidden_list = new List<bool>();
 					device.GetHiddenBlocks(0, ref hidden_list);
 					List<bool> inApp_list = new List<bool>();
@@ -161,7 +161,7 @@ namespace veltaVik
 					int paylen = 0;
 					PayloadVerMan ver = PayloadVerMan.Standard;
 
-					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, enable_list, hidden_list, inApp_list, overview_list, out msg, out arraylen, out paylen, out ver);
+					MsgFactory.Create_SendInModuleEnableAndConfig(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.GetMixerMap(idx_lv, idx_ch), device.module_input[idx_lv][idx_ch], bypass_st, link_list, hidden_list, inApp_list, overview_list, out msg, out arraylen, out paylen, out ver);
 					nucore.EnqueueMsg(device, opcode, ver, msg, arraylen, paylen,
 										  device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false),
 										  -1, -1, DevicePauseStreaming.Nope, 5000u);

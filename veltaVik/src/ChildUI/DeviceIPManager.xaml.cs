@@ -137,11 +137,11 @@ namespace veltaVik.ChildUI
                 }
                 else
                 {
-                    bool bNotAck = false;
-                    bool bError = false;
+                    bool bChangeOnlyDHCP = false;
+                    bool bMultiCast = false;
                     CurrDevice.waitbar.StartWaitBar();
                     CurrDevice.DevMsg_SendNewAddress_Req(newIP, 
-                        CurrDevice.devinfo.comm_info.subnetmask, CurrDevice.devinfo.comm_info.gateway, IsAutoIP, ref bNotAck, ref bError, 0u);
+                        CurrDevice.devinfo.comm_info.subnetmask, CurrDevice.devinfo.comm_info.gateway, IsAutoIP, ref bChangeOnlyDHCP, ref bMultiCast, 0u);
                 }
             }
 

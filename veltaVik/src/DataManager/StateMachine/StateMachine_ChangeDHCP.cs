@@ -75,13 +75,13 @@ namespace veltaVik.DataManager.StateMachine
                 case ChangeDHCPState.SendDHCP:
                     // IP request (send/wait for return CMD REQUEST_NEW_ADDRESS/RETURN_NEW_ADDRESS)
                     Array.Copy(dev_list[idx_dev].devinfo.comm_info.Address, targetIP, 4);
-                    bool bAsync = false;
+                    bool bChangeOnlyDHCP = false;
                     if (dev_list[idx_dev].DevMsg_SendNewAddress_Req(
                                         dev_list[idx_dev].devinfo.comm_info.Address,
                                         dev_list[idx_dev].devinfo.comm_info.subnetmask,
                                         dev_list[idx_dev].devinfo.comm_info.gateway,
                                         bDHCP[idx_dev],
-                                        ref bAsync,
+                                        ref bChangeOnlyDHCP,
                                         ref bMultiCast,
                                         opcode) == ErrorLog.MSGNOTQUEUED)
                     {

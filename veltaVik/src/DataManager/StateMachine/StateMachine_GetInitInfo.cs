@@ -861,9 +861,9 @@ namespace veltaVik.DataManager.StateMachine
                             if(param != null)
                             {
                                 var par = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.eqin1) as EQChannelParams;
-                                EQChannelParams crossloc = null;
+                                EQChannelParams param_out = null;
                                 bool bBypass = false;
-                                MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref crossloc, ref bBypass);
+                                MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref param_out, ref bBypass);
 
                                 //  Update Bypass of EQ GUI
                                 param.SetBypass(idx_lv, idx_ch, bBypass);
@@ -1430,9 +1430,9 @@ namespace veltaVik.DataManager.StateMachine
                         idx_pkg = 0;
                         if (rcvd != null && len != 0)
                         {
-                            FIRChannelParams par = new FIRChannelParams(idx_ch, device.GetSampleRate(FSSRGet.RealVal)), crossloc = null;
-                            bool bHasSample = false;
-                            MsgParser.Parse_GetFIRFilter(device.FWRevision, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref crossloc, ref bHasSample);
+                            FIRChannelParams par = new FIRChannelParams(idx_ch, device.GetSampleRate(FSSRGet.RealVal)), param_out = null;
+                            bool bBypass = false;
+                            MsgParser.Parse_GetFIRFilter(device.FWRevision, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref par, ref param_out, ref bBypass);
                             if (par != null && par.bUseCustom == true)
                                 bReqCustom = false;
                             else

@@ -82,9 +82,9 @@ namespace veltaVik.DataManager.StateMachine {
 
                 case SpeakerQCTest.SetBackPanelShLP:
                     param_eq = device.GetCurrentParams(idx_lv, idx_ch, ApplicationTab.eqout1) as EQChannelParams;
-                    EQChannelParams saveData = null;
-                    bool edited = false;
-                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref param_eq, ref saveData, ref edited);
+                    EQChannelParams param_out = null;
+                    bool bBypass = false;
+                    MsgParser.Parse_GetEQParams(device.FWRevision, idx_lv, idx_ch, device.GetSampleRate(FSSRGet.RealVal), rcvd, len, ref param_eq, ref param_out, ref bBypass);
                     if(param_eq.peq5[0].gain != 0) {
                         param_eq.peq5[0].gain = 0;
                         bool[] isChSelected = new bool[device.NumModIn];

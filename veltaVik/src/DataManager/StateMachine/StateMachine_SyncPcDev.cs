@@ -514,7 +514,7 @@ namespace veltaVik.DataManager.StateMachine
                             int length = 0, payload = 0;
                             int ichsrc = idx_ch;
                             SourceParams sp = device.sources.GetParams(idx_lv, ichsrc);
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
                             int ch_ref = -1;
                             if (device.FWRevision < CommonDef.GetFWRevChange(RevChange.ZONEEQ_SOURCEGAIN))
                             {
@@ -522,9 +522,9 @@ namespace veltaVik.DataManager.StateMachine
                                 ch_ref = 4 * (idx_ch / CommonDef.NUMCHDSP_MAX_HL);
                             }
                             MsgFactory.Create_SendSourceSettings(device.FWRevision, device.Protocol, device.count_msg,
-                                                                 ichsrc, sp, false, out msg, out length, out payload, ref status);
+                                                                 ichsrc, sp, false, out msg, out length, out payload, ref msg_ver);
 
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -667,15 +667,15 @@ namespace veltaVik.DataManager.StateMachine
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
 
                         MsgFactory.Create_SendInputPinSettings(device.Protocol, device.FWRevision, device.count_msg,
                                                                swlv, ch, dsp_addr, device.pin_input[swlv][ch],
-                                                               out msg, out length, out payload, ref status);
+                                                               out msg, out length, out payload, ref msg_ver);
 
                         if (dsp_addr != 0)
                             ref_addr = -1;
-                        nucore.EnqueueMsg(device, opcode, status,
+                        nucore.EnqueueMsg(device, opcode, msg_ver,
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -842,7 +842,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
                             int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                             int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                             MsgFactory.Create_SendInModuleEnableAndConfig_deprecated(device.Protocol, device.FWRevision, ch, device.GetMixerMap(swlv, ch), mapfromto, device.module_input[swlv][ch],
@@ -851,7 +851,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             if (dsp_addr != 0)
                                 ch_ref = -1;
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -940,14 +940,14 @@ namespace veltaVik.DataManager.StateMachine
                         int ch = idx_ch;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
                         MsgFactory.Create_SendOutputPinSettings(device.Protocol, device.FWRevision, device.count_msg,
                                                                 swlv, dsp_addr, ch, device.pin_output[swlv][ch], device.pin_amplifier[ch],
-                                                                ref msg, ref length, ref payload, ref status);
+                                                                ref msg, ref length, ref payload, ref msg_ver);
                        
                         if (dsp_addr != 0)
                             ref_addr = -1;
-                        nucore.EnqueueMsg(device, opcode, status,
+                        nucore.EnqueueMsg(device, opcode, msg_ver,
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1007,11 +1007,11 @@ namespace veltaVik.DataManager.StateMachine
                         int ch = idx_ch;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
                         MsgFactory.Create_SendOutputHWLimiter(device.Protocol, device.FWRevision, device.count_msg, idx_ch, device.pin_output[swlv][ch].ampl.limiter,
-                                                              ref msg, ref length, ref payload, ref status);
+                                                              ref msg, ref length, ref payload, ref msg_ver);
 
-                        nucore.EnqueueMsg(device, opcode, status,
+                        nucore.EnqueueMsg(device, opcode, msg_ver,
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1069,14 +1069,14 @@ namespace veltaVik.DataManager.StateMachine
                             ref_addr = idx_ch / CommonDef.NUMCHDSP_MAX;
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
                         byte amp_mode = (byte)device.devinfo.boardInfo.pin_amplifier[idx_ch].mode;
                         MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg,
                                                                false, false, ch, dsp_addr, device.pin_amplifier[ch],
                                                                amp_mode,
-                                                               ref msg, ref length, ref payload, ref status);
+                                                               ref msg, ref length, ref payload, ref msg_ver);
 
-                        nucore.EnqueueMsg(device, opcode, status,
+                        nucore.EnqueueMsg(device, opcode, msg_ver,
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1320,11 +1320,11 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
                             MsgFactory.Create_SendGPIOParams(device.Protocol, device.FWRevision, device.count_msg, idx_ch, idx_i, device.gpio.pin[idx_ch],
-                                                            out msg, out length, out payload, out status);
+                                                            out msg, out length, out payload, out msg_ver);
 
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
@@ -1508,13 +1508,13 @@ namespace veltaVik.DataManager.StateMachine
                             int swlv = idx_lv;
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
 
                             MsgFactory.Create_SendSourceParam(device.Protocol, device.FWRevision, device.count_msg,
                                                               device.zones.ZonesList[ch].ID, device.zones.ZonesList[ch].data, idx_i,
-                                                              out msg, out length, out payload, ref status);
+                                                              out msg, out length, out payload, ref msg_ver);
 
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1591,7 +1591,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
                             int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                             int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
                             MsgFactory.Create_SendInModuleEnableAndConfig_deprecated(device.Protocol, device.FWRevision, ch, device.GetMixerMap(swlv, ch), mapfromto, device.module_input[swlv][ch],
@@ -1600,7 +1600,7 @@ namespace veltaVik.DataManager.StateMachine
 
                             if (dsp_addr != 0)
                                 ch_ref = -1;
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1640,13 +1640,13 @@ namespace veltaVik.DataManager.StateMachine
                         bool[] is_mod_byp = null;
                         device.GetOutModuleBlockBypass(swlv, ch, ref is_mod_byp);
 
-                        int maskban = -1;
-                        int maskchmode = -1;
-                        device.GetXoOutChBand(swlv, ch, ref maskban, ref maskchmode);
+                        int xo_ch = -1;
+                        int xo_band = -1;
+                        device.GetXoOutChBand(swlv, ch, ref xo_ch, ref xo_band);
 
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
 
                         int ch_ref = ch / CommonDef.NUMCHDSP_MAX;
                         int dsp_addr = ch % CommonDef.NUMCHDSP_MAX;
@@ -1672,13 +1672,13 @@ namespace veltaVik.DataManager.StateMachine
 
                         MsgFactory.Create_SendOutModuleEnable(device.Protocol, device.FWRevision, device.count_msg, dsp_addr, ch,
                                                               is_mod_byp, solo, device.module_output[swlv][ch],
-                                                              maskban, maskchmode,
+                                                              xo_ch, xo_band,
                                                               linkblocks, hiddenblocks, hiddenblocks_inInstance, shownblocks_inOverview,
-                                                              out msg, out length, out payload, out status);
+                                                              out msg, out length, out payload, out msg_ver);
 
                         if (dsp_addr != 0 && init_data.mode != SyncDevPCMode.mode_SpeakerBlock)
                             ch_ref = -1;
-                        nucore.EnqueueMsg(device, opcode, status,
+                        nucore.EnqueueMsg(device, opcode, msg_ver,
                                           msg, length, payload,
                                           device.IDaddr,
                                           new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -1738,19 +1738,19 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         int ch = idx_ch;
                         int swlv = idx_lv;
-                        int maskxo_band = -1, maskxo_mode = -1;
-                        device.GetXoOutChBand(swlv, ch, ref maskxo_band, ref maskxo_mode);
+                        int xo_ch = -1, xo_band = -1;
+                        device.GetXoOutChBand(swlv, ch, ref xo_ch, ref xo_band);
                         byte[] msg = null;
                         int length = 0, payload = 0;
                         int pg = ch / CommonDef.NUMCHDSP_MAX;
                         int ch_pz = ch % CommonDef.NUMCHDSP_MAX;
 
                         XOVERBandParams temppar = new XOVERBandParams();
-                        if (maskxo_band >= 0 && maskxo_mode >= 0)
+                        if (xo_ch >= 0 && xo_band >= 0)
                         {
-                            XOVERChannelParams par = (XOVERChannelParams)device.GetCurrentParams(swlv, maskxo_band, ApplicationTab.xover);
+                            XOVERChannelParams par = (XOVERChannelParams)device.GetCurrentParams(swlv, xo_ch, ApplicationTab.xover);
                             if (par != null)
-                                temppar.Copy(par.bands[maskxo_mode], device.GetSampleRate(FSSRGet.RealVal));
+                                temppar.Copy(par.bands[xo_band], device.GetSampleRate(FSSRGet.RealVal));
 
                             MsgFactory.Create_SendXOVERFilter(device.Protocol, ch_pz, temppar, ref msg, ref length, ref payload);
                             if (pg == last_pg)
@@ -3394,11 +3394,11 @@ namespace veltaVik.DataManager.StateMachine
                         {
                             byte[] msg = null;
                             int length = 0, payload = 0;
-                            PayloadVerMan status = PayloadVerMan.Standard;
+                            PayloadVerMan msg_ver = PayloadVerMan.Standard;
                             if (para2.curr_eq == EQType.Cust15_Cascade || para2.curr_eq == EQType.Cust15_Parallel)
                             {
                                 MsgFactory.Create_SendEQCustom(device.Protocol, device.FWRevision, device.count_msg, tab, tmpsel, ch_ref, para2.customeq,
-                                                               ref msg, ref length, ref payload, ref status);
+                                                               ref msg, ref length, ref payload, ref msg_ver);
                             }
                             else
                             {
@@ -3408,7 +3408,7 @@ namespace veltaVik.DataManager.StateMachine
                             }
                             if (dsp_addr != 0)
                                 ch_ref = -1;
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
@@ -3522,15 +3522,15 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         byte[] msg = null;
                         int length = 0, payload = 0;
-                        PayloadVerMan status = PayloadVerMan.Standard;
+                        PayloadVerMan msg_ver = PayloadVerMan.Standard;
                         LimiterChannelParams para2 = (LimiterChannelParams)((LimiterParams)para).GetParams(swlv, ch);
                         if (para2 != null)
                         {
                             MsgFactory.Create_SendSingleLimiter(device.Protocol, device.FWRevision, swlv, device.count_msg, dsp_ch, para2,
-                                                                out msg, out length, out payload, out status);
+                                                                out msg, out length, out payload, out msg_ver);
                             if (dsp_ch != 0)
                                 ch_ref = -1;
-                            nucore.EnqueueMsg(device, opcode, status,
+                            nucore.EnqueueMsg(device, opcode, msg_ver,
                                               msg, length, payload,
                                               device.IDaddr,
                                               new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
