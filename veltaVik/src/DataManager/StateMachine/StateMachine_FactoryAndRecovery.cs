@@ -198,7 +198,7 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] bBuf = null;
                         int outlen = 0;
-                        int pkt_snd_index = 0;
+                        int len_rcvd = 0;
 
                         MsgFactory.Create_GetDeviceBoardInfo(
                             device.FWRevision,
@@ -208,14 +208,14 @@ namespace veltaVik.DataManager.StateMachine
                             NativeUtility.GetNTPTimeStamp_Wrapper(),
                             ref bBuf,
                             ref outlen,
-                            ref pkt_snd_index);
+                            ref len_rcvd);
 
                         nucore.EnqueueMsg(device,
                             opcode,
                             default(PayloadVerMan),
                             bBuf,
                             outlen,
-                            pkt_snd_index,
+                            len_rcvd,
                             CommonDef.DEV_BROADCAST_ADDRESS,
                             new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1,

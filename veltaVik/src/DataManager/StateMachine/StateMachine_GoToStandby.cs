@@ -51,16 +51,16 @@ namespace veltaVik.DataManager.StateMachine
                     {
                         byte[] bBuf = null;
                         int outlen = 0;
-                        int pkt_snd_index = 0;
+                        int len_rcvd = 0;
 
-                        MsgFactory.Create_StartAutoPowerOn(true, false, ref bBuf, ref outlen, ref pkt_snd_index);
+                        MsgFactory.Create_StartAutoPowerOn(true, false, ref bBuf, ref outlen, ref len_rcvd);
 
                         nucore.EnqueueMsg(device,
                             opcode,
                             default(PayloadVerMan),
                             bBuf,
                             outlen,
-                            pkt_snd_index,
+                            len_rcvd,
                             device.IDaddr,
                             new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1,

@@ -133,7 +133,7 @@ namespace veltaVik.DataManager.StateMachine
 
                     byte[] msg = null;
                     int msglen = 0;
-                    int name_cnt = 0;
+                    int len_rcvd = 0;
                     int index_mem = (init_data.dsplv == -1) ? idx_lv : init_data.dsplv;
                     MsgFactory.Create_SendCurrLiveMem( device.Protocol,
                                                        device.FWRevision, 
@@ -141,9 +141,9 @@ namespace veltaVik.DataManager.StateMachine
                                                        index_mem,
                                                        ref msg,
                                                        ref msglen,
-                                                       ref name_cnt);
+                                                       ref len_rcvd);
 
-                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, msg, msglen, name_cnt, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
+                    nucore.EnqueueMsg(this.device, this.opcode, PayloadVerMan.Standard, msg, msglen, len_rcvd, this.device.IDaddr, new AsyncModeMan(this.device.devinfo.async.bAllMsg, this.device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope);
                     break;
                 case SendGroupsData.InitLoop_InModule:
                     idx_ch = (init_data.idx_mod == -1) ? 0 : init_data.idx_mod;

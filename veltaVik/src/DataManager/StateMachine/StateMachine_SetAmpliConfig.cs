@@ -232,13 +232,13 @@ namespace veltaVik.DataManager.StateMachine
                         int ch_full = idx_ch;
                         byte[] msg = null;
                         int len_msg = 0;
-                        int nel_msg = 0;
+                        int len_rcvd = 0;
                         PayloadVerMan PayVer = 0;
 
                         int modeOld = device.FWRevision >= CommonDef.GetFWRevChange(RevChange.AMPLIMODE_newMAN) ? ((int)AmpliMode.MultiBridge) : device.devinfo.boardInfo.pin_amplifier[ch_full].mode;
                         MsgFactory.Create_SendPinAmpliConfig(device.Protocol, device.FWRevision, device.count_msg, false, false, 
-                            ch_full, ch_pg, device.pin_amplifier[ch_full], (byte)modeOld, ref msg, ref len_msg, ref nel_msg, ref PayVer);
-                        nucore.EnqueueMsg(device, opcode, 0, msg, len_msg, nel_msg, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg));
+                            ch_full, ch_pg, device.pin_amplifier[ch_full], (byte)modeOld, ref msg, ref len_msg, ref len_rcvd, ref PayVer);
+                        nucore.EnqueueMsg(device, opcode, 0, msg, len_msg, len_rcvd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg));
                     }
                     else
                     {

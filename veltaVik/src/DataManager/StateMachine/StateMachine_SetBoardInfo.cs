@@ -95,10 +95,10 @@ namespace veltaVik.DataManager.StateMachine
             switch ((SetBoardInfoState)state)
             {
                 case SetBoardInfoState.SetBrdInfo:
-                    byte[] msg_payload = null; int len_payload = 0; int num_vec = 0;
+                    byte[] msg_payload = null; int len_payload = 0; int len_rcvd = 0;
                     MsgFactory.Create_SetDeviceBoardInfo(device.Protocol, device.devinfo.boardInfo, device.devinfo.lic_array[0],
-                        ref msg_payload, ref len_payload, ref num_vec);
-                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, num_vec,
+                        ref msg_payload, ref len_payload, ref len_rcvd);
+                    nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, len_rcvd,
                         device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                         -1, -1, DevicePauseStreaming.Nope, 5000u);
                     break;
@@ -106,9 +106,9 @@ namespace veltaVik.DataManager.StateMachine
                     idx_pg = 1;
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.AMPLI_PINAUX))
                     {
-                        byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
+                        byte[] msg_payload1 = null; int len_payload1 = 0; int len_rcvd1 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload1, ref len_payload1, ref len_rcvd1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, len_rcvd1,
                                 device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                                 -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -118,10 +118,10 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.SetAdvPage0:
                     if (rcvd != null && len != 0)
                     {
-                        byte[] msg_payload0 = null; int len_payload0 = 0; int num_vec0 = 0;
+                        byte[] msg_payload0 = null; int len_payload0 = 0; int len_rcvd0 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 0,
-                            ref msg_payload0, ref len_payload0, ref num_vec0);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload0, len_payload0, num_vec0,
+                            ref msg_payload0, ref len_payload0, ref len_rcvd0);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload0, len_payload0, len_rcvd0,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -138,9 +138,9 @@ namespace veltaVik.DataManager.StateMachine
 
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.PREMIC_LIB))
                     {
-                        byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
+                        byte[] msg_payload1 = null; int len_payload1 = 0; int len_rcvd1 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload1, ref len_payload1, ref len_rcvd1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, len_rcvd1,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -150,10 +150,10 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.SetAdvPage1:
                     if (rcvd != null && len != 0)
                     {
-                        byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
+                        byte[] msg_payload1 = null; int len_payload1 = 0; int len_rcvd1 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 1,
-                            ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
+                            ref msg_payload1, ref len_payload1, ref len_rcvd1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, len_rcvd1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -163,9 +163,9 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.ReqAdvPage2:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.PREMIC_LIB))
                     {
-                        byte[] msg_payload2 = null; int len_payload2 = 0; int num_vec2 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload2, ref len_payload2, ref num_vec2);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, num_vec2,
+                        byte[] msg_payload2 = null; int len_payload2 = 0; int len_rcvd2 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload2, ref len_payload2, ref len_rcvd2);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, len_rcvd2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -175,10 +175,10 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.SetAdvPage2:
                     if (rcvd != null && len != 0)
                     {
-                        byte[] msg_payload2 = null; int len_payload2 = 0; int num_vec2 = 0;
+                        byte[] msg_payload2 = null; int len_payload2 = 0; int len_rcvd2 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 2,
-                            ref msg_payload2, ref len_payload2, ref num_vec2);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, num_vec2,
+                            ref msg_payload2, ref len_payload2, ref len_rcvd2);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload2, len_payload2, len_rcvd2,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -190,9 +190,9 @@ namespace veltaVik.DataManager.StateMachine
                         && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.DAUGHTERSN)
                         && device.HasDaughterBoard)
                     {
-                        byte[] msg_payload3 = null; int len_payload3 = 0; int num_vec3 = 0;
-                        MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload3, ref len_payload3, ref num_vec3);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload3, len_payload3, num_vec3,
+                        byte[] msg_payload3 = null; int len_payload3 = 0; int len_rcvd3 = 0;
+                        MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload3, ref len_payload3, ref len_rcvd3);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload3, len_payload3, len_rcvd3,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -203,10 +203,10 @@ namespace veltaVik.DataManager.StateMachine
                     if (rcvd != null && len != 0)
                     {
                         device.devinfo.daughterInfo.CopyFrom(device.devinfo.boardInfo);
-                        byte[] msg_payload4 = null; int len_payload4 = 0; int num_vec4 = 0;
+                        byte[] msg_payload4 = null; int len_payload4 = 0; int len_rcvd4 = 0;
                         MsgFactory.Create_SetDaughterBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo.daughterInfo, rcvd,
-                            ref msg_payload4, ref len_payload4, ref num_vec4);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload4, len_payload4, num_vec4,
+                            ref msg_payload4, ref len_payload4, ref len_rcvd4);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload4, len_payload4, len_rcvd4,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -225,20 +225,20 @@ namespace veltaVik.DataManager.StateMachine
                         && device.FWRevision >= CommonDef.GetFWRevChange(RevChange._16CHANNEL)
                         && (device.devinfo.boardInfo.num_HW_in > CommonDef.NUMCHDSP_MAX || device.devinfo.boardInfo.num_HW_out > CommonDef.NUMCHDSP_MAX))
                     {
-                        byte[] msg_payload5 = null; int len_payload5 = 0; int num_vec5 = 0;
+                        byte[] msg_payload5 = null; int len_payload5 = 0; int len_rcvd5 = 0;
                         if (device.Protocol == ProtocolTypeMan.HighLevel)
                         {
                             MsgFactory.Create_SetDeviceIOInfo_HL(device.count_msg, device.devinfo.boardInfo, idx_pg,
-                            ref msg_payload5, ref len_payload5, ref num_vec5);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload5, len_payload5, num_vec5,
+                            ref msg_payload5, ref len_payload5, ref len_rcvd5);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload5, len_payload5, len_rcvd5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                         }
                         else
                         {
                             MsgFactory.Create_SetDeviceIOInfo(device.devinfo.boardInfo, idx_pg,
-                            ref msg_payload5, ref len_payload5, ref num_vec5);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload5, len_payload5, num_vec5,
+                            ref msg_payload5, ref len_payload5, ref len_rcvd5);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload5, len_payload5, len_rcvd5,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg), idx_pg,
                             -1, DevicePauseStreaming.Nope, 5000u);
                         }
@@ -270,12 +270,12 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.SetLicence:
                     if (init_data.bSendLicence && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.LICENCE))
                     {
-                        byte[] msg_payload6 = null; int len_payload6 = 0; int num_vec6 = 0;
+                        byte[] msg_payload6 = null; int len_payload6 = 0; int len_rcvd6 = 0;
                         ulong[] dm = new ulong[12];
                         Array.Copy(device.devinfo.lic_array, 1, dm, 0, 12);
                         MsgFactory.Create_SendLicenceArray(device.Protocol, device.SN, dm, 12,
-                            ref msg_payload6, ref len_payload6, ref num_vec6);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload6, len_payload6, num_vec6,
+                            ref msg_payload6, ref len_payload6, ref len_rcvd6);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload6, len_payload6, len_rcvd6,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }
@@ -285,10 +285,10 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.ReqBoardInfo:
                     if (init_data.bUpdateAtEnd)
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
                         MsgFactory.Create_GetDeviceBoardInfo(device.FWRevision, nucore.SWRevision, nucore.man.ID_Whole, nucore.SWLevel, NativeUtility.GetNTPTimeStamp_Wrapper(),
-                            ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                            ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -319,19 +319,19 @@ namespace veltaVik.DataManager.StateMachine
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange._16CHANNEL)
                         && (device.devinfo.boardInfo.num_HW_in > 8 || device.devinfo.boardInfo.num_HW_out > 8))
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
                         if (device.Protocol == ProtocolTypeMan.HighLevel)
                         {
                             MsgFactory.Create_GetDeviceIOInfo_HL(device.count_msg, idx_pg,
-                              ref msg_payload7, ref len_payload7, ref num_vec7);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload7, len_payload7, num_vec7,
+                              ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.wMsgID, msg_payload7, len_payload7, len_rcvd7,
                              device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                         }
                         else
                         {
-                            MsgFactory.Create_GetDeviceIOInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                            MsgFactory.Create_GetDeviceIOInfo(ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg), idx_pg,
                             -1, DevicePauseStreaming.Nope, 10000u);
                         }
@@ -365,9 +365,9 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.ReqAdvInfoPg0:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.AMPLI_PINAUX))
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(0, ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                               device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                               -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -384,9 +384,9 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.ReqAdvInfoPg1:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.PREMIC_LIB))
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -403,9 +403,9 @@ namespace veltaVik.DataManager.StateMachine
                 case SetBoardInfoState.ReqAdvInfoPg2:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.PREMIC_LIB))
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(2, ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -425,9 +425,9 @@ namespace veltaVik.DataManager.StateMachine
                         && device.FWRevision >= CommonDef.GetFWRevChange(RevChange.DAUGHTERSN)
                         && device.HasDaughterBoard)
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
+                        MsgFactory.Create_GetDaughterBoardInfo(ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -451,9 +451,9 @@ namespace veltaVik.DataManager.StateMachine
                     }
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.LICENCE))
                     {
-                        byte[] msg_payload7 = null; int len_payload7 = 0; int num_vec7 = 0;
-                        MsgFactory.Create_GetLicenceArray(ref msg_payload7, ref len_payload7, ref num_vec7);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, num_vec7,
+                        byte[] msg_payload7 = null; int len_payload7 = 0; int len_rcvd7 = 0;
+                        MsgFactory.Create_GetLicenceArray(ref msg_payload7, ref len_payload7, ref len_rcvd7);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload7, len_payload7, len_rcvd7,
                             device.IDaddr, new AsyncModeMan(false, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }

@@ -83,9 +83,9 @@ namespace veltaVik.DataManager.StateMachine
                 case SetHWFixRevision.ReqAdvPage1:
                     if (device.FWRevision >= CommonDef.GetFWRevChange(RevChange.PREMIC_LIB))
                     {
-                        byte[] msg_payload = null; int len_payload = 0; int num_vec = 0;
-                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload, ref len_payload, ref num_vec);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, num_vec,
+                        byte[] msg_payload = null; int len_payload = 0; int len_rcvd = 0;
+                        MsgFactory.Create_GetDeviceAdvancedBoardInfo(1, ref msg_payload, ref len_payload, ref len_rcvd);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload, len_payload, len_rcvd,
                              device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                              -1, -1, DevicePauseStreaming.Nope, 10000u);
                     }
@@ -95,10 +95,10 @@ namespace veltaVik.DataManager.StateMachine
                 case SetHWFixRevision.SetAdvPage1:
                     if (rcvd != null && len != 0)
                     {
-                        byte[] msg_payload1 = null; int len_payload1 = 0; int num_vec1 = 0;
+                        byte[] msg_payload1 = null; int len_payload1 = 0; int len_rcvd1 = 0;
                         MsgFactory.Create_SetDeviceAdvancedBoardInfo(device.Protocol, (uint)nucore.SWRevision, device.devinfo, rcvd, 1,
-                            ref msg_payload1, ref len_payload1, ref num_vec1);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, num_vec1,
+                            ref msg_payload1, ref len_payload1, ref len_rcvd1);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg_payload1, len_payload1, len_rcvd1,
                             device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg),
                             -1, -1, DevicePauseStreaming.Nope, 5000u);
                     }

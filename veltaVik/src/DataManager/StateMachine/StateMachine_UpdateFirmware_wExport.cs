@@ -187,10 +187,10 @@ namespace veltaVik.DataManager.StateMachine
 
                             byte[] msg = null;
                             int msg_len = 0;
-                            int msg_src = 0;
+                            int len_rcvd = 0;
                             MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
-                                                              ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                                                              ref msg, ref msg_len, ref len_rcvd);
+                            nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, len_rcvd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         }
                         else
                         {
@@ -221,11 +221,11 @@ namespace veltaVik.DataManager.StateMachine
                         // reset opflag
                         byte[] msg = null;
                         int msg_len = 0;
-                        int msg_src = 0;
+                        int len_rcvd = 0;
                         this.device.devinfo.Name = this.device.devinfo.Name.Trim(new char[] { '*' });
                         MsgFactory.Create_SendBoardIDName(device.Protocol, device.SN, device.IDaddr, device.devinfo.Name.ToCharArray(),
-                                                          ref msg, ref msg_len, ref msg_src);
-                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
+                                                          ref msg, ref msg_len, ref len_rcvd);
+                        nucore.EnqueueMsg(device, opcode, PayloadVerMan.Standard, msg, msg_len, len_rcvd, device.IDaddr, new AsyncModeMan(device.devinfo.async.bAllMsg, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 5000);
                         break;
                     }
                 case UpdateFirmware_wExport.EndSuccess:

@@ -86,9 +86,9 @@ namespace veltaVik.DataManager.StateMachine
                         { 
                             byte[] msg = null;
                             int msg_len = 0;
-                            int msg_src = 0;
-                            MsgFactory.Create_GetDevicePowerStatus(ref msg, ref msg_len, ref msg_src);
-                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.Standard, msg, msg_len, msg_src, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
+                            int len_rcvd = 0;
+                            MsgFactory.Create_GetDevicePowerStatus(ref msg, ref msg_len, ref len_rcvd);
+                            nucore.EnqueueMsg(device, this.opcode, PayloadVerMan.Standard, msg, msg_len, len_rcvd, CommonDef.DEV_BROADCAST_ADDRESS, new AsyncModeMan(false, device.devinfo.async.bMultiPkg, false), -1, -1, DevicePauseStreaming.Nope, 30000);
                         }
                         break;
                     }
