@@ -100,7 +100,7 @@ namespace Shared
         private List<DontShowInfo> dontshowagain_list;
 
         // Percept
-        private int perpcet_predelay;
+        private int percept_predelay;
         private CommonDefLibrary.PerceptPreEqAlgoMan percept_model;
         private CommonDefLibrary.PerceptPhEqTypeMan percept_phmodel;
         private double percept_gainmax;
@@ -313,7 +313,7 @@ namespace Shared
             app_lastuser = "Admin"; // previous default
             #region default percept settings
             //percept
-            perpcet_predelay = 5;
+            percept_predelay = 5;
             percept_model = CommonDefLibrary.PerceptPreEqAlgoMan.TimePart1;
             percept_phmodel = CommonDefLibrary.PerceptPhEqTypeMan.PhaseDelay;
             percept_gainmax = 24.0d;
@@ -664,7 +664,7 @@ namespace Shared
                     XmlNode PerceptNode = baseSettingNode.SelectSingleNode("Percept");
                     if (PerceptNode != null)
                     {
-                        perpcet_predelay = XMLUtility.GetXMLInt(PerceptNode, "PreDelay", perpcet_predelay);
+                        percept_predelay = XMLUtility.GetXMLInt(PerceptNode, "PreDelay", percept_predelay);
 
                         bool? blread;
                         blread = XMLUtility.GetXMLBool(PerceptNode, "AutoCalc", percept_autocalc);
@@ -865,7 +865,7 @@ namespace Shared
             ZoneXO_Shaker = zonexo_shaker;
 
             // for percept
-            Percept_PreDelay = perpcet_predelay;//done
+            Percept_PreDelay = percept_predelay;//done
             Percept_Model = percept_model;//done
             Percept_PhModel = percept_phmodel;//done
             Percept_AutoCalc = percept_autocalc;//done
@@ -1900,11 +1900,11 @@ namespace Shared
         // Percept
         public int Percept_PreDelay
         {
-            get { return perpcet_predelay; }
+            get { return percept_predelay; }
             set
             {
-                perpcet_predelay = value;
-                WriteSettings("Percept", "PreDelay", perpcet_predelay);
+                percept_predelay = value;
+                WriteSettings("Percept", "PreDelay", percept_predelay);
             }
         }
         public CommonDefLibrary.PerceptPreEqAlgoMan Percept_Model

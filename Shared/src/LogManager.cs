@@ -513,10 +513,10 @@ namespace Shared
                         eventStr              += ": Disconnected from external software";
                 }
             }
-            // LOG disconnection success
+            // LOG bNoSN success
             else if (log.opcode == (uint)Shared.Opcode.SW_DISCONNECTDEVICE_EVENT)
             {
-                bool disconnection            = false;
+                bool bNoSN            = false;
                 string strSN                  = String.Empty;
 
                 sColor                   = ThemeLogEvent.SW_EVENT;
@@ -532,7 +532,7 @@ namespace Shared
 
                     if (SN == 0)
                     {
-                        disconnection         = true;
+                        bNoSN         = true;
                     }
                 }
                 else
@@ -542,11 +542,11 @@ namespace Shared
 
                     if (strSN.Contains("0000-"))
                     {
-                        disconnection         = true;
+                        bNoSN         = true;
                     }
                 }
 
-                if (disconnection == false)
+                if (bNoSN == false)
                 {
                     local_time                = System.DateTime.FromFileTime(log.timestamp);
                     eventStr                  += strSN + ": Disconnected";
@@ -579,10 +579,10 @@ namespace Shared
                 NtpTimeMan pTime              = new NtpTimeMan();
                 DSPWrapper.ParseLogData_Wrapper( logData, ref dt_year, ref dt_month, pTime );
                 // log string
-                int declaration               = 8;
+                int header_len               = 8;
                 string strLog                 = String.Empty;
-                byte[] data                   = new byte[logData.Length - declaration];
-                Array.Copy(logData, declaration, data, 0, logData.Length - declaration);
+                byte[] data                   = new byte[logData.Length - header_len];
+                Array.Copy(logData, header_len, data, 0, logData.Length - header_len);
                 // log color
                 bool bCriticalLog             = Utility.GetTextLogDataEntry(dt_year, dt_month, data, ref strLog);
 

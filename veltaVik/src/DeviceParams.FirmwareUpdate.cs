@@ -235,8 +235,8 @@ namespace veltaVik
                 offset += 8;
             }
 
-            uint community = BitConverter.ToUInt32(data, offset);
-            byte tmpcom = (byte)(community & 0x03);
+            uint comm_flags = BitConverter.ToUInt32(data, offset);
+            byte tmpcom = (byte)(comm_flags & 0x03);
 
 
 
@@ -245,19 +245,19 @@ namespace veltaVik
                 return ErrorUpdateFW.RS232;
             }
 
-            tmpcom = (byte)((community >> 2) & 0x03);
+            tmpcom = (byte)((comm_flags >> 2) & 0x03);
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bRS485)))
             {
                 return ErrorUpdateFW.RS485;
             }
 
-            tmpcom = (byte)((community >> 4) & 0x03);
+            tmpcom = (byte)((comm_flags >> 4) & 0x03);
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bUSB)))
             {
                 return ErrorUpdateFW.RSUSB;
             }
 
-            tmpcom = (byte)((community >> 6) & 0x03);
+            tmpcom = (byte)((comm_flags >> 6) & 0x03);
 
             if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bEthernet)))
             {
@@ -266,7 +266,7 @@ namespace veltaVik
 
             if (swrev >= RevChange.BLUETOOTH_CHECKHEADER)
             {
-                tmpcom = (byte)((community >> 8) & 0x03);
+                tmpcom = (byte)((comm_flags >> 8) & 0x03);
 
                 if ((tmpcom < 2) && (tmpcom != Utility.Bool2Int(devinfo.boardInfo.comm_interface.bBluetooth)))
                 {

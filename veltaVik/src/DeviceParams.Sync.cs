@@ -429,7 +429,7 @@ namespace veltaVik
 
         #region Disconnect
 
-        public CommonDefLibrary.ErrorLog DevMsg_Disconnect(bool bPostEvent = false, bool bCleraARP = false)
+        public CommonDefLibrary.ErrorLog DevMsg_Disconnect(bool bPostEvent = false, bool bClearARP = false)
         {
             CommonDefLibrary.ErrorLog err = CommonDefLibrary.ErrorLog.SUCCESS;
 

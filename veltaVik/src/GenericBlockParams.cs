@@ -169,9 +169,9 @@ namespace veltaVik
         public virtual List<ComboItem> GetParamsToTableComboboxList(int id, int lv, int ch)
         {
 
-            List<ComboItem> cobolist = new List<ComboItem>();
+            List<ComboItem> combolist = new List<ComboItem>();
 
-            return cobolist;
+            return combolist;
         }
 
 

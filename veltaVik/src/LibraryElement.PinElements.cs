@@ -28,7 +28,7 @@ namespace veltaVik
 
 				int chref_mute = -1;
 				int chref_sleep = -1;
-				int chref_enebale = -1;
+				int chref_enable = -1;
 
 				var chref_temp = new Shared.LibParams();
 				var chref_curr = new Shared.LibParams();
@@ -62,7 +62,7 @@ namespace veltaVik
 
 						chref_mute = -1;
 						chref_sleep = -1;
-						chref_enebale = -1;
+						chref_enable = -1;
 
 						var ucMode = new Shared.ElementModeParams();
 						ucMode.ID = Shared.XMLUtility.GetXMLInt(node, "ID", 0);
@@ -76,7 +76,7 @@ namespace veltaVik
 								GetChannelParams(channel,ch,
 									ref chref_mute,
 									ref chref_sleep,
-									ref chref_enebale,
+									ref chref_enable,
 									chref_temp,
 									chref_curr,
 									chref_volt,
@@ -100,7 +100,7 @@ namespace veltaVik
 						GetChannelParams(node,ch,
 							ref chref_mute,
 							ref chref_sleep,
-							ref chref_enebale,
+							ref chref_enable,
 							chref_temp,
 							chref_curr,
 							chref_volt,
@@ -129,7 +129,7 @@ namespace veltaVik
 		private void GetChannelParams(XmlNode pNodeMap,Shared.AmplifierChannelParams param,
 			ref int chref_mute,
 			ref int chref_sleep,
-			ref int chref_enebale,
+			ref int chref_enable,
 			Shared.LibParams chref_temp,
 			Shared.LibParams chref_curr,
 			Shared.LibParams chref_volt,
@@ -157,7 +157,7 @@ namespace veltaVik
 			ReadSignalParams(pNodeMap, "OverTemp", "OverTempMustDisable", param.ch, param.overtemp, chref_overtemp);
 			param.mute = ReadBooleanParams(pNodeMap, "PowerMute", param.ch, ref chref_mute);
 			param.sleep = ReadBooleanParams(pNodeMap, "Sleep", param.ch, ref chref_sleep);
-			param.enable = ReadBooleanParams(pNodeMap, "Enable", param.ch, ref chref_enebale);
+			param.enable = ReadBooleanParams(pNodeMap, "Enable", param.ch, ref chref_enable);
 
 			ReadArrayFloatParams(pNodeMap, "Gain", param.ch, param.gain, chref_gain);
 			ReadArrayFloatParams(pNodeMap, "InImpedance", param.ch, param.impedance, chref_impedance);
@@ -711,19 +711,19 @@ namespace veltaVik
 					FileStream pFS = new FileStream(strFullPath,FileMode.Open,FileAccess.Read);
 					if (pFS != null)
 					{
-						var ileLen = pFS.Length;
+						var fileLen = pFS.Length;
 
-						if (ileLen > 0)
+						if (fileLen > 0)
 						{
-							byte[] buf = new byte[ileLen];
+							byte[] buf = new byte[fileLen];
 							BinaryReader pBR = new BinaryReader(pFS);
 							if (pBR != null)
 							{
-								buf = pBR.ReadBytes((int)ileLen);
+								buf = pBR.ReadBytes((int)fileLen);
 
-								if (buf.Length == ileLen)
+								if (buf.Length == fileLen)
 								{
-									iRes = LoadProdLibrary_FromMemory(buf,(int)ileLen,false);
+									iRes = LoadProdLibrary_FromMemory(buf,(int)fileLen,false);
 								}
 								else
 								{

@@ -1381,9 +1381,9 @@ namespace veltaVik
             }
             if (bUpdateSel == true)
             {
-                foreach (var grup in GroupList)
+                foreach (var grp in GroupList)
                 {
-                    grup.IsSelected = false;
+                    grp.IsSelected = false;
                 }
             }
 
@@ -3448,9 +3448,9 @@ namespace veltaVik
 
             if (bUpdateSel == true)
             {
-                foreach (var grup in GroupList)
+                foreach (var grp in GroupList)
                 {
-                    grup.IsSelected = (grup.ID == gr.ID);
+                    grp.IsSelected = (grp.ID == gr.ID);
                 }
             }
             else

@@ -493,8 +493,8 @@ namespace veltaVik
             send_data[0] = 158;
             send_data[1] = (Byte)(((mic_idx & 0x0F) + ((spk_idx & 0x0F) << 4)));
 
-            Int32 len_pump = Math.Min( len, 512 );
-            for ( int i = 0; i < len_pump; i++ )
+            Int32 len_copy = Math.Min( len, 512 );
+            for ( int i = 0; i < len_copy; i++ )
             {
                 Array.Copy( BitConverter.GetBytes( (float)filter[i] ), 0, send_data, 2 + i * 4, 4 );
             } // ~for(i)
@@ -525,8 +525,8 @@ namespace veltaVik
             send_data[0] = DevOpcode.OUTMOD_SET_COMPRESSOR;
 
             send_data[1] = 0x0;
-            Int32 len_pump = Math.Min( lench, 8 );
-            for ( int i = 0; i < len_pump; i++ )
+            Int32 len_copy = Math.Min( lench, 8 );
+            for ( int i = 0; i < len_copy; i++ )
             {
                 send_data[1] += (Byte)(((vch[i] ? 1 : 0) & 0x1) << i);
             }
@@ -577,8 +577,8 @@ namespace veltaVik
             if ( rev < CommonDef.GetFWRevChange( RevChange.HLMSG ) )
             {
                 // V0 version
-                Int32 len_pump = Math.Min( 16, vch.Length );
-                for ( int i = 0; i < len_pump; i++ )
+                Int32 len_copy = Math.Min( 16, vch.Length );
+                for ( int i = 0; i < len_copy; i++ )
                 {
                     var b = i / CommonDef.NUMCHDSP_MAX;
                     var n = i % CommonDef.NUMCHDSP_MAX;
@@ -631,8 +631,8 @@ namespace veltaVik
                 Array.Copy( BitConverter.GetBytes( idMsg ), 0, send_data, 2, 4 );
                 send_data[6] = (Byte)iPg;
 
-                Int32 len_pump = Math.Min(32, vch.Length);
-                for ( int i = 0; i < len_pump; i++ )
+                Int32 len_copy = Math.Min(32, vch.Length);
+                for ( int i = 0; i < len_copy; i++ )
                 {
                     var b = i / CommonDef.NUMCHDSP_MAX;
                     var n = i % CommonDef.NUMCHDSP_MAX;
@@ -717,8 +717,8 @@ namespace veltaVik
             }
 
             send_data[1] = 0x0;
-            Int32 len_pump = Math.Min( lench, 8 );
-            for ( int i = 0; i < len_pump; i++ )
+            Int32 len_copy = Math.Min( lench, 8 );
+            for ( int i = 0; i < len_copy; i++ )
             {
                 send_data[1] += (Byte)(((vch[i] ? 1 : 0) & 0x1) << i);
             }

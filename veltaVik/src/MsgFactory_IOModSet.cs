@@ -39,7 +39,7 @@ namespace veltaVik
         }
 
 
-        public static ErrorLog Create_GetFIRFIlterCustom_HL(uint rev, int idMsg, bool bPercetpBlock, int dir, int lv, int iCh, int iPg, int iPkg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
+        public static ErrorLog Create_GetFIRFIlterCustom_HL(uint rev, int idMsg, bool bPerceptBlock, int dir, int lv, int iCh, int iPg, int iPkg, ref byte[] send_data, ref int len_send, ref int len_rcvd)
         {
             len_send = LenSend.IOMOD_GET_FIRCUSTOM_HL;
             len_rcvd = LenRcvd.IOMOD_ACK_FIRCUSTOM_HL;
@@ -59,7 +59,7 @@ namespace veltaVik
             }
             if (rev >= CommonDef.GetFWRevChange(RevChange.PERCEPTBLOCKwFIR))
             {
-                send_data[12] += (byte)(bPercetpBlock == true ? 0x80 : 0x00);
+                send_data[12] += (byte)(bPerceptBlock == true ? 0x80 : 0x00);
             }
 
             return ErrorLog.SUCCESS;

@@ -151,14 +151,14 @@ namespace veltaVik
                 bool bFIRforParallelIIR_location = ((ret_data[13] >> 2) & 1) == 1;
                 bypass = (ret_data[13] & 1) == 1 ? false : true;
                 int nSOS = 0;
-                List<bool> eneblebles = new List<bool>();
+                List<bool> sos_enables = new List<bool>();
                 for (int i = 0; i < 30; i++)
                 {
                     int bytepos = i / 8;
                     int bit = i % 8;
-                    bool ene = ((ret_data[14 + bytepos] >> bit ) & 1) == 1;
-                    eneblebles.Add(ene);
-                    if (ene) nSOS++;
+                    bool bEnable = ((ret_data[14 + bytepos] >> bit ) & 1) == 1;
+                    sos_enables.Add(bEnable);
+                    if (bEnable) nSOS++;
                 }
                 int numch = 0;
                 if (bFIRrefOut && percept_param != null)
@@ -223,7 +223,7 @@ namespace veltaVik
                 {
                     for (int o = 0; o < eq_param.Length; o++)
                     {
-                        eq_param[o].enable = eneblebles[o];
+                        eq_param[o].enable = sos_enables[o];
                         bool bLinked = false;
                         if (rev >= CommonDef.GetFWRevChange(RevChange.CUSTOMEQ) && o < 30)
                         {

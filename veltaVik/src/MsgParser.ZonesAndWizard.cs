@@ -565,18 +565,18 @@ namespace veltaVik
             }
             else
             {
-                int nMaic = 0;
+                int side_idx = 0;
                 for (int i = 0; i < ncols; i++)
                 {
                     if (i > 0 && param.inmod_info_zone[i] != -1 && param.inmod_info_zone[i] == param.inmod_info_zone[i - 1])
                     {
-                        nMaic++;
+                        side_idx++;
                     }
                     else
                     {
-                        nMaic = 0;
+                        side_idx = 0;
                     }
-                    param.inmod_info_side[i] = nMaic;
+                    param.inmod_info_side[i] = side_idx;
                 }
             }
 

@@ -1143,13 +1143,13 @@ namespace veltaVik.ChildUI
                     UInt64 sn = app.nucore.CurrentDevice.SN;
                     // The cast keeps bits 16 to 31 of the serial. For example 0x12345678 >> 16
                     // gives 0x1234.
-                    ushort constr = (ushort)(sn >> 16);
+                    ushort sn_prefix = (ushort)(sn >> 16);
                     string str = String.Empty;
                     Utility.CreateSNString(sn, ref str);
                     // For these two serial prefixes the list is cleared and the board serial is
                     // put into message 370 at its '$' placeholder, with the rescue discovery
                     // button offered; other failures go to the speaker serial page.
-                    if (constr == 0x4F14 || constr == 0x5115)
+                    if (sn_prefix == 0x4F14 || sn_prefix == 0x5115)
                     {
                         //puo' darsi l'utente abbia attaccato il cavo sbagliato
                         app.nucore.ClearDevicesList(true);

@@ -3319,20 +3319,20 @@ namespace veltaVik.UCCollection
                 {
                     // Channels 1 and 2 get the negated balance, plus 6 when SubSat is 1. For
                     // example, a balance of 2 gives 4 with SubSat 1 and -2 with SubSat 0.
-                    double stidx = 0;
+                    double subsat_offset = 0;
 
                     if (SubSat == 1)
-                        stidx = 6;
+                        subsat_offset = 6;
 
                     bool[] bSend = new bool[dev.device.NumModIn];
                     GainChannelParams gainch = dev.device.GetCurrentParams(mem, 1, ApplicationTab.gainin) as GainChannelParams;
-                    gainch.gain = (-NewVal) + stidx;
+                    gainch.gain = (-NewVal) + subsat_offset;
                     gainch.dsp_value = gainch.gain;
                     bSend[1] = true;
                     dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.gainin);
                     bSend = new bool[dev.device.NumModIn];
                     gainch = dev.device.GetCurrentParams(mem, 2, ApplicationTab.gainin) as GainChannelParams;
-                    gainch.gain = (-NewVal) + stidx;
+                    gainch.gain = (-NewVal) + subsat_offset;
                     gainch.dsp_value = gainch.gain;
                     bSend[2] = true;
                     dev.device.DevMsg_SendChannelGain(mem, bSend, gainch, ApplicationTab.gainin);
