@@ -513,10 +513,10 @@ namespace Shared
                         eventStr              += ": Disconnected from external software";
                 }
             }
-            // LOG bNoSN success
+            // LOG disconnection success
             else if (log.opcode == (uint)Shared.Opcode.SW_DISCONNECTDEVICE_EVENT)
             {
-                bool bNoSN            = false;
+                bool bNoSN                    = false;
                 string strSN                  = String.Empty;
 
                 sColor                   = ThemeLogEvent.SW_EVENT;
@@ -532,7 +532,7 @@ namespace Shared
 
                     if (SN == 0)
                     {
-                        bNoSN         = true;
+                        bNoSN                 = true;
                     }
                 }
                 else
@@ -542,7 +542,7 @@ namespace Shared
 
                     if (strSN.Contains("0000-"))
                     {
-                        bNoSN         = true;
+                        bNoSN                 = true;
                     }
                 }
 
@@ -579,7 +579,7 @@ namespace Shared
                 NtpTimeMan pTime              = new NtpTimeMan();
                 DSPWrapper.ParseLogData_Wrapper( logData, ref dt_year, ref dt_month, pTime );
                 // log string
-                int header_len               = 8;
+                int header_len                = 8;
                 string strLog                 = String.Empty;
                 byte[] data                   = new byte[logData.Length - header_len];
                 Array.Copy(logData, header_len, data, 0, logData.Length - header_len);
