@@ -627,19 +627,11 @@ namespace veltaVik
 
                     int SR = device.GetSampleRate(FSSRGet.RealVal);
 
-                    if (hwpreset.channel[ch] == null && num_pos_all != null)
+                    if (num_pos_all != null)
                     {
-                        hwpreset.channel[ch] = new FIRChannelParams[(int)num_pos_all];
-                        for (int p = 0; p < num_pos_all; ++p)
+                        if (hwpreset.channel[ch] == null || num_pos_all != hwpreset.channel[ch].Length)
                         {
-                            hwpreset.channel[ch][p] = new FIRChannelParams(ch, SR);
-                        }
-                    }
-                    else if (hwpreset.channel[ch] != null && num_pos_all != null)
-                    {
-                        if (num_pos_all != hwpreset.channel[ch].Length)
-                        {
-                            int old_num_pos_all = hwpreset.channel[ch].Length;
+                            int old_num_pos_all = (hwpreset.channel[ch] == null) ? 0 : hwpreset.channel[ch].Length;
                             FIRChannelParams[] old_FIRs = new FIRChannelParams[old_num_pos_all];
                             for(int p = 0; p < old_num_pos_all; ++p)
                             {
@@ -662,7 +654,7 @@ namespace veltaVik
                             }                            
                         }
                     }
-                    else if (num_pos_all == null)
+                    else
                     {
                         hwpreset.channel[ch] = null;
                     }

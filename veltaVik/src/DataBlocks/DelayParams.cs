@@ -368,21 +368,12 @@ namespace veltaVik.DataBlocks
                 {
                     hwpreset.channel[j] = null;
                 }
-                else if (hwpreset.channel[j] == null)
-                {
-                    hwpreset.channel[j] = new DelayChannelParams[_len.Value];
 
-                    for (int i = 0; i < _len.Value; i++)
-                    {
-                        hwpreset.channel[j][i] = new DelayChannelParams();
-                    }
-                }
-
-                if (hwpreset.channel[j] != null && _len != null)
+                if (_len != null)
                 {
-                    if (_len != hwpreset.channel[j].Length)
+                    if (hwpreset.channel[j] == null || _len != hwpreset.channel[j].Length)
                     {
-                        int _old = hwpreset.channel[j].Length;
+                        int _old = (hwpreset.channel[j] == null) ? 0 : hwpreset.channel[j].Length;
                         Shared.DelayChannelParams[] _params = new DelayChannelParams[_old];
 
                         for (int i = 0; i < _old; i++)

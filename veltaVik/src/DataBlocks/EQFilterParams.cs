@@ -1362,11 +1362,11 @@ namespace veltaVik.DataBlocks
 
                 CommonDefLibrary.EQType eqtype = GetDefaultEQType(device.FWType);
                 int sampleRate = device.GetSampleRate(Shared.FSSRGet.RealVal);
-                if (hwpr.HasValue && this.hwpreset.channel[i] != null)
+                if (hwpr.HasValue)
                 {
-                    if (hwpr.Value != this.hwpreset.channel[i].Length)
+                    if (this.hwpreset.channel[i] == null || hwpr.Value != this.hwpreset.channel[i].Length)
                     {
-                        int oldnum = this.hwpreset.channel[i].Length;
+                        int oldnum = (this.hwpreset.channel[i] == null) ? 0 : this.hwpreset.channel[i].Length;
                         Shared.EQChannelParams[] tmp = new Shared.EQChannelParams[oldnum];
                         for (int j = 0; j < oldnum; j++)
                         {
@@ -1384,14 +1384,6 @@ namespace veltaVik.DataBlocks
                                 this.SetDefaultHWPreset(i, j);
                             }
                         }
-                    }
-                }
-                else if (hwpr.HasValue)
-                {
-                    this.hwpreset.channel[i] = new Shared.EQChannelParams[hwpr.Value];
-                    for (int j = 0; j < hwpr.Value; j++)
-                    {
-                        this.hwpreset.channel[i][j] = new Shared.EQChannelParams(sampleRate, eqtype);
                     }
                 }
                 else

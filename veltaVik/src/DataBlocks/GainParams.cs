@@ -318,20 +318,14 @@ namespace veltaVik.DataBlocks
 					}
 				}
 				Array.Copy(used,hwpreset.preset_used[ch],used.Length);
-				if (hwpreset.channel[ch] == null && preset_num != null)
-				{
-					hwpreset.channel[ch] = new GainChannelParams[(int)preset_num];
-					for (int i=0;i<preset_num;i++)
-						hwpreset.channel[ch][i] = new GainChannelParams(direction);
-				}
-				else if (preset_num == null)
+				if (preset_num == null)
 					hwpreset.channel[ch] = null;
 				//
-				if (hwpreset.channel[ch] != null && preset_num != null)
+				if (preset_num != null)
 				{
-					if (preset_num != hwpreset.channel[ch].Length)
+					if (hwpreset.channel[ch] == null || preset_num != hwpreset.channel[ch].Length)
 					{
-						int n1 = hwpreset.channel[ch].Length;
+						int n1 = (hwpreset.channel[ch] == null) ? 0 : hwpreset.channel[ch].Length;
 						var tmp = new GainChannelParams[n1];
 						for (int i=0;i<n1;i++)
 						{
