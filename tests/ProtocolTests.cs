@@ -170,6 +170,15 @@ namespace veltaVik.Tests
 
             r[0] = 0;
             Assert.NotEqual(ErrorLog.SUCCESS, MsgParser.Parse_GetStreamingStatus(REV, GetRTInfoMan.KeepAlive, GetRTBlockInfoMan.NONE, 0, r, r.Length, ref rt));
+
+            // older firmware: the meters are 10 bits, low byte and 2 high bits
+            r = new byte[28];
+            r[0] = DevOpcode.MISC_ACK_STREAMINGST;
+            r[3] = 10; r[7] = 0x03;                            // vu3[0] = 10 + 3 * 256
+            r[8] = 44; r[16] = 0x01;                           // vu1[0] = 44 + 256
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetStreamingStatus(612, GetRTInfoMan.KeepAlive, GetRTBlockInfoMan.NONE, 0, r, r.Length, ref rt));
+            Assert.Equal(778, rt.vu3[0]);
+            Assert.Equal(300, rt.vu1[0]);
         }
 
         [Fact]

@@ -305,6 +305,24 @@ namespace veltaVik.Tests
         }
 
         [Fact]
+        public void CopiesKeepTheirOwnData()
+        {
+            FirmwareInfo fw = new FirmwareInfo();
+            fw.InitAllocVect();
+            fw.target[0].rev = 5;
+            FirmwareInfo copy = new FirmwareInfo();
+            copy.Copy(fw);
+            copy.target[0].rev = 9;
+            Assert.Equal(5u, fw.target[0].rev);
+
+            LimiterSingleBandParams band = new LimiterSingleBandParams(1, 48000);
+            LimiterSingleBandParams band_copy = new LimiterSingleBandParams(0, 48000);
+            band_copy.Copy(band);
+            Assert.Equal(band.taps, band_copy.taps);
+            Assert.Contains(band.taps, t => t != 0.0);
+        }
+
+        [Fact]
         public void FirFilterDesignedForTheChannel()
         {
             FIRChannelParams fir = new FIRChannelParams(3, 48000);

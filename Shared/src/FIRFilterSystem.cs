@@ -759,6 +759,7 @@ namespace Shared
 			Q			= src.Q;
 			shape		= src.shape;
 			taps		= new double[6];
+			Array.Copy(src.taps, taps, taps.Length);
 		}
 	}
 	/// <summary>

@@ -222,7 +222,8 @@ namespace Shared
             dspclock = src.dspclock;
             lock_features.CopyFrom(src.lock_features);
 
-            Array.Copy(src.target, target, target.Length);
+            for (int i = 0; i < target.Length; ++i)
+                target[i].Copy(src.target[i]);
 
             multifw.Copy(src.multifw);
 

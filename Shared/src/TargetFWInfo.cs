@@ -26,6 +26,15 @@ namespace Shared
 		/// </summary>
 		public int nModOUT;
 
+		public void Copy(TargetFWInfo src)
+		{
+			type = src.type;
+			rev = src.rev;
+			memmap_rev = src.memmap_rev;
+			nModIN = src.nModIN;
+			nModOUT = src.nModOUT;
+		}
+
 		public bool DataCompare(TargetFWInfo src, ref string errstr)
 		{
 			if (type != src.type)

@@ -461,7 +461,7 @@ namespace veltaVik
                     {
                         for (int i = 0; i < 4; i++)
                         {
-                            val = (byte)(ret_data[start_idx_voffset + i] + (((ret_data[start_idx_voffset + 4] >> (2 * i)) & 0x03) << 8));
+                            val = (UInt16)(ret_data[start_idx_voffset + i] + (((ret_data[start_idx_voffset + 4] >> (2 * i)) & 0x03) << 8));
                             rt_info.vu3[i] = val;
                         }
                         if (!HasPacketBytes(ret_data, 49))
@@ -470,21 +470,21 @@ namespace veltaVik
                         }
                         for (int i = 0; i < 4; i++)
                         {
-                            val = (byte)(ret_data[44 + i] + (((ret_data[48] >> (2 * i)) & 0x03) << 8));
+                            val = (UInt16)(ret_data[44 + i] + (((ret_data[48] >> (2 * i)) & 0x03) << 8));
                             rt_info.vu3[4 + i] = val;
                         }
                     }
                     else
                     {
-                        val = (byte)(ret_data[start_idx_voffset] + (((ret_data[start_idx_voffset + 4] >> 0) & 0x03) << 8));
+                        val = (UInt16)(ret_data[start_idx_voffset] + (((ret_data[start_idx_voffset + 4] >> 0) & 0x03) << 8));
                         rt_info.vu3[ch_ref] = val;
-                        val = (byte)(ret_data[start_idx_voffset + 1] + (((ret_data[start_idx_voffset + 4] >> 2) & 0x03) << 8));
+                        val = (UInt16)(ret_data[start_idx_voffset + 1] + (((ret_data[start_idx_voffset + 4] >> 2) & 0x03) << 8));
                         rt_info.vu4[ch_ref] = val;
                         if (ch_ref < 31)
                         {
-                            val = (byte)(ret_data[start_idx_voffset + 2] + (((ret_data[start_idx_voffset + 4] >> 4) & 0x03) << 8));
+                            val = (UInt16)(ret_data[start_idx_voffset + 2] + (((ret_data[start_idx_voffset + 4] >> 4) & 0x03) << 8));
                             rt_info.vu3[ch_ref + 1] = val;
-                            val = (byte)(ret_data[start_idx_voffset + 3] + (((ret_data[start_idx_voffset + 4] >> 6) & 0x03) << 8));
+                            val = (UInt16)(ret_data[start_idx_voffset + 3] + (((ret_data[start_idx_voffset + 4] >> 6) & 0x03) << 8));
                             rt_info.vu4[ch_ref + 1] = val;
                         }
                     }
@@ -499,14 +499,14 @@ namespace veltaVik
                     {
                         idx_num = i / 4;
                         idx_pos = i % 4;
-                        val = (byte)(ret_data[8 + i] + (((ret_data[16 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                        val = (UInt16)(ret_data[8 + i] + (((ret_data[16 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                         rt_info.vu1[ch_ref + i] = val;
                     }
                     for (int i = 0; i < 8; i++)
                     {
                         idx_num = i / 4;
                         idx_pos = i % 4;
-                        val = (byte)(ret_data[18 + i] + (((ret_data[26 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                        val = (UInt16)(ret_data[18 + i] + (((ret_data[26 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                         rt_info.vu2[ch_ref + i] = val;
                     }
 
@@ -558,13 +558,13 @@ namespace veltaVik
                                     rt_info.flag1[ch_ref / 8] = (byte)(((ret_data[110] >> i) & 0x01) << i);
                                     rt_info.flag4[ch_ref / 8] = (byte)(((ret_data[113] >> i) & 0x01) << i);
 
-                                    val = (byte)(ret_data[70 + i] + (((ret_data[78 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                                    val = (UInt16)(ret_data[70 + i] + (((ret_data[78 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                                     rt_info.vu1[i] = val;
-                                    val = (byte)(ret_data[80 + i] + (((ret_data[88 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                                    val = (UInt16)(ret_data[80 + i] + (((ret_data[88 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                                     rt_info.vu2[i] = val;
-                                    val = (byte)(ret_data[90 + i] + (((ret_data[98 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                                    val = (UInt16)(ret_data[90 + i] + (((ret_data[98 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                                     rt_info.vu3[i] = val;
-                                    val = (byte)(ret_data[100 + i] + (((ret_data[108 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
+                                    val = (UInt16)(ret_data[100 + i] + (((ret_data[108 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                                     rt_info.vu4[i] = val;
                                 }
                             }
