@@ -74,7 +74,7 @@ namespace veltaVik.DataManager.StateMachine
             if (swlv == -1)
             {
                 init_data.startLive = 0;
-                init_data.stopLive = device.NumLiveMem - 1;
+                init_data.stopLive = device.NumLiveMem;
             }
             else
             {

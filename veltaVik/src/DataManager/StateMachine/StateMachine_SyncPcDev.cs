@@ -2585,7 +2585,7 @@ namespace veltaVik.DataManager.StateMachine
                 case SyncPCDevState.Audio3D_Params_EndLoop:
                     {
                         SyncBlockData_EndLoop(ApplicationTab.audio3D, SyncPCDevState.Audio3D_Params, false, 5);
-                        GoToNextStep();
+                        Process();
                         break;
                     }
 

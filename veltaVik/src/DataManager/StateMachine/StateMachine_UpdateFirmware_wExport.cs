@@ -26,6 +26,7 @@ namespace veltaVik.DataManager.StateMachine
         public UpdateFWFunctionFlagInterface flag;
         public Window hWnd;
         public StateMachineReturnState updfw_retstate;
+        private ErrorLog updfw_err;
         #endregion
         #region CONSTRUCTION
         public StateMachine_UpdateFirmware_wExport(NUCoreApp obj, DeviceParams dev, uint _opcode) : base(obj, dev, _opcode)
@@ -39,6 +40,7 @@ namespace veltaVik.DataManager.StateMachine
             filename = _filename;
             flag = _flag;
             hWnd = _hWnd;
+            updfw_err = ErrorLog.SUCCESS;
 
             Init(_hWnd, _state, 12000);
             this.device.waitbar.StartWaitBar();
@@ -212,6 +214,7 @@ namespace veltaVik.DataManager.StateMachine
                         }
                         else
                         {
+                            updfw_err = err;
                             this.GoToNextStep();
                         }
                         break;
@@ -230,8 +233,8 @@ namespace veltaVik.DataManager.StateMachine
                     }
                 case UpdateFirmware_wExport.EndSuccess:
                     {
-                        // done
-                        this.End(ErrorLog.SUCCESS);
+                        // done: a failed start of the update is reported once the flag is reset
+                        this.End(updfw_err);
                         break;
                     }
             }
