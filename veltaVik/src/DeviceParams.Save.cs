@@ -33,7 +33,7 @@ namespace veltaVik
                             if (perceptParameter is not null)
                             {
                                 if (perceptParameter.type == PerceptFilterTypeMan.IIRCascade)
-                                    break;
+                                    continue;
                                 else if (perceptParameter.type == PerceptFilterTypeMan.IIRParallel)
                                     return;
                             }
@@ -45,7 +45,7 @@ namespace veltaVik
                             if (perceptParameter is not null)
                             {
                                 if (perceptParameter.type == PerceptFilterTypeMan.IIRCascade)
-                                    break;
+                                    continue;
                                 else if (perceptParameter.type == PerceptFilterTypeMan.IIRParallel)
                                     return;
                             }
@@ -69,7 +69,7 @@ namespace veltaVik
                         if (perceptParameter is not null)
                         {
                             if (perceptParameter.type == PerceptFilterTypeMan.LinPhFIR || perceptParameter.type == PerceptFilterTypeMan.MinPhFIR)
-                                break;
+                                continue;
                             else if (perceptParameter.type == PerceptFilterTypeMan.MixedPhFIR)
                                 return;
                         }
@@ -82,7 +82,7 @@ namespace veltaVik
                         if (perceptParameter is not null)
                         {
                             if (perceptParameter.type == PerceptFilterTypeMan.LinPhFIR || perceptParameter.type == PerceptFilterTypeMan.MinPhFIR)
-                                break;
+                                continue;
                             else if (perceptParameter.type == PerceptFilterTypeMan.MixedPhFIR)
                                 return;
                         }

@@ -688,6 +688,8 @@ namespace veltaVik.ChildUI
 				if (!System.IO.File.Exists(binFile))
 				{
 					thisApp.nucore.ShowMessageBox(Window.GetWindow(this), MessageBoxType.Warning, MessageBoxButton.OK, thisApp.nucore.lang.GetMsg(MsgID.msg_error_impossible_update_firmware), null, DontShowEnum.NONE, null);
+					this.bRecoveryProc = false;
+					thisApp.nucore.MainWin.UpdateGUI_onUpdateFirmwareEnd(dev, CommonDefLibrary.ErrorLog.FILENOTFOUND);
 					return;
 				}
 

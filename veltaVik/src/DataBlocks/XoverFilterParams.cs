@@ -36,8 +36,8 @@ namespace veltaVik.DataBlocks
                 preset_used = new bool[num_xo][];
                 for (int ch = 0; ch < num_xo; ch++)
                 {
-                    if (ch >= prmask.Length) continue;
                     preset_used[ch] = new bool[8];
+                    if (ch >= prmask.Length) continue;
                     int? numpr = null;
                     for (int r = 0; r < 8; r++)
                     {
@@ -234,7 +234,7 @@ namespace veltaVik.DataBlocks
                     bes.label = nucore.lang.GetLabel(LabelID.Bessel); bes.tag = (int)XoverProt.Bessel;
                     list_proto.Add(bes);
                     ComboItem lt = new ComboItem();
-                    lt.label = nucore.lang.GetLabel(LabelID.LT); lt.tag = (int)XoverProt.Butterworth;
+                    lt.label = nucore.lang.GetLabel(LabelID.LT); lt.tag = (int)XoverProt.Linkwitz;
                     list_proto.Add(lt);
 
                     return list_proto;
