@@ -179,6 +179,18 @@ namespace veltaVik.Tests
             Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetStreamingStatus(612, GetRTInfoMan.KeepAlive, GetRTBlockInfoMan.NONE, 0, r, r.Length, ref rt));
             Assert.Equal(778, rt.vu3[0]);
             Assert.Equal(300, rt.vu1[0]);
+
+            // clip flags, one bit a channel, and the 10-bit meters of the 8-channel custom block
+            r = new byte[114];
+            r[0] = DevOpcode.MISC_ACK_STREAMINGST;
+            r[28] = 0x7F;                                      // channels 0 to 6 clip
+            r[112] = 0x03;
+            r[70] = 10; r[78] = 0x02;                          // vu1[0] = 10 + 2 * 256
+            rt = new RealTimeInfoMan();
+            Assert.Equal(ErrorLog.SUCCESS, MsgParser.Parse_GetStreamingStatus_rev612(RevChange.CLIPPINIO, false, GetRTBlockInfoMan.CHBLOCK_8CH, 0, r, r.Length, ref rt));
+            Assert.Equal(0x7F, rt.flag1[0]);
+            Assert.Equal(0x03, rt.flag3[0]);
+            Assert.Equal(522, rt.vu1[0]);
         }
 
         [Fact]

@@ -320,6 +320,16 @@ namespace veltaVik.Tests
             band_copy.Copy(band);
             Assert.Equal(band.taps, band_copy.taps);
             Assert.Contains(band.taps, t => t != 0.0);
+
+            // a loaded percept filter whose front cascade has fewer sections than its parallel bank
+            PerceptChannelParams percept = new PerceptChannelParams(0);
+            percept.nSOS = 2;
+            percept.taps_iircascade_front = new float[6];
+            percept.taps_iirparallel = new float[12];
+            percept.taps_iirparallel[11] = 0.5f;
+            PerceptChannelParams percept_copy = new PerceptChannelParams(0);
+            percept_copy.Copy(percept);
+            Assert.Equal(percept.taps_iirparallel, percept_copy.taps_iirparallel);
         }
 
         [Fact]

@@ -488,7 +488,7 @@ namespace Shared
 
                 if (src.taps_iircascade_channel != null)
                 {
-                    taps_iircascade_channel = new float[size];
+                    taps_iircascade_channel = new float[6 * nSOS];
 
                     Utility.InitSOS(taps_iircascade_channel);
 
@@ -498,7 +498,7 @@ namespace Shared
 
                 if (src.taps_iirparallel != null)
                 {
-                    taps_iirparallel = new float[size];
+                    taps_iirparallel = new float[6 * nSOS];
 
                     size = Math.Min(taps_iirparallel.Length, src.taps_iirparallel.Length);
                     Array.Copy(src.taps_iirparallel, taps_iirparallel, size);

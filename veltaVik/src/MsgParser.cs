@@ -518,11 +518,11 @@ namespace veltaVik
                         }
                         for (int i = 0; i < 8; i++)
                         {
-                            rt_info.flag1[ch_ref / 8] = (byte)(((ret_data[28] >> i) & 0x01) << i);
+                            rt_info.flag1[ch_ref / 8] |= (byte)(((ret_data[28] >> i) & 0x01) << i);
                         }
                         for (int i = 0; i < 8; i++)
                         {
-                            rt_info.flag2[ch_ref / 8] = (byte)(((ret_data[29] >> i) & 0x01) << i);
+                            rt_info.flag2[ch_ref / 8] |= (byte)(((ret_data[29] >> i) & 0x01) << i);
                         }
                     }
 
@@ -553,10 +553,10 @@ namespace veltaVik
                                 {
                                     idx_num = i / 4;
                                     idx_pos = i % 4;
-                                    rt_info.flag3[ch_ref / 8] = (byte)(((ret_data[112] >> i) & 0x01) << i);
-                                    rt_info.flag2[ch_ref / 8] = (byte)(((ret_data[111] >> i) & 0x01) << i);
-                                    rt_info.flag1[ch_ref / 8] = (byte)(((ret_data[110] >> i) & 0x01) << i);
-                                    rt_info.flag4[ch_ref / 8] = (byte)(((ret_data[113] >> i) & 0x01) << i);
+                                    rt_info.flag3[ch_ref / 8] |= (byte)(((ret_data[112] >> i) & 0x01) << i);
+                                    rt_info.flag2[ch_ref / 8] |= (byte)(((ret_data[111] >> i) & 0x01) << i);
+                                    rt_info.flag1[ch_ref / 8] |= (byte)(((ret_data[110] >> i) & 0x01) << i);
+                                    rt_info.flag4[ch_ref / 8] |= (byte)(((ret_data[113] >> i) & 0x01) << i);
 
                                     val = (UInt16)(ret_data[70 + i] + (((ret_data[78 + idx_num] >> (2 * idx_pos)) & 0x03) << 8));
                                     rt_info.vu1[i] = val;
