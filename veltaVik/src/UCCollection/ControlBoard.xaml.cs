@@ -438,6 +438,18 @@ namespace veltaVik.UCCollection
             CMB_subsat_group.Items.Add(subsat_item_1);
 
             CMB_lineariser_T40.Items.Clear();
+            RadComboBoxItem lineariser_item_0 = new RadComboBoxItem();
+            lineariser_item_0.Content = "Zero phase";
+            lineariser_item_0.Tag = (int)SOLNEREXLineariser.on_or_zeroph;
+            CMB_lineariser_T40.Items.Add(lineariser_item_0);
+            RadComboBoxItem lineariser_item_1 = new RadComboBoxItem();
+            lineariser_item_1.Content = "Flat";
+            lineariser_item_1.Tag = (int)SOLNEREXLineariser.off_or_flat;
+            CMB_lineariser_T40.Items.Add(lineariser_item_1);
+            RadComboBoxItem lineariser_item_2 = new RadComboBoxItem();
+            lineariser_item_2.Content = "Off";
+            lineariser_item_2.Tag = (int)SOLNEREXLineariser.asterisk_or_off;
+            CMB_lineariser_T40.Items.Add(lineariser_item_2);
 
             CMB_standby_tostandby.Items.Clear();
 
@@ -960,7 +972,8 @@ namespace veltaVik.UCCollection
         }
 
         /// <summary>
-        /// Writes only the display text; SetLineariser is what sends the value.
+        /// Writes only the display text and the T40 combo's selection; SetLineariser is what sends
+        /// the value.
         /// </summary>
         public int LineariserVal
         {
@@ -977,6 +990,14 @@ namespace veltaVik.UCCollection
                     TXT_lineariser.Text = "On";
                 else
                     TXT_lineariser.Text = "Off";
+                foreach (RadComboBoxItem cbItem in CMB_lineariser_T40.Items)
+                {
+                    if ((int)cbItem.Tag == value)
+                    {
+                        CMB_lineariser_T40.SelectedItem = cbItem;
+                        break;
+                    }
+                }
 
                 bSuppressNotifications = false;
             }
